@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// Marker component with no behaviour of its own.
+	/// </summary>
+	public class AllowZoomIfPointerOver : MonoBehaviour
+	{
+	}
+}

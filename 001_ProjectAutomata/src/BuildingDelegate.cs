@@ -1,0 +1,4 @@
+namespace ProjectAutomata
+{
+	public delegate void BuildingDelegate(Building building);
+}

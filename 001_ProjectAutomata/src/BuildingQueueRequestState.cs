@@ -1,0 +1,11 @@
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// Outcome reported to a BuildingQueueRequestHandledDelegate.
+	/// </summary>
+	public enum BuildingQueueRequestState
+	{
+		SUCCEEDED,
+		FAILED
+	}
+}

@@ -1,0 +1,15 @@
+namespace ProjectAutomata
+{
+	public enum CameraManipulationType
+	{
+		Move,
+		FastMove,
+		SlowMove,
+		Rotate,
+		Zoom,
+		ModeToggle,
+		FlybyMove,
+		FlybyLookAround,
+		FlybyFly
+	}
+}

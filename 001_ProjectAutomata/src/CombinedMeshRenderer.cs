@@ -1,0 +1,8 @@
+using UnityEngine;
+using Unity.Collections;
+using UnityEngine.Rendering;
+
+
+namespace ProjectAutomata
+{
+}

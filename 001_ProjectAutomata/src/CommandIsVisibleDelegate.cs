@@ -1,0 +1,4 @@
+namespace ProjectAutomata
+{
+	public delegate bool CommandIsVisibleDelegate(ConstructionBarCommand command);
+}

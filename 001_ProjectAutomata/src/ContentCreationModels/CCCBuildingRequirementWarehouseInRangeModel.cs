@@ -1,0 +1,10 @@
+namespace ProjectAutomata.ContentCreationModels
+{
+	/// <summary>
+	/// The deactivation flag and notification come from the requirement base.
+	/// </summary>
+	[ContentCreationComponentModel(componentType=typeof(BuildingRequirementWarehouseInRange))]
+	public class CCCBuildingRequirementWarehouseInRangeModel : CCCBuildingRequirementModelBase<BuildingRequirementWarehouseInRange>
+	{
+	}
+}

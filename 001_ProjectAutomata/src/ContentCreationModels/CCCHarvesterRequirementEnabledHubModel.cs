@@ -1,0 +1,10 @@
+namespace ProjectAutomata.ContentCreationModels
+{
+	/// <summary>
+	/// The deactivation flag and notification come from the requirement base.
+	/// </summary>
+	[ContentCreationComponentModel(componentType=typeof(HarvesterRequirementEnabledHub))]
+	public class CCCHarvesterRequirementEnabledHubModel : CCCBuildingRequirementModelBase<HarvesterRequirementEnabledHub>
+	{
+	}
+}

@@ -1,0 +1,16 @@
+using ProjectAutomata;
+using Unity.Entities;
+
+namespace ProjectAutomata.ContentCreationModels
+{
+	[ContentCreationModel(entityType = typeof(TrafficHeatmapAgent))]
+	public class CCCTrafficHeatmapAgentModel : ContentCreationComponentModel<TrafficHeatmapAgent>
+	{
+	    /// <summary>
+	    /// The loader is empty.
+	    /// </summary>
+	    protected override void _LoadData(TrafficHeatmapAgent component)
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using Automata;
+
+namespace ProjectAutomata.ContentCreationModels
+{
+	[ContentCreationModel(entityType = typeof(InOwnerWaterBodyRestriction))]
+	public class CCInOwnerWaterBodyRestrictionModel : CCBuildingPlacementRestrictionModelBase<InOwnerWaterBodyRestriction>
+	{
+	}
+}

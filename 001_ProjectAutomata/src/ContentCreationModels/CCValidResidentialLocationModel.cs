@@ -1,0 +1,10 @@
+namespace ProjectAutomata.ContentCreationModels
+{
+	/// <summary>
+	/// Restriction with no fields of its own; only the base data is copied.
+	/// </summary>
+	[ContentCreationModel(entityType = typeof(ValidResidentialLocation))]
+	public class CCValidResidentialLocationModel : CCBuildingPlacementRestrictionModelBase<ValidResidentialLocation>
+	{
+	}
+}

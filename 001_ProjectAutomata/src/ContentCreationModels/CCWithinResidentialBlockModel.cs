@@ -1,0 +1,12 @@
+using Automata;
+
+namespace ProjectAutomata.ContentCreationModels
+{
+	/// <summary>
+	/// Restriction with no fields of its own; only the base data is copied.
+	/// </summary>
+	[ContentCreationModel(entityType = typeof(WithinResidentialBlock))]
+	public class CCWithinResidentialBlockModel : CCBuildingPlacementRestrictionModelBase<WithinResidentialBlock>
+	{
+	}
+}

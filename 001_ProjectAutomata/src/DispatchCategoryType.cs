@@ -1,0 +1,12 @@
+namespace ProjectAutomata
+{
+	public enum DispatchCategoryType
+	{
+		DispatchesWithIssues,
+		Farms,
+		Factories,
+		Pollution,
+		Shops,
+		Gatherers
+	}
+}

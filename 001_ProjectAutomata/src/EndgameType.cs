@@ -1,0 +1,8 @@
+namespace ProjectAutomata
+{
+	public enum EndgameType
+	{
+		SUCCESS,
+		FAILURE
+	}
+}

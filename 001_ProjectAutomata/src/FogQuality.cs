@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public enum FogQuality
+	{
+		None,
+		Low,
+		High
+	}
+}

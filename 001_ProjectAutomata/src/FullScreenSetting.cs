@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public enum FullScreenSetting
+	{
+		WINDOWED,
+		BORDERLESS,
+		EXCUSIVE_FULLSCREEN
+	}
+}

@@ -1,0 +1,8 @@
+namespace ProjectAutomata {
+	/// <summary>
+	/// Has no members.
+	/// </summary>
+	public class GameParameters {
+		
+	}
+}

@@ -1,0 +1,18 @@
+using ProjectAutomata;
+using TechTrees;
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Holds a visuals type and tier with the tech tree category that unlocks it.
+    /// </summary>
+    [System.Serializable]
+    public class HeadquatersVisualsConfigEntry
+    {
+        public HeadquatersVisualsType type;
+        public int tier;
+        [GameDataObjectProperty(typeof(TechTreeCategory))]
+        public TechTreeCategory techTreeCategory;
+    }
+}

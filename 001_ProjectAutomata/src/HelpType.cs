@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public enum HelpType
+	{
+		None,
+		Critical,
+		All
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IAutoMaxAcceptedProvider
+	{
+		int GetAutoMaxAccepted(ProductDefinition product, IActor actor);
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IBuildingBuiltCallbackReceiver
+	{
+		void OnBuilt(Building building);
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+	public interface IBuildingConstructionBarIconImageProvider
+	{
+		Sprite GetIcon();
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IBuildingCreatedCallbackReceiver
+	{
+		void OnCreated(Building building);
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IBuildingDistanceEvaluator
+	{
+		int GetDistanceTo(int tile);
+	}
+}

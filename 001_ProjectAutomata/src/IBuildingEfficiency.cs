@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public interface IBuildingEfficiency
+	{
+		float efficiency { get; }
+
+		float upkeepModifier { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public interface IBuildingPanelModuleValidator
+	{
+		bool IsValidatorForModule(BuildingPanelModule module);
+
+		bool ValidateModule(BuildingPanelModule module);
+	}
+}

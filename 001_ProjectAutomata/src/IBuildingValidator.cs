@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IBuildingValidator
+	{
+		bool CanBuild(Building building);
+	}
+}

@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public interface ICullObject
+	{
+		float radius { get; }
+
+		int cullIndex { get; }
+	}
+}

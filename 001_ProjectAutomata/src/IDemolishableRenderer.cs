@@ -1,0 +1,11 @@
+namespace ProjectAutomata
+{
+	public interface IDemolishableRenderer
+	{
+		void OnEnableHighlight();
+
+		void OnDisableHighlight();
+
+		void UpdateHighlightRenderer();
+	}
+}

@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public interface IDisableController
+	{
+		bool IsEnabled { get; }
+
+		void SetEnabled(bool enabled);
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IExpansionAgent
+	{
+		bool IsInterestedIntoRegion(Region region);
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ProjectAutomata
+{
+	public interface IFormulaArgumentsProvider
+	{
+		void GetFormulaArguments(IDictionary<string, double> arguments);
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IFullscreenPanel
+	{
+		bool CanOpen();
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IGameDataAssetWithId
+	{
+		int AssetId { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IInputButtonBlockHandler
+	{
+		bool ShouldBlock(InputButton button);
+	}
+}

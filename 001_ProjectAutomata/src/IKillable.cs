@@ -1,0 +1,11 @@
+namespace ProjectAutomata
+{
+	public interface IKillable
+	{
+		bool isDead { get; }
+
+		void Kill();
+
+		void Resurrect();
+	}
+}

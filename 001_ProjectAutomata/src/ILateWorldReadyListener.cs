@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface ILateWorldReadyListener
+	{
+		void OnLateWorldBecameReady(bool isLoadedFromSavegame);
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface ILogisticAccessControl
+	{
+		bool CanAccess(IActor actor);
+	}
+}

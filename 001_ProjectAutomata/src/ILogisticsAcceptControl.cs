@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface ILogisticsAcceptControl
+	{
+		bool CanAccept(IActor actor, ProductDefinition product);
+	}
+}

@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface IManualProductProvider
+	{
+		bool AllConsumersSatisfied(ProductDefinition product);
+	}
+}

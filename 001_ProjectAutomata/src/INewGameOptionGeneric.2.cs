@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface INewGameOptionGeneric<out T> : INewGameOptionGeneric
+	{
+		T GetDefaultValue();
+	}
+}

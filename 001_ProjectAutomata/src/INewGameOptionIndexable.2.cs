@@ -1,0 +1,7 @@
+namespace ProjectAutomata
+{
+	public interface INewGameOptionIndexable<out T> : INewGameOptionIndexable
+	{
+		T GetValue(int index);
+	}
+}

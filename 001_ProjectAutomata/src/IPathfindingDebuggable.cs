@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+	public interface IPathfindingDebuggable
+	{
+		PathfinderInstance GetPathfinderInstance();
+
+		DebugPathQuery[] GetPathQueries();
+	}
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using UnityEngine.Scripting;
+
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Adds tile indices for the placement finder to try, appending them to a list that the caller
+    /// owns.
+    /// </summary>
+    public interface IPlacementFinderDecorator
+    {
+        void GetSuggestedTiles(Building prefab, PlacementContext context, IActor owner, List<int> suggestedTiles);
+    }
+}

@@ -1,0 +1,10 @@
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Production progress as a float value.
+    /// </summary>
+    public interface IProductionProgressProvider
+    {
+        float GetProductionProgress();
+    }
+}

@@ -1,0 +1,12 @@
+using Unity.Entities;
+
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Ends the life of a settlement.
+    /// </summary>
+    public interface ISettlementDeathManager
+    {
+        void KillSettlement();
+    }
+}

@@ -1,0 +1,12 @@
+using Unity.Entities;
+
+namespace ProjectAutomata 
+{
+    /// <summary>
+    /// Tries to fulfil settlement needs.
+    /// </summary>
+    public interface ISettlementNeedsFulfiller
+    {
+        void TryFulfillNeeds();
+    }
+}

@@ -1,0 +1,13 @@
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// The kinds of loan.
+	/// </summary>
+	public enum LoanType
+	{
+		STARTER,
+		SETTLEMENT,
+		BANKRUPTCY,
+		FINE,
+	}
+}

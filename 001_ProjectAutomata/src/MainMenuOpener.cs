@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+    public class MainMenuOpener : MonoBehaviour
+    {
+        public void OpenMainMenu()
+        {
+            MainMenu.instance.Show();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace ProjectAutomata
+{
+	/// <summary>
+	/// NONE means purchase is not denied.
+	/// </summary>
+	public enum PermitPurchaseDeniedReason
+	{
+		NONE,
+		OWNED_ALREADY,
+		CANNOT_AFFORD,
+		NO_HEADQUARTERS,
+		ALREADY_TAKEN
+	}
+}

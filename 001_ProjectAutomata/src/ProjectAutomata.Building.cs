@@ -1,0 +1,1101 @@
+using System;
+using System.Collections.Generic;
+using JetBrains.Annotations;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using ProjectAutomata;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering;
+using UnityEngine.Serialization;
+using UnityEngine.UI;
+
+namespace ProjectAutomata
+{
+    // Token: 0x02000195 RID: 405
+    [SavegameEntityObject]
+    [SavegameGameDataObject(gameDataType = "buildings")]
+    public class Building : MonoBehaviour, IGameDataObject, IActorOwned, ICopyableSettings, IDemolishable, IGameDataLoadedListener, ICacheDependencyObject
+    {
+        // Token: 0x04000860 RID: 2144
+        [SerializeField]
+        private string _buildingPanelName;
+
+        // Token: 0x04000861 RID: 2145
+        [SerializeField]
+        private string _constructionBarLabel;
+
+        // Token: 0x04000862 RID: 2146
+        [GameDataObjectProperty(typeof(PermitType))]
+        [SerializeField]
+        private PermitType _buyPermit;
+
+        // Token: 0x04000863 RID: 2147
+        [Header("Configuration")]
+        [SavegameSerialized]
+        public string buildingName;
+
+        // Token: 0x04000864 RID: 2148
+        [TextArea]
+        public string description;
+
+        // Token: 0x04000865 RID: 2149
+        [FormerlySerializedAs("BaseCost")]
+        public float baseCost;
+
+        // Token: 0x04000866 RID: 2150
+        public ParticleSystem spawnDust;
+
+        // Token: 0x04000867 RID: 2151
+        public int uiOrder;
+
+        // Token: 0x04000869 RID: 2153
+        public ThemedSVGAsset svgIcon;
+        
+        // Token: 0x0400086C RID: 2156
+
+        public ThemedSprite constructionBarIcon;
+
+        // Token: 0x0400086D RID: 2157
+        public ThemedSprite buildingPanelHeaderImage;
+
+        // Token: 0x0400086E RID: 2158
+        public ThemedAudioEvent placementAudioEvent;
+
+        // Token: 0x0400086F RID: 2159
+        [GameDataObjectProperty(typeof(BuildingTag))]
+        public BuildingTag[] tags;
+
+        // Token: 0x04000870 RID: 2160
+        [GameDataObjectProperty(typeof(DataCategory), "buildingCategories")]
+        public DataCategory category;
+
+        // Token: 0x04000871 RID: 2161
+        public GameObject[] onlyEnabledOnBuildingRunning;
+
+        // Token: 0x04000872 RID: 2162
+        [GameDataObjectProperty(typeof(PermitType))]
+        public PermitType buildPermit;
+
+        // Token: 0x04000873 RID: 2163
+        [Header("Runtime Assigned")]
+        public Building prefab;
+
+        /// <summary>
+        /// Region containing the building's anchor tile, looked up once at creation; saved with the
+        /// building.
+        /// </summary>
+        [SavegameSerialized]
+        public Region region;
+
+        /// <summary>
+        /// Taken from the region at creation and null when the region is null or has no settlement.
+        /// </summary>
+        [SavegameSerialized]
+        public SettlementBase settlement;
+
+        /// <summary>
+        /// Set to null by OnDemolish, so code running after demolition must not assume an owner.
+        /// </summary>
+        public IActor buildingOwner;
+
+        /// <summary>
+        /// Flat tile index of the anchor tile, from Tile.GetIndex(x, y).
+        /// </summary>
+        [NonSerialized]
+        public int tile;
+
+        [NonSerialized]
+        public Direction rotation;
+
+        /// <summary>
+        /// Bit set read through IsStateFlagSet and SetStateFlag; Awake resets it to UserEnabled
+        /// alone.
+        /// </summary>
+        [SavegameSerialized]
+        public BuildingStateFlags buildingStateFlags;
+
+        /// <summary>
+        /// Arguments Create is called with when the save is loaded again, in order: prefab id, x,
+        /// y, rotation, owner GUID, context. ChangeOwner overwrites index 4, so the order must stay
+        /// fixed.
+        /// </summary>
+        [SavegameConstructorParams]
+        public object[] constructorParams;
+
+        // Token: 0x04000881 RID: 2177
+        private bool _workingStateLastFrame;
+
+        // Token: 0x04000882 RID: 2178
+        private Tagsonomy<BuildingTag> _tagsonomy;
+
+        /// <summary>
+        /// Each component is looked up on first use and then held; CacheDependencies forces the
+        /// lookup early for some of them.
+        /// </summary>
+        private LazyComponentRef<BuildingTopology> _topology;
+        private LazyComponentRef<BuildingPlacementValidator> _validator;
+        private LazyComponentRef<BuildingConnectionManager> _connectionManager;
+        private LazyComponentRef<BuildingAnalysis> _analysis;
+        private LazyComponentRef<IProductStorage> _storage;
+        private LazyComponentRef<BuildingLogistics> _logistics;
+        private LazyComponentRef<Module> _module;
+        private LazyComponentRef<ModuleOwner> _moduleOwner;
+        private LazyComponentRef<RecipeUser> _recipeUser;
+        private LazyComponentRef<Harvester> _harvester;
+        private LazyComponentRef<ResidentialBuilding> _house;
+        private LazyComponentRef<AiBuildingPlacementEvaluator> _placementEvaluator;
+        private LazyComponentRef<ManualDestinationManager> _manualDestinations;
+        private LazyComponentRef<BuildingOutline> _outline;
+
+        /// <summary>
+        /// Actual price charged at creation, including tech tree and modifier adjustments; the
+        /// demolition refund is based on this rather than baseCost.
+        /// </summary>
+        [SavegameSerialized]
+        private double paidToBuild;
+
+        private LazyComponentRef<IDemolishableRenderer> _demolishableRenderer;
+
+        /// <summary>
+        /// Arguments are the building, the actor demolishing it and the owner it had before
+        /// demolition.
+        /// </summary>
+        public event Action<Building, IActor, IActor> onDemolish;
+
+        // Token: 0x0600292F RID: 10543
+        [SavegameEntityConstructor]
+        public static Building Create(Building prefab, int x, int y, Direction rotation, IActor owner, GameObject context = null)
+        {
+            // Instantiation, registration, tile updates and the callbacks below run in this order
+            // so receivers see a building that is fully placed and registered.
+            Building building = CreateBuildingInstance(prefab, x, y, rotation, owner);
+            ManagerBehaviour<BuildingManager>.instance.Register(building);
+            // Runs after connections are placed, so the network manager is told about tiles that
+            // already carry this building's connections.
+            building.UpdateAffectedTiles();
+            building.gameObject.SendMessage("OnBuildingCreated", SendMessageOptions.DontRequireReceiver);
+            Utils.Invoke<Building, IBuildingCreatedCallbackReceiver>(building, delegate (IBuildingCreatedCallbackReceiver receiver, Building built)
+            {
+                receiver.OnCreated(built);
+            });
+            // Only the optional context object is told; a null context skips this step.
+            context?.SendMessage("OnBuildingCreatedInContext", building, SendMessageOptions.DontRequireReceiver);
+            return building;
+        }
+
+        [CanBeNull]
+        public static GameObject CreateTemporaryVisualization(Building prefab, Direction rotation = Direction.South, Material replaceMaterial = null)
+        {
+            // Builds a bare copy of the prefab for placement previews: it has no Building
+            // component, is not registered and has no owner.
+            GameObject preview = new GameObject();
+            List<BuildingBehaviour> list = ListPool<BuildingBehaviour>.Get();
+            List<BuildingBehaviour> list2 = ListPool<BuildingBehaviour>.Get();
+            prefab.GetComponents(list2);
+            List<BuildingBehaviour> list3 = list2;
+            
+            foreach (BuildingBehaviour buildingBehaviour in list3)
+            {
+                // Behaviours that mark themselves removeOnPreview are not copied. The base class
+                // default is true, so a subclass must override it to appear in previews.
+                if (!buildingBehaviour.removeOnPreview)
+                {
+                    list.Add(Utils.CopyComponent(buildingBehaviour, preview));
+                }
+            }
+            // The source list is returned here because every copy has already been made.
+            ListPool<BuildingBehaviour>.Return(list2);
+            foreach (BuildingBehaviour buildingBehaviour2 in list)
+            {
+                // Runs only after every behaviour has been copied, so each InitializeAsPreview can
+                // find its sibling components on the preview.
+                buildingBehaviour2.InitializeAsPreview(prefab.gameObject, replaceMaterial);
+            }
+            ListPool<BuildingBehaviour>.Return(list);
+            GameObject gameObject = prefab.GetComponent<BuildingVisuals>()?.visualization;
+            GameObject gameObject2 = preview.GetComponent<BuildingVisuals>()?.visualization;
+            List<NestedPrefab> list4 = ListPool<NestedPrefab>.Get();
+            for (int i = 0; i < prefab.transform.childCount; i++)
+            {
+                Transform child = prefab.transform.GetChild(i);
+                // When the preview's own BuildingVisuals already has a visualization, the prefab's
+                // visualization child is skipped so it is not created a second time.
+                if (!(bool)gameObject2 || !(child.gameObject == gameObject))
+                {
+                    list4.Clear();
+                    child.GetComponentsInChildren<NestedPrefab>(list4);
+                    // Children holding a NestedPrefab anywhere below them are left out of the
+                    // preview completely.
+                    if (list4.Count <= 0)
+                    {
+                        GameObject gameObject3 = Instantiate(child.gameObject, preview.transform);
+                        gameObject3.transform.localPosition = child.localPosition;
+                        gameObject3.transform.localRotation = child.localRotation;
+                        gameObject3.transform.localScale = child.localScale;
+                    }
+                }
+            }
+            ListPool<NestedPrefab>.Return(list4);
+            // When a replacement material is given, it goes on every renderer, including the
+            // copied children.
+            if (replaceMaterial)
+            {
+                List<Renderer> list5 = ListPool<Renderer>.Get();
+                preview.GetComponentsInChildren(list5);
+                foreach (Renderer renderer in list5)
+                {
+                    renderer.sharedMaterial = replaceMaterial;
+                }
+                ListPool<Renderer>.Return(list5);
+            }
+            // Unlock effects are taken from the local player's tech tree, whoever ends up placing
+            // the building.
+            prefab.GetComponent<TechTreeUser>()?.TryApplyingUnlockEffects(preview, Player.activeActor.Get<ITechTreeAgent>());
+            preview.transform.rotation = Tile.GetRotation((byte)rotation);
+            return preview;
+        }
+
+        // Token: 0x06002931 RID: 10545 RVA: 0x000F9205 File Offset: 0x000F7405
+        private static Building CreateBuildingInstance(Building prefab, int x, int y, Direction rotation, IActor owner)
+        {
+            // Instantiated inactive state is not forced here; the object is explicitly activated
+            // at the end, after all runtime fields are set.
+            Building building = Instantiate(prefab, World.Pos(x, y), Tile.GetRotation((byte)rotation), SceneFolders.GetFolder("BuildingsFolder"));
+            building.prefab = prefab;
+            building.name = building.buildingName;
+            building.tile = Tile.GetIndex(x, y);
+            building.rotation = rotation;
+            building.buildingOwner = owner;
+            // Added to the owner's list before anything else can look it up through the owner.
+            owner.buildings.Add(building);
+            building.region = ManagerBehaviour<RegionManager>.instance.GetRegionByTile(building.tile);
+            building.settlement = building.region?.settlement;
+            // Price is fixed at creation using the owner and the tile's region; later cost changes
+            // do not alter the refund.
+            building.paidToBuild = prefab.GetCostForActor(owner, building.tile);
+            building.constructorParams = new object[]
+            {
+                SavegamePrefabIdentifier.Create(typeof(Building), prefab.name),
+                x,
+                y,
+                rotation,
+                GuidMapper.instance.GetGUIDForObject(owner),
+                null
+            };
+            // Connections need tile and rotation, so they are placed only after those fields are
+            // set.
+            building.PlaceConnections();
+            building.CacheDependencies();
+            building.GetComponent<TechTreeUser>()?.Initialize();
+            foreach (GameObject gameObject in building.onlyEnabledOnBuildingRunning)
+            {
+                // Running-only objects start hidden; UpdateBuilding shows them once the building
+                // is both working and able to work.
+                gameObject.SetActive(false);
+            }
+            building.gameObject.SetActive(true);
+            return building;
+        }
+
+        // Token: 0x17000417 RID: 1047
+        // (get) Token: 0x06002932 RID: 10546 RVA: 0x000F92F9 File Offset: 0x000F74F9
+        public PermitType buyPermit
+        {
+            get
+            {
+                // With no separate buy permit set, the build permit is used for buying as well.
+                if (!(_buyPermit))
+                {
+                    return buildPermit;
+                }
+                return _buyPermit;
+            }
+        }
+
+        // Token: 0x17000418 RID: 1048
+        // (get) Token: 0x06002933 RID: 10547 RVA: 0x000F9316 File Offset: 0x000F7516
+        // (set) Token: 0x06002934 RID: 10548 RVA: 0x000F9328 File Offset: 0x000F7528
+        public string buildingPanelName
+        {
+            get
+            {
+                // An empty or null panel name falls back to buildingName.
+                if (string.IsNullOrEmpty(_buildingPanelName))
+                {
+                    return buildingName;
+                }
+                return _buildingPanelName;
+            }
+            set
+            {
+                _buildingPanelName = value;
+            }
+        }
+
+        // Token: 0x17000419 RID: 1049
+        // (get) Token: 0x06002935 RID: 10549 RVA: 0x000F9331 File Offset: 0x000F7531
+        public BuildingTopology topology
+        {
+            get
+            {
+                return _topology.Get(this);
+            }
+        }
+
+        // Token: 0x1700041A RID: 1050
+        // (get) Token: 0x06002936 RID: 10550 RVA: 0x000F933E File Offset: 0x000F753E
+        public BuildingPlacementValidator validator
+        {
+            get
+            {
+                return _validator.Get(this);
+            }
+        }
+
+        // Token: 0x1700041B RID: 1051
+        // (get) Token: 0x06002937 RID: 10551 RVA: 0x000F934B File Offset: 0x000F754B
+        public BuildingConnectionManager connectionManager
+        {
+            get
+            {
+                return _connectionManager.Get(this);
+            }
+        }
+
+        // Token: 0x1700041C RID: 1052
+        // (get) Token: 0x06002938 RID: 10552 RVA: 0x000F9358 File Offset: 0x000F7558
+        public BuildingAnalysis analysis
+        {
+            get
+            {
+                return _analysis.Get(this);
+            }
+        }
+
+        // Token: 0x1700041D RID: 1053
+        // (get) Token: 0x06002939 RID: 10553 RVA: 0x000F9365 File Offset: 0x000F7565
+        public IProductStorage storage
+        {
+            get
+            {
+                return _storage.Get(this);
+            }
+        }
+
+        // Token: 0x1700041E RID: 1054
+        // (get) Token: 0x0600293A RID: 10554 RVA: 0x000F9372 File Offset: 0x000F7572
+        public BuildingLogistics logistics
+        {
+            get
+            {
+                return _logistics.Get(this);
+            }
+        }
+
+        // Token: 0x1700041F RID: 1055
+        // (get) Token: 0x0600293B RID: 10555 RVA: 0x000F937F File Offset: 0x000F757F
+        public Module module
+        {
+            get
+            {
+                return _module.Get(this);
+            }
+        }
+
+        // Token: 0x17000420 RID: 1056
+        // (get) Token: 0x0600293C RID: 10556 RVA: 0x000F938C File Offset: 0x000F758C
+        public bool isModule
+        {
+            get
+            {
+                return (bool)module;
+            }
+        }
+
+        // Token: 0x17000421 RID: 1057
+        // (get) Token: 0x0600293D RID: 10557 RVA: 0x000F9399 File Offset: 0x000F7599
+        public ModuleOwner moduleOwner
+        {
+            get
+            {
+                return _moduleOwner.Get(this);
+            }
+        }
+
+        // Token: 0x17000422 RID: 1058
+        // (get) Token: 0x0600293E RID: 10558 RVA: 0x000F93A6 File Offset: 0x000F75A6
+        public bool isModuleOwner
+        {
+            get
+            {
+                return (bool)moduleOwner;
+            }
+        }
+
+        // Token: 0x17000423 RID: 1059
+        // (get) Token: 0x0600293F RID: 10559 RVA: 0x000F93B3 File Offset: 0x000F75B3
+        public RecipeUser recipeUser
+        {
+            get
+            {
+                return _recipeUser.Get(this);
+            }
+        }
+
+        // Token: 0x17000424 RID: 1060
+        // (get) Token: 0x06002940 RID: 10560 RVA: 0x000F93C0 File Offset: 0x000F75C0
+        public Harvester harvester
+        {
+            get
+            {
+                return _harvester.Get(this);
+            }
+        }
+
+        // Token: 0x17000425 RID: 1061
+        // (get) Token: 0x06002941 RID: 10561 RVA: 0x000F93CD File Offset: 0x000F75CD
+        public ResidentialBuilding house
+        {
+            get
+            {
+                return _house.Get(this);
+            }
+        }
+
+        // Token: 0x17000426 RID: 1062
+        // (get) Token: 0x06002942 RID: 10562 RVA: 0x000F93DA File Offset: 0x000F75DA
+        public AiBuildingPlacementEvaluator placementEvaluator
+        {
+            get
+            {
+                return _placementEvaluator.Get(this);
+            }
+        }
+
+        // Token: 0x17000427 RID: 1063
+        // (get) Token: 0x06002943 RID: 10563 RVA: 0x000F93E7 File Offset: 0x000F75E7
+        public ManualDestinationManager manualDestinations
+        {
+            get
+            {
+                return _manualDestinations.Get(this);
+            }
+        }
+
+        // Token: 0x17000428 RID: 1064
+        // (get) Token: 0x06002944 RID: 10564 RVA: 0x000F93F4 File Offset: 0x000F75F4
+        public BuildingOutline outline
+        {
+            get
+            {
+                return _outline.Get(this);
+            }
+        }
+
+        public string constructionBarLabel
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(_constructionBarLabel))
+                {
+                    return buildingName;
+                }
+                return _constructionBarLabel;
+            }
+        }
+
+        public double paidToBuildAmount
+        {
+            get
+            {
+                return paidToBuild;
+            }
+        }
+
+        private Tagsonomy<BuildingTag> tagsonomy
+        {
+            get
+            {
+                // Built from the tags array on first use and kept afterwards, so later changes to
+                // tags are not seen.
+                return _tagsonomy ?? (_tagsonomy = new Tagsonomy<BuildingTag>(tags));
+            }
+        }
+
+        // Token: 0x06002945 RID: 10565 RVA: 0x000F9401 File Offset: 0x000F7601
+        public bool HasTag(BuildingTag tag)
+        {
+            return tagsonomy.HasTag(tag);
+        }
+
+        // Token: 0x06002946 RID: 10566 RVA: 0x000F9410 File Offset: 0x000F7610
+        public bool HasAllTags(params BuildingTag[] tagsToCheck)
+        {
+            // An empty argument list returns true.
+            for (int i = 0; i < tagsToCheck.Length; i++)
+            {
+                if (!tagsonomy.HasTag(tagsToCheck[i]))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        // Token: 0x06002947 RID: 10567 RVA: 0x000F9444 File Offset: 0x000F7644
+        public bool HasAnyTag(BuildingTag[] tags)
+        {
+            // An empty array returns false.
+            foreach (BuildingTag buildingTag in tags)
+            {
+                if (tagsonomy.HasTag(buildingTag))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // Token: 0x06002948 RID: 10568 RVA: 0x000F9478 File Offset: 0x000F7678
+        public bool HasAnyTag(List<BuildingTag> tags)
+        {
+            foreach (BuildingTag buildingTag in tags)
+            {
+                if (tagsonomy.HasTag(buildingTag))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // Token: 0x06002949 RID: 10569 RVA: 0x000F94AC File Offset: 0x000F76AC
+        public List<BuildingTag> GetTags(List<BuildingTag> preAlloc = null)
+        {
+            return tagsonomy.GetTags(preAlloc);
+        }
+
+        // Token: 0x0600294A RID: 10570 RVA: 0x000F94BA File Offset: 0x000F76BA
+        public bool IsStateFlagSet(BuildingStateFlags flag)
+        {
+            // Every bit of a combined flag must be set. For example, (UserEnabled | IsWorking) is
+            // false when only UserEnabled is set.
+            return (buildingStateFlags & flag) == flag;
+        }
+
+        // Token: 0x0600294B RID: 10571 RVA: 0x000F94C7 File Offset: 0x000F76C7
+        public void SetStateFlag(BuildingStateFlags flag, bool value)
+        {
+            if (value)
+            {
+                buildingStateFlags |= flag;
+                return;
+            }
+            buildingStateFlags &= ~flag;
+        }
+
+        // Token: 0x0600294C RID: 10572 RVA: 0x000F94EC File Offset: 0x000F76EC
+        public void SetBuildingName(string newName)
+        {
+            // Names are stored trimmed and in upper case. An empty result lets the name generator
+            // go back to generated names.
+            buildingName = newName.Trim().ToUpper();
+            BuildingNameGenerator component = GetComponent<BuildingNameGenerator>();
+            if (component)
+            {
+                component.nameUpToDate = false;
+                component.usingCustomName = !string.IsNullOrEmpty(buildingName);
+            }
+        }
+
+
+        // Token: 0x0600294E RID: 10574 RVA: 0x000F9568 File Offset: 0x000F7768
+        public void OrientCameraOnMe()
+        {
+            ManagerBehaviour<CameraManager>.instance.LookAt(this, LookAtMovementType.ANIMATED);
+        }
+
+        // Token: 0x0600294F RID: 10575 RVA: 0x000F957C File Offset: 0x000F777C
+        public void FakeClick()
+        {
+            // Sends a left-click to each click handler in the hierarchy, each with its own event
+            // data.
+            foreach (IPointerClickHandler pointerClickHandler in GetComponentsInChildren<IPointerClickHandler>())
+            {
+                PointerEventData eventData = new PointerEventData(EventSystem.current)
+                {
+                    button = PointerEventData.InputButton.Left
+                };
+                pointerClickHandler.OnPointerClick(eventData);
+            }
+        }
+
+        // Token: 0x06002950 RID: 10576 RVA: 0x000F95BC File Offset: 0x000F77BC
+        public double GetCostForActor(IActor actor, int tile = -1)
+        {
+            // With no actor, the raw base cost is returned without tech tree or modifier
+            // adjustments.
+            if (actor == null)
+            {
+                return baseCost;
+            }
+            float num = baseCost;
+            
+            ITechTreeAgent techTreeAgent = actor.techTree;
+            if (techTreeAgent != null)
+            {
+                num = (float)techTreeAgent.GetBuildingCost(this);
+            }
+            
+            Region region = null;
+            // A negative tile means no region, so the cost modifier is asked without one.
+            if (tile >= 0)
+            {
+                region = ManagerBehaviour<RegionManager>.instance.GetRegionByTile(tile);
+            }
+            // For example, a tech tree cost of 1000 with a modifier of 1.2 gives 1200.
+            return num * actor.modifiers.GetBuildingCostModifier(this, region);
+        }
+
+        // Token: 0x06002951 RID: 10577 RVA: 0x000F9637 File Offset: 0x000F7837
+        public double GetLocalPlayerCost(int tile = -1)
+        {
+            return GetCostForActor(Player.activeActor, tile);
+        }
+
+        public IActor GetControlledBy()
+        {
+            return buildingOwner;
+        }
+
+        public void UpdateBuilding()
+        {
+            // The building counts as running only when both IsWorking and CanWork are set.
+            bool flag = IsStateFlagSet(BuildingStateFlags.IsWorking) && IsStateFlagSet(BuildingStateFlags.CanWork);
+            // Runs only when the running state changes, so calling this every frame does no extra
+            // work.
+            if (_workingStateLastFrame == flag)
+            {
+                return;
+            }
+
+            _workingStateLastFrame = flag;
+            List<ParticleSystem> list = ListPool<ParticleSystem>.Get();
+            foreach (GameObject gameObject in onlyEnabledOnBuildingRunning)
+            {
+                list.Clear();
+                gameObject.GetComponentsInChildren(list);
+                // Objects with no particle systems are simply switched on or off. Objects with
+                // particles are activated when the building starts, but when it stops they stay
+                // active so the particles already emitted can fade out.
+                if (list.Count == 0 | flag)
+                {
+                    gameObject.SetActive(flag);
+                    if (list.Count == 0)
+                    {
+                        continue;
+                    }
+                }
+                
+                foreach (ParticleSystem particleSystem in list)
+                {
+                    if (particleSystem.isEmitting != flag)
+                    {
+                        if (flag)
+                        {
+                            particleSystem.Play();
+                        }
+                        else
+                        {
+                            // Only new emission stops; live particles finish their lifetime.
+                            particleSystem.Stop(true, ParticleSystemStopBehavior.StopEmitting);
+                        }
+                    }
+                }
+            }
+            ListPool<ParticleSystem>.Return(list);
+        }
+
+        private void UpdateDiscoverersAfterOwnerChanged()
+        {
+            // Only buildings that can be discovered need the discoverers updated.
+            if (GetComponent<IDiscoverable>() == null)
+            {
+                return;
+            }
+            // Checks the local player and every AI player, so each actor's discoverers within
+            // range see the new owner.
+            UpdateDiscoverersAfterOwnerChanged(Player.activeActor);
+            foreach (AiPlayer activeActor in ManagerBehaviour<AiPlayerManager>.instance.aiPlayers)
+            {
+                UpdateDiscoverersAfterOwnerChanged(activeActor);
+            }
+        }
+
+        private void UpdateDiscoverersAfterOwnerChanged(IActor actor)
+        {
+            foreach (Building building in actor.buildings)
+            {
+                BuildingDiscoverer component = building.GetComponent<BuildingDiscoverer>();
+                if (!(component == null) && component.IsWithinRange(tile))
+                {
+                    component.UpdateDiscoverables(this);
+                }
+            }
+        }
+        private void UpdateAffectedTiles()
+        {
+            List<int> list = ListPool<int>.Get();
+            // When the building has no topology, the list stays empty and nothing is flattened or
+            // notified.
+            topology?.GetAffectedTiles(list);
+            World.Visuals.SetFlat(list, true);
+            foreach (int tile in list)
+            {
+                World.ResourceNodes.GetResource(tile)?.OnBuiltOnTop(this);
+                ManagerBehaviour<ConnectivityNetworkManager>.instance.OnBuiltOnTop(tile);
+            }
+            ListPool<int>.Return(list);
+        }
+
+        private void PlaceConnections()
+        {
+            BuildingConnectionManager buildingConnectionManager = connectionManager;
+            for (int i = 0; i < buildingConnectionManager.connections.Length; i++)
+            {
+                Connection connection = buildingConnectionManager.connections[i];
+                // Invisible connections do not place anything on a network.
+                if (!connection.invisible)
+                {
+                    ConnectivityNetwork network = ManagerBehaviour<ConnectivityNetworkManager>.instance.GetNetwork(connection.network);
+                    if (!(network == null))
+                    {
+                        Tile.GetCoordinates(tile, out var x, out var y);
+                        List<int> connectionTiles = connection.GetConnectionTiles(x, y, rotation);
+                        byte[] connectivities = connection.GetConnectivities(rotation);
+                        // When the network's layer has a TierModule, a tier is picked for each
+                        // connection tile.
+                        TierModule component = network.realityLayer.GetComponent<TierModule>();
+                        Direction connectionDirection = connection.GetConnectionDirection(rotation);
+                        for (int j = 0; j < connectionTiles.Count; j++)
+                        {
+                            if (component == null)
+                            {
+                                network.realityLayer.Place(connectionTiles[j], buildingOwner, connectivities[j]);
+                            }
+                            else
+                            {
+                                int index = connectionTiles[j];
+                                // -1 marks that the tile has no existing piece on the network.
+                                int num = (!network.realityLayer.At(index)) ? -1 : component.GetTier(index);
+                                int index2 = connectionTiles[j];
+                                Tile.GetCoordinates(index2, out x, out y);
+                                Tile.Move(ref x, ref y, (int)connectionDirection);
+                                // Tier rule: keep the tile's own tier, take the other tier when
+                                // the tile had none, and use the connection's tier when the two
+                                // differ or neither exists. This lookup uses index2, which is the
+                                // same tile as index; the moved coordinates x and y are not read.
+                                if (network.realityLayer.At(index2))
+                                {
+                                    int tier = component.GetTier(index2);
+                                    if (num < 0 && tier >= 0)
+                                    {
+                                        num = tier;
+                                    }
+                                    else if (num != tier)
+                                    {
+                                        num = connection.tier;
+                                    }
+                                }
+                                else if (num < 0)
+                                {
+                                    num = connection.tier;
+                                }
+                                ManagerBehaviour<ConnectivityNetworkManager>.instance.OnBuiltOnTop(index);
+                                network.realityLayer.Place(connectionTiles[j], buildingOwner, connectivities[j], ConnectivityNetworkLayer.PlaceOptions.NONE);
+                                // Cast to byte; num is at least 0 at this point because both -1
+                                // cases are replaced by a tier.
+                                component.SetTier(connectionTiles[j], (byte)num);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        // Token: 0x06002959 RID: 10585 RVA: 0x000F9BBE File Offset: 0x000F7DBE
+        private void CacheDependency<T>(ref LazyComponentRef<T> lazyRef)
+        {
+            (lazyRef.Get(this) as ICacheDependencyObject)?.CacheDependencies();
+        }
+
+        // Token: 0x0600295A RID: 10586 RVA: 0x000F9BDB File Offset: 0x000F7DDB
+        private void Awake()
+        {
+            // Assigned rather than OR-ed, so every other flag starts cleared on a new instance.
+            buildingStateFlags = BuildingStateFlags.UserEnabled;
+            if ((bool)topology)
+            {
+                topology.InitializeCollider();
+            }
+        }
+
+        // Token: 0x0600295D RID: 10589 RVA: 0x000F9C18 File Offset: 0x000F7E18
+        private double GetDemolishRefundedAmount()
+        {
+            // The refund is 75% of what was paid. For example, 2000 paid gives 1500 back.
+            return paidToBuild * 0.75;
+        }
+
+        // Token: 0x0600295E RID: 10590 RVA: 0x000F9C24 File Offset: 0x000F7E24
+        private void DemolishConnections(List<int> affectedTiles)
+        {
+            List<Direction> list = ListPool<Direction>.Get();
+            int x;
+            int y;
+            // Position and rotation come from the transform and the layout comes from the prefab,
+            // so this does not depend on the tile or rotation fields.
+            Tile.GetCoordinates(Tile.GetIndex(transform.position), out x, out y);
+            Direction buildingDirection = (Direction)Tile.GetDirection(transform.rotation);
+            foreach (BuildingNetworkConnections buildingNetworkConnections in prefab.connectionManager.GetConnectionIndices(x, y, buildingDirection))
+            {
+                ConnectivityNetwork network = ManagerBehaviour<ConnectivityNetworkManager>.instance.GetNetwork(buildingNetworkConnections.network);
+                if (network != null)
+                {
+                    foreach (int tile in buildingNetworkConnections.tiles)
+                    {
+                        // A tile is trimmed instead of removed when demolition is prevented, when
+                        // the tile belongs to another owner, or when it has more than one link and
+                        // lies outside the building's footprint. Trimming drops only the
+                        // directions that lead into the footprint.
+                        if (buildingNetworkConnections.preventDemolish || !(network.realityLayer.GetOwner(tile) == buildingOwner) || (Tile.GetDirCountFromConnectivity(network.realityLayer.GetConnectivity(tile)) > 1 && !affectedTiles.Contains(tile)))
+                        {
+                            list.Clear();
+                            list.AddRange(Tile.GetDirsFromConnectivity(network.realityLayer.GetConnectivity(tile)));
+                            list.RemoveAll(delegate (Direction direction)
+                            {
+                                return affectedTiles.Contains(Tile.Move(tile, direction));
+                            });
+                            network.realityLayer.SetConnectivity(tile, Tile.GetConnectivityFromDirs(list));
+                            network.realityLayer.UpdateTile(tile);
+                        }
+                        else
+                        {
+                            network.realityLayer.Remove(tile);
+                        }
+                    }
+                }
+            }
+            ListPool<Direction>.Return(list);
+        }
+
+        // Token: 0x0600295F RID: 10591
+        public event Action<IActorOwned, IActor, IActor> onOwnerChanged;
+
+        // Token: 0x06002960 RID: 10592 RVA: 0x000F9D9C File Offset: 0x000F7F9C
+        public void ChangeOwner(IActor newOwner)
+        {
+            IActor arg = buildingOwner;
+            buildingOwner = newOwner;
+            // Keeps the saved constructor arguments pointing at the new owner; index 4 is the
+            // owner GUID.
+            constructorParams[4] = GuidMapper.instance.GetGUIDForObject(newOwner);
+            // The old owner must be non-null; this runs after the field is already overwritten.
+            arg.buildings.Remove(this);
+            buildingOwner.buildings.Add(this);
+            UpdateDiscoverersAfterOwnerChanged();
+            if (moduleOwner)
+            {
+                foreach (Module module in moduleOwner.modules)
+                {
+                    // Modules are moved along with their owner, recursively.
+                    module.building.ChangeOwner(newOwner);
+                }
+            }
+            // Subscribers receive the building, the previous owner and the new owner.
+            onOwnerChanged?.Invoke(this, arg, buildingOwner);
+        }
+
+        // Token: 0x06002961 RID: 10593 RVA: 0x000F9E58 File Offset: 0x000F8058
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public IActor GetOwner()
+        {
+            return buildingOwner;
+        }
+
+        // Token: 0x06002962 RID: 10594 RVA: 0x000F9E60 File Offset: 0x000F8060
+        public void CacheDependencies()
+        {
+            // Only these components are pre-resolved; the others are looked up lazily the first
+            // time they are used.
+            CacheDependency(ref _topology);
+            CacheDependency(ref _validator);
+            CacheDependency(ref _connectionManager);
+            CacheDependency(ref _moduleOwner);
+            CacheDependency(ref _recipeUser);
+            CacheDependency(ref _harvester);
+            CacheDependency(ref _house);
+            CacheDependency(ref _placementEvaluator);
+        }
+
+        // Token: 0x06002963 RID: 10595 RVA: 0x000F9EBC File Offset: 0x000F80BC
+        public void WriteMySettingsTo(object other)
+        {
+            Building building = other as Building;
+            if (building == null)
+            {
+                return;
+            }
+            // Only the UserEnabled flag is copied; the target's other flags stay as they are.
+            if ((buildingStateFlags & BuildingStateFlags.UserEnabled) != 0)
+            {
+                building.buildingStateFlags |= BuildingStateFlags.UserEnabled;
+            }
+            else
+            {
+                building.buildingStateFlags &= ~BuildingStateFlags.UserEnabled;
+            }
+            // The target gets this building's name with its index increased, then trimmed and
+            // upper-cased by SetBuildingName.
+            building.SetBuildingName(Utils.IncreaseIndex(buildingName, false));
+        }
+
+        // Token: 0x1700042A RID: 1066
+        // (get) Token: 0x06002968 RID: 10600 RVA: 0x000F9F8F File Offset: 0x000F818F
+        public double refundAmount
+        {
+            get
+            {
+                return GetDemolishRefundedAmount();
+            }
+        }
+
+        // Token: 0x1700042B RID: 1067
+        // (get) Token: 0x06002969 RID: 10601 RVA: 0x000F9F97 File Offset: 0x000F8197
+        [CanBeNull]
+        public GameObject visualization
+        {
+            get
+            {
+                return gameObject;
+            }
+        }
+
+        // Token: 0x1700042C RID: 1068
+        // (get) Token: 0x0600296A RID: 10602 RVA: 0x000F9F97 File Offset: 0x000F8197
+        Transform IDemolishable.transform
+        {
+            get
+            {
+                return base.transform;
+            }
+        }
+
+        // Token: 0x1700042D RID: 1069
+        // (get) Token: 0x0600296B RID: 10603 RVA: 0x000F9F9F File Offset: 0x000F819F
+        public bool requiresPopup
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        // Token: 0x1700042E RID: 1070
+        // (get) Token: 0x0600296C RID: 10604 RVA: 0x000F9FA2 File Offset: 0x000F81A2
+        public string demolishSound
+        {
+            get
+            {
+                return "DemolishBuilding";
+            }
+        }
+
+        // Token: 0x1700042F RID: 1071
+        // (get) Token: 0x0600296D RID: 10605 RVA: 0x000F9FA9 File Offset: 0x000F81A9
+        public IDemolishableRenderer demolishableRenderer
+        {
+            get
+            {
+                return _demolishableRenderer.Get(this);
+            }
+        }
+
+        // Token: 0x0600296E RID: 10606 RVA: 0x000F9FB8 File Offset: 0x000F81B8
+        public void OnDemolish(IActor demolisher)
+        {
+            List<int> list = ListPool<int>.Get();
+            // Assumes a topology is present, unlike UpdateAffectedTiles which allows none.
+            topology.GetAffectedTiles(list);
+            foreach (int tile in list)
+            {
+                World.ResourceNodes.GetResource(tile)?.HarvesterDemolished(this);
+            }
+            // Connections are taken apart using the building's footprint tiles, before those tiles
+            // are un-flattened.
+            DemolishConnections(list);
+            ManagerBehaviour<World>.instance?.visuals.SetFlat(list, false);
+            ListPool<int>.Return(list);
+            buildingOwner.buildings.Remove(this);
+            IActor actor = buildingOwner;
+            // Cleared before the event fires, so the old owner is passed separately as the third
+            // argument.
+            buildingOwner = null;
+            Action<Building, IActor, IActor> onDemolish = this.onDemolish;
+            if (onDemolish != null)
+            {
+                onDemolish(this, demolisher, actor);
+            }
+            ManagerBehaviour<BuildingManager>.instance?.DeRegister(this, false);
+            // Destroyed immediately rather than at the end of the frame, so the object is gone as
+            // soon as this call returns.
+            DestroyImmediate(gameObject);
+        }
+
+        // Token: 0x0600296F RID: 10607 RVA: 0x000FA082 File Offset: 0x000F8282
+        public void DestroyDemolishable()
+        {
+            demolishableRenderer.OnDisableHighlight();
+        }
+
+        // Token: 0x17000430 RID: 1072
+        // (get) Token: 0x06002970 RID: 10608 RVA: 0x00002073 File Offset: 0x00000273
+        [CanBeNull]
+        public string groupName
+        {
+            get
+            {
+                return null;
+            }
+        }
+
+        // Token: 0x17000431 RID: 1073
+        // (get) Token: 0x06002971 RID: 10609 RVA: 0x000FA08F File Offset: 0x000F828F
+        DataCategory IGameDataObject.category
+        {
+            get
+            {
+                return category;
+            }
+        }
+
+        // Token: 0x06002972 RID: 10610 RVA: 0x000FA098 File Offset: 0x000F8298
+        public void OnGameDataLoaded()
+        {
+            CacheDependencies();
+            List<IGameDataLoadedListener> list = ListPool<IGameDataLoadedListener>.Get();
+            GetComponentsInChildren(list);
+            foreach (IGameDataLoadedListener gameDataLoadedListener in list)
+            {
+                // Skips itself so that the GetComponentsInChildren result, which includes this
+                // component, does not cause recursion.
+                if (gameDataLoadedListener != this)
+                {
+                    gameDataLoadedListener.OnGameDataLoaded();
+                }
+            }
+            ListPool<IGameDataLoadedListener>.Return(list);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Reuses the world option description unchanged.
+    /// </summary>
+    public class ScenarioOptionDescription : WorldOptionDescription
+    {
+    }
+}

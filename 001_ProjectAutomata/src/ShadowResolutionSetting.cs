@@ -1,0 +1,10 @@
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Shadow resolution levels.
+    /// </summary>
+    public enum ShadowResolutionSetting
+    {
+        LOW, MEDIUM, HIGH, VERY_HIGH
+    }
+}

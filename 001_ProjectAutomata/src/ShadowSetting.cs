@@ -1,0 +1,10 @@
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Shadow modes.
+    /// </summary>
+    public enum ShadowSetting
+    {
+        OFF, HARD, SOFT
+    }
+}

@@ -1,0 +1,10 @@
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Sharpen levels.
+    /// </summary>
+    public enum SharpenAmount
+    {
+        None, Low, Normal, High
+    }
+}

@@ -1,0 +1,10 @@
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Terraforming modes.
+    /// </summary>
+    public enum TerraformingMode
+    {
+        FLATTEN, OFFSET
+    }
+}

@@ -1,0 +1,9 @@
+using ProjectAutomata;
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or methods.
+/// </summary>
+public class TrafficTest : MonoBehaviour
+{
+}

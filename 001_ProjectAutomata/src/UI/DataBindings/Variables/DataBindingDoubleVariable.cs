@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UI.DataBindings.Variables{
+	/// <summary>
+	/// Variable holding a double.
+	/// </summary>
+	public class DataBindingDoubleVariable : DataBindingVariable<double>{
+	}
+}

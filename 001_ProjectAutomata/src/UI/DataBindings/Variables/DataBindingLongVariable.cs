@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UI.DataBindings.Variables{
+	/// <summary>
+	/// Variable holding a long.
+	/// </summary>
+	public class DataBindingLongVariable : DataBindingVariable<long>{
+	}
+}

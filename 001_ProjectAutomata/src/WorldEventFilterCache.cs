@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using GameDataEditor;
+using UnityEngine;
+
+
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Precomputed target lists per effect filter, keyed by the filter object, built once from
+    /// event data so triggering an event avoids scanning all assets.
+    /// </summary>
+    public class WorldEventFilterCache
+    {
+      private readonly Dictionary<WorldEventEffectFilter, List<object>> _filterCache = new Dictionary<WorldEventEffectFilter, List<object>>(1024);
+      private const int FILTER_CACHE_CAPACITY = 1024;
+
+      public List<object> this[WorldEventEffectFilter filter]
+      {
+        get
+        {
+          // Throws if the filter was never populated by Initialize.
+          return this._filterCache[filter];
+        }
+      }
+
+      /// <summary>
+      /// Walks every static effect for the given difficulty and both positive and negative dynamic
+      /// effects. A filter seen again overwrites its earlier list.
+      /// </summary>
+      public void Initialize(IEnumerable<StaticWorldEventData> staticData, IEnumerable<DynamicWorldEventData> dynamicData, int difficulty)
+      {
+        HashSet<object> duplicateCheck = new HashSet<object>();
+        foreach (StaticWorldEventData staticWorldEventData in staticData)
+        {
+          foreach (WorldEventEffectData effect in staticWorldEventData.GetDifficulty(difficulty).effects)
+            this.PopulateFilter(effect, duplicateCheck);
+        }
+        foreach (DynamicWorldEventData dynamicWorldEventData in dynamicData)
+        {
+          foreach (WorldEventEffectData effect in dynamicWorldEventData.GetAddionalEffects(DynamicWorldEventData.DynamicEffectType.POSITIVE))
+            this.PopulateFilter(effect, duplicateCheck);
+          foreach (WorldEventEffectData effect in dynamicWorldEventData.GetAddionalEffects(DynamicWorldEventData.DynamicEffectType.NEGATIVE))
+            this.PopulateFilter(effect, duplicateCheck);
+        }
+      }
+
+      /// <summary>
+      /// Builds the target list for one effect and stores it under that effect's filter. Types
+      /// outside the switch store nothing.
+      /// </summary>
+      private void PopulateFilter(WorldEventEffectData effect, HashSet<object> duplicateCheck)
+      {
+        List<object> list = new List<object>();
+        WorldEventEffectFilter worldEventEffectFilter = (WorldEventEffectFilter) null;
+        switch (effect.type)
+        {
+          case WorldEventEffectType.ProductPrice:
+          case WorldEventEffectType.Demand:
+            this.FilterProduct(effect, list, duplicateCheck);
+            worldEventEffectFilter = (WorldEventEffectFilter) effect.productFilter;
+            break;
+          case WorldEventEffectType.BuildingEfficiency:
+          case WorldEventEffectType.Upkeep:
+          case WorldEventEffectType.BuildingCost:
+            this.FilterBuilding(effect.buildingFilter, list, duplicateCheck);
+            worldEventEffectFilter = (WorldEventEffectFilter) effect.buildingFilter;
+            break;
+          case WorldEventEffectType.RecipeProduction:
+            this.FilterRecipe(effect, list, duplicateCheck);
+            worldEventEffectFilter = (WorldEventEffectFilter) effect.recipeFilter;
+            break;
+          case WorldEventEffectType.Pollution:
+          case WorldEventEffectType.PollutionRate:
+            this.FilterBuilding(effect.buildingFilter, list, duplicateCheck);
+            worldEventEffectFilter = (WorldEventEffectFilter) effect.buildingFilter;
+            break;
+        }
+        if (worldEventEffectFilter != null)
+          this._filterCache[worldEventEffectFilter] = list;
+        // The duplicate set is per effect; clearing here lets the caller reuse one set across all
+        // effects.
+        duplicateCheck.Clear();
+      }
+
+      /// <summary>
+      /// Products come from three sources: explicit products, products matching the product filter,
+      /// and every result of recipes available in buildings matched by the building filter.
+      /// </summary>
+      private void FilterProduct(WorldEventEffectData effect, List<object> cache, HashSet<object> duplicateCheck)
+      {
+        if (!effect.productFilter.fromAll)
+        {
+          foreach (ProductDefinition fromProduct in effect.productFilter.fromProducts)
+          {
+            cache.Add((object) fromProduct);
+            duplicateCheck.Add((object) fromProduct);
+          }
+        }
+        // Filter-matched products are not added to the duplicate set, so the building-recipe step
+        // below can add them a second time.
+        foreach (ProductDefinition assetsRo in GameData.instance.GetAssetsRO(typeof (ProductDefinition)))
+        {
+          if (!duplicateCheck.Contains((object) assetsRo) && effect.productFilter.FilterProduct(assetsRo))
+            cache.Add((object) assetsRo);
+        }
+        List<object> objectList = ListPool<object>.Get();
+        // The building step shares the duplicate set, so explicit buildings are recorded there
+        // too; the set holds products and buildings together.
+        this.FilterBuilding(effect.buildingFilter, objectList, duplicateCheck);
+        foreach (Building building in objectList)
+        {
+          if (!((UnityEngine.Object) building.recipeUser == (UnityEngine.Object) null))
+          {
+            foreach (Recipe availableRecipe in building.recipeUser.availableRecipes)
+            {
+              foreach (Product product in availableRecipe.result)
+              {
+                if (!duplicateCheck.Contains((object) product.definition))
+                {
+                  cache.Add((object) product.definition);
+                  duplicateCheck.Add((object) product.definition);
+                }
+              }
+            }
+          }
+        }
+        ListPool<object>.Return((List<object>) objectList);
+      }
+
+      private void FilterRecipe(WorldEventEffectData effect, List<object> cache, HashSet<object> duplicateCheck)
+      {
+        // With fromAll every recipe is used and the recipe-by-product search is skipped.
+        if (effect.recipeFilter.fromAll)
+        {
+          cache.AddRange(Enumerable.Cast<Recipe>((System.Collections.IEnumerable)GameData.instance.GetAssetsRO(typeof (Recipe))));
+        }
+        else
+        {
+          cache.AddRange((IEnumerable<object>) effect.recipeFilter.fromRecipes);
+          Utils.AddRange<object>(duplicateCheck, (IEnumerable<object>) effect.recipeFilter.fromRecipes);
+          List<Recipe> recipeList = ListPool<Recipe>.Get();
+          foreach (ProductDefinition resultProduct in effect.recipeFilter.resultProducts)
+          {
+            foreach (Recipe recipesWhereProductIsUsed in RecipeDatabase.instance.GetRecipesWhereProductIsUsed(resultProduct))
+              recipeList.Add(recipesWhereProductIsUsed);
+          }
+          List<ProductDefinition> productDefinitionList = ListPool<ProductDefinition>.Get();
+          GameData.instance.GetAssets<ProductDefinition>(productDefinitionList);
+          foreach (ProductDefinition productDefinition in productDefinitionList)
+          {
+            // A product matching several tags is added only once per tag list because of the
+            // break; duplicates across sources are removed below.
+            if (effect.recipeFilter.resultProductsTags != null)
+            {
+              foreach (ProductTag resultProductsTags in effect.recipeFilter.resultProductsTags)
+              {
+                if (((IEnumerable<ProductTag>) productDefinition.tags).Contains<ProductTag>(resultProductsTags))
+                {
+                  foreach (Recipe recipesWhereProductIsUsed in RecipeDatabase.instance.GetRecipesWhereProductIsUsed(productDefinition))
+                    recipeList.Add(recipesWhereProductIsUsed);
+                  break;
+                }
+              }
+            }
+          }
+          foreach (Recipe recipe in recipeList)
+          {
+            if (!duplicateCheck.Contains((object) recipe))
+            {
+              cache.Add((object) recipe);
+              duplicateCheck.Add((object) recipe);
+            }
+          }
+          ListPool<Recipe>.Return(recipeList);
+          ListPool<ProductDefinition>.Return(productDefinitionList);
+        }
+      }
+
+      /// <summary>
+      /// Explicit buildings first, then every building matching the tags (or all when fromAll),
+      /// then exclusions. Exclusions are applied last so they win over both sources.
+      /// </summary>
+      private void FilterBuilding(WorldEventBuildingFilter filter, List<object> cache, HashSet<object> duplicateCheck)
+      {
+        if (!filter.fromAll)
+        {
+          foreach (Building fromBuilding in filter.fromBuildings)
+          {
+            cache.Add((object) fromBuilding);
+            duplicateCheck.Add((object) fromBuilding);
+          }
+        }
+        foreach (Building building in GameData.instance.GetAssets<Building>((List<Building>) null))
+        {
+          if (!duplicateCheck.Contains((object) building) && (filter.fromAll || building.HasAnyTag(filter.fromTags)))
+            cache.Add((object) building);
+        }
+        if (filter.exceptBuildings == null)
+          return;
+        foreach (Building exceptBuilding in filter.exceptBuildings)
+          cache.Remove((object) exceptBuilding);
+      }
+
+      public void Clear()
+      {
+        this._filterCache.Clear();
+      }
+
+      /// <summary>
+      /// These three helpers mirror the switch in PopulateFilter and must list the same effect
+      /// types.
+      /// </summary>
+      public static bool NeedsProducts(WorldEventEffectType type)
+      {
+        int num;
+        switch (type)
+        {
+          case WorldEventEffectType.ProductPrice:
+          case WorldEventEffectType.Demand:
+            num = 1;
+            break;
+          default:
+            num = 0;
+            break;
+        }
+        return num != 0;
+      }
+
+      public static bool NeedsRecipes(WorldEventEffectType type)
+      {
+        if (type == WorldEventEffectType.RecipeProduction)
+          return true;
+        return false;
+      }
+
+      public static bool NeedsBuildings(WorldEventEffectType type)
+      {
+        switch (type)
+        {
+          case WorldEventEffectType.BuildingEfficiency:
+          case WorldEventEffectType.Upkeep:
+          case WorldEventEffectType.BuildingCost:
+          case WorldEventEffectType.Pollution:
+          case WorldEventEffectType.PollutionRate:
+            return true;
+          default:
+            return false;
+        }
+      }
+    }
+}
