@@ -1,0 +1,162 @@
+// Part of the engine stand-in: the player loop that the engine runs around the game's code. A host (or a test)
+// drives it: Engine.Step() runs one frame, Engine.Run(n) runs frames until Application.Quit or n frames.
+// Each frame advances the simulated clock by stepSeconds (scaled by Time.timeScale), then runs Start for new
+// behaviours, FixedUpdate (per fixed step), Update, due Invokes, coroutines, afterUpdate, LateUpdate, end-of-frame
+// coroutines, due Destroys and a requested scene load.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine {
+  public static class Engine {
+    private sealed class InvokeEntry {
+      public MonoBehaviour target;
+      public string method;
+      public float due;
+      public float repeat;
+      public bool cancelled;
+    }
+
+    private sealed class PendingDestroy {
+      public Object target;
+      public float due;
+    }
+
+    private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
+    private static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
+    private static readonly List<PendingDestroy> s_Destroys = new List<PendingDestroy>();
+    private static float s_FixedAccumulator;
+
+    /// <summary>Unscaled seconds that one frame lasts on the simulated clock.</summary>
+    public static float stepSeconds = 1f / 60f;
+
+    /// <summary>Raised each frame after Update, Invokes and coroutines, before LateUpdate.</summary>
+    public static event Action afterUpdate;
+
+    /// <summary>Runs one frame of the player loop.</summary>
+    public static void Step() {
+      Debug.s_MainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+      Scenes.ProcessPending();
+      Time.Advance(stepSeconds);
+      Lifecycle.RunStarts();
+      if (Time.fixedDeltaTime > 0f) {
+        s_FixedAccumulator += Time.deltaTime;
+        while (s_FixedAccumulator >= Time.fixedDeltaTime) {
+          s_FixedAccumulator -= Time.fixedDeltaTime;
+          Time.BeginFixedStep();
+          Lifecycle.Broadcast(mb => mb.m_FixedUpdate);
+          Time.EndFixedStep();
+        }
+      }
+      Lifecycle.RunStarts();
+      Lifecycle.Broadcast(mb => mb.m_Update);
+      RunInvokes();
+      ResumeCoroutines(false);
+      Lifecycle.Run(() => afterUpdate?.Invoke(), null);
+      Lifecycle.Broadcast(mb => mb.m_LateUpdate);
+      ResumeCoroutines(true);
+      RunDestroys();
+      Scenes.ProcessPending();
+      if (Application.s_QuitRequested) Quit();
+    }
+
+    /// <summary>Runs frames until Application.Quit is called or maxFrames have run; returns the number of frames run.</summary>
+    public static int Run(int maxFrames) {
+      int frames = 0;
+      while (frames < maxFrames && !Application.s_QuitRequested && !Application.s_Quit) {
+        Step();
+        frames++;
+      }
+      return frames;
+    }
+
+    /// <summary>Destroys every object, forgets queued work and restarts the clock (between tests).</summary>
+    public static void Reset() {
+      foreach (GameObject root in Scenes.Roots()) Object.DestroyImmediate(root);
+      foreach (Object o in Object.LiveObjects().ToArray()) Object.DestroyImmediate(o);
+      s_Coroutines.Clear();
+      s_Invokes.Clear();
+      s_Destroys.Clear();
+      s_FixedAccumulator = 0f;
+      Lifecycle.Reset();
+      Scenes.Reset();
+      Resources.Clear();
+      Time.Reset();
+      Random.InitState(0);
+      Application.s_QuitRequested = false;
+      Application.s_Quit = false;
+    }
+
+    private static void Quit() {
+      Application.s_QuitRequested = false;
+      Application.s_Quit = true;
+      foreach (MonoBehaviour mb in Lifecycle.s_Behaviours.ToArray())
+        if (!mb.m_Destroyed && mb.m_GameObject != null && mb.m_GameObject.activeInHierarchy) Lifecycle.Call(mb, "OnApplicationQuit");
+      PlayerPrefs.Save();
+      foreach (GameObject root in Scenes.Roots()) Object.DestroyImmediate(root);
+      foreach (Object o in Object.LiveObjects().ToArray())
+        if (o is ScriptableObject) Object.DestroyImmediate(o);
+    }
+
+    // ---- destroy ----
+
+    internal static void ScheduleDestroy(Object target, float delay) {
+      s_Destroys.Add(new PendingDestroy { target = target, due = Time.time + Math.Max(0f, delay) });
+    }
+
+    private static void RunDestroys() {
+      PendingDestroy[] due = s_Destroys.Where(d => d.due <= Time.time).ToArray();
+      s_Destroys.RemoveAll(d => d.due <= Time.time);
+      foreach (PendingDestroy d in due) Object.DestroyImmediate(d.target);
+    }
+
+    // ---- coroutines ----
+
+    internal static void AddCoroutine(Coroutine coroutine) => s_Coroutines.Add(coroutine);
+
+    private static void ResumeCoroutines(bool endOfFrame) {
+      s_Coroutines.RemoveAll(c => c.m_Done);
+      foreach (Coroutine c in s_Coroutines.ToArray())
+        if (c.Ready(endOfFrame)) c.Resume();
+      s_Coroutines.RemoveAll(c => c.m_Done);
+    }
+
+    // ---- invoke ----
+
+    internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat) {
+      s_Invokes.Add(new InvokeEntry { target = target, method = method, due = Time.time + time, repeat = repeat });
+    }
+
+    internal static void CancelInvoke(MonoBehaviour target, string method) {
+      foreach (InvokeEntry e in s_Invokes)
+        if (e.target == (object)target && (method == null || e.method == method)) e.cancelled = true;
+      s_Invokes.RemoveAll(e => e.cancelled);
+    }
+
+    internal static bool IsInvoking(MonoBehaviour target, string method) =>
+      s_Invokes.Any(e => !e.cancelled && e.target == (object)target && (method == null || e.method == method));
+
+    private static void RunInvokes() {
+      foreach (InvokeEntry e in s_Invokes.ToArray()) {
+        while (!e.cancelled && e.due <= Time.time) {
+          if (e.target.m_Destroyed) {
+            e.cancelled = true;
+            break;
+          }
+          if (e.repeat > 0f) e.due += e.repeat;
+          else e.cancelled = true;
+          MonoBehaviour target = e.target;
+          var method = Lifecycle.FindMessage(target.GetType(), e.method);
+          if (method == null) {
+            Debug.LogError("Trying to Invoke method: " + target.GetType().Name + "." + e.method + " couldn't be called.");
+            e.cancelled = true;
+            break;
+          }
+          Lifecycle.Run(() => method.Invoke(target, null), target);
+        }
+      }
+      s_Invokes.RemoveAll(e => e.cancelled);
+    }
+  }
+}
