@@ -128,7 +128,7 @@ namespace UnityEngine {
         Debug.LogError("AddComponent: '" + componentType.Name + "' can't be added to a GameObject.");
         return null;
       }
-      var c = (Component)Serialization.New(componentType);
+      var c = (Component)FieldCopier.New(componentType);
       AttachComponent(c);
       if (c is MonoBehaviour mb && activeInHierarchy) Lifecycle.Activate(mb);
       return c;

@@ -106,6 +106,7 @@ namespace UnityEngine {
     public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
     public static Object[] FindObjectsOfType(Type type) => LiveObjects().Where(o => type.IsInstanceOfType(o) && IsFindable(o)).ToArray();
     public static T[] FindObjectsOfType<T>() where T : Object => LiveObjects().Where(o => o is T && IsFindable(o)).Cast<T>().ToArray();
+    public static Object[] FindObjectsOfTypeAll(Type type) => Resources.FindObjectsOfTypeAll(type);
 
     // ---- destroy ----
 
@@ -151,10 +152,10 @@ namespace UnityEngine {
     private static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation) {
       if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
       GameObject sourceGo = original as GameObject ?? (original as Component)?.m_GameObject;
-      if (sourceGo == null) return Serialization.CloneObject(original);
+      if (sourceGo == null) return FieldCopier.CloneObject(original);
 
       var map = new Dictionary<Object, Object>(ReferenceComparer.Instance);
-      GameObject root = Serialization.CloneTree(sourceGo, map);
+      GameObject root = FieldCopier.CloneTree(sourceGo, map);
       root.name = sourceGo.name + "(Clone)";
       Transform t = root.transform, src = sourceGo.transform;
       if (parent != null) {

@@ -7,7 +7,7 @@ namespace UnityEngine {
     private bool m_Enabled;
 
     public static ScriptableObject CreateInstance(Type type) {
-      var so = (ScriptableObject)Serialization.New(type);
+      var so = (ScriptableObject)FieldCopier.New(type);
       so.Created();
       return so;
     }

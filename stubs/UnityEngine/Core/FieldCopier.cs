@@ -9,7 +9,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 
 namespace UnityEngine {
-  internal static class Serialization {
+  internal static class FieldCopier {
     private const int MaxDepth = 10;
     private const BindingFlags InstanceFields = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
     private static readonly Dictionary<Type, List<FieldInfo>> s_Fields = new Dictionary<Type, List<FieldInfo>>();
