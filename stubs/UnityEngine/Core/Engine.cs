@@ -64,7 +64,7 @@ namespace UnityEngine {
     /// <summary>Runs frames until Application.Quit is called or maxFrames have run; returns the number of frames run.</summary>
     public static int Run(int maxFrames) {
       int frames = 0;
-      while (frames < maxFrames && !Application.s_QuitRequested && !Application.s_Quit) {
+      while (frames < maxFrames && !Application.s_Quit) {
         Step();
         frames++;
       }

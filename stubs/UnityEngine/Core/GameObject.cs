@@ -69,15 +69,17 @@ namespace UnityEngine {
       if (activeInHierarchy != was) PropagateActivation(!was);
     }
 
-    /// <summary>Runs Awake/OnEnable (active) or OnDisable (inactive) on this object and the children whose own state lets the change through.</summary>
+    /// <summary>This object's activeInHierarchy changed: runs Awake/OnEnable (active) or OnDisable (inactive) on it and on the
+    /// children whose own activeSelf lets the change through.</summary>
     internal void PropagateActivation(bool active) {
-      if (m_Destroyed || !m_ActiveSelf) return;
+      if (m_Destroyed) return;
       foreach (Component c in m_Components.ToArray()) {
         if (!(c is MonoBehaviour mb) || mb.m_Destroyed) continue;
         if (active) Lifecycle.Activate(mb);
         else Lifecycle.Deactivate(mb, true);
       }
-      foreach (Transform child in m_Transform.m_Children.ToArray()) child.m_GameObject.PropagateActivation(active);
+      foreach (Transform child in m_Transform.m_Children.ToArray())
+        if (child.m_GameObject.m_ActiveSelf) child.m_GameObject.PropagateActivation(active);
     }
 
     /// <summary>Replaces the Transform with a RectTransform, keeping hierarchy and local placement.</summary>
