@@ -1,8 +1,8 @@
 // Part of the engine stand-in: the player loop that the engine runs around the game's code. A host (or a test)
 // drives it: Engine.Step() runs one frame, Engine.Run(n) runs frames until Application.Quit or n frames.
-// Each frame advances the simulated clock by stepSeconds (scaled by Time.timeScale), then runs Start for new
-// behaviours, FixedUpdate (per fixed step), Update, due Invokes, coroutines, afterUpdate, LateUpdate, end-of-frame
-// coroutines, due Destroys and a requested scene load.
+// Each frame advances the simulated clock by stepSeconds (scaled by Time.timeScale), loads a scene requested in the
+// frame before, then runs Start for new behaviours, FixedUpdate (per fixed step), Update, due Invokes, coroutines,
+// afterUpdate, LateUpdate, end-of-frame coroutines and due Destroys.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,8 +37,8 @@ namespace UnityEngine {
     /// <summary>Runs one frame of the player loop.</summary>
     public static void Step() {
       Debug.s_MainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
-      Scenes.ProcessPending();
       Time.Advance(stepSeconds);
+      Scenes.ProcessPending();
       Lifecycle.RunStarts();
       if (Time.fixedDeltaTime > 0f) {
         s_FixedAccumulator += Time.deltaTime;
@@ -57,7 +57,6 @@ namespace UnityEngine {
       Lifecycle.Broadcast(mb => mb.m_LateUpdate);
       ResumeCoroutines(true);
       RunDestroys();
-      Scenes.ProcessPending();
       if (Application.s_QuitRequested) Quit();
     }
 
@@ -73,8 +72,12 @@ namespace UnityEngine {
 
     /// <summary>Destroys every object, forgets queued work and restarts the clock (between tests).</summary>
     public static void Reset() {
-      foreach (GameObject root in Scenes.Roots()) Object.DestroyImmediate(root);
-      foreach (Object o in Object.LiveObjects().ToArray()) Object.DestroyImmediate(o);
+      foreach (Object o in Object.LiveObjects().ToArray())
+        if (o is GameObject go && go.transform.parent == null) Object.DestroyImmediate(go);
+      foreach (Object o in Object.LiveObjects().ToArray()) {
+        if (o is Component) o.MarkDestroyed();
+        else Object.DestroyImmediate(o);
+      }
       s_Coroutines.Clear();
       s_Invokes.Clear();
       s_Destroys.Clear();

@@ -45,7 +45,7 @@ namespace UnityEngine.SceneManagement {
 
     public static Scene GetActiveScene() => new Scene(Scenes.activeHandle);
 
-    /// <summary>Loads the scene at the end of this frame (or at the start of the next one when called outside a frame).</summary>
+    /// <summary>Loads the scene at the start of the next frame.</summary>
     public static void LoadScene(string sceneName) => Scenes.Request(Scenes.IndexOf(sceneName), sceneName);
     public static void LoadScene(int sceneBuildIndex) => Scenes.Request(sceneBuildIndex, "#" + sceneBuildIndex);
     public static AsyncOperation LoadSceneAsync(string sceneName) => Scenes.Request(Scenes.IndexOf(sceneName), sceneName);
