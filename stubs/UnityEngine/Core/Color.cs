@@ -21,9 +21,7 @@ namespace UnityEngine {
     public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
     public static Color cyan => new Color(0f, 1f, 1f, 1f);
     public static Color magenta => new Color(1f, 0f, 1f, 1f);
-    public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-    public static Color grey => gray;
-    public static Color clear => new Color(0f, 0f, 0f, 0f);
+    public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
 
     public float this[int index] {
       get {
@@ -48,32 +46,11 @@ namespace UnityEngine {
 
     /// <summary>This colour with r, g, b converted from sRGB to linear.</summary>
     public Color linear => new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a);
-    public Color gamma => new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a);
     public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-    public float maxColorComponent => Math.Max(Math.Max(r, g), b);
 
     public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
     public static Color LerpUnclamped(Color a, Color b, float t) =>
       new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
-    public static void RGBToHSV(Color rgb, out float H, out float S, out float V) {
-      float max = Math.Max(rgb.r, Math.Max(rgb.g, rgb.b));
-      float min = Math.Min(rgb.r, Math.Min(rgb.g, rgb.b));
-      float delta = max - min;
-      V = max;
-      S = max > 0f ? delta / max : 0f;
-      if (delta <= 0f) {
-        H = 0f;
-        return;
-      }
-      float h;
-      if (max == rgb.r) h = (rgb.g - rgb.b) / delta;
-      else if (max == rgb.g) h = 2f + (rgb.b - rgb.r) / delta;
-      else h = 4f + (rgb.r - rgb.g) / delta;
-      h /= 6f;
-      if (h < 0f) h += 1f;
-      H = h;
-    }
 
     public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
 
@@ -130,11 +107,6 @@ namespace UnityEngine {
     public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 
     private static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-
-    public static Color32 Lerp(Color32 a, Color32 b, float t) {
-      t = Mathf.Clamp01(t);
-      return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-    }
 
     public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
     public override bool Equals(object other) => other is Color32 c && Equals(c);

@@ -28,7 +28,6 @@ namespace UnityEngine {
     public T GetComponent<T>() => m_GameObject.GetComponent<T>();
     public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
     public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-    public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
     public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
     public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
     public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
@@ -54,8 +53,6 @@ namespace UnityEngine {
     public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
     public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
     public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GameObject.SendMessage(methodName, value, options);
-    public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-      m_GameObject.BroadcastMessage(methodName, parameter, options);
 
     internal override void DestroyNow() {
       if (m_Destroyed) return;

@@ -47,7 +47,6 @@ namespace UnityEngine {
     public GameObject gameObject => this;
     public int layer { get; set; }
     public string tag { get; set; } = "Untagged";
-    public bool isStatic { get; set; }
     public Scene scene => Scenes.SceneOf(this);
     public bool CompareTag(string tag) => this.tag == tag;
 
@@ -149,11 +148,6 @@ namespace UnityEngine {
     public Component GetComponent(string type) =>
       m_Components.FirstOrDefault(c => !c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
 
-    public bool TryGetComponent<T>(out T component) {
-      component = GetComponent<T>();
-      return component != null;
-    }
-
     public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
     public Component[] GetComponents(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
 
@@ -227,10 +221,6 @@ namespace UnityEngine {
       }
       if (!received && options == SendMessageOptions.RequireReceiver)
         Debug.LogError("SendMessage " + methodName + " has no receiver!");
-    }
-
-    public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-      foreach (GameObject go in SelfAndDescendants(false).ToArray()) go.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
     }
 
     // ---- destroy ----

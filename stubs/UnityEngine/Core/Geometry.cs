@@ -12,7 +12,6 @@ namespace UnityEngine {
     public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
     public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-    public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
     public float x { get => m_XMin; set => m_XMin = value; }
     public float y { get => m_YMin; set => m_YMin = value; }
@@ -34,7 +33,6 @@ namespace UnityEngine {
 
     public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
     public bool Contains(Vector3 point) => Contains((Vector2)point);
-    public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
     public static bool operator ==(Rect a, Rect b) => a.Equals(b);
     public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
@@ -69,40 +67,9 @@ namespace UnityEngine {
       Encapsulate(bounds.center + bounds.extents);
     }
 
-    public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
-    public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
-
     public bool Contains(Vector3 point) {
       Vector3 lo = min, hi = max;
       return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-    }
-
-    public bool Intersects(Bounds other) {
-      Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
-      return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
-    }
-
-    public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-    public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
-
-    public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
-    public bool IntersectRay(Ray ray, out float distance) {
-      float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-      Vector3 lo = min, hi = max, o = ray.origin, d = ray.direction;
-      for (int i = 0; i < 3; i++) {
-        if (Math.Abs(d[i]) < 1e-12f) {
-          if (o[i] < lo[i] || o[i] > hi[i]) { distance = 0f; return false; }
-          continue;
-        }
-        float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
-        if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-        tMin = Math.Max(tMin, t1);
-        tMax = Math.Min(tMax, t2);
-      }
-      if (tMax < Math.Max(tMin, 0f)) { distance = 0f; return false; }
-      distance = tMin > 0f ? tMin : 0f;
-      return true;
     }
 
     public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
@@ -138,11 +105,8 @@ namespace UnityEngine {
     public Vector3 normal { get => m_Normal; set => m_Normal = value; }
     public float distance { get => m_Distance; set => m_Distance = value; }
 
-    public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { this = new Plane(inNormal, inPoint); }
     public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
     public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
-    public bool SameSide(Vector3 a, Vector3 b) => GetSide(a) == GetSide(b);
-    public Vector3 ClosestPointOnPlane(Vector3 point) => point - m_Normal * GetDistanceToPoint(point);
 
     /// <summary>Distance along the ray to the plane; false (with the distance, or 0 when parallel) when it isn't hit in front.</summary>
     public bool Raycast(Ray ray, out float enter) {
@@ -184,10 +148,6 @@ namespace UnityEngine {
         }
         return -1;
       }
-    }
-
-    public static string LayerToName(int layer) {
-      lock (names) return layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
     }
 
     public static int GetMask(params string[] layerNames) {

@@ -18,7 +18,5 @@ namespace UnityEngine {
     public static float GetAxisRaw(string axisName) => 0f;
     public static Vector3 mousePosition => Vector3.zero;
     public static bool mousePresent => false;
-    public static bool anyKey => false;
-    public static bool anyKeyDown => false;
   }
 }

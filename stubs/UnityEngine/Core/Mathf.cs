@@ -13,18 +13,14 @@ namespace UnityEngine {
     public static float Sin(float f) => (float)Math.Sin(f);
     public static float Cos(float f) => (float)Math.Cos(f);
     public static float Tan(float f) => (float)Math.Tan(f);
-    public static float Asin(float f) => (float)Math.Asin(f);
-    public static float Acos(float f) => (float)Math.Acos(f);
     public static float Atan(float f) => (float)Math.Atan(f);
     public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
     public static float Sqrt(float f) => (float)Math.Sqrt(f);
     public static float Abs(float f) => Math.Abs(f);
     public static int Abs(int value) => Math.Abs(value);
     public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-    public static float Exp(float power) => (float)Math.Exp(power);
     public static float Log(float f) => (float)Math.Log(f);
     public static float Log(float f, float p) => (float)Math.Log(f, p);
-    public static float Log10(float f) => (float)Math.Log10(f);
     public static float Ceil(float f) => (float)Math.Ceiling(f);
     public static float Floor(float f) => (float)Math.Floor(f);
     public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
@@ -78,10 +74,6 @@ namespace UnityEngine {
     public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
     public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-    public static float PingPong(float t, float length) {
-      t = Repeat(t, length * 2f);
-      return length - Abs(t - length);
-    }
 
     /// <summary>Shortest signed difference from current to target, in degrees (-180..180].</summary>
     public static float DeltaAngle(float current, float target) {
@@ -94,18 +86,6 @@ namespace UnityEngine {
 
     public static float MoveTowards(float current, float target, float maxDelta) =>
       Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-
-    public static float MoveTowardsAngle(float current, float target, float maxDelta) {
-      float delta = DeltaAngle(current, target);
-      if (-maxDelta < delta && delta < maxDelta) return target;
-      return MoveTowards(current, current + delta, maxDelta);
-    }
-
-    public static float SmoothStep(float from, float to, float t) {
-      t = Clamp01(t);
-      t = t * t * (3f - 2f * t);
-      return from + (to - from) * t;
-    }
 
     public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
       SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
@@ -143,26 +123,9 @@ namespace UnityEngine {
     public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime) =>
       SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, maxSpeed, deltaTime);
 
-    public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
-
-    public static int NextPowerOfTwo(int value) {
-      int p = 1;
-      while (p < value) p <<= 1;
-      return p;
-    }
-
-    public static int ClosestPowerOfTwo(int value) {
-      int next = NextPowerOfTwo(value);
-      int prev = next >> 1;
-      return prev > 0 && value - prev < next - value ? prev : next;
-    }
-
     /// <summary>sRGB to linear conversion of one channel.</summary>
     public static float GammaToLinearSpace(float value) =>
       value <= 0.04045f ? value / 12.92f : Pow((value + 0.055f) / 1.055f, 2.4f);
-
-    public static float LinearToGammaSpace(float value) =>
-      value <= 0.0031308f ? value * 12.92f : 1.055f * Pow(value, 1f / 2.4f) - 0.055f;
 
     /// <summary>2D gradient noise in about [0, 1], 0.5 on integer lattice points.</summary>
     public static float PerlinNoise(float x, float y) {

@@ -48,21 +48,9 @@ namespace UnityEngine {
     public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
     public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
-    public void SetColumn(int index, Vector4 column) {
-      this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-    }
-
-    public void SetRow(int index, Vector4 row) {
-      this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-    }
-
     public Matrix4x4 inverse => Inverse(this);
-    public Matrix4x4 transpose => Transpose(this);
-    public bool isIdentity => this == identity;
     public Quaternion rotation => Quaternion.FromMatrixColumns(GetColumn(0), GetColumn(1), GetColumn(2));
     public Vector3 lossyScale => new Vector3(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-
-    public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
     public Vector3 MultiplyPoint(Vector3 p) {
       float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
@@ -81,23 +69,6 @@ namespace UnityEngine {
       m00 * v.x + m01 * v.y + m02 * v.z,
       m10 * v.x + m11 * v.y + m12 * v.z,
       m20 * v.x + m21 * v.y + m22 * v.z);
-
-    public static Matrix4x4 Translate(Vector3 v) {
-      Matrix4x4 m = identity;
-      m.m03 = v.x; m.m13 = v.y; m.m23 = v.z;
-      return m;
-    }
-
-    public static Matrix4x4 Scale(Vector3 v) {
-      Matrix4x4 m = identity;
-      m.m00 = v.x; m.m11 = v.y; m.m22 = v.z;
-      return m;
-    }
-
-    public static Matrix4x4 Rotate(Quaternion q) {
-      Vector3 r = q * Vector3.right, u = q * Vector3.up, f = q * Vector3.forward;
-      return new Matrix4x4(new Vector4(r.x, r.y, r.z, 0f), new Vector4(u.x, u.y, u.z, 0f), new Vector4(f.x, f.y, f.z, 0f), new Vector4(0f, 0f, 0f, 1f));
-    }
 
     /// <summary>Translation * rotation * scale.</summary>
     public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) {
@@ -127,18 +98,6 @@ namespace UnityEngine {
       m.m23 = 2f * zFar * zNear / (zNear - zFar);
       m.m32 = -1f;
       return m;
-    }
-
-    public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up) {
-      Quaternion q = Quaternion.LookRotation(to - from, up);
-      return TRS(from, q, Vector3.one);
-    }
-
-    public static Matrix4x4 Transpose(Matrix4x4 m) {
-      Matrix4x4 t = default(Matrix4x4);
-      for (int r = 0; r < 4; r++)
-        for (int c = 0; c < 4; c++) t[r, c] = m[c, r];
-      return t;
     }
 
     /// <summary>General inverse by Gauss-Jordan elimination; zero when the matrix is singular.</summary>

@@ -17,8 +17,6 @@ namespace UnityEngine {
     internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
     internal Action m_Update, m_LateUpdate, m_FixedUpdate;
 
-    public bool useGUILayout { get; set; } = true;
-
     public static void print(object message) => Debug.Log(message);
 
     // ---- coroutines ----

@@ -46,16 +46,6 @@ namespace UnityEngine {
 
     public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
     public void Normalize() { this = Normalize(this); }
-    public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-    public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-    public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-
-    public void ToAngleAxis(out float angle, out Vector3 axis) {
-      Quaternion q = Normalize(this);
-      angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-      float s = (float)Math.Sqrt(Math.Max(0f, 1f - q.w * q.w));
-      axis = s > 1e-4f ? new Vector3(q.x / s, q.y / s, q.z / s) : Vector3.right;
-    }
 
     public static Quaternion Normalize(Quaternion q) {
       float mag = (float)Math.Sqrt(Dot(q, q));
@@ -183,11 +173,6 @@ namespace UnityEngine {
       float sin = (float)Math.Sin(theta);
       float wa = (float)Math.Sin((1f - t) * theta) / sin, wb = (float)Math.Sin(t * theta) / sin;
       return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-    }
-
-    public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-      float angle = Angle(from, to);
-      return angle == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
     }
 
     public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(

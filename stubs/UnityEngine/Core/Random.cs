@@ -59,7 +59,7 @@ namespace UnityEngine {
       }
     }
 
-    public static Vector3 onUnitSphere {
+    private static Vector3 onUnitSphere {
       get {
         float z = Range(-1f, 1f), angle = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z);
         return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
@@ -67,8 +67,6 @@ namespace UnityEngine {
     }
 
     public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
-
-    public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
 
     public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
     public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);

@@ -61,8 +61,6 @@ namespace UnityEngine {
       return op;
     }
 
-    public static void UnloadAsset(Object assetToUnload) { }
-
     internal static void Clear() => s_Assets.Clear();
   }
 }

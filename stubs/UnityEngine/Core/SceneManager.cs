@@ -13,11 +13,9 @@ namespace UnityEngine.SceneManagement {
 
     public int handle => m_Handle;
     public bool IsValid() => m_Handle != 0;
-    public bool isLoaded => m_Handle != 0 && (m_Handle == Scenes.DontDestroyHandle || m_Handle == Scenes.activeHandle);
     public string name => Scenes.NameOf(m_Handle);
     public string path => m_Handle > 0 ? "Assets/Scenes/" + name + ".unity" : "";
     public int buildIndex => m_Handle > 0 ? Scenes.IndexOf(name) : -1;
-    public int rootCount => GetRootGameObjects().Length;
 
     public GameObject[] GetRootGameObjects() {
       int handle = m_Handle;
@@ -40,9 +38,6 @@ namespace UnityEngine.SceneManagement {
     /// <summary>Host API: registers the code that builds the scene called name (its objects, components and assets).</summary>
     public static void RegisterScene(string name, Action build) => Scenes.Register(name, build);
 
-    public static int sceneCount => 1;
-    public static int sceneCountInBuildSettings => Scenes.RegisteredCount;
-
     public static Scene GetActiveScene() => new Scene(Scenes.activeHandle);
 
     /// <summary>Loads the scene at the start of the next frame.</summary>
@@ -61,8 +56,6 @@ namespace UnityEngine.SceneManagement {
     private static int s_PendingIndex = -1;
     internal static int activeHandle = 1;
     private static int s_ActiveIndex = -1;
-
-    internal static int RegisteredCount => s_Builders.Count;
 
     internal static void Register(string name, Action build) {
       int index = IndexOf(name);

@@ -125,18 +125,6 @@ namespace UnityEngine {
       return current;
     }
 
-    public Transform FindChild(string n) => Find(n);
-
-    public bool IsChildOf(Transform p) {
-      for (Transform t = this; t != null; t = t.m_Parent)
-        if (t == p) return true;
-      return false;
-    }
-
-    public void DetachChildren() {
-      foreach (Transform child in m_Children.ToArray()) child.SetParent(null, true);
-    }
-
     public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
     // ---- placement ----
@@ -213,19 +201,8 @@ namespace UnityEngine {
     public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
     public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
     public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-    public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
     public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
     public Vector3 TransformVector(float x, float y, float z) => TransformVector(new Vector3(x, y, z));
-    public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
-
-    public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
-    public void Translate(Vector3 translation, Space relativeTo) {
-      position += relativeTo == Space.World ? translation : TransformDirection(translation);
-    }
-
-    public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-    public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
 
     public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
 
@@ -245,12 +222,6 @@ namespace UnityEngine {
       else rotation = q * rotation;
     }
 
-    public void RotateAround(Vector3 point, Vector3 axis, float angle) {
-      Quaternion q = Quaternion.AngleAxis(angle, axis);
-      position = point + q * (position - point);
-      rotation = q * rotation;
-    }
-
     public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
     public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
     public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
@@ -268,13 +239,6 @@ namespace UnityEngine {
       Vertical = 1
     }
 
-    public enum Edge {
-      Left = 0,
-      Right = 1,
-      Top = 2,
-      Bottom = 3
-    }
-
     [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
     [SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
     [SerializeField] private Vector2 m_SizeDelta = new Vector2(100f, 100f);
@@ -289,11 +253,6 @@ namespace UnityEngine {
     public Vector2 anchoredPosition {
       get => new Vector2(localPosition.x, localPosition.y);
       set => localPosition = new Vector3(value.x, value.y, localPosition.z);
-    }
-
-    public Vector3 anchoredPosition3D {
-      get => localPosition;
-      set => localPosition = value;
     }
 
     private Vector2 ParentSize => parent is RectTransform p ? p.rect.size : Vector2.zero;

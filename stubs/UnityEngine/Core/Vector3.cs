@@ -40,8 +40,6 @@ namespace UnityEngine {
     public static Vector3 right => new Vector3(1f, 0f, 0f);
     public static Vector3 forward => new Vector3(0f, 0f, 1f);
     public static Vector3 back => new Vector3(0f, 0f, -1f);
-    public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-    public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
     public float sqrMagnitude => x * x + y * y + z * z;
     public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -76,17 +74,6 @@ namespace UnityEngine {
       if (dist <= maxDistanceDelta || dist == 0f) return target;
       return current + delta / dist * maxDistanceDelta;
     }
-
-    public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) =>
-      vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
-
-    public static Vector3 Project(Vector3 vector, Vector3 onNormal) {
-      float sqr = Dot(onNormal, onNormal);
-      return sqr < float.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sqr);
-    }
-
-    public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
-    public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
 
     /// <summary>Unsigned angle between two vectors, in degrees.</summary>
     public static float Angle(Vector3 from, Vector3 to) {
