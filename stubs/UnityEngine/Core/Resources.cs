@@ -16,6 +16,7 @@ namespace UnityEngine {
         bool wasActive = go.activeInHierarchy;
         if (go.transform.parent != null) go.transform.SetParentNoNotify(null);
         go.m_IsAsset = true;
+        SceneManagement.Scenes.RemoveRoot(go);
         if (wasActive) go.PropagateActivation(false);
       } else {
         asset.m_IsAsset = true;
