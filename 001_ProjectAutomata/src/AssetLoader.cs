@@ -8,6 +8,7 @@ using UnityEngine;
 
 using IO = System.IO;
 using Object = UnityEngine.Object;
+using Debug = UnityEngine.Debug;
 
 namespace ProjectAutomata {
     public class AssetLoader : MonoBehaviour {

@@ -5,6 +5,7 @@ using System.Runtime;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Debug = UnityEngine.Debug;
 
 namespace ProjectAutomata {
     public class GameBootstrapper : MonoBehaviour {

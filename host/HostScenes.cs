@@ -1,0 +1,107 @@
+// The scenes of the game, built in code as the engine would load them from the game's scene files: one builder per
+// scene that the game loads by name, each making the objects and components that the game's code finds there.
+// "Bootstrap" is the first scene (build index 0): GameBootstrapper loads "Intro" or "MainMenu" from it.
+using System.Collections.Generic;
+using ProjectAutomata;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Video;
+
+namespace Host {
+  public static class HostScenes {
+    public const string FirstScene = "Bootstrap";
+
+    /// <summary>Makes the assets and registers a builder per scene, the first scene first.</summary>
+    public static void Register() {
+      HostAssets.Register();
+      SceneManager.RegisterScene(FirstScene, BuildBootstrap);
+      SceneManager.RegisterScene("Intro", BuildIntro);
+      SceneManager.RegisterScene("MainMenu", BuildMainMenu);
+    }
+
+    private static void BuildBootstrap() {
+      Add<GameBootstrapper>("GameBootstrapper");
+
+      // CodeLoader, AssetLoader and ContentLoader require the ModLoader on their object.
+      ModLoader modLoader = Add<ModLoader>("ModLoader");
+      Add<CodeLoader>(modLoader.gameObject);
+      Add<AssetLoader>(modLoader.gameObject);
+      Add<ContentLoader>(modLoader.gameObject);
+      // Content objects (buildings, vehicles...) are made under this inactive folder, out of play.
+      GameObject prefabs = Child("Prefabs", modLoader.transform, false);
+      modLoader.prefabsFolder = prefabs.transform;
+
+      GameModuleRepository repository = Add<GameModuleRepository>("GameModuleRepository");
+      repository.defaultModule = HostAssets.baseModule;
+      SerializedData.Set(repository, "_modules", new List<GameModule> { HostAssets.baseModule, HostAssets.dlcModule });
+
+      StoreClientActivator store = Add<StoreClientActivator>("StoreClientActivator");
+      store.gogGalaxyManager = Prefab<GogGalaxyManager>("GogGalaxyManager");
+    }
+
+    private static void BuildIntro() {
+      IntroScene intro = Add<IntroScene>("Intro");
+      intro.sceneToLoad = "MainMenu";
+      intro.videoPlayer = Add<VideoPlayer>(intro.gameObject);
+      intro.uiImage = Add<RawImage>(Child("Video", Add<Canvas>("Canvas").transform, true));
+      // The player plays on awake. The intro clip is missing art: a blank clip that is over at once.
+      intro.videoPlayer.Play();
+    }
+
+    private static void BuildMainMenu() {
+      // The menu's root survives into the game scene, where it serves as the pause menu.
+      MainMenu menu = Add<MainMenu>("MainMenu");
+      menu.mainMenuMainObject = menu.gameObject;
+      menu.standardModule = HostAssets.baseModule;
+      menu.module2130 = HostAssets.dlcModule;
+      menu.dialogs = Add<MainMenuDialogConfig>(menu.gameObject);
+      GameObject shown = Child("Menu", menu.transform, true);
+      menu.mainMenuWrappedObject = shown;
+      menu.mainNavigation = Add<NavigationMenuUI>(Child("Navigation", shown.transform, true));
+      menu.saveGameDialog = Child("SaveGameDialog", shown.transform, false);
+      menu.dialog = Dialog(shown.transform);
+      menu.moduleLoadingOverlay = Child("ModuleLoadingOverlay", menu.transform, false);
+      menu.moduleLoadingName = Add<TextMeshProUGUI>(Child("ModuleName", menu.moduleLoadingOverlay.transform, true));
+      menu.loadingOverlayCanvas = Add<Canvas>("LoadingOverlay");
+      menu.loadingOverlayCanvas.enabled = false;
+
+      Add<EventDispatcher>("EventDispatcher");
+      Add<SoundManager>("SoundManager").defaultSnapshot = new AudioMixerSnapshot();
+      Add<GameOptionsInitializer>("GameOptionsInitializer");
+      Add<GameModuleRepositoryLoader>("GameModuleRepositoryLoader");
+    }
+
+    private static EasyDialog Dialog(Transform parent) {
+      EasyDialog dialog = Add<EasyDialog>(Child("Dialog", parent, false));
+      dialog.headlineText = Add<TextMeshProUGUI>(Child("Headline", dialog.transform, true));
+      dialog.messageText = Add<TextMeshProUGUI>(Child("Message", dialog.transform, true));
+      dialog.option1GameObject = Child("Option1", dialog.transform, true);
+      dialog.option1Text = Add<TextMeshProUGUI>(dialog.option1GameObject);
+      dialog.option2GameObject = Child("Option2", dialog.transform, true);
+      dialog.option2Text = Add<TextMeshProUGUI>(dialog.option2GameObject);
+      return dialog;
+    }
+
+    /// <summary>A root object holding a T.</summary>
+    private static T Add<T>(string name) where T : Component => Add<T>(new GameObject(name));
+
+    private static T Add<T>(GameObject go) where T : Component => SerializedData.Fill(go.AddComponent<T>());
+
+    private static GameObject Child(string name, Transform parent, bool active) {
+      var go = new GameObject(name);
+      go.transform.SetParent(parent);
+      go.SetActive(active);
+      return go;
+    }
+
+    /// <summary>A prefab asset holding a T, for the game to instantiate.</summary>
+    private static T Prefab<T>(string name) where T : Component {
+      T component = Add<T>(name);
+      Resources.Add("Prefabs/" + name, component.gameObject);
+      return component;
+    }
+  }
+}

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>The start as the host runs it: GameBootstrapper, the content folder read by the game's ModLoader, the menu.</summary>
+  public class HostStartTests
+  {
+    static readonly string DevMods = Application.streamingAssetsPath + "/DevMods";
+
+    /// <summary>Starts from the first scene and runs frames until the menu has a module; returns the bootstrap steps shown.</summary>
+    static List<string> Start(int maxFrames)
+    {
+      Engine.Reset();
+      // A new run of the program: the language singleton of an earlier run is gone, and so are the player's settings.
+      typeof(I18n).GetField("_quittingApp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+      PlayerPrefs.DeleteAll();
+      HostScenes.Register();
+      SceneManager.LoadScene(HostScenes.FirstScene);
+      var steps = new List<string>();
+      for (int i = 0; i < maxFrames; i++)
+      {
+        Engine.Step();
+        var bootstrapper = Object.FindObjectOfType<GameBootstrapper>();
+        if (bootstrapper != null && bootstrapper.info != null && (steps.Count == 0 || steps[steps.Count - 1] != bootstrapper.info))
+          steps.Add(bootstrapper.info);
+        if (GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null)
+          break;
+      }
+      return steps;
+    }
+
+    [Fact]
+    public void BootstrapLoadsTheContentFolderAndReachesTheMenuWithTheBaseModule()
+    {
+      List<string> steps = Start(600);
+
+      Assert.Equal("Initializing Modding API", steps[0]);
+      Assert.Equal("Ready!", steps[steps.Count - 1]);
+      Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+      Assert.NotNull(MainMenu.instance);
+      Assert.Equal(HostAssets.BaseModuleId, GameModuleRepository.instance.currentModule.id);
+      Assert.False(GameModuleRepository.instance.CanSetModule(HostAssets.dlcModule));
+
+      // The products and recipes of the content folder, resolved by name and indexed when the module was set.
+      var wheat = GameData.instance.GetAsset<ProductDefinition>("Wheat");
+      var flour = GameData.instance.GetAsset<ProductDefinition>("Flour");
+      Assert.Equal("Crops", wheat.category.name);
+      Assert.Equal("RawPrice", wheat.price.name);
+      Recipe recipe = Assert.Single(RecipeDatabase.instance.GetRecipesWhereProductIsUsed(wheat));
+      Assert.Equal(flour, recipe.firstResult);
+      Engine.Reset();
+    }
+
+    [Fact]
+    public void ABrokenContentFileStopsTheBootstrapAndDisablesItsModForTheNextStart()
+    {
+      string broken = DevMods + "/Broken";
+      Directory.CreateDirectory(broken + "/content");
+      File.WriteAllText(broken + "/desc.json", "{\"name\":\"Broken\",\"version\":1,\"dependencies\":[]}");
+      File.WriteAllText(broken + "/content/product.json", "{ \"type\": \"ProjectAutomata.ProductDefinition\", \"object\": {");
+      try
+      {
+        List<string> steps = Start(300);
+
+        Assert.Equal("Loading mod Broken", steps[steps.Count - 1]);
+        Assert.Equal(HostScenes.FirstScene, SceneManager.GetActiveScene().name);
+        Assert.True(ModLoader.instance.loadingModsFailed);
+        Assert.True(ModLoader.instance.TryGetMod("Broken", out ModInstance mod) && !mod.isEnabled);
+      }
+      finally
+      {
+        Directory.Delete(broken, true);
+        Engine.Reset();
+      }
+    }
+  }
+}
