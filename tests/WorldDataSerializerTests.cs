@@ -1,0 +1,43 @@
+using System.IO;
+using ProjectAutomata;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>The world data file: arrays are packed (BinaryFormatter, LZ4, base64) into its JSON and unpacked on load.</summary>
+  public class WorldDataSerializerTests
+  {
+    [Fact]
+    public void PackedHeightArrayUnpacksToTheSameArray()
+    {
+      var height = new byte[256 * 256];
+      for (int i = 0; i < height.Length; i++) height[i] = (byte) ((i / 256 + i % 256 / 16) % 7);
+      var data = ScriptableObject.CreateInstance<WorldData>();
+      data.height = height;
+      data.water = new uint[] { 1, 2, 0xffffffff };
+      data.regions = new WorldData.ExportedRegion[0];
+      data.buildings = new WorldData.ExportedBuilding[0];
+      data.resources = new WorldData.ExportedResource[0];
+      data.roads = new WorldData.ExportedRoadList[0];
+      data.additionalConnections = new WorldData.ExportedAdditionalConnections[0];
+      string path = Path.GetTempFileName();
+      try
+      {
+        WorldDataSerializer.Serialize(path, data);
+        var loaded = ScriptableObject.CreateInstance<WorldData>();
+        WorldDataSerializer.Populate(path, loaded);
+
+        Assert.Equal(height, loaded.height);
+        Assert.Equal(data.water, loaded.water);
+        Assert.Null(loaded.biomes);
+        // Packed through LZ4, the repetitive heights take far less room than their raw base64.
+        Assert.True(new FileInfo(path).Length < height.Length / 4);
+      }
+      finally
+      {
+        File.Delete(path);
+      }
+    }
+  }
+}
