@@ -32,6 +32,7 @@ namespace ProjectAutomata
         private void Start()
         {
             ManagerBehaviour<EventDispatcher>.instance.AddReceiver<ExecutingConsoleCommandEvent>(this, OnExecutingConsoleCommand);
+            Console.executingCommand = command => ManagerBehaviour<EventDispatcher>.instance.DispatchEvent(new ExecutingConsoleCommandEvent(command));
             RegisterCommands();
         }
 
