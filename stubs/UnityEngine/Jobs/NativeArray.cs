@@ -27,6 +27,9 @@ namespace Unity.Collections {
       _items = (T[])array.Clone();
     }
 
+    /// <summary>The array itself, for the engine's own readers.</summary>
+    internal T[] items => _items;
+
     public int Length => _items.Length;
 
     public bool IsCreated => _items != null;

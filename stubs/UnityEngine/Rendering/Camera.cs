@@ -1,0 +1,218 @@
+// Stand-in for the engine's cameras and lights: they hold their settings and do the projection math
+// (screen, viewport and world points, rays, frustum planes); nothing is drawn.
+using System;
+using UnityEngine.Rendering;
+
+namespace UnityEngine {
+  public enum CameraClearFlags {
+    Skybox = 1,
+    SolidColor = 2,
+    Depth = 3,
+    Nothing = 4
+  }
+
+  [Flags]
+  public enum DepthTextureMode {
+    None = 0,
+    Depth = 1,
+    DepthNormals = 2
+  }
+
+  public class Camera : Behaviour {
+    private Matrix4x4? _projection;
+
+    /// <summary>The first enabled camera tagged MainCamera.</summary>
+    public static Camera main {
+      get {
+        foreach (Camera camera in FindObjectsOfType<Camera>()) {
+          if (camera.isActiveAndEnabled && camera.CompareTag("MainCamera")) {
+            return camera;
+          }
+        }
+        return null;
+      }
+    }
+
+    /// <summary>Only set while a camera renders, which never happens here.</summary>
+    public static Camera current => null;
+
+    public float fieldOfView { get; set; } = 60;
+    public float nearClipPlane { get; set; } = 0.3f;
+    public float farClipPlane { get; set; } = 1000;
+    public bool orthographic { get; set; }
+    public float orthographicSize { get; set; } = 5;
+    public RenderTexture targetTexture { get; set; }
+    public int cullingMask { get; set; } = -1;
+    public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+    public DepthTextureMode depthTextureMode { get; set; }
+    public OpaqueSortMode opaqueSortMode { get; set; }
+    public bool allowMSAA { get; set; } = true;
+    public Color backgroundColor { get; set; }
+    public Shader replacementShader { get; private set; }
+
+    public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+    public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+    public float aspect => pixelHeight == 0 ? 1 : (float)pixelWidth / pixelHeight;
+
+    public Matrix4x4 projectionMatrix {
+      get => _projection ?? (orthographic
+        ? Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane)
+        : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
+      set => _projection = value;
+    }
+
+    /// <summary>Camera space looks down -z, as in the engine.</summary>
+    public Matrix4x4 cameraToWorldMatrix => Matrix4x4.TRS(transform.position, transform.rotation, new Vector3(1, 1, -1));
+
+    public void SetReplacementShader(Shader shader, string replacementTag) {
+      replacementShader = shader;
+    }
+
+    public void CopyFrom(Camera other) {
+      fieldOfView = other.fieldOfView;
+      nearClipPlane = other.nearClipPlane;
+      farClipPlane = other.farClipPlane;
+      orthographic = other.orthographic;
+      orthographicSize = other.orthographicSize;
+      targetTexture = other.targetTexture;
+      cullingMask = other.cullingMask;
+      clearFlags = other.clearFlags;
+      depthTextureMode = other.depthTextureMode;
+      backgroundColor = other.backgroundColor;
+      _projection = other._projection;
+      transform.position = other.transform.position;
+      transform.rotation = other.transform.rotation;
+    }
+
+    /// <summary>x and y in 0..1 across the view, z the distance in front of the camera.</summary>
+    public Vector3 WorldToViewportPoint(Vector3 position) {
+      Vector3 local = Inverse(transform.rotation) * (position - transform.position);
+      float halfHeight = HalfHeightAt(local.z);
+      return new Vector3(local.x / (halfHeight * aspect) * 0.5f + 0.5f, local.y / halfHeight * 0.5f + 0.5f, local.z);
+    }
+
+    public Vector3 WorldToScreenPoint(Vector3 position) {
+      Vector3 viewport = WorldToViewportPoint(position);
+      return new Vector3(viewport.x * pixelWidth, viewport.y * pixelHeight, viewport.z);
+    }
+
+    /// <summary>The ray starts on the near plane.</summary>
+    public Ray ViewportPointToRay(Vector3 position) {
+      Quaternion rotation = transform.rotation;
+      float halfHeight = HalfHeightAt(1);
+      var offset = new Vector3((position.x - 0.5f) * 2 * halfHeight * aspect, (position.y - 0.5f) * 2 * halfHeight, 1);
+      if (orthographic) {
+        Vector3 origin = transform.position + rotation * new Vector3(offset.x, offset.y, nearClipPlane);
+        return new Ray(origin, rotation * Vector3.forward);
+      }
+      Vector3 direction = (rotation * offset).normalized;
+      return new Ray(transform.position + rotation * offset * nearClipPlane, direction);
+    }
+
+    public Ray ScreenPointToRay(Vector3 position) {
+      return ViewportPointToRay(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
+    }
+
+    /// <summary>Half the view's height at the given distance.</summary>
+    internal float HalfHeightAt(float distance) {
+      return orthographic ? orthographicSize : distance * (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180);
+    }
+
+    private static Quaternion Inverse(Quaternion q) {
+      return new Quaternion(-q.x, -q.y, -q.z, q.w);
+    }
+  }
+
+  public sealed class Light : Behaviour {
+    public float intensity { get; set; } = 1;
+    public Color color { get; set; } = Color.white;
+
+    public void AddCommandBuffer(LightEvent evt, CommandBuffer buffer) { }
+  }
+
+  public struct BoundingSphere {
+    public Vector3 position;
+    public float radius;
+
+    public BoundingSphere(Vector3 pos, float rad) {
+      position = pos;
+      radius = rad;
+    }
+  }
+
+  public struct CullingGroupEvent {
+    public bool isVisible { get; internal set; }
+  }
+
+  /// <summary>Tests its spheres against its camera's view when asked; no culling pass runs here, so
+  /// onStateChanged is never raised.</summary>
+  public class CullingGroup : IDisposable {
+    public delegate void StateChanged(CullingGroupEvent sphere);
+
+    private BoundingSphere[] _spheres = new BoundingSphere[0];
+
+    public bool enabled { get; set; } = true;
+    public Camera targetCamera { get; set; }
+    public StateChanged onStateChanged { get; set; }
+
+    public void SetBoundingSpheres(BoundingSphere[] array) {
+      _spheres = array;
+    }
+
+    public bool IsVisible(int index) {
+      if (!enabled || targetCamera == null) {
+        return false;
+      }
+      var planes = new Plane[6];
+      GeometryUtility.CalculateFrustumPlanes(targetCamera, planes);
+      foreach (Plane plane in planes) {
+        if (Vector3.Dot(plane.normal, _spheres[index].position) + plane.distance < -_spheres[index].radius) {
+          return false;
+        }
+      }
+      return true;
+    }
+
+    public void Dispose() {
+      _spheres = new BoundingSphere[0];
+    }
+  }
+
+  public static class GeometryUtility {
+    /// <summary>Left, right, bottom, top, near and far planes, their normals pointing into the view.</summary>
+    public static void CalculateFrustumPlanes(Camera camera, Plane[] planes) {
+      Transform t = camera.transform;
+      Vector3 forward = t.rotation * Vector3.forward;
+      Vector3 right = t.rotation * Vector3.right;
+      Vector3 up = t.rotation * Vector3.up;
+      float halfHeight = camera.HalfHeightAt(1);
+      float halfWidth = halfHeight * camera.aspect;
+      Vector3 origin = t.position;
+      if (camera.orthographic) {
+        planes[0] = new Plane(right, origin - right * halfWidth);
+        planes[1] = new Plane(-right, origin + right * halfWidth);
+        planes[2] = new Plane(up, origin - up * halfHeight);
+        planes[3] = new Plane(-up, origin + up * halfHeight);
+      } else {
+        planes[0] = new Plane(Vector3.Cross(up, forward - right * halfWidth).normalized, origin);
+        planes[1] = new Plane(Vector3.Cross(forward + right * halfWidth, up).normalized, origin);
+        planes[2] = new Plane(Vector3.Cross(forward - up * halfHeight, right).normalized, origin);
+        planes[3] = new Plane(Vector3.Cross(right, forward + up * halfHeight).normalized, origin);
+      }
+      planes[4] = new Plane(forward, origin + forward * camera.nearClipPlane);
+      planes[5] = new Plane(-forward, origin + forward * camera.farClipPlane);
+    }
+
+    /// <summary>False when the box lies wholly behind one of the planes.</summary>
+    public static bool TestPlanesAABB(Plane[] planes, Bounds bounds) {
+      foreach (Plane plane in planes) {
+        Vector3 n = plane.normal;
+        float reach = Math.Abs(n.x) * bounds.extents.x + Math.Abs(n.y) * bounds.extents.y + Math.Abs(n.z) * bounds.extents.z;
+        if (Vector3.Dot(n, bounds.center) + plane.distance + reach < 0) {
+          return false;
+        }
+      }
+      return true;
+    }
+  }
+}
