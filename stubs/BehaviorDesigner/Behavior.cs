@@ -1,6 +1,7 @@
-// Stand-in for Behavior Designer's Behavior component: holds a tree of tasks and its variables.
-// rootTask is the tree as built (for a prefab, shared by its copies); each component makes its own
-// copy on first use, with its own variables bound by name, so instances never share task state.
+// Stand-in for Behavior Designer's Behavior component: runs a tree of tasks with its variables.
+// The tree as built is held by an ExternalBehavior asset (shared by the copies of a prefab); each
+// component makes its own copy on first use, with its own variables bound by name, so instances
+// never share task state.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -11,7 +12,7 @@ namespace BehaviorDesigner.Runtime
 {
   public abstract class Behavior : MonoBehaviour
   {
-    public Task rootTask;
+    public ExternalBehavior externalBehavior;
 
     [NonSerialized] Task root;
     [NonSerialized] Dictionary<string, SharedVariable> variables;
@@ -61,8 +62,8 @@ namespace BehaviorDesigner.Runtime
     {
       if (variables != null) return;
       variables = new Dictionary<string, SharedVariable>();
-      if (rootTask == null) return;
-      root = rootTask.Copy();
+      if (externalBehavior == null || externalBehavior.rootTask == null) return;
+      root = externalBehavior.rootTask.Copy();
       var tasks = new List<Task>();
       Collect(root, tasks);
       foreach (var task in tasks)
