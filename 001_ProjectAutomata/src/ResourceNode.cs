@@ -106,6 +106,7 @@ namespace ProjectAutomata
             int index = Tile.GetIndex(node.transform.position);
             World.ResourceNodes.resourceNodes[index] = null;
             World.Block.blocked[index] &= ~node.generation.blockReason;
+            World.ResourceNodes.OnResourceDestroyed?.Invoke(index);
 
             node.resourceSite?.RemoveNode(node);
             node.OnRemoved?.Invoke(node);

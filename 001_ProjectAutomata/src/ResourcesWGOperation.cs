@@ -261,7 +261,7 @@ namespace ProjectAutomata {
                     }
                     
                     // Check depth
-                    if (worldHeight.GetEdgeMaxHeight(TileEdge.GetIndex(tile)) >= maxWaterTerrainHeight) {
+                    if (worldHeight.GetEdgeMaxHeight(tile) >= maxWaterTerrainHeight) {
                         continue;
                     }
                     

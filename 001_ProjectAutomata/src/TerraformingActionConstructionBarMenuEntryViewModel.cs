@@ -17,7 +17,7 @@ namespace ProjectAutomata
 
 		private int GetCost()
 		{
-			if (action.type == TerraformingActionType.BuildResourceNode)
+			if (action.type == TerraformingAction.Type.ENABLE_RESOURCE_CREATION)
 			{
 				return (int)action.node.buildCost;
 			}
@@ -27,7 +27,7 @@ namespace ProjectAutomata
 
 		private bool IsActive()
 		{
-			if (action.type == TerraformingActionType.BuildResourceNode)
+			if (action.type == TerraformingAction.Type.ENABLE_RESOURCE_CREATION)
 			{
 				bool enabled = BuildResourceNodeBuildMode.instance.enabled;
 				return enabled && action.node == BuildResourceNodeBuildMode.instance.resourceNodePrefab;
@@ -45,7 +45,7 @@ namespace ProjectAutomata
 			bool locked = !ManagerBehaviour<ScenarioManager>.instance.isEditing;
 			if (locked)
 			{
-				locked = (action.type != TerraformingActionType.BuildResourceNode);
+				locked = (action.type != TerraformingAction.Type.ENABLE_RESOURCE_CREATION);
 				if (locked)
 				{
 					locked = !ManagerBehaviour<GameParametersManager>.instance.difficulty.terraforming;
@@ -106,7 +106,7 @@ namespace ProjectAutomata
 		{
 			// Other edit modes are stopped first so only one mode runs when the chosen one starts.
 			EditMode.StopEditModes(null);
-			if (action.type == TerraformingActionType.BuildResourceNode)
+			if (action.type == TerraformingAction.Type.ENABLE_RESOURCE_CREATION)
 			{
 				BuildResourceNodeBuildMode.instance.PrepareMode(action.node);
 				BuildResourceNodeBuildMode.instance.StartMode();

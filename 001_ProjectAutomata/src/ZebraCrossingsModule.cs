@@ -76,11 +76,11 @@ namespace ProjectAutomata
                 var list = Tile.GetDirsFromConnectivity(connectivity);
                 // Only straight segments qualify: two directions whose values differ by 2 are
                 // taken as opposite.
-                if (list.Count == 2 && Mathf.Abs((byte)list[0] - (byte)list[1]) == 2)
+                if (list.Length == 2 && Mathf.Abs((byte)list[0] - (byte)list[1]) == 2)
                 {
                     // long path, check for opposite intersections
                     var intersections = 0;
-                    for (var i = 0; i < list.Count; i++)
+                    for (var i = 0; i < list.Length; i++)
                     {
                         if (layer.IsIntersection(Tile.Move(tile, list[i])))
                         {

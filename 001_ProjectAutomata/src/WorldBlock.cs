@@ -1,0 +1,52 @@
+namespace ProjectAutomata {
+    /// <summary>
+    /// Why each tile is blocked, as BlockReason flags. Owners of buildings, networks and resource
+    /// nodes set and clear their own bits; the terrain bits (Water, the slopes, DiagonalSlope) are
+    /// worked out from the corner heights whenever a tile update carries BLOCKMASK.
+    /// </summary>
+    public class WorldBlock : WorldComponent {
+        const BlockReason TerrainReasons = BlockReason.Water | BlockReason.NonFlat;
+
+        [System.NonSerialized] public BlockReason[] blocked;
+
+        public bool IsBlocked(int tile, BlockReason reasons) {
+            return (blocked[tile] & reasons) != BlockReason.None;
+        }
+
+        public override void OnPrepareWorld() {
+            base.OnPrepareWorld();
+
+            blocked = new BlockReason[World.SizeIndex];
+        }
+
+        public override void OnTileUpdate(int tile, WorldUpdateMask updateMask) {
+            if ((updateMask & WorldUpdateMask.BLOCKMASK) == 0)
+                return;
+
+            blocked[tile] = (blocked[tile] & ~TerrainReasons) | GetTerrainReasons(tile);
+        }
+
+        /// <summary>
+        /// A tile is water when its lowest corner is below the water line, as WorldWater decides.
+        /// A ramp has one raised side: the slope flag names the axis, and a tunnel or bridge
+        /// search (WormholeManager) walks from it towards the raised side. Any other uneven tile
+        /// is a diagonal slope.
+        /// </summary>
+        BlockReason GetTerrainReasons(int tile) {
+            WorldHeight height = world.height;
+            TileEdge.GetTileEdges(tile, out int swEdge, out int seEdge, out int nwEdge, out int neEdge);
+            byte sw = height.GetEdgeHeight(swEdge), se = height.GetEdgeHeight(seEdge);
+            byte nw = height.GetEdgeHeight(nwEdge), ne = height.GetEdgeHeight(neEdge);
+
+            BlockReason reasons = height.GetEdgeMinHeight(tile) <= WorldWater.WaterLevel - 1 ? BlockReason.Water : BlockReason.None;
+
+            if (sw == se && se == nw && nw == ne)
+                return reasons;
+            if (sw == se && nw == ne)
+                return reasons | (nw > sw ? BlockReason.SlopeNtoS : BlockReason.SlopeStoN);
+            if (sw == nw && se == ne)
+                return reasons | (se > sw ? BlockReason.SlopeWtoE : BlockReason.SlopeEtoW);
+            return reasons | BlockReason.DiagonalSlope;
+        }
+    }
+}
