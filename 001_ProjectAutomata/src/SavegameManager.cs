@@ -254,7 +254,7 @@ namespace ProjectAutomata
 			savegame.cameraData = SavegameCameraData.FromCurrentCamera();
 			// Copies the private internal state of System.Random through reflection, so the
 			// deterministic random sequence can continue from the same point after loading.
-			int[] array = typeof(System.Random).GetField("SeedArray", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ManagerBehaviour<World>.instance.deterministicRandom) as int[];
+			int[] array = typeof(System.Random).GetField("_seedArray", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ManagerBehaviour<World>.instance.deterministicRandom) as int[];
 			savegame.worldData = new SavegameWorldData
 			{
 				biomes = Array.ConvertAll<Biome, byte>(ManagerBehaviour<World>.instance.biomes.biomes, (Biome biome) => (byte)biome),

@@ -252,9 +252,9 @@ namespace ProjectAutomata {
 
             // The private seed state of System.Random is overwritten by reflection so the restored
             // generator continues the saved sequence; this relies on the Mono field name
-            // SeedArray.
+            // _seedArray.
             world.deterministicRandom = new Random();
-            typeof(Random).GetField("SeedArray", BindingFlags.NonPublic | BindingFlags.Instance)
+            typeof(Random).GetField("_seedArray", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(world.deterministicRandom, Utils.CopyArray(worldData.randomState));
 
             ManagerBehaviour<GameParametersManager>.instance.world = savegame.worldParameters;
