@@ -36,18 +36,97 @@ namespace UnityEngine {
     /// <summary>Only set while a camera renders, which never happens here.</summary>
     public static Camera current => null;
 
-    public float fieldOfView { get; set; } = 60;
-    public float nearClipPlane { get; set; } = 0.3f;
-    public float farClipPlane { get; set; } = 1000;
-    public bool orthographic { get; set; }
-    public float orthographicSize { get; set; } = 5;
-    public RenderTexture targetTexture { get; set; }
-    public int cullingMask { get; set; } = -1;
-    public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-    public DepthTextureMode depthTextureMode { get; set; }
-    public OpaqueSortMode opaqueSortMode { get; set; }
-    public bool allowMSAA { get; set; } = true;
-    public Color backgroundColor { get; set; }
+    [SerializeField]
+    private float m_FieldOfView = 60;
+
+    public float fieldOfView {
+      get => m_FieldOfView;
+      set => m_FieldOfView = value;
+    }
+
+    [SerializeField]
+    private float m_NearClipPlane = 0.3f;
+
+    public float nearClipPlane {
+      get => m_NearClipPlane;
+      set => m_NearClipPlane = value;
+    }
+
+    [SerializeField]
+    private float m_FarClipPlane = 1000;
+
+    public float farClipPlane {
+      get => m_FarClipPlane;
+      set => m_FarClipPlane = value;
+    }
+
+    [SerializeField]
+    private bool m_Orthographic;
+
+    public bool orthographic {
+      get => m_Orthographic;
+      set => m_Orthographic = value;
+    }
+    [SerializeField]
+    private float m_OrthographicSize = 5;
+
+    public float orthographicSize {
+      get => m_OrthographicSize;
+      set => m_OrthographicSize = value;
+    }
+
+    [SerializeField]
+    private RenderTexture m_TargetTexture;
+
+    public RenderTexture targetTexture {
+      get => m_TargetTexture;
+      set => m_TargetTexture = value;
+    }
+    [SerializeField]
+    private int m_CullingMask = -1;
+
+    public int cullingMask {
+      get => m_CullingMask;
+      set => m_CullingMask = value;
+    }
+
+    [SerializeField]
+    private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
+
+    public CameraClearFlags clearFlags {
+      get => m_ClearFlags;
+      set => m_ClearFlags = value;
+    }
+
+    [SerializeField]
+    private DepthTextureMode m_DepthTextureMode;
+
+    public DepthTextureMode depthTextureMode {
+      get => m_DepthTextureMode;
+      set => m_DepthTextureMode = value;
+    }
+    [SerializeField]
+    private OpaqueSortMode m_OpaqueSortMode;
+
+    public OpaqueSortMode opaqueSortMode {
+      get => m_OpaqueSortMode;
+      set => m_OpaqueSortMode = value;
+    }
+    [SerializeField]
+    private bool m_AllowMSAA = true;
+
+    public bool allowMSAA {
+      get => m_AllowMSAA;
+      set => m_AllowMSAA = value;
+    }
+
+    [SerializeField]
+    private Color m_BackgroundColor;
+
+    public Color backgroundColor {
+      get => m_BackgroundColor;
+      set => m_BackgroundColor = value;
+    }
     public Shader replacementShader { get; private set; }
 
     public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -124,8 +203,21 @@ namespace UnityEngine {
   }
 
   public sealed class Light : Behaviour {
-    public float intensity { get; set; } = 1;
-    public Color color { get; set; } = Color.white;
+    [SerializeField]
+    private float m_Intensity = 1;
+
+    public float intensity {
+      get => m_Intensity;
+      set => m_Intensity = value;
+    }
+
+    [SerializeField]
+    private Color m_Color = Color.white;
+
+    public Color color {
+      get => m_Color;
+      set => m_Color = value;
+    }
 
     public void AddCommandBuffer(LightEvent evt, CommandBuffer buffer) { }
   }

@@ -5,16 +5,29 @@ using System.Linq;
 
 namespace UnityEngine {
   public class Renderer : Component {
+    [SerializeField]
     private Material[] _sharedMaterials = new Material[0];
     private bool _ownsMaterials;
     private MaterialPropertyBlock _propertyBlock;
 
-    public bool enabled { get; set; } = true;
+    [SerializeField]
+    private bool m_Enabled = true;
+
+    public bool enabled {
+      get => m_Enabled;
+      set => m_Enabled = value;
+    }
 
     /// <summary>No camera draws anything here, so nothing counts as seen.</summary>
     public bool isVisible => false;
 
-    public Bounds bounds { get; set; }
+    [SerializeField]
+    private Bounds m_Bounds;
+
+    public Bounds bounds {
+      get => m_Bounds;
+      set => m_Bounds = value;
+    }
 
     public Material sharedMaterial {
       get => _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null;
@@ -60,6 +73,7 @@ namespace UnityEngine {
   public class MeshRenderer : Renderer { }
 
   public sealed class MeshFilter : Component {
+    [SerializeField]
     private Mesh _mesh;
 
     public Mesh sharedMesh {
@@ -75,10 +89,17 @@ namespace UnityEngine {
   }
 
   public sealed class SpriteRenderer : Renderer {
-    public Sprite sprite { get; set; }
+    [SerializeField]
+    private Sprite m_Sprite;
+
+    public Sprite sprite {
+      get => m_Sprite;
+      set => m_Sprite = value;
+    }
   }
 
   public sealed class LineRenderer : Renderer {
+    [SerializeField]
     private Vector3[] _positions = new Vector3[0];
 
     public int positionCount {
@@ -86,12 +107,52 @@ namespace UnityEngine {
       set => System.Array.Resize(ref _positions, value);
     }
 
-    public float widthMultiplier { get; set; } = 1;
-    public float startWidth { get; set; } = 1;
-    public float endWidth { get; set; } = 1;
-    public int numCornerVertices { get; set; }
-    public Color startColor { get; set; } = Color.white;
-    public Color endColor { get; set; } = Color.white;
+    [SerializeField]
+    private float m_WidthMultiplier = 1;
+
+    public float widthMultiplier {
+      get => m_WidthMultiplier;
+      set => m_WidthMultiplier = value;
+    }
+
+    [SerializeField]
+    private float m_StartWidth = 1;
+
+    public float startWidth {
+      get => m_StartWidth;
+      set => m_StartWidth = value;
+    }
+
+    [SerializeField]
+    private float m_EndWidth = 1;
+
+    public float endWidth {
+      get => m_EndWidth;
+      set => m_EndWidth = value;
+    }
+
+    [SerializeField]
+    private int m_NumCornerVertices;
+
+    public int numCornerVertices {
+      get => m_NumCornerVertices;
+      set => m_NumCornerVertices = value;
+    }
+    [SerializeField]
+    private Color m_StartColor = Color.white;
+
+    public Color startColor {
+      get => m_StartColor;
+      set => m_StartColor = value;
+    }
+
+    [SerializeField]
+    private Color m_EndColor = Color.white;
+
+    public Color endColor {
+      get => m_EndColor;
+      set => m_EndColor = value;
+    }
 
     public void SetPosition(int index, Vector3 position) {
       _positions[index] = position;
