@@ -31,6 +31,10 @@ namespace UnityEngine {
       }
     }
 
+    public void SetBool(string name, bool value) {
+      SetBool(StringToHash(name), value);
+    }
+
     public void SetBool(int id, bool value) {
       _bools[id] = value;
     }

@@ -32,6 +32,8 @@ namespace UnityEngine {
     private bool m_EmissionEnabled = true;
     [SerializeField]
     private Burst[] m_Bursts = new Burst[0];
+    [SerializeField]
+    private Vector3 m_ShapeScale = Vector3.one;
 
     private bool _playing;
 
@@ -40,13 +42,24 @@ namespace UnityEngine {
     }
 
     public struct Burst {
-      public Burst(float time, short count) {
+      public Burst(float time, int count) {
         this.time = time;
         this.count = count;
       }
 
       public float time { get; set; }
-      public short count { get; set; }
+      public int count { get; set; }
+    }
+
+    /// <summary>A view on the system's emitter shape.</summary>
+    public struct ShapeModule {
+      private readonly ParticleSystem _system;
+
+      internal ShapeModule(ParticleSystem system) {
+        _system = system;
+      }
+
+      public Vector3 scale { get => _system.m_ShapeScale; set => _system.m_ShapeScale = value; }
     }
 
     /// <summary>A view on the system's main settings.</summary>
@@ -84,6 +97,8 @@ namespace UnityEngine {
     public MainModule main => new MainModule(this);
 
     public EmissionModule emission => new EmissionModule(this);
+
+    public ShapeModule shape => new ShapeModule(this);
 
     public bool enableEmission { get => m_EmissionEnabled; set => m_EmissionEnabled = value; }
 

@@ -52,7 +52,7 @@ namespace UnityEngine.Rendering {
     public void Clear() { }
     public void BeginSample(string name) { }
     public void EndSample(string name) { }
-    public void GetTemporaryRT(int nameID, RenderTextureDescriptor desc) { }
+    public void GetTemporaryRT(int nameID, RenderTextureDescriptor desc, FilterMode filter = FilterMode.Point) { }
     public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format) { }
     public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing, bool enableRandomWrite) { }
     public void ReleaseTemporaryRT(int nameID) { }
@@ -61,7 +61,9 @@ namespace UnityEngine.Rendering {
     public void SetGlobalTexture(string name, RenderTargetIdentifier value) { }
     public void SetGlobalTexture(int nameID, RenderTargetIdentifier value) { }
     public void SetComputeTextureParam(ComputeShader computeShader, int kernelIndex, string name, RenderTargetIdentifier rt) { }
+    public void SetComputeTextureParam(ComputeShader computeShader, int kernelIndex, int nameID, RenderTargetIdentifier rt) { }
     public void SetComputeVectorParam(ComputeShader computeShader, string name, Vector4 val) { }
+    public void SetComputeVectorParam(ComputeShader computeShader, int nameID, Vector4 val) { }
     public void DispatchCompute(ComputeShader computeShader, int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
     public void EnableShaderKeyword(string keyword) { }
     public void DisableShaderKeyword(string keyword) { }

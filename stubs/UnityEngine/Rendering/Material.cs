@@ -102,6 +102,8 @@ namespace UnityEngine {
     public void SetFloat(int nameID, float value) => _properties.Set(nameID, value);
     public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
     public void SetColor(int nameID, Color value) => _properties.Set(nameID, value);
+    public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
+    public void SetTexture(int nameID, Texture value) => _properties.Set(nameID, value);
     public void SetFloatArray(string name, float[] values) => SetFloatArray(Shader.PropertyToID(name), values);
     public void SetFloatArray(int nameID, float[] values) => _properties.Set(nameID, values.Clone());
     public void SetVectorArray(string name, Vector4[] values) => SetVectorArray(Shader.PropertyToID(name), values);
