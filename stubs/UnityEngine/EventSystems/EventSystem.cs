@@ -22,11 +22,8 @@ namespace UnityEngine.EventSystems {
       _eventSystem = eventSystem;
     }
 
-    public bool used { get; private set; }
-
-    public void Use() => used = true;
-
-    public void Reset() => used = false;
+    /// <summary>Nothing marks an event used here, so there is nothing to clear.</summary>
+    public void Reset() { }
   }
 
   public class PointerEventData : BaseEventData {

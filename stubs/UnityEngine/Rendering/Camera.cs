@@ -127,7 +127,7 @@ namespace UnityEngine {
       get => m_BackgroundColor;
       set => m_BackgroundColor = value;
     }
-    public Shader replacementShader { get; private set; }
+    private Shader _replacementShader;
 
     public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
     public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -144,7 +144,7 @@ namespace UnityEngine {
     public Matrix4x4 cameraToWorldMatrix => Matrix4x4.TRS(transform.position, transform.rotation, new Vector3(1, 1, -1));
 
     public void SetReplacementShader(Shader shader, string replacementTag) {
-      replacementShader = shader;
+      _replacementShader = shader;
     }
 
     public void CopyFrom(Camera other) {

@@ -22,18 +22,19 @@ namespace UnityEngine {
   }
 
   public struct RenderTextureDescriptor {
+    private readonly int _width;
+    private readonly int _height;
+    private readonly RenderTextureFormat _colorFormat;
+    private readonly int _depthBufferBits;
+
     public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits) : this() {
-      this.width = width;
-      this.height = height;
-      this.colorFormat = colorFormat;
-      depthBufferBits = depthBufferBits;
+      _width = width;
+      _height = height;
+      _colorFormat = colorFormat;
+      _depthBufferBits = depthBufferBits;
       sRGB = true;
     }
 
-    public int width { get; set; }
-    public int height { get; set; }
-    public RenderTextureFormat colorFormat { get; set; }
-    public int depthBufferBits { get; set; }
     public bool sRGB { get; set; }
     public bool enableRandomWrite { get; set; }
   }

@@ -117,19 +117,8 @@ namespace UnityEngine {
 
     [SerializeField]
     private float m_StartWidth = 1;
-
-    public float startWidth {
-      get => m_StartWidth;
-      set => m_StartWidth = value;
-    }
-
     [SerializeField]
     private float m_EndWidth = 1;
-
-    public float endWidth {
-      get => m_EndWidth;
-      set => m_EndWidth = value;
-    }
 
     [SerializeField]
     private int m_NumCornerVertices;
@@ -173,8 +162,8 @@ namespace UnityEngine {
     }
 
     public void SetWidth(float start, float end) {
-      startWidth = start;
-      endWidth = end;
+      m_StartWidth = start;
+      m_EndWidth = end;
     }
   }
 

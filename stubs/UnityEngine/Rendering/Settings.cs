@@ -55,7 +55,6 @@ namespace UnityEngine {
   public struct Resolution {
     public int width { get; set; }
     public int height { get; set; }
-    public int refreshRate { get; set; }
   }
 
   public static class Screen {
@@ -68,7 +67,7 @@ namespace UnityEngine {
       set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
     }
 
-    public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+    public static Resolution currentResolution => new Resolution { width = width, height = height };
 
     public static Resolution[] resolutions => new[] { currentResolution };
 

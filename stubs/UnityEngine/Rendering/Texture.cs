@@ -44,7 +44,7 @@ namespace UnityEngine {
       Resize(width, height, textureFormat, mipChain);
     }
 
-    public TextureFormat format { get; private set; }
+    private TextureFormat format;
 
     public static Texture2D whiteTexture => _white ?? (_white = Filled(Color.white));
 
