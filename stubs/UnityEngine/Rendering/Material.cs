@@ -33,14 +33,17 @@ namespace UnityEngine {
     private static readonly int MainTex = Shader.PropertyToID("_MainTex");
     private static readonly int ColorId = Shader.PropertyToID("_Color");
 
-    private readonly ShaderProperties _properties = new ShaderProperties();
-    private readonly HashSet<string> _keywords = new HashSet<string>();
+    private ShaderProperties _ownProperties = new ShaderProperties();
+    private HashSet<string> _ownKeywords = new HashSet<string>();
+    private Material _owner;
 
     public Material(Shader shader) {
+      _owner = this;
       this.shader = shader;
     }
 
     public Material(Material source) {
+      _owner = this;
       shader = source.shader;
       name = source.name;
       renderQueue = source.renderQueue;
@@ -48,6 +51,32 @@ namespace UnityEngine {
       mainTextureOffset = source.mainTextureOffset;
       _properties.CopyFrom(source._properties);
       _keywords.UnionWith(source._keywords);
+    }
+
+    /// <summary>A copy made by Instantiate shares the original's values until it first uses them.</summary>
+    private ShaderProperties _properties {
+      get {
+        Own();
+        return _ownProperties;
+      }
+    }
+
+    private HashSet<string> _keywords {
+      get {
+        Own();
+        return _ownKeywords;
+      }
+    }
+
+    private void Own() {
+      if (ReferenceEquals(_owner, this)) {
+        return;
+      }
+      var properties = new ShaderProperties();
+      properties.CopyFrom(_ownProperties);
+      _ownProperties = properties;
+      _ownKeywords = new HashSet<string>(_ownKeywords);
+      _owner = this;
     }
 
     public Shader shader { get; set; }

@@ -1,7 +1,8 @@
 // Stand-in for the engine's textures: a Texture2D really holds its pixels (SetPixel/GetPixel,
-// raw data in its format); nothing is uploaded or drawn.
+// raw data in its format, PNG images through BigGustave); nothing is uploaded or drawn.
 using System;
 using System.Runtime.InteropServices;
+using BigGustave;
 using Unity.Collections;
 
 namespace UnityEngine {
@@ -120,13 +121,37 @@ namespace UnityEngine {
 
     public void Apply() { }
 
-    /// <summary>No image decoder here: the texture stays as it is.</summary>
-    public bool LoadImage(byte[] data) => false;
+    /// <summary>Takes the size and pixels of a PNG image (no JPEG decoder here: other data is refused
+    /// and the texture stays as it is).</summary>
+    public bool LoadImage(byte[] data) {
+      Png png;
+      try {
+        png = Png.Open(data);
+      } catch (Exception) {
+        return false;
+      }
+      Resize(png.Width, png.Height, TextureFormat.RGBA32, false);
+      for (int y = 0; y < height; y++) {
+        for (int x = 0; x < width; x++) {
+          Pixel p = png.GetPixel(x, height - 1 - y);
+          _pixels[y * width + x] = new Color32(p.R, p.G, p.B, p.A);
+        }
+      }
+      return true;
+    }
 
-    /// <summary>No image encoder here.</summary>
-    public byte[] EncodeToPNG() => new byte[0];
+    public byte[] EncodeToPNG() {
+      PngBuilder builder = PngBuilder.Create(width, height, true);
+      for (int y = 0; y < height; y++) {
+        for (int x = 0; x < width; x++) {
+          Color32 c = _pixels[y * width + x];
+          builder.SetPixel(new Pixel(c.r, c.g, c.b, c.a, false), x, height - 1 - y);
+        }
+      }
+      return builder.Save();
+    }
 
-    /// <summary>No image encoder here.</summary>
+    /// <summary>No JPEG encoder here: the image comes back empty.</summary>
     public byte[] EncodeToJPG() => new byte[0];
 
     public void LoadRawTextureData<T>(NativeArray<T> data) where T : struct {
