@@ -1,5 +1,5 @@
 // Stand-in for TextMesh Pro's input field: holds the text and raises its events when the text is
-// set; there is no keyboard, so it is never focused.
+// set; there is no keyboard, so it is never focused and activating or selecting it does nothing.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -54,6 +54,10 @@ namespace TMPro
     }
 
     public void ActivateInputField()
+    {
+    }
+
+    public void Select()
     {
     }
   }
