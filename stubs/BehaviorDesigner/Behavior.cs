@@ -91,10 +91,12 @@ namespace BehaviorDesigner.Runtime
       {
         foreach (var field in type.GetFields(flags))
         {
-          if (!(field.GetValue(task) is SharedVariable variable)) continue;
-          if (string.IsNullOrEmpty(variable.Name))
+          if (!typeof(SharedVariable).IsAssignableFrom(field.FieldType) || field.FieldType.IsAbstract) continue;
+          // A field left empty gets a variable of its own, as does an unnamed one.
+          var variable = (SharedVariable) field.GetValue(task);
+          if (variable == null || string.IsNullOrEmpty(variable.Name))
           {
-            field.SetValue(task, variable.Copy());
+            field.SetValue(task, variable?.Copy() ?? Activator.CreateInstance(field.FieldType));
             continue;
           }
           if (!variables.TryGetValue(variable.Name, out var shared))
