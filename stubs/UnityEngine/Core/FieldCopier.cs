@@ -1,7 +1,8 @@
 // Part of the engine stand-in: what Instantiate copies. A field is copied when it is an instance field that is
 // public or marked [SerializeField], not readonly or [NonSerialized], and of a serializable type (primitives,
 // enums, strings, engine objects (by reference, remapped to the clones inside the copied tree), engine structs,
-// [Serializable] classes and structs (copied by value), and one-level arrays and List<T> of those).
+// [Serializable] classes and structs (copied by value), and one-level arrays and List<T> of those). Around each copy,
+// ISerializationCallbackReceiver.OnBeforeSerialize runs on the original and OnAfterDeserialize on the copy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,8 +70,10 @@ namespace UnityEngine {
     }
 
     internal static void CopyFields(object source, object target, Dictionary<Object, Object> map, int depth) {
+      (source as ISerializationCallbackReceiver)?.OnBeforeSerialize();
       foreach (FieldInfo f in SerializedFields(source.GetType()))
         f.SetValue(target, CopyValue(f.GetValue(source), f.FieldType, map, depth));
+      (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
     }
 
     private static List<FieldInfo> SerializedFields(Type type) {

@@ -1,5 +1,6 @@
 // Stand-in for the engine's UnityEngine.GameObject: a named node that holds a Transform and components,
-// with active state (activeSelf / activeInHierarchy) that drives the components' lifecycle.
+// with active state (activeSelf / activeInHierarchy) that drives the components' lifecycle. AddComponent first adds
+// what the type's [RequireComponent] asks for; CreatePrimitive gives the shape's mesh, renderer and collider.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,7 +92,19 @@ namespace UnityEngine {
       m_Transform = rect;
     }
 
-    public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
+    /// <summary>An object with a mesh of the shape (its name and bounds only), a MeshRenderer and the collider of its kind:
+    /// a box for a cube, the mesh for a plane or quad; spheres, capsules and cylinders get none (no round colliders here).</summary>
+    public static GameObject CreatePrimitive(PrimitiveType type) {
+      var go = new GameObject(type.ToString());
+      Vector3 size = type == PrimitiveType.Plane ? new Vector3(10f, 0f, 10f) : type == PrimitiveType.Quad ? new Vector3(1f, 1f, 0f) :
+        type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? new Vector3(1f, 2f, 1f) : Vector3.one;
+      var mesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
+      go.AddComponent<MeshFilter>().sharedMesh = mesh;
+      go.AddComponent<MeshRenderer>();
+      if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+      else if (type == PrimitiveType.Plane || type == PrimitiveType.Quad) go.AddComponent<MeshCollider>().sharedMesh = mesh;
+      return go;
+    }
 
     public static GameObject Find(string name) {
       if (string.IsNullOrEmpty(name)) return null;
@@ -129,6 +142,9 @@ namespace UnityEngine {
         Debug.LogError("AddComponent: '" + componentType.Name + "' can't be added to a GameObject.");
         return null;
       }
+      foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+        foreach (Type required in require.requiredComponents)
+          if (required != null && !required.IsAbstract && GetComponent(required) == null) AddComponent(required);
       var c = (Component)FieldCopier.New(componentType);
       AttachComponent(c);
       if (c is MonoBehaviour mb && activeInHierarchy) Lifecycle.Activate(mb);
