@@ -11,7 +11,7 @@ public class HBAO_Core : MonoBehaviour
   }
 
   [SerializeField]
-  AOSettings _aoSettings = new AOSettings { radius = 0.8f };
+  AOSettings _aoSettings;
 
   public AOSettings aoSettings
   {
