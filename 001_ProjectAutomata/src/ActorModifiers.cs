@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using ProjectAutomata.SavegameSerialization;
 using UnityEngine;
 
 namespace ProjectAutomata

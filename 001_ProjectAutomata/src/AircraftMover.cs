@@ -1,5 +1,3 @@
-using Zentania;
-using FenvaRel;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

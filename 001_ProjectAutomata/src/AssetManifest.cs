@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BZ.Utility;
 using UnityEngine;
 
 namespace ProjectAutomata

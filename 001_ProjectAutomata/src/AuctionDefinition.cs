@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityCommons;
 
 namespace ProjectAutomata
 {

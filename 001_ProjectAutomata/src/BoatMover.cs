@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zentania;
 using UnityEngine;
 
 namespace ProjectAutomata

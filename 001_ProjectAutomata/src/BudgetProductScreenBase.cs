@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using DomainEvents;
-using Jobs.Stock;
 using UnityEngine;
 
 namespace ProjectAutomata

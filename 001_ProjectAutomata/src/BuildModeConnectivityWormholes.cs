@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using KeplerGUI;
 using UnityEngine;
 
 namespace ProjectAutomata

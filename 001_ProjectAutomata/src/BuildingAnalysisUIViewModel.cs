@@ -1,5 +1,4 @@
 using System.Linq;
-using UI.Avatars;
 using UI.DataBindings;
 using UnityEngine;
 

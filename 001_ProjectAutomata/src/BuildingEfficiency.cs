@@ -1,5 +1,4 @@
 using System;
-using SavegameToolkit;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DomainEvents;
-using Jobs.Stock;
 using SVGImporter;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using SavegameToolkit;
 using UnityEngine;
 
 namespace ProjectAutomata {

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BehaviorDesigner.Runtime.Tactical;
 using UI;
-using UI.Themes;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Debug = UnityEngine.Debug;
 
 namespace ProjectAutomata

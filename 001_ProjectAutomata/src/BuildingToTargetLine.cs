@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using ProjectAutomata.Entities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ProjectAutomata.ECS;
 
 namespace ProjectAutomata
 {

@@ -1,4 +1,3 @@
-using Automata.Data;
 using UnityEngine;
 
 namespace ProjectAutomata {

@@ -1,6 +1,5 @@
 using System.Globalization;
 
-using Jace.Execution;
 
 namespace ProjectAutomata
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ProjectAutomata;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SavegameToolkit;
 using UnityEngine;
 
 namespace ProjectAutomata {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime.Tasks;
-using ProjectAutomata.InputManagement;
-using ProjectAutomata.LoadingMonitoring;
 using ProjectAutomata.UI.BlueprintsPanel;
 using UnityEngine;
 using UnityEngine.Serialization;

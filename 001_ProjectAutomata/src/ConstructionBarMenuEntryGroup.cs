@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using UI.DataBindings;
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 
 namespace ProjectAutomata
 {

@@ -1,4 +1,3 @@
-using Game.Audio;
 using UI;
 using UI.DataBindings;
 using UnityEngine;

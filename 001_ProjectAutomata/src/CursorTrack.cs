@@ -1,4 +1,3 @@
-using UI.Tooltips;
 using UnityEngine;
 
 namespace ProjectAutomata

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using ProjectAutomata;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using I2.Loc;
 using JetBrains.Annotations;
-using ProjectAutomata.Modifiers;
 using Savegame;
-using TechTrees;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Object = UnityEngine.Object;

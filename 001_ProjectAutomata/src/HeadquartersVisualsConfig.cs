@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using I2.Loc;
 using ProjectAutomata;
 using Savegame;
-using TechTrees;
 using UnityEngine;
 
 namespace ProjectAutomata

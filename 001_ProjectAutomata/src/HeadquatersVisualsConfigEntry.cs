@@ -1,5 +1,4 @@
 using ProjectAutomata;
-using TechTrees;
 using UnityEngine;
 
 namespace ProjectAutomata

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.U2D;
 
 namespace ProjectAutomata {
 	public class HelpPanelEntryContentViewModel {

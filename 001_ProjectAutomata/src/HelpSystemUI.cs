@@ -1,6 +1,4 @@
 using TMPro;
-using UI.Dev;
-using UI.Tooltips;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Unity.Entities;
 
 namespace ProjectAutomata
 {

@@ -1,4 +1,3 @@
-using Logistics;
 using UnityEngine;
 
 namespace ProjectAutomata {

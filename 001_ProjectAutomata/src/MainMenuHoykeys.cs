@@ -1,16 +1,10 @@
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
-using AOT;
 using JetBrains.Annotations;
-using Lean.Localization;
 using ProjectAutomata;
-using ProjectAutomata.Simulated;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
-using Lean.Transition;
-using ModLoading;
-using Platform;
 
 namespace ProjectAutomata
 {

@@ -1,4 +1,3 @@
-using SerializationHelper;
 using System.Collections.Generic;
 using System.IO;
 

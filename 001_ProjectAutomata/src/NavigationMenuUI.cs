@@ -4,11 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Lean.Localization;
-using Lean.Common;
 using SVGImporter;
 using TMPro;
-using ProjectAutomata.VectorGraphics;
 
 namespace ProjectAutomata {
 	/// <summary>

@@ -1,6 +1,4 @@
-using I2.Loc;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 
 namespace ProjectAutomata

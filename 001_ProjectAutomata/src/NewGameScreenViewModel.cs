@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,5 +1,3 @@
-using Document;
-using Goals;
 using UI;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Campaign;
 using DevConsole;
 using UI;
 using UnityEngine;
-using UnityEngine.Scripting;
 using Console = DevConsole.Console;
 
 namespace ProjectAutomata

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Assets.Code.Intelligence.Foundation;
-using Eco.Constants;
 using ProjectAutomata;
-using Renegade;
-using Renegade.Alexandria;
 using UnityEngine;
-using UuguSupport;
 
 namespace ProjectAutomata
 {

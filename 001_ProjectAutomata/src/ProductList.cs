@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PortEx.ReferenceLinker;
 using UnityEngine;
 namespace ProjectAutomata
 {

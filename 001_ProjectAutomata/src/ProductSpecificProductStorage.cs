@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Assets.Code.Intelligence.Foundation;
-using Eco.Constants;
-using Renegade.Alexandria;
 using UnityEngine;
-using UuguSupport;
 
 namespace ProjectAutomata
 {

@@ -1,10 +1,7 @@
 using System;
-using PortEx;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 using Object = System.Object;
-using PortEx.ReferenceLinker;
 using UnityEngine.Events;
 
 

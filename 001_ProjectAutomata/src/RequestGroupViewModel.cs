@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SVGImporter;
 using UI.DataBindings;
-using UI.Shared;
 using UnityEngine;
 using UnityEngine.UI;
 

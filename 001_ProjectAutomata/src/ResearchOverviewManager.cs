@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using SerializationHelper;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ECS;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Automata.Debug;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using UnityEngine;

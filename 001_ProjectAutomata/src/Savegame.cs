@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using System.Linq;
 using System.Reflection;
-using Bam.Extensions;
 using System.Collections;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;

@@ -1,10 +1,7 @@
-using I2.Loc;
 using JetBrains.Annotations;
-using MisterGames.Common.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ProjectAutomata;
-using Recipes;
 using UnityEngine;
 
 namespace ProjectAutomata

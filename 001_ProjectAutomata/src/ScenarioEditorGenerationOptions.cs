@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BoardPackage;
-using ProceduralNoiseProject;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Localization;
-using Misc;
-using Recipes;
 using UnityEngine;
 
 namespace ProjectAutomata

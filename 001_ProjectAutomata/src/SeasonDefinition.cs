@@ -1,4 +1,3 @@
-using FenraroBuildPacking;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SVGImporter;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Misc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SVGImporter;

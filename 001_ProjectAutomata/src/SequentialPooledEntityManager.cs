@@ -1,4 +1,3 @@
-using UnityEngine.Assertions;
 
 namespace ProjectAutomata {
 	public abstract class SequentialPooledEntityManager<THandle, TEntity> : AdvancedPooledEntityManager<THandle, TEntity>, IWorldReadyListener {

@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Automata;
-using Coimbra;
-using Rhinox.GUIUtils.Odin;
-using Rhinox.Lightspeed;
-using Rhinox.Utilities;
 using UnityEngine;
 
 namespace ProjectAutomata

@@ -1,5 +1,4 @@
 using System;
-using Rhinox.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Rhinox.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;
 

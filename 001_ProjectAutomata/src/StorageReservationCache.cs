@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SerializationHelper;
 
 namespace ProjectAutomata
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace ProjectAutomata {
     ///<summary> Holds and manages the research state of a <see cref="TechTreeAgent" />. </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using ProjectAutomata;
-using UPM;
 
 namespace ProjectAutomata
 {

@@ -1,5 +1,3 @@
-using BehaviourMachine;
-using ProjectAutomata.NarrativeSystem;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

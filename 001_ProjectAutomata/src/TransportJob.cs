@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zentania;
-using FenvaRel;
 using UnityEngine;
 
 namespace ProjectAutomata {

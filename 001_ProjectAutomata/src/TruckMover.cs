@@ -1,4 +1,3 @@
-using ProjectAutomata.Extensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UI.DataBindings;
-using UI.Builder;
 using SVGImporter;
 using System.Threading.Tasks;
 using ProjectAutomata;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Vectrosity;
 using System.Linq;
 
 namespace ProjectAutomata

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BehaviourMachine;
-using SimpleEvent;
 using UnityEngine;
 
 namespace ProjectAutomata {

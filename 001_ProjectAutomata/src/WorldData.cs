@@ -1,7 +1,5 @@
 using UnityEngine;
-using UnityEngine.Diagnostics;
 using UnityEngine.Serialization;
-using Chronicler;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SVGImporter;
-using Unity.Entities;
 using UnityEngine;
 
 namespace ProjectAutomata

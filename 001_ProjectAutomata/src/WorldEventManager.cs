@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Campaign;
 using ProjectAutomata;
-using GameDataEditor;
 using UnityEngine;
 using UnityEngine.Serialization;
 

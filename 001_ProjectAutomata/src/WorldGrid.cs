@@ -3,7 +3,6 @@ using UnityEngine.Rendering.PostProcessing;
 namespace ProjectAutomata
 {
     using UnityEngine;
-    using PostProcessing;
 
     /// <summary>
     /// Map overlay that shows the terrain grid and fades the pollution fog while the overlay is

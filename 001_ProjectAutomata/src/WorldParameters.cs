@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using OmukadeWorldGenerator;
 using System;
 
 namespace ProjectAutomata {

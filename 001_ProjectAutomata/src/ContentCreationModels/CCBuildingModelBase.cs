@@ -1,9 +1,7 @@
 using System.Linq;
-using GalbeNor;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Component = Automata.Component;
 
 namespace ProjectAutomata.ContentCreationModels
 {

@@ -1,5 +1,4 @@
 using ProjectAutomata;
-using Unity.Entities;
 
 namespace ProjectAutomata.ContentCreationModels
 {

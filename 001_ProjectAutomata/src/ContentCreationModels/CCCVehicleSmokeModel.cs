@@ -1,6 +1,5 @@
 using ProjectAutomata;
 using UnityEngine;
-using UX.HoverDetailsWindow;
 
 namespace ProjectAutomata.ContentCreationModels
 {

@@ -1,6 +1,3 @@
-using Automata;
-using GalbeNor;
-using Component = Automata.Component;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

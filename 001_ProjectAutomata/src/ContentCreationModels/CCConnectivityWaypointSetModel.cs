@@ -1,4 +1,3 @@
-using GalbeNor;
 using UnityEngine;
 
 namespace ProjectAutomata.ContentCreationModels

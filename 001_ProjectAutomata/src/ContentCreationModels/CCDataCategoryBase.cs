@@ -1,4 +1,3 @@
-using Debugging;
 
 namespace ProjectAutomata.ContentCreationModels
 {

@@ -1,8 +1,6 @@
 using System.Linq;
-using Engine.Visuals;
 using ProjectAutomata;
 using ProjectAutomata.UI;
-using UI.Tutorial.Tooltips;
 using UnityEngine;
 
 namespace ProjectAutomata.ContentCreationModels

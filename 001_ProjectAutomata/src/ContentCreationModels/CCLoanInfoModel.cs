@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using ProjectAutomata.UI.Utils;
 using SVGImporter;
 
 namespace ProjectAutomata.ContentCreationModels

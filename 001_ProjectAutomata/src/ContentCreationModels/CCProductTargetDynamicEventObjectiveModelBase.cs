@@ -1,6 +1,5 @@
 using System.Linq;
 using ProjectAutomata;
-using UI.Tutorial.Tooltips;
 
 namespace ProjectAutomata.ContentCreationModels
 {

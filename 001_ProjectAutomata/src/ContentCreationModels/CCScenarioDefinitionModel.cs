@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using ProjectAutomata;
 using ProjectAutomata.ContentCreationModels;
-using ProjectAutomata.Terrain;
 
 namespace ProjectAutomata.ContentCreationModels
 {

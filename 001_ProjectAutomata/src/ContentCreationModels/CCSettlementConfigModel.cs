@@ -1,7 +1,6 @@
 using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
-using UX;
 
 namespace ProjectAutomata.ContentCreationModels
 {

@@ -1,5 +1,3 @@
-using Automata;
-using Automata.Data;
 
 namespace ProjectAutomata.ContentCreationModels
 {

@@ -1,5 +1,3 @@
-using GalbeNor;
-using Component = Automata.Component;
 using UnityEngine;
 
 namespace ProjectAutomata.ContentCreationModels

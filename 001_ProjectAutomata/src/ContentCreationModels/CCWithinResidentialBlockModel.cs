@@ -1,4 +1,3 @@
-using Automata;
 
 namespace ProjectAutomata.ContentCreationModels
 {

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using ProjectAutomata;
-using GameDataEditor;
 using Newtonsoft.Json;
 using UnityEngine;
 

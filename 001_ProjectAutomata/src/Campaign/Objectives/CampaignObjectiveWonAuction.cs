@@ -1,4 +1,3 @@
-using Auctions;
 using ProjectAutomata;
 
 namespace Campaign.Objectives

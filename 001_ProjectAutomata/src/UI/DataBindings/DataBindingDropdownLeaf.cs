@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DataBindings;
 using UnityEngine;
 using UnityEngine.UI;
 
