@@ -1,5 +1,5 @@
 using System.Linq;
-using Boo.Lang;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ProjectAutomata

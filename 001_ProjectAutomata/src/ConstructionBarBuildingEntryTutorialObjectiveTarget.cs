@@ -1,4 +1,4 @@
-using ProjectAutomata.UI.DataBindings;
+using UI.DataBindings;
 
 
 namespace ProjectAutomata

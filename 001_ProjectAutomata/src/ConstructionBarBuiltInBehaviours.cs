@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime.Tasks;
-using ProjectAutomata.UI.BlueprintsPanel;
+using UI.BlueprintsPanel;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using ProjectAutomata.UI.DataBindings;
+using UI.DataBindings;
 
 
 namespace ProjectAutomata

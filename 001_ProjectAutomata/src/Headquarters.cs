@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Savegame;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Object = UnityEngine.Object;

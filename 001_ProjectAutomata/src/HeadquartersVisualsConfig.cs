@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ProjectAutomata;
-using Savegame;
 using UnityEngine;
 
 namespace ProjectAutomata

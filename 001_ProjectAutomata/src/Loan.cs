@@ -1,5 +1,4 @@
 using System;
-using Savegame;
 using SVGImporter;
 using UnityEngine;
 

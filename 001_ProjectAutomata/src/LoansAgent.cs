@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Savegame;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static OverlayIcon;
+using static ProjectAutomata.OverlayIcon;
 
 namespace ProjectAutomata
 {

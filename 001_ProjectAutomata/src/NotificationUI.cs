@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ProjectAutomata.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

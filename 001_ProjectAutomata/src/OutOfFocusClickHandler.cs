@@ -1,4 +1,3 @@
-using ProjectAutomata.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 namespace ProjectAutomata

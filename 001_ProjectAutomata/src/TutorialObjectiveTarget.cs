@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using ProjectAutomata.UI.DataBindings;
+using UI.DataBindings;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

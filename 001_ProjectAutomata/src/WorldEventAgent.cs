@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using Utils = UnityUtils.Utils;
+using Utils = ProjectAutomata.Utils;
 
 namespace ProjectAutomata {
 	/// <summary>

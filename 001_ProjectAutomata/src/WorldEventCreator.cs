@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Utils = UnityUtils.Utils;
+using Utils = ProjectAutomata.Utils;
 
 namespace ProjectAutomata
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
-using ProjectAutomata.UI;
 using UnityEngine;
 
 namespace Campaign

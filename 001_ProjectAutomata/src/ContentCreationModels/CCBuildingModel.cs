@@ -80,9 +80,9 @@ namespace ProjectAutomata.ContentCreationModels
 			connectionManager.connections = connections.Select(x => x.Get()).ToArray();
 		}
 
-		protected override Automata.Building GetTemplate()
+		protected override ProjectAutomata.Building GetTemplate()
 		{
-			return Resources.Load<GameObject>(prototypeResourcePath).GetComponent<Automata.Building>();
+			return Resources.Load<GameObject>(prototypeResourcePath).GetComponent<ProjectAutomata.Building>();
 		}
 	}
 }

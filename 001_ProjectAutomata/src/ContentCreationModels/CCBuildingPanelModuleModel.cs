@@ -37,7 +37,7 @@ namespace ProjectAutomata.ContentCreationModels
 				new BuildingPanelModule.ModulePrefabRule()
 				{
 					onlyPlayerOwned = this.onlyPlayerOwned,
-					prefab = ContentCreationUtil.ResolveGameDataAsset<Automata.Building>(prefab)
+					prefab = ContentCreationUtil.ResolveGameDataAsset<ProjectAutomata.Building>(prefab)
 				};
 		}
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using ProjectAutomata;
-using ProjectAutomata.UI;
 using UnityEngine;
 
 namespace ProjectAutomata.ContentCreationModels

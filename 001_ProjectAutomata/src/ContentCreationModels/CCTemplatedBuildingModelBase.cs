@@ -4,7 +4,7 @@ namespace ProjectAutomata.ContentCreationModels
 {
 	public abstract class CCTemplatedBuildingModelBase : CCBuildingModelBase
 	{
-		protected abstract Automata.Building GetTemplate();
+		protected abstract ProjectAutomata.Building GetTemplate();
 
 		public override void Construct(ContentCreationContext context)
 		{
