@@ -28,8 +28,8 @@ namespace ProjectAutomata
 		{
 			get
 			{
-				AuctionsAgent.AuctionBiddingType bidType = this.playerAgent.currentAuction.bidController.bidType;
-				return ((bidType == AuctionsAgent.AuctionBiddingType.Increasing) ? "+" : "-");
+				BidController.BidType bidType = this.playerAgent.currentAuction.bidController.bidType;
+				return ((bidType == BidController.BidType.ASCENDING) ? "+" : "-");
 			}
 		}
 
@@ -166,11 +166,11 @@ namespace ProjectAutomata
 			{
 				if (auction.highestBid.bidder == Player.activeActor)
 				{
-					SoundManager.instance.PlayOneShot(this.auctionEndPlayerWinAudioEvent, null, GameOptions.soundEffectsValue, 0f);
+					SoundManager.instance.PlayOneShot(this.auctionEndPlayerWinAudioEvent, null, GameOptions.soundEffectsValue, 0);
 					ManagerBehaviour<NotificationManager>.instance.AddNotification(this.winAlertNotification, auction.reward.GetContext(), auction.definition.title);
 					return;
 				}
-				SoundManager.instance.PlayOneShot(this.auctionEndAiWinAudioEvent, null, GameOptions.soundEffectsValue, 0f);
+				SoundManager.instance.PlayOneShot(this.auctionEndAiWinAudioEvent, null, GameOptions.soundEffectsValue, 0);
 				// A loss is only announced to a player who took part in the auction.
 				if (auction.bids.Any((Bid b) => b.bidder == Player.activeActor))
 				{
@@ -190,7 +190,7 @@ namespace ProjectAutomata
 			UnityEngine.Object.Instantiate<AuctionInfoUI>(auction.definition.customAuctionInfo, this.customAuctionInfo).Initialize(auction);
 			this.UpdateBidDelta();
 			this.panel.SetActive(true);
-			SoundManager.instance.PlayOneShot(this.auctionStartAudioEvent, null, GameOptions.soundEffectsValue, 0f);
+			SoundManager.instance.PlayOneShot(this.auctionStartAudioEvent, null, GameOptions.soundEffectsValue, 0);
 		}
 
 		protected override void OnDestroy()
@@ -216,10 +216,10 @@ namespace ProjectAutomata
 			this.UpdateBidDelta();
 			if (obj.bidder == Player.activeActor)
 			{
-				SoundManager.instance.PlayOneShot(this.playerBidAudioEvent, null, GameOptions.soundEffectsValue, 0f);
+				SoundManager.instance.PlayOneShot(this.playerBidAudioEvent, null, GameOptions.soundEffectsValue, 0);
 				return;
 			}
-			SoundManager.instance.PlayOneShot(this.aiBidAudioEvent, null, GameOptions.soundEffectsValue, 0f);
+			SoundManager.instance.PlayOneShot(this.aiBidAudioEvent, null, GameOptions.soundEffectsValue, 0);
 		}
 
 		public void Open()

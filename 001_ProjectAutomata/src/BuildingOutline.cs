@@ -114,7 +114,7 @@ namespace ProjectAutomata
         /// With show false, showTiles is forced off, so tiles are never visible without the object
         /// highlight.
         /// </summary>
-        public void ToggleHighlight(bool show, bool showTiles)
+        public void ToggleHighlight(bool show, bool showTiles = false)
         {
             if (this._showingHighlight == show && this._showingTilesHighlight == showTiles)
             {

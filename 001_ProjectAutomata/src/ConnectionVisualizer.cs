@@ -41,7 +41,7 @@ namespace ProjectAutomata
             {
                 Vehicle vehicle = fleets[i].vehiclePrefab;
                 // Only the first connection per vehicle network is shown.
-                Connection connection = manager.FindConnectionsForNetwork(vehicle.networkName, onlyFirstOne: true)
+                Connection connection = manager.FindConnectionsForNetwork(vehicle.networkName)
                     .FirstOrDefault();
                 if(connection == null)
                 {

@@ -31,7 +31,7 @@ namespace ProjectAutomata
         /// Sets the dirty state of the construction bar.
         /// </summary>
         /// <param name="dirty">true to mark the construction bar as dirty; false to clear the dirty state.</param>
-        public static void SetDirty(bool dirty)
+        public static void SetDirty(bool dirty = true)
         {
             isDirty = dirty;
         }

@@ -55,7 +55,7 @@ namespace ProjectAutomata
             var list = ListPool<DataBindingLeaf>.Get();
             GetComponentsInChildren(list);
             foreach (DataBindingLeaf dataBindingLeaf in list)
-                dataBindingLeaf.ForceUpdate(forceForInactiveGameObjects: false);
+                dataBindingLeaf.ForceUpdate();
             ListPool<DataBindingLeaf>.Return(list);
         }
 

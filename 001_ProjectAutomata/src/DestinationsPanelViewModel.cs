@@ -233,7 +233,7 @@ namespace ProjectAutomata
 			{
 				base.building.outline.SetObjectHighlightStrength(1);
 				base.building.outline.SetObjectHighlightColorToDefault();
-				base.building.outline.ToggleHighlight(on: true, instant: true);
+				base.building.outline.ToggleHighlight(true, true);
 			}
 			_showVisualizationDelay = 0f;
 			ToggleHighlightBuildingsToSnapTo(false);
@@ -276,7 +276,7 @@ namespace ProjectAutomata
 			{
 				base.building.outline.SetObjectHighlightStrength(_selectionModeBuildingsHighlightStrength);
 				base.building.outline.SetObjectHighlightColor(BuildingToTargetLine.instance.snappedColor);
-				base.building.outline.ToggleHighlight(on: true);
+				base.building.outline.ToggleHighlight(true);
 			}
 			_showVisualizationDelay = 0.56f;
 			_isInDestinationSelectionMode = true;

@@ -24,7 +24,7 @@ namespace ProjectAutomata
 
             var reg = creationParams.region;
             // With no region given, a random one is picked, and additional regions are allowed.
-            if (reg == null) reg = WorldEventCreator.GetRandomRegion(addAdditionalRegions: true);
+            if (reg == null) reg = WorldEventCreator.GetRandomRegion(onlyWithPlayerBuildings: false);
 
             UnityEngine.Debug.Log("Initializing dynamic event: '" + data.eventName + "'.");
             ev.Initialize(data, data.durationInDays, reg, agent.actor);

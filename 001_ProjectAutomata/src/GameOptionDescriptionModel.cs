@@ -9,7 +9,7 @@ namespace ProjectAutomata
 		/// <summary>
 		/// The scale warning defaults to off; it only appears while the scrollbar is active.
 		/// </summary>
-		public GameOptionDescriptionModel(string headline, string description, bool performanceWarning, bool scaleWarning = false)
+		public GameOptionDescriptionModel(string headline, string description, bool performanceWarning = false, bool scaleWarning = false)
 			: base(headline, description)
 		{
 			this.performanceWarning = performanceWarning;

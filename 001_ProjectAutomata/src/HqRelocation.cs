@@ -75,7 +75,7 @@ namespace ProjectAutomata
                 _hqX, 
                 _hqY, 
                 (Direction)_hqRotation, 
-                actor: Player.activeActor
+                owner: Player.activeActor
             );
             
             OnHqBuilt(building);

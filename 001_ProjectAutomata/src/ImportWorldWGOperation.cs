@@ -61,22 +61,22 @@ namespace ProjectAutomata {
 
                     resourceSite.center = site.center;
                     resourceSite.SetAmount(site.amount);
-                    resourceSite.Initialize(unityRegion, subscribe: true);
+                    resourceSite.Initialize(unityRegion, isFromSavegame: true);
                     unityRegion.resourceSites.Add(resourceSite);
                 }
 
                 if (region.hasSettlement) {
                     if (region.config == null) {
                         region.config = Utils.RandomItem(
-                            list: _settlementConfigs.FindAll(
+                            self: _settlementConfigs.FindAll(
                                 (sc => sc.CanSpawnType(region.settlementType))
                             )
                         );
                     }
                     
                     unityRegion.settlement = SettlementManager.instance.CreateSettlement(
-                        name: region.settlementName,
-                        type: region.settlementType,
+                        settlementName: region.settlementName,
+                        settlementType: region.settlementType,
                         population: region.settlementPopulation,
                         region: unityRegion,
                         config: region.config
@@ -140,8 +140,8 @@ namespace ProjectAutomata {
 
                     buffer.Add(road);
                     network.realityLayer.PlacePath(
-                        roadIndices: buffer,
-                        actor: actor
+                        path: buffer,
+                        owner: actor
                     );
 
                     // Tiers are applied only when the export carries them and the layer has a
@@ -205,7 +205,7 @@ namespace ProjectAutomata {
                     x: x,
                     y: y,
                     rotation: (Direction) exportedBuilding.rotation,
-                    actor: actor,
+                    owner: actor,
                     context: context
                 );
                 
@@ -315,8 +315,8 @@ namespace ProjectAutomata {
                     buffer.Add(roadB);
 
                     network.realityLayer.PlacePath(
-                        roadIndices: buffer,
-                        actor: actor
+                        path: buffer,
+                        owner: actor
                     );
                     
                     buffer.Clear();
@@ -401,9 +401,9 @@ namespace ProjectAutomata {
                 regionData.GenerateBorders(0.5f);
                 
                 Region region = RegionManager.instance.CreateRegion(
-                    name: string.Empty, 
+                    regionName: string.Empty, 
                     center: Tile.GetIndex(regionData.center), 
-                    tilesInRegion: regionData.tiles,
+                    tiles: regionData.tiles,
                     borders: regionData.borders
                 );
                 

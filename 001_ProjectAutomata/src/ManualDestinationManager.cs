@@ -575,7 +575,7 @@ namespace ProjectAutomata
 		{
 			if (!slot.destination.Accepts(slot.origin.owner, slot.product))
 			{
-				slot.Clear(keepDestination: false);
+				slot.Clear(false);
 			}
 		}
 
@@ -647,7 +647,7 @@ namespace ProjectAutomata
 			// clamped to zero so a low stock never gives a negative amount.
 			int b = Mathf.Max(slot.origin.productStorage.Count(slot.product) - slot.minStoredAtSource, 0);
 			IProductStorage productStorage = slot.destination.storage;
-			int num = productStorage.FreeSpace(slot.product, includeReserved: false, checkSpaceAdapters: true, building.GetOwner());
+			int num = productStorage.FreeSpace(slot.product, false, true, building.GetOwner());
 			int num2 = slot.maxAcceptedAtDestination;
 			if (num2 > 0)
 			{

@@ -94,7 +94,7 @@ namespace ProjectAutomata
 			{
 				SoundManager.instance.PlayOneShot(
 					notificationAddedSound,
-					soundVolume: GameOptions.soundEffectsValue);
+					volume: GameOptions.soundEffectsValue);
 
 				_soundPlayedTimestamp = now;
 			}

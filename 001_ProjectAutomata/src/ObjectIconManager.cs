@@ -399,7 +399,7 @@ namespace ProjectAutomata
 				AudioEvent audioEvent = (_currentlyVisibleIcons.Count > 0) ? toggleOnProductAudioClip : toggleOffProductAudioClip;
 				if (audioEvent)
 				{
-					SoundManager.instance.PlayOneShot(audioEvent, null, GameOptions.soundUiVolume, 0f);
+					SoundManager.instance.PlayOneShot(audioEvent, null, GameOptions.soundUiVolume, 0);
 				}
 				this.UpdateIcons();
 			}

@@ -44,7 +44,7 @@ namespace ProjectAutomata
 			return ((value >= minValue) && (value <= maxValue));
 		}
 
-		public float RandomInRange(bool deterministic)
+		public float RandomInRange(bool deterministic = false)
 		{
 			// The deterministic path uses the world's seeded generator so results can be replayed.
 			// Truncation to int drops precision below 1/10000.

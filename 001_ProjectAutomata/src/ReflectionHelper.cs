@@ -154,7 +154,7 @@ public static class ReflectionHelper
         var attributes = type.GetCustomAttributes(attributeType, inherit);
         return attributes != null && attributes.Length != 0;
     }
-    public static object GetAttribute(this Type type, Type attributeType, bool inherit)
+    public static object GetAttribute(this Type type, Type attributeType, bool inherit = true)
     {
         var attributes = type.GetCustomAttributes(attributeType, inherit);
         return attributes == null || attributes.Length == 0 ? null : attributes[0];

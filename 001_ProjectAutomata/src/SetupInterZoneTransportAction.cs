@@ -132,7 +132,7 @@ namespace ProjectAutomata
 				clearSlot |= sourceZone.GetDailyNetProduction(slot.product) <= 0;
 
 				if (clearSlot)
-					slot.Clear(resetQuantityAndFlags: true);
+					slot.Clear(clearProduct: true);
 			}
 
 			var sourceProducts = productMap[source];

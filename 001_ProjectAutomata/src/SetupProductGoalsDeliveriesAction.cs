@@ -51,7 +51,7 @@ namespace ProjectAutomata
 				{
 					var slot = manualDestinations.slots[i];
 					if (slot.product == contract.product && slot.destination != contract.target.logistics)
-						slot.Clear(resetQuantityAndFlags: true);
+						slot.Clear(clearProduct: true);
 				}
 				SetupSlot(manualDestinations, contract.product, contract.target.logistics);
 			}
@@ -144,7 +144,7 @@ namespace ProjectAutomata
 					var destination = slot.destination.GetComponent<Warehouse>();
 					bool isDestinationWarehouse = destination != null;
 					if (!isDestinationWarehouse && !state.IsPursuingProductGoal(slot.product, slot.destination))
-						slot.Clear(resetQuantityAndFlags: true);
+						slot.Clear(clearProduct: true);
 				}
 			}
 		}

@@ -93,7 +93,7 @@ namespace ProjectAutomata
         /// <param name="audio"></param>
         /// <param name="position"></param>
         /// <returns></returns>
-        public void PlayOneShot(AudioEvent audio, Vector3? position = null, float baseVolume = 1f, int seed = 0)
+        public void PlayOneShot(AudioEvent audio, Vector3? position = null, float volume = 1f, int seed = 0)
         {
             if (audio == null)
             {
@@ -108,7 +108,7 @@ namespace ProjectAutomata
                 {
                     source.transform.position = position.Value; //set position manually because audio is progrecurally setted while playing
                 }
-                audio.Play(source, 0, baseVolume);
+                audio.Play(source, 0, volume);
             
 
             StartCoroutine(ReturnToPoolAfterPlayDone(source));  //wait for audio to end and return AudioSource to the pool
