@@ -113,7 +113,7 @@ namespace ProjectAutomata
 		/// connectivity and one-way directions, and the compare step indexes these snapshots by
 		/// path position.
 		/// </summary>
-		public void PrePlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay)
+		public void PrePlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay = false)
 		{
 			TierModule tierModule = network.realityLayer.GetModule<TierModule>();
 			OneWayTraversabilityModule oneWayModule = network.realityLayer.GetModule<OneWayTraversabilityModule>();
@@ -142,7 +142,7 @@ namespace ProjectAutomata
 			}
 		}
 
-		public void PlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay)
+		public void PlayConnectivityNetworkClip(ConnectivityNetwork network, List<int> path, int tier, bool oneWay = false)
 		{
 			TunnelBridgeModule tunnelBridgeModule = network.realityLayer.GetComponent<TunnelBridgeModule>();
 			int idx;

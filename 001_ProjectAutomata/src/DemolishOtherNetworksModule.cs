@@ -64,7 +64,7 @@ public class DemolishOtherNetworksModule : ConnectivityNetworkLayerModule
         if (_removedTiles.TryGetValue(tile, out var restoredConnectivity))
         {
             if(!World.Block.IsBlocked(tile,BlockReason.GroundLayer))//don't restore under bridge
-                _demolishableLayer.Place(tile,connectivity: restoredConnectivity);
+                _demolishableLayer.Place(tile, null, restoredConnectivity);
             _removedTiles.Remove(tile);
         }
     }

@@ -27,7 +27,7 @@ namespace ProjectAutomata
         /// Reuses a pooled instance and overwrites both fields. Unlike Create, it does not reject a
         /// null definition.
         /// </summary>
-        public static Product GetPooled(ProductDefinition definition, int amount)
+        public static Product GetPooled(ProductDefinition definition, int amount = 0)
         {
             Product o = _productPool.Get();
             o.definition = definition;

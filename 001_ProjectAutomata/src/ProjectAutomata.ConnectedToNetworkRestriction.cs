@@ -32,7 +32,7 @@ public class ConnectedToNetworkRestriction : BuildingPlacementRestriction
         this._connectionTiles.Clear();
         // Only connection tiles belonging to the named network are gathered, so links to other
         // networks are not checked.
-        topology.GetConnectionTiles(this._connectionTiles, tile, rotation, networkName: this.networkName);
+        topology.GetConnectionTiles(this._connectionTiles, tile, rotation, network: this.networkName);
         foreach (int num in this._connectionTiles) {
             if (!network.At(num)) {
                 return BuildingValidationResponse.CANNOT_PLACE;

@@ -129,7 +129,7 @@ namespace ProjectAutomata
         /// Order: check the owner, check funds, pay, move the permit, then run the seller callback
         /// and after it the buyer callback.
         /// </summary>
-        public static bool TransferRegionOwnership(Region region, IActor actor, int cost)
+        public static bool TransferRegionOwnership(Region region, IActor actor, int cost = 0)
         {
             var oldOwner = ManagerBehaviour<PermitManager>.instance.GetPermitOwner(region);
             if (oldOwner == null)

@@ -161,7 +161,7 @@ public class RepurposingAgent : ActorComponent
 	{
 		foreach (Building item in new List<Building>(aiPlayer.buildings))
 		{
-			item.SetStateFlag(BuildingStateFlags.UserEnabled, enable: false);
+			item.SetStateFlag(BuildingStateFlags.UserEnabled, value: false);
 			BuildingEfficiency component = item.GetComponent<BuildingEfficiency>();
 			if (component != null)
 			{
@@ -332,13 +332,13 @@ public class RepurposingAgent : ActorComponent
 		foreach (ProductionUnit item in productionChain)
 		{
 			RecipeUser producer = item.producer;
-			producer.building.SetStateFlag(BuildingStateFlags.UserEnabled, enable: true);
+			producer.building.SetStateFlag(BuildingStateFlags.UserEnabled, value: true);
 			ModuleOwner moduleOwner = producer.building.moduleOwner;
 			if (moduleOwner != null)
 			{
 				foreach (Module module in moduleOwner.modules)
 				{
-					module.building.SetStateFlag(BuildingStateFlags.UserEnabled, enable: true);
+					module.building.SetStateFlag(BuildingStateFlags.UserEnabled, value: true);
 				}
 			}
 			producer.currentRecipe = item.recipe;

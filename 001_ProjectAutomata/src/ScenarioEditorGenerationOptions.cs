@@ -88,7 +88,7 @@ namespace ProjectAutomata
 																									BuildWGUserSpecification( definition.gameModule.standardComposition ),
 																									BuildOptionSelections(),
 																									definition,
-																									broadcast: true );
+																									scenarioEditorEnabled: true );
 				
 				// Logged before staging, so the log holds the options even if startup fails later.
 				DumpSelectedOptionsToLog();

@@ -228,7 +228,7 @@ namespace ProjectAutomata
                 // Initial build.
                 foreach (SettlementBase settlement in settlements)
                 {
-                    settlement.PerformInitialBuild();
+                    settlement.PerformInitialBuild(forced: true);
                 }
                 sw.Stop();
 

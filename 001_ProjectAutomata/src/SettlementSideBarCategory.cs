@@ -16,7 +16,7 @@ namespace ProjectAutomata
 
         public List<Shop> shops => _settlement.buildings.shops;
 
-        public SettlementSideBarCategory(SettlementBase settlement, SVGAsset icon)
+        public SettlementSideBarCategory(SettlementBase settlement, SVGAsset icon = null)
         {
             _icon = icon;
             _settlement = settlement;

@@ -267,8 +267,8 @@ namespace ProjectAutomata {
 			_queueTask.Setup(_destination.queue);
 
 			VehicleFadingVisualization visualization = vehicle.fadingViz;
-			_fadeOutTask.Setup(visualization, fadeIn: false, discardMaterials: true);
-			_fadeInTask.Setup(visualization, fadeIn: true, discardMaterials: false);
+			_fadeOutTask.Setup(visualization, fadingIn: false, waitTilFinished: true);
+			_fadeInTask.Setup(visualization, fadingIn: true, waitTilFinished: false);
 			
 			// The two Setup helpers each configure the opposite field from their name and ignore
 			// their argument, so both fields are still set up once.

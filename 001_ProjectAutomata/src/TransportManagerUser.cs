@@ -174,7 +174,7 @@ public abstract class TransportManagerUser : BuildingBehaviour, ITransportErrorP
             return 0f;
 
         var cost = payment.GetVehicleDispatchCost(
-            logistics, destination, dispatchedVehicle, network.CalculateDistance(path), amount: 1
+            logistics, destination, dispatchedVehicle, network.CalculateDistance(path), productAmount: 1
         );
         return cost;
     }

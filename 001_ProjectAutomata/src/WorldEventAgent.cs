@@ -211,15 +211,15 @@ namespace ProjectAutomata {
 			var loans = Player.activeActor.loans;
 			// Duration counts days, so 45 days gives a 1-month fine; under 30 days gives 0 months.
 			var monthsDuration = e.duration / 30;
-			loans.AddLoan(source: State.instance, loanType: this.fineLoanInfo, amount: GetFineOrGrantMoneyAmountAfterModifier(effect.data), interest: this.fineLoanInfo.apr, monthsToPay: monthsDuration, eventData: e.GetData<StaticWorldEventData>());
+			loans.AddLoan(grantingActor: State.instance, info: this.fineLoanInfo, amount: GetFineOrGrantMoneyAmountAfterModifier(effect.data), interest: this.fineLoanInfo.apr, duration: monthsDuration, e: e.GetData<StaticWorldEventData>());
 		}
 
 		private void ApplyGrant(WorldEventEffect effect) {
 			ManagerBehaviour<MoneyManager>.instance.EasyMoneySend(
-				from: State.instance.Get<IMoneyAgent>(), 
-				to: Player.activeActor.Get<IMoneyAgent>(), 
+				sender: State.instance.Get<IMoneyAgent>(), 
+				receiver: Player.activeActor.Get<IMoneyAgent>(), 
 				amount: GetFineOrGrantMoneyAmountAfterModifier(effect.data), 
-				category: this.moneyTransfersBillCategory);
+				billCategory: this.moneyTransfersBillCategory);
 		}
 
 		private void ApplyPopulationModifier(WorldEventEffect effect) {

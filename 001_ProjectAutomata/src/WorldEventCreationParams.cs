@@ -77,7 +77,7 @@ namespace ProjectAutomata
 
         public static WorldEventCreationParams GetFromPool()
         {
-            return _pool.Get(capacity: 16);
+            return _pool.Get(growCount: 16);
         }
 
         /// <summary>

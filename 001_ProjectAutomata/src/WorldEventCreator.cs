@@ -12,10 +12,10 @@ namespace ProjectAutomata
         private const int EFFECT_POOL_CAPACITY = 64;
         private static readonly WorldEventFilterCache _filterCache = new WorldEventFilterCache();
 
-        private static readonly Pool<StaticWorldEvent> _eventPool = new Pool<StaticWorldEvent>(capacity: EVENT_POOL_CAPACITY, recycleAction: e => e.Recycle());
+        private static readonly Pool<StaticWorldEvent> _eventPool = new Pool<StaticWorldEvent>(initialCapacity: EVENT_POOL_CAPACITY, recycle: e => e.Recycle());
 
         private static readonly Pool<WorldEventEffect> _effectPool =
-            new Pool<WorldEventEffect>(capacity: EFFECT_POOL_CAPACITY, recycleAction: effect => effect.Recycle());
+            new Pool<WorldEventEffect>(initialCapacity: EFFECT_POOL_CAPACITY, recycle: effect => effect.Recycle());
 
         /// <summary>
         /// Created filter cache for selected event datas and difficulty. Used to speed up repeat filtering.
@@ -53,7 +53,7 @@ namespace ProjectAutomata
             int difficulty = parameters.difficulty ?? ManagerBehaviour<GameParametersManager>.instance.difficulty.eventDifficulty;
             WorldEventDataDifficulty difficultyData = data.GetDifficulty(difficulty);
 
-            StaticWorldEvent worldEvent = _eventPool.Get(capacity: EVENT_POOL_CAPACITY);
+            StaticWorldEvent worldEvent = _eventPool.Get(growCount: EVENT_POOL_CAPACITY);
 
             // A permanent event uses int.MaxValue days.
             int duration = int.MaxValue;
