@@ -139,7 +139,7 @@ namespace ProjectAutomata {
                 return;
             }
 
-            if (_placementFinder.state == PlacementFinderState.RESTING) {
+            if (_placementFinder.state == PlacementFinderState.STOPPED) {
                 // Previous search result was null and we've reset the finder, so let's try again next frame
                 if (isHandlingAnyRequest) {
                     if (!_lastRequestSucceeded) {

@@ -34,13 +34,13 @@ namespace ProjectAutomata
 			{
 				if (_secondaryFinder.TryGetResult(prefab, context, tier, out placement))
 				{
-					// Waits for IDLE so the next call starts from a finished finder.
-					while (_secondaryFinder.state != PlacementFinderState.IDLE) {}
+					// Waits for STOPPED so the next call starts from a finished finder.
+					while (_secondaryFinder.state != PlacementFinderState.STOPPED) {}
 					return true;
 				}
 			}
 
-			while (_secondaryFinder.state != PlacementFinderState.IDLE) {}
+			while (_secondaryFinder.state != PlacementFinderState.STOPPED) {}
 			return false;
 		}
 

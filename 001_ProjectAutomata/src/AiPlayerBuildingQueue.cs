@@ -74,7 +74,7 @@ namespace ProjectAutomata
             };
             RequestBuilding(warehouse, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
             {
-                if (args.state == BuildingQueueRequestState.FINISHED_BUILDING_SUCCESS)
+                if (args.state == BuildingQueueRequestState.SUCCEEDED)
                 {
                     // Expand road from warehouse to create future-facing connections
                     var pathTiles = ListPool<int>.Get();
@@ -117,7 +117,7 @@ namespace ProjectAutomata
             };
             RequestBuilding(truckDepot, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
             {
-                if (args.state == BuildingQueueRequestState.FINISHED_BUILDING_SUCCESS)
+                if (args.state == BuildingQueueRequestState.SUCCEEDED)
                     zone.Add(args.building);
                 callback?.Invoke(args);
             });
@@ -167,7 +167,7 @@ namespace ProjectAutomata
             };
             RequestBuilding(prefab, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
             {
-                if (args.state == BuildingQueueRequestState.FINISHED_BUILDING_SUCCESS)
+                if (args.state == BuildingQueueRequestState.SUCCEEDED)
                     zone.AddGatherer(args.building.recipeUser);
                 callback?.Invoke(args);
             });
@@ -205,7 +205,7 @@ namespace ProjectAutomata
             };
             RequestBuilding(prefab, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
             {
-                if (args.state == BuildingQueueRequestState.FINISHED_BUILDING_SUCCESS)
+                if (args.state == BuildingQueueRequestState.SUCCEEDED)
                     zone.AddProducer(args.building.recipeUser);
                 callback?.Invoke(args);
             });

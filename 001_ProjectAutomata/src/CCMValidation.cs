@@ -33,7 +33,7 @@ namespace ProjectAutomata
     {
         public string[] fields;
 
-        public CCMValidationSupressMissingFields(string[] fields)
+        public CCMValidationSupressMissingFields(params string[] fields)
         {
             this.fields = fields;
         }

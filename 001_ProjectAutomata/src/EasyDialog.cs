@@ -35,8 +35,8 @@ namespace ProjectAutomata
             option1Handler?.Invoke();
         }
 
-        public void Open(string headline, string message, string option1Text, string option2Text, Action option1Handler,
-            Action option2Handler)
+        public void Open(string headline, string message, string option1Text, string option2Text = null, Action option1Handler = null,
+            Action option2Handler = null)
         {
             headlineText.text = headline;
             messageText.text = message;

@@ -66,8 +66,8 @@ namespace ProjectAutomata {
 		{
 			switch (mode.type)
 			{
-				case CameraModeType.GROUND:
-				case CameraModeType.FIXED:
+				case CameraModeType.LOCKED:
+				case CameraModeType.TOPDOWN:
 					return (mode as LockedCameraMode).normalizedZoom;
 				case CameraModeType.FLYBY:
 					return Mathf.Clamp01((mode as FlybyCameraMode).transform.position.y / flybyMaxHeight);
@@ -80,8 +80,8 @@ namespace ProjectAutomata {
 		{
 			switch (mode.type)
 			{
-				case CameraModeType.GROUND:
-				case CameraModeType.FIXED:
+				case CameraModeType.LOCKED:
+				case CameraModeType.TOPDOWN:
 					return (mode as LockedCameraMode).targetPosition;
 				case CameraModeType.FLYBY:
 					return (mode as FlybyCameraMode).transform.position;

@@ -463,6 +463,36 @@ namespace ProjectAutomata
         {
             return _lockedVehicle?.gameObject;
         }
+
+        public override Vector3 GetLookAtPosition()
+        {
+            return _targetPosition;
+        }
+
+        /// <summary>
+        /// Drops any vehicle lock and flies to 30 units behind the target along the view direction,
+        /// as on activation; an immediate move also places the camera there.
+        /// </summary>
+        public override void LookAt(Vector3 position, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1)
+        {
+            Transform cameraTransform = ManagerBehaviour<CameraManager>.instance.targetCamera.transform;
+            _lockedVehicle = null;
+            _targetPosition = position - cameraTransform.forward * 30f;
+            if (movementType == LookAtMovementType.IMMEDIATE)
+            {
+                cameraTransform.position = _targetPosition;
+            }
+        }
+
+        public override void LookAt(int tile, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1)
+        {
+            LookAt(World.Pos(tile), movementType, speed);
+        }
+
+        public override void LookAt(Building building, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1)
+        {
+            LookAt(building.transform.position, movementType, speed);
+        }
         #endregion
         #region IInputButtonBlockHandler interface
         public bool ShouldBlock(InputButton button)

@@ -397,7 +397,7 @@ namespace ProjectAutomata
                     continue;
                 }
 
-                info.trend = newModifier > info.modifier ? PriceTrend.UPWARD : PriceTrend.DOWNWARD;
+                info.trend = newModifier > info.modifier ? PriceTrend.GOING_UP : PriceTrend.GOING_DOWN;
                 info.modifier = newModifier;
             }
 

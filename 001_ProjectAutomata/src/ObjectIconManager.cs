@@ -287,7 +287,7 @@ namespace ProjectAutomata
 		{
 			// The overlay canvas is shown only in the isometric and top-down camera modes. Input
 			// and visibility are not processed while it is hidden.
-			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.ISOMETRIC || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
+			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
 			if (canvas.enabled != flag)
 			{
 				canvas.enabled = flag;

@@ -171,7 +171,7 @@ namespace ProjectAutomata
 					objectLabel3.trackObject.gameObject.SetActive(objectLabel3.alwaysVisible || active);
 				}
 			}
-			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.ISOMETRIC || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
+			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
 			GeometryUtility.CalculateFrustumPlanes(Camera.main, this._planes);
 			foreach (ObjectLabelManager.ObjectLabel objectLabel4 in labels)
 			{

@@ -21,8 +21,8 @@ namespace ProjectAutomata
         public bool TerrainAndBuildingsAllowsOverpass(int start, int end, out WormholeType whType)
         {
             var flag = TerrainAndBuildingsAllowsOverpass(start, end);
-            // NORMAL when the span is allowed, otherwise OVERPASS.
-            whType = flag ? WormholeType.NORMAL : WormholeType.OVERPASS;
+            // BRIDGE when the span is allowed, otherwise NONE.
+            whType = flag ? WormholeType.BRIDGE : WormholeType.NONE;
             return flag;
         }
 

@@ -42,7 +42,7 @@ namespace ProjectAutomata
         public int initialPoolCapacity = 1024;
         
         /// <summary>
-        /// Drops the message quietly in camera modes other than first-person and top-down.
+        /// Drops the message quietly in camera modes other than locked and top-down.
         /// </summary>
         public void DisplayMessage(Vector3 startPosition, string text, Color c, float delay = 0f)
         {
@@ -100,7 +100,7 @@ namespace ProjectAutomata
         /// requested.
         /// </summary>
         private bool CanShowPopup() =>
-            ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.FIRST_PERSON ||
+            ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED ||
             ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
 
         private void Awake()

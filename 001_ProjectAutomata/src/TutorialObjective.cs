@@ -49,8 +49,8 @@ namespace ProjectAutomata
                 // targetTile defaults to -1, so moveToTargetTile needs a real tile set.
                 Vector3 cameraMoveTarget = World.Pos(camera.targetTile);
                 LookAtMovementType movementType = camera.immediateMovement
-                                                      ? LookAtMovementType.IMMEDIATE_SOURCE
-                                                      : LookAtMovementType.NORMAL_SOURCE;
+                                                      ? LookAtMovementType.IMMEDIATE
+                                                      : LookAtMovementType.ANIMATED;
                 ManagerBehaviour<CameraManager>.instance.LookAt(cameraMoveTarget, movementType);
             }
             if (camera.zoomToTargetLevel)

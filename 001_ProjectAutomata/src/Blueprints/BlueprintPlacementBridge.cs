@@ -77,7 +77,7 @@ namespace Blueprints
 			{
 				// Only overpass types are handled. Any other WormholeType leaves the result at
 				// CANNOT_PLACE.
-				if (tunnelType == WormholeType.Overpass)
+				if (tunnelType == WormholeType.BRIDGE)
 				{
 					var module = _network.realityLayer.GetModule<TunnelBridgeModule>();
 					if (!module)
