@@ -117,10 +117,10 @@ namespace ProjectAutomata
 		private string _gameVersionString;
 
 		/// <summary>
-		/// Set only by StartingNewGame. Until then the mode is STANDARD, so win and car events
+		/// Set only by StartingNewGame. Until then the mode is CAREER, so win and car events
 		/// still pass their mode checks.
 		/// </summary>
-		private DifficultyScreenViewModel.GameMode _currentGameMode = DifficultyScreenViewModel.GameMode.STANDARD;
+		private DifficultyScreenViewModel.GameMode _currentGameMode = DifficultyScreenViewModel.GameMode.CAREER;
 
 		/// <summary>
 		/// A duplicate created by reloading a scene destroys itself and returns before
@@ -160,12 +160,12 @@ namespace ProjectAutomata
 		}
 
 		/// <summary>
-		/// Wins are reported only in STANDARD mode, so other modes do not skew the length and score
+		/// Wins are reported only in CAREER mode, so other modes do not skew the length and score
 		/// figures.
 		/// </summary>
 		public void PlayerWon(int years, int score)
 		{
-			if (_currentGameMode != DifficultyScreenViewModel.GameMode.STANDARD)
+			if (_currentGameMode != DifficultyScreenViewModel.GameMode.CAREER)
 			{
 				return;
 			}
@@ -205,7 +205,7 @@ namespace ProjectAutomata
 		{
 			// Only the configured prototype recipe counts. Comparing against a null field drops
 			// every non-null recipe.
-			if (_carPrototypeRecipe != recipe || _currentGameMode != DifficultyScreenViewModel.GameMode.STANDARD)
+			if (_carPrototypeRecipe != recipe || _currentGameMode != DifficultyScreenViewModel.GameMode.CAREER)
 			{
 					return;
 			}
@@ -225,7 +225,7 @@ namespace ProjectAutomata
 		{
 			// Matches the prefab reference, not the instance. A null building throws here before
 			// the mode check.
-			if (_carFacilityPrefab != building.prefab || _currentGameMode != DifficultyScreenViewModel.GameMode.STANDARD)
+			if (_carFacilityPrefab != building.prefab || _currentGameMode != DifficultyScreenViewModel.GameMode.CAREER)
 				return;
 			SendCustomEvent(
 				_carFactoryEventName,

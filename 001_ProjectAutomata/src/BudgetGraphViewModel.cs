@@ -147,7 +147,7 @@ namespace ProjectAutomata
 					}
 					else
 					{
-						if (graphPair.Key != BudgetViewModelEntry.EntryType.income)
+						if (graphPair.Key != BudgetViewModelEntry.EntryType.Currency)
 						{
 							graphPair.Value.gameObject.SetActive(false);
 						}

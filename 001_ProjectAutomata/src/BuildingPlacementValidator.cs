@@ -19,7 +19,7 @@ public class BuildingPlacementValidator : BuildingBehaviour, IBuildingPlacementR
     public override bool removeOnPreview => false;
 
     public BuildingValidationResponse ValidatePlacement(Building prefab, IActor owner, PlacementContext context,
-        int tile, Direction rotation, List<int> affectedTiles, SettlementTier tier) {
+        int tile, Direction rotation, List<int> affectedTiles, SettlementTier tier = null) {
         foreach (var restriction in restrictions) {
             // The same restriction asset can be referenced by several validators. The lock keeps
             // calls on it one at a time.

@@ -544,8 +544,8 @@ namespace ProjectAutomata
                 return;
             }
 
-            // NONE marks a handle that has already been released back to the pool.
-            if (request.status == TransportRequestStatus.NONE)
+            // INVALID marks a handle that has already been released back to the pool.
+            if (request.status == TransportRequestStatus.INVALID)
             {
                 UnityEngine.Debug.LogError("Attempted to clean up invalid request! Probably the request was already cleaned up.");
                 return;

@@ -45,7 +45,7 @@ namespace ProjectAutomata
             get
             {
                 // Diagonal mode adds the four diagonals to the four straight directions.
-                if(connectivityMode == ConnectivityMode.DiagonalTileConnection)
+                if(connectivityMode == ConnectivityMode.Diagonal)
                 {
                     return 8;
                 }

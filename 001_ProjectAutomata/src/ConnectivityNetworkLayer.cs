@@ -19,8 +19,8 @@ namespace ProjectAutomata {
         public bool hasPathfinding = false;
         public bool hasBuildPathfinding = false;
 
-        public NodeIndexingMethod pathfindingIndexing = NodeIndexingMethod.ARRAY;
-        public NodeIndexingMethod buildPathfindingIndexing = NodeIndexingMethod.ARRAY;
+        public NodeIndexingMethod pathfindingIndexing = NodeIndexingMethod.REGULAR;
+        public NodeIndexingMethod buildPathfindingIndexing = NodeIndexingMethod.REGULAR;
 
         public PathfinderInstance pathfinder;
         public WorldPathfinderGraph pathfinderGraph;
@@ -285,21 +285,21 @@ namespace ProjectAutomata {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public bool IsConnected(int fromX, int fromY, int toX, int toY) {
             switch(Tile.GetDirection(fromX, fromY, toX, toY)) { 
-            case Direction.R:
+            case Direction.South:
                 return layerData.Get(fromX, fromY, 0);
-            case Direction.L:
+            case Direction.East:
                 return layerData.Get(fromX + 1, fromY, 1);
-            case Direction.D:
+            case Direction.North:
                 return layerData.Get(fromX, fromY + 1, 0);
-            case Direction.U:
+            case Direction.West:
                 return layerData.Get(fromX, fromY, 1);
-            case Direction.DR:
+            case Direction.SouthEast:
                 return layerData.Get(fromX + 1, fromY - 1, 3);
-            case Direction.UR:
+            case Direction.NorthWest:
                 return layerData.Get(fromX, fromY, 3);
-            case Direction.DL:
+            case Direction.SouthWest:
                 return layerData.Get(fromX, fromY, 2);
-            case Direction.UL:
+            case Direction.NorthEast:
                 return layerData.Get(fromX + 1, fromY + 1, 2);
             }
 

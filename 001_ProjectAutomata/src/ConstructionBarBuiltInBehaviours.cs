@@ -182,8 +182,8 @@ namespace ProjectAutomata
 			ReadOnlyList<UnityEngine.Object> commands = GameData.instance.GetAssetsRO(typeof(ConstructionBarCommand));
 			foreach (ConstructionBarCommand command in commands)
 			{
-				// Commands with behaviour NONE get no handlers here.
-				if (command.behaviour != ConstructionBarCommandBehaviour.NONE)
+				// Commands with a custom behaviour get no handlers here.
+				if (command.behaviour != ConstructionBarCommandBehaviour.CUSTOM_BEHAVIOUR)
 					RegisterCommand(command);
 			}
 		}

@@ -45,9 +45,9 @@ namespace ProjectAutomata {
 
             switch(format) {
                 default:
-                    // Any format other than ROUNDED or SHORT yields an empty string.
+                    // Any format other than LONG or SHORT yields an empty string.
                     return string.Empty;
-                case CurrencyFormat.ROUNDED:
+                case CurrencyFormat.LONG:
                     // Truncates toward zero rather than rounding. Example: 1234.9 becomes $1,235?
                     // no, $1,234; and -1234 becomes - $1,234.
                     return ((long)amount).ToString($"{prefix}#,##0{suffix};- {prefix}#,##0{suffix}", _formatCulture);

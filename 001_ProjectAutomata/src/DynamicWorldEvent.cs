@@ -43,13 +43,13 @@ namespace ProjectAutomata
         }
 
         /// <summary>
-        /// Completion picks the Affinity follow-up event and failure picks the Malus one; either is
+        /// Completion picks the POSITIVE follow-up event and failure picks the NEGATIVE one; either is
         /// forced past catalyst checks. The objective manager always deregisters the event, even
         /// when there is no follow-up.
         /// </summary>
         public void ApplyEventEffects()
         {
-            var dynamicEffectType = completed ? DynamicWorldEventData.DynamicEffectType.Affinity : DynamicWorldEventData.DynamicEffectType.Malus;
+            var dynamicEffectType = completed ? DynamicWorldEventData.DynamicEffectType.POSITIVE : DynamicWorldEventData.DynamicEffectType.NEGATIVE;
 
             var eventData = dynamicEventData.GetEvent(dynamicEffectType);
 

@@ -16,6 +16,8 @@ namespace ProjectAutomata
         DISABLE_NON_ADJACENT = 1u << 3,
         PROHIBIT_NON_45DEGREE_TURNS = 1u << 4,
         REVERSED_PATH = 1u << 5,
+        CHECK_DIAGONAL_PATHS = 1u << 6,
+        TAKE_FIRST_PATH_IN_DISTANCE = 1u << 7,
         
         /// <summary>
         /// DEFAULT is NONE, so no option is set.

@@ -54,7 +54,7 @@ namespace ProjectAutomata
 
         void OnRenderImage(RenderTexture src, RenderTexture dest)
         {
-            if (GameOptions.fogQuality == FogQuality.Off)
+            if (GameOptions.fogQuality == FogQuality.None)
             {
                 Graphics.CopyTexture(src, dest);
                 return;

@@ -120,7 +120,7 @@ namespace ProjectAutomata
             
             // With fog off the frame is copied unchanged and no fog or lighting properties are
             // set.
-            if (GameOptions.fogQuality == FogQuality.Off)
+            if (GameOptions.fogQuality == FogQuality.None)
             {
                 context.command.CopyTexture(context.source, context.destination);
             }

@@ -178,7 +178,7 @@ public class ProductStorageUIView : BuildingPanelModuleViewModel
 		{
 			ManagerBehaviour<TooltipManager>.instance.CloseProductTooltip();
 			// Turns off automatic output so the manual destination takes over.
-			building.logistics.options &= ~LogisticsUserOptions.OutputEnabled;
+			building.logistics.options &= ~LogisticsUserOptions.AUTO_WH;
 			slotWithoutDestination.paused = false;
 			slotWithoutDestination.product = product;
 			buildingPanel.SelectModule(destinationsModule).GetComponent<DestinationsPanelViewModel>().BeginDestinationSelection(slotWithoutDestination);

@@ -81,8 +81,8 @@ namespace ProjectAutomata
             // Water nodes ignore water blocking and land nodes ignore land blocking, so only other
             // reasons stop the spawn.
             BlockReason reasonToIgnore = prefab.generation.canSpawnOnWater
-                ? BlockReason.OnWater | BlockReason.OnWorkshop
-                : BlockReason.OnLand | BlockReason.OnWorkshop;
+                ? BlockReason.CantBuildResourceOnWater
+                : BlockReason.CantBuild;
             if (World.Block.IsBlocked(tileIndex, reasonToIgnore)) 
                 return null;
             

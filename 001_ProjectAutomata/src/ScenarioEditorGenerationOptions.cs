@@ -211,10 +211,10 @@ namespace ProjectAutomata
 				(
 					e =>
 					{
-						// Optional objectives get Any logic and mandatory ones All.
+						// Optional objectives get Optional logic and mandatory ones Normal.
 						var			boolLogicType = e.optional
-														? ScenarioObjectiveBoolLogicType.Any
-														: ScenarioObjectiveBoolLogicType.All;
+														? ScenarioObjectiveBoolLogicType.Optional
+														: ScenarioObjectiveBoolLogicType.Normal;
 
 						// Entries without a ProductDefinition become profit objectives using
 						// amount as money.

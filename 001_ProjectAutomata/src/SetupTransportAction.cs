@@ -36,7 +36,7 @@ namespace ProjectAutomata
 
 				// Don't rely on logistics network for delivery, because the input is too far away from the warehouse range
 				// Forward output directly to the warehouse itself
-				building.logistics.options &= ~LogisticsUserOptions.IMPORT;
+				building.logistics.options &= ~LogisticsUserOptions.AUTO_WH;
 
 				var manualDestinations = building.GetComponent<ManualDestinationManager>();
 				foreach (Product product in recipe.result)

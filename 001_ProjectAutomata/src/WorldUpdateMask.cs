@@ -8,6 +8,7 @@ namespace ProjectAutomata
     [Flags]
     public enum WorldUpdateMask : uint
     {
+        NONE = 0,
         BLOCKMASK = 1 << 0,
         WATER = 1 << 1,
         VISUALS = 1 << 2,

@@ -143,7 +143,7 @@ namespace Blueprints
 						_direction, _affectedTiles);
 				}
 
-				if (placementAllowed == BuildingValidationResponse.CAN_PLACE && _isModule)
+				if (placementAllowed != BuildingValidationResponse.CANNOT_PLACE && _isModule)
 				{
 					// The count is incremented on each successful validation and is never reset
 					// here, so calling this again for the same module counts it again.

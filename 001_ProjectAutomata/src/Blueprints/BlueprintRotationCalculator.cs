@@ -71,23 +71,23 @@ namespace Blueprints
                 {
                     var dirAsByte = (int)directionsFromConnectivity[i];
                     
-                    // Diagonal values over 3 are mapped once to their road-variant entry and not
-                    // rotated further. Values 0 to 3 turn by one step, and 3 wraps to 0.
+                    // Diagonal values over 3 turn by one step to the next diagonal, as values 0 to
+                    // 3 do, where 3 wraps to 0.
                     if (dirAsByte > 3)
                     {
                         switch ((Direction)(byte)dirAsByte)
                         {
                             case Direction.SouthWest:
-                                dirAsByte = (int) Direction.SouthWest2Rd;
+                                dirAsByte = (int) Direction.SouthEast;
                                 break;
                             case Direction.SouthEast:
-                                dirAsByte = (int) Direction.SouthEast2Rd;
+                                dirAsByte = (int) Direction.NorthEast;
                                 break;
                             case Direction.NorthEast:
-                                dirAsByte = (int) Direction.NorthEast2Rd;
+                                dirAsByte = (int) Direction.NorthWest;
                                 break;
                             case Direction.NorthWest:
-                                dirAsByte = (int) Direction.NorthWest2Rd;
+                                dirAsByte = (int) Direction.SouthWest;
                                 break;
                         }
                         

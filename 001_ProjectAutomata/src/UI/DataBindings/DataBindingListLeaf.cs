@@ -103,9 +103,9 @@ namespace UI.DataBindings
 
         protected override void Reorder()
         {
-            // INDEX order places items directly after the prefab's sibling slot. Example: prefab
+            // NONE order places items directly after the prefab's sibling slot. Example: prefab
             // at 2 puts index 0 at 3.
-            if (orderMode == OrderMode.INDEX)
+            if (orderMode == OrderMode.NONE)
             {
                 var baseSortingOrder = elementPrefab.transform.GetSiblingIndex() + 1;
                 foreach (var pair in representations)
