@@ -80,7 +80,7 @@ namespace ProjectAutomata {
         private void Load(string path) {
             try {
                 var preAlloc = ListPool<Object>.Get();
-                var loader = AssetLoaderRegistry.GetLoaderFor(Path.GetExtension(path)
+                var loader = AssetLoaderRegistry.GetLoaderFor(System.IO.Path.GetExtension(path)
                                                                   .Replace(".", string.Empty));
 
                 if (loader == null) {

@@ -53,7 +53,7 @@ namespace ProjectAutomata
             Initialize();
             // Throws if no loader is registered for the file's extension, because GetLoaderFor
             // returns null.
-            return (ReflectionHelper.GetAttribute(GetLoaderFor(Path.GetExtension(file).Replace(".", "")).GetType(), typeof(AssetLoaderAttribute)) as AssetLoaderAttribute).order;
+            return (ReflectionHelper.GetAttribute(GetLoaderFor(System.IO.Path.GetExtension(file).Replace(".", "")).GetType(), typeof(AssetLoaderAttribute)) as AssetLoaderAttribute).order;
         }
 
         public static IAssetLoader GetLoaderFor(string fileEnding)

@@ -22,7 +22,7 @@ namespace ProjectAutomata
                 var instance = Activator.CreateInstance(model.modelType);
                 MakePrototypeObject(instance);
                 var json = JsonConvert.SerializeObject(instance, Formatting.Indented);
-                File.WriteAllText(Path.Combine(exportPath, model.type.FullName + ".json"), json);
+                File.WriteAllText(System.IO.Path.Combine(exportPath, model.type.FullName + ".json"), json);
             }
             
             var componentModels = ContentCreationModelRegistry.GetAllComponentModels();
@@ -31,7 +31,7 @@ namespace ProjectAutomata
                 var instance = Activator.CreateInstance(model.modelType);
                 MakePrototypeObject(instance);
                 var json = JsonConvert.SerializeObject(instance, Formatting.Indented);
-                File.WriteAllText(Path.Combine(exportPath, "component_" + model.type.FullName + ".json"), json);
+                File.WriteAllText(System.IO.Path.Combine(exportPath, "component_" + model.type.FullName + ".json"), json);
             }
         }
 

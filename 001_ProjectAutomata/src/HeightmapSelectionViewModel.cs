@@ -143,7 +143,7 @@ namespace ProjectAutomata
 					// Files whose path contains "Resources" are resource maps paired with a
 					// heightmap, so they are not listed as choices.
 					heightmaps.AddRange((from f in Directory.GetFiles(text).Where((string f) => f.EndsWith(".jpg") || f.EndsWith(".png")).Where((string f) => !f.Contains("Resources"))
-						select Path.GetFileNameWithoutExtension(f) into h
+						select System.IO.Path.GetFileNameWithoutExtension(f) into h
 						select h).Distinct().OrderBy((string h) => h));
 				}
 				if (count != heightmaps.Count)
@@ -189,10 +189,10 @@ namespace ProjectAutomata
 				TaskScheduler fromCurrentSynchronizationContext = TaskScheduler.FromCurrentSynchronizationContext();
 				// Texture calls run on the captured synchronization context, because Unity
 				// textures must be touched on the main thread.
-				Task task = Task.Run(() => _textureMapImporter.LoadTextureData(selectedHeightmapName), _cancellationTokenSource.Token).ContinueWith(LoadHeightmapTexture, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled, fromCurrentSynchronizationContext);
+				System.Threading.Tasks.Task task = System.Threading.Tasks.Task.Run(() => _textureMapImporter.LoadTextureData(selectedHeightmapName), _cancellationTokenSource.Token).ContinueWith(LoadHeightmapTexture, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled, fromCurrentSynchronizationContext);
 				if (_textureMapImporter.TextureFileExists(selectedHeightmapName + "_Resources"))
 				{
-					heightmapDataLoadingTask = task.ContinueWith((Task t) => _textureMapImporter.LoadTextureData(selectedHeightmapName + "_Resources"), _cancellationTokenSource.Token).ContinueWith(LoadResourceMap, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled, fromCurrentSynchronizationContext).ContinueWith(GetRegionsTextureData, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled, fromCurrentSynchronizationContext)
+					heightmapDataLoadingTask = task.ContinueWith((System.Threading.Tasks.Task t) => _textureMapImporter.LoadTextureData(selectedHeightmapName + "_Resources"), _cancellationTokenSource.Token).ContinueWith(LoadResourceMap, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled, fromCurrentSynchronizationContext).ContinueWith(GetRegionsTextureData, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled, fromCurrentSynchronizationContext)
 						.ContinueWith(CalculateRegionCount, _cancellationTokenSource.Token, TaskContinuationOptions.NotOnCanceled)
 						.GetAwaiter();
 				}

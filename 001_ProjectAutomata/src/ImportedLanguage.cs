@@ -33,7 +33,7 @@ namespace ProjectAutomata {
 			 
 		    ImportedLanguage asset = CreateInstance<ImportedLanguage>();
 		    // The asset is named after the file, without its extension.
-		    asset.name = Path.GetFileNameWithoutExtension(path);
+		    asset.name = System.IO.Path.GetFileNameWithoutExtension(path);
 		    asset.keys = result.ToArray();
 		    return asset;
 	    }

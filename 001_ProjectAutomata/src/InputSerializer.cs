@@ -32,7 +32,7 @@ public void Initialize() {
 		Directory.CreateDirectory(keybindingsPath);
 	}
 	if (keybindingsFilePath == null) {
-		keybindingsFilePath = Path.Combine(keybindingsPath, $"{KeybindingsFileName}.json");
+		keybindingsFilePath = System.IO.Path.Combine(keybindingsPath, $"{KeybindingsFileName}.json");
 	}
 }
 

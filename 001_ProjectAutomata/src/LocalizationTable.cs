@@ -143,7 +143,7 @@ namespace ProjectAutomata
         /// </summary>
         string GetExportedFilePath(string path, string keyGroup, string suffix)
         {
-            string exportedFilePath = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
+            string exportedFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), System.IO.Path.GetFileNameWithoutExtension(path));
             if (!string.IsNullOrEmpty(keyGroup)) { exportedFilePath += " - " + keyGroup; }
             if (!string.IsNullOrEmpty(suffix)) { exportedFilePath += " - " + suffix; }
             exportedFilePath += ".txt";

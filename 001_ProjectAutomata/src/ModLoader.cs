@@ -358,7 +358,7 @@ namespace ProjectAutomata {
         /// is not caught here.
         /// </summary>
         bool PreLoadMod(string path, out ModPreLoadingResult result) {
-			var descriptionPath = Path.Combine(path, "desc.json");
+			var descriptionPath = System.IO.Path.Combine(path, "desc.json");
 
 			if (!File.Exists(descriptionPath))
 			{
@@ -467,17 +467,17 @@ namespace ProjectAutomata {
 		/// its subfolder existing.
 		/// </summary>
 		void LoadMod(string path, ModInstance modInstance) {
-			var codePath = Path.Combine(path, "code");
+			var codePath = System.IO.Path.Combine(path, "code");
 			if (Directory.Exists(codePath))
 			{
 				LoadCode(codePath, modInstance);
 			}
 			
-			var assetsPath = Path.Combine(path, "assets");
+			var assetsPath = System.IO.Path.Combine(path, "assets");
 			if(Directory.Exists(assetsPath))
 				LoadAssets(assetsPath);
 			
-			var contentPath = Path.Combine(path, "content");
+			var contentPath = System.IO.Path.Combine(path, "content");
 			if(Directory.Exists(contentPath))
 				LoadContent(contentPath);
 		}
@@ -486,7 +486,7 @@ namespace ProjectAutomata {
 			List<Type> types = ListPool<Type>.Get();
 			
 			foreach (var dllPath in Directory.GetFiles(path)) {
-				if(!Path.GetExtension(dllPath).Equals(".dll")) {
+				if(!System.IO.Path.GetExtension(dllPath).Equals(".dll")) {
 					continue;
 				}
 				
@@ -525,7 +525,7 @@ namespace ProjectAutomata {
 			content.StartLoadingMod();
 
 			foreach (var file in Directory.GetFiles(path)) {
-				if(!Path.GetExtension(file).Equals(".json")) {
+				if(!System.IO.Path.GetExtension(file).Equals(".json")) {
 					continue;
 				}
 

@@ -2,12 +2,6 @@ using UnityEngine;
 
 namespace ProjectAutomata
 {
-	public interface IScenarioOptionExpandable
-	{
-		INewGameOptionExpandableViewModel GetExpandableViewModelPrefab();
-		string buttonText { get; }
-	}
-	
     /// <summary>
     /// Base for new game options which need to display additional controls upon expansion.
     /// </summary>

@@ -346,7 +346,7 @@ namespace ProjectAutomata
 					if (activeSelf != flag2)
 					{
 						icon.gameObject.SetActive(flag2);
-						if (!isFading && icon.currentFadingType != OverlayIcon.FadeType.None)
+						if (!isFading && icon.currentFadingType != OverlayIcon.FadingType.None)
 						{
 							icon.FinishFade();
 						}

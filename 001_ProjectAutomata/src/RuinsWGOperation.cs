@@ -130,7 +130,7 @@ namespace ProjectAutomata
 			}
 
 
-			void EvaluateTileRange( Tuple< int, int > tileRange )
+			void EvaluateTileRange( System.Tuple< int, int > tileRange )
 			{
 				for ( int i = tileRange.Item1; i < tileRange.Item2; i++ )
 				{
@@ -143,7 +143,7 @@ namespace ProjectAutomata
 			}
 
 
-			void ProcessScoredTiles( Tuple< int, int > tileRange )
+			void ProcessScoredTiles( System.Tuple< int, int > tileRange )
 			{
 				for ( int i = tileRange.Item1; i < tileRange.Item2; i++ )
 				{

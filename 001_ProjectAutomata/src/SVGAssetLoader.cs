@@ -13,7 +13,7 @@ namespace ProjectAutomata
             // Imports the SVG text with the shared importer settings and names the asset after the
             // file.
             SVGAsset vectorImage = SVGAsset.Load(File.ReadAllText(file), SVGImporterSettings.Get);
-            vectorImage.name = Path.GetFileNameWithoutExtension(file);
+            vectorImage.name = System.IO.Path.GetFileNameWithoutExtension(file);
             loadedAssets.Add(vectorImage);
         }
     }

@@ -33,7 +33,7 @@ namespace ProjectAutomata
 				return new string[0];
 			}
 			return (from path in Directory.GetFiles(SavegameStorage.savegamePath)
-			where Path.GetExtension(path) == ".sav"
+			where System.IO.Path.GetExtension(path) == ".sav"
 			select path).ToArray<string>();
 		}
 
@@ -59,7 +59,7 @@ namespace ProjectAutomata
 			// Headers are read in parallel, one task per file. Files that fail to parse become
 			// null and are filtered out, and the rest are sorted newest first by timestamp.
 			string[] files = (from s in Directory.GetFileSystemEntries(SavegameStorage.savegamePath)
-			where Path.GetExtension(s).Equals(".sav")
+			where System.IO.Path.GetExtension(s).Equals(".sav")
 			select s).ToArray<string>();
 			Task<Tuple<string, SavegameHeader>>[] tasks = new Task<Tuple<string, SavegameHeader>>[files.Length];
 			for (int i = 0; i < files.Length; i++)
@@ -81,7 +81,7 @@ namespace ProjectAutomata
 				task.Start();
 				tasks[i] = task;
 			}
-			return Task.WhenAll<Tuple<string, SavegameHeader>>(tasks).ContinueWith<List<Tuple<string, SavegameHeader>>>((Task<Tuple<string, SavegameHeader>[]> resultsTask) => (from r in resultsTask.Result
+			return System.Threading.Tasks.Task.WhenAll<Tuple<string, SavegameHeader>>(tasks).ContinueWith<List<Tuple<string, SavegameHeader>>>((Task<Tuple<string, SavegameHeader>[]> resultsTask) => (from r in resultsTask.Result
 			where r != null
 			orderby (long)r.obj2.timestamp descending
 			select r).ToList<Tuple<string, SavegameHeader>>());

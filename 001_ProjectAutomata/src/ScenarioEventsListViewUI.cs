@@ -15,7 +15,7 @@ namespace ProjectAutomata
         
         [GameDataObjectProperty(typeof(DataCategory))]
         public DataCategory recipeCategory;
-        private Task InitializeTask;
+        private System.Threading.Tasks.Task InitializeTask;
         public GenericSelectionTooltip selectionTooltip;
 
         public ScenarioEventEntry activeEntry;
@@ -76,7 +76,7 @@ namespace ProjectAutomata
             }
         }
 
-        private async Task InitializeEvents(List<ScenarioEventEntry> eventEntries)
+        private async System.Threading.Tasks.Task InitializeEvents(List<ScenarioEventEntry> eventEntries)
         {
             foreach (StaticWorldEventData worldEventData in GameData.instance.GetAssets<StaticWorldEventData>())
             {
@@ -89,7 +89,7 @@ namespace ProjectAutomata
                                   EventNeedRecipeSelection(worldEventData)
                 };
                 eventEntries.Add(entry);
-                await Task.Yield();
+                await System.Threading.Tasks.Task.Yield();
             }
         }
 

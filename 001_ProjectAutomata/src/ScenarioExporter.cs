@@ -39,7 +39,7 @@ namespace ProjectAutomata
 
             // Path.Combine with a single argument returns the name unchanged, so the definition
             // records a bare file name that is resolved inside the mod's content folder.
-            string saveFilePath = Path.Combine(definitionName + ".save");
+            string saveFilePath = System.IO.Path.Combine(definitionName + ".save");
             string adoptedSaveFilePath = GetExportedScenariosModPath("content", definitionName + ".save");
             Savegame savegame = ManagerBehaviour<SavegameManager>.instance.CreateSavegame();
             SavegameHeader header = SavegameHeader.Create(definitionName);
@@ -78,8 +78,8 @@ namespace ProjectAutomata
         {
             // Get mod path
             string exportedScenariosModPath = CachedManagerBehaviour<ModLoader>.instance.userModsPath;
-            exportedScenariosModPath = Path.Combine(exportedScenariosModPath, userScenariosModFolder);
-            exportedScenariosModPath = Path.Combine(Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')), exportedScenariosModPath);
+            exportedScenariosModPath = System.IO.Path.Combine(exportedScenariosModPath, userScenariosModFolder);
+            exportedScenariosModPath = System.IO.Path.Combine(Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')), exportedScenariosModPath);
 
             // Create mod if it doesn't exist
             if (createModIfNotExisting)
@@ -90,7 +90,7 @@ namespace ProjectAutomata
                 }
                 // desc.json is written only when it is absent, so a user's own edits to it are
                 // never overwritten.
-                string descPath = Path.Combine(exportedScenariosModPath, "desc.json");
+                string descPath = System.IO.Path.Combine(exportedScenariosModPath, "desc.json");
                 if (!File.Exists(descPath))
                 {
                     ModDesc descriptor = new ModDesc()
@@ -120,7 +120,7 @@ namespace ProjectAutomata
         /// </summary>
         private string GetExportedScenariosModPath(string modSubfolder)
         {
-            string exportedScenariosModPath = Path.Combine(GetExportedScenariosModPath(), modSubfolder);
+            string exportedScenariosModPath = System.IO.Path.Combine(GetExportedScenariosModPath(), modSubfolder);
             if (!Directory.Exists(exportedScenariosModPath))
             {
                 Directory.CreateDirectory(exportedScenariosModPath);
@@ -128,6 +128,6 @@ namespace ProjectAutomata
             return exportedScenariosModPath;
         }
 
-        private string GetExportedScenariosModPath(string modSubfolder, string fileName) => Path.Combine(GetExportedScenariosModPath(modSubfolder), fileName);
+        private string GetExportedScenariosModPath(string modSubfolder, string fileName) => System.IO.Path.Combine(GetExportedScenariosModPath(modSubfolder), fileName);
     }
 }

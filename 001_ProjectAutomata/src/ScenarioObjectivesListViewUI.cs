@@ -159,7 +159,7 @@ namespace ProjectAutomata
         public ScenarioCategory moneyObjectiveCategory;
         [GameDataObjectProperty(typeof(ScenarioCategory))]
         public ScenarioCategory productCateogry;
-        private Task InitializeTask;
+        private System.Threading.Tasks.Task InitializeTask;
 
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace ProjectAutomata
         /// Groups products under their top-level category name. It yields after each addition to
         /// spread the work across frames.
         /// </summary>
-        private async Task InitializeEntries(List<ObjectiveCat> objectives)
+        private async System.Threading.Tasks.Task InitializeEntries(List<ObjectiveCat> objectives)
         {
             var products = GameData.instance.GetAssets<ProductDefinition>();
             foreach (var product in products)
@@ -236,7 +236,7 @@ namespace ProjectAutomata
                             priority = product.category.uiOrder
                         };
                         objectives.Add(cat);
-                        await Task.Yield();
+                        await System.Threading.Tasks.Task.Yield();
                     }
                     cat.objectiveEntries.Add(new ObjectiveEntry()
                     {
@@ -248,7 +248,7 @@ namespace ProjectAutomata
                         measure = productCateogry.objectiveMeasure
 
                     });
-                    await Task.Yield();
+                    await System.Threading.Tasks.Task.Yield();
                 }
             }
             // Sort runs after all yields, so the list order is final only once IsInitialized is

@@ -32,7 +32,7 @@ namespace ProjectAutomata
                 new Rect(model.rectPos, model.rectSize),
                 model.pivot
             );
-            sprite.name = Path.GetFileNameWithoutExtension(file);
+            sprite.name = System.IO.Path.GetFileNameWithoutExtension(file);
 
             loadedAssets.Add(sprite);
         }

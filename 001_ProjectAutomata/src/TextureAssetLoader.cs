@@ -12,7 +12,7 @@ namespace ProjectAutomata
             // The 0x0 size is a placeholder. LoadImage resizes the texture to the decoded image.
             var tex = new Texture2D(0, 0);
             Load(file, tex);
-            tex.name = Path.GetFileNameWithoutExtension(file);
+            tex.name = System.IO.Path.GetFileNameWithoutExtension(file);
             loadedAssets.Add(tex);
         }
     
@@ -32,7 +32,7 @@ namespace ProjectAutomata
         {
             var tex = new Texture2D(0, 0);
             Load(file, tex);
-            tex.name = Path.GetFileNameWithoutExtension(file);
+            tex.name = System.IO.Path.GetFileNameWithoutExtension(file);
             loadedAssets.Add(tex);
         }
     

@@ -13,7 +13,7 @@ namespace ProjectAutomata
             "jpg", "png"
         };
 
-        public static string heightmapsPath => Path.Combine(Application.streamingAssetsPath, HEIGHTMAPS_FOLDER);
+        public static string heightmapsPath => System.IO.Path.Combine(Application.streamingAssetsPath, HEIGHTMAPS_FOLDER);
 
         /// <summary>
         /// Tries jpg, then png, in the Heightmaps folder. The first file that exists and decodes
@@ -27,7 +27,7 @@ namespace ProjectAutomata
 
             foreach(string extension in SUPPORTED_EXTENSIONS) 
             {
-                string path = Path.Combine(heightmapsPath, textureName) + "." + extension;
+                string path = System.IO.Path.Combine(heightmapsPath, textureName) + "." + extension;
                 if(!File.Exists(path))
                     continue;
 
@@ -54,7 +54,7 @@ namespace ProjectAutomata
 
             foreach(string extension in SUPPORTED_EXTENSIONS) 
             {
-                string path = Path.Combine(heightmapsPath, textureName) + "." + extension;
+                string path = System.IO.Path.Combine(heightmapsPath, textureName) + "." + extension;
                 if(File.Exists(path))
                     return true;
             }
@@ -72,7 +72,7 @@ namespace ProjectAutomata
 
             for(int i = 0; i < SUPPORTED_EXTENSIONS.Length; i++)
             {
-                string text = Path.Combine(path, name) + "." + SUPPORTED_EXTENSIONS[i];
+                string text = System.IO.Path.Combine(path, name) + "." + SUPPORTED_EXTENSIONS[i];
                 if(File.Exists(text))
                     ret[i] = File.ReadAllBytes(text);
             }

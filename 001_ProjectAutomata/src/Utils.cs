@@ -1116,7 +1116,7 @@ namespace ProjectAutomata
         }
 
         // http://stackoverflow.com/questions/309485/c-sharp-sanitize-file-name
-        static Regex illegalFileAndPathRegex = new Regex(string.Format("[{0}]", Regex.Escape(new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars()))));
+        static Regex illegalFileAndPathRegex = new Regex(string.Format("[{0}]", Regex.Escape(new string(System.IO.Path.GetInvalidFileNameChars()) + new string(System.IO.Path.GetInvalidPathChars()))));
         public static string ReplaceIllegalNameCharacters(string str)
         {
             return illegalFileAndPathRegex.Replace(str, "");

@@ -94,7 +94,7 @@ namespace ProjectAutomata
             get => optionValue?.categories;
             set => optionValue.categories = value;
         }
-        private Task InitializeTask;
+        private System.Threading.Tasks.Task InitializeTask;
 
         public bool IsInitialized {
             get {
@@ -123,7 +123,7 @@ namespace ProjectAutomata
         protected void Initialize(List<ValueMaskListViewUI.CategoryDescription> categoryDescriptions)
         {
             categories = new List<ValueMaskListViewUI.ValueMaskCategory>(categoryDescriptions.Count);
-            this.InitializeTask = new Task(this.InitializeElements, (
+            this.InitializeTask = new System.Threading.Tasks.Task(this.InitializeElements, (
                 categoryDescriptions,
                 categories)
             );
@@ -146,7 +146,7 @@ namespace ProjectAutomata
                 valueMaskCategories.Add(cat);
                 // Each category is added before its elements, so a UI bound mid-fill can show an
                 // empty category.
-                await Task.Yield();
+                await System.Threading.Tasks.Task.Yield();
                 foreach (var mask in categoryDescription.elements)
                 {
                     cat.elements.Add(new ValueMaskElement()
@@ -155,7 +155,7 @@ namespace ProjectAutomata
                         userData = mask.userData,
                         selected = mask.selected
                     });
-                    await Task.Yield();
+                    await System.Threading.Tasks.Task.Yield();
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace ProjectAutomata
             var world = ScriptableObject.CreateInstance<WorldData>();
             try
             {
-                world.name = Path.GetFileNameWithoutExtension(file);
+                world.name = System.IO.Path.GetFileNameWithoutExtension(file);
                 WorldDataSerializer.Populate(file, world);
                 loadedAssets.Add(world);
             }

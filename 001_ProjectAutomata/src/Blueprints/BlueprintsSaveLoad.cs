@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Path = System.IO.Path;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using ProjectAutomata;

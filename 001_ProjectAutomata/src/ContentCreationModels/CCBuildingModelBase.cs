@@ -63,7 +63,7 @@ namespace ProjectAutomata.ContentCreationModels
 
 			obj.onlyEnabledOnBuildingRunning = transformsToDestroy;
 			// Every loaded building starts with no state flags set.
-			obj.buildingStateFlags = Building.BuildingStateFlags.None;
+			obj.buildingStateFlags = BuildingStateFlags.None;
 		}
 
 		private AudioEvent CreatePlacementAudioEvent()

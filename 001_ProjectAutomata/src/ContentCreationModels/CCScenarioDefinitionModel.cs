@@ -61,7 +61,7 @@ namespace ProjectAutomata.ContentCreationModels
             // The save path is relative to the mod folder recorded in OnConstructed. For example,
             // mod folder "Mods/A" with "s.sav" gives "Mods/A/s.sav". This requires OnConstructed
             // to have run first.
-            this.obj.saveFilePath             = Path.Combine(this.modFolderPath, this.saveFilePath);
+            this.obj.saveFilePath             = System.IO.Path.Combine(this.modFolderPath, this.saveFilePath);
             this.obj.optionSelections         = this.optionSelections;
             this.obj.heightmapName            = this.heightmap;
             this.obj.composition              = ContentCreationUtil.ResolveAsset<WGComposition>(this.composition);
@@ -89,7 +89,7 @@ namespace ProjectAutomata.ContentCreationModels
             public string objective;
             public string constraint;
             
-            public static ObjectiveConstraintPair FromRuntimeType(ScenarioParameters.ObjectiveConstraintPair pair)
+            public static ObjectiveConstraintPair FromRuntimeType(ProjectAutomata.ScenarioParameters.ObjectiveConstraintPair pair)
             {
                 // Assumes both the objective and the constraint are set. A null reference throws
                 // here.
@@ -100,9 +100,9 @@ namespace ProjectAutomata.ContentCreationModels
                 };
             }
             
-            public ScenarioParameters.ObjectiveConstraintPair Get()
+            public ProjectAutomata.ScenarioParameters.ObjectiveConstraintPair Get()
             {
-                return new ScenarioParameters.ObjectiveConstraintPair()
+                return new ProjectAutomata.ScenarioParameters.ObjectiveConstraintPair()
                 {
                     constraint = ContentCreationUtil.ResolveGameDataAsset<ScenarioConstraint>(this.constraint),
                     objective  = ContentCreationUtil.ResolveGameDataAsset<ScenarioObjective>(this.objective)
@@ -131,7 +131,7 @@ namespace ProjectAutomata.ContentCreationModels
             
             public string[] restrictedBuildings;
             public string[] restrictedTags;
-            public bool winOneMode = false;
+            public bool winOneMode;
 
             public static ScenarioParameters FromRuntimeType(ProjectAutomata.ScenarioParameters scenarioParameters)
             {
