@@ -155,8 +155,8 @@ namespace ProjectAutomata
             Console.AddCommand(new Command(IWorkedHardCommandName, IWorkedHard));
 
 
-            // The AI debug panel is only registered in PRIVATE release builds.
-            if (GameVersion.Get().releaseType == GameVersion.ReleaseType.PRIVATE)
+            // The AI debug panel is only registered in DEV1 release builds.
+            if (GameVersion.Get().releaseType == ReleaseType.DEV1)
             {
                 Console.AddCommand(new Command("ai_debug", this.OpenAiDebugPanel));
             }
