@@ -142,10 +142,10 @@ namespace ProjectAutomata
                 if (zone.ready)
                 {
                     Gizmos.color = Color.blue;
-                    Gizmos.DrawCube(zone.industrialCenter.Pos() + 2.5f*Vector3.up, new Vector3(0.5f, 5, 0.5f));
+                    Gizmos.DrawCube(World.Pos(zone.industrialCenter) + 2.5f*Vector3.up, new Vector3(0.5f, 5, 0.5f));
 
                     Gizmos.color = Color.red;
-                    Gizmos.DrawCube(zone.ruralCenter.Pos() + 2.5f*Vector3.up, new Vector3(0.5f, 5, 0.5f));
+                    Gizmos.DrawCube(World.Pos(zone.ruralCenter) + 2.5f*Vector3.up, new Vector3(0.5f, 5, 0.5f));
                 }
             }
 

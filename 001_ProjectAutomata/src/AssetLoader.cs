@@ -7,6 +7,7 @@ using System.Linq;
 using UnityEngine;
 
 using IO = System.IO;
+using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
 namespace ProjectAutomata {

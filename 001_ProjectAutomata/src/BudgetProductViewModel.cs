@@ -110,7 +110,7 @@ namespace ProjectAutomata
 			this._shops = ManagerBehaviour<SettlementManager>.instance.settlements.SelectMany((SettlementBase s) => s.buildings.shops).ToList<Shop>();
 			this._products = GameData.instance.GetAssets<ProductDefinition>(null);
 			this.productCategories.Clear();
-			IEnumerable<DataCategory> assetsRO = GameData.instance.GetAssetsRO(typeof(DataCategory), "productCategories");
+			var assetsRO = GameData.instance.GetAssetsRO(typeof(DataCategory), "productCategories");
 			// Each entry is cast to ProductCategory, so the "productCategories" group must hold
 			// only that type or the loop throws.
 			foreach (ProductCategory c in assetsRO)

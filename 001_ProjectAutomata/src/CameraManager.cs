@@ -187,7 +187,7 @@ namespace ProjectAutomata
 				Sharpen setting2 = postProcessingProfile.GetSetting<Sharpen>();
 				if ((bool)setting2)
 				{
-					if (GameOptions.sharpenAmount == GameOptions.SharpenAmount.OFF)
+					if (GameOptions.sharpenAmount == SharpenAmount.None)
 					{
 						((ParameterOverride<bool>)(object)setting2.enabled).Override(false);
 					}

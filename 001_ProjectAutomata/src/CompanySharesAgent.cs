@@ -130,7 +130,7 @@ namespace ProjectAutomata
 				Debug.LogError("Trying to sell bundle to null actor!");
 				return;
 			}
-			if (!bundle.company.hqBuilt)
+			if (!((bundle.company as IPlayer)?.hqBuilt ?? false))
 			{
 				Debug.LogError("Attempted to sell bundle for company with no hq!");
 				return;
@@ -160,7 +160,7 @@ namespace ProjectAutomata
 
 		public void PurchaseBundle(IActor purchaser, CompanyShareBundle bundle)
 		{
-			if (!bundle.company.hqBuilt)
+			if (!((bundle.company as IPlayer)?.hqBuilt ?? false))
 			{
 				Debug.LogError("Attempted to purchase bundle for company with no hq!");
 				return;

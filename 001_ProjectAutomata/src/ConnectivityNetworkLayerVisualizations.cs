@@ -352,7 +352,7 @@ namespace ProjectAutomata
                 // Throws if the tile has an instance but no recorded state; DrawVisualization
                 // always records one first.
                 var stateId = _visStateMapping[tile];
-                var pool = _visPool.GetSafe(stateId.GetHashCode(), null);
+                var pool = _visPool.GetSafe(stateId.GetHashCode());
                 // Instance is parked inactive in its state's pool instead of being destroyed.
                 pool.Push(visualization);
                 visualizations[tile] = null;
@@ -387,7 +387,7 @@ namespace ProjectAutomata
             {
                 // GetSafe on null default is assumed to create an empty stack; reused instances
                 // already hold the right children for this state.
-                var pool = _visPool.GetSafe(state.GetHashCode(), null);
+                var pool = _visPool.GetSafe(state.GetHashCode());
                 if (pool.Count > 0)
                 {
                     // Reuse previous instance

@@ -150,7 +150,7 @@ namespace ProjectAutomata
             if (forceUpdate || Time.unscaledTime > nextRecipeCacheUpdate)
             {
                 recipeCache.Clear();
-                foreach (ProductDefinition product in GameData.instance.GetAssetsRO<ProductDefinition>())
+                foreach (ProductDefinition product in GameData.instance.GetAssetsRO(typeof(ProductDefinition)))
                 {
                     if (product.disableContracts && (options & OfferContractOptions.AnyProduct) == 0)
                     {
@@ -169,7 +169,7 @@ namespace ProjectAutomata
                 // unlocked by the human player alone.
                 if (recipeCache.Count == 0 && ManagerBehaviour<CampaignController>.instance && ManagerBehaviour<CampaignController>.instance.campaignIsActive)
                 {
-                    foreach (ProductDefinition product in GameData.instance.GetAssetsRO<ProductDefinition>())
+                    foreach (ProductDefinition product in GameData.instance.GetAssetsRO(typeof(ProductDefinition)))
                     {
                         if (ManagerBehaviour<CampaignController>.instance.CategoryIsEnabledForContract(product.productCategory))
                         {

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Runtime;
 
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.SceneManagement;
 
 namespace ProjectAutomata {

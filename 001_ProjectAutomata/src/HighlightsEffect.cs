@@ -84,7 +84,7 @@ namespace ProjectAutomata
                     Transform target = filter.transform;
                     // GetSafe is called with null as the fallback; the chained Add depends on it
                     // returning a usable inner dictionary and list.
-                    _instanceDictionary.GetSafe(filter.sharedMesh, null).GetSafe(requester, null).Add(Matrix4x4.TRS(target.position, 
+                    _instanceDictionary.GetSafe(filter.sharedMesh).GetSafe(requester).Add(Matrix4x4.TRS(target.position, 
                         target.rotation, target.lossyScale));
                 }
             }
@@ -106,7 +106,7 @@ namespace ProjectAutomata
             
             foreach(KeyValuePair<Mesh,Matrix4x4> pair in meshes)
             {
-                _instanceDictionary.GetSafe(pair.Key, null).GetSafe(requester, null).Add(pair.Value); 
+                _instanceDictionary.GetSafe(pair.Key).GetSafe(requester).Add(pair.Value); 
             }
 
             _renderQueue[requester] = data;

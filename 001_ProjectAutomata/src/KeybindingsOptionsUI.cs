@@ -97,7 +97,7 @@ namespace ProjectAutomata {
 				option.inputButton = button;
 				option.transform.SetParent(category.transform);
 				options.Add(option);
-				byCategory.GetSafe(button.category, null).Add(option);
+				byCategory.GetSafe(button.category).Add(option);
 				descriptions.Add(option, new KeybindingOptionDescriptionModel(button.displayName, button.description));
 			}
 

@@ -161,7 +161,7 @@ namespace ProjectAutomata {
             
                 // Requests without a product stay in the list but are never mapped, so they are
                 // never resolved.
-                _productRequestMapping.GetSafe(request.product, null).Add(request);
+                _productRequestMapping.GetSafe(request.product).Add(request);
             }
 
             foreach (KeyValuePair<ProductDefinition, List<LogisticRequest>> pair in _productRequestMapping)

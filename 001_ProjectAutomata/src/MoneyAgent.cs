@@ -90,7 +90,7 @@ namespace ProjectAutomata
             GameDate d = new GameDate(bill.date.Year, bill.date.Month, 1);
             // GetSafe is called with null, so the tree for a new key is expected to be created on
             // first use.
-            _bills.GetSafe(idx, null).Add(d, bill);
+            _bills.GetSafe(idx).Add(d, bill);
         }
 
         private void OnDestroy()

@@ -80,7 +80,7 @@ namespace ProjectAutomata
 
                 // GetSafe is expected to create and store an empty list for a version it has not
                 // seen yet.
-                var updaterList = _updaterCache.GetSafe(version, null);
+                var updaterList = _updaterCache.GetSafe(version);
                 updaterList.Add(updater);
                 updaterOrderMap[updater] = order;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
-using Logger = UnityEngine.Logger;
 
 namespace ProjectAutomata {
     /// <summary>

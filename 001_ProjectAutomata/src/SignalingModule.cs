@@ -252,7 +252,7 @@ namespace ProjectAutomata
                 {
                     // GetSafe is used with the expectation that it creates the list when the key
                     // is missing.
-                    LinkedList<SignalBlock> lst = intersections.GetSafe(t, null);
+                    LinkedList<SignalBlock> lst = intersections.GetSafe(t);
                     if (!lst.Contains(block))
                         lst.AddLast(block);
                 }
@@ -411,8 +411,8 @@ namespace ProjectAutomata
                     block.Update();
 
                     //register block in intersections
-                    intersections.GetSafe(val, null).AddLast(block);
-                    intersections.GetSafe(val1, null).AddLast(block);
+                    intersections.GetSafe(val).AddLast(block);
+                    intersections.GetSafe(val1).AddLast(block);
                     
                     blocks.Add(block);
                     //register block in tiles

@@ -22,14 +22,14 @@ namespace ProjectAutomata
             _reservations.Add(reservation);
             // Totals are keyed by product asset id and created on first use, then the amount is
             // added under the type.
-            Utils.GetSafe<int, ReservationAmount>(_amounts, reservation.definition.AssetId, null).Add(reservation.type, reservation.amount);
+            Utils.GetSafe<int, ReservationAmount>(_amounts, reservation.definition.AssetId).Add(reservation.type, reservation.amount);
         }
 
         public void RemoveReservation(StorageReservationHandle reservation)
         {
             _reservations.Remove(reservation);
             // Removal subtracts the same amount, so the totals return to their earlier value.
-            Utils.GetSafe<int, ReservationAmount>(_amounts, reservation.definition.AssetId, null).Add(reservation.type, -reservation.amount);
+            Utils.GetSafe<int, ReservationAmount>(_amounts, reservation.definition.AssetId).Add(reservation.type, -reservation.amount);
         }
 
         public bool ContainsReservation(StorageReservationHandle reservation)
@@ -44,7 +44,7 @@ namespace ProjectAutomata
         {
             if (product != null)
             {
-                return Utils.GetSafe<int, ReservationAmount>(_amounts, product.AssetId, null).Get(type);
+                return Utils.GetSafe<int, ReservationAmount>(_amounts, product.AssetId).Get(type);
             }
 
             int total = 0;

@@ -32,7 +32,7 @@ namespace ProjectAutomata
 		{
 			// GetSafe is used so a missing owner or prefab entry yields an empty pool, which then
 			// creates a new vehicle.
-			var pool = prefabPool.GetSafe(owner, null).GetSafe(prefab);
+			var pool = prefabPool.GetSafe(owner).GetSafe(prefab);
 			Vehicle vehicle = null;
 
 			//No vehicle available, create a new one
@@ -119,7 +119,7 @@ namespace ProjectAutomata
 
 		private Stack<Vehicle> GetPool(Vehicle vehicle)
 		{
-			return prefabPool.GetSafe(vehicle.GetOwner(), null).GetSafe(vehicle.prefab);
+			return prefabPool.GetSafe(vehicle.GetOwner()).GetSafe(vehicle.prefab);
 		}
 
 		private void Update()

@@ -158,7 +158,7 @@ namespace ProjectAutomata {
 
             bucket.gameObject.GetComponent<MeshFilter>().sharedMesh = drape;
 
-            drapes.GetSafe(Tile.GetRegionIndex(rx, ry), null).Add(bucket.gameObject);
+            drapes.GetSafe(Tile.GetRegionIndex(rx, ry)).Add(bucket.gameObject);
         }
 
         private void CreateBucket(int rx, int ry, GameObject prefab, string prefix = "Bucket", float heightClamp = float.NaN, bool calculateTangents = false) {
@@ -177,7 +177,7 @@ namespace ProjectAutomata {
 
             bucket.gameObject.GetComponent<MeshFilter>().sharedMesh = mesh;
 
-            buckets.GetSafe(Tile.GetRegionIndex(rx, ry), null).Add(bucket.gameObject);
+            buckets.GetSafe(Tile.GetRegionIndex(rx, ry)).Add(bucket.gameObject);
 
             // try-get collider to avoid exceptions
             var collider = bucket.GetComponent<MeshCollider>();
@@ -200,7 +200,7 @@ namespace ProjectAutomata {
         public void SetRegionRenderVisibility(int rx, int ry, bool visibility) {
             // Throws before the first Regenerate of this region, since buckets has no list for it
             // yet.
-            var l = buckets.GetSafe(Tile.GetRegionIndex(rx, ry), null);
+            var l = buckets.GetSafe(Tile.GetRegionIndex(rx, ry));
             for (int i = 0; i < l.Count; i++) {
                 l[i].SetActive(visibility);
             }

@@ -82,14 +82,14 @@ namespace ProjectAutomata
         {
             // The custom comparer lets the enum keys be hashed without boxing.
             wormholes = new Dictionary<WormholeType, Dictionary<int, int>>(new WormholeTypeEqualityComparer());
-            bridges = wormholes.GetSafe(WormholeType.BRIDGE, null);
-            tunnels = wormholes.GetSafe(WormholeType.TUNNEL, null);
+            bridges = wormholes.GetSafe(WormholeType.BRIDGE);
+            tunnels = wormholes.GetSafe(WormholeType.TUNNEL);
         }
 
         public void OnWorldBecameReady(bool isLoadedFromSavegame)
         {
-            bridges = wormholes.GetSafe(WormholeType.BRIDGE, null);
-            tunnels = wormholes.GetSafe(WormholeType.TUNNEL, null);
+            bridges = wormholes.GetSafe(WormholeType.BRIDGE);
+            tunnels = wormholes.GetSafe(WormholeType.TUNNEL);
 
             whLookup.Clear();
             // whLookup holds the entry tiles of both bridges and tunnels so HasWormholeAtLocation
@@ -202,8 +202,8 @@ namespace ProjectAutomata
             {
                 // Both the entry and the exit key are removed, so a pair found by mutual scanning
                 // disappears as a whole.
-                wormholes.GetSafe(WormholeType.BRIDGE, null).Remove(crossEndpoint);
-                wormholes.GetSafe(WormholeType.TUNNEL, null).Remove(crossEndpoint);
+                wormholes.GetSafe(WormholeType.BRIDGE).Remove(crossEndpoint);
+                wormholes.GetSafe(WormholeType.TUNNEL).Remove(crossEndpoint);
                 whLookup.Remove(crossEndpoint);
 
                 reScan.Add(crossEndpoint);
@@ -215,8 +215,8 @@ namespace ProjectAutomata
         {
             // An endpoint that already belongs to a wormhole is skipped; this also stops the call
             // on the opposite end from recursing back.
-            if (wormholes.GetSafe(WormholeType.TUNNEL, null).ContainsKey(tile) ||
-                wormholes.GetSafe(WormholeType.BRIDGE, null).ContainsKey(tile))
+            if (wormholes.GetSafe(WormholeType.TUNNEL).ContainsKey(tile) ||
+                wormholes.GetSafe(WormholeType.BRIDGE).ContainsKey(tile))
                 return;
             
             int iterations = 0;
@@ -245,7 +245,7 @@ namespace ProjectAutomata
                     //bridges must span more than minBridgeSegmentCount steps
                     if (retVal != -1 && WormholeValid(tile, retVal) && iterations >= minBridgeSegmentCount + 1)
                     {
-                        wormholes.GetSafe(WormholeType.BRIDGE, null).Add(tile, retVal);
+                        wormholes.GetSafe(WormholeType.BRIDGE).Add(tile, retVal);
                         whLookup.Add(tile);
                         if (propagateToOpposite)
                         {
@@ -274,7 +274,7 @@ namespace ProjectAutomata
                         
                         if (retVal != -1 && WormholeValid(tile, retVal))
                         {
-                            wormholes.GetSafe(WormholeType.TUNNEL, null).Add(tile, retVal);
+                            wormholes.GetSafe(WormholeType.TUNNEL).Add(tile, retVal);
                             whLookup.Add(tile);
                             if (propagateToOpposite)
                             {

@@ -206,7 +206,7 @@ namespace Blueprints
 			ManagerBehaviour<MoneyManager>.instance.EasyMoneySend(Player.activeActor.Get<IMoneyAgent>(), State.instance.Get<IMoneyAgent>(), _cost,
 				ManagerBehaviour<MoneyManager>.instance.buildingConstructionCategory, building.transform.position);
 			
-			building.Invoke<Building, IBuildingBuiltCallbackReceiver>((x, y) => x.OnBuilt(y));
+			Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (x, y) => x.OnBuilt(y));
 			var data = new GameActionPerformedEvent(new BuildingPlacedGameAction(building, _affectedTiles),
 				Player.activeActor);
 			ManagerBehaviour<EventDispatcher>.instance.DispatchEvent(data);
