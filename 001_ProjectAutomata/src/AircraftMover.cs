@@ -23,7 +23,7 @@ namespace ProjectAutomata
         [SavegameSerialized] protected Airfield targetAirfield;
         [SavegameSerialized] protected float _takeoffTimePassed = 0;
 
-        public int waypointIndex => currentWaypointIndex;
+        public int waypointIndex => aax;
 
         /// <summary>
         /// Zero when no waypoint path has been built yet.
@@ -68,7 +68,7 @@ namespace ProjectAutomata
 
         private void OnDisable () => OnMovementStop();
 
-        public void SetPathInformation(Building origin, Building target, bool suppressTakeOffPrepare)
+        public void SetPathInformation(Building origin, Building target, bool suppressTakeOffPrepare = false)
         {
             this.origin = origin;
             this.target = target;

@@ -26,7 +26,7 @@ namespace ProjectAutomata
 			auction.onBidPlaced += OnBidPlaced;
 			// Scales the local player's balance, not this AI's, by a random factor from the
 			// personality's range.
-			_moneyThreshold = ManagerBehaviour<MoneyManager>.instance.GetBalance(Player.activeActor.money) * evaluator.localPlayerBalanceRange.RandomInRange(false);
+			_moneyThreshold = (float)ManagerBehaviour<MoneyManager>.instance.GetBalance(Player.activeActor.money) * evaluator.localPlayerBalanceRange.RandomInRange(false);
 			UpdateHesitation();
 		}
 

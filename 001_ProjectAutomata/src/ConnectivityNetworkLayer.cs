@@ -530,7 +530,7 @@ namespace ProjectAutomata {
             return true;
         }
 
-        public void PlacePath(List<int> path, IActor owner, byte[] connectivities = null, PlaceOptions options = PlaceOptions.NONE) {
+        public void PlacePath(List<int> path, IActor owner = null, byte[] connectivities = null, PlaceOptions options = PlaceOptions.NONE) {
             // Default connectivities come from the path's own shape. Modules may replace both the
             // path and the array by ref before anything is placed.
             connectivities = connectivities == null ? ConnectivityUtils.CalculateConnectivities(path, false) : connectivities;

@@ -7,7 +7,7 @@ namespace ProjectAutomata
     public class FlattenTilesNearWaterWGOperation : WGOperation
     {
         public int radius = 4;
-        private Boo.Lang.List<Int2> offsets;
+        private List<Int2> offsets;
         
         /// <summary>
         /// Precomputes disc offsets within the radius; the loop's upper bound excludes +radius, so
@@ -16,7 +16,7 @@ namespace ProjectAutomata
         public override void Initialize(World world)
         {
             base.Initialize(world);
-            offsets = new Boo.Lang.List<Int2>();
+            offsets = new List<Int2>();
             for (var i = -radius; i < radius; i++)
             {
                 for (var j = -radius; j < radius; j++)

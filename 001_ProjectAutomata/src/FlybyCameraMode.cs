@@ -137,7 +137,7 @@ namespace ProjectAutomata
                 // Only the road network is raycast, so bridges lift the floor but other structures
                 // do not. The result is never lower than the water level.
                 float bridgeHeight = PathHelper.RaycastHeight(position, ConnectivityNetworks.Road).y;
-                Water water = ManagerBehaviour<World>.instance.water;
+                WorldWater water = ManagerBehaviour<World>.instance.water;
                 return Mathf.Max(bridgeHeight, water.waterLevel);
             }
             return ManagerBehaviour<World>.instance.water.waterLevel;

@@ -28,6 +28,30 @@ namespace ProjectAutomata
             if (set == null)
                 set = Get();
         }
+
+        /// <summary>
+        /// Hands out a set for a using block; disposing the handle returns the set.
+        /// </summary>
+        public static Handle Use(out HashSet<T> set)
+        {
+            set = Get();
+            return new Handle(set);
+        }
+
+        public struct Handle : System.IDisposable
+        {
+            private readonly HashSet<T> _set;
+
+            public Handle(HashSet<T> set)
+            {
+                _set = set;
+            }
+
+            public void Dispose()
+            {
+                Return(_set);
+            }
+        }
     }
 
 }

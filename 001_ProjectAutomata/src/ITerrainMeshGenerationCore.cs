@@ -14,7 +14,7 @@ namespace ProjectAutomata
         /// <summary>
         /// Cutouts list the tiles left out; heightClamp limits the height.
         /// </summary>
-        Mesh Create(byte[] heightData, Biome[] biomeData, List<int> cutouts, float heightClamp, 
+        Mesh Create(byte[] heightData, Biome[] biomeData, List<int> cutouts, float heightClamp = float.NaN, 
             bool calculateTangents = false);
 
         /// <summary>

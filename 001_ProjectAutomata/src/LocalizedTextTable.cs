@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Linq;
 
-[LocalizedType]
+[ProjectAutomata.LocalizedType]
 public class LocalizedTextTable : MonoBehaviour
 {
     //singleton

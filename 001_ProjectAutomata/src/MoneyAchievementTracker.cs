@@ -37,10 +37,10 @@ namespace ProjectAutomata {
             // 500 and expenses of 200 give 300.
             float profit = 0;
             foreach (MoneyBillCategory cat in incomeCateogies) {
-                profit += money.GetIncome(prevMonthStart, ManagerBehaviour<TimeManager>.instance.today, cat);
+                profit += (float)money.GetIncome(prevMonthStart, ManagerBehaviour<TimeManager>.instance.today, cat);
             }
             foreach (MoneyBillCategory cat in expenseCateogies) {
-                profit -= money.GetExpenses(prevMonthStart, ManagerBehaviour<TimeManager>.instance.today, cat);
+                profit -= (float)money.GetExpenses(prevMonthStart, ManagerBehaviour<TimeManager>.instance.today, cat);
             }
             profitStat.SetValue(profit, true);
         }

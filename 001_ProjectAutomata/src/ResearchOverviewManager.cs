@@ -98,7 +98,7 @@ namespace ProjectAutomata
 
         public void Deserialize(System.IO.BinaryReader reader)
         {
-            _queue = Serializer.DeserializeList(reader, r => GameData.instance.GetAsset<TechTreeUnlock>(r));
+            _queue = Serializer.DeserializeList<TechTreeUnlock>(reader, r => GameData.instance.GetAsset<TechTreeUnlock>(r));
         }
         
 

@@ -35,7 +35,7 @@ namespace ProjectAutomata
         /// </summary>
         public bool useStaticBatching => staticlyBatchResource && (ManagerBehaviour<GameParametersManager>.instance?.world.enableStaticBatching ?? false);
 
-        protected VariationCategory visualizationsCategory { get; set; } = VariationCategory.DEFAULT;
+        protected VariationCategory visualizationsCategory { get; set; } = null;
         /// <summary>
         /// This property ignores the serialized _useECSVisualization field and always returns
         /// false, so every method here takes the instance branch.

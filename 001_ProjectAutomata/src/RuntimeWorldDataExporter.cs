@@ -283,7 +283,7 @@ namespace ProjectAutomata
 			return new WorldData.ExportedRoadList
 			{
 				roads = filteredRoads,
-				tiers = tierModule ? filteredRoads.Select(road => tierModule.GetTier(road)).ToArray() : new int[0],
+				tiers = tierModule ? filteredRoads.Select(road => (int)tierModule.GetTier(road)).ToArray() : new int[0],
 				connectivity = filteredRoads.Select(r => layer.GetConnectivity(r)).ToArray()
 			};
 		}

@@ -75,7 +75,7 @@ namespace ProjectAutomata
 			if( !ValidateStartGeneration( out invalidValidationMessage ) )
 			{
 				// On failure only a warning dialog opens; nothing is built or staged.
-				this.easyDialog.Open( this.generalLocalizations.ui.warning, invalidValidationMessage, this.generalLocalizations.ui.ok, this.generalLocalizations.ui.cancel, null, null );
+				this.easyDialog.Open( this.generalLocalizations.ui.warning, invalidValidationMessage, this.generalLocalizations.ui.ok, this.generalLocalizations.ui.cancel );
 			}
 			else
 			{

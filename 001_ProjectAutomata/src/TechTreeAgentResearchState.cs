@@ -280,7 +280,7 @@ namespace ProjectAutomata {
             if (Mathf.Approximately(efficiency, 0f)) return Mathf.Infinity;
             var args = new TechTreeUnlockFormulaArguments(unlock, efficiency);
             var multiplier = (1f + speedModifier) * _agent.actor.modifiers.GetResearchSpeedModifier();
-            return unlock.researchTime.Evaluate(args) / multiplier;
+            return (float)unlock.researchTime.Evaluate(args) / multiplier;
         }
 
         /// <summary> Gets the daily research cost requied for <paramref name="unlock" />.</summary>
@@ -289,7 +289,7 @@ namespace ProjectAutomata {
         public float GetResearchDailyCost(TechTreeUnlock unlock) {
             if (!unlock || Mathf.Approximately(efficiency, 0f)) return 0f;
             var args = new TechTreeUnlockFormulaArguments(unlock, efficiency);
-            return unlock.researchCost.Evaluate(args);
+            return (float)unlock.researchCost.Evaluate(args);
         }
 
         /// <summary> Gets the research cost for <paramref name="unlock" />. The cost includes the unlock modifier and agent speed modifier. </summary>
@@ -301,7 +301,7 @@ namespace ProjectAutomata {
             var args = new TechTreeUnlockFormulaArguments(unlock, 1f);
             var cost = unlock.researchCost.Evaluate(args);
             var duration = unlock.researchTime.Evaluate(args) / (1f + speedModifier);
-            return cost * duration;
+            return (float)(cost * duration);
         }
         
 

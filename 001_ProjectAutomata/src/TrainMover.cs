@@ -20,7 +20,7 @@ namespace ProjectAutomata
 
         public TrainVehicle trainVehicle => vehicle as TrainVehicle;
 
-        ConnectivityNetwork ITrafficAgentMover.network => this.network as ConnectivityNetwork;
+        ConnectivityNetwork ITrafficAgentMover.network => this.networkManager as ConnectivityNetwork;
         Vehicle ITrafficAgentMover.vehicle => vehicle;
 
         public override float progress {
@@ -61,7 +61,7 @@ namespace ProjectAutomata
             {
                 TrainWagon wagon = wagons[i];
                 wagonDistance += wagon.frontAnchorToCenterDistance;
-                wagon.ParallelFixedUpdate(this.waypointPath, this.currentWaypointIndex, this.waypointProgress, wagonDistance);
+                wagon.ParallelFixedUpdate(this.waypointPath, this.aax, this.waypointProgress, wagonDistance);
                 wagonDistance += wagon.backAnchorToCenterDistance;
             }
             
@@ -93,7 +93,7 @@ namespace ProjectAutomata
             ListPool<Vector3>.Return(points);
 
             int currentTile = newTile;
-            int segmentIndex = this.currentWaypointIndex;
+            int segmentIndex = this.aax;
             int loopPanic = 0;
             // Walks forward through waypoint segments until one ends on a different tile; that
             // tile is the one ahead of the train.
@@ -147,7 +147,7 @@ namespace ProjectAutomata
             List<PathHelper.WaypointTileData> tempData = ListPool<PathHelper.WaypointTileData>.Get();
             List<Vector3> unOptimizedPath = ListPool<Vector3>.Get();
             
-            PathHelper.GenerateWaypointData(path, this.network as ConnectivityNetwork, tunnelBridgeModule, null, tempData);
+            PathHelper.GenerateWaypointData(path, this.networkManager as ConnectivityNetwork, tunnelBridgeModule, null, tempData);
             PathHelper.GeneratePositions(tempData, unOptimizedPath);
             ListPool<PathHelper.WaypointTileData>.Return(tempData);
             PathHelper.InsertTurningWaypoint(unOptimizedPath, 0.05f, true);

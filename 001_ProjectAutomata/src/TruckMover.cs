@@ -38,7 +38,7 @@ namespace ProjectAutomata
 
 		public ConnectivityNetwork network
 		{
-			get { return (ConnectivityNetwork)aay; }
+			get { return (ConnectivityNetwork)networkManager; }
 		}
 
 		public override float progress

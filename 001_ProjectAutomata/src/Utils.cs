@@ -865,7 +865,7 @@ namespace ProjectAutomata
             return new Bounds { center = center, extents = extents };
         }
 
-        public static bool IsNull(object obj)
+        public static bool IsNull(this object obj)
         {
             // The Equals(null) check also catches destroyed Unity objects, which are not null
             // references but report themselves equal to null.

@@ -90,7 +90,7 @@ public class VehicleAIMoverTest : MonoBehaviour, IWorldReadyListener
             path.WaitForReady();
             // U drives the existing vehicle along the found path reversed, and Z drives it
             // forwards.
-            vehicle.mover.Move(path.tiles.Reverse().ToList(), default(ReadOnlyList<Vector3>), default(ReadOnlyList<Vector3>));
+            vehicle.mover.Move(path.tiles.AsEnumerable().Reverse().ToList(), default(ReadOnlyList<Vector3>), default(ReadOnlyList<Vector3>));
         }
         if (Input.GetKeyDown(KeyCode.Z))
         {
@@ -110,7 +110,7 @@ public class VehicleAIMoverTest : MonoBehaviour, IWorldReadyListener
             var tiles = new List<int>();
             for (int i = 0; i != 10; ++i)
             {
-                tiles.AddRange(path.tiles.Reverse().Concat(path.tiles));
+                tiles.AddRange(path.tiles.AsEnumerable().Reverse().Concat(path.tiles));
             }
             vehicle.mover.Move(tiles, default(ReadOnlyList<Vector3>), default(ReadOnlyList<Vector3>));
         }

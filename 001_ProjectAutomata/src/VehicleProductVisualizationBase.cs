@@ -16,7 +16,7 @@ namespace ProjectAutomata
 				if (isCarryingProduct)
 				{
 					List<ProductDefinition> productList = ListPool<ProductDefinition>.Get();
-					vehicle.productStorage.WriteAvailableProducts(productList, null);
+					vehicle.productStorage.WriteAvailableProducts(productList);
 					ProductDefinition carrying = productList.FirstOrDefault();
 					ListPool<ProductDefinition>.Return(productList);
 					return carrying;

@@ -33,7 +33,7 @@ namespace ProjectAutomata
         /// <summary>
         /// Null-conditional comparison: with no vehicle the count is null and the result is false.
         /// </summary>
-        public bool carriesProduct => vehicle?.productStorage.Count() > 0;
+        public bool carriesProduct => vehicle?.productStorage.Count(null) > 0;
 
         public Product firstProduct => vehicle?.productStorage?.FirstOrDefault();
 

@@ -110,7 +110,7 @@ namespace ProjectAutomata.ScenarioEndPanel
 
       public void ReturnToMainMenu()
       {
-        CachedManagerBehaviour<MainMenu>.instance.ReturnToMainMenuImmediately((Action) null);
+        CachedManagerBehaviour<MainMenu>.instance.ReturnToMainMenuImmediately();
       }
 
       public void KeepPlaying()
