@@ -98,7 +98,7 @@ namespace ProjectAutomata
 			{
 				// Per-tile cost scaled by the tech multiplier and rounded, e.g. a tile cost of 100
 				// with multiplier 0.85 gives 85.
-				result = Mathf.RoundToInt((float)((this._wormholeType != WormholeType.BRIDGE) ? component.tunnelTileCost : component.bridgeTileCost) * Player.activeActor.techTreeLogistics.GetWormholeCostMultiplier());
+				result = Mathf.RoundToInt((float)((this._wormholeType != WormholeType.BRIDGE) ? component.tunnelTileCost : component.bridgeTileCost) * (float)Player.activeActor.techTreeLogistics.GetWormholeCostMultiplier());
 			}
 			return result;
 		}

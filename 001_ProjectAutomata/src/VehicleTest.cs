@@ -101,7 +101,7 @@ namespace ProjectAutomata
 				// retried on the next iteration and later updates.
 				JobData jobData = _jobs[_jobIndex];
 
-				if (!TrafficManager.instance.lockingManager.HasLock(jobData.tileFrom))
+				if (!TrafficManager.instance.lockingManager.HasLock(jobData.tileFrom, 0))
 				{
 					ExecuteJob(jobData);
 
