@@ -7,6 +7,7 @@ using System.Linq;
 using UnityEngine;
 
 using IO = System.IO;
+using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
 namespace ProjectAutomata {
@@ -80,7 +81,7 @@ namespace ProjectAutomata {
         private void Load(string path) {
             try {
                 var preAlloc = ListPool<Object>.Get();
-                var loader = AssetLoaderRegistry.GetLoaderFor(Path.GetExtension(path)
+                var loader = AssetLoaderRegistry.GetLoaderFor(System.IO.Path.GetExtension(path)
                                                                   .Replace(".", string.Empty));
 
                 if (loader == null) {

@@ -137,7 +137,7 @@ namespace ProjectAutomata
                 // Only the road network is raycast, so bridges lift the floor but other structures
                 // do not. The result is never lower than the water level.
                 float bridgeHeight = PathHelper.RaycastHeight(position, ConnectivityNetworks.Road).y;
-                Water water = ManagerBehaviour<World>.instance.water;
+                WorldWater water = ManagerBehaviour<World>.instance.water;
                 return Mathf.Max(bridgeHeight, water.waterLevel);
             }
             return ManagerBehaviour<World>.instance.water.waterLevel;
@@ -462,6 +462,36 @@ namespace ProjectAutomata
         public override GameObject GetFollowedGameObject()
         {
             return _lockedVehicle?.gameObject;
+        }
+
+        public override Vector3 GetLookAtPosition()
+        {
+            return _targetPosition;
+        }
+
+        /// <summary>
+        /// Drops any vehicle lock and flies to 30 units behind the target along the view direction,
+        /// as on activation; an immediate move also places the camera there.
+        /// </summary>
+        public override void LookAt(Vector3 position, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1)
+        {
+            Transform cameraTransform = ManagerBehaviour<CameraManager>.instance.targetCamera.transform;
+            _lockedVehicle = null;
+            _targetPosition = position - cameraTransform.forward * 30f;
+            if (movementType == LookAtMovementType.IMMEDIATE)
+            {
+                cameraTransform.position = _targetPosition;
+            }
+        }
+
+        public override void LookAt(int tile, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1)
+        {
+            LookAt(World.Pos(tile), movementType, speed);
+        }
+
+        public override void LookAt(Building building, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1)
+        {
+            LookAt(building.transform.position, movementType, speed);
         }
         #endregion
         #region IInputButtonBlockHandler interface

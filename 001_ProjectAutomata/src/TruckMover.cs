@@ -1,4 +1,3 @@
-using ProjectAutomata.Extensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -39,7 +38,7 @@ namespace ProjectAutomata
 
 		public ConnectivityNetwork network
 		{
-			get { return (ConnectivityNetwork)aay; }
+			get { return (ConnectivityNetwork)networkManager; }
 		}
 
 		public override float progress

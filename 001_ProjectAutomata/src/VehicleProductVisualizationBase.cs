@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace ProjectAutomata
 {
@@ -17,7 +16,7 @@ namespace ProjectAutomata
 				if (isCarryingProduct)
 				{
 					List<ProductDefinition> productList = ListPool<ProductDefinition>.Get();
-					vehicle.productStorage.WriteAvailableProducts(productList, null);
+					vehicle.productStorage.WriteAvailableProducts(productList);
 					ProductDefinition carrying = productList.FirstOrDefault();
 					ListPool<ProductDefinition>.Return(productList);
 					return carrying;
