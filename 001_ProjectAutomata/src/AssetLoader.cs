@@ -7,8 +7,8 @@ using System.Linq;
 using UnityEngine;
 
 using IO = System.IO;
-using Object = UnityEngine.Object;
 using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
 
 namespace ProjectAutomata {
     public class AssetLoader : MonoBehaviour {
@@ -81,7 +81,7 @@ namespace ProjectAutomata {
         private void Load(string path) {
             try {
                 var preAlloc = ListPool<Object>.Get();
-                var loader = AssetLoaderRegistry.GetLoaderFor(Path.GetExtension(path)
+                var loader = AssetLoaderRegistry.GetLoaderFor(System.IO.Path.GetExtension(path)
                                                                   .Replace(".", string.Empty));
 
                 if (loader == null) {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using DomainEvents;
 using SVGImporter;
 using UnityEngine;
 
@@ -111,7 +110,7 @@ namespace ProjectAutomata
 			this._shops = ManagerBehaviour<SettlementManager>.instance.settlements.SelectMany((SettlementBase s) => s.buildings.shops).ToList<Shop>();
 			this._products = GameData.instance.GetAssets<ProductDefinition>(null);
 			this.productCategories.Clear();
-			IEnumerable<DataCategory> assetsRO = GameData.instance.GetAssetsRO(typeof(DataCategory), "productCategories");
+			var assetsRO = GameData.instance.GetAssetsRO(typeof(DataCategory), "productCategories");
 			// Each entry is cast to ProductCategory, so the "productCategories" group must hold
 			// only that type or the loop throws.
 			foreach (ProductCategory c in assetsRO)

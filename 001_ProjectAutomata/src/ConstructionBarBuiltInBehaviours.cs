@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime.Tasks;
-using ProjectAutomata.InputManagement;
-using ProjectAutomata.LoadingMonitoring;
-using ProjectAutomata.UI.BlueprintsPanel;
+using UI.BlueprintsPanel;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -184,8 +182,8 @@ namespace ProjectAutomata
 			ReadOnlyList<UnityEngine.Object> commands = GameData.instance.GetAssetsRO(typeof(ConstructionBarCommand));
 			foreach (ConstructionBarCommand command in commands)
 			{
-				// Commands with behaviour NONE get no handlers here.
-				if (command.behaviour != ConstructionBarCommandBehaviour.NONE)
+				// Commands with a custom behaviour get no handlers here.
+				if (command.behaviour != ConstructionBarCommandBehaviour.CUSTOM_BEHAVIOUR)
 					RegisterCommand(command);
 			}
 		}

@@ -4,8 +4,8 @@ using System.Diagnostics;
 using System.Runtime;
 
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
+using UnityEngine.SceneManagement;
 
 namespace ProjectAutomata {
     public class GameBootstrapper : MonoBehaviour {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Random = System.Random;
 
 namespace ProjectAutomata
@@ -398,7 +397,7 @@ namespace ProjectAutomata
                     continue;
                 }
 
-                info.trend = newModifier > info.modifier ? PriceTrend.UPWARD : PriceTrend.DOWNWARD;
+                info.trend = newModifier > info.modifier ? PriceTrend.GOING_UP : PriceTrend.GOING_DOWN;
                 info.modifier = newModifier;
             }
 

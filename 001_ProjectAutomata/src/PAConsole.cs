@@ -5,7 +5,6 @@ using Campaign;
 using DevConsole;
 using UI;
 using UnityEngine;
-using UnityEngine.Scripting;
 using Console = DevConsole.Console;
 
 namespace ProjectAutomata
@@ -32,6 +31,7 @@ namespace ProjectAutomata
         private void Start()
         {
             ManagerBehaviour<EventDispatcher>.instance.AddReceiver<ExecutingConsoleCommandEvent>(this, OnExecutingConsoleCommand);
+            Console.executingCommand = command => ManagerBehaviour<EventDispatcher>.instance.DispatchEvent(new ExecutingConsoleCommandEvent(command));
             RegisterCommands();
         }
 

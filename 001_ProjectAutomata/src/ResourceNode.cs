@@ -81,8 +81,8 @@ namespace ProjectAutomata
             // Water nodes ignore water blocking and land nodes ignore land blocking, so only other
             // reasons stop the spawn.
             BlockReason reasonToIgnore = prefab.generation.canSpawnOnWater
-                ? BlockReason.OnWater | BlockReason.OnWorkshop
-                : BlockReason.OnLand | BlockReason.OnWorkshop;
+                ? BlockReason.CantBuildResourceOnWater
+                : BlockReason.CantBuild;
             if (World.Block.IsBlocked(tileIndex, reasonToIgnore)) 
                 return null;
             
@@ -106,6 +106,7 @@ namespace ProjectAutomata
             int index = Tile.GetIndex(node.transform.position);
             World.ResourceNodes.resourceNodes[index] = null;
             World.Block.blocked[index] &= ~node.generation.blockReason;
+            World.ResourceNodes.OnResourceDestroyed?.Invoke(index);
 
             node.resourceSite?.RemoveNode(node);
             node.OnRemoved?.Invoke(node);

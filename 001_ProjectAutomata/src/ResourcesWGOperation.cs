@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Automata.Debug;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -261,7 +260,7 @@ namespace ProjectAutomata {
                     }
                     
                     // Check depth
-                    if (worldHeight.GetEdgeMaxHeight(TileEdge.GetIndex(tile)) >= maxWaterTerrainHeight) {
+                    if (worldHeight.GetEdgeMaxHeight(tile) >= maxWaterTerrainHeight) {
                         continue;
                     }
                     

@@ -865,7 +865,7 @@ namespace ProjectAutomata
             return new Bounds { center = center, extents = extents };
         }
 
-        public static bool IsNull(object obj)
+        public static bool IsNull(this object obj)
         {
             // The Equals(null) check also catches destroyed Unity objects, which are not null
             // references but report themselves equal to null.
@@ -1116,7 +1116,7 @@ namespace ProjectAutomata
         }
 
         // http://stackoverflow.com/questions/309485/c-sharp-sanitize-file-name
-        static Regex illegalFileAndPathRegex = new Regex(string.Format("[{0}]", Regex.Escape(new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars()))));
+        static Regex illegalFileAndPathRegex = new Regex(string.Format("[{0}]", Regex.Escape(new string(System.IO.Path.GetInvalidFileNameChars()) + new string(System.IO.Path.GetInvalidPathChars()))));
         public static string ReplaceIllegalNameCharacters(string str)
         {
             return illegalFileAndPathRegex.Replace(str, "");
