@@ -41,7 +41,7 @@ namespace ProjectAutomata
                 return;
             }
 
-            if (args.state == BuildingQueueRequestHandledState.Success)
+            if (args.state == BuildingQueueRequestState.SUCCEEDED)
             {
                 zone.productionTracker.OnBuiltInZone(args.building);
             }

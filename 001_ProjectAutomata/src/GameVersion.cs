@@ -30,7 +30,8 @@ namespace ProjectAutomata
 			PRIVATE,
 			PUBLIC,
 			PRESS,
-			EXPERIMENTAL
+			EXPERIMENTAL,
+			DEV1
 		}
 
 		private const string DEFAULT_ASSET_NAME = "Version";

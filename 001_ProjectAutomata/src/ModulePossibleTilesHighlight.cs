@@ -92,7 +92,7 @@ namespace ProjectAutomata
 
                     var error = validator.ValidatePlacement(instance, Player.activeActor, context, t0, dir, affected);
 
-                    if (error == BuildingValidatorError.None)
+                    if (error == BuildingValidationResponse.VALID)
                     {
                         foreach (var t1 in affected)
                             possibleTiles.Add(t1);

@@ -156,7 +156,7 @@ namespace ProjectAutomata
 
 
             // The AI debug panel is only registered in DEV1 release builds.
-            if (GameVersion.Get().releaseType == ReleaseType.DEV1)
+            if (GameVersion.Get().releaseType == GameVersion.ReleaseType.DEV1)
             {
                 Console.AddCommand(new Command("ai_debug", this.OpenAiDebugPanel));
             }

@@ -80,7 +80,7 @@ namespace ProjectAutomata
 	        var chosenDecorationPrefab = decoration.prefabs[UnityEngine.Random.Range(0, decoration.prefabs.Length)];
                 _buildingQueue.RequestBuilding(chosenDecorationPrefab, settlement.placementContext, args =>
                 {
-                    if(args.state == BuildingQueueRequestHandledPayload.State.BUILDING_COMPLETED)
+                    if(args.state == BuildingQueueRequestState.SUCCEEDED)
                     {
                         _blockPlanner.TryPlaceBlockAroundBuilding(args.building);
                     }
@@ -223,7 +223,7 @@ namespace ProjectAutomata
 	        }
                 _buildingQueue.RequestBuilding(ChooseHousePrefab(tier), settlement.placementContext, tier, args =>
                 {
-                    if(args.state == BuildingQueueRequestHandledPayload.State.BUILDING_COMPLETED)
+                    if(args.state == BuildingQueueRequestState.SUCCEEDED)
                     {
                         args.building.house.SetTier(args.tier);
                         _blockPlanner.TryPlaceBlockAroundBuilding(args.building);

@@ -1,0 +1,9 @@
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// Sent when the player toggles the object labels mode.
+    /// </summary>
+    public struct ObjectLabelsModeToggledEvent
+    {
+    }
+}
