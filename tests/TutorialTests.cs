@@ -6,9 +6,13 @@ namespace ProjectAutomata.Tests
   /// <summary>What the active tutorial objective lets the player do, as TutorialManager answers it.</summary>
   public class TutorialTests
   {
-    static TutorialManager StartTutorial(TutorialObjective objective)
+    public TutorialTests()
     {
       Engine.Reset();
+    }
+
+    static TutorialManager StartTutorial(TutorialObjective objective)
+    {
       var step = ScriptableObject.CreateInstance<TutorialStep>();
       step.objectives = new[] { objective };
       // A second step, since reaching the last step counts as completing the tutorial.

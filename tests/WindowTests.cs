@@ -23,7 +23,9 @@ namespace ProjectAutomata.Tests
       canvas.SetActive(false);
       canvas.AddComponent<Canvas>();
       _windows = canvas.AddComponent<WindowManager>();
-      _windows.grid = new WindowManager.GridPositioningConfig { columnCount = 2, rowCount = 1, gridCellSize = new Vector2(300, 200) };
+      _windows.grid = new WindowManager.GridPositioningConfig { columnCount = 2, rowCount = 1, gridCellSize = new Vector2(300, 200), cascadeOffset = new Vector2(20, 20) };
+      _windows.windowOpenedEvent = new ThemedAudioEvent(null);
+      _windows.windowCLosedEvent = new ThemedAudioEvent(null);
       canvas.SetActive(true);
 
       // Built under an inactive parent, so the prefab itself never wakes as a window.

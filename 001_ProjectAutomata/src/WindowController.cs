@@ -43,22 +43,27 @@ namespace ProjectAutomata
         private int _gridSlot = -1;
         private int _cascade;
 
+        /// <summary>
+        /// The manager the window registered with; it is told when the window goes away.
+        /// </summary>
+        private WindowManager _windowManager;
+
         protected virtual void Awake()
         {
-            var windowManager = ManagerBehaviour<WindowManager>.instance;
-            if (!windowManager)
+            _windowManager = ManagerBehaviour<WindowManager>.instance;
+            if (!_windowManager)
                 return;
 
-            windowManager.Add(this);
+            _windowManager.Add(this);
             // The offset is counted from the window's own position, which is that of the first
             // cell.
-            rectTransform.anchoredPosition += (Vector2)windowManager.GetGridPositionOffset(out _gridSlot, out _cascade);
+            rectTransform.anchoredPosition += (Vector2)_windowManager.GetGridPositionOffset(out _gridSlot, out _cascade);
         }
 
         protected virtual void Start()
         {
-            if (ManagerBehaviour<WindowManager>.instance)
-                ManagerBehaviour<WindowManager>.instance.OnWindowOpened(this);
+            if (_windowManager)
+                _windowManager.OnWindowOpened(this);
         }
 
         protected virtual void OnDestroy()
@@ -66,14 +71,13 @@ namespace ProjectAutomata
             if (_focused)
                 FocusLost();
 
-            var windowManager = ManagerBehaviour<WindowManager>.instance;
-            if (!windowManager)
+            if (!_windowManager)
                 return;
 
-            windowManager.Remove(this);
+            _windowManager.Remove(this);
             if (_gridSlot >= 0)
             {
-                windowManager.ReturnGridSlot(_gridSlot, _cascade);
+                _windowManager.ReturnGridSlot(_gridSlot, _cascade);
                 _gridSlot = -1;
             }
         }
@@ -83,8 +87,8 @@ namespace ProjectAutomata
         /// </summary>
         public void Focus()
         {
-            if (ManagerBehaviour<WindowManager>.instance)
-                ManagerBehaviour<WindowManager>.instance.SetFocus(this);
+            if (_windowManager)
+                _windowManager.SetFocus(this);
 
             _focused = true;
             OnFocus?.Invoke();
@@ -112,12 +116,36 @@ namespace ProjectAutomata
         }
 
         /// <summary>
+        /// Hides the window while the edit mode just started from it runs, such as placing a
+        /// module, and shows it again when that mode stops. With no edit mode running it stays.
+        /// </summary>
+        public void HideTillBuildModeDisabled()
+        {
+            foreach (var editMode in EditMode.editModes)
+            {
+                if (editMode.enabled)
+                {
+                    Hide();
+                    editMode.modeDisabled += ShowWhenModeDisabled;
+                }
+            }
+        }
+
+        private void ShowWhenModeDisabled(EditMode editMode)
+        {
+            editMode.modeDisabled -= ShowWhenModeDisabled;
+            // The window may have been closed meanwhile.
+            if (this)
+                Show();
+        }
+
+        /// <summary>
         /// Plays the closed sound and destroys the window, whether or not it is closable.
         /// </summary>
         public void CloseWindow()
         {
-            if (ManagerBehaviour<WindowManager>.instance)
-                ManagerBehaviour<WindowManager>.instance.OnWindowClosed(this);
+            if (_windowManager)
+                _windowManager.OnWindowClosed(this);
 
             Destroy(gameObject);
         }
