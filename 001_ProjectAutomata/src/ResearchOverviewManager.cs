@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using SerializationHelper;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -99,7 +98,7 @@ namespace ProjectAutomata
 
         public void Deserialize(System.IO.BinaryReader reader)
         {
-            _queue = Serializer.DeserializeList(reader, r => GameData.instance.GetAsset<TechTreeUnlock>(r));
+            _queue = Serializer.DeserializeList<TechTreeUnlock>(reader, r => GameData.instance.GetAsset<TechTreeUnlock>(r));
         }
         
 

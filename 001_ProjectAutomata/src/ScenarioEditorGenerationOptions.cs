@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BoardPackage;
-using ProceduralNoiseProject;
 using UnityEngine;
 using UnityEngine.Serialization;
 
@@ -77,7 +75,7 @@ namespace ProjectAutomata
 			if( !ValidateStartGeneration( out invalidValidationMessage ) )
 			{
 				// On failure only a warning dialog opens; nothing is built or staged.
-				this.easyDialog.Open( this.generalLocalizations.ui.warning, invalidValidationMessage, this.generalLocalizations.ui.ok, this.generalLocalizations.ui.cancel, null, null );
+				this.easyDialog.Open( this.generalLocalizations.ui.warning, invalidValidationMessage, this.generalLocalizations.ui.ok, this.generalLocalizations.ui.cancel );
 			}
 			else
 			{
@@ -90,7 +88,7 @@ namespace ProjectAutomata
 																									BuildWGUserSpecification( definition.gameModule.standardComposition ),
 																									BuildOptionSelections(),
 																									definition,
-																									broadcast: true );
+																									scenarioEditorEnabled: true );
 				
 				// Logged before staging, so the log holds the options even if startup fails later.
 				DumpSelectedOptionsToLog();
@@ -213,10 +211,10 @@ namespace ProjectAutomata
 				(
 					e =>
 					{
-						// Optional objectives get Any logic and mandatory ones All.
+						// Optional objectives get Optional logic and mandatory ones Normal.
 						var			boolLogicType = e.optional
-														? ScenarioObjectiveBoolLogicType.Any
-														: ScenarioObjectiveBoolLogicType.All;
+														? ScenarioObjectiveBoolLogicType.Optional
+														: ScenarioObjectiveBoolLogicType.Normal;
 
 						// Entries without a ProductDefinition become profit objectives using
 						// amount as money.

@@ -1,12 +1,10 @@
-using GalbeNor;
-using Component = Automata.Component;
 using UnityEngine;
 
 namespace ProjectAutomata.ContentCreationModels
 {
 	public abstract class CCTemplatedBuildingModelBase : CCBuildingModelBase
 	{
-		protected abstract Automata.Building GetTemplate();
+		protected abstract ProjectAutomata.Building GetTemplate();
 
 		public override void Construct(ContentCreationContext context)
 		{
