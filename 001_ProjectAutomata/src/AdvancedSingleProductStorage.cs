@@ -11,7 +11,7 @@ namespace ProjectAutomata
     public class AdvancedSingleProductStorage : ReservableSingleProductStorage
     {
 
-        [Savegame.Serialized]
+        [SavegameSerialized]
         ReservationsSavegameHashset _reservations =
             new ReservationsSavegameHashset();
 

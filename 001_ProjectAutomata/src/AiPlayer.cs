@@ -49,7 +49,7 @@ namespace ProjectAutomata
         public event Action<Region> regionRemoved;
 
         [SavegameEntityConstructor]
-        public static AiPlayer Create(AiPlayer prefab, AiPlayerPersonality personality, string name, Vector3S color, int id = -1)
+        public static AiPlayer Create(AiPlayer prefab, AiPlayerPersonality personality, string name, SerializableVector3 color, int id = -1)
         {
             // A negative id asks for a new unique id. Loads pass the saved id back in.
             id = id >= 0 ? id : ActorManager.instance.GetUniqueActorId();

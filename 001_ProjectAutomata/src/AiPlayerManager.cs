@@ -216,7 +216,7 @@ namespace ProjectAutomata
         {
             // Minus one is passed as the network id for AI players.
             var playerNetId = -1;
-            var instance = AiPlayer.Create(prefab, personality, GetRandomName(), new Vector3S(color.r, color.g, color.b), playerNetId);
+            var instance = AiPlayer.Create(prefab, personality, GetRandomName(), new SerializableVector3(color.r, color.g, color.b), playerNetId);
             _aiPlayers.Add(instance);
 
             instance.OnWorldBecameReady(false);

@@ -99,10 +99,10 @@ namespace ProjectAutomata
 
 		[Header("Other")]
 		[SerializeField]
-		[GameDataObjectProperty(typeof(DataCategory), groupName = nameof(GameData.DataGroups.buildingCategories))]
+		[GameDataObjectProperty(typeof(DataCategory), groupName = nameof(GameDataCategories.buildingCategories))]
 		private DataCategory[] _allowedBuildingCategories = null;
 		[SerializeField]
-		[GameDataObjectProperty(typeof(DataCategory), groupName = nameof(GameData.DataGroups.buildingCategories))]
+		[GameDataObjectProperty(typeof(DataCategory), groupName = nameof(GameDataCategories.buildingCategories))]
 		private DataCategory _carFacilityCategory = null;
 		public DataCategory carFacilityCategory => _carFacilityCategory;
 		[SerializeField]

@@ -28,8 +28,8 @@ namespace ProjectAutomata
 		{
 			get
 			{
-				AuctionsAgent.AuctionBiddingType bidType = this.playerAgent.currentAuction.bidController.bidType;
-				return ((bidType == AuctionsAgent.AuctionBiddingType.Increasing) ? "+" : "-");
+				BidController.BidType bidType = this.playerAgent.currentAuction.bidController.bidType;
+				return ((bidType == BidController.BidType.ASCENDING) ? "+" : "-");
 			}
 		}
 

@@ -11,7 +11,7 @@ namespace ProjectAutomata
 		/// <summary>
 		/// This is saved, so the countdown carries over between sessions.
 		/// </summary>
-		[Savegame.Serialized] int _daysSinceLastSend;
+		[SavegameSerialized] int _daysSinceLastSend;
 
 		private LazyComponentRef<SendToWarehouseOperation> _sendOperation;
 		SendToWarehouseOperation sendOperation => _sendOperation.Get(this);

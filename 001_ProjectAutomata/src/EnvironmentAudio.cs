@@ -18,7 +18,7 @@ namespace ProjectAutomata {
 
 		private void Awake()
 		{
-			GameDataCollection<EnvironmentSoundDefinition> envSoundAssets = GameData.instance.GetAssets<EnvironmentSoundDefinition>();
+			List<EnvironmentSoundDefinition> envSoundAssets = GameData.instance.GetAssets<EnvironmentSoundDefinition>();
 
 			foreach(EnvironmentSoundDefinition sound in envSoundAssets)
 			{

@@ -22,7 +22,7 @@ namespace ProjectAutomata
 		[Tooltip("Default max accepted if source is this storage.")]
 		private int  _defaultMaxAcceptedFrom;
 
-		[Savegame.Serialized]
+		[SavegameSerialized]
 		public MaxAcceptedDictionary _maxAccepted = new MaxAcceptedDictionary();
 
 		List<Product> _products = new List<Product>();

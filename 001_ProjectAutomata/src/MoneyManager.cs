@@ -197,14 +197,14 @@ namespace ProjectAutomata
                 return;
             }
 
-            // If the player is both sender and receiver, either option set to None hides the
+            // If the player is both sender and receiver, either option set to OFF hides the
             // popup.
-            if (isReceiverPlayer && GameOptions.showIncomePopups == MoneyPopupVisibility.None)
+            if (isReceiverPlayer && GameOptions.showIncomePopups == OnOffSetting.OFF)
             {
                 return;
             }
 
-            if (isSenderPlayer && GameOptions.showExpensePopups == MoneyPopupVisibility.None)
+            if (isSenderPlayer && GameOptions.showExpensePopups == OnOffSetting.OFF)
             {
                 return;
             }

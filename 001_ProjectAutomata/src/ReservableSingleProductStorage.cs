@@ -8,7 +8,7 @@ namespace ProjectAutomata
     /// </summary>
     public class ReservableSingleProductStorage : SingleProductStorage
     {
-        [Savegame.Serialized]
+        [SavegameSerialized]
         protected int[] _reserved = new int[2];
 
         protected int _reservedPut => _reserved[(int) StorageReservationType.PUT];

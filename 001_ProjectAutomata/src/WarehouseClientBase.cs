@@ -24,10 +24,10 @@ namespace ProjectAutomata
         [SerializeField]
         private List<Warehouse> _warehousesInRange;
 
-        [Savegame.SavegameSerialized]
+        [SavegameSerialized]
         protected Warehouse _manualWarehouse;
 
-        [Savegame.SavegameSerialized]
+        [SavegameSerialized]
         protected Warehouse _closestWarehouse;
 
         public virtual int cycles { get; set; }

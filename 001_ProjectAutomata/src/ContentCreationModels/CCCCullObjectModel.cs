@@ -5,7 +5,7 @@ namespace ProjectAutomata.ContentCreationModels
 	{
 		/* fields */
 		public float radius;
-		public Vector3S offset;
+		public SerializableVector3 offset;
 		
 		
 		/* load data */

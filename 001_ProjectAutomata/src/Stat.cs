@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace ProjectAutomata
+{
+    /// <summary>
+    /// One achievement stat, identified by statId. Trackers report values through SetValue; the
+    /// AchievementManager keeps them in its achievement service and checks the achievements that
+    /// use the stat. Nothing is recorded while achievements are disabled.
+    /// </summary>
+    [CreateAssetMenu(fileName = "New Stat", menuName = "Rise of Industry/Achievements/Stat")]
+    public class Stat : ScriptableObject
+    {
+        /// <summary>
+        /// Arguments: stat id, new value, stat type, and whether the change was made in this game
+        /// (false when the value comes from the service's stored data).
+        /// </summary>
+        [Serializable]
+        public class StatChangedEvent : UnityEvent<string, float, StatType, bool> { }
+
+        public string statId;
+        public StatType type;
+
+        /// <summary>
+        /// Game modules the stat can be earned in; an empty list means every module.
+        /// </summary>
+        public List<GameModule> gameModules = new List<GameModule>();
+
+        public StatChangedEvent onStatChanged = new StatChangedEvent();
+
+        /// <summary>
+        /// The stored value, or 0 without an AchievementManager.
+        /// </summary>
+        public float value => AchievementManager.instance ? AchievementManager.instance.GetStatValue(this) : 0f;
+
+        /// <summary>
+        /// With onlyIfHigher a value below the stored one is ignored, so the stat keeps its best;
+        /// with accumulate the value is added to the stored one, e.g. two trips of 1 give 2.
+        /// </summary>
+        public void SetValue(float value, bool onlyIfHigher = false, bool accumulate = false)
+        {
+            AchievementManager manager = AchievementManager.instance;
+            if (!manager || !manager.achievementsEnabled)
+            {
+                return;
+            }
+
+            manager.SetStatValue(this, value, onlyIfHigher, accumulate);
+        }
+
+        public bool IsSupportedByActiveGameModule()
+        {
+            if (gameModules == null || gameModules.Count == 0)
+            {
+                return true;
+            }
+
+            GameModuleRepository repository = CachedManagerBehaviour<GameModuleRepository>.instance;
+            if (!repository)
+            {
+                return false;
+            }
+
+            return gameModules.Exists(repository.IsModuleCurrentlyActive);
+        }
+    }
+}
