@@ -37,9 +37,10 @@ namespace ProjectAutomata
 
         /// <summary>
         /// With onlyIfHigher a value below the stored one is ignored, so the stat keeps its best;
-        /// with accumulate the value is added to the stored one, e.g. two trips of 1 give 2.
+        /// with accumulate the value is added to the stored one, e.g. two trips of 1 give 2. Money
+        /// values come as double and are stored as float.
         /// </summary>
-        public void SetValue(float value, bool onlyIfHigher = false, bool accumulate = false)
+        public void SetValue(double value, bool onlyIfHigher = false, bool accumulate = false)
         {
             AchievementManager manager = AchievementManager.instance;
             if (!manager || !manager.achievementsEnabled)
@@ -47,7 +48,7 @@ namespace ProjectAutomata
                 return;
             }
 
-            manager.SetStatValue(this, value, onlyIfHigher, accumulate);
+            manager.SetStatValue(this, (float)value, onlyIfHigher, accumulate);
         }
 
         public bool IsSupportedByActiveGameModule()
