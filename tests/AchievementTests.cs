@@ -18,6 +18,7 @@ namespace ProjectAutomata.Tests
     [Fact]
     public void StatsAccumulateKeepTheirBestAndUnlockTheAchievementOnceEveryGoalIsMet()
     {
+      Engine.Reset();
       PlayerPrefs.DeleteAll();
       Stat trips = NewStat("test_trips", StatType.Int);
       Stat balance = NewStat("test_balance", StatType.Float);

@@ -24,6 +24,7 @@ namespace ProjectAutomata.Tests
     [Fact]
     public void AnswersWhichUnlockABuildingAndARecipeNeed()
     {
+      Engine.Reset();
       var factories = Named<DataCategory>("Factories");
       var farms = Named<DataCategory>("Farms");
       Building mill = NewBuilding("Mill", factories);
