@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using UI.Console;
-using UI.Utility;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
@@ -145,7 +143,7 @@ namespace ProjectAutomata
         /// </summary>
         string GetExportedFilePath(string path, string keyGroup, string suffix)
         {
-            string exportedFilePath = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
+            string exportedFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), System.IO.Path.GetFileNameWithoutExtension(path));
             if (!string.IsNullOrEmpty(keyGroup)) { exportedFilePath += " - " + keyGroup; }
             if (!string.IsNullOrEmpty(suffix)) { exportedFilePath += " - " + suffix; }
             exportedFilePath += ".txt";

@@ -1,9 +1,7 @@
 using System.Linq;
-using GalbeNor;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using Component = Automata.Component;
 
 namespace ProjectAutomata.ContentCreationModels
 {
@@ -65,7 +63,7 @@ namespace ProjectAutomata.ContentCreationModels
 
 			obj.onlyEnabledOnBuildingRunning = transformsToDestroy;
 			// Every loaded building starts with no state flags set.
-			obj.buildingStateFlags = Building.BuildingStateFlags.None;
+			obj.buildingStateFlags = BuildingStateFlags.None;
 		}
 
 		private AudioEvent CreatePlacementAudioEvent()
