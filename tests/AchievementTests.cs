@@ -7,21 +7,22 @@ namespace ProjectAutomata.Tests
   /// <summary>Stats that the trackers report, kept by the AchievementManager in its local service and turned into unlocks.</summary>
   public class AchievementTests
   {
-    static Stat NewStat(string id, StatType type)
+    static Stat NewStat(string id, StatType type, bool accumulate)
     {
       var stat = ScriptableObject.CreateInstance<Stat>();
       stat.statId = id;
       stat.type = type;
+      stat.accumulate = accumulate;
       return stat;
     }
 
     [Fact]
-    public void StatsAccumulateKeepTheirBestAndUnlockTheAchievementOnceEveryGoalIsMet()
+    public void CountingStatsAddUpOthersKeepTheirBestAndTheAchievementUnlocksOnceEveryGoalIsMet()
     {
       Engine.Reset();
       PlayerPrefs.DeleteAll();
-      Stat trips = NewStat("test_trips", StatType.Int);
-      Stat balance = NewStat("test_balance", StatType.Float);
+      Stat trips = NewStat("test_trips", StatType.Int, true);
+      Stat balance = NewStat("test_balance", StatType.Float, false);
       var achievement = ScriptableObject.CreateInstance<Achievement>();
       achievement.name = "test_trucker";
       achievement.stats.AddRange(new[] { trips, balance });

@@ -42,7 +42,7 @@ namespace ProjectAutomata
 
             foreach (Stat stat in stats)
             {
-                manager.SetStatValue(stat, GetAchievementValue(stat), true, false);
+                manager.CompleteStat(stat, GetAchievementValue(stat));
             }
         }
 

@@ -4,10 +4,10 @@ using UnityEngine;
 namespace ProjectAutomata
 {
     /// <summary>
-    /// Keeps achievement progress in an IAchievementService. Stats report here; each report is
-    /// stored, raised on the stat's onStatChanged, and the achievements using that stat are
-    /// unlocked once all their stats reach their goals. achievementsEnabled is saved with the game
-    /// (SavegameGameModeData).
+    /// Keeps achievement progress in an IAchievementService (LocalAchievementService: no platform
+    /// is called). Stats report here; each new value is stored, raised on the stat's
+    /// onStatChanged, and the achievements using that stat are unlocked once all their stats
+    /// reach their goals. achievementsEnabled is saved with the game (SavegameGameModeData).
     /// </summary>
     public class AchievementManager : ManagerBehaviour<AchievementManager>
     {
@@ -15,66 +15,62 @@ namespace ProjectAutomata
 
         public bool achievementsEnabled { get; set; }
 
-        public IAchievementService service { get; private set; }
+        private LocalAchievementService _service;
+
+        public IAchievementService service => _service;
 
         protected override void Awake()
         {
             base.Awake();
-            service = new LocalAchievementService();
-            if (service.Initialize())
+            _service = new LocalAchievementService();
+            if (_service.Initialize())
             {
-                service.RequestData();
+                _service.RequestData();
             }
         }
 
         protected override void OnDestroy()
         {
-            // The local service leaves stat writes to the next save.
-            PlayerPrefs.Save();
+            _service.StoreStats();
             base.OnDestroy();
         }
 
         public float GetStatValue(Stat stat)
         {
-            return service.GetStat(stat.statId, stat.type == StatType.Int);
+            return _service.GetStat(stat.statId, stat.type == StatType.Int);
         }
 
         public bool IsAchieved(Achievement achievement)
         {
-            return service.GetAchievement(achievement.name);
+            return _service.GetAchievement(achievement.name);
         }
 
         /// <summary>
-        /// Stores the stat whether or not achievements are enabled; Stat.SetValue checks that.
+        /// A counting stat adds the value; any other stat takes it only when it beats the stored
+        /// one. Stat.SetValue checks that achievements are enabled.
         /// </summary>
-        public void SetStatValue(Stat stat, float value, bool onlyIfHigher, bool accumulate)
+        public void ReportStatValue(Stat stat, float value, bool showStatToast, bool doCloudUpdate)
         {
             float current = GetStatValue(stat);
-            float newValue = accumulate ? current + value : value;
-            if (onlyIfHigher && newValue < current)
+            if (stat.accumulate)
+            {
+                value += current;
+            }
+            else if (value <= current)
             {
                 return;
             }
 
-            if (stat.type == StatType.Int)
-            {
-                service.SetStat(stat.statId, (int)newValue);
-                newValue = (int)newValue;
-            }
-            else
-            {
-                service.SetStat(stat.statId, newValue);
-            }
+            StoreStatValue(stat, value, showStatToast, doCloudUpdate);
+        }
 
-            stat.onStatChanged.Invoke(stat.statId, newValue, stat.type, true);
-
-            foreach (Achievement achievement in achievements)
-            {
-                if (achievement.stats.Contains(stat) && !achievement.achieved && achievement.AreAllStatsCompleted())
-                {
-                    UnlockAchievement(achievement);
-                }
-            }
+        /// <summary>
+        /// Raises the stat to goal (a stat already past it keeps its value), whether or not
+        /// achievements are enabled.
+        /// </summary>
+        public void CompleteStat(Stat stat, float goal)
+        {
+            StoreStatValue(stat, Mathf.Max(GetStatValue(stat), goal), false, true);
         }
 
         /// <summary>
@@ -85,9 +81,42 @@ namespace ProjectAutomata
             UnlockAchievement(achievement);
         }
 
+        private void StoreStatValue(Stat stat, float value, bool showStatToast, bool doCloudUpdate)
+        {
+            if (stat.type == StatType.Int)
+            {
+                value = (int)value;
+                _service.SetStat(stat.statId, (int)value);
+            }
+            else
+            {
+                _service.SetStat(stat.statId, value);
+            }
+
+            if (doCloudUpdate)
+            {
+                _service.StoreStats();
+            }
+
+            if (showStatToast)
+            {
+                Debug.Log("Stat progress: " + stat.statId + " " + value);
+            }
+
+            stat.onStatChanged.Invoke(stat.statId, value, stat.type, !doCloudUpdate);
+
+            foreach (Achievement achievement in achievements)
+            {
+                if (achievement.stats.Contains(stat) && !achievement.achieved && achievement.AreAllStatsCompleted())
+                {
+                    UnlockAchievement(achievement);
+                }
+            }
+        }
+
         private void UnlockAchievement(Achievement achievement)
         {
-            service.SetAchievement(achievement.name);
+            _service.SetAchievement(achievement.name);
             Debug.Log("Achievement unlocked: " + achievement.name);
         }
     }

@@ -6,7 +6,7 @@ namespace ProjectAutomata
     /// <summary>
     /// Achievement service that calls no platform: stats and unlocked achievements are kept in
     /// PlayerPrefs, so they last across games like a store's per-user data. An unlock is written
-    /// to disk at once; stats are written with the next PlayerPrefs.Save.
+    /// to disk at once; stats when StoreStats is called.
     /// </summary>
     public class LocalAchievementService : IAchievementService
     {
@@ -50,6 +50,11 @@ namespace ProjectAutomata
         public void SetStat(string id, int value)
         {
             PlayerPrefs.SetInt(StatPrefix + id, value);
+        }
+
+        public void StoreStats()
+        {
+            PlayerPrefs.Save();
         }
 
         public float GetStat(string name, bool integer = false)

@@ -14,14 +14,20 @@ namespace ProjectAutomata
     public class Stat : ScriptableObject
     {
         /// <summary>
-        /// Arguments: stat id, new value, stat type, and whether the change was made in this game
-        /// (false when the value comes from the service's stored data).
+        /// Arguments: stat id, new value, stat type, and whether the change is only local (not
+        /// yet stored by the service).
         /// </summary>
         [Serializable]
         public class StatChangedEvent : UnityEvent<string, float, StatType, bool> { }
 
         public string statId;
         public StatType type;
+
+        /// <summary>
+        /// A counting stat adds each reported value to the stored one (two trips of 1 give 2);
+        /// any other stat keeps the highest value reported (the best balance, the longest tunnel).
+        /// </summary>
+        public bool accumulate;
 
         /// <summary>
         /// Game modules the stat can be earned in; an empty list means every module.
@@ -36,11 +42,10 @@ namespace ProjectAutomata
         public float value => AchievementManager.instance ? AchievementManager.instance.GetStatValue(this) : 0f;
 
         /// <summary>
-        /// With onlyIfHigher a value below the stored one is ignored, so the stat keeps its best;
-        /// with accumulate the value is added to the stored one, e.g. two trips of 1 give 2. Money
-        /// values come as double and are stored as float.
+        /// showStatToast announces the new progress; doCloudUpdate has the service store it at
+        /// once. Money values come as double and are stored as float.
         /// </summary>
-        public void SetValue(double value, bool onlyIfHigher = false, bool accumulate = false)
+        public void SetValue(double value, bool showStatToast = false, bool doCloudUpdate = false)
         {
             AchievementManager manager = AchievementManager.instance;
             if (!manager || !manager.achievementsEnabled)
@@ -48,7 +53,7 @@ namespace ProjectAutomata
                 return;
             }
 
-            manager.SetStatValue(this, (float)value, onlyIfHigher, accumulate);
+            manager.ReportStatValue(this, (float)value, showStatToast, doCloudUpdate);
         }
 
         public bool IsSupportedByActiveGameModule()
