@@ -14,7 +14,7 @@ namespace ProjectAutomata.Tests
       return asset;
     }
 
-    static Building NewBuilding(string name, DataCategory category)
+    static Building NewBuilding(string name, BuildingCategory category)
     {
       var building = new GameObject(name).AddComponent<Building>();
       building.category = category;
@@ -25,8 +25,8 @@ namespace ProjectAutomata.Tests
     public void AnswersWhichUnlockABuildingAndARecipeNeed()
     {
       Engine.Reset();
-      var factories = Named<DataCategory>("Factories");
-      var farms = Named<DataCategory>("Farms");
+      var factories = Named<BuildingCategory>("Factories");
+      var farms = Named<BuildingCategory>("Farms");
       Building mill = NewBuilding("Mill", factories);
       Building bakery = NewBuilding("Bakery", factories);
       Building barn = NewBuilding("Barn", farms);

@@ -17,13 +17,22 @@ namespace ProjectAutomata.Tests
       return agent;
     }
 
+    static T NewUnlock<T>(string name) where T : TechTreeUnlock
+    {
+      var unlock = ScriptableObject.CreateInstance<T>();
+      unlock.name = name;
+      // As the content loader leaves them: empty lists, not null.
+      unlock.requiredUnlocks = new TechTreeUnlock[0];
+      unlock.includedUnlocks = new TechTreeUnlock[0];
+      return unlock;
+    }
+
     static TechTreeGenericUnlock SetUpWorld(out TechTreeBuildingUnlock depotUnlock)
     {
       Engine.Reset();
-      var moduleSlots = ScriptableObject.CreateInstance<TechTreeGenericUnlock>();
-      moduleSlots.name = "Module slots";
-      depotUnlock = ScriptableObject.CreateInstance<TechTreeBuildingUnlock>();
-      depotUnlock.name = "Depot";
+      GameOptions.seasons = false;
+      var moduleSlots = NewUnlock<TechTreeGenericUnlock>("Module slots");
+      depotUnlock = NewUnlock<TechTreeBuildingUnlock>("Depot");
       depotUnlock.building = new GameObject("Depot").AddComponent<Building>();
       TestGameData.Load(moduleSlots, depotUnlock);
       new GameObject("TimeManager").AddComponent<TimeManager>();
