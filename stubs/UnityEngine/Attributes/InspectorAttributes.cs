@@ -77,7 +77,7 @@ namespace UnityEngine {
     }
   }
 
-  [AttributeUsage(AttributeTargets.Field)]
+  [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
   public class HideInInspector : Attribute { }
 }
 

@@ -31,6 +31,8 @@ namespace UnityEngine {
     [SerializeField]
     private bool m_EmissionEnabled = true;
     [SerializeField]
+    private float m_RateOverTimeMultiplier = 1f;
+    [SerializeField]
     private Burst[] m_Bursts = new Burst[0];
     [SerializeField]
     private Vector3 m_ShapeScale = Vector3.one;
@@ -86,6 +88,8 @@ namespace UnityEngine {
 
       public bool enabled { get => _system.m_EmissionEnabled; set => _system.m_EmissionEnabled = value; }
 
+      public float rateOverTimeMultiplier { get => _system.m_RateOverTimeMultiplier; set => _system.m_RateOverTimeMultiplier = value; }
+
       public void SetBurst(int index, Burst burst) {
         if (index >= _system.m_Bursts.Length) {
           System.Array.Resize(ref _system.m_Bursts, index + 1);
@@ -106,7 +110,7 @@ namespace UnityEngine {
 
     public int particleCount => 0;
 
-    public void Play() {
+    public void Play(bool withChildren = true) {
       _playing = true;
     }
 

@@ -44,7 +44,7 @@ namespace UnityEngine {
 
     public Bounds bounds { get; set; }
 
-    public void Clear() {
+    public void Clear(bool keepVertexLayout = true) {
       _vertices.Clear();
       _normals.Clear();
       _uvs.Clear();

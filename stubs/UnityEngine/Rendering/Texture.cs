@@ -119,7 +119,7 @@ namespace UnityEngine {
       }
     }
 
-    public void Apply() { }
+    public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
     /// <summary>Takes the size and pixels of a PNG image (no JPEG decoder here: other data is refused
     /// and the texture stays as it is).</summary>
