@@ -66,7 +66,7 @@ namespace ProjectAutomata {
 
         public void Complete()
         {
-            onCompleted?.Invoke(LogisticActionTicketManager
+            onCompleted?.Invoke(LogisticTicketManager
                 .instance.GetHandle(this));
         }
         
@@ -217,7 +217,7 @@ namespace ProjectAutomata {
 
         private void OnPaidForDispatch(TransportRequestHandle request, Vehicle vehicle, float paidAmount)
         {
-            paidForDispatch?.Invoke(LogisticActionTicketManager
+            paidForDispatch?.Invoke(LogisticTicketManager
                 .instance.GetHandle(this), vehicle, paidAmount);
         }
         
@@ -259,13 +259,13 @@ namespace ProjectAutomata {
             get
             {
                 if (_cache == null)
-                    _cache = LogisticActionTicketManager.instance.GetEntity(this);
+                    _cache = LogisticTicketManager.instance.GetEntity(this);
                 return _cache;
             }
         }
             
         public ulong ticketId => _id;
-        public bool isValidHandle => LogisticActionTicketManager.instance.HasEntity(this);
+        public bool isValidHandle => LogisticTicketManager.instance.HasEntity(this);
         
         public int amount => _ticket.amount;
         public ProductDefinition product => _ticket.product;

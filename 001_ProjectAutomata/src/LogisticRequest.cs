@@ -222,7 +222,7 @@ namespace ProjectAutomata {
             ticket.paidForDispatch -= OnPaidForDispatch;
             _tickets.Remove(ticket);
             
-            LogisticActionTicketManager.instance.ReturnEntity(ticket);
+            LogisticTicketManager.instance.ReturnEntity(ticket);
         }
 
         public void DisallowGraph(Building prefab)
@@ -261,7 +261,7 @@ namespace ProjectAutomata {
             {
                 ticket.onCompleted -= TicketCompleted;
                 ticket.paidForDispatch -= OnPaidForDispatch;
-                LogisticActionTicketManager.instance?.ReturnEntity(ticket);
+                LogisticTicketManager.instance?.ReturnEntity(ticket);
             }
             
             _tickets.Clear();
@@ -296,7 +296,7 @@ namespace ProjectAutomata {
         {
             foreach (LogisticActionTicketHandle ticket in _tickets)
             {
-                LogisticActionTicketManager.instance?.ReturnEntity(ticket);
+                LogisticTicketManager.instance?.ReturnEntity(ticket);
             }
             
             _tickets.Clear();
