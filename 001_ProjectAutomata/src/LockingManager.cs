@@ -94,6 +94,7 @@ namespace ProjectAutomata
 
 			_lockState[index] = tileState;
 			_readWriteLock.ExitWriteLock();
+			onLockChangeEvent?.Invoke(tile, layer);
 		}
 
 		/// <summary>
@@ -123,6 +124,7 @@ namespace ProjectAutomata
 
 			_lockState[index] = tileState;
 			_readWriteLock.ExitWriteLock();
+			onLockChangeEvent?.Invoke(tile, layer);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -252,6 +254,7 @@ namespace ProjectAutomata
 
 			_lockState[index] = tileState;
 			_readWriteLock.ExitWriteLock();
+			onLockChangeEvent?.Invoke(tile, layer);
 
 			return true;
 		}
