@@ -287,7 +287,7 @@ namespace ProjectAutomata
 		{
 			// The overlay canvas is shown only in the isometric and top-down camera modes. Input
 			// and visibility are not processed while it is hidden.
-			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.ISOMETRIC || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
+			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
 			if (canvas.enabled != flag)
 			{
 				canvas.enabled = flag;
@@ -346,7 +346,7 @@ namespace ProjectAutomata
 					if (activeSelf != flag2)
 					{
 						icon.gameObject.SetActive(flag2);
-						if (!isFading && icon.currentFadingType != OverlayIcon.FadeType.None)
+						if (!isFading && icon.currentFadingType != OverlayIcon.FadingType.None)
 						{
 							icon.FinishFade();
 						}
@@ -399,7 +399,7 @@ namespace ProjectAutomata
 				AudioEvent audioEvent = (_currentlyVisibleIcons.Count > 0) ? toggleOnProductAudioClip : toggleOffProductAudioClip;
 				if (audioEvent)
 				{
-					SoundManager.instance.PlayOneShot(audioEvent, null, GameOptions.soundUiVolume, 0f);
+					SoundManager.instance.PlayOneShot(audioEvent, null, GameOptions.soundUiVolume, 0);
 				}
 				this.UpdateIcons();
 			}

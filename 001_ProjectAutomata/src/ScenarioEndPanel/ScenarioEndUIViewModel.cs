@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
-using GameDataEditor;
-using GameLocalization;
 using UnityEngine;
 
 
@@ -112,7 +110,7 @@ namespace ProjectAutomata.ScenarioEndPanel
 
       public void ReturnToMainMenu()
       {
-        CachedManagerBehaviour<MainMenu>.instance.ReturnToMainMenuImmediately((Action) null);
+        CachedManagerBehaviour<MainMenu>.instance.ReturnToMainMenuImmediately();
       }
 
       public void KeepPlaying()
