@@ -4,9 +4,9 @@ using UnityEngine;
 using Xunit;
 
 namespace ProjectAutomata.Tests {
-  /// <summary>A road layer on a 16 x 16 world, built as the network prefabs build it, with the modules under test.</summary>
+  /// <summary>A road layer on a 32 x 32 world (one region), built as the network prefabs build it, with the modules under test.</summary>
   internal static class TestRoad {
-    public const int Size = 16;
+    public const int Size = 32;
 
     public static int T(int x, int y) => Tile.GetIndex(x, y);
 
@@ -20,7 +20,9 @@ namespace ProjectAutomata.Tests {
       world.PrepareWorld();
       new GameObject("Demolish").AddComponent<DemolishManager>();
 
+      // Set up inactive, as a network prefab is, and woken as a whole.
       var networkObject = new GameObject("Road");
+      networkObject.SetActive(false);
       var network = networkObject.AddComponent<ConnectivityNetwork>();
       network.networkName = "Road";
       var layerObject = new GameObject("Reality");
@@ -33,6 +35,7 @@ namespace ProjectAutomata.Tests {
       layer.triggerTileUpdate = false;
       foreach (var module in modules) layerObject.AddComponent(module);
       network.realityLayer = layer;
+      networkObject.SetActive(true);
       layer.Initialize(null);
       return layer;
     }
