@@ -84,11 +84,17 @@ namespace ProjectAutomata.Tests {
     }
 
     [Fact]
-    public void RemovingARampRemovesTheWholeBridge() {
+    public void RemovingARampRemovesTheWholeBridgeButRemovingTheRoadBelowItDoesNot() {
       var layer = TestRoad.Create(typeof(TunnelBridgeModule));
       var bridges = layer.GetModule<TunnelBridgeModule>();
       var path = TestRoad.BridgePath();
       layer.PlacePath(path, null);
+      layer.PlacePath(new List<int> { TestRoad.T(4, 4), TestRoad.T(4, 5), TestRoad.T(4, 6) }, null);
+
+      layer.Remove(TestRoad.T(4, 5));
+      Assert.True(bridges.HasBridgeEntrance(TestRoad.T(2, 5)));
+      Assert.True(layer.At(TestRoad.T(4, 5)));
+      Assert.True(layer.ValidateVehiclePath(path));
 
       layer.Remove(TestRoad.T(6, 5));
 

@@ -222,13 +222,14 @@ namespace ProjectAutomata
         }
 
         /// <summary>
-        /// Removing either end or a tile of a bridge removes the whole bridge or tunnel; the
-        /// removed tile itself is redrawn by the layer.
+        /// Removing either end or a tile of a bridge removes the whole bridge or tunnel, but
+        /// removing a road that runs below a bridge leaves the bridge; the removed tile itself is
+        /// redrawn by the layer.
         /// </summary>
         public override void OnPreRemove(int tile)
         {
             Wormhole wormhole;
-            if (_ends.TryGetValue(tile, out wormhole) || _bridgeTiles.TryGetValue(tile, out wormhole))
+            if (_ends.TryGetValue(tile, out wormhole) || (_bridgeTiles.TryGetValue(tile, out wormhole) && !layer.At(tile, true)))
             {
                 RemoveWormhole(wormhole, tile);
             }
