@@ -21,7 +21,7 @@ namespace ProjectAutomata.Tests
       data.resources = new WorldData.ExportedResource[0];
       data.roads = new WorldData.ExportedRoadList[0];
       data.additionalConnections = new WorldData.ExportedAdditionalConnections[0];
-      string path = Path.GetTempFileName();
+      string path = System.IO.Path.GetTempFileName();
       try
       {
         WorldDataSerializer.Serialize(path, data);
