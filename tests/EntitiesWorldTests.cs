@@ -10,7 +10,7 @@ namespace ProjectAutomata.Tests {
     [Fact]
     public void EachFrameUpdatesEndFrameTransformSystemBeforeEndFrameBarrier() {
       Engine.Reset();
-      World world = World.Initialize();
+      Unity.Entities.World world = Unity.Entities.World.Initialize();
       try {
         var transforms = world.Systems.OfType<EndFrameTransformSystem>().Single();
         var barrier = world.Systems.OfType<EndFrameBarrier>().Single();
