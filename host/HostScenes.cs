@@ -14,12 +14,17 @@ namespace Host {
   public static class HostScenes {
     public const string FirstScene = "Bootstrap";
 
-    /// <summary>Makes the assets and registers a builder per scene, the first scene first.</summary>
-    public static void Register() {
+    /// <summary>
+    /// The player's start: makes the assets, registers a builder per scene (the first scene first), creates the
+    /// default ECS world and loads the first scene, which comes up in the next frame.
+    /// </summary>
+    public static void Start() {
       HostAssets.Register();
       SceneManager.RegisterScene(FirstScene, BuildBootstrap);
       SceneManager.RegisterScene("Intro", BuildIntro);
       SceneManager.RegisterScene("MainMenu", BuildMainMenu);
+      Unity.Entities.World.Initialize();
+      SceneManager.LoadScene(FirstScene);
     }
 
     private static void BuildBootstrap() {

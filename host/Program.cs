@@ -18,8 +18,7 @@ namespace Host {
       for (int i = 0; i < args.Length; i++)
         if (args[i] == "--frames" && i + 1 < args.Length) maxFrames = int.Parse(args[++i]);
 
-      HostScenes.Register();
-      SceneManager.LoadScene(HostScenes.FirstScene);
+      HostScenes.Start();
       string info = null, scene = null;
       int frames = 0;
       while (frames < maxFrames && Engine.Run(1) == 1) {

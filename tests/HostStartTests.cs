@@ -20,8 +20,7 @@ namespace ProjectAutomata.Tests
       // A new run of the program: the language singleton of an earlier run is gone, and so are the player's settings.
       typeof(I18n).GetField("_quittingApp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
       PlayerPrefs.DeleteAll();
-      HostScenes.Register();
-      SceneManager.LoadScene(HostScenes.FirstScene);
+      HostScenes.Start();
       var steps = new List<string>();
       for (int i = 0; i < maxFrames; i++)
       {
