@@ -1,5 +1,5 @@
 // Stand-in for the GOG Galaxy manager component that the game's StoreClientActivator instantiates:
-// it starts the Galaxy SDK stand-in while it lives and shuts it down when destroyed.
+// it starts the Galaxy SDK stand-in, lives across scene loads, and shuts the SDK down when destroyed.
 using Galaxy.Api;
 using UnityEngine;
 
@@ -7,6 +7,7 @@ public class GogGalaxyManager : MonoBehaviour
 {
   void Awake()
   {
+    DontDestroyOnLoad(gameObject);
     GalaxyInstance.Init();
   }
 
