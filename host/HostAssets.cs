@@ -37,6 +37,7 @@ namespace Host {
       baseModule.shortName = "Base";
       baseModule.theme = theme;
       baseModule.currencyFormatter = currencyFormatter;
+      baseModule.standardComposition = Create<WGComposition>("StandardComposition");
 
       dlcModule = Create<GameModule>("2130");
       dlcModule.id = DlcModuleId;
@@ -54,6 +55,15 @@ namespace Host {
       var common = Create<GameDataManifest>("Common");
       common.assets.Add(Create<RecipeDatabase>("RecipeDatabase"));
       common.assets.Add(playerColors);
+      // Product categories: the game reads them as ProductCategory (its price and growth multipliers), a kind of
+      // category that has no content model; the products of the content folder name them.
+      foreach (string category in new[] { "Raw", "Crops", "Food" }) {
+        var productCategory = Create<ProductCategory>(category);
+        productCategory.categoryName = category;
+        productCategory.categoryGroupName = "productCategories";
+        common.assets.Add(productCategory);
+      }
+      common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
       baseManifest.assets.Add(theme);

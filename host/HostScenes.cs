@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 
 namespace Host {
-  public static class HostScenes {
+  public static partial class HostScenes {
     public const string FirstScene = "Bootstrap";
 
     /// <summary>
@@ -23,6 +23,7 @@ namespace Host {
       SceneManager.RegisterScene(FirstScene, BuildBootstrap);
       SceneManager.RegisterScene("Intro", BuildIntro);
       SceneManager.RegisterScene("MainMenu", BuildMainMenu);
+      SceneManager.RegisterScene("game", BuildGame);
       Unity.Entities.World.Initialize();
       SceneManager.LoadScene(FirstScene);
     }
@@ -57,6 +58,7 @@ namespace Host {
     }
 
     private static void BuildMainMenu() {
+      HostWorld.Compose(HostAssets.baseModule.standardComposition);
       // The menu's root survives into the game scene, where it serves as the pause menu.
       MainMenu menu = Add<MainMenu>("MainMenu");
       menu.mainMenuMainObject = menu.gameObject;
@@ -72,9 +74,20 @@ namespace Host {
       menu.moduleLoadingName = Add<TextMeshProUGUI>(Child("ModuleName", menu.moduleLoadingOverlay.transform, true));
       menu.loadingOverlayCanvas = Add<Canvas>("LoadingOverlay");
       menu.loadingOverlayCanvas.enabled = false;
+      // The music plays on under the menu's root into the game. Missing art: one silent clip.
+      MusicSoundManager music = Add<MusicSoundManager>(Child("Music", menu.transform, true));
+      music.audioSource = Add<AudioSource>(music.gameObject);
+      var playlist = ScriptableObject.CreateInstance<MusicPlaylist>();
+      var clip = new AudioClip { name = "Silence" };
+      SerializedData.Set(clip, "m_Length", 60f);
+      playlist.musicClips = new[] { clip };
+      music.musicPlaylist = new ThemedMusicPlaylist(playlist);
 
       Add<EventDispatcher>("EventDispatcher");
-      Add<SoundManager>("SoundManager").defaultSnapshot = new AudioMixerSnapshot();
+      SoundManager sound = Add<SoundManager>("SoundManager");
+      sound.defaultSnapshot = new AudioMixerSnapshot();
+      // One snapshot for the pause and one for each of the game's speed levels.
+      sound.speedSnapshots = new[] { new AudioMixerSnapshot(), new AudioMixerSnapshot(), new AudioMixerSnapshot(), new AudioMixerSnapshot() };
       Add<GameOptionsInitializer>("GameOptionsInitializer");
       Add<GameModuleRepositoryLoader>("GameModuleRepositoryLoader");
     }

@@ -21,8 +21,17 @@ namespace Host {
       HostScenes.Start();
       string info = null, scene = null;
       int frames = 0;
+      bool started = false;
       while (frames < maxFrames && Engine.Run(1) == 1) {
         frames++;
+        if (!started && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null && MainMenu.instance != null) {
+          started = true;
+          var gm = GameModuleRepository.instance.currentModule;
+          var wp = new WorldParameters { composition = gm.standardComposition, size = 128, seed = 42, regionSize = 1f };
+          var dp = new DifficultyParameters();
+          MainMenu.instance.PrepareGame(gm, wp, dp, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, int>>());
+          MainMenu.instance.StartGame();
+        }
         if (SceneManager.GetActiveScene().name != scene) {
           scene = SceneManager.GetActiveScene().name;
           Console.WriteLine($"[screen] scene {scene}");

@@ -343,8 +343,8 @@ namespace ProjectAutomata
                     iterations++;
 
                     // The break condition is tested only on the tile just stepped onto, never on
-                    // the start tile.
-                    if (breakCondition != null && breakCondition(cur_x, cur_y))
+                    // the start tile, and not off the map.
+                    if (breakCondition != null && Tile.IsValid(cur_x, cur_y) && breakCondition(cur_x, cur_y))
                         break;
                 }
             }

@@ -16,8 +16,8 @@ namespace ProjectAutomata.ContentCreationModels
 		[JsonConverter(typeof(StringEnumConverter))]
 		public BlockReason layerBlockReason;
 		/// <summary>
-		/// Only some fields are copied in _LoadData; doNotSaveData and the visualization colour,
-		/// blend, shadow and layer lists are not set here.
+		/// Only some fields are copied in _LoadData; doNotSaveData, the shadow mode and the layer
+		/// lists are not set here.
 		/// </summary>
 		public bool doNotSaveData;
 		/// <summary>
@@ -53,6 +53,12 @@ namespace ProjectAutomata.ContentCreationModels
 			component.baseVisualizations = ContentCreationUtil.ResolveAsset<ConnectivityNetworkVisualizationList>(baseVisualizations);
 			// The connection cost is copied as a double.
 			component.connectionCost = connectionCost;
+			// The layer draws through its visualizations component, which it looks up on Awake.
+			var viz = component.GetComponent<ConnectivityNetworkLayerVisualizations>() ?? component.gameObject.AddComponent<ConnectivityNetworkLayerVisualizations>();
+			viz.visualizationColor = visualizationColor;
+			viz.visualizationBlendMode = visualizationBlendMode;
+			viz.visualizationConnectivityConcatLayers = new ConnectivityNetworkLayer[0];
+			viz.visualizationSuppressors = new ConnectivityNetworkLayer[0];
 		}
 	}
 }

@@ -1,0 +1,162 @@
+// The scene "game", built in code as the engine would load it from the game's scene file: the WorldInitializer that
+// generates or loads the world, the World object with its parts, the State and the human player, and the managers
+// that a running game finds through their instances or by scanning the scene. Root objects come in the scene's order,
+// which is the order in which World.FinishInitialization tells them that the world is ready.
+using ProjectAutomata;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Host {
+  public static partial class HostScenes {
+    private static void BuildGame() {
+      Texts(Add<LocalizedTextTable>("LocalizedTextTable"));
+      Add<EventDispatcher>("EventDispatcher");
+      Add<CustomUpdateManager>("CustomUpdateManager");
+      ThemeManager themes = Add<ThemeManager>("ThemeManager");
+      themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
+      Add<DemolishManager>("DemolishManager");
+      Add<GameParametersManager>("GameParametersManager");
+      Add<ActorManager>("ActorManager");
+
+      TimeManager time = Add<TimeManager>("TimeManager");
+      time.secondsPerDay = HostWorld.SecondsPerDay;
+      SpeedControls speed = Add<SpeedControls>("SpeedControls");
+      speed.speedLevels = new[] { 1f, 2f, 4f };
+      speed.speedButtons = new InputButton[0];
+
+      // The World object holds the World and all its parts, found with GetComponent on it.
+      World world = Add<World>("World");
+      Add<WorldHeight>(world.gameObject);
+      Add<WorldBlock>(world.gameObject);
+      Add<WorldBiomes>(world.gameObject);
+      Add<WorldCollider>(world.gameObject);
+      Add<WorldNetworks>(world.gameObject);
+      Add<WorldResourceNodes>(world.gameObject);
+      Add<Terraforming>(world.gameObject);
+      WorldVisuals visuals = Add<WorldVisuals>(world.gameObject);
+      visuals.regionMaterial = new Material(Shader.Find("Terrain")) { name = "Terrain" };
+      visuals.regionMeshPrefab = HostWorld.MeshPrefab("RegionMesh");
+      visuals.waterMeshPrefab = HostWorld.MeshPrefab("WaterMesh");
+      visuals.drapePrefab = HostWorld.MeshPrefab("Drape");
+      visuals.waterDrapePrefab = HostWorld.MeshPrefab("WaterDrape");
+      Add<WorldWater>(world.gameObject);
+      Add<WormholeManager>(world.gameObject);
+      Add<StaticBatching>(world.gameObject);
+
+      State state = Add<State>("State");
+      state.pathfinder = Add<StatePathfinder>(state.gameObject);
+      SerializedData.Set(Add<MoneyAgent>(state.gameObject), "_infiniteMoney", true);
+      Add<DummyActorModifiers>(state.gameObject);
+      Add<DummyWorldEventAgent>(state.gameObject);
+      Add<FullyUnlockedTechTree>(state.gameObject);
+      Add<FullyUnlockedTechTreeLogistics>(state.gameObject);
+
+      HumanPlayer human = Add<HumanPlayer>("HumanPlayer");
+      Add<MoneyAgent>(human.gameObject);
+      LoansAgent loans = Add<LoansAgent>(human.gameObject);
+      loans.starterLoan = Asset<LoanInfo>("StarterLoan");
+      loans.starterLoanBillCategory = Asset<MoneyBillCategory>("StarterLoan");
+      loans.loansTakenRepayedBillCategory = Asset<MoneyBillCategory>("Loans");
+      loans.loanPaymentsBillCategory = Asset<MoneyBillCategory>("LoanPayments");
+      Add<BankruptcyAgent>(human.gameObject);
+      Add<ActorModifiers>(human.gameObject);
+      Add<TechTreeAgent>(human.gameObject);
+      Add<TechTreeLogistics>(human.gameObject);
+      Add<HumanPlayerContractsAgent>(human.gameObject);
+      Add<AuctionsAgent>(human.gameObject);
+      Add<WorldEventAgent>(human.gameObject).moneyTransfersBillCategory = Asset<MoneyBillCategory>("MoneyTransfers");
+      Add<LogisticNetworkAgent>(human.gameObject).resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
+      Add<ActorStatisticsAgent>(human.gameObject);
+      Add<CompanyStats>(human.gameObject);
+      Add<CompanySharesAgent>(human.gameObject).bundlePurchaseBillCategory = Asset<MoneyBillCategory>("SharePurchases");
+      Add<RegionPurchaseAgent>(human.gameObject);
+      Add<LocalPlayerPurchaseOfferAgent>(human.gameObject);
+      Add<HqRelocation>(human.gameObject);
+      Add<TransportPriorityOverride>(human.gameObject);
+      Add<PollutionEffectsHandler>(human.gameObject);
+
+      Add<BuildingManager>("BuildingManager");
+      Add<ConnectivityNetworkManager>("ConnectivityNetworkManager");
+      Add<RegionManager>("RegionManager");
+      Add<PermitManager>("PermitManager");
+      Add<SettlementManager>("SettlementManager");
+      MoneyManager money = Add<MoneyManager>("MoneyManager");
+      money.buildingRefundCategory = Asset<MoneyBillCategory>("BuildingRefund");
+      money.productTradeCategory = Asset<MoneyBillCategory>("ProductTrade");
+      money.buildingConstructionCategory = Asset<MoneyBillCategory>("BuildingConstruction");
+      money.cheatCategory = Asset<MoneyBillCategory>("Cheats");
+      money.buildingBuyoutCategory = Asset<MoneyBillCategory>("BuildingBuyout");
+      money.infrastructureConstructionCategory = Asset<MoneyBillCategory>("InfrastructureConstruction");
+      money.rentCategory = Asset<MoneyBillCategory>("Rent");
+      money.upkeepCategory = Asset<MoneyBillCategory>("Upkeep");
+      money.vehicleCategory = Asset<MoneyBillCategory>("Vehicles");
+      money.vehicleUpkeepCategory = Asset<MoneyBillCategory>("VehicleUpkeep");
+      money.transportRouteCategory = Asset<MoneyBillCategory>("TransportRoutes");
+      money.permitPurchaseCategory = Asset<MoneyBillCategory>("PermitPurchase");
+      money.terraformingCategory = Asset<MoneyBillCategory>("Terraforming");
+      money.contracts = Asset<MoneyBillCategory>("Contracts");
+      Add<GlobalMarket>("GlobalMarket");
+      Add<AuctionsManager>("AuctionsManager");
+      Add<AiPlayerManager>("AiPlayerManager");
+      TechTreeManager techTree = Add<TechTreeManager>("TechTreeManager");
+      techTree.config = SerializedData.Fill(ScriptableObject.CreateInstance<TechTreeManagerConfig>());
+      techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
+      techTree.config.refundBillCategory = Asset<MoneyBillCategory>("ResearchRefund");
+      Add<ScenarioManager>("ScenarioManager");
+      Add<TutorialManager>("TutorialManager");
+      Add<AchievementManager>("AchievementManager");
+      Add<EndGameManager>("EndGameManager");
+      Add<WorldEventManager>("WorldEventManager");
+      Add<SeasonManager>("SeasonManager");
+      PollutionManager pollution = Add<PollutionManager>("PollutionManager");
+      pollution.pollutionStrategy = Add<DummyPollutionStrategy>(pollution.gameObject);
+      Add<VehicleManager>("VehicleManager");
+      Add<VehicleMovementManager>("VehicleMovementManager");
+      Add<TrafficManager>("TrafficManager");
+      Add<PathRebuildManager>("PathRebuildManager");
+      Add<PathValidationManager>("PathValidationManager");
+      Add<ProductionStatsTracker>("ProductionStatsTracker");
+      Add<PrAndMarketingManager>("PrAndMarketingManager");
+      Add<ResourceRespawnManager>("ResourceRespawnManager");
+      Add<SavegameManager>("SavegameManager");
+      Add<QuicksaveManager>("QuicksaveManager");
+      Add<AutosaveManager>("AutosaveManager");
+      Add<UIManager>("UIManager");
+      Add<EscapeControl>("EscapeControl");
+      Add<FullscreenPanelManager>("FullscreenPanelManager");
+
+      // Last: it wakes with the scene and starts the world's generation from what the menu staged.
+      Add<WorldInitializer>("WorldInitializer");
+    }
+
+    /// <summary>A content asset that the scene refers to, by name, from the game database.</summary>
+    private static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
+
+    /// <summary>The texts of the loading screen and of the build modes' hints, as the scene's table holds them.</summary>
+    private static void Texts(LocalizedTextTable t) {
+      t.cannotAfford = "You cannot afford this.";
+      t.cannotBuildHereError = "You cannot build here.";
+      t.cannotConnectError = "Cannot connect {0} to {1}.";
+      t.cannotPlaceStateConnectionError = "A state connection cannot be placed here.";
+      t.cannotTerraform = "You cannot terraform here.";
+      t.emptyPathError = "The path is empty.";
+      t.invalidPlacement = "Invalid placement: {0}";
+      t.logisticalPermitRequiredError = "A logistics permit is required.";
+      t.missingPermit = "You need a permit for this region.";
+      t.overpassBlockedError = "The overpass is blocked.";
+      t.placingPath = "{0} tiles, {1} ({2})";
+      t.terraformingBlocked = "Terraforming is blocked here.";
+      t.checkingSavegameIntegrity = "Checking the savegame";
+      t.creatingTheMap = "Creating the map ({0})";
+      t.freeplayModeInit = "Starting free play";
+      t.loadingInterface = "Loading the interface";
+      t.makingSureTheMapIsOk = "Making sure the map is ok";
+      t.managingTheMap = "Managing the map ({0}%)";
+      t.mapCleanUp = "Cleaning up the map";
+      t.placingObjects = "Placing objects";
+      t.placingResources = "Placing resources";
+      t.preparingWorld = "Preparing the world";
+      t.startingUp = "Starting up";
+    }
+  }
+}
