@@ -3,6 +3,7 @@
 // manifests, the game modules, and what the database must hold for the menu. Content with a model ships as JSON
 // under StreamingAssets/DevMods and is read by the game's own ModLoader.
 using System.Collections.Generic;
+using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
 
@@ -16,6 +17,9 @@ namespace Host {
 
     public static GameModule baseModule { get; private set; }
     public static GameModule dlcModule { get; private set; }
+
+    /// <summary>The base game's assets that content files name (ModLoader's assets): visualizations and effects.</summary>
+    public static AssetManifest baseAssets { get; private set; }
 
     /// <summary>Makes the assets and registers those the game loads by path.</summary>
     public static void Register() {
@@ -64,6 +68,10 @@ namespace Host {
         common.assets.Add(productCategory);
       }
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
+      // The permit that a region's owner holds (no content model).
+      var fullPermit = Create<PermitType>("FullPermit");
+      fullPermit.displayName = "Region permit";
+      common.assets.Add(fullPermit);
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
       baseManifest.assets.Add(theme);
@@ -72,6 +80,34 @@ namespace Host {
       gameData.commonManifest = common;
       SerializedData.Set(gameData, "_manifests", new List<GameDataManifest> { common, baseManifest });
       Resources.Add("GDB/GDB", gameData);
+
+      // Missing art: a blank visualization for every building and resource node, and a dust effect without particles.
+      baseAssets = Create<AssetManifest>("BaseAssets");
+      baseAssets.assets.Add(Prefab("BlankVisualization", true, typeof(MeshFilter), typeof(MeshRenderer)));
+      baseAssets.assets.Add(Prefab("Dust", true, typeof(ParticleSystem)));
+      // A network piece for each of the 16 ways a road tile connects to its four neighbours.
+      var roadVisualizations = Create<ConnectivityNetworkVisualizationList>("RoadVisualizations");
+      GameObject roadPiece = Prefab("RoadPiece", true);
+      SerializedData.Set(roadVisualizations, "visualizations", Enumerable.Repeat(roadPiece, 16).ToArray());
+      baseAssets.assets.Add(roadVisualizations);
+
+      // The prototypes that content files for buildings and settlements are cloned from.
+      // Buildings are kept inactive until Building.Create has placed them.
+      Resources.Add("Prototypes/BuildingPrototype", Prefab("BuildingPrototype", false, typeof(Building), typeof(BuildingConnectionManager),
+        typeof(BuildingTopology), typeof(OpenContextBasedUIOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator)));
+      Resources.Add("Prototypes/SettlementPrototype", Prefab("SettlementPrototype", true, typeof(Settlement), typeof(SettlementContractManager),
+        typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(UrbanAreaInitialBuilder), typeof(DummyActorModifiers),
+        typeof(DummyWorldEventAgent), typeof(FullyUnlockedTechTree), typeof(FullyUnlockedTechTreeLogistics)));
+    }
+
+    /// <summary>A prefab asset holding the components, their serialized fields empty as in a new prefab.</summary>
+    private static GameObject Prefab(string name, bool active, params System.Type[] components) {
+      var go = new GameObject(name);
+      go.SetActive(false);
+      foreach (System.Type type in components) SerializedData.Fill(go.AddComponent(type));
+      Resources.Add("HostPrefabs/" + name, go);
+      go.SetActive(active);
+      return go;
     }
 
     private static T Create<T>(string name) where T : ScriptableObject {

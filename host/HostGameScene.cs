@@ -12,6 +12,9 @@ namespace Host {
       Texts(Add<LocalizedTextTable>("LocalizedTextTable"));
       Add<EventDispatcher>("EventDispatcher");
       Add<CustomUpdateManager>("CustomUpdateManager");
+      Camera camera = Add<Camera>("Main Camera");
+      camera.tag = "MainCamera";
+      Add<HighlightsEffect>(camera.gameObject);
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
       Add<DemolishManager>("DemolishManager");
@@ -77,9 +80,11 @@ namespace Host {
 
       Add<BuildingManager>("BuildingManager");
       Add<ConnectivityNetworkManager>("ConnectivityNetworkManager");
-      Add<RegionManager>("RegionManager");
-      Add<PermitManager>("PermitManager");
-      Add<SettlementManager>("SettlementManager");
+      RegionManager regions = Add<RegionManager>("RegionManager");
+      SerializedData.Set(regions, "_regionPrefab", Asset<Region>("Region"));
+      SerializedData.Set(regions, "_borderPrefab", HostWorld.BorderPrefab());
+      Add<PermitManager>("PermitManager").fullPermit = Asset<PermitType>("FullPermit");
+      SerializedData.Set(Add<SettlementManager>("SettlementManager"), "_config", Asset<SettlementConfig>("TownConfig"));
       MoneyManager money = Add<MoneyManager>("MoneyManager");
       money.buildingRefundCategory = Asset<MoneyBillCategory>("BuildingRefund");
       money.productTradeCategory = Asset<MoneyBillCategory>("ProductTrade");

@@ -34,7 +34,7 @@ namespace Host {
       // CodeLoader, AssetLoader and ContentLoader require the ModLoader on their object.
       ModLoader modLoader = Add<ModLoader>("ModLoader");
       Add<CodeLoader>(modLoader.gameObject);
-      Add<AssetLoader>(modLoader.gameObject);
+      SerializedData.Set(Add<AssetLoader>(modLoader.gameObject), "_assetManifests", new List<AssetManifest> { HostAssets.baseAssets });
       Add<ContentLoader>(modLoader.gameObject);
       // Content objects (buildings, vehicles...) are made under this inactive folder, out of play.
       GameObject prefabs = Child("Prefabs", modLoader.transform, false);
@@ -58,7 +58,7 @@ namespace Host {
     }
 
     private static void BuildMainMenu() {
-      HostWorld.Compose(HostAssets.baseModule.standardComposition);
+      HostContent.Complete();
       // The menu's root survives into the game scene, where it serves as the pause menu.
       MainMenu menu = Add<MainMenu>("MainMenu");
       menu.mainMenuMainObject = menu.gameObject;

@@ -27,8 +27,8 @@ namespace Host {
         if (!started && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null && MainMenu.instance != null) {
           started = true;
           var gm = GameModuleRepository.instance.currentModule;
-          var wp = new WorldParameters { composition = gm.standardComposition, size = 128, seed = 42, regionSize = 1f };
-          var dp = new DifficultyParameters();
+          var wp = new WorldParameters { composition = gm.standardComposition, size = 128, seed = 42, regionSize = 1f, riverCount = 0, aiCount = 1, regions = true, techTree = true, endGame = true, settlementNames = GameData.instance.GetAsset<SettlementNameList>("DefaultSettlementNames"), aiNames = GameData.instance.GetAsset<AiPlayerNameList>("DefaultCompanyNames") };
+          var dp = new DifficultyParameters { loan = 2, prices = 1, upkeep = 1, dispatch = 1, resourceDifficultyIndex = 1, traffic = true };
           MainMenu.instance.PrepareGame(gm, wp, dp, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, int>>());
           MainMenu.instance.StartGame();
         }

@@ -73,7 +73,8 @@ namespace ProjectAutomata
 						while ( open.Count > 0 && biomeTiles < biome.maxTilesPerPatch && panic2++ < biome.maxTilesPerPatch * 5 )
 						{
 							int current = open.RandomItemAndRemove( true );
-							if ( !closed.Add( current ) )
+							// Neighbours of the first and last rows lie off the map.
+							if ( !Tile.IsValid( current ) || !closed.Add( current ) )
 							{
 								continue;
 							}

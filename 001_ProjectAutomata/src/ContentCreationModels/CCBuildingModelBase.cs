@@ -52,6 +52,7 @@ namespace ProjectAutomata.ContentCreationModels
 			obj.buildingPanelHeaderImage = new ThemedSprite(ContentCreationUtil.ResolveAsset<Sprite>(headerImage));
 			obj.placementAudioEvent = new ThemedAudioEvent(CreatePlacementAudioEvent());
 			obj.category = ContentCreationUtil.ResolveGameDataAsset<DataCategory>(category);
+			obj.tags = ContentCreationUtil.ResolveGameDataAssets<BuildingTag>(tags).ToArray();
 			
 			// Children matching no prefix are skipped; despite the variable name nothing is
 			// destroyed here, the objects are only recorded.

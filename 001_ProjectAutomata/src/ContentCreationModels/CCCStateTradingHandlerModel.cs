@@ -11,7 +11,7 @@ namespace ProjectAutomata.ContentCreationModels
 		/// </summary>
 		public float saleMarkup = 1.25f;
 		public float purchaseMarkdown = 0.75f;
-		CCProductSubModel[] initialProducts;
+		public CCProductSubModel[] initialProducts;
 		
 		/* load data */
 		protected override void _LoadData(StateTradingHandler component) {

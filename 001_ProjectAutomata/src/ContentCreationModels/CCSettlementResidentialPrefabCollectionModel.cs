@@ -3,6 +3,7 @@ using ProjectAutomata;
 
 namespace ProjectAutomata.ContentCreationModels
 {
+	[ContentCreationModel(entityType = typeof(SettlementResidentialPrefabCollection))]
 	public class CCSettlementResidentialPrefabCollectionModel : CCSingleSOModel<SettlementResidentialPrefabCollection>
 	{
 	    public string type;

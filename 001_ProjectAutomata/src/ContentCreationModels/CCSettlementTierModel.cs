@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace ProjectAutomata.ContentCreationModels
 {
+	[ContentCreationModel(entityType = typeof(SettlementTier))]
 	public class CCSettlementTierModel : CCSingleSOModel<SettlementTier>
 	{
 		public class RandomProductAmountModel

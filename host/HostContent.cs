@@ -1,0 +1,83 @@
+// The parts of the base game's content that no content model expresses, added by the host once GameBootstrapper has
+// read the content folder (when the menu first comes up), as the engine would load them with the base game's
+// prefabs: what a new asset holds before any file sets it (empty lists and arrays), the resource nodes' spawn rules
+// and looks, the house component of the residential buildings, the looks of content objects in the theme, and the
+// world-generation composition whose operations name content. Assets made here are registered in the game
+// database the way the content loader registers its objects.
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Host {
+  public static class HostContent {
+    private static bool s_Completed;
+
+    /// <summary>Completes the content that the content folder loaded, once.</summary>
+    public static void Complete() {
+      if (s_Completed) return;
+      s_Completed = true;
+      GameData data = GameData.instance;
+      List<Object> loaded = data.assets.ToList();
+      foreach (Object asset in loaded) {
+        if (asset is ScriptableObject so) SerializedData.Fill(so);
+        else if (asset is Component component) {
+          foreach (Component part in component.GetComponentsInChildren<Component>(true)) SerializedData.Fill(part);
+        }
+      }
+
+      GameObject blank = (GameObject)HostAssets.baseAssets.assets.First(a => a.name == "BlankVisualization");
+      foreach (ResourceNode node in loaded.OfType<ResourceNode>()) {
+        node.generation = Generation(node.name);
+        node.visuals = SerializedData.Fill(node.gameObject.AddComponent<ResourceNodeVisuals>());
+        node.visuals.randomizeRotation = true;
+        Register(Looks(node.name, node.gameObject, blank));
+      }
+      foreach (Building building in loaded.OfType<Building>()) {
+        if (building.tags.Any(t => t && t.name == "Residential")) SerializedData.Fill(building.gameObject.AddComponent<ResidentialBuilding>());
+        // The State buys raw resources: the category its trading handler sells from has no field in the model.
+        StateTradingHandler trading = building.GetComponent<StateTradingHandler>();
+        if (trading) {
+          trading.rawResourcesCategory = GameData.instance.GetAsset<DataCategory>("Raw");
+          // The State's storage holds any amount; it has no model either.
+          SerializedData.Fill(building.gameObject.AddComponent<InfiniteStorage>());
+        }
+      }
+
+      HostWorld.Compose(HostAssets.baseModule.standardComposition);
+      data.FlushNameOnlyObjects();
+    }
+
+    /// <summary>Registers an asset made here in the game database, as the content loader does.</summary>
+    public static T Register<T>(T asset) where T : Object {
+      GameData.instance.RegisterModAsset(asset);
+      return asset;
+    }
+
+    /// <summary>Where and how many of a resource node world generation spawns.</summary>
+    private static ResourceNodeGeneration Generation(string name) {
+      var generation = SerializedData.Fill(ScriptableObject.CreateInstance<ResourceNodeGeneration>());
+      generation.name = name + "Generation";
+      generation.spawnType = ResourceNodeGeneration.SpawnType.Land;
+      generation.minDensity = 4;
+      generation.maxDensity = 8;
+      generation.spawnRadius = new RangedInt(1, 4);
+      generation.blockReason = BlockReason.ResourceNode;
+      generation.initialAmountMap = new[] { new RangedInt(800, 1200), new RangedInt(500, 800), new RangedInt(300, 500) };
+      generation.respawnRadius = new RangedInt(2, 6);
+      generation.respawnTime = new RangedInt(60, 120);
+      return generation;
+    }
+
+    /// <summary>The look of a content object in every theme: the blank placeholder.</summary>
+    private static VisualizationGroup Looks(string name, Object target, GameObject visualization) {
+      var group = SerializedData.Fill(ScriptableObject.CreateInstance<VisualizationGroup>());
+      group.name = name + "Looks";
+      group.fallback = true;
+      group.target = target;
+      group.visualizations.Add(visualization);
+      return group;
+    }
+  }
+}
