@@ -68,6 +68,13 @@ namespace Host {
         common.assets.Add(productCategory);
       }
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
+      // Building categories (no content model) that the buildings of the content folder name.
+      foreach (string category in new[] { "Residential", "Civic" }) {
+        var buildingCategory = Create<BuildingCategory>(category);
+        buildingCategory.categoryName = category;
+        buildingCategory.categoryGroupName = "buildingCategories";
+        common.assets.Add(buildingCategory);
+      }
       // The permit that a region's owner holds (no content model).
       var fullPermit = Create<PermitType>("FullPermit");
       fullPermit.displayName = "Region permit";

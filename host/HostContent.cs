@@ -37,12 +37,27 @@ namespace Host {
       foreach (Building building in loaded.OfType<Building>()) {
         if (building.tags.Any(t => t && t.name == "Residential")) SerializedData.Fill(building.gameObject.AddComponent<ResidentialBuilding>());
         // The State buys raw resources: the category its trading handler sells from has no field in the model.
+        // A town centre plays its settlement's ambiance through an audio source that its model doesn't add.
+        TownCenter townCenter = building.GetComponent<TownCenter>();
+        if (townCenter) townCenter.ambianceSoundAudioSource = SerializedData.Fill(building.gameObject.AddComponent<ProximityBasedAudioSource>());
         StateTradingHandler trading = building.GetComponent<StateTradingHandler>();
         if (trading) {
           trading.rawResourcesCategory = GameData.instance.GetAsset<DataCategory>("Raw");
           // The State's storage holds any amount; it has no model either.
           SerializedData.Fill(building.gameObject.AddComponent<InfiniteStorage>());
         }
+      }
+
+      // Settlements build on the road network: their placement search and pathfinder name the content's road.
+      var road = data.GetAsset<ConnectivityNetwork>("Road");
+      foreach (Settlement settlement in loaded.OfType<Settlement>()) {
+        SerializedData.Set(settlement, "_sharedPathfinder", HostWorld.Pathfinder(road));
+        settlement.GetComponent<ActorBuildingQueue>().network = road;
+        settlement.GetComponent<ActorPlacementFinder>().placementFinder = HostWorld.PlacementFinder(road);
+        // Which buildings are the houses that the settlement plans: their model has no fields for these.
+        var planner = settlement.GetComponent<SettlementUrbanPlanner>();
+        planner.residentialCategory = data.GetAsset<BuildingCategory>("Residential");
+        planner.housesTag = data.GetAsset<BuildingTag>("Residential");
       }
 
       HostWorld.Compose(HostAssets.baseModule.standardComposition);

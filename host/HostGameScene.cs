@@ -12,12 +12,11 @@ namespace Host {
       Texts(Add<LocalizedTextTable>("LocalizedTextTable"));
       Add<EventDispatcher>("EventDispatcher");
       Add<CustomUpdateManager>("CustomUpdateManager");
-      Camera camera = Add<Camera>("Main Camera");
-      camera.tag = "MainCamera";
-      Add<HighlightsEffect>(camera.gameObject);
+      CameraRig();
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
       Add<DemolishManager>("DemolishManager");
+      Add<BuildModeUndo>("BuildModeUndo");
       Add<GameParametersManager>("GameParametersManager");
       Add<ActorManager>("ActorManager");
 
@@ -132,6 +131,69 @@ namespace Host {
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");
+    }
+
+    /// <summary>
+    /// The main camera with its effects and the camera manager's three modes (locked, top-down, flyby), each locked
+    /// mode with its rotation, zoom and movement controllers; and the text popups drawn over it.
+    /// </summary>
+    private static void CameraRig() {
+      Camera camera = Add<Camera>("Main Camera");
+      camera.tag = "MainCamera";
+      Add<HighlightsEffect>(camera.gameObject);
+      var postProcessingLayer = Add<UnityEngine.Rendering.PostProcessing.PostProcessLayer>(camera.gameObject);
+      var hbao = Add<HBAO>(camera.gameObject);
+      CameraManager cameras = Add<CameraManager>(camera.gameObject);
+      SerializedData.Set(cameras, "_targetCamera", camera);
+      SerializedData.Set(cameras, "_techTreeUI", Child("TechTreeUI", camera.transform, false));
+      SerializedData.Set(cameras, "_postProcessingVolume", Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(camera.gameObject));
+      SerializedData.Set(cameras, "_overridePostProcessingVolume", Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(camera.gameObject));
+      SerializedData.Set(cameras, "_postProcessingLayer", postProcessingLayer);
+      SerializedData.Set(cameras, "_hbao", hbao);
+      SerializedData.Set(cameras, "_sharpnessIntensity", new[] { 0.25f, 0.5f, 1f });
+      SerializedData.Set(cameras, "tiltShiftDistanceValues", new[] { 0f, 1f, 2f });
+      SerializedData.Set(cameras, "tiltShiftStrengthValues", new[] { 0f, 1f, 2f });
+      SerializedData.Set(cameras, "_lockedMode", LockedMode<LockedCameraMode>(camera.transform, CameraModeType.LOCKED));
+      SerializedData.Set(cameras, "_topDownMode", LockedMode<TopDownCameraMode>(camera.transform, CameraModeType.TOPDOWN));
+      var flyby = Add<FlybyCameraMode>(Child("Flyby", camera.transform, true));
+      Mode(flyby, CameraModeType.FLYBY);
+      SerializedData.Set(cameras, "_flybyMode", flyby);
+
+      ObjectLabelManager labels = Add<ObjectLabelManager>(Child("ObjectLabels", Add<Canvas>("Labels").transform, true));
+      var labelPrefab = new GameObject("ObjectLabel", typeof(RectTransform));
+      Add<TrackGameObject>(labelPrefab);
+      Add<TMPro.TextMeshProUGUI>(labelPrefab);
+      Resources.Add("HostPrefabs/ObjectLabel", labelPrefab);
+      labels.objectLabelPrefab = labelPrefab;
+      // The map's name labels as the player left them in the map layers panel: all shown.
+      labels.SetShowMode((ObjectLabelType)~0u, true);
+
+      TextPopupManager popups = Add<TextPopupManager>(Child("TextPopups", Add<Canvas>("Overlay").transform, true));
+      popups.initialPoolCapacity = 16;
+      popups.animationTime = 1f;
+      var popupPrefab = new GameObject("TextPopup", typeof(RectTransform));
+      popups.textPopupPrefab = Add<PopupMessage>(popupPrefab);
+      popups.textPopupPrefab.text = Add<TMPro.TextMeshProUGUI>(popupPrefab);
+      Resources.Add("HostPrefabs/TextPopup", popupPrefab);
+    }
+
+    private static T LockedMode<T>(Transform camera, CameraModeType type) where T : LockedCameraMode {
+      var mode = Add<T>(Child(type.ToString(), camera, true));
+      Mode(mode, type);
+      mode.rotationController = Add<CameraRotationController>(mode.gameObject);
+      SerializedData.Set(mode.rotationController, "pitchAngles", new[] { 30f, 45f, 60f });
+      SerializedData.Set(mode, "angles", new[] { 30f, 45f, 60f });
+      var zoom = Add<CameraZoomController>(mode.gameObject);
+      SerializedData.Set(mode, "zoomController", zoom);
+      var movement = Add<CameraMovementController>(mode.gameObject);
+      SerializedData.Set(movement, "zoomController", zoom);
+      SerializedData.Set(mode, "movementController", movement);
+      return mode;
+    }
+
+    private static void Mode(CameraMode mode, CameraModeType type) {
+      SerializedData.Set(mode, "_type", type);
+      SerializedData.Set(mode, "_postProcessingProfile", ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>());
     }
 
     /// <summary>A content asset that the scene refers to, by name, from the game database.</summary>

@@ -91,11 +91,28 @@ namespace Host {
       // The State's roads between the regions and out to the map's edges, and the State's building.
       var connections = Op<ConnectionsWGOperation>(composition);
       connections.statePrefab = Content<Building>("StateBuilding");
-      connections.sharedPathfinder = SerializedData.Fill(ScriptableObject.CreateInstance<AiSharedPathfinder>());
-      connections.sharedPathfinder.network = Content<ConnectivityNetwork>("Road");
-      connections.sharedPathfinder.defaultCostParameters = new AiSharedPathfinder.CostParameters {
+      connections.sharedPathfinder = Pathfinder(Content<ConnectivityNetwork>("Road"));
+    }
+
+    /// <summary>The pathfinder that plans roads for the State, settlements and AI players.</summary>
+    public static AiSharedPathfinder Pathfinder(ConnectivityNetwork road) {
+      var pathfinder = SerializedData.Fill(ScriptableObject.CreateInstance<AiSharedPathfinder>());
+      pathfinder.name = "RoadPathfinder";
+      pathfinder.network = road;
+      pathfinder.defaultCostParameters = new AiSharedPathfinder.CostParameters {
         buildRoadPenalty = 10, buildTurnPenalty = 5, buildRampPenalty = 5, buildWormholePenaltyPerTile = 20
       };
+      return pathfinder;
+    }
+
+    /// <summary>The search for a place to build, with the game's plain validator and evaluator.</summary>
+    public static PlacementFinder PlacementFinder(ConnectivityNetwork road) {
+      var finder = SerializedData.Fill(ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>());
+      finder.name = "PlacementFinder";
+      finder.validator = SerializedData.Fill(ScriptableObject.CreateInstance<PlacementValidator>());
+      finder.validator.network = road;
+      finder.evaluator = SerializedData.Fill(ScriptableObject.CreateInstance<PlacementEvaluator>());
+      return finder;
     }
 
     private static T Content<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
