@@ -60,8 +60,83 @@ namespace Host {
         planner.housesTag = data.GetAsset<BuildingTag>("Residential");
       }
 
+      // The competitors: an AI player prefab whose brain runs a behaviour tree of the game's AI actions.
+      Register(Personality());
+      Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
+
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       data.FlushNameOnlyObjects();
+    }
+
+    /// <summary>
+    /// The AI player prefab: an actor with the agents a company has (money, loans, research, contracts, auctions,
+    /// regions, shares, logistics) and the AI's own (building queue, zones, placement), thinking through a behaviour
+    /// tree: make sure of a headquarters, take the free research, add product goals.
+    /// </summary>
+    private static AiPlayer AiPlayerPrefab(ConnectivityNetwork road, Building hq) {
+      var go = new GameObject("AiPlayer");
+      go.SetActive(false);
+      var player = SerializedData.Fill(go.AddComponent<AiPlayer>());
+      SerializedData.Set(player, "_sharedPathfinder", HostWorld.Pathfinder(road));
+      player.brain = ScriptableObject.CreateInstance<BehaviourTreeAiPlayerBrain>();
+      var tree = SerializedData.Fill(go.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>());
+      tree.externalBehavior = ScriptableObject.CreateInstance<BehaviorDesigner.Runtime.ExternalBehavior>();
+      var turn = new BehaviorDesigner.Runtime.Tasks.Sequence();
+      turn.Children.Add(Action(new EnsureHeadquartersAction { hq = hq.gameObject }));
+      turn.Children.Add(Action(new FreeUnlocksAction()));
+      turn.Children.Add(Action(new AddProductGoalAction()));
+      tree.externalBehavior.rootTask = turn;
+
+      Part<MoneyAgent>(go);
+      Loans(Part<LoansAgent>(go));
+      Part<BankruptcyAgent>(go);
+      Part<ActorModifiers>(go);
+      Part<TechTreeAgent>(go);
+      Part<TechTreeLogistics>(go);
+      Part<AiPlayerContractsAgent>(go);
+      Part<AutoBiddingAuctionsAgent>(go);
+      Part<WorldEventAgent>(go);
+      Part<LogisticNetworkAgent>(go).resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
+      Part<ActorStatisticsAgent>(go);
+      Part<CompanyStats>(go);
+      Part<AiPlayerCompanySharesAgent>(go);
+      Part<AiPlayerRegionPurchaseAgent>(go);
+      Part<RepurposingAgent>(go);
+      Part<TransportPriorityOverride>(go);
+      Part<PollutionEffectsHandler>(go);
+      Part<AiPlayerComponent>(go);
+      Part<AiRoadDemolishingAgent>(go);
+      Part<AiPlayerBuildingQueue>(go).hq = hq;
+      go.GetComponent<AiPlayerBuildingQueue>().network = road;
+      Part<ActorPlacementFinder>(go).placementFinder = HostWorld.PlacementFinder(road);
+      var zones = Part<AiPlayerZoneManager>(go);
+      zones.rawResourceCategory = GameData.instance.GetAsset<ProductCategory>("Raw");
+      go.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
+      go.SetActive(true);
+      return player;
+    }
+
+    /// <summary>A company's loans: the starter loan of the difficulty the player chose, and the bill categories.</summary>
+    public static void Loans(LoansAgent loans) {
+      GameData data = GameData.instance;
+      loans.starterLoan = data.GetAsset<LoanInfo>("StarterLoan");
+      loans.starterLoanBillCategory = data.GetAsset<MoneyBillCategory>("StarterLoan");
+      loans.loansTakenRepayedBillCategory = data.GetAsset<MoneyBillCategory>("Loans");
+      loans.loanPaymentsBillCategory = data.GetAsset<MoneyBillCategory>("LoanPayments");
+    }
+
+    private static T Action<T>(T action) where T : AiPlayerAction {
+      action.state = new SharedBehaviourTreeAiPlayerBrainState { Name = "state" };
+      return action;
+    }
+
+    private static T Part<T>(GameObject go) where T : Component => SerializedData.Fill(go.AddComponent<T>());
+
+    private static AiPlayerPersonality Personality() {
+      var personality = SerializedData.Fill(ScriptableObject.CreateInstance<AiPlayerPersonality>());
+      personality.name = "Balanced";
+      personality.auctions = SerializedData.Fill(ScriptableObject.CreateInstance<AiAuctionsEvaluator>());
+      return personality;
     }
 
     /// <summary>Registers an asset made here in the game database, as the content loader does.</summary>

@@ -55,11 +55,7 @@ namespace Host {
 
       HumanPlayer human = Add<HumanPlayer>("HumanPlayer");
       Add<MoneyAgent>(human.gameObject);
-      LoansAgent loans = Add<LoansAgent>(human.gameObject);
-      loans.starterLoan = Asset<LoanInfo>("StarterLoan");
-      loans.starterLoanBillCategory = Asset<MoneyBillCategory>("StarterLoan");
-      loans.loansTakenRepayedBillCategory = Asset<MoneyBillCategory>("Loans");
-      loans.loanPaymentsBillCategory = Asset<MoneyBillCategory>("LoanPayments");
+      HostContent.Loans(Add<LoansAgent>(human.gameObject));
       Add<BankruptcyAgent>(human.gameObject);
       Add<ActorModifiers>(human.gameObject);
       Add<TechTreeAgent>(human.gameObject);
@@ -101,7 +97,9 @@ namespace Host {
       money.contracts = Asset<MoneyBillCategory>("Contracts");
       Add<GlobalMarket>("GlobalMarket");
       Add<AuctionsManager>("AuctionsManager");
-      Add<AiPlayerManager>("AiPlayerManager");
+      AiPlayerManager ai = Add<AiPlayerManager>("AiPlayerManager");
+      ai.defaultNameList = Asset<AiPlayerNameList>("DefaultCompanyNames");
+      ai.schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
       TechTreeManager techTree = Add<TechTreeManager>("TechTreeManager");
       techTree.config = SerializedData.Fill(ScriptableObject.CreateInstance<TechTreeManagerConfig>());
       techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
@@ -159,7 +157,9 @@ namespace Host {
       Mode(flyby, CameraModeType.FLYBY);
       SerializedData.Set(cameras, "_flybyMode", flyby);
 
-      ObjectLabelManager labels = Add<ObjectLabelManager>(Child("ObjectLabels", Add<Canvas>("Labels").transform, true));
+      var labelsRoot = new GameObject("ObjectLabels", typeof(RectTransform));
+      labelsRoot.transform.SetParent(Add<Canvas>("Labels").transform);
+      ObjectLabelManager labels = Add<ObjectLabelManager>(labelsRoot);
       var labelPrefab = new GameObject("ObjectLabel", typeof(RectTransform));
       Add<TrackGameObject>(labelPrefab);
       Add<TMPro.TextMeshProUGUI>(labelPrefab);
