@@ -65,6 +65,7 @@ namespace Host {
       Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
+      HostNewGame.Assets();
       data.FlushNameOnlyObjects();
     }
 

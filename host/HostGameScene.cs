@@ -124,6 +124,11 @@ namespace Host {
       Add<QuicksaveManager>("QuicksaveManager");
       Add<AutosaveManager>("AutosaveManager");
       Add<UIManager>("UIManager");
+      // The HUD parts a player reads and clicks: the speed buttons and the money overview.
+      var hud = Add<Canvas>("Hud");
+      SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
+      speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
+      Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
       Add<EscapeControl>("EscapeControl");
       Add<FullscreenPanelManager>("FullscreenPanelManager");
 

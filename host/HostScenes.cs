@@ -70,6 +70,7 @@ namespace Host {
       menu.mainNavigation = Add<NavigationMenuUI>(Child("Navigation", shown.transform, true));
       menu.saveGameDialog = Child("SaveGameDialog", shown.transform, false);
       menu.dialog = Dialog(shown.transform);
+      HostNewGame.Screen(shown.transform, menu.dialog);
       menu.moduleLoadingOverlay = Child("ModuleLoadingOverlay", menu.transform, false);
       menu.moduleLoadingName = Add<TextMeshProUGUI>(Child("ModuleName", menu.moduleLoadingOverlay.transform, true));
       menu.loadingOverlayCanvas = Add<Canvas>("LoadingOverlay");

@@ -1,9 +1,17 @@
 // The start of the game: the host does what the engine does for it and no more. It builds the game's scenes in
-// code (HostScenes), loads the first one and runs the player loop until the game quits or the frame limit is
-// reached; then it stores the player's settings as the engine does when the application ends. What it prints
-// beside the game's log is what the screen shows: the bootstrap steps, and the scene that is up.
-// Usage: Host.exe [no-intro] [--frames N]   (no-intro is read by the game's GameBootstrapper from the command line)
+// code (HostScenes), loads the first one and runs the player loop until the game quits, the frame limit is reached
+// or the days asked for have passed; then it stores the player's settings as the engine does when the application
+// ends. What it prints beside the game's log is what the screen shows: the bootstrap steps, the scene that is up,
+// the world once generated, the calendar day by day, and the date, money and counts when it stops.
+// Usage: Host.exe [no-intro] [--frames N] [--days N [--seed S] [--freeplay] [--speed 1|2|3] [--<choice> <value>]...]
+//   no-intro is read by the game's GameBootstrapper from the command line. With --days, the player starts a new game
+//   from the menu's new-game screen with the choices given (see HostNewGame.Choices: --size 128|256|512, --ai 0..3,
+//   --rivers 0..3, --coasts 0..4, --lakes None|Few|Normal|Many, --terrain Flat|Normal|Rough, --resources
+//   Low|Normal|High, --frequency Many|Normal|Few, --loan None|1M|2M|5M, ...), unpauses at the chosen speed and plays
+//   that many days.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,24 +22,31 @@ namespace Host {
     private const int DefaultFrames = 1800;
 
     public static int Main(string[] args) {
-      int maxFrames = DefaultFrames;
-      for (int i = 0; i < args.Length; i++)
-        if (args[i] == "--frames" && i + 1 < args.Length) maxFrames = int.Parse(args[++i]);
+      int maxFrames = -1, days = 0, speed = 3;
+      string seed = null;
+      bool freePlay = false;
+      var choices = new List<KeyValuePair<string, string>>();
+      for (int i = 0; i < args.Length; i++) {
+        string key = args[i].StartsWith("--", StringComparison.Ordinal) ? args[i].Substring(2) : null;
+        if (key == null) continue;
+        if (key == "freeplay") freePlay = true;
+        else if (i + 1 >= args.Length) throw new ArgumentException($"--{key} needs a value.");
+        else if (key == "frames") maxFrames = int.Parse(args[++i]);
+        else if (key == "days") days = int.Parse(args[++i]);
+        else if (key == "seed") seed = args[++i];
+        else if (key == "speed") speed = int.Parse(args[++i]);
+        else if (HostNewGame.Choices.TryGetValue(key, out string option)) choices.Add(new KeyValuePair<string, string>(option, args[++i]));
+        else throw new ArgumentException($"Unknown option --{key}.");
+      }
+      // A day lasts SecondsPerDay of game time; at the slowest speed that is SecondsPerDay * 60 frames.
+      if (maxFrames < 0) maxFrames = days > 0 ? 36000 + (int)(days * HostWorld.SecondsPerDay * 60 * 2) : DefaultFrames;
 
       HostScenes.Start();
       string info = null, scene = null;
-      int frames = 0;
+      int frames = 0, firstDay = -1, shownDay = -1;
       bool started = false;
       while (frames < maxFrames && Engine.Run(1) == 1) {
         frames++;
-        if (!started && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null && MainMenu.instance != null) {
-          started = true;
-          var gm = GameModuleRepository.instance.currentModule;
-          var wp = new WorldParameters { composition = gm.standardComposition, size = 128, seed = 42, regionSize = 1f, riverCount = 0, aiCount = 1, regions = true, techTree = true, endGame = true, settlementNames = GameData.instance.GetAsset<SettlementNameList>("DefaultSettlementNames"), aiNames = GameData.instance.GetAsset<AiPlayerNameList>("DefaultCompanyNames") };
-          var dp = new DifficultyParameters { loan = 2, prices = 1, upkeep = 1, dispatch = 1, resourceDifficultyIndex = 1, traffic = true };
-          MainMenu.instance.PrepareGame(gm, wp, dp, new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, int>>());
-          MainMenu.instance.StartGame();
-        }
         if (SceneManager.GetActiveScene().name != scene) {
           scene = SceneManager.GetActiveScene().name;
           Console.WriteLine($"[screen] scene {scene}");
@@ -41,8 +56,30 @@ namespace Host {
           info = bootstrapper.info;
           Console.WriteLine($"[screen] {bootstrapper.progress * 100:0}% {info}");
         }
+        if (days <= 0) continue;
+
+        // The player opens the new-game screen once the menu has its module, makes the choices and presses Play.
+        if (!started && scene == "MainMenu" && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null) {
+          started = true;
+          HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().First(), seed, freePlay, choices);
+        }
+        // The world is ready and the calendar set when the game has started paused: the player clicks a speed.
+        TimeManager time = scene == "game" ? TimeManager.instance : null;
+        if (time == null || !time.IsInvoking("NewDay")) continue;
+        if (firstDay < 0) {
+          firstDay = time.today.CountDays();
+          HostReport.World();
+          Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
+        }
+        int day = time.today.CountDays();
+        if (day != shownDay) {
+          shownDay = day;
+          HostReport.Day();
+        }
+        if (day - firstDay >= days) break;
       }
       PlayerPrefs.Save();
+      if (firstDay >= 0) HostReport.Screen();
       GameModule module = GameModuleRepository.instance ? GameModuleRepository.instance.currentModule : null;
       Console.WriteLine($"[host] stopped after {frames} frames in scene {scene}; game module: {(module ? module.displayName : "none")}");
       return 0;

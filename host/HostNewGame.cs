@@ -1,0 +1,239 @@
+// The main menu's new-game screen, built in code as the menu scene holds it: the DifficultyScreenViewModel with its
+// option list and the WorldOptionsUI that makes a row per option, and the option assets of the base game (map size,
+// seed, AI players, rivers, coasts, lakes, terrain, resources, starting loan, prices...) with the values the player
+// steps through. A player's choice is made the way the player makes it: by stepping an option's row to a value
+// shown on screen, or typing the seed; then the screen's Play button starts the game.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host {
+  public static class HostNewGame {
+    /// <summary>The option of the screen each command-line choice sets, by the option's id (its asset name).</summary>
+    public static readonly Dictionary<string, string> Choices = new Dictionary<string, string> {
+      { "size", "MapSize" }, { "ai", "AiNumber" }, { "rivers", "Rivers" }, { "coasts", "CoastAmount" }, { "lakes", "Lakes" },
+      { "terrain", "TerrainFlatness" }, { "resources", "ResourceAmounts" }, { "frequency", "ResourceFrequency" },
+      { "loan", "StartingLoan" }, { "prices", "Prices" }, { "upkeep", "Upkeep" }, { "traffic", "Traffic" },
+      { "towns", "SettlementNames" }, { "companies", "AiNames" }
+    };
+
+    private static NewGameOptionList s_List;
+    private static NewGameOptionTag s_World, s_Difficulty;
+    private static GameMode s_Career;
+
+    /// <summary>The option assets, registered in the game database once the content folder is read.</summary>
+    public static void Assets() {
+      s_World = HostContent.Register(Named(ScriptableObject.CreateInstance<NewGameOptionTag>(), "World"));
+      s_Difficulty = HostContent.Register(Named(ScriptableObject.CreateInstance<NewGameOptionTag>(), "Difficulty"));
+      s_Career = HostContent.Register(Named(ScriptableObject.CreateInstance<GameMode>(), "Career"));
+      HostContent.Register(Named(ScriptableObject.CreateInstance<Preset>(), "Custom")).displayName = "Custom";
+      for (int count = 0; count <= 3; count++) {
+        var generator = Named(ScriptableObject.CreateInstance<AINumberGenerator>(), "AiPlayers" + count);
+        generator.displayName = count.ToString();
+        generator.uiOrder = count;
+        generator.sizeMappings = new[] { 128, 256, 512 }.Select(size => new AINumberGenerator.AINumberSizeMapping { mapSize = size, aiCount = count }).ToArray();
+        HostContent.Register(generator);
+      }
+
+      var list = s_List = SerializedData.Fill(ScriptableObject.CreateInstance<NewGameOptionList>());
+      // World.
+      list.roadOrientation = Indexable<WorldOptionInt, int>("RoadOrientation", "Drive on", s_World, 1, new[] { 0, 1 }, "Left", "Right");
+      list.mapSize = Indexable<WorldOptionInt, int>("MapSize", "Map size", s_World, 1, new[] { 128, 256, 512 }, "128", "256", "512");
+      list.seed = Option(Named(ScriptableObject.CreateInstance<ScenarioOptionSeed>(), "Seed"), "Seed", s_World);
+      ((ScenarioOptionSeed)list.seed).maxSeedLength = 20;
+      list.aiNumber = Dynamic("AiNumber", "AI players", typeof(AINumberGenerator), 1);
+      list.rivers = Indexable<WorldOptionInt, int>("Rivers", "Rivers", s_World, 1, new[] { 0, 1, 2, 3 }, "0", "1", "2", "3");
+      list.coastAmount = Indexable<WorldOptionInt, int>("CoastAmount", "Coasts", s_World, 0, new[] { 0, 1, 2, 3, 4 }, "0", "1", "2", "3", "4");
+      list.lakes = Indexable<WorldOptionFloat, float>("Lakes", "Lakes", s_World, 2, new[] { 0f, 0.5f, 1f, 2f }, "None", "Few", "Normal", "Many");
+      list.terrainFlatness = Indexable<WorldOptionFloat, float>("TerrainFlatness", "Terrain", s_World, 1, new[] { 0.5f, 1f, 1.5f }, "Flat", "Normal", "Rough");
+      list.resourceAmounts = Indexable<WorldOptionInt, int>("ResourceAmounts", "Resource amounts", s_World, 1, new[] { 0, 1, 2 }, "Low", "Normal", "High");
+      list.staticBatching = Indexable<WorldOptionBool, bool>("StaticBatching", "Static batching", s_World, 0, new[] { false, true }, "Off", "On");
+      list.settlementNames = Dynamic("SettlementNames", "Town names", typeof(SettlementNameList), 0);
+      list.aiNames = Dynamic("AiNames", "Company names", typeof(AiPlayerNameList), 0);
+      var heightmap = Option(Named(ScriptableObject.CreateInstance<WorldOptionHeightmap>(), "Heightmap"), "Heightmap", s_World);
+      heightmap.viewModelPrefab = Prefab<HeightmapSelectionViewModel>("HeightmapSelection");
+      list.heightmap = heightmap;
+      Indexable<WorldOptionInt, int>("preset", "Preset", s_World, 0, new[] { 0 }, "Custom");
+      // Difficulty.
+      list.startingLoan = Difficulty<DifficultyOptionFloat, float>("StartingLoan", "Starting loan", 2, new[] { 0f, 1f, 2f, 5f }, "None", "1M", "2M", "5M");
+      list.prices = Difficulty<DifficultyOptionFloat, float>("Prices", "Prices", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
+      list.upkeep = Difficulty<DifficultyOptionFloat, float>("Upkeep", "Upkeep", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
+      list.dispatch = Difficulty<DifficultyOptionFloat, float>("Dispatch", "Dispatch", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
+      list.resourceFrequency = Difficulty<DifficultyOptionInt, int>("ResourceFrequency", "Resource sites", 1, new[] { 0, 1, 2 }, "Many", "Normal", "Few");
+      list.eventDifficulty = Difficulty<DifficultyOptionWorldEventDifficultyValue, WorldEventDifficultyValue>("EventDifficulty", "Events", 0,
+        new[] { new WorldEventDifficultyValue { effect = 0, chanceModifier = 1f }, new WorldEventDifficultyValue { effect = 1, chanceModifier = 1.5f } }, "Normal", "Hard");
+      list.infiniteResources = Difficulty<DifficultyOptionBool, bool>("InfiniteResources", "Infinite resources", 0, new[] { false, true }, "Off", "On");
+      list.terraforming = Difficulty<DifficultyOptionBool, bool>("Terraforming", "Terraforming", 1, new[] { false, true }, "Off", "On");
+      list.traffic = Difficulty<DifficultyOptionBool, bool>("Traffic", "Traffic", 1, new[] { false, true }, "Off", "On");
+      list.easyChains = Difficulty<DifficultyOptionBool, bool>("EasyChains", "Easy chains", 0, new[] { false, true }, "Off", "On");
+      list.pollutionIntensities = new NewGameOption[] {
+        Difficulty<DifficultyOptionPollutionIntensity, PollutionIntensity>("Pollution", "Pollution", 1,
+          new[] { new PollutionIntensity { intensity = 0.5f, falloff = 1f }, new PollutionIntensity { intensity = 1f, falloff = 1f } }, "Low", "Normal")
+      };
+      list.mapSizePollutionIntensity = Difficulty<DifficultyOptionFloat, float>("MapSizePollution", "Pollution per map size", 0, new[] { 1f, 1f, 1f }, "128", "256", "512");
+      list.mapSizePollutionIntensity.hidden = true;
+      // Options of the other screens (scenarios) and of the assistant: not on this screen.
+      foreach (var field in typeof(NewGameOptionList).GetFields().Where(f => f.FieldType == typeof(NewGameOption) && f.GetValue(list) == null))
+        field.SetValue(list, Named(ScriptableObject.CreateInstance<NewGameOption>(), char.ToUpper(field.Name[0]) + field.Name.Substring(1)));
+    }
+
+    /// <summary>The screen, under the menu and closed until the player opens it.</summary>
+    public static DifficultyScreenViewModel Screen(Transform menu, EasyDialog dialog) {
+      var go = new GameObject("NewGameScreen", typeof(RectTransform));
+      go.SetActive(false);
+      go.transform.SetParent(menu, false);
+      var options = SerializedData.Fill(go.AddComponent<WorldOptionsUI>());
+      options.optionsType = "NewGame";
+      options.gameMode = s_Career;
+      options.tagGroups = new[] {
+        new ConfigurableOptionsUI.TagGroup { name = "World", tag = s_World }, new ConfigurableOptionsUI.TagGroup { name = "Difficulty", tag = s_Difficulty }
+      };
+      options.optionParent = Node("Options", go.transform, true).transform;
+      options.expandablesParent = Node("Expandables", go.transform, false).transform;
+      options.activeActionsToggleGroup = SerializedData.Fill(go.AddComponent<ToggleGroup>());
+      options.prefabs = new[] {
+        Row(OptionsUI.OptionType.Enum, EnumRow<EnumOptionUI>("EnumOption")),
+        Row(OptionsUI.OptionType.DifficultyEnum, DifficultyRow()),
+        Row(OptionsUI.OptionType.Seed, SeedRow()),
+        Row(OptionsUI.OptionType.Action, ActionRow())
+      };
+      var screen = SerializedData.Fill(go.AddComponent<DifficultyScreenViewModel>());
+      screen.gameMode = DifficultyScreenViewModel.GameMode.CAREER;
+      screen.dialog = dialog;
+      screen.localizations = SerializedData.Fill(ScriptableObject.CreateInstance<GeneralLocalizations>());
+      SerializedData.Set(screen, "_optionsUi", options);
+      SerializedData.Set(screen, "_options", s_List);
+      return screen;
+    }
+
+    /// <summary>
+    /// The player's new game: opens the screen, makes each choice (an option id and the value as the screen shows
+    /// it, or the seed) and presses Play.
+    /// </summary>
+    public static void Play(DifficultyScreenViewModel screen, string seed, bool freePlay, IEnumerable<KeyValuePair<string, string>> choices) {
+      screen.gameObject.SetActive(true);
+      var options = screen.GetComponent<WorldOptionsUI>();
+      OptionUI[] rows = options.optionParent.GetComponentsInChildren<OptionUI>(true);
+      foreach (var choice in choices) {
+        NewGameOption option = GameData.instance.GetAsset<NewGameOption>(choice.Key);
+        var row = rows.OfType<EnumOptionUI>().FirstOrDefault(r => r.label.text == option.displayName.ToUpper())
+          ?? throw new ArgumentException($"The new-game screen has no option {option.displayName}.");
+        EnumSelectionControl control = row.selectionControl;
+        for (int i = 0; i < control.enumValues.Length && control.valueText.text != choice.Value; i++) control.Next();
+        if (control.valueText.text != choice.Value)
+          throw new ArgumentException($"{option.displayName} has no value {choice.Value} (it has {string.Join(", ", control.enumValues)}).");
+      }
+      if (seed != null) rows.OfType<StringOptionUI>().Single().field.text = seed;
+      if (freePlay) screen.gameMode = DifficultyScreenViewModel.GameMode.FREEPLAY;
+      screen.Play();
+    }
+
+    private static T Named<T>(T asset, string name) where T : ScriptableObject {
+      asset.name = name;
+      return asset;
+    }
+
+    private static T Option<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
+      SerializedData.Fill(option);
+      option.displayName = displayName;
+      option.description = "";
+      option.tags = new[] { tag };
+      option.uiOrdering = s_Order++;
+      return HostContent.Register(option);
+    }
+
+    private static int s_Order;
+
+    private static TOption Indexable<TOption, TValue>(string id, string displayName, NewGameOptionTag tag, int initial, TValue[] values, params string[] names)
+      where TOption : NewGameOptionIndexable<TValue> {
+      var option = Option(Named(ScriptableObject.CreateInstance<TOption>(), id), displayName, tag);
+      option.values = values;
+      option.valueNames = names;
+      option._initialValueIndex = initial;
+      return option;
+    }
+
+    private static TOption Difficulty<TOption, TValue>(string id, string displayName, int initial, TValue[] values, params string[] names)
+      where TOption : DifficultyOption<TValue> {
+      var option = Option(Named(ScriptableObject.CreateInstance<TOption>(), id), displayName, s_Difficulty);
+      option.values = values;
+      option.valueNames = names;
+      option._initialValueIndex = initial;
+      option.scoreModifiers = new float[0];
+      option.difficultyModifiers = new float[0];
+      return option;
+    }
+
+    /// <summary>An option whose values are the game database's assets of a type, ordered by their uiOrder.</summary>
+    private static DynamicWorldOption Dynamic(string id, string displayName, Type type, int initial) {
+      var option = Option(Named(ScriptableObject.CreateInstance<DynamicWorldOption>(), id), displayName, s_World);
+      option.typeFullName = type.FullName;
+      option.nameField = "displayName";
+      option.uiOrderField = "uiOrder";
+      option._initialValueIndex = initial;
+      return option;
+    }
+
+    private static OptionsUI.OptionPrefab Row(OptionsUI.OptionType type, OptionUI prefab) =>
+      new OptionsUI.OptionPrefab { optionType = type, prefab = prefab };
+
+    /// <summary>An option row that steps through values: its label, the value shown and the control that steps.</summary>
+    private static T EnumRow<T>(string name) where T : EnumOptionUI {
+      var go = new GameObject(name, typeof(RectTransform));
+      var row = go.AddComponent<T>();
+      row.label = Text("Label", go.transform);
+      row.selectionControl = Node("Selection", go.transform, true).AddComponent<EnumSelectionControl>();
+      row.selectionControl.valueText = Text("Value", row.selectionControl.transform);
+      row.dotsTransform = Node("Dots", go.transform, true).transform;
+      row.selectionControl.dotsParent = row.dotsTransform;
+      Resources.Add("HostPrefabs/" + name, go);
+      return row;
+    }
+
+    private static EnumOptionUI DifficultyRow() {
+      var row = EnumRow<DifficultyEnumOptionUI>("DifficultyOption");
+      row.scoreModifierText = Text("Score", row.transform);
+      return row;
+    }
+
+    private static StringOptionUI SeedRow() {
+      var go = new GameObject("SeedOption", typeof(RectTransform));
+      var row = go.AddComponent<StringOptionUI>();
+      row.label = Text("Label", go.transform);
+      row.field = Node("Field", go.transform, true).AddComponent<TMP_InputField>();
+      Resources.Add("HostPrefabs/SeedOption", go);
+      return row;
+    }
+
+    private static ActionOptionUI ActionRow() {
+      var go = new GameObject("ActionOption", typeof(RectTransform));
+      var row = go.AddComponent<ActionOptionUI>();
+      row.label = Text("Label", go.transform);
+      row.actionText = Text("Action", go.transform);
+      row.toggle = Node("Toggle", go.transform, true).AddComponent<Toggle>();
+      Resources.Add("HostPrefabs/ActionOption", go);
+      return row;
+    }
+
+    private static T Prefab<T>(string name) where T : Component {
+      var go = new GameObject(name, typeof(RectTransform));
+      var component = SerializedData.Fill(go.AddComponent<T>());
+      Resources.Add("HostPrefabs/" + name, go);
+      return component;
+    }
+
+    private static TextMeshProUGUI Text(string name, Transform parent) => Node(name, parent, true).AddComponent<TextMeshProUGUI>();
+
+    private static GameObject Node(string name, Transform parent, bool active) {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.transform.SetParent(parent, false);
+      go.SetActive(active);
+      return go;
+    }
+  }
+}
