@@ -27,8 +27,9 @@ namespace ProjectAutomata {
         }
 
         /// <summary>
-        /// A tile is water when its lowest corner is below the water line, as WorldWater decides.
-        /// A ramp has one raised side: the slope flag names the axis, and a tunnel or bridge
+        /// A tile is water when its lowest corner is below the water line, as WorldWater decides,
+        /// except a shore tile only partly under water (WorldWater.IsPartiallyWater): that is where
+        /// a bridge's ramp stands (WormholeManager, AiSharedPathfinder). A ramp has one raised side: the slope flag names the axis, and a tunnel or bridge
         /// search (WormholeManager) walks from it towards the raised side. Any other uneven tile
         /// is a diagonal slope.
         /// </summary>
@@ -38,7 +39,9 @@ namespace ProjectAutomata {
             byte sw = height.GetEdgeHeight(swEdge), se = height.GetEdgeHeight(seEdge);
             byte nw = height.GetEdgeHeight(nwEdge), ne = height.GetEdgeHeight(neEdge);
 
-            BlockReason reasons = height.GetEdgeMinHeight(tile) <= WorldWater.WaterLevel - 1 ? BlockReason.Water : BlockReason.None;
+            byte min = height.GetEdgeMinHeight(tile), max = height.GetEdgeMaxHeight(tile);
+            bool partlyWater = min == WorldWater.WaterLevel - 1 && max == WorldWater.WaterLevel;
+            BlockReason reasons = min <= WorldWater.WaterLevel - 1 && !partlyWater ? BlockReason.Water : BlockReason.None;
 
             if (sw == se && se == nw && nw == ne)
                 return reasons;
