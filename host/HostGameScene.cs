@@ -16,6 +16,10 @@ namespace Host {
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
       Add<DemolishManager>("DemolishManager");
+      // The building mode (idle until the player picks a building), whose placements the undo stack follows.
+      BuildBuildingMode build = Add<BuildBuildingMode>("BuildBuildingMode");
+      build.holoMaterial = new Material(Shader.Find("Hologram")) { name = "Hologram" };
+      build.enabled = false;
       Add<BuildModeUndo>("BuildModeUndo");
       Add<GameParametersManager>("GameParametersManager");
       Add<ActorManager>("ActorManager");
@@ -115,6 +119,10 @@ namespace Host {
       Add<VehicleManager>("VehicleManager");
       Add<VehicleMovementManager>("VehicleMovementManager");
       Add<TrafficManager>("TrafficManager");
+      TrafficHeatmapManager heatmap = Add<TrafficHeatmapManager>("TrafficHeatmapManager");
+      heatmap.secondsToUpdate = 1f;
+      heatmap.cooldownSpeed = 10;
+      heatmap.heatupSpeed = 10;
       Add<PathRebuildManager>("PathRebuildManager");
       Add<PathValidationManager>("PathValidationManager");
       Add<ProductionStatsTracker>("ProductionStatsTracker");

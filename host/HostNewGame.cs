@@ -96,6 +96,10 @@ namespace Host {
       options.optionParent = Node("Options", go.transform, true).transform;
       options.expandablesParent = Node("Expandables", go.transform, false).transform;
       options.activeActionsToggleGroup = SerializedData.Fill(go.AddComponent<ToggleGroup>());
+      var description = Node("Description", go.transform, true).AddComponent<WorldOptionDescription>();
+      description.headline = Text("Headline", description.transform);
+      description.description = Text("Text", description.transform);
+      options.descriptionController = description;
       options.prefabs = new[] {
         Row(OptionsUI.OptionType.Enum, EnumRow<EnumOptionUI>("EnumOption")),
         Row(OptionsUI.OptionType.DifficultyEnum, DifficultyRow()),
