@@ -103,7 +103,7 @@ namespace Host {
       Resources.Add("Prototypes/BuildingPrototype", Prefab("BuildingPrototype", false, typeof(Building), typeof(BuildingConnectionManager),
         typeof(BuildingTopology), typeof(OpenContextBasedUIOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator)));
       Resources.Add("Prototypes/SettlementPrototype", Prefab("SettlementPrototype", true, typeof(Settlement), typeof(SettlementContractManager),
-        typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(UrbanAreaInitialBuilder), typeof(DummyActorModifiers),
+        typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(UrbanAreaInitialBuilder), typeof(SettlementAdvancement), typeof(DummyActorModifiers),
         typeof(DummyWorldEventAgent), typeof(FullyUnlockedTechTree), typeof(FullyUnlockedTechTreeLogistics)));
     }
 

@@ -99,7 +99,7 @@ namespace Host {
       money.permitPurchaseCategory = Asset<MoneyBillCategory>("PermitPurchase");
       money.terraformingCategory = Asset<MoneyBillCategory>("Terraforming");
       money.contracts = Asset<MoneyBillCategory>("Contracts");
-      Add<GlobalMarket>("GlobalMarket");
+      Add<GlobalMarket>("GlobalMarket").priceModifierFormula = Asset<Formula>("MarketPriceModifier");
       Add<AuctionsManager>("AuctionsManager");
       AiPlayerManager ai = Add<AiPlayerManager>("AiPlayerManager");
       ai.defaultNameList = Asset<AiPlayerNameList>("DefaultCompanyNames");
