@@ -48,6 +48,9 @@ public class ResourceSpawner
         try
         {
             tileRanges.AddRange(_tileRange);
+            // The range is filled from parallel batches, so its order is sorted out before the
+            // shuffle that the world's seed decides.
+            tileRanges.Sort();
             tileRanges.Shuffle();
             foreach (int t in tileRanges)
             {
