@@ -385,7 +385,7 @@ namespace ProjectAutomata
             GameObject instance = null;
             try
             {
-                // GetSafe on null default is assumed to create an empty stack; reused instances
+                // GetSafe is assumed to create an empty stack; reused instances
                 // already hold the right children for this state.
                 var pool = _visPool.GetSafe(state.GetHashCode());
                 if (pool.Count > 0)

@@ -82,7 +82,7 @@ namespace ProjectAutomata
                 if(filter != null && filter.gameObject.activeSelf && filter.sharedMesh)
                 {
                     Transform target = filter.transform;
-                    // GetSafe is called with null as the fallback; the chained Add depends on it
+                    // GetSafe has no fallback; the chained Add depends on it
                     // returning a usable inner dictionary and list.
                     _instanceDictionary.GetSafe(filter.sharedMesh).GetSafe(requester).Add(Matrix4x4.TRS(target.position, 
                         target.rotation, target.lossyScale));

@@ -75,7 +75,7 @@ namespace ProjectAutomata
             if (moduleCount > 0)
             {
                 // A new module takes the rotation of the most recently added module.
-                BuildBuildingMode.instance.rotation = (Direction) Tile.GetDirection(modules[moduleCount - 1].building.transform.rotation);
+                BuildBuildingMode.instance.rotation = (Direction) modules[moduleCount - 1].building.transform.rotation.GetDirection();
             }
 
             var outline = GetComponent<BuildingOutline>();

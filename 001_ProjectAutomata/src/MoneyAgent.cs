@@ -88,7 +88,7 @@ namespace ProjectAutomata
             // Bills are bucketed by month, so the tree's aggregator sums every bill in the same
             // month into one entry.
             GameDate d = new GameDate(bill.date.Year, bill.date.Month, 1);
-            // GetSafe is called with null, so the tree for a new key is expected to be created on
+            // GetSafe has no fallback, so the tree for a new key is expected to be created on
             // first use.
             _bills.GetSafe(idx).Add(d, bill);
         }

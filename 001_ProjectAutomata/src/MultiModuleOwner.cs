@@ -52,7 +52,7 @@ namespace ProjectAutomata
 
                 if (moduleCount > 0)
                 {
-                    BuildBuildingMode.instance.rotation = (Direction) Tile.GetDirection(modules[moduleCount - 1].building.transform.rotation);
+                    BuildBuildingMode.instance.rotation = (Direction) modules[moduleCount - 1].building.transform.rotation.GetDirection();
                 }
 
                 var outline = GetComponent<BuildingOutline>();

@@ -307,7 +307,7 @@ namespace ProjectAutomata {
         /// Nearest of the four cardinal directions to the facing of a rotation; North is
         /// Quaternion.identity, East is a yaw of 90 degrees.
         /// </summary>
-        public static byte GetDirection(Quaternion rotation) {
+        public static byte GetDirection(this Quaternion rotation) {
             Vector3 forward = rotation * Vector3.forward;
             int quarter = Mathf.RoundToInt(Mathf.Atan2(forward.x, forward.z) * Mathf.Rad2Deg / 90f) & 3;
             switch (quarter) {
