@@ -17,8 +17,6 @@ namespace ProjectAutomata
 
         private LocalAchievementService _service;
 
-        public IAchievementService service => _service;
-
         protected override void Awake()
         {
             base.Awake();

@@ -12,6 +12,7 @@ namespace ProjectAutomata
     public static class ECSEntityManager
     {
         private static readonly Dictionary<Entity, GameObject> _entities = new Dictionary<Entity, GameObject>();
+        private static int _lastIndex;
 
         public static Entity CreateResourceNode(MeshFilter meshFilter, Vector3 position, Quaternion rotation)
         {
@@ -26,7 +27,7 @@ namespace ProjectAutomata
             entityObject.transform.position = position;
             entityObject.transform.rotation = rotation;
 
-            var entity = new Entity();
+            var entity = new Entity { Index = ++_lastIndex };
             _entities[entity] = entityObject;
             return entity;
         }

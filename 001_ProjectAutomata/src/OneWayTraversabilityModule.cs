@@ -258,12 +258,7 @@ namespace ProjectAutomata
             {
                 return true;
             }
-            return (_directions[TunnelBridgeModule.GROUND_LAYER][from] & (1 << GetDirection(from, to))) == 0;
-        }
-
-        private static byte GetDirection(int from, int to)
-        {
-            return Tile.IsAdjacent(from, to) ? Tile.GetDirection(from, to) : Tile.GetDirectionNonAdjacent(from, to);
+            return (_directions[TunnelBridgeModule.GROUND_LAYER][from] & (1 << Tile.GetDirection(from, to))) == 0;
         }
 
         /// <summary>
@@ -306,7 +301,7 @@ namespace ProjectAutomata
             {
                 tiles.Add(current);
                 var next = GetDirs(layer.GetConnectivity(current));
-                next.Remove(GetDirection(current, previous));
+                next.Remove(Tile.GetDirection(current, previous));
                 if (next.Count != 1)
                 {
                     break;

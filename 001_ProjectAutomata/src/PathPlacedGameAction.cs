@@ -11,9 +11,7 @@ namespace ProjectAutomata
         /// The placed tiles in path order; non-adjacent neighbours are the two ends of a bridge or
         /// tunnel.
         /// </summary>
-        public List<int> path { get; set; }
-
-        public PathPlacedGameAction(){}
+        public List<int> path { get; }
 
         /// <summary>
         /// The tiles are copied, since build modes reuse their path list for the next drag.

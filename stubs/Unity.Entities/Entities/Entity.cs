@@ -1,4 +1,6 @@
-// Stand-in for the Unity.Entities package's Entity: an opaque handle the game only stores.
+// Stand-in for the Unity.Entities package's Entity: a handle the game stores; Index tells handles apart.
 namespace Unity.Entities {
-  public struct Entity { }
+  public struct Entity {
+    public int Index;
+  }
 }
