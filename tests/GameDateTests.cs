@@ -4,15 +4,11 @@ namespace ProjectAutomata.Tests {
   /// <summary>The game's calendar (GameDate, GamePeriod): 30-day months, 12-month years, 7-day weeks.</summary>
   public class GameDateTests {
     [Fact]
-    public void AddingDaysRollsOverMonthsAndYears() {
+    public void AddingDaysCarriesAndBorrowsAcrossMonthsAndYears() {
       Assert.Equal(new GameDate(1, 2, 5), new GameDate(1, 1, 25).AddDays(10));
       Assert.Equal(new GameDate(2, 1, 1), new GameDate(1, 12, 30).AddDays(1));
       // A sum that is a whole number of months ends on day 30, never on day 0.
       Assert.Equal(new GameDate(1, 2, 30), new GameDate(1, 1, 30).AddDays(30));
-    }
-
-    [Fact]
-    public void SubtractingDaysBorrowsFromMonthsAndYears() {
       Assert.Equal(new GameDate(1, 12, 28), new GameDate(2, 1, 3).AddDays(-5));
     }
 

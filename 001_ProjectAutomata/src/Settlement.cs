@@ -33,7 +33,7 @@ namespace ProjectAutomata
         [SavegameSerialized]
         private ImportantTiles _importantTiles = new ImportantTiles();
         
-        [GameDataObjectProperty(typeof(DataCategory), nameof(BuildingCategoryRepositoryRedirector.buildingCategories))]
+        [GameDataObjectProperty(typeof(DataCategory), nameof(GameDataCategories.buildingCategories))]
         public List<DataCategory> importantCategories;
 
         public void MakeTileImportant(int tile)
