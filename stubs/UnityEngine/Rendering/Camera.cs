@@ -165,7 +165,7 @@ namespace UnityEngine {
 
     /// <summary>x and y in 0..1 across the view, z the distance in front of the camera.</summary>
     public Vector3 WorldToViewportPoint(Vector3 position) {
-      Vector3 local = Inverse(transform.rotation) * (position - transform.position);
+      Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
       float halfHeight = HalfHeightAt(local.z);
       return new Vector3(local.x / (halfHeight * aspect) * 0.5f + 0.5f, local.y / halfHeight * 0.5f + 0.5f, local.z);
     }
@@ -195,10 +195,6 @@ namespace UnityEngine {
     /// <summary>Half the view's height at the given distance.</summary>
     internal float HalfHeightAt(float distance) {
       return orthographic ? orthographicSize : distance * (float)Math.Tan(fieldOfView * 0.5f * Math.PI / 180);
-    }
-
-    private static Quaternion Inverse(Quaternion q) {
-      return new Quaternion(-q.x, -q.y, -q.z, q.w);
     }
   }
 
