@@ -145,10 +145,6 @@ namespace ProjectAutomata {
             return IsValid(coordinates.x, coordinates.y);
         }
 
-        public static bool IsValid(Vector2Int coordinates) {
-            return IsValid(coordinates.x, coordinates.y);
-        }
-
         /// <summary>
         /// True for tiles in the outermost row or column of the map.
         /// </summary>

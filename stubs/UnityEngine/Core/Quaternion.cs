@@ -16,27 +16,6 @@ namespace UnityEngine {
 
     public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-    public float this[int index] {
-      get {
-        switch (index) {
-          case 0: return x;
-          case 1: return y;
-          case 2: return z;
-          case 3: return w;
-          default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-        }
-      }
-      set {
-        switch (index) {
-          case 0: x = value; break;
-          case 1: y = value; break;
-          case 2: z = value; break;
-          case 3: w = value; break;
-          default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-        }
-      }
-    }
-
     public Vector3 eulerAngles {
       get => ToEuler(this);
       set => this = Euler(value);

@@ -13,25 +13,6 @@ namespace UnityEngine {
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
     public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
-    public float this[int index] {
-      get {
-        switch (index) {
-          case 0: return x;
-          case 1: return y;
-          case 2: return z;
-          default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-        }
-      }
-      set {
-        switch (index) {
-          case 0: x = value; break;
-          case 1: y = value; break;
-          case 2: z = value; break;
-          default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-        }
-      }
-    }
-
     public static Vector3 zero => new Vector3(0f, 0f, 0f);
     public static Vector3 one => new Vector3(1f, 1f, 1f);
     public static Vector3 up => new Vector3(0f, 1f, 0f);

@@ -14,27 +14,6 @@ namespace UnityEngine {
     public Vector4(float x, float y, float z) : this(x, y, z, 0f) { }
     public Vector4(float x, float y) : this(x, y, 0f, 0f) { }
 
-    public float this[int index] {
-      get {
-        switch (index) {
-          case 0: return x;
-          case 1: return y;
-          case 2: return z;
-          case 3: return w;
-          default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-        }
-      }
-      set {
-        switch (index) {
-          case 0: x = value; break;
-          case 1: y = value; break;
-          case 2: z = value; break;
-          case 3: w = value; break;
-          default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-        }
-      }
-    }
-
     public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
     public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
     public float sqrMagnitude => x * x + y * y + z * z + w * w;
