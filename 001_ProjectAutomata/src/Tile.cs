@@ -145,10 +145,6 @@ namespace ProjectAutomata {
             return IsValid(coordinates.x, coordinates.y);
         }
 
-        public static bool IsValid(Vector2Int coordinates) {
-            return IsValid(coordinates.x, coordinates.y);
-        }
-
         /// <summary>
         /// True for tiles in the outermost row or column of the map.
         /// </summary>
@@ -307,7 +303,7 @@ namespace ProjectAutomata {
         /// Nearest of the four cardinal directions to the facing of a rotation; North is
         /// Quaternion.identity, East is a yaw of 90 degrees.
         /// </summary>
-        public static byte GetDirection(Quaternion rotation) {
+        public static byte GetDirection(this Quaternion rotation) {
             Vector3 forward = rotation * Vector3.forward;
             int quarter = Mathf.RoundToInt(Mathf.Atan2(forward.x, forward.z) * Mathf.Rad2Deg / 90f) & 3;
             switch (quarter) {
