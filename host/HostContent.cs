@@ -12,13 +12,13 @@ using Object = UnityEngine.Object;
 
 namespace Host {
   public static class HostContent {
-    private static bool s_Completed;
+    private static GameData s_Completed;
 
-    /// <summary>Completes the content that the content folder loaded, once.</summary>
+    /// <summary>Completes the content that the content folder loaded into the game database, once.</summary>
     public static void Complete() {
-      if (s_Completed) return;
-      s_Completed = true;
       GameData data = GameData.instance;
+      if (s_Completed == data) return;
+      s_Completed = data;
       List<Object> loaded = data.assets.ToList();
       foreach (Object asset in loaded) {
         if (asset is ScriptableObject so) SerializedData.Fill(so);

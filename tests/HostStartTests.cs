@@ -14,7 +14,7 @@ namespace ProjectAutomata.Tests
     static readonly string DevMods = Application.streamingAssetsPath + "/DevMods";
 
     /// <summary>Starts from the first scene and runs frames until the menu has a module; returns the bootstrap steps shown.</summary>
-    static List<string> Start(int maxFrames)
+    internal static List<string> Start(int maxFrames)
     {
       Engine.Reset();
       // A new run of the program: the language singleton of an earlier run is gone, and so are the player's settings.
