@@ -132,6 +132,22 @@ namespace Host {
       Add<QuicksaveManager>("QuicksaveManager");
       Add<AutosaveManager>("AutosaveManager");
       Add<UIManager>("UIManager");
+      Add<NotificationManager>("NotificationManager");
+      Add<AudioManager>("AudioManager");
+      Add<ObjectIconManager>(Add<Canvas>("ObjectIcons").gameObject);
+      Add<OverpassManager>("OverpassManager");
+      Add<PassivePollutionEffectManager>("PassivePollutionEffectManager");
+      Add<PrefabPool>("PrefabPool");
+      Add<MapOverlayManager>("MapOverlayManager");
+      // The windows the game opens (building panels), on a grid over the screen.
+      GameObject windowCanvas = new GameObject("Windows", typeof(RectTransform));
+      windowCanvas.SetActive(false);
+      WindowManager windows = Add<WindowManager>(windowCanvas);
+      windows.canvas = Add<Canvas>(windowCanvas);
+      windows.grid = new WindowManager.GridPositioningConfig { columnCount = 3, rowCount = 2, gridCellSize = new Vector2(400, 300), cascadeOffset = new Vector2(20, 20) };
+      windows.windowOpenedEvent = new ThemedAudioEvent(null);
+      windows.windowCLosedEvent = new ThemedAudioEvent(null);
+      windowCanvas.SetActive(true);
       // The HUD parts a player reads and clicks: the speed buttons and the money overview.
       var hud = Add<Canvas>("Hud");
       SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
