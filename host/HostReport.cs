@@ -28,7 +28,8 @@ namespace Host {
                         string.Join(", ", nodes.GroupBy(n => n.resourceProduct.productName).Select(g => $"{g.Key} x{g.Count()}")));
       ConnectivityNetworkLayer roads = ConnectivityNetworks.Road.realityLayer;
       int roadTiles = Enumerable.Range(0, ProjectAutomata.World.SizeIndex).Count(t => roads.At(t));
-      Console.WriteLine($"[world] the State: {State.instance.stateConnections.count} connections to the map's edges, {roadTiles} road tiles");
+      Console.WriteLine($"[world] the State: {roadTiles} road tiles, connections to the map's edges at " +
+                        string.Join(", ", State.instance.stateConnections.Select(Tile.GetCoordinateString)));
       Console.WriteLine($"[world] {AiPlayerManager.instance.aiPlayers.count} AI players: " + string.Join(", ", AiPlayerManager.instance.aiPlayers.Select(p => p.actorName)));
     }
 

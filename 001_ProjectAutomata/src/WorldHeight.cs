@@ -63,9 +63,18 @@ namespace ProjectAutomata {
             return heights[TileEdge.GetIndex(x, y)];
         }
 
+        /// <summary>
+        /// A tile's height is that of its south-west corner; on the last row and column of the map
+        /// it is also given to the outer corners, which no tile owns, so the map's far edges stand
+        /// at the height of the tiles beside them.
+        /// </summary>
         public void SetHeightTile(int tile, byte height) {
             Tile.GetCoordinates(tile, out int x, out int y);
             heights[TileEdge.GetIndex(x, y)] = height;
+            bool lastColumn = x == World.Size - 1, lastRow = y == World.Size - 1;
+            if (lastColumn) heights[TileEdge.GetIndex(x + 1, y)] = height;
+            if (lastRow) heights[TileEdge.GetIndex(x, y + 1)] = height;
+            if (lastColumn && lastRow) heights[TileEdge.GetIndex(x + 1, y + 1)] = height;
         }
 
         public float GetHeightFloatTile(int tile) {
