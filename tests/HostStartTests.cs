@@ -13,13 +13,17 @@ namespace ProjectAutomata.Tests
   {
     static readonly string DevMods = Application.streamingAssetsPath + "/DevMods";
 
-    /// <summary>Starts from the first scene and runs frames until the menu has a module; returns the bootstrap steps shown.</summary>
-    static List<string> Start(int maxFrames)
+    /// <summary>
+    /// Starts from the first scene and runs frames until the menu has a module; returns the bootstrap steps shown.
+    /// A new run of the program: the language and input singletons of an earlier run are gone, and so are the
+    /// player's settings unless keepSettings.
+    /// </summary>
+    internal static List<string> Start(int maxFrames, bool keepSettings = false)
     {
       Engine.Reset();
-      // A new run of the program: the language singleton of an earlier run is gone, and so are the player's settings.
       typeof(I18n).GetField("_quittingApp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-      PlayerPrefs.DeleteAll();
+      typeof(InputManager).GetField("_hasInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+      if (!keepSettings) PlayerPrefs.DeleteAll();
       HostScenes.Start();
       var steps = new List<string>();
       for (int i = 0; i < maxFrames; i++)
