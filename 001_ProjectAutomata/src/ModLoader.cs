@@ -236,7 +236,7 @@ namespace ProjectAutomata {
             
 			try {
 				foreach(var mod in mods) {
-					if(mod.dependencies.Count == 0) {
+					if((mod.description.dependencies?.Length ?? 0) == 0) {
 						independentMods.Add(mod);
 						continue;
 					}
@@ -244,6 +244,7 @@ namespace ProjectAutomata {
 					// Dependencies are only resolved while mod.dependencies is still empty; later
 					// calls see a non-empty list and skip resolution, so the list is not filled
 					// twice.
+					if (mod.dependencies.Count == 0)
 					foreach (var dependencyName in mod.description.dependencies) {
 						ModInstance dependency = null;
 						foreach(var m in loadedMods) {
@@ -268,7 +269,7 @@ namespace ProjectAutomata {
 					dependentMods.Add(mod);
 				}
 
-				dependentMods = dependentMods.TSort(mod => mod.dependencies, true).ToList();
+				dependentMods = dependentMods.TSort(mod => mod.dependencies, true).Where(mod => !independentMods.Contains(mod)).ToList();
 				independentMods.Sort(_loadOrderComparison);
 				
 				foreach (ModInstance m in independentMods) {
