@@ -792,7 +792,7 @@ public static class GameOptions
 
 	public static readonly string[] graphicsPlayerPrefFields = new string[19]
 	{
-		"GameOptions_AASetting", "GameOptions_AOSetting", "GameOptions_AnisoSetting", "GameOptions_BloomSetting", "GameOptions_CameraParticles", "GameOptions_Clouds", "GameOptions_ColorGrading", "GameOptions_FogSetting", "GameOptions_FullScreen", "GameOptions_ScreenWidth",
+		"GameOptions_AASetting", "GameOptions_AOSetting", "GameOptions_AnisoSetting", "GameOptions_BloomSetting", "GameOptions_CameraParticles", "GameOptions_Clouds", "GameOptions_ColorGrading", "GameOptions_FogQuality", "GameOptions_FullScreen", "GameOptions_ScreenWidth",
 		"GameOptions_ScreenHeight", "GameOptions_ShadowDistance", "GameOptions_ShadowResolutionSetting", "GameOptions_ShadowSetting", "GameOptions_Theme", "GameOptions_VSyncSetting", "GameOptions_VignetteSetting", "GameOptions_TiltShiftDistance", "GameOptions_TiltShiftStrength"
 	};
 
