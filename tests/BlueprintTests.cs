@@ -41,7 +41,7 @@ namespace ProjectAutomata.Tests
       }
       finally
       {
-        Directory.Delete(BlueprintsSaveLoad.saveFilesPath, true);
+        if (Directory.Exists(BlueprintsSaveLoad.saveFilesPath)) Directory.Delete(BlueprintsSaveLoad.saveFilesPath, true);
         Engine.Reset();
       }
     }
