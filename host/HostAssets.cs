@@ -79,6 +79,12 @@ namespace Host {
       var fullPermit = Create<PermitType>("FullPermit");
       fullPermit.displayName = "Region permit";
       common.assets.Add(fullPermit);
+      // Decorations: a player's building needs the permit of the region it stands in.
+      var decorations = Create<BuildingCategory>("Decorations");
+      decorations.categoryName = "Decorations";
+      decorations.categoryGroupName = "buildingCategories";
+      decorations.requiredPermit = fullPermit;
+      common.assets.Add(decorations);
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
       baseManifest.assets.Add(theme);
@@ -101,7 +107,8 @@ namespace Host {
       // The prototypes that content files for buildings and settlements are cloned from.
       // Buildings are kept inactive until Building.Create has placed them.
       Resources.Add("Prototypes/BuildingPrototype", Prefab("BuildingPrototype", false, typeof(Building), typeof(BuildingConnectionManager),
-        typeof(BuildingTopology), typeof(OpenContextBasedUIOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator)));
+        typeof(BuildingTopology), typeof(OpenContextBasedUIOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator),
+        typeof(StandardDemolishableRenderer)));
       Resources.Add("Prototypes/SettlementPrototype", Prefab("SettlementPrototype", true, typeof(Settlement), typeof(SettlementContractManager),
         typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(UrbanAreaInitialBuilder), typeof(SettlementAdvancement), typeof(DummyActorModifiers),
         typeof(DummyWorldEventAgent), typeof(FullyUnlockedTechTree), typeof(FullyUnlockedTechTreeLogistics)));

@@ -48,6 +48,10 @@ namespace Host {
         }
       }
 
+      // A headquarters grants its owner the permit of the region it stands in (a field its model lacks).
+      foreach (Headquarters hq in loaded.OfType<Building>().Select(b => b.GetComponent<Headquarters>()).Where(h => h))
+        hq.permitGrantedWhenBuilt = data.GetAsset<PermitType>("FullPermit");
+
       // Settlements build on the road network: their placement search and pathfinder name the content's road.
       var road = data.GetAsset<ConnectivityNetwork>("Road");
       foreach (Settlement settlement in loaded.OfType<Settlement>()) {
@@ -59,6 +63,12 @@ namespace Host {
         planner.residentialCategory = data.GetAsset<BuildingCategory>("Residential");
         planner.housesTag = data.GetAsset<BuildingTag>("Residential");
       }
+
+      // The construction bar's terraforming menu (no content model): flatten, raise or lower, and iron ore deposits.
+      Register(Terraforming("Flatten", TerraformingAction.Type.ENABLE_TERRAFORMING_MODE, TerraformingMode.FLATTEN, null, 0));
+      Register(Terraforming("RaiseLower", TerraformingAction.Type.ENABLE_TERRAFORMING_MODE, TerraformingMode.OFFSET, null, 1));
+      Register(Terraforming("IronOre", TerraformingAction.Type.ENABLE_RESOURCE_CREATION, TerraformingMode.FLATTEN,
+        data.GetAsset<ResourceNode>("IronOreDeposit"), 2));
 
       // The competitors: an AI player prefab whose brain runs a behaviour tree of the game's AI actions.
       Register(Personality());
@@ -144,6 +154,16 @@ namespace Host {
     public static T Register<T>(T asset) where T : Object {
       GameData.instance.RegisterModAsset(asset);
       return asset;
+    }
+
+    private static TerraformingAction Terraforming(string name, TerraformingAction.Type type, TerraformingMode mode, ResourceNode node, int uiOrder) {
+      var action = SerializedData.Fill(ScriptableObject.CreateInstance<TerraformingAction>());
+      ((Object)action).name = action.name = name;
+      action.type = type;
+      action.mode = mode;
+      action.node = node;
+      action.uiOrder = uiOrder;
+      return action;
     }
 
     /// <summary>Where and how many of a resource node world generation spawns.</summary>

@@ -19,8 +19,12 @@ namespace Host {
       // The building mode (idle until the player picks a building), whose placements the undo stack follows.
       BuildBuildingMode build = Add<BuildBuildingMode>("BuildBuildingMode");
       build.holoMaterial = new Material(Shader.Find("Hologram")) { name = "Hologram" };
+      build.ui = Child("BuildHints", build.transform, false);
+      build.uiRotateOnly = Child("BuildHintsRotateOnly", build.transform, false);
+      build.uiWithModules = Child("BuildHintsWithModules", build.transform, false);
       build.enabled = false;
       Add<BuildModeUndo>("BuildModeUndo");
+      BuildModes();
       Add<GameParametersManager>("GameParametersManager");
       Add<ActorManager>("ActorManager");
 
@@ -133,7 +137,13 @@ namespace Host {
       Add<AutosaveManager>("AutosaveManager");
       Add<UIManager>("UIManager");
       Add<NotificationManager>("NotificationManager");
-      Add<AudioManager>("AudioManager");
+      // The sounds of placing, rotating and building networks: missing art, one silent event.
+      AudioManager audio = Add<AudioManager>("AudioManager");
+      var silence = ScriptableObject.CreateInstance<SimpleAudioEvent>();
+      silence.name = "Silence";
+      silence.clips = new AudioClip[0];
+      foreach (var field in typeof(AudioManager).GetFields())
+        if (field.FieldType == typeof(ThemedAudioEvent)) field.SetValue(audio, new ThemedAudioEvent(silence));
       Add<ObjectIconManager>(Add<Canvas>("ObjectIcons").gameObject);
       Add<OverpassManager>("OverpassManager");
       Add<PassivePollutionEffectManager>("PassivePollutionEffectManager");
@@ -153,11 +163,52 @@ namespace Host {
       SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
       speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
+      // The hints of the build modes follow the pointer.
+      Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
+      // The construction bar's headquarters button: the player's first placement.
+      SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
       Add<EscapeControl>("EscapeControl");
       Add<FullscreenPanelManager>("FullscreenPanelManager");
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");
+    }
+
+    /// <summary>
+    /// The construction bar's other tools, each idle until the player picks it: demolishing, the eyedropper,
+    /// terraforming and painting resource nodes, roads and other networks, tunnels, overpasses and the State's
+    /// connections at the map's border. Demolishing and terraforming ask for confirmation in one popup.
+    /// </summary>
+    private static void BuildModes() {
+      ConfirmationPopup popup = Add<ConfirmationPopup>(Child("ConfirmationPopup", Add<Canvas>("Popups").transform, true));
+      DemolishBuildMode demolish = Mode<DemolishBuildMode>();
+      demolish.popup = popup;
+      demolish.demolishMaterial = new Material(Shader.Find("Demolish")) { name = "Demolish" };
+      demolish.overdrawDemolishMaterial = demolish.demolishMaterial;
+      Mode<BuildEyedropperMode>().replaceMaterial = new Material(Shader.Find("Hologram")) { name = "Eyedropper" };
+      TerraformingEditMode terraforming = Mode<TerraformingEditMode>();
+      terraforming.requiresTerraforming = true;
+      terraforming.confirmationPopup = popup;
+      terraforming.edgeSelectionMesh = new Mesh();
+      terraforming.edgeSelectionMaterial = terraforming.regionMaterial = terraforming.waterMaterial = terraforming.blockedMaterial =
+        new Material(Shader.Find("Terrain")) { name = "TerraformingPreview" };
+      terraforming.terraformingStat = ScriptableObject.CreateInstance<Stat>();
+      terraforming.terraformingStat.statId = "Terraforming";
+      terraforming.notificationThreshold = 100000;
+      BuildResourceNodeBuildMode resources = Mode<BuildResourceNodeBuildMode>();
+      resources.maxBrushSize = 5;
+      resources.brushMaterial = new Material(Shader.Find("Hologram")) { name = "Brush" };
+      Mode<BuildModeConnectivityNetwork>();
+      Mode<BuildModeConnectivityWormholes>().highlightMaterial = new Material(Shader.Find("Hologram")) { name = "WormholeHighlight" };
+      Mode<BuildModeOverPasses>();
+      Mode<PlaceStateConnectionBuildMode>();
+    }
+
+    /// <summary>A tool of the construction bar: off until the player starts it.</summary>
+    private static T Mode<T>() where T : EditMode {
+      T mode = Add<T>(typeof(T).Name);
+      mode.enabled = false;
+      return mode;
     }
 
     /// <summary>
@@ -196,6 +247,15 @@ namespace Host {
       labels.objectLabelPrefab = labelPrefab;
       // The map's name labels as the player left them in the map layers panel: all shown.
       labels.SetShowMode((ObjectLabelType)~0u, true);
+
+      // The grid shown over the terrain while a build mode is on, fading the pollution fog out.
+      WorldGrid grid = Add<WorldGrid>("WorldGrid");
+      grid.overlayId = "grid";
+      grid.postProcessLayer = postProcessingLayer;
+      grid.overridePost = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(grid.gameObject);
+      grid.overridePost.sharedProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+      SerializedData.Set(grid, "material", new Material(Shader.Find("Terrain")) { name = "Grid" });
+      SerializedData.Set(grid, "_fogFadingDuration", 0.5f);
 
       TextPopupManager popups = Add<TextPopupManager>(Child("TextPopups", Add<Canvas>("Overlay").transform, true));
       popups.initialPoolCapacity = 16;

@@ -86,6 +86,7 @@ namespace UnityEngine {
       Scenes.Reset();
       Resources.Clear();
       Time.Reset();
+      Input.Reset();
       Random.InitState(0);
       Application.s_QuitRequested = false;
       Application.s_Quit = false;
