@@ -70,6 +70,13 @@ namespace Host {
       Register(Terraforming("IronOre", TerraformingAction.Type.ENABLE_RESOURCE_CREATION, TerraformingMode.FLATTEN,
         data.GetAsset<ResourceNode>("IronOreDeposit"), 2));
 
+      // The sounds of demolishing (no content model): missing art, a silent event for each.
+      var silence = SerializedData.Fill(ScriptableObject.CreateInstance<SimpleAudioEvent>());
+      silence.name = "Silence";
+      var demolishSounds = SerializedData.Fill(ScriptableObject.CreateInstance<SoundManagerClipSetBuildMode>());
+      demolishSounds.name = "BuildModeSounds";
+      Register(demolishSounds).demolishRoad = demolishSounds.demolishRail = demolishSounds.demolishTree = demolishSounds.demolishBuilding = silence;
+
       // The competitors: an AI player prefab whose brain runs a behaviour tree of the game's AI actions.
       Register(Personality());
       Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));

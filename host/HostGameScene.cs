@@ -77,7 +77,7 @@ namespace Host {
       Add<CompanySharesAgent>(human.gameObject).bundlePurchaseBillCategory = Asset<MoneyBillCategory>("SharePurchases");
       Add<RegionPurchaseAgent>(human.gameObject);
       Add<LocalPlayerPurchaseOfferAgent>(human.gameObject);
-      Add<HqRelocation>(human.gameObject);
+      SerializedData.Set(Add<HqRelocation>(human.gameObject), "_hqPrefab", Asset<Building>("Headquarters"));
       Add<TransportPriorityOverride>(human.gameObject);
       Add<PollutionEffectsHandler>(human.gameObject);
 

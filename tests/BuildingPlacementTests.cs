@@ -6,95 +6,395 @@ using Xunit;
 
 namespace ProjectAutomata.Tests
 {
-  /// <summary>A new game on a small map, played by a test through the game's construction bar and build modes.</summary>
-  internal static class TestGame
+  /// <summary>
+  /// A test playing a new game (128 tiles, seed 42) the way the player does: through the construction bar's entries
+  /// and the build modes, pointing at tiles and clicking or dragging with the mouse.
+  /// </summary>
+  internal static class TestPlayer
   {
-    /// <summary>Starts a new game as the host does (128 tiles, no AI unless asked) and runs frames until its calendar is set.</summary>
-    public static void Start(int ai = 0)
+    /// <summary>Starts a new game from the menu as the host does and runs frames until its calendar is set (paused).</summary>
+    public static void StartGame(int ai = 0, bool freePlay = false)
     {
       HostStartTests.Start(600);
       var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
       var choices = new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", ai.ToString() }, { "Rivers", "1" } };
-      HostNewGame.Play(screen, "42", false, choices);
-      for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
-        Engine.Step();
+      HostNewGame.Play(screen, "42", freePlay, choices);
+      Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
     }
 
-    /// <summary>The player points at a tile and clicks it (pressing the left button for a frame, then releasing it).</summary>
-    public static void Click(int tile, int frames = 1)
+    /// <summary>Runs frames until the condition holds (at most the given number); true if it held.</summary>
+    public static bool Run(int frames, System.Func<bool> until = null)
     {
-      Point(tile);
-      Input.PressMouseButton(0, true);
-      Engine.Step();
-      Input.PressMouseButton(0, false);
-      for (int i = 0; i < frames; i++) Engine.Step();
+      for (int i = 0; i < frames; i++)
+      {
+        if (until != null && until()) return true;
+        Engine.Step();
+      }
+      return until == null || until();
     }
 
+    /// <summary>The pointer over a tile (the engine's raycast finds nothing here, so the tile is set as MousePos publishes it).</summary>
     public static void Point(int tile)
     {
       MousePos.tileIndex = tile;
       Tile.GetCoordinates(tile, out MousePos.tileX, out MousePos.tileY);
       MousePos.terrainPos = World.Pos(tile);
+      Engine.Step();
     }
+
+    /// <summary>Points at a tile and clicks it (the left button, or another), then lets the given frames run.</summary>
+    public static void Click(int tile, int frames = 60, int button = 0)
+    {
+      Point(tile);
+      Input.PressMouseButton(button, true);
+      Engine.Step();
+      Input.PressMouseButton(button, false);
+      Run(frames);
+    }
+
+    /// <summary>Presses on one tile, drags to another (waiting for the mode to follow) and releases there.</summary>
+    public static void Drag(int from, int to, int frames = 30)
+    {
+      Point(from);
+      Input.PressMouseButton(0, true);
+      Run(2);
+      Point(to);
+      Run(frames);
+      Input.PressMouseButton(0, false);
+      Run(frames);
+    }
+
+    public static double Money(IActor actor) => MoneyManager.instance.GetBalance(actor.money);
+
+    /// <summary>
+    /// A tile of the region, away from the map's edges, where a rule (by default all the prefab's placement rules)
+    /// lets the player build.
+    /// </summary>
+    public static int FindSpot(Building prefab, Region region, Direction rotation, int skip = 0, IBuildingPlacementRestriction rule = null)
+    {
+      var validator = rule ?? prefab.GetComponent<BuildingPlacementValidator>();
+      var tiles = new List<int>();
+      foreach (int tile in region.tiles)
+      {
+        Tile.GetCoordinates(tile, out int x, out int y);
+        if (x < 3 || y < 3 || x > World.Size - 4 || y > World.Size - 4) continue;
+        tiles.Clear();
+        prefab.topology.GetAffectedTiles(tile, rotation, tiles);
+        if (validator.ValidatePlacement(prefab, Player.activeActor, new PlacementContext(), tile, rotation, tiles, null) == BuildingValidationResponse.VALID
+            && skip-- <= 0)
+          return tile;
+      }
+      return -1;
+    }
+
+    /// <summary>The region with the most tiles, where the player puts the headquarters.</summary>
+    public static Region LargestRegion() => RegionManager.instance.regions.OrderByDescending(r => r.tiles.count).First();
+
+    /// <summary>Clicks the headquarters button and places the headquarters in the region.</summary>
+    public static Building PlaceHq(Region region)
+    {
+      Point(Tile.GetIndex(World.Size / 2, World.Size / 2));
+      Object.FindObjectOfType<HQConstructionBarUIViewModel>().StartBuildMode();
+      Click(FindSpot(BuildBuildingMode.instance.currentPrefab, region, BuildBuildingMode.instance.rotation));
+      return Player.humanPlayer.hq;
+    }
+
+    /// <summary>Picks a building on the construction bar and places it on a free spot of the region; returns the spot.</summary>
+    public static int Place(Building prefab, Region region, int skip = 0)
+    {
+      new BuildingConstructionBarMenuEntryViewModel(prefab, null).Invoke();
+      int spot = FindSpot(prefab, region, BuildBuildingMode.instance.rotation, skip);
+      Click(spot);
+      return spot;
+    }
+
+    public static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
   }
 
+  /// <summary>Placing, paying for, undoing and demolishing buildings; the headquarters; the eyedropper; terraforming.</summary>
   public class BuildingPlacementTests
   {
     [Fact]
-    public void Explore()
+    public void TheHeadquartersPlacedFromItsButtonGrantsItsRegionAndTheAiStartsElsewhere()
     {
-      TestGame.Start();
+      TestPlayer.StartGame(ai: 1);
       try
       {
-        var hqBar = Object.FindObjectOfType<HQConstructionBarUIViewModel>();
-        TestGame.Point(Tile.GetIndex(World.Size / 2, World.Size / 2));
-        hqBar.StartBuildMode();
-        Engine.Step();
-        var rot = BuildBuildingMode.instance.rotation;
-        var hq = GameData.instance.GetAsset<Building>("Headquarters");
-        var validator = hq.GetComponent<BuildingPlacementValidator>();
-        var tiles = new List<int>();
-        int spot = -1;
-        foreach (Region region in RegionManager.instance.regions)
-        {
-          for (int t = 0; t < World.SizeIndex && spot < 0; t++)
-          {
-            Tile.GetCoordinates(t, out int x, out int y);
-            if (x < 3 || y < 3 || x > World.Size - 4 || y > World.Size - 4 || RegionManager.instance.GetRegionByTile(t) != region) continue;
-            tiles.Clear();
-            hq.topology.GetAffectedTiles(t, rot, tiles);
-            if (validator.ValidatePlacement(hq, Player.humanPlayer, new PlacementContext(), t, rot, tiles) == BuildingValidationResponse.VALID) spot = t;
-          }
-          if (spot >= 0) break;
-        }
-        var bm = BuildBuildingMode.instance;
-        System.Console.WriteLine($"spot {spot} enabled {bm.enabled} prefab {bm.currentPrefab} rot {bm.rotation} locked {InputManager.IsInputLocked} pay {Player.humanPlayer.Get<IMoneyAgent>().CanPay(0)} falling {typeof(BuildBuildingMode).GetField("isCurrentlyAnimatingFalling", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(bm)}");
-        var v = bm.currentVisual.GetComponentInChildren<BuildingPlacementValidator>();
-        System.Console.WriteLine($"validator {v} restrictions {v?.restrictions?.Length}");
-        TestGame.Click(spot, 120);
-        Assert.True(Player.humanPlayer.hqBuilt);
-        var hqRegion = Player.humanPlayer.hq.region;
-        System.Console.WriteLine($"hq at {Player.humanPlayer.hq.tile} region {hqRegion.regionName} permit {PermitManager.instance.GetPermitOwner(hqRegion)} money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)} mode {BuildBuildingMode.instance.enabled}");
-        var park = GameData.instance.GetAsset<Building>("Park");
-        TestGame.Point(Tile.GetIndex(World.Size / 2, World.Size / 2));
-        new BuildingConstructionBarMenuEntryViewModel(park, null).Invoke();
-        Engine.Step();
-        rot = BuildBuildingMode.instance.rotation;
-        int spot2 = -1;
-        var pv = park.GetComponent<BuildingPlacementValidator>();
-        foreach (int t in hqRegion.tiles) {
-          tiles.Clear();
-          park.topology.GetAffectedTiles(t, rot, tiles);
-          Tile.GetCoordinates(t, out int x, out int y);
-          if (x < 3 || y < 3 || x > World.Size - 4 || y > World.Size - 4) continue;
-          if (pv.ValidatePlacement(park, Player.humanPlayer, new PlacementContext(), t, rot, tiles) == BuildingValidationResponse.VALID) { spot2 = t; break; }
-        }
-        System.Console.WriteLine($"spot2 {spot2}");
-        TestGame.Click(spot2, 120);
-        System.Console.WriteLine($"park built {BuildingManager.instance.GetBuilding(spot2)} money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)} state {MoneyManager.instance.GetBalance(State.instance.Get<IMoneyAgent>())} canUndo {BuildModeUndo.instance.canUndo} mode {BuildBuildingMode.instance.enabled}");
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        Building hqPrefab = TestPlayer.Asset<Building>("Headquarters");
+        Assert.False(ai.buildingQueue.HasRequestForBuilding(hqPrefab));
+        Region region = TestPlayer.LargestRegion();
+
+        Building hq = TestPlayer.PlaceHq(region);
+
+        Assert.NotNull(hq);
+        Assert.Equal(region, hq.region);
+        Assert.Same(Player.humanPlayer, hq.buildingOwner);
+        Assert.Same(hq, BuildingManager.instance.GetBuilding(hq.tile));
+        Assert.False(BuildBuildingMode.instance.enabled);
+        Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
+        // Only now is the AI handed a starting region, which is not the player's.
+        Assert.True(ai.buildingQueue.HasRequestForBuilding(hqPrefab));
+        Assert.DoesNotContain(ai.ownedRegions, r => r == region);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ABuildingIsPaidForAndCanBeUndoneForItsFullPriceOnlyWhileTheGameIsPaused()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        Building park = TestPlayer.Asset<Building>("Park");
+        double money = TestPlayer.Money(Player.humanPlayer);
+
+        int spot = TestPlayer.Place(park, region);
+
+        Building built = BuildingManager.instance.GetBuilding(spot);
+        Assert.Same(park, built.prefab);
+        Assert.Same(Player.humanPlayer, built.buildingOwner);
+        Assert.Contains(built, Player.humanPlayer.buildings);
+        Assert.Equal(money - 10000, TestPlayer.Money(Player.humanPlayer));
+        Assert.Equal(10000, built.paidToBuildAmount);
+        Assert.True(World.Block.IsBlocked(spot, BlockReason.Building));
+        Assert.False(BuildBuildingMode.instance.enabled);
+
+        // The construction bar's undo removes it and gives the whole price back.
+        Assert.True(BuildModeUndo.instance.canUndo);
         BuildModeUndo.instance.UndoLastAction();
-        Engine.Step();
-        System.Console.WriteLine($"after undo {BuildingManager.instance.GetBuilding(spot2)} money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)}");
+        TestPlayer.Run(2);
+        Assert.Null(BuildingManager.instance.GetBuilding(spot));
+        Assert.False(World.Block.IsBlocked(spot, BlockReason.Building));
+        Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
+        Assert.False(BuildModeUndo.instance.canUndo);
+
+        // Once the game runs, what was built can no longer be undone.
+        TestPlayer.Place(park, region);
+        Assert.True(BuildModeUndo.instance.canUndo);
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(0);
+        TestPlayer.Run(2);
+        Assert.False(BuildModeUndo.instance.canUndo);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ADraggedDemolitionAsksFirstAndThenRefundsThreeQuartersOfThePrice()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        int spot = TestPlayer.Place(TestPlayer.Asset<Building>("Park"), hq.region);
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(0);
+        TestPlayer.Run(2);
+        double money = TestPlayer.Money(Player.humanPlayer);
+        var popup = Object.FindObjectOfType<ConfirmationPopup>();
+        Tile.GetCoordinates(spot, out int x, out int y);
+
+        // The construction bar's demolish tool: a drag over the park and the tiles around it.
+        DemolishBuildMode.instance.StartMode();
+        TestPlayer.Drag(Tile.GetIndex(x - 1, y - 1), Tile.GetIndex(x + 2, y + 2), 2);
+
+        Assert.True(popup.visible);
+        Assert.Equal(7500, popup.refundedAmount);
+        popup.Cancel();
+        TestPlayer.Run(2);
+        Assert.NotNull(BuildingManager.instance.GetBuilding(spot));
+
+        TestPlayer.Drag(Tile.GetIndex(x, y), Tile.GetIndex(x + 1, y + 1), 2);
+        popup.Confirm();
+        TestPlayer.Run(2);
+        Assert.Null(BuildingManager.instance.GetBuilding(spot));
+        Assert.Equal(money + 7500, TestPlayer.Money(Player.humanPlayer));
+        // The headquarters is never demolished.
+        TestPlayer.Drag(hq.tile, hq.tile, 2);
+        Assert.False(popup.visible);
+        Assert.Same(hq, BuildingManager.instance.GetBuilding(hq.tile));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void NothingIsBuiltOrPaidOutsideTheRegionsThePlayerHoldsOnTilesInTheWayOrWithoutTheMoney()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        Building park = TestPlayer.Asset<Building>("Park");
+        var ground = TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt");
+        Region other = RegionManager.instance.regions.First(r => r != hq.region && TestPlayer.FindSpot(park, r, Direction.South, 0, ground) >= 0);
+        double money = TestPlayer.Money(Player.humanPlayer);
+        int buildings = BuildingManager.instance.buildingsList.Count;
+
+        new BuildingConstructionBarMenuEntryViewModel(park, null).Invoke();
+        Direction rotation = BuildBuildingMode.instance.rotation;
+        // Free ground, but in a region whose permit the player does not hold.
+        TestPlayer.Click(TestPlayer.FindSpot(park, other, rotation, 0, ground));
+        // Where the headquarters stands.
+        TestPlayer.Click(hq.tile);
+        Assert.Equal(buildings, BuildingManager.instance.buildingsList.Count);
+        Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
+        Assert.True(BuildBuildingMode.instance.enabled);
+
+        // A good spot, but the player has spent all but 5000.
+        MoneyManager.instance.EasyMoneySend(Player.humanPlayer.money, State.instance.money, money - 5000, MoneyManager.instance.cheatCategory);
+        TestPlayer.Click(TestPlayer.FindSpot(park, hq.region, rotation));
+        Assert.Equal(buildings, BuildingManager.instance.buildingsList.Count);
+        Assert.Equal(5000, TestPlayer.Money(Player.humanPlayer));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheEyedropperPicksAHoveredBuildingToPlaceAnotherLikeIt()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        Building park = TestPlayer.Asset<Building>("Park");
+        Building first = BuildingManager.instance.GetBuilding(TestPlayer.Place(park, region));
+
+        BuildEyedropperMode.instance.StartMode();
+        TestPlayer.Click(first.tile, 1);
+
+        Assert.False(BuildEyedropperMode.instance.enabled);
+        Assert.True(BuildBuildingMode.instance.enabled);
+        Assert.Same(park, BuildBuildingMode.instance.currentPrefab);
+        Assert.Equal(first.rotation, BuildBuildingMode.instance.rotation);
+        int spot = TestPlayer.FindSpot(park, region, first.rotation);
+        TestPlayer.Click(spot);
+        Assert.Same(park, BuildingManager.instance.GetBuilding(spot).prefab);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheHeadquartersIsRelocatedWhereThePlayerClicksOrRebuiltWhereItStoodWhenThePlayerCancels()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        int oldTile = hq.tile;
+        double money = TestPlayer.Money(Player.humanPlayer);
+        var overview = new GameObject("HQOverview").AddComponent<HQOverviewUIViewModel>();
+
+        overview.RelocateHq();
+        TestPlayer.Run(2);
+        Assert.False(Player.humanPlayer.hqBuilt);
+        Assert.Null(BuildingManager.instance.GetBuilding(oldTile));
+        Assert.True(BuildBuildingMode.instance.enabled);
+        // A right click leaves the placement: the headquarters comes back where it stood.
+        TestPlayer.Click(oldTile, 2, 1);
+        Assert.False(BuildBuildingMode.instance.enabled);
+        Assert.True(Player.humanPlayer.hqBuilt);
+        Assert.Equal(oldTile, Player.humanPlayer.hq.tile);
+
+        overview.RelocateHq();
+        TestPlayer.Run(2);
+        int spot = TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, hq.region, BuildBuildingMode.instance.rotation, 20);
+        TestPlayer.Click(spot);
+        Assert.Equal(spot, Player.humanPlayer.hq.tile);
+        Assert.Null(BuildingManager.instance.GetBuilding(oldTile));
+        Assert.Single(BuildingManager.instance.buildingsList, b => b.GetComponent<Headquarters>() && b.buildingOwner == Player.humanPlayer);
+        Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    /// <summary>Corner heights in a rectangle of corners, by corner index.</summary>
+    static Dictionary<int, byte> Corners(int x0, int y0, int x1, int y1)
+    {
+      var heights = new Dictionary<int, byte>();
+      for (int cy = y0; cy <= y1; cy++)
+        for (int cx = x0; cx <= x1; cx++)
+          heights[TileEdge.GetIndex(cx, cy)] = World.Height.GetEdgeHeight(TileEdge.GetIndex(cx, cy));
+      return heights;
+    }
+
+    [Fact]
+    public void FlatteningADraggedAreaLevelsItAndChargesEveryHeightLevelMoved()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        // A hilly 4 x 4 area of the region with nothing on it or near it.
+        bool Free(int tx, int ty) => Tile.IsValid(tx, ty) && RegionManager.instance.GetRegionByTile(Tile.GetIndex(tx, ty)) == region
+          && !World.Block.IsBlocked(Tile.GetIndex(tx, ty), BlockReason.CantTerraform | BlockReason.Water) && !ConnectivityNetworks.Road.At(Tile.GetIndex(tx, ty));
+        int area = region.tiles.First(t =>
+        {
+          Tile.GetCoordinates(t, out int ax, out int ay);
+          var corners = Corners(ax, ay, ax + 3, ay + 3);
+          return corners.Values.Distinct().Count() > 1 && Enumerable.Range(-3, 10).All(d => Enumerable.Range(-3, 10).All(e => Free(ax + d, ay + e)));
+        });
+        Tile.GetCoordinates(area, out int x, out int y);
+        var before = Corners(x - 6, y - 6, x + 9, y + 9);
+        double money = TestPlayer.Money(Player.humanPlayer);
+
+        var flatten = new TerraformingActionConstructionBarMenuEntryViewModel(TestPlayer.Asset<TerraformingAction>("Flatten"));
+        Assert.False(flatten.isLocked);
+        flatten.Invoke();
+        TestPlayer.Drag(area, Tile.GetIndex(x + 3, y + 3), 3);
+
+        var after = Corners(x - 6, y - 6, x + 9, y + 9);
+        // The dragged corners take the height of the first one.
+        Assert.Single(Corners(x, y, x + 3, y + 3).Values.Distinct());
+        int moved = before.Keys.Sum(c => System.Math.Abs(after[c] - before[c]));
+        Assert.True(moved > 0);
+        Assert.Equal(money - moved * TerraformingEditMode.instance.terraformCostPerHeightUnit, TestPlayer.Money(Player.humanPlayer));
+        Assert.True(TerraformingEditMode.instance.enabled);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void PaintingResourceNodesPlacesThemOnFreeTilesOfTheHeldRegionsAtTheirPrice()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        var action = TestPlayer.Asset<TerraformingAction>("IronOre");
+        int free = region.tiles.First(t => BuildingManager.instance.CanBuild(t) && !ConnectivityNetworks.Road.At(t) && !World.ResourceNodes.resourceNodes[t]);
+        int other = RegionManager.instance.regions.First(r => r != region).tiles.First(t => BuildingManager.instance.CanBuild(t) && !World.ResourceNodes.resourceNodes[t]);
+        double money = TestPlayer.Money(Player.humanPlayer);
+
+        new TerraformingActionConstructionBarMenuEntryViewModel(action).Invoke();
+        TestPlayer.Click(free, 5);
+        TestPlayer.Click(other, 5);
+
+        ResourceNode node = World.ResourceNodes.resourceNodes[free];
+        Assert.NotNull(node);
+        Assert.Equal(action.node.resourceProduct, node.resourceProduct);
+        Assert.Null(World.ResourceNodes.resourceNodes[other]);
+        Assert.Equal(money - action.node.buildCost, TestPlayer.Money(Player.humanPlayer));
       }
       finally
       {
