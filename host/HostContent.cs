@@ -110,7 +110,7 @@ namespace Host {
       Part<BankruptcyAgent>(go);
       Part<ActorModifiers>(go);
       Part<TechTreeAgent>(go);
-      Part<TechTreeLogistics>(go);
+      Part<TechTreeLogistics>(go).tunnelsBridgesCostUnlockMultiplier = 1f;
       Part<AiPlayerContractsAgent>(go);
       Part<AutoBiddingAuctionsAgent>(go);
       Part<WorldEventAgent>(go);

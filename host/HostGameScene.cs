@@ -67,7 +67,8 @@ namespace Host {
       Add<BankruptcyAgent>(human.gameObject);
       Add<ActorModifiers>(human.gameObject);
       Add<TechTreeAgent>(human.gameObject);
-      Add<TechTreeLogistics>(human.gameObject);
+      // Tunnels and bridges at their full price until research lowers it.
+      Add<TechTreeLogistics>(human.gameObject).tunnelsBridgesCostUnlockMultiplier = 1f;
       Add<HumanPlayerContractsAgent>(human.gameObject);
       Add<AuctionsAgent>(human.gameObject);
       Add<WorldEventAgent>(human.gameObject).moneyTransfersBillCategory = Asset<MoneyBillCategory>("MoneyTransfers");

@@ -348,7 +348,7 @@ namespace ProjectAutomata.Tests
         int area = region.tiles.First(t =>
         {
           Tile.GetCoordinates(t, out int ax, out int ay);
-          var corners = Corners(ax, ay, ax + 3, ay + 3);
+          var corners = Corners(ax + 1, ay + 1, ax + 3, ay + 3);
           return corners.Values.Distinct().Count() > 1 && Enumerable.Range(-3, 10).All(d => Enumerable.Range(-3, 10).All(e => Free(ax + d, ay + e)));
         });
         Tile.GetCoordinates(area, out int x, out int y);
@@ -361,8 +361,8 @@ namespace ProjectAutomata.Tests
         TestPlayer.Drag(area, Tile.GetIndex(x + 3, y + 3), 3);
 
         var after = Corners(x - 6, y - 6, x + 9, y + 9);
-        // The dragged corners take the height of the first one.
-        Assert.Single(Corners(x, y, x + 3, y + 3).Values.Distinct());
+        // The dragged corners (from a corner of the first tile to one of the last) take the height of the first one.
+        Assert.Single(Corners(x + 1, y + 1, x + 3, y + 3).Values.Distinct());
         int moved = before.Keys.Sum(c => System.Math.Abs(after[c] - before[c]));
         Assert.True(moved > 0);
         Assert.Equal(money - moved * TerraformingEditMode.instance.terraformCostPerHeightUnit, TestPlayer.Money(Player.humanPlayer));

@@ -11,8 +11,11 @@ namespace ProjectAutomata
         private WorldHeight _height;
         private WorldWater _water;
 
-        private void Awake()
+        protected override void Awake()
         {
+            // Registered as the instance here: the road pathfinder's worker thread may ask for it before the main
+            // thread does, and off the main thread the instance is never searched for.
+            base.Awake();
             _block = ManagerBehaviour<World>.instance.block;
             _height = ManagerBehaviour<World>.instance.height;
             _water = ManagerBehaviour<World>.instance.water;

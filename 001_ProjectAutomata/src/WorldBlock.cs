@@ -9,8 +9,12 @@ namespace ProjectAutomata {
 
         [System.NonSerialized] public BlockReason[] blocked;
 
+        /// <summary>
+        /// A tile off the map counts as blocked: callers ask about tiles past the map's edge (a building's connection
+        /// tile, a footprint at the edge, an overpass whose ends are not set yet).
+        /// </summary>
         public bool IsBlocked(int tile, BlockReason reasons) {
-            return (blocked[tile] & reasons) != BlockReason.None;
+            return (uint) tile >= (uint) blocked.Length || (blocked[tile] & reasons) != BlockReason.None;
         }
 
         public override void OnPrepareWorld() {
