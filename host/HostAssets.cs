@@ -111,14 +111,14 @@ namespace Host {
     private static GameObject Prefab(string name, bool active, params System.Type[] components) {
       var go = new GameObject(name);
       go.SetActive(false);
-      foreach (System.Type type in components) SerializedData.Fill(go.AddComponent(type));
+      foreach (System.Type type in components) go.AddComponent(type);
       Resources.Add("HostPrefabs/" + name, go);
       go.SetActive(active);
       return go;
     }
 
     private static T Create<T>(string name) where T : ScriptableObject {
-      var asset = SerializedData.Fill(ScriptableObject.CreateInstance<T>());
+      var asset = ScriptableObject.CreateInstance<T>();
       asset.name = name;
       return asset;
     }

@@ -1,6 +1,6 @@
 // The parts of the base game's content that no content model expresses, added by the host once GameBootstrapper has
 // read the content folder (when the menu first comes up), as the engine would load them with the base game's
-// prefabs: what a new asset holds before any file sets it (empty lists and arrays), the resource nodes' spawn rules
+// prefabs: the resource nodes' spawn rules
 // and looks, the house component of the residential buildings, the looks of content objects in the theme, and the
 // world-generation composition whose operations name content. Assets made here are registered in the game
 // database the way the content loader registers its objects.
@@ -20,31 +20,25 @@ namespace Host {
       if (s_Completed == data) return;
       s_Completed = data;
       List<Object> loaded = data.assets.ToList();
-      foreach (Object asset in loaded) {
-        if (asset is ScriptableObject so) SerializedData.Fill(so);
-        else if (asset is Component component) {
-          foreach (Component part in component.GetComponentsInChildren<Component>(true)) SerializedData.Fill(part);
-        }
-      }
 
       GameObject blank = (GameObject)HostAssets.baseAssets.assets.First(a => a.name == "BlankVisualization");
       foreach (ResourceNode node in loaded.OfType<ResourceNode>()) {
         node.generation = Generation(node.name);
-        node.visuals = SerializedData.Fill(node.gameObject.AddComponent<ResourceNodeVisuals>());
+        node.visuals = node.gameObject.AddComponent<ResourceNodeVisuals>();
         node.visuals.randomizeRotation = true;
         Register(Looks(node.name, node.gameObject, blank));
       }
       foreach (Building building in loaded.OfType<Building>()) {
-        if (building.tags.Any(t => t && t.name == "Residential")) SerializedData.Fill(building.gameObject.AddComponent<ResidentialBuilding>());
+        if (building.tags.Any(t => t && t.name == "Residential")) building.gameObject.AddComponent<ResidentialBuilding>();
         // The State buys raw resources: the category its trading handler sells from has no field in the model.
         // A town centre plays its settlement's ambiance through an audio source that its model doesn't add.
         TownCenter townCenter = building.GetComponent<TownCenter>();
-        if (townCenter) townCenter.ambianceSoundAudioSource = SerializedData.Fill(building.gameObject.AddComponent<ProximityBasedAudioSource>());
+        if (townCenter) townCenter.ambianceSoundAudioSource = building.gameObject.AddComponent<ProximityBasedAudioSource>();
         StateTradingHandler trading = building.GetComponent<StateTradingHandler>();
         if (trading) {
           trading.rawResourcesCategory = GameData.instance.GetAsset<DataCategory>("Raw");
           // The State's storage holds any amount; it has no model either.
-          SerializedData.Fill(building.gameObject.AddComponent<InfiniteStorage>());
+          building.gameObject.AddComponent<InfiniteStorage>();
         }
       }
 
@@ -77,10 +71,10 @@ namespace Host {
     private static AiPlayer AiPlayerPrefab(ConnectivityNetwork road, Building hq) {
       var go = new GameObject("AiPlayer");
       go.SetActive(false);
-      var player = SerializedData.Fill(go.AddComponent<AiPlayer>());
+      var player = go.AddComponent<AiPlayer>();
       SerializedData.Set(player, "_sharedPathfinder", HostWorld.Pathfinder(road));
       player.brain = ScriptableObject.CreateInstance<BehaviourTreeAiPlayerBrain>();
-      var tree = SerializedData.Fill(go.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>());
+      var tree = go.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
       tree.externalBehavior = ScriptableObject.CreateInstance<BehaviorDesigner.Runtime.ExternalBehavior>();
       var turn = new BehaviorDesigner.Runtime.Tasks.Sequence();
       turn.Children.Add(Action(new EnsureHeadquartersAction { hq = hq.gameObject }));
@@ -131,12 +125,12 @@ namespace Host {
       return action;
     }
 
-    private static T Part<T>(GameObject go) where T : Component => SerializedData.Fill(go.AddComponent<T>());
+    private static T Part<T>(GameObject go) where T : Component => go.AddComponent<T>();
 
     private static AiPlayerPersonality Personality() {
-      var personality = SerializedData.Fill(ScriptableObject.CreateInstance<AiPlayerPersonality>());
+      var personality = ScriptableObject.CreateInstance<AiPlayerPersonality>();
       personality.name = "Balanced";
-      personality.auctions = SerializedData.Fill(ScriptableObject.CreateInstance<AiAuctionsEvaluator>());
+      personality.auctions = ScriptableObject.CreateInstance<AiAuctionsEvaluator>();
       return personality;
     }
 
@@ -148,7 +142,7 @@ namespace Host {
 
     /// <summary>Where and how many of a resource node world generation spawns.</summary>
     private static ResourceNodeGeneration Generation(string name) {
-      var generation = SerializedData.Fill(ScriptableObject.CreateInstance<ResourceNodeGeneration>());
+      var generation = ScriptableObject.CreateInstance<ResourceNodeGeneration>();
       generation.name = name + "Generation";
       generation.spawnType = ResourceNodeGeneration.SpawnType.Land;
       generation.minDensity = 4;
@@ -163,7 +157,7 @@ namespace Host {
 
     /// <summary>The look of a content object in every theme: the blank placeholder.</summary>
     private static VisualizationGroup Looks(string name, Object target, GameObject visualization) {
-      var group = SerializedData.Fill(ScriptableObject.CreateInstance<VisualizationGroup>());
+      var group = ScriptableObject.CreateInstance<VisualizationGroup>();
       group.name = name + "Looks";
       group.fallback = true;
       group.target = target;

@@ -28,7 +28,6 @@ namespace Host {
       time.secondsPerDay = HostWorld.SecondsPerDay;
       SpeedControls speed = Add<SpeedControls>("SpeedControls");
       speed.speedLevels = new[] { 1f, 2f, 4f };
-      speed.speedButtons = new InputButton[0];
 
       // The World object holds the World and all its parts, found with GetComponent on it.
       World world = Add<World>("World");
@@ -105,7 +104,7 @@ namespace Host {
       ai.defaultNameList = Asset<AiPlayerNameList>("DefaultCompanyNames");
       ai.schedulingStrategy = ScriptableObject.CreateInstance<RoundRobinAiSchedulingStrategy>();
       TechTreeManager techTree = Add<TechTreeManager>("TechTreeManager");
-      techTree.config = SerializedData.Fill(ScriptableObject.CreateInstance<TechTreeManagerConfig>());
+      techTree.config = ScriptableObject.CreateInstance<TechTreeManagerConfig>();
       techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
       techTree.config.refundBillCategory = Asset<MoneyBillCategory>("ResearchRefund");
       Add<ScenarioManager>("ScenarioManager");

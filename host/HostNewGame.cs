@@ -40,7 +40,7 @@ namespace Host {
         HostContent.Register(generator);
       }
 
-      var list = s_List = SerializedData.Fill(ScriptableObject.CreateInstance<NewGameOptionList>());
+      var list = s_List = ScriptableObject.CreateInstance<NewGameOptionList>();
       // World.
       list.roadOrientation = Indexable<WorldOptionInt, int>("RoadOrientation", "Drive on", s_World, 1, new[] { 0, 1 }, "Left", "Right");
       list.mapSize = Indexable<WorldOptionInt, int>("MapSize", "Map size", s_World, 1, new[] { 128, 256, 512 }, "128", "256", "512");
@@ -87,7 +87,7 @@ namespace Host {
       var go = new GameObject("NewGameScreen", typeof(RectTransform));
       go.SetActive(false);
       go.transform.SetParent(menu, false);
-      var options = SerializedData.Fill(go.AddComponent<WorldOptionsUI>());
+      var options = go.AddComponent<WorldOptionsUI>();
       options.optionsType = "NewGame";
       options.gameMode = s_Career;
       options.tagGroups = new[] {
@@ -95,7 +95,7 @@ namespace Host {
       };
       options.optionParent = Node("Options", go.transform, true).transform;
       options.expandablesParent = Node("Expandables", go.transform, false).transform;
-      options.activeActionsToggleGroup = SerializedData.Fill(go.AddComponent<ToggleGroup>());
+      options.activeActionsToggleGroup = go.AddComponent<ToggleGroup>();
       var description = Node("Description", go.transform, true).AddComponent<WorldOptionDescription>();
       description.headline = Text("Headline", description.transform);
       description.description = Text("Text", description.transform);
@@ -106,10 +106,10 @@ namespace Host {
         Row(OptionsUI.OptionType.Seed, SeedRow()),
         Row(OptionsUI.OptionType.Action, ActionRow())
       };
-      var screen = SerializedData.Fill(go.AddComponent<DifficultyScreenViewModel>());
+      var screen = go.AddComponent<DifficultyScreenViewModel>();
       screen.gameMode = DifficultyScreenViewModel.GameMode.CAREER;
       screen.dialog = dialog;
-      screen.localizations = SerializedData.Fill(ScriptableObject.CreateInstance<GeneralLocalizations>());
+      screen.localizations = ScriptableObject.CreateInstance<GeneralLocalizations>();
       SerializedData.Set(screen, "_optionsUi", options);
       SerializedData.Set(screen, "_options", s_List);
       return screen;
@@ -143,9 +143,7 @@ namespace Host {
     }
 
     private static T Option<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
-      SerializedData.Fill(option);
       option.displayName = displayName;
-      option.description = "";
       option.tags = new[] { tag };
       option.uiOrdering = s_Order++;
       return HostContent.Register(option);
@@ -168,8 +166,6 @@ namespace Host {
       option.values = values;
       option.valueNames = names;
       option._initialValueIndex = initial;
-      option.scoreModifiers = new float[0];
-      option.difficultyModifiers = new float[0];
       return option;
     }
 
@@ -226,7 +222,7 @@ namespace Host {
 
     private static T Prefab<T>(string name) where T : Component {
       var go = new GameObject(name, typeof(RectTransform));
-      var component = SerializedData.Fill(go.AddComponent<T>());
+      var component = go.AddComponent<T>();
       Resources.Add("HostPrefabs/" + name, go);
       return component;
     }

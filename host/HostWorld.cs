@@ -96,7 +96,7 @@ namespace Host {
 
     /// <summary>The pathfinder that plans roads for the State, settlements and AI players.</summary>
     public static AiSharedPathfinder Pathfinder(ConnectivityNetwork road) {
-      var pathfinder = SerializedData.Fill(ScriptableObject.CreateInstance<AiSharedPathfinder>());
+      var pathfinder = ScriptableObject.CreateInstance<AiSharedPathfinder>();
       pathfinder.name = "RoadPathfinder";
       pathfinder.network = road;
       pathfinder.defaultCostParameters = new AiSharedPathfinder.CostParameters {
@@ -107,11 +107,11 @@ namespace Host {
 
     /// <summary>The search for a place to build, with the game's plain validator and evaluator.</summary>
     public static PlacementFinder PlacementFinder(ConnectivityNetwork road) {
-      var finder = SerializedData.Fill(ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>());
+      var finder = ScriptableObject.CreateInstance<BreadthFirstSearchPlacementFinder>();
       finder.name = "PlacementFinder";
-      finder.validator = SerializedData.Fill(ScriptableObject.CreateInstance<PlacementValidator>());
+      finder.validator = ScriptableObject.CreateInstance<PlacementValidator>();
       finder.validator.network = road;
-      finder.evaluator = SerializedData.Fill(ScriptableObject.CreateInstance<PlacementEvaluator>());
+      finder.evaluator = ScriptableObject.CreateInstance<PlacementEvaluator>();
       return finder;
     }
 
@@ -123,7 +123,7 @@ namespace Host {
       };
 
     private static T Op<T>(WGComposition composition) where T : WGOperation {
-      var op = SerializedData.Fill(ScriptableObject.CreateInstance<T>());
+      var op = ScriptableObject.CreateInstance<T>();
       op.name = typeof(T).Name;
       composition.operations.Add(new WGComposition.OperationEntry { enabled = true, operation = op });
       return op;

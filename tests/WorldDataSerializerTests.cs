@@ -16,6 +16,9 @@ namespace ProjectAutomata.Tests
       var data = ScriptableObject.CreateInstance<WorldData>();
       data.height = height;
       data.water = new uint[] { 1, 2, 0xffffffff };
+      // A new asset's arrays are empty: biomes and the State's connections are left out of this world.
+      data.biomes = null;
+      data.stateConnections = null;
       data.regions = new WorldData.ExportedRegion[0];
       data.buildings = new WorldData.ExportedBuilding[0];
       data.resources = new WorldData.ExportedResource[0];

@@ -3,6 +3,9 @@
 // enums, strings, engine objects (by reference, remapped to the clones inside the copied tree), engine structs,
 // [Serializable] classes and structs (copied by value), and one-level arrays and List<T> of those). Around each copy,
 // ISerializationCallbackReceiver.OnBeforeSerialize runs on the original and OnAfterDeserialize on the copy.
+// A new object (AddComponent, CreateInstance) and a copy get for each null serialized field its empty value, as the
+// engine's deserializer gives it: "" for a string, an empty array or list, a new instance of a [Serializable] class
+// (its own fields filled the same way, to the depth limit that stops cycles).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,6 +26,21 @@ namespace UnityEngine {
       (o as Object)?.Register();
       return o;
     }
+
+    /// <summary>Gives target's null serialized fields (and those inside its serializable structs) their empty values.</summary>
+    internal static object FillEmpty(object target, int depth) {
+      foreach (FieldInfo f in SerializedFields(target.GetType())) {
+        object value = f.GetValue(target);
+        if (value == null) value = CopyValue(null, f.FieldType, null, depth);
+        else if (depth < MaxDepth && IsGameStruct(f.FieldType)) value = FillEmpty(value, depth + 1);
+        else continue;
+        if (value != null) f.SetValue(target, value);
+      }
+      return target;
+    }
+
+    private static bool IsGameStruct(Type t) =>
+      t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.Assembly != typeof(Object).Assembly && IsSerializable(t, false);
 
     internal static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map) {
       var pairs = new List<KeyValuePair<Object, Object>>();
@@ -115,7 +133,7 @@ namespace UnityEngine {
         if (depth >= MaxDepth) return null;
         if (declared.IsArray) return Array.CreateInstance(declared.GetElementType(), 0);
         if (IsList(declared)) return New(declared);
-        if (!declared.IsValueType && !typeof(Object).IsAssignableFrom(declared) && IsSerializable(declared, false)) return New(declared);
+        if (!declared.IsValueType && !typeof(Object).IsAssignableFrom(declared) && IsSerializable(declared, false)) return FillEmpty(New(declared), depth + 1);
         return null;
       }
       if (value is Object o) return map.TryGetValue(o, out Object clone) ? clone : o;

@@ -1,6 +1,7 @@
 // Stand-in for the engine's UnityEngine.GameObject: a named node that holds a Transform and components,
 // with active state (activeSelf / activeInHierarchy) that drives the components' lifecycle. AddComponent first adds
-// what the type's [RequireComponent] asks for; CreatePrimitive gives the shape's mesh, renderer and collider.
+// what the type's [RequireComponent] asks for, and gives the new component's serialized fields their empty values before
+// its Awake; CreatePrimitive gives the shape's mesh, renderer and collider.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,7 +146,7 @@ namespace UnityEngine {
       foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
         foreach (Type required in require.requiredComponents)
           if (required != null && !required.IsAbstract && GetComponent(required) == null) AddComponent(required);
-      var c = (Component)FieldCopier.New(componentType);
+      var c = (Component)FieldCopier.FillEmpty(FieldCopier.New(componentType), 0);
       AttachComponent(c);
       if (c is MonoBehaviour mb && activeInHierarchy) Lifecycle.Activate(mb);
       return c;

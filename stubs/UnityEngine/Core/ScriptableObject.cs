@@ -1,5 +1,6 @@
 // Stand-in for the engine's UnityEngine.ScriptableObject: data objects outside any scene; CreateInstance and
-// Instantiate call their Awake and OnEnable, Destroy their OnDisable and OnDestroy.
+// Instantiate call their Awake and OnEnable (after the serialized fields get their empty values), Destroy their
+// OnDisable and OnDestroy.
 using System;
 
 namespace UnityEngine {
@@ -7,7 +8,7 @@ namespace UnityEngine {
     private bool m_Enabled;
 
     public static ScriptableObject CreateInstance(Type type) {
-      var so = (ScriptableObject)FieldCopier.New(type);
+      var so = (ScriptableObject)FieldCopier.FillEmpty(FieldCopier.New(type), 0);
       so.Created();
       return so;
     }
