@@ -159,7 +159,7 @@ namespace ProjectAutomata
                 // on save.
                 data.productsAlwaysSoldByShops = NewOrEmpty(productsAlwaysSoldByShops?.Select(ContentCreationUtil.ResolveGameDataAsset<ProductDefinition>).ToArray());
                 // Stored as a comma-separated string. A null list stays null.
-                data.stateConnections = stateConnections?.Split(',').Select(int.Parse).ToArray();
+                data.stateConnections = stateConnections?.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
                 data.height = UnPack<byte[]>(heightPacked);
                 data.water = UnPack<uint[]>(waterPacked);
                 data.biomes = UnPack<byte[]>(biomesPacked);
