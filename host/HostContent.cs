@@ -65,9 +65,9 @@ namespace Host {
         data.GetAsset<ResourceNode>("IronOreDeposit"), 2));
 
       // The sounds of demolishing (no content model): missing art, a silent event for each.
-      var silence = SerializedData.Fill(ScriptableObject.CreateInstance<SimpleAudioEvent>());
+      var silence = ScriptableObject.CreateInstance<SimpleAudioEvent>();
       silence.name = "Silence";
-      var demolishSounds = SerializedData.Fill(ScriptableObject.CreateInstance<SoundManagerClipSetBuildMode>());
+      var demolishSounds = ScriptableObject.CreateInstance<SoundManagerClipSetBuildMode>();
       demolishSounds.name = "BuildModeSounds";
       Register(demolishSounds).demolishRoad = demolishSounds.demolishRail = demolishSounds.demolishTree = demolishSounds.demolishBuilding = silence;
 
@@ -158,7 +158,7 @@ namespace Host {
     }
 
     private static TerraformingAction Terraforming(string name, TerraformingAction.Type type, TerraformingMode mode, ResourceNode node, int uiOrder) {
-      var action = SerializedData.Fill(ScriptableObject.CreateInstance<TerraformingAction>());
+      var action = ScriptableObject.CreateInstance<TerraformingAction>();
       ((Object)action).name = action.name = name;
       action.type = type;
       action.mode = mode;
