@@ -112,7 +112,13 @@ namespace Host {
       Part<ActorStatisticsAgent>(go);
       Part<CompanyStats>(go);
       Part<AiPlayerCompanySharesAgent>(go);
-      Part<AiPlayerRegionPurchaseAgent>(go);
+      Part<AiPlayerRegionPurchaseAgent>(go).billCategory = GameData.instance.GetAsset<MoneyBillCategory>("PermitPurchase");
+      // Expanding: now and then an offer for one of the player's regions, or an auction of a free one.
+      var expansion = Part<ExpansionAgent>(go);
+      expansion.rawResourceCategory = GameData.instance.GetAsset<ProductCategory>("Raw");
+      expansion.fullPermitType = GameData.instance.GetAsset<PermitType>("FullPermit");
+      expansion.initialCooldown = new RangedInt(30, 60);
+      expansion.cooldown = new RangedInt(30, 90);
       Part<RepurposingAgent>(go);
       Part<TransportPriorityOverride>(go);
       Part<PollutionEffectsHandler>(go);

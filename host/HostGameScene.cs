@@ -75,7 +75,7 @@ namespace Host {
       Add<ActorStatisticsAgent>(human.gameObject);
       Add<CompanyStats>(human.gameObject);
       Add<CompanySharesAgent>(human.gameObject).bundlePurchaseBillCategory = Asset<MoneyBillCategory>("SharePurchases");
-      Add<RegionPurchaseAgent>(human.gameObject);
+      Add<RegionPurchaseAgent>(human.gameObject).billCategory = Asset<MoneyBillCategory>("PermitPurchase");
       Add<LocalPlayerPurchaseOfferAgent>(human.gameObject);
       SerializedData.Set(Add<HqRelocation>(human.gameObject), "_hqPrefab", Asset<Building>("Headquarters"));
       Add<TransportPriorityOverride>(human.gameObject);
@@ -163,6 +163,8 @@ namespace Host {
       SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
       speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
+      // The window that shows a competitor's offer for one of the player's regions, closed until one comes.
+      Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false));
       // The hints of the build modes follow the pointer.
       Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
       // The construction bar's headquarters button: the player's first placement.

@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>
+  /// Regions and their permits in a career game with one competitor: building needs the region's permit, and a
+  /// competitor's offer for one of the player's regions is answered in the offer window.
+  /// </summary>
+  public class RegionPermitTests
+  {
+    /// <summary>
+    /// Starts a career game, places the headquarters in the largest region and gives the player another region's
+    /// permit, as a won permit auction does; returns that region.
+    /// </summary>
+    static Region StartWithASecondRegion()
+    {
+      TestPlayer.StartGame(ai: 1);
+      Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+      Building park = TestPlayer.Asset<Building>("Park");
+      Region second = RegionManager.instance.regions.First(r => PermitManager.instance.GetPermitOwner(r) == null && TestPlayer.FindSpot(park, r, Direction.South, 0,
+        TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt")) >= 0);
+      Assert.NotEqual(hq.region, second);
+      PermitManager.instance.GrantPermitToActor(second, null, Player.humanPlayer);
+      return second;
+    }
+
+    static PermitPurchaseOfferWindowViewModel Window => Resources.FindObjectsOfTypeAll<PermitPurchaseOfferWindowViewModel>().Single();
+
+    [Fact]
+    public void AcceptingACompetitorsOfferSellsTheRegionWithItsBuildingsAndRoadsForItsValue()
+    {
+      Region region = StartWithASecondRegion();
+      try
+      {
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        Building park = BuildingManager.instance.GetBuilding(TestPlayer.Place(TestPlayer.Asset<Building>("Park"), region));
+        Assert.NotNull(park);
+        int roadTile = park.topology.GetAnyConnectionTile(park.tile, park.rotation, "Road");
+        Assert.Same(Player.humanPlayer, ConnectivityNetworks.Road.realityLayer.GetOwner(roadTile));
+        Assert.False(Window.isOpen);
+
+        // The competitor's offer (the developer console's force_permit_offer makes the one its expansion would).
+        Player.humanPlayer.Get<LocalPlayerPurchaseOfferAgent>().DebugForceRandomOffer();
+        TestPlayer.Run(2);
+
+        Assert.True(Window.isOpen);
+        Assert.Equal(region, Window.region);
+        Assert.Same(ai, Window.offeringActor);
+        // The region's permit price and three quarters of what the player paid for building there.
+        int value = PermitManager.instance.GetPermitCost(region) + (int) (0.75 * park.paidToBuildAmount);
+        Assert.Equal(value, Window.offeredAmount);
+        double money = TestPlayer.Money(Player.humanPlayer), aiMoney = TestPlayer.Money(ai);
+
+        Window.AcceptOffer();
+        TestPlayer.Run(2);
+
+        Assert.False(Window.isOpen);
+        Assert.Same(ai, PermitManager.instance.GetPermitOwner(region));
+        Assert.Equal(money + value, TestPlayer.Money(Player.humanPlayer));
+        Assert.Equal(aiMoney - value, TestPlayer.Money(ai));
+        Assert.Same(ai, park.buildingOwner);
+        Assert.DoesNotContain(park, Player.humanPlayer.buildings);
+        Assert.Same(ai, ConnectivityNetworks.Road.realityLayer.GetOwner(roadTile));
+        // The player can no longer build there.
+        new BuildingConstructionBarMenuEntryViewModel(TestPlayer.Asset<Building>("Park"), null).Invoke();
+        Assert.Equal(-1, TestPlayer.FindSpot(TestPlayer.Asset<Building>("Park"), region, BuildBuildingMode.instance.rotation));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ARejectedOfferChangesNothingAndAnUnansweredOneIsRejectedAfterItsDays()
+    {
+      Region region = StartWithASecondRegion();
+      try
+      {
+        var offers = Player.humanPlayer.Get<LocalPlayerPurchaseOfferAgent>();
+        double money = TestPlayer.Money(Player.humanPlayer);
+
+        offers.DebugForceRandomOffer();
+        TestPlayer.Run(2);
+        Window.RejectOffer();
+        TestPlayer.Run(2);
+        Assert.False(Window.isOpen);
+        Assert.False(offers.HasOffer());
+        Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
+        Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
+
+        // Left open, the offer lapses at the end of its last day.
+        offers.DebugForceRandomOffer();
+        TestPlayer.Run(2);
+        Assert.True(Window.isOpen);
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        GameDate start = TimeManager.instance.today;
+        Assert.True(TestPlayer.Run(20000, () => !Window.isOpen));
+        Assert.Equal(offers.autoRejectAfterDays, TimeManager.instance.today.CountDays() - start.CountDays());
+        Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+  }
+}
