@@ -133,9 +133,10 @@ namespace ProjectAutomata.Tests
         Assert.Same(hq, BuildingManager.instance.GetBuilding(hq.tile));
         Assert.False(BuildBuildingMode.instance.enabled);
         Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
-        // Only now is the AI handed a starting region, which is not the player's.
-        Assert.True(ai.buildingQueue.HasRequestForBuilding(hqPrefab));
-        Assert.DoesNotContain(ai.ownedRegions, r => r == region);
+        // Only now is the AI handed a starting region, which is not the player's, and it builds there.
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Assert.NotEqual(region, ai.hq.region);
+        Assert.Same(ai, PermitManager.instance.GetPermitOwner(ai.hq.region));
       }
       finally
       {
