@@ -13,11 +13,11 @@ namespace ProjectAutomata.Tests
   internal static class TestPlayer
   {
     /// <summary>Starts a new game from the menu as the host does and runs frames until its calendar is set (paused).</summary>
-    public static void StartGame(int ai = 0, bool freePlay = false)
+    public static void StartGame(int ai = 0, bool freePlay = false, string terraforming = "On")
     {
       HostStartTests.Start(600);
       var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
-      var choices = new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", ai.ToString() }, { "Rivers", "1" } };
+      var choices = new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", ai.ToString() }, { "Rivers", "1" }, { "Terraforming", terraforming } };
       HostNewGame.Play(screen, "42", freePlay, choices);
       Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
     }
@@ -396,6 +396,24 @@ namespace ProjectAutomata.Tests
         Assert.Equal(action.node.resourceProduct, node.resourceProduct);
         Assert.Null(World.ResourceNodes.resourceNodes[other]);
         Assert.Equal(money - action.node.buildCost, TestPlayer.Money(Player.humanPlayer));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void WithTerraformingOffTheToolIsGoneAndItsEntriesLocked()
+    {
+      TestPlayer.StartGame(terraforming: "Off");
+      try
+      {
+        Assert.False(GameParametersManager.instance.difficulty.terraforming);
+        Assert.Null(TerraformingEditMode.instance);
+        Assert.True(new TerraformingActionConstructionBarMenuEntryViewModel(TestPlayer.Asset<TerraformingAction>("Flatten")).isLocked);
+        // Resource nodes are still painted.
+        Assert.False(new TerraformingActionConstructionBarMenuEntryViewModel(TestPlayer.Asset<TerraformingAction>("IronOre")).isLocked);
       }
       finally
       {
