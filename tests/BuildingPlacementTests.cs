@@ -153,6 +153,7 @@ namespace ProjectAutomata.Tests
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         Building park = TestPlayer.Asset<Building>("Park");
         double money = TestPlayer.Money(Player.humanPlayer);
+        Assert.False(new BuildingConstructionBarMenuEntryViewModel(park, null).isLocked);
 
         int spot = TestPlayer.Place(park, region);
 
