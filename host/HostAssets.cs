@@ -28,7 +28,7 @@ namespace Host {
       version.major = 1;
       version.build = "1";
       version.commitHash = "0";
-      version.savegameVersion = 1;
+      version.savegameVersion = 2302;
       Resources.Add("Version", version);
 
       var theme = Create<Theme>("Default");

@@ -12,7 +12,6 @@ namespace Host {
       Texts(Add<LocalizedTextTable>("LocalizedTextTable"));
       Add<EventDispatcher>("EventDispatcher");
       Add<CustomUpdateManager>("CustomUpdateManager");
-      CameraRig();
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
       Add<DemolishManager>("DemolishManager");
@@ -48,6 +47,8 @@ namespace Host {
       Add<WorldWater>(world.gameObject);
       Add<WormholeManager>(world.gameObject);
       Add<StaticBatching>(world.gameObject);
+      // After the World: the camera's first transition looks at the world's water level as it wakes.
+      CameraRig();
 
       State state = Add<State>("State");
       state.pathfinder = Add<StatePathfinder>(state.gameObject);
@@ -129,8 +130,11 @@ namespace Host {
       Add<PrAndMarketingManager>("PrAndMarketingManager");
       Add<ResourceRespawnManager>("ResourceRespawnManager");
       Add<SavegameManager>("SavegameManager");
-      Add<QuicksaveManager>("QuicksaveManager");
-      Add<AutosaveManager>("AutosaveManager");
+      // The saving animations, shown while a quick or auto save is written.
+      QuicksaveManager quicksave = Add<QuicksaveManager>("QuicksaveManager");
+      quicksave.uiAnimation = Add<Animator>(Child("SavingAnimation", quicksave.transform, false));
+      AutosaveManager autosave = Add<AutosaveManager>("AutosaveManager");
+      autosave.uiAnimation = Add<Animator>(Child("SavingAnimation", autosave.transform, false));
       Add<UIManager>("UIManager");
       Add<NotificationManager>("NotificationManager");
       Add<AudioManager>("AudioManager");
@@ -180,8 +184,11 @@ namespace Host {
       SerializedData.Set(cameras, "_sharpnessIntensity", new[] { 0.25f, 0.5f, 1f });
       SerializedData.Set(cameras, "tiltShiftDistanceValues", new[] { 0f, 1f, 2f });
       SerializedData.Set(cameras, "tiltShiftStrengthValues", new[] { 0f, 1f, 2f });
-      SerializedData.Set(cameras, "_lockedMode", LockedMode<LockedCameraMode>(camera.transform, CameraModeType.LOCKED));
-      SerializedData.Set(cameras, "_topDownMode", LockedMode<TopDownCameraMode>(camera.transform, CameraModeType.TOPDOWN));
+      // The locked modes share one rotation controller, a manager that the savegame keeps once.
+      var rotation = Add<CameraRotationController>(camera.gameObject);
+      SerializedData.Set(rotation, "pitchAngles", new[] { 30f, 45f, 60f });
+      SerializedData.Set(cameras, "_lockedMode", LockedMode<LockedCameraMode>(camera.transform, CameraModeType.LOCKED, rotation));
+      SerializedData.Set(cameras, "_topDownMode", LockedMode<TopDownCameraMode>(camera.transform, CameraModeType.TOPDOWN, rotation));
       var flyby = Add<FlybyCameraMode>(Child("Flyby", camera.transform, true));
       Mode(flyby, CameraModeType.FLYBY);
       SerializedData.Set(cameras, "_flybyMode", flyby);
@@ -206,11 +213,10 @@ namespace Host {
       Resources.Add("HostPrefabs/TextPopup", popupPrefab);
     }
 
-    private static T LockedMode<T>(Transform camera, CameraModeType type) where T : LockedCameraMode {
+    private static T LockedMode<T>(Transform camera, CameraModeType type, CameraRotationController rotation) where T : LockedCameraMode {
       var mode = Add<T>(Child(type.ToString(), camera, true));
       Mode(mode, type);
-      mode.rotationController = Add<CameraRotationController>(mode.gameObject);
-      SerializedData.Set(mode.rotationController, "pitchAngles", new[] { 30f, 45f, 60f });
+      mode.rotationController = rotation;
       SerializedData.Set(mode, "angles", new[] { 30f, 45f, 60f });
       var zoom = Add<CameraZoomController>(mode.gameObject);
       SerializedData.Set(mode, "zoomController", zoom);

@@ -70,6 +70,10 @@ namespace Host {
       menu.mainNavigation = Add<NavigationMenuUI>(Child("Navigation", shown.transform, true));
       menu.saveGameDialog = Child("SaveGameDialog", shown.transform, false);
       menu.dialog = Dialog(shown.transform);
+      // The savegame list, on the save dialog that the menu opens (in a game too, as the pause menu).
+      menu.savegameUi = Add<SavegameUI>(menu.saveGameDialog);
+      menu.savegameUi.dialog = menu.dialog;
+      menu.savegameUi.dialogs = menu.dialogs;
       HostNewGame.Screen(shown.transform, menu.dialog);
       menu.moduleLoadingOverlay = Child("ModuleLoadingOverlay", menu.transform, false);
       menu.moduleLoadingName = Add<TextMeshProUGUI>(Child("ModuleName", menu.moduleLoadingOverlay.transform, true));

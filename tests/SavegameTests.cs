@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>Saving a running game (from the pause menu, by the autosave) and loading it back from the menu.</summary>
+  public class SavegameTests : IDisposable
+  {
+    static readonly string Saves = System.IO.Path.Combine(Application.persistentDataPath, "TestSaves");
+
+    public SavegameTests()
+    {
+      // The saves go to the user's application data folder: here a folder of the tests' own, as a new run finds it.
+      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Saves);
+      typeof(SavegameStorage).GetField("savegamePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+      if (Directory.Exists(Saves)) Directory.Delete(Saves, true);
+    }
+
+    public void Dispose()
+    {
+      Engine.Reset();
+      if (Directory.Exists(Saves)) Directory.Delete(Saves, true);
+    }
+
+    /// <summary>Starts a new game from the menu's new-game screen and runs until the world is ready and its calendar set.</summary>
+    internal static void StartNewGame(string seed, Dictionary<string, string> choices = null)
+    {
+      HostStartTests.Start(600);
+      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), seed, false,
+        choices ?? new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" } });
+      WaitForGame(null);
+    }
+
+    /// <summary>Runs frames until a game other than the one given is up with its calendar set.</summary>
+    internal static void WaitForGame(World previous)
+    {
+      for (int i = 0; i < 3000; i++)
+      {
+        Engine.Step();
+        if (World.instance && World.instance != previous && World.instance.isWorldReady && TimeManager.instance.IsInvoking("NewDay")) return;
+      }
+      throw new TimeoutException("The game did not come up.");
+    }
+
+    internal static void PlayDays(int days)
+    {
+      int end = TimeManager.instance.today.CountDays() + days;
+      Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+      for (int i = 0; i < 100000 && TimeManager.instance.today.CountDays() < end; i++) Engine.Step();
+      SpeedControls.instance.SetPause();
+    }
+
+    /// <summary>The player goes back to the main menu from the pause menu and confirms.</summary>
+    static MainMenu ReturnToMainMenu()
+    {
+      MainMenu.instance.Show();
+      MainMenu.instance.ReturnToMainMenu();
+      MainMenu.instance.dialog.OnOption1Clicked();
+      for (int i = 0; i < 600 && !(SceneManager.GetActiveScene().name == "MainMenu" && MainMenu.instance && !MainMenu.instance.isIngame); i++)
+        Engine.Step();
+      Engine.Step();
+      return MainMenu.instance;
+    }
+
+    /// <summary>What the player sees of a game: the date, every company's money, the map, and each building and town.</summary>
+    static List<string> Snapshot()
+    {
+      var lines = new List<string> { "date " + TimeManager.instance.today, "world " + World.instance.worldName + " " + World.Size };
+      lines.AddRange(ActorManager.instance.actors.Select(a => $"actor {a.id} {a} {(a.money != null ? MoneyManager.instance.GetBalance(a.money) : 0)}"));
+      lines.AddRange(BuildingManager.instance.buildingsList.Select(b => $"building {b.buildingName} {b.tile} {b.rotation} {b.buildingOwner?.id} {b.settlement?.settlementName}"));
+      lines.AddRange(SettlementManager.instance.settlements.Select(s => $"town {s.settlementName} {s.population}"));
+      lines.AddRange(RegionManager.instance.regions.Select(r => $"region {r.id} {r.settlement?.settlementName} {PermitManager.instance.GetPermitOwner(r)?.id}"));
+      lines.Add("height " + string.Join(",", World.instance.height.GetHeightData()));
+      lines.Add("water " + string.Join(",", World.Water.GetWaterData()));
+      lines.Add("resources " + string.Join(",", World.ResourceNodes.GetResourceNodesData().Select(k => k.Key + ":" + k.Value.Count)));
+      lines.Add("roads " + string.Join(",", State.instance.stateConnections));
+      return lines;
+    }
+
+    [Fact]
+    public void AGameSavedFromThePauseMenuLoadsFromTheMenusListWithItsDateMoneyWorldAndBuildings()
+    {
+      StartNewGame("42");
+      PlayDays(3);
+      List<string> saved = Snapshot();
+      MainMenu menu = MainMenu.instance;
+      menu.Show();
+      menu.saveGameDialog.SetActive(true);
+      menu.savegameUi.CreateSavegame("My game");
+      Assert.True(File.Exists(SavegameStorage.GetSavegamePath("My game")));
+
+      menu = ReturnToMainMenu();
+      Assert.True(menu.canContinueLastGame);
+      // The save dialog lists the saves; a double click on one loads it.
+      menu.saveGameDialog.SetActive(true);
+      // The list is read in the background; the screen shows it once read.
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      while (menu.savegameUi.loadingTask != null && watch.Elapsed.TotalSeconds < 20) Engine.Step();
+      SavegameUI.SavegameUIEntry entry = Assert.Single(menu.savegameUi.savegames);
+      Assert.Equal("My game", entry.header.name);
+      menu.savegameUi.SetSavegameEntryAndLoadGameWhenAlreadySet(entry);
+      menu.savegameUi.SetSavegameEntryAndLoadGameWhenAlreadySet(entry);
+      WaitForGame(null);
+
+      Assert.True(World.instance.isLoadedFromSavegame);
+      Assert.Equal(saved, Snapshot());
+      // The loaded game goes on from the saved day.
+      GameDate day = TimeManager.instance.today;
+      PlayDays(1);
+      Assert.Equal(day.AddDays(1), TimeManager.instance.today);
+    }
+  }
+}
