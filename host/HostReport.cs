@@ -15,7 +15,8 @@ namespace Host {
       int water = Enumerable.Range(0, ProjectAutomata.World.SizeIndex).Count(world.water.IsWater);
       uint terrain = 2166136261;
       foreach (byte h in heights) terrain = (terrain ^ h) * 16777619;
-      Console.WriteLine($"[world] seed {ProjectAutomata.World.seed}, {ProjectAutomata.World.Size} x {ProjectAutomata.World.Size} tiles: " +
+      // The seed as the pause menu shows it: the world's parameters, which a loaded game takes from its save.
+      Console.WriteLine($"[world] seed {MainMenu.instance.worldSeed}, {ProjectAutomata.World.Size} x {ProjectAutomata.World.Size} tiles: " +
                         $"heights {heights.Min()}..{heights.Max()}, {water} water tiles, terrain #{terrain:x8}");
       var regions = RegionManager.instance.regions.ToList();
       Console.WriteLine($"[world] {regions.Count} regions: " + string.Join(", ", regions.Select(r => $"{r.regionName} {Tile.GetCoordinateString(r.center)}")));

@@ -3,12 +3,14 @@
 // or the days asked for have passed; then it stores the player's settings as the engine does when the application
 // ends. What it prints beside the game's log is what the screen shows: the bootstrap steps, the scene that is up,
 // the world once generated, the calendar day by day, and the date, money and counts when it stops.
-// Usage: Host.exe [no-intro] [--frames N] [--days N [--seed S] [--freeplay] [--speed 1|2|3] [--<choice> <value>]...]
+// Usage: Host.exe [no-intro] [--frames N] [--days N [--seed S] [--freeplay] [--speed 1|2|3] [--<choice> <value>]... [--continue]
+//   [--save NAME]]
 //   no-intro is read by the game's GameBootstrapper from the command line. With --days, the player starts a new game
 //   from the menu's new-game screen with the choices given (see HostNewGame.Choices: --size 128|256|512, --ai 0..3,
 //   --rivers 0..3, --coasts 0..4, --lakes None|Few|Normal|Many, --terrain Flat|Normal|Rough, --resources
 //   Low|Normal|High, --frequency Many|Normal|Few, --loan None|1M|2M|5M, ...), unpauses at the chosen speed and plays
-//   that many days.
+//   that many days. With --continue the player presses the menu's Continue instead (the latest save, MainMenu.LoadLatestSave);
+//   with --save, once the days are played, the player saves the game under NAME from the pause menu's save dialog.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,17 +25,19 @@ namespace Host {
 
     public static int Main(string[] args) {
       int maxFrames = -1, days = 0, speed = 3;
-      string seed = null;
-      bool freePlay = false;
+      string seed = null, saveName = null;
+      bool freePlay = false, continueGame = false;
       var choices = new List<KeyValuePair<string, string>>();
       for (int i = 0; i < args.Length; i++) {
         string key = args[i].StartsWith("--", StringComparison.Ordinal) ? args[i].Substring(2) : null;
         if (key == null) continue;
         if (key == "freeplay") freePlay = true;
+        else if (key == "continue") continueGame = true;
         else if (i + 1 >= args.Length) throw new ArgumentException($"--{key} needs a value.");
         else if (key == "frames") maxFrames = int.Parse(args[++i]);
         else if (key == "days") days = int.Parse(args[++i]);
         else if (key == "seed") seed = args[++i];
+        else if (key == "save") saveName = args[++i];
         else if (key == "speed") speed = int.Parse(args[++i]);
         else if (HostNewGame.Choices.TryGetValue(key, out string option)) choices.Add(new KeyValuePair<string, string>(option, args[++i]));
         else throw new ArgumentException($"Unknown option --{key}.");
@@ -61,7 +65,8 @@ namespace Host {
         // The player opens the new-game screen once the menu has its module, makes the choices and presses Play.
         if (!started && scene == "MainMenu" && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null) {
           started = true;
-          HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().First(), seed, freePlay, choices);
+          if (continueGame) MainMenu.instance.LoadLatestSave();
+          else HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().First(), seed, freePlay, choices);
         }
         // The world is ready and the calendar set when the game has started paused: the player clicks a speed.
         TimeManager time = scene == "game" ? TimeManager.instance : null;
@@ -78,8 +83,17 @@ namespace Host {
         }
         if (day - firstDay >= days) break;
       }
-      PlayerPrefs.Save();
       if (firstDay >= 0) HostReport.Screen();
+      if (firstDay >= 0 && saveName != null) {
+        // The pause menu's save dialog lists the saves (read in the background); a name already taken asks to overwrite.
+        MainMenu.instance.Show();
+        MainMenu.instance.saveGameDialog.SetActive(true);
+        while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
+        MainMenu.instance.savegameUi.CreateSavegame(saveName);
+        if (MainMenu.instance.dialog.gameObject.activeSelf) MainMenu.instance.dialog.OnOption1Clicked();
+        Console.WriteLine($"[screen] saved as {saveName}");
+      }
+      PlayerPrefs.Save();
       GameModule module = GameModuleRepository.instance ? GameModuleRepository.instance.currentModule : null;
       Console.WriteLine($"[host] stopped after {frames} frames in scene {scene}; game module: {(module ? module.displayName : "none")}");
       return 0;

@@ -117,5 +117,29 @@ namespace ProjectAutomata.Tests
       PlayDays(1);
       Assert.Equal(day.AddDays(1), TimeManager.instance.today);
     }
+
+    [Fact]
+    public void TheAutosaveRotatesThroughItsSlotsAndTheMenusContinueLoadsTheLatestSave()
+    {
+      StartNewGame("7");
+      // The player's options: autosave off at first, two autosave slots.
+      GameOptions.autosaveInterval = float.PositiveInfinity;
+      GameOptions.autosaveSlots = 2;
+      PlayDays(2);
+      List<string> saved = Snapshot();
+
+      // Autosaving every second of real time: the saves take slots 2, 1, 2...
+      GameOptions.autosaveInterval = 1f;
+      for (int i = 0; i < 200; i++) Engine.Step();
+      SavegameStorage.WaitSavingCompleted();
+      Assert.Equal(new[] { "Autosave 1.sav", "Autosave 2.sav" }, SavegameStorage.GetAllSavegamePaths().Select(System.IO.Path.GetFileName).OrderBy(n => n));
+      GameOptions.autosaveInterval = float.PositiveInfinity;
+
+      MainMenu menu = ReturnToMainMenu();
+      Assert.True(menu.canContinueLastGame);
+      menu.LoadLatestSave();
+      WaitForGame(null);
+      Assert.Equal(saved, Snapshot());
+    }
   }
 }
