@@ -141,5 +141,43 @@ namespace ProjectAutomata.Tests
       WaitForGame(null);
       Assert.Equal(saved, Snapshot());
     }
+
+    [Fact]
+    public void LoadingASaveChecksItsModuleVersionAndModsFirstAndAsksBeforeLoadingAnOutdatedOne()
+    {
+      HostStartTests.Start(600);
+      MainMenu menu = MainMenu.instance;
+      SavegameUI list = menu.savegameUi;
+      SavegameHeader Header(string module, int version, params string[] mods) => new SavegameHeader {
+        name = "Old", module = module, saveFormatVersion = version,
+        mods = mods.Select(m => new SavegameHeader.ModEntryInfo { name = m, version = 1 }).ToArray()
+      };
+      bool Asked() => menu.dialog.gameObject.activeSelf;
+
+      // A save of a module whose DLC the player doesn't own is refused: the dialog's answer loads nothing.
+      list.LoadGame(Header(HostAssets.DlcModuleId, 2000), "dlc.sav");
+      Assert.True(Asked());
+      menu.dialog.OnOption1Clicked();
+      Assert.False(WorldStartupParameters.IsStaged());
+
+      // Formats before the module system (below 200) and between 300 and 1999 are outdated; saves of mods that
+      // aren't loaded are missing them: the player is asked, and "No" loads nothing.
+      foreach (SavegameHeader header in new[] { Header(null, 199), Header(HostAssets.BaseModuleId, 300), Header(null, 1999),
+                 Header(HostAssets.BaseModuleId, 2000, "Base", "Missing") })
+      {
+        list.LoadGame(header, "old.sav");
+        Assert.True(Asked());
+        menu.dialog.OnOption2Clicked();
+        Assert.False(WorldStartupParameters.IsStaged());
+      }
+
+      // Formats 200 to 299 and from 2000 load at once; an outdated one loads when the player says "Yes".
+      list.LoadGame(Header(null, 299, "Base"), "current.sav");
+      Assert.False(Asked());
+      Assert.Equal("current.sav", ((WorldStartupParameters.WorldSourceLoad)WorldStartupParameters.Retrieve().worldSource).fileName);
+      list.LoadGame(Header(null, 150), "old.sav");
+      menu.dialog.OnOption1Clicked();
+      Assert.Equal("old.sav", ((WorldStartupParameters.WorldSourceLoad)WorldStartupParameters.Retrieve().worldSource).fileName);
+    }
   }
 }
