@@ -58,6 +58,11 @@ namespace Host {
       Register(Personality());
       Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
+      // The world events of the content folder take part in the daily roll, which draws the events whose trigger mode
+      // is MANUAL: their model has no field for it. The seasons have no model at all.
+      foreach (StaticWorldEventData worldEvent in loaded.OfType<StaticWorldEventData>()) worldEvent.triggerMode = WorldEventTriggerMode.MANUAL;
+      Seasons(data.GetAsset<StaticWorldEventData>("WinterFrost"));
+
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
       data.FlushNameOnlyObjects();
@@ -153,6 +158,21 @@ namespace Host {
       generation.respawnRadius = new RangedInt(2, 6);
       generation.respawnTime = new RangedInt(60, 120);
       return generation;
+    }
+
+    /// <summary>The calendar's four seasons, three months each from March; winter brings its frost event.</summary>
+    private static void Seasons(StaticWorldEventData winterEvent) {
+      string[] names = { "Spring", "Summer", "Autumn", "Winter" };
+      for (int i = 0; i < names.Length; i++) {
+        var season = ScriptableObject.CreateInstance<SeasonDefinition>();
+        season.name = season.seasonName = names[i];
+        season.startMonth = 3 + 3 * i;
+        season.endMonth = season.startMonth % 12 + 3;
+        season.description = "";
+        season.postProcessProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+        if (names[i] == "Winter") season.seasonEvent = winterEvent;
+        Register(season);
+      }
     }
 
     /// <summary>The look of a content object in every theme: the blank placeholder.</summary>

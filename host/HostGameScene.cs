@@ -113,9 +113,15 @@ namespace Host {
       Add<AchievementManager>("AchievementManager");
       Add<EndGameManager>("EndGameManager");
       Add<WorldEventManager>("WorldEventManager");
-      Add<SeasonManager>("SeasonManager");
+      // The seasons blend their looks through two post-processing volumes.
+      SeasonManager seasons = Add<SeasonManager>("SeasonManager");
+      seasons.seasonVolumeCurrent = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(seasons.gameObject);
+      seasons.seasonVolumeLast = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(seasons.gameObject);
+      // Pollution on the CPU (the GPU strategies read back nothing here): a polluter's tile is at full pollution.
       PollutionManager pollution = Add<PollutionManager>("PollutionManager");
-      pollution.pollutionStrategy = Add<DummyPollutionStrategy>(pollution.gameObject);
+      var pollutionStrategy = Add<DummyPollutionStrategy>(pollution.gameObject);
+      pollutionStrategy.polluterColor = Color.red;
+      pollution.pollutionStrategy = pollutionStrategy;
       Add<VehicleManager>("VehicleManager");
       Add<VehicleMovementManager>("VehicleMovementManager");
       Add<TrafficManager>("TrafficManager");

@@ -70,7 +70,7 @@ namespace ProjectAutomata.Tests
       return MainMenu.instance;
     }
 
-    /// <summary>What the player sees of a game: the date, every company's money, the map, and each building and town.</summary>
+    /// <summary>What the player sees of a game: the date, every company's money and events, the map, each building and town.</summary>
     static List<string> Snapshot()
     {
       var lines = new List<string> { "date " + TimeManager.instance.today, "world " + World.instance.worldName + " " + World.Size };
@@ -78,6 +78,9 @@ namespace ProjectAutomata.Tests
       lines.AddRange(BuildingManager.instance.buildingsList.Select(b => $"building {b.buildingName} {b.tile} {b.rotation} {b.buildingOwner?.id} {b.settlement?.settlementName}"));
       lines.AddRange(SettlementManager.instance.settlements.Select(s => $"town {s.settlementName} {s.population}"));
       lines.AddRange(RegionManager.instance.regions.Select(r => $"region {r.id} {r.settlement?.settlementName} {PermitManager.instance.GetPermitOwner(r)?.id}"));
+      lines.AddRange(ActorManager.instance.actors.Where(a => a.worldEvents != null)
+        .SelectMany(a => a.worldEvents.GetActiveStaticEvents().Select(e => $"event {a.id} {e.data.name} {e.duration} {e.effects.Count}")));
+      lines.Add("season " + SeasonManager.instance.activeSeason?.name);
       lines.Add("height " + string.Join(",", World.instance.height.GetHeightData()));
       lines.Add("water " + string.Join(",", World.Water.GetWaterData()));
       lines.Add("resources " + string.Join(",", World.ResourceNodes.GetResourceNodesData().Select(k => k.Key + ":" + k.Value.Count)));
