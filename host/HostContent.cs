@@ -62,6 +62,19 @@ namespace Host {
       // is MANUAL: their model has no field for it. The seasons have no model at all.
       foreach (StaticWorldEventData worldEvent in loaded.OfType<StaticWorldEventData>()) worldEvent.triggerMode = WorldEventTriggerMode.MANUAL;
       Seasons(data.GetAsset<StaticWorldEventData>("WinterFrost"));
+      // How a game is lost (no model): all towns dead, or the company taken over by a competitor.
+      var allDead = ScriptableObject.CreateInstance<SettlementsAllDeadCondition>();
+      allDead.name = "AllTownsDead";
+      allDead.type = EndgameType.FAILURE;
+      allDead.title = "Ghost towns";
+      allDead.description = "Every town on the map has died.";
+      Register(allDead);
+      var takeover = ScriptableObject.CreateInstance<HostileTakeoverEventCondition>();
+      takeover.name = "TakenOver";
+      takeover.type = EndgameType.FAILURE;
+      takeover.title = "Hostile takeover";
+      takeover.description = "A competitor bought all of your company's shares.";
+      Register(takeover);
 
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();

@@ -111,7 +111,7 @@ namespace Host {
       Add<ScenarioManager>("ScenarioManager");
       Add<TutorialManager>("TutorialManager");
       Add<AchievementManager>("AchievementManager");
-      Add<EndGameManager>("EndGameManager");
+      Add<EndGameManager>("EndGameManager").scoreFormula = Asset<Formula>("EndGameScore");
       Add<WorldEventManager>("WorldEventManager");
       // The seasons blend their looks through two post-processing volumes.
       SeasonManager seasons = Add<SeasonManager>("SeasonManager");
@@ -163,7 +163,18 @@ namespace Host {
       speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
       Add<EscapeControl>("EscapeControl");
-      Add<FullscreenPanelManager>("FullscreenPanelManager");
+      // The fullscreen panels: the end of the game, over the paused game.
+      FullscreenPanelManager panels = Add<FullscreenPanelManager>("FullscreenPanelManager");
+      var endGamePanel = new GameObject("EndGamePanel", typeof(RectTransform));
+      endGamePanel.transform.SetParent(hud.transform);
+      endGamePanel.SetActive(false);
+      Add<EndGameUI>(endGamePanel);
+      SerializedData.Set(panels, "_entries", new[] {
+        new FullscreenPanelManager.FullscreenPanelConfigEntry {
+          id = "End Game", panel = (RectTransform)endGamePanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
+          openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
+        }
+      });
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");
