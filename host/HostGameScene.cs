@@ -10,6 +10,8 @@ namespace Host {
   public static partial class HostScenes {
     private static void BuildGame() {
       Texts(Add<LocalizedTextTable>("LocalizedTextTable"));
+      // Before the dispatcher, whose events its conditions stop listening to as the scene goes.
+      Add<EndGameManager>("EndGameManager").scoreFormula = Asset<Formula>("EndGameScore");
       Add<EventDispatcher>("EventDispatcher");
       Add<CustomUpdateManager>("CustomUpdateManager");
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
@@ -18,6 +20,10 @@ namespace Host {
       // The building mode (idle until the player picks a building), whose placements the undo stack follows.
       BuildBuildingMode build = Add<BuildBuildingMode>("BuildBuildingMode");
       build.holoMaterial = new Material(Shader.Find("Hologram")) { name = "Hologram" };
+      // Its hints beside the building being placed: rotate and keep building, rotate only, with modules.
+      build.ui = Child("BuildHint", build.transform, false);
+      build.uiRotateOnly = Child("RotateHint", build.transform, false);
+      build.uiWithModules = Child("ModulesHint", build.transform, false);
       build.enabled = false;
       Add<BuildModeUndo>("BuildModeUndo");
       Add<GameParametersManager>("GameParametersManager");
@@ -111,7 +117,6 @@ namespace Host {
       Add<ScenarioManager>("ScenarioManager");
       Add<TutorialManager>("TutorialManager");
       Add<AchievementManager>("AchievementManager");
-      Add<EndGameManager>("EndGameManager").scoreFormula = Asset<Formula>("EndGameScore");
       Add<WorldEventManager>("WorldEventManager");
       // The seasons blend their looks through two post-processing volumes.
       SeasonManager seasons = Add<SeasonManager>("SeasonManager");
@@ -148,6 +153,7 @@ namespace Host {
       Add<PassivePollutionEffectManager>("PassivePollutionEffectManager");
       Add<PrefabPool>("PrefabPool");
       Add<MapOverlayManager>("MapOverlayManager");
+      MapOverlays(visuals.regionMaterial);
       // The windows the game opens (building panels), on a grid over the screen.
       GameObject windowCanvas = new GameObject("Windows", typeof(RectTransform));
       windowCanvas.SetActive(false);
@@ -162,6 +168,13 @@ namespace Host {
       SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
       speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
+      Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
+      // The developer console, with the commands that act on the world.
+      PAConsole console = Add<PAConsole>("DevConsole");
+      console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);
+      console.pathfindingQueryDebugger = Child("PathfindingQueryDebugger", console.transform, false);
+      console.iWorkedHardAchievement = ScriptableObject.CreateInstance<Achievement>();
+      console.iWorkedHardAchievement.name = "IWorkedHard";
       Add<EscapeControl>("EscapeControl");
       // The fullscreen panels: the end of the game, over the paused game.
       FullscreenPanelManager panels = Add<FullscreenPanelManager>("FullscreenPanelManager");
@@ -227,6 +240,38 @@ namespace Host {
       popups.textPopupPrefab = Add<PopupMessage>(popupPrefab);
       popups.textPopupPrefab.text = Add<TMPro.TextMeshProUGUI>(popupPrefab);
       Resources.Add("HostPrefabs/TextPopup", popupPrefab);
+    }
+
+    /// <summary>
+    /// The map's overlays, one shown at a time: pollution (a heatmap effect of the overlays' volume), traffic on the
+    /// roads (a heatmap shader on the road's materials) and the grid that the build modes show (on the terrain).
+    /// </summary>
+    private static void MapOverlays(Material terrain) {
+      var overlays = new GameObject("MapOverlays");
+      var volume = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(overlays);
+      volume.sharedProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+      volume.sharedProfile.AddSettings<PollutionHeatmap>();
+      volume.sharedProfile.AddSettings<PollutionFog>();
+      PollutionOverlay pollution = Overlay<PollutionOverlay>(overlays, "pollution", "Pollution");
+      pollution.overlaysVolume = volume;
+      HeatmapOverlay traffic = Overlay<HeatmapOverlay>(overlays, "traffic", "Traffic");
+      traffic.networkName = "Road";
+      traffic.shader = Shader.Find("Heatmap");
+      traffic.alpha = 0.8f;
+      traffic.hotColor = Color.red;
+      traffic.coldColor = Color.green;
+      WorldGrid grid = Overlay<WorldGrid>(overlays, "grid", "Grid");
+      grid.overridePost = volume;
+      grid.postProcessLayer = Object.FindObjectOfType<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
+      SerializedData.Set(grid, "material", terrain);
+      SerializedData.Set(grid, "_fogFadingDuration", 0.5f);
+    }
+
+    private static T Overlay<T>(GameObject overlays, string id, string displayName) where T : MapOverlayBase {
+      T overlay = Add<T>(Child(displayName, overlays.transform, true));
+      overlay.overlayId = id;
+      overlay._displayName = displayName;
+      return overlay;
     }
 
     private static T LockedMode<T>(Transform camera, CameraModeType type, CameraRotationController rotation) where T : LockedCameraMode {
