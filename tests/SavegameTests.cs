@@ -70,7 +70,7 @@ namespace ProjectAutomata.Tests
       return MainMenu.instance;
     }
 
-    /// <summary>What the player sees of a game: the date, every company's money and events, the map, each building and town.</summary>
+    /// <summary>What the player sees of a game: the date, every company's money and events, the map, each building and town, the view.</summary>
     static List<string> Snapshot()
     {
       var lines = new List<string> { "date " + TimeManager.instance.today, "world " + World.instance.worldName + " " + World.Size };
@@ -81,6 +81,8 @@ namespace ProjectAutomata.Tests
       lines.AddRange(ActorManager.instance.actors.Where(a => a.worldEvents != null)
         .SelectMany(a => a.worldEvents.GetActiveStaticEvents().Select(e => $"event {a.id} {e.data.name} {e.duration} {e.effects.Count}")));
       lines.Add("season " + SeasonManager.instance.activeSeason?.name);
+      SavegameCameraData camera = CameraManager.instance.GetSavegameData();
+      lines.Add($"camera {camera.mode} {camera.position} {camera.zoom}");
       lines.Add("height " + string.Join(",", World.instance.height.GetHeightData()));
       lines.Add("water " + string.Join(",", World.Water.GetWaterData()));
       lines.Add("resources " + string.Join(",", World.ResourceNodes.GetResourceNodesData().Select(k => k.Key + ":" + k.Value.Count)));
@@ -93,6 +95,10 @@ namespace ProjectAutomata.Tests
     {
       StartNewGame("42");
       PlayDays(3);
+      // The player looks at a town from above (the top-down camera's key).
+      CameraManager.instance.ActivateMode(CameraModeType.TOPDOWN);
+      CameraManager.instance.LookAt(SettlementManager.instance.settlements.Last().region.center);
+      Engine.Step();
       List<string> saved = Snapshot();
       MainMenu menu = MainMenu.instance;
       menu.Show();
