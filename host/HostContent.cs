@@ -62,6 +62,26 @@ namespace Host {
       // is MANUAL: their model has no field for it. The seasons have no model at all.
       foreach (StaticWorldEventData worldEvent in loaded.OfType<StaticWorldEventData>()) worldEvent.triggerMode = WorldEventTriggerMode.MANUAL;
       Seasons(data.GetAsset<StaticWorldEventData>("WinterFrost"));
+      // The in-game help, the assistant's campaign and the tutorial (no models).
+      var mapLayersHelp = Register(ScriptableObject.CreateInstance<HelpPanelEntry>());
+      mapLayersHelp.name = mapLayersHelp.title = "Map layers";
+      mapLayersHelp.body = "The map layers panel shows one overlay at a time on the map: pollution, traffic or the grid.";
+      var help = Register(ScriptableObject.CreateInstance<HelpPanelCategory>());
+      ((Object)help).name = help.name = "Basics";
+      help.entries.Add(mapLayersHelp);
+      HostAssets.baseModule.assistantCampaign = Register(Assistant(mapLayersHelp));
+      tutorial = Register(Tutorial(data.GetAsset<StaticWorldEventData>("RoadWorks")));
+      tutorial.worldData = TutorialMap(data);
+      tutorialComposition = ScriptableObject.CreateInstance<WGComposition>();
+      tutorialComposition.name = "TutorialComposition";
+      foreach (WGOperation op in new WGOperation[] {
+        ScriptableObject.CreateInstance<TutorialWorldDataProviderWGOperation>(), ScriptableObject.CreateInstance<ImportTerrainWGOperation>(),
+        ScriptableObject.CreateInstance<WorldFinishWGOperation>(), ScriptableObject.CreateInstance<ImportWorldWGOperation>()
+      }) {
+        op.name = op.GetType().Name;
+        if (op is ImportWorldWGOperation import) import.statePrefab = data.GetAsset<Building>("StateBuilding");
+        tutorialComposition.operations.Add(new WGComposition.OperationEntry { enabled = true, operation = op });
+      }
       // How a game is lost (no model): all towns dead, or the company taken over by a competitor.
       var allDead = ScriptableObject.CreateInstance<SettlementsAllDeadCondition>();
       allDead.name = "AllTownsDead";
@@ -171,6 +191,85 @@ namespace Host {
       generation.respawnRadius = new RangedInt(2, 6);
       generation.respawnTime = new RangedInt(60, 120);
       return generation;
+    }
+
+    /// <summary>The tutorial that the menu starts (MainMenu.StartTutorial).</summary>
+    public static Tutorial tutorial { get; private set; }
+
+    /// <summary>The tutorials' world generation: the tutorial's own map imported (terrain, then regions and towns).</summary>
+    public static WGComposition tutorialComposition { get; private set; }
+
+    /// <summary>
+    /// The tutorial's map (the size the menu gives tutorials, 256): flat land in two halves, a town in each, the
+    /// State's building and no roads yet.
+    /// </summary>
+    private static WorldData TutorialMap(GameData data) {
+      const int size = 256;
+      var map = ScriptableObject.CreateInstance<WorldData>();
+      map.name = "TutorialMap";
+      map.height = Enumerable.Repeat((byte)12, (size + 1) * (size + 1)).ToArray();
+      map.water = new uint[size * size];
+      map.biomes = Enumerable.Repeat((byte)Biome.GRASS, size * size).ToArray();
+      map.regions = new[] { "Millbrook", "Ashford" }.Select((town, half) => new WorldData.ExportedRegion {
+        center = (size / 2) * size + size / 4 + half * size / 2,
+        tiles = Enumerable.Range(0, size * size).Where(t => t % size / (size / 2) == half).ToArray(),
+        hasSettlement = true, settlementName = town, settlementPopulation = 800 + 400 * half,
+        settlementType = data.GetAsset<SettlementType>("Town"), config = data.GetAsset<SettlementConfig>("TownConfig"),
+        sites = new WorldData.ExportedResourceSite[0]
+      }).ToArray();
+      return map;
+    }
+
+    /// <summary>
+    /// The assistant that a new game can have: a campaign whose steps ask the player to show the pollution, then the
+    /// traffic overlay of the map.
+    /// </summary>
+    private static CampaignConfig Assistant(HelpPanelEntry help) {
+      var config = ScriptableObject.CreateInstance<CampaignConfig>();
+      config.name = config.campaignName = "Assistant";
+      config.steps = new[] { "pollution", "traffic" }.Select(overlay => {
+        var objective = ScriptableObject.CreateInstance<Campaign.Objectives.CampaignObjectiveShowMapOverlay>();
+        objective.name = "Show " + overlay;
+        objective.overlayID = overlay;
+        objective.description = $"Show the {overlay} overlay from the map layers panel.";
+        objective.associatedEntry = help;
+        var step = ScriptableObject.CreateInstance<Campaign.CampaignStep>();
+        step.name = objective.name;
+        step.description = $"Let's look at the map's {overlay}.";
+        step.objectives = new Campaign.CampaignObjective[] { objective };
+        return step;
+      }).ToArray();
+      return config;
+    }
+
+    /// <summary>
+    /// The tutorial: a welcome the player reads and leaves with Next, a moment's wait, a world event shown to the
+    /// player, and the last step, which completes it. No computer players; its map is generated.
+    /// </summary>
+    private static Tutorial Tutorial(StaticWorldEventData worldEvent) {
+      var wait = ScriptableObject.CreateInstance<WaitTutorialObjective>();
+      wait.waitTime = 1f;
+      var trigger = ScriptableObject.CreateInstance<TriggerEventTutorialObjective>();
+      trigger.eventData = worldEvent;
+      var tutorial = ScriptableObject.CreateInstance<Tutorial>();
+      tutorial.name = "Basics";
+      tutorial.tutorialName = "The basics";
+      tutorial.aiPlayerCount = 0;
+      tutorial._tutorialStat = ScriptableObject.CreateInstance<Stat>();
+      tutorial._tutorialStat.name = tutorial._tutorialStat.statId = "TutorialBasics";
+      tutorial.steps = new[] {
+        TutorialStep("Welcome", "Welcome! Press Next to begin."), TutorialStep("Wait", "Watch the calendar for a moment.", wait),
+        TutorialStep("Events", "World events change prices and speeds for a while.", trigger), TutorialStep("Done", "That's all!")
+      };
+      return tutorial;
+    }
+
+    private static TutorialStep TutorialStep(string name, string description, params TutorialObjective[] objectives) {
+      var step = ScriptableObject.CreateInstance<TutorialStep>();
+      step.name = name;
+      step.description = description;
+      step.objectives = objectives;
+      return step;
     }
 
     /// <summary>The calendar's four seasons, three months each from March; winter brings its frost event.</summary>

@@ -4,6 +4,7 @@
 // which is the order in which World.FinishInitialization tells them that the world is ready.
 using ProjectAutomata;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Host {
@@ -115,7 +116,9 @@ namespace Host {
       techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
       techTree.config.refundBillCategory = Asset<MoneyBillCategory>("ResearchRefund");
       Add<ScenarioManager>("ScenarioManager");
-      Add<TutorialManager>("TutorialManager");
+      TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
+      SerializedData.Set(tutorial, "_targetIndicatorManager", Add<TargetIndicatorManager>(tutorial.gameObject));
+      CampaignPanels();
       Add<AchievementManager>("AchievementManager");
       Add<WorldEventManager>("WorldEventManager");
       // The seasons blend their looks through two post-processing volumes.
@@ -240,6 +243,24 @@ namespace Host {
       popups.textPopupPrefab = Add<PopupMessage>(popupPrefab);
       popups.textPopupPrefab.text = Add<TMPro.TextMeshProUGUI>(popupPrefab);
       Resources.Add("HostPrefabs/TextPopup", popupPrefab);
+    }
+
+    /// <summary>
+    /// The campaign (the assistant's steps): its panel with the step's objectives, the help entries it points at, and
+    /// the help panel, closed until the player opens it.
+    /// </summary>
+    private static void CampaignPanels() {
+      Campaign.CampaignController campaign = Add<Campaign.CampaignController>("CampaignController");
+      campaign.campaignCanvas = Child("CampaignCanvas", campaign.transform, true);
+      campaign.campaignPanel = Add<Campaign.CampaignPanel>(Child("CampaignPanel", campaign.campaignCanvas.transform, true));
+      campaign.campaignPanel.closeConfirmationPopup = Child("CloseConfirmation", campaign.campaignPanel.transform, false);
+      var helpEntries = Add<Campaign.CampaignHelpEntriesPanel>(Child("HelpEntries", campaign.campaignCanvas.transform, true));
+      helpEntries.nextEntryButton = Add<Button>(Child("Next", helpEntries.transform, true));
+      helpEntries.previousEntryButton = Add<Button>(Child("Previous", helpEntries.transform, true));
+      campaign.helpEntriesPanel = helpEntries;
+      campaign.helpPanelViewModel = Add<HelpPanelViewModel>(Child("HelpPanel", campaign.transform, false));
+      campaign.stepCompletedAudioEvent = new ThemedAudioEvent(null);
+      campaign.objectiveCompletedAudioEvent = new ThemedAudioEvent(null);
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ namespace Host {
       { "size", "MapSize" }, { "ai", "AiNumber" }, { "rivers", "Rivers" }, { "coasts", "CoastAmount" }, { "lakes", "Lakes" },
       { "terrain", "TerrainFlatness" }, { "resources", "ResourceAmounts" }, { "frequency", "ResourceFrequency" },
       { "loan", "StartingLoan" }, { "prices", "Prices" }, { "upkeep", "Upkeep" }, { "traffic", "Traffic" },
-      { "towns", "SettlementNames" }, { "companies", "AiNames" }
+      { "towns", "SettlementNames" }, { "companies", "AiNames" }, { "assistant", "Assistant" }
     };
 
     private static NewGameOptionList s_List;
@@ -77,7 +77,9 @@ namespace Host {
       };
       list.mapSizePollutionIntensity = Difficulty<DifficultyOptionFloat, float>("MapSizePollution", "Pollution per map size", 0, new[] { 1f, 1f, 1f }, "128", "256", "512");
       list.mapSizePollutionIntensity.hidden = true;
-      // Options of the other screens (scenarios) and of the assistant: not on this screen.
+      // The assistant: a campaign that guides the player's first steps (the module's assistant campaign).
+      list.assistant = Indexable<WorldOptionBool, bool>("Assistant", "Assistant", s_World, 0, new[] { false, true }, "Off", "On");
+      // Options of the other screens (scenarios): not on this screen.
       foreach (var field in typeof(NewGameOptionList).GetFields().Where(f => f.FieldType == typeof(NewGameOption) && f.GetValue(list) == null))
         field.SetValue(list, Named(ScriptableObject.CreateInstance<NewGameOption>(), char.ToUpper(field.Name[0]) + field.Name.Substring(1)));
     }

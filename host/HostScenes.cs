@@ -75,6 +75,9 @@ namespace Host {
       menu.savegameUi.dialog = menu.dialog;
       menu.savegameUi.dialogs = menu.dialogs;
       HostNewGame.Screen(shown.transform, menu.dialog);
+      // The tutorials the menu starts, on their own map.
+      menu.tutorials = new List<Tutorial> { HostContent.tutorial };
+      menu.tutorialComposition = HostContent.tutorialComposition;
       menu.moduleLoadingOverlay = Child("ModuleLoadingOverlay", menu.transform, false);
       menu.moduleLoadingName = Add<TextMeshProUGUI>(Child("ModuleName", menu.moduleLoadingOverlay.transform, true));
       menu.loadingOverlayCanvas = Add<Canvas>("LoadingOverlay");
