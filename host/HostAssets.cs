@@ -79,6 +79,27 @@ namespace Host {
       var fullPermit = Create<PermitType>("FullPermit");
       fullPermit.displayName = "Region permit";
       common.assets.Add(fullPermit);
+      // What scenarios are made of, which exported scenarios name (no models): the categories of their objectives and
+      // events, the objective to reach a company value and the deadline that goes with it, as the scenario editor
+      // pairs them.
+      foreach (string name in new[] { "Money", "Optional", "UserScenarios", "Events" }) {
+        var category = Create<ScenarioCategory>(name);
+        category.categoryName = name;
+        category.categoryGroupName = "objectiveCategories";
+        category.uiDescriptionFormat = "Reach a company value of {0:N0}";
+        category.uiStatusFormat = "{0:N0} of {1:N0}";
+        common.assets.Add(category);
+      }
+      var profit = Create<ScenarioProfitObjective>("ProfitObjective");
+      profit.category = (ScenarioCategory)common.assets.First(a => a.name == "Money");
+      profit.defaultData = new ScenarioProfitObjective.Data(5000000);
+      profit.maxScoreReward = 1000;
+      var deadline = Create<ScenarioTimeConstraint>("TimeConstraint");
+      deadline.category = profit.category;
+      deadline.defaultData = new ScenarioTimeConstraint.Data(default(GamePeriod).AddYears(1));
+      deadline.maxScorePenalty = 500;
+      common.assets.Add(profit);
+      common.assets.Add(deadline);
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
       baseManifest.assets.Add(theme);

@@ -63,12 +63,13 @@ namespace Host {
       foreach (StaticWorldEventData worldEvent in loaded.OfType<StaticWorldEventData>()) worldEvent.triggerMode = WorldEventTriggerMode.MANUAL;
       Seasons(data.GetAsset<StaticWorldEventData>("WinterFrost"));
       // The in-game help, the assistant's campaign and the tutorial (no models).
-      var mapLayersHelp = Register(ScriptableObject.CreateInstance<HelpPanelEntry>());
+      var mapLayersHelp = ScriptableObject.CreateInstance<HelpPanelEntry>();
       mapLayersHelp.name = mapLayersHelp.title = "Map layers";
       mapLayersHelp.body = "The map layers panel shows one overlay at a time on the map: pollution, traffic or the grid.";
-      var help = Register(ScriptableObject.CreateInstance<HelpPanelCategory>());
+      var help = ScriptableObject.CreateInstance<HelpPanelCategory>();
       ((Object)help).name = help.name = "Basics";
-      help.entries.Add(mapLayersHelp);
+      help.entries.Add(Register(mapLayersHelp));
+      Register(help);
       HostAssets.baseModule.assistantCampaign = Register(Assistant(mapLayersHelp));
       tutorial = Register(Tutorial(data.GetAsset<StaticWorldEventData>("RoadWorks")));
       tutorial.worldData = TutorialMap(data);

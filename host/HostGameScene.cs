@@ -115,7 +115,11 @@ namespace Host {
       techTree.config = ScriptableObject.CreateInstance<TechTreeManagerConfig>();
       techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
       techTree.config.refundBillCategory = Asset<MoneyBillCategory>("ResearchRefund");
-      Add<ScenarioManager>("ScenarioManager");
+      // The scenario editor's panel: export the scenario being made.
+      ScenarioEditorViewModel editor = Add<ScenarioEditorViewModel>(Child("ScenarioEditor", Add<ScenarioManager>("ScenarioManager").transform, true));
+      editor.scenarioExporter = Add<ScenarioExporter>(editor.gameObject);
+      editor.dialog = Dialog(editor.transform);
+      editor.generalLocalizations = ScriptableObject.CreateInstance<GeneralLocalizations>();
       TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
       SerializedData.Set(tutorial, "_targetIndicatorManager", Add<TargetIndicatorManager>(tutorial.gameObject));
       CampaignPanels();

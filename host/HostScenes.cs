@@ -75,6 +75,19 @@ namespace Host {
       menu.savegameUi.dialog = menu.dialog;
       menu.savegameUi.dialogs = menu.dialogs;
       HostNewGame.Screen(shown.transform, menu.dialog);
+      // The scenarios screen: the scenarios of the game database (the exported ones among them) to pick and play.
+      GameObject scenarios = Child("ScenariosScreen", shown.transform, false);
+      ScenarioLoadUIViewModel scenarioScreen = Add<ScenarioLoadUIViewModel>(scenarios);
+      scenarioScreen.scenarioExporter = Add<ScenarioExporter>(scenarios);
+      scenarioScreen.dialog = menu.dialog;
+      scenarioScreen.scenarioTitle = Add<TextMeshProUGUI>(Child("Title", scenarios.transform, true));
+      scenarioScreen.scenarioInfo = Add<TextMeshProUGUI>(Child("Info", scenarios.transform, true));
+      scenarioScreen.optionalObjectiveCategory = GameData.instance.GetAsset<ScenarioCategory>("Optional");
+      scenarioScreen.userScenarioCategory = GameData.instance.GetAsset<ScenarioCategory>("UserScenarios");
+      scenarioScreen.eventsCategory = GameData.instance.GetAsset<ScenarioCategory>("Events");
+      scenarioScreen.loadSaveComposition = HostAssets.baseModule.standardComposition;
+      SerializedData.Set(scenarioScreen, "scenarioLocalizations", ScriptableObject.CreateInstance<ScenarioLocalizations>());
+      SerializedData.Set(scenarioScreen, "generalLocalizations", ScriptableObject.CreateInstance<GeneralLocalizations>());
       // The tutorials the menu starts, on their own map.
       menu.tutorials = new List<Tutorial> { HostContent.tutorial };
       menu.tutorialComposition = HostContent.tutorialComposition;

@@ -45,6 +45,8 @@ namespace Host {
       // A day lasts SecondsPerDay of game time; at the slowest speed that is SecondsPerDay * 60 frames.
       if (maxFrames < 0) maxFrames = days > 0 ? 36000 + (int)(days * HostWorld.SecondsPerDay * 60 * 2) : DefaultFrames;
 
+      // Started from its own folder, as a launcher starts the game: the player's mods folder ("Mods") is found there.
+      Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
       HostScenes.Start();
       string info = null, scene = null;
       int frames = 0, firstDay = -1, shownDay = -1;

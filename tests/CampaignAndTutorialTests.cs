@@ -82,5 +82,95 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    /// <summary>
+    /// The scenario the editor's setup screen makes and starts (ScenarioEditorGenerationOptions.StartGeneration): a
+    /// company value to reach within a month, on a new map.
+    /// </summary>
+    static void StartScenarioEditor(string id, double value)
+    {
+      GameData data = GameData.instance;
+      GameModule module = GameModuleRepository.instance.currentModule;
+      var scenario = ScriptableObject.CreateInstance<ScenarioDefinition>();
+      scenario.name = scenario.id = id;
+      scenario.gameModule = module;
+      scenario.worldParameters = new WorldParameters
+      {
+        composition = module.standardComposition, seed = 42, size = 128, regionSize = 1f, regions = true, riverCount = 1,
+        settlementNames = data.GetAsset<SettlementNameList>("DefaultSettlementNames"), aiNames = data.GetAsset<AiPlayerNameList>("DefaultCompanyNames")
+      };
+      scenario.difficultyParameters = new DifficultyParameters
+      {
+        loan = 2, prices = 1, upkeep = 1, dispatch = 1, eventChanceModifier = 1, pollutionIntensity = 1, pollutionFalloff = 1,
+        resourceDifficultyIndex = 1, scoreModifier = 1, terraforming = true, traffic = true
+      };
+      scenario.scenarioParameters = new ScenarioParameters
+      {
+        scenarioName = "Quick fortune", scenarioDescription = "Be worth more within a month.",
+        objectives = new[] { new ScenarioParameters.ObjectiveConstraintPair(data.GetAsset<ScenarioObjective>("ProfitObjective"), data.GetAsset<ScenarioConstraint>("TimeConstraint")) },
+        constraints = new ScenarioConstraint[0], permanentEvents = new ScenarioWorldEvent[0], restrictedBuildings = new Building[0], restrictedTags = new BuildingTag[0]
+      };
+      scenario.scenarioData = new ScenarioData
+      {
+        objectivesData = new IScenarioObjectiveData[] { new ScenarioProfitObjective.Data(value) },
+        constraintsData = new IScenarioConstraintData[] { new ScenarioTimeConstraint.Data(default(GamePeriod).AddMonths(1)) }
+      };
+      scenario.optionSelections = new List<KeyValuePair<string, int>>();
+      WorldStartupParameters.Stage(new WorldStartupParameters.WorldSourceGenerate(module, scenario.worldParameters, scenario.difficultyParameters,
+        new WGUserSpecification(module.standardComposition), scenario.optionSelections, scenario, scenarioEditorEnabled: true));
+      MainMenu.instance.StartGame();
+      SavegameTests.WaitForGame(null);
+    }
+
+    [Fact]
+    public void AScenarioMadeInTheEditorIsExportedAsAModThatTheScenariosScreenLoadsAndPlays()
+    {
+      // The game runs from its folder, where the player's mods are.
+      string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
+      string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
+      System.Environment.CurrentDirectory = folder;
+      try
+      {
+        HostStartTests.Start(600);
+        StartScenarioEditor("quick-fortune", 2500000);
+        Assert.True(ScenarioManager.instance.isEditing);
+        var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
+        editor.ExportMap();
+        // The game offers to restart; the player closes it and starts it again.
+        editor.dialog.OnOption2Clicked();
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "desc.json")));
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.json")));
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.save")));
+
+        HostStartTests.Start(600, keepSettings: true);
+        var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
+        screen.gameObject.SetActive(true);
+        ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
+        Assert.Equal("Quick fortune", entry.name);
+        Assert.True(entry.isValid);
+        screen.LoadScenario(entry);
+        SavegameTests.WaitForGame(null);
+
+        // The scenario is played, not edited, on the exported map (the editor's company had no money of its own); its
+        // objective isn't met and its month runs out.
+        ScenarioManager scenario = ScenarioManager.instance;
+        Assert.True(World.instance.isLoadedFromSavegame);
+        Assert.False(scenario.isEditing);
+        Assert.True(scenario.isScenarioActive);
+        Assert.Equal(1, scenario.ObjectivesCount);
+        SavegameTests.PlayDays(1);
+        Assert.False(scenario.IsCompleted(0));
+        Assert.Equal(0f, scenario.GetProgress(0));
+        Assert.False(scenario.hasScenarioFailed);
+        SavegameTests.PlayDays(31);
+        Assert.True(scenario.hasScenarioFailed);
+      }
+      finally
+      {
+        Engine.Reset();
+        System.Environment.CurrentDirectory = workingDirectory;
+        if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+      }
+    }
   }
 }
