@@ -52,6 +52,8 @@ namespace Host {
         var planner = settlement.GetComponent<SettlementUrbanPlanner>();
         planner.residentialCategory = data.GetAsset<BuildingCategory>("Residential");
         planner.housesTag = data.GetAsset<BuildingTag>("Residential");
+        // The town's PR and marketing events, won at auction (no model).
+        settlement.gameObject.AddComponent<PrAndMarketingEventSource>().notificationSpecification = data.GetAsset<NotificationSpecification>("PrAndMarketingEventStarted");
       }
 
       // The competitors: an AI player prefab whose brain runs a behaviour tree of the game's AI actions.
@@ -83,6 +85,7 @@ namespace Host {
         if (op is ImportWorldWGOperation import) import.statePrefab = data.GetAsset<Building>("StateBuilding");
         tutorialComposition.operations.Add(new WGComposition.OperationEntry { enabled = true, operation = op });
       }
+      PrAndMarketing(data);
       // How a game is lost (no model): all towns dead, or the company taken over by a competitor.
       var allDead = ScriptableObject.CreateInstance<SettlementsAllDeadCondition>();
       allDead.name = "AllTownsDead";
@@ -192,6 +195,38 @@ namespace Host {
       generation.respawnRadius = new RangedInt(2, 6);
       generation.respawnTime = new RangedInt(60, 120);
       return generation;
+    }
+
+    /// <summary>
+    /// PR and marketing (no models): an advertising campaign in a town, auctioned by the town; its winner terraforms
+    /// for less for a month or two.
+    /// </summary>
+    private static void PrAndMarketing(GameData data) {
+      var region = ScriptableObject.CreateInstance<RegionPrAndMarketingEventTargetType>();
+      region.name = "TownRegion";
+      var terraforming = ScriptableObject.CreateInstance<TerraformingCostPrAndMarketingEventEffectType>();
+      terraforming.name = "TerraformingCost";
+      // Actors' modifiers hold no regional values (ActorModifiers reads them all as global).
+      terraforming.isGlobal = true;
+      var campaign = ScriptableObject.CreateInstance<PrAndMarketingEventDefinition>();
+      campaign.name = "AdvertisingCampaign";
+      campaign.duration = new RangedInt(1, 2);
+      campaign.eventDescription = "{town} spreads the word: your terraforming costs {discount}% less for {duration} months.";
+      campaign.targets.Add(new PrAndMarketingEventDefinition.PrAndMarketingEventTargetDefinition { id = "town", type = Register(region) });
+      campaign.effects.Add(new PrAndMarketingEventDefinition.PrAndMarketingEventEffectDefinition {
+        id = "discount", target = "town", modifier = new RangedInt(-20, -10), type = Register(terraforming)
+      });
+      var auction = ScriptableObject.CreateInstance<PrAndMarketingAuctionDefinition>();
+      auction.name = "AdvertisingAuction";
+      auction.title = "Advertising campaign";
+      auction.rewardEvent = Register(campaign);
+      auction.duration = 3;
+      auction.startingBid = 10000;
+      var bids = ScriptableObject.CreateInstance<PrAndMarketingBidController>();
+      bids.billCategory = data.GetAsset<MoneyBillCategory>("ProductTrade");
+      bids.bidAmount = 5000;
+      auction.bidController = bids;
+      Register(auction);
     }
 
     /// <summary>The tutorial that the menu starts (MainMenu.StartTutorial).</summary>

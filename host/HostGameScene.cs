@@ -153,7 +153,8 @@ namespace Host {
       AutosaveManager autosave = Add<AutosaveManager>("AutosaveManager");
       autosave.uiAnimation = Add<Animator>(Child("SavingAnimation", autosave.transform, false));
       Add<UIManager>("UIManager");
-      Add<NotificationManager>("NotificationManager");
+      SerializedData.Set(Add<NotificationManager>("NotificationManager"), "_categorySpecifications",
+        new[] { Asset<NotificationCategorySpecification>("EventsNotifications") });
       Add<AudioManager>("AudioManager");
       Add<ObjectIconManager>(Add<Canvas>("ObjectIcons").gameObject);
       Add<OverpassManager>("OverpassManager");

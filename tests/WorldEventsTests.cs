@@ -44,5 +44,60 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void AnAdvertisingCampaignAuctionedByATownGivesItsWinnerTheTownsEvent()
+    {
+      SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
+      try
+      {
+        // After its first quiet months, PR and marketing puts a town's campaign up for auction.
+        AuctionsManager auctions = AuctionsManager.instance;
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        for (int i = 0; i < 20000 && !(auctions.currentAuction?.definition is PrAndMarketingAuctionDefinition); i++) Engine.Step();
+        Auction auction = auctions.currentAuction;
+        Assert.True(TimeManager.instance.today.CountDays() > 90);
+        SettlementBase town = auction.auctioner as SettlementBase;
+        Assert.NotNull(town);
+        Assert.StartsWith(town.region.regionName + " spreads the word", auction.description);
+
+        // The player bids; no one bids higher, and the auction ends with the campaign the player's in that town.
+        IActor player = Player.humanPlayer;
+        double money = MoneyManager.instance.GetBalance(player.money);
+        player.Get<AuctionsAgent>().MakeBid();
+        for (int i = 0; i < 2000 && auctions.currentAuction == auction; i++) Engine.Step();
+        var source = town.GetComponent<PrAndMarketingEventSource>();
+        Assert.Equal(player, source.targetedActor);
+        Assert.InRange(player.modifiers.GetTerraformingCostModifier(null), 0.8f, 0.9f);
+        Assert.Equal(money - auction.startBid, MoneyManager.instance.GetBalance(player.money), 0);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void APollutersTilesArePollutedFromTheNextDay()
+    {
+      SavegameTests.StartNewGame("42");
+      try
+      {
+        // What a polluting building registers while it works: its tiles.
+        PollutionManager pollution = PollutionManager.instance;
+        int tile = Tile.GetIndex(60, 60);
+        var tiles = new List<int> { tile, tile + 1 };
+        pollution.RegisterPolluter(tiles, 1f);
+        Assert.Equal(0f, pollution.GetPollution(tile));
+        SavegameTests.PlayDays(1);
+        Assert.Equal(1f, pollution.GetPollution(tile));
+        Assert.Equal(1f, pollution.GetPollution(tile + 1));
+        Assert.Equal(0f, pollution.GetPollution(tile + 2));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }
