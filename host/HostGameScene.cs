@@ -4,24 +4,27 @@
 // which is the order in which World.FinishInitialization tells them that the world is ready.
 using ProjectAutomata;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Host {
   public static partial class HostScenes {
     private static void BuildGame() {
       Texts(Add<LocalizedTextTable>("LocalizedTextTable"));
+      // Before the dispatcher, whose events its conditions stop listening to as the scene goes.
+      Add<EndGameManager>("EndGameManager").scoreFormula = Asset<Formula>("EndGameScore");
       Add<EventDispatcher>("EventDispatcher");
       Add<CustomUpdateManager>("CustomUpdateManager");
-      CameraRig();
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
       Add<DemolishManager>("DemolishManager");
       // The building mode (idle until the player picks a building), whose placements the undo stack follows.
       BuildBuildingMode build = Add<BuildBuildingMode>("BuildBuildingMode");
       build.holoMaterial = new Material(Shader.Find("Hologram")) { name = "Hologram" };
-      build.ui = Child("BuildHints", build.transform, false);
-      build.uiRotateOnly = Child("BuildHintsRotateOnly", build.transform, false);
-      build.uiWithModules = Child("BuildHintsWithModules", build.transform, false);
+      // Its hints beside the building being placed: rotate and keep building, rotate only, with modules.
+      build.ui = Child("BuildHint", build.transform, false);
+      build.uiRotateOnly = Child("RotateHint", build.transform, false);
+      build.uiWithModules = Child("ModulesHint", build.transform, false);
       build.enabled = false;
       Add<BuildModeUndo>("BuildModeUndo");
       BuildModes();
@@ -51,6 +54,8 @@ namespace Host {
       Add<WorldWater>(world.gameObject);
       Add<WormholeManager>(world.gameObject);
       Add<StaticBatching>(world.gameObject);
+      // After the World: the camera's first transition looks at the world's water level as it wakes.
+      CameraRig();
 
       State state = Add<State>("State");
       state.pathfinder = Add<StatePathfinder>(state.gameObject);
@@ -112,14 +117,25 @@ namespace Host {
       techTree.config = ScriptableObject.CreateInstance<TechTreeManagerConfig>();
       techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
       techTree.config.refundBillCategory = Asset<MoneyBillCategory>("ResearchRefund");
-      Add<ScenarioManager>("ScenarioManager");
-      Add<TutorialManager>("TutorialManager");
+      // The scenario editor's panel: export the scenario being made.
+      ScenarioEditorViewModel editor = Add<ScenarioEditorViewModel>(Child("ScenarioEditor", Add<ScenarioManager>("ScenarioManager").transform, true));
+      editor.scenarioExporter = Add<ScenarioExporter>(editor.gameObject);
+      editor.dialog = Dialog(editor.transform);
+      editor.generalLocalizations = ScriptableObject.CreateInstance<GeneralLocalizations>();
+      TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
+      SerializedData.Set(tutorial, "_targetIndicatorManager", Add<TargetIndicatorManager>(tutorial.gameObject));
+      CampaignPanels();
       Add<AchievementManager>("AchievementManager");
-      Add<EndGameManager>("EndGameManager");
       Add<WorldEventManager>("WorldEventManager");
-      Add<SeasonManager>("SeasonManager");
+      // The seasons blend their looks through two post-processing volumes.
+      SeasonManager seasons = Add<SeasonManager>("SeasonManager");
+      seasons.seasonVolumeCurrent = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(seasons.gameObject);
+      seasons.seasonVolumeLast = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(seasons.gameObject);
+      // Pollution on the CPU (the GPU strategies read back nothing here): a polluter's tile is at full pollution.
       PollutionManager pollution = Add<PollutionManager>("PollutionManager");
-      pollution.pollutionStrategy = Add<DummyPollutionStrategy>(pollution.gameObject);
+      var pollutionStrategy = Add<DummyPollutionStrategy>(pollution.gameObject);
+      pollutionStrategy.polluterColor = Color.red;
+      pollution.pollutionStrategy = pollutionStrategy;
       Add<VehicleManager>("VehicleManager");
       Add<VehicleMovementManager>("VehicleMovementManager");
       Add<TrafficManager>("TrafficManager");
@@ -133,10 +149,14 @@ namespace Host {
       Add<PrAndMarketingManager>("PrAndMarketingManager");
       Add<ResourceRespawnManager>("ResourceRespawnManager");
       Add<SavegameManager>("SavegameManager");
-      Add<QuicksaveManager>("QuicksaveManager");
-      Add<AutosaveManager>("AutosaveManager");
+      // The saving animations, shown while a quick or auto save is written.
+      QuicksaveManager quicksave = Add<QuicksaveManager>("QuicksaveManager");
+      quicksave.uiAnimation = Add<Animator>(Child("SavingAnimation", quicksave.transform, false));
+      AutosaveManager autosave = Add<AutosaveManager>("AutosaveManager");
+      autosave.uiAnimation = Add<Animator>(Child("SavingAnimation", autosave.transform, false));
       Add<UIManager>("UIManager");
-      Add<NotificationManager>("NotificationManager");
+      SerializedData.Set(Add<NotificationManager>("NotificationManager"), "_categorySpecifications",
+        new[] { Asset<NotificationCategorySpecification>("EventsNotifications") });
       // The sounds of placing, rotating and building networks: missing art, one silent event.
       AudioManager audio = Add<AudioManager>("AudioManager");
       var silence = ScriptableObject.CreateInstance<SimpleAudioEvent>();
@@ -149,6 +169,7 @@ namespace Host {
       Add<PassivePollutionEffectManager>("PassivePollutionEffectManager");
       Add<PrefabPool>("PrefabPool");
       Add<MapOverlayManager>("MapOverlayManager");
+      MapOverlays(visuals.regionMaterial);
       // The windows the game opens (building panels), on a grid over the screen.
       GameObject windowCanvas = new GameObject("Windows", typeof(RectTransform));
       windowCanvas.SetActive(false);
@@ -169,8 +190,26 @@ namespace Host {
       Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
+      Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
+      // The developer console, with the commands that act on the world.
+      PAConsole console = Add<PAConsole>("DevConsole");
+      console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);
+      console.pathfindingQueryDebugger = Child("PathfindingQueryDebugger", console.transform, false);
+      console.iWorkedHardAchievement = ScriptableObject.CreateInstance<Achievement>();
+      console.iWorkedHardAchievement.name = "IWorkedHard";
       Add<EscapeControl>("EscapeControl");
-      Add<FullscreenPanelManager>("FullscreenPanelManager");
+      // The fullscreen panels: the end of the game, over the paused game.
+      FullscreenPanelManager panels = Add<FullscreenPanelManager>("FullscreenPanelManager");
+      var endGamePanel = new GameObject("EndGamePanel", typeof(RectTransform));
+      endGamePanel.transform.SetParent(hud.transform);
+      endGamePanel.SetActive(false);
+      Add<EndGameUI>(endGamePanel);
+      SerializedData.Set(panels, "_entries", new[] {
+        new FullscreenPanelManager.FullscreenPanelConfigEntry {
+          id = "End Game", panel = (RectTransform)endGamePanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
+          openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
+        }
+      });
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");
@@ -233,8 +272,11 @@ namespace Host {
       SerializedData.Set(cameras, "_sharpnessIntensity", new[] { 0.25f, 0.5f, 1f });
       SerializedData.Set(cameras, "tiltShiftDistanceValues", new[] { 0f, 1f, 2f });
       SerializedData.Set(cameras, "tiltShiftStrengthValues", new[] { 0f, 1f, 2f });
-      SerializedData.Set(cameras, "_lockedMode", LockedMode<LockedCameraMode>(camera.transform, CameraModeType.LOCKED));
-      SerializedData.Set(cameras, "_topDownMode", LockedMode<TopDownCameraMode>(camera.transform, CameraModeType.TOPDOWN));
+      // The locked modes share one rotation controller, a manager that the savegame keeps once.
+      var rotation = Add<CameraRotationController>(camera.gameObject);
+      SerializedData.Set(rotation, "pitchAngles", new[] { 30f, 45f, 60f });
+      SerializedData.Set(cameras, "_lockedMode", LockedMode<LockedCameraMode>(camera.transform, CameraModeType.LOCKED, rotation));
+      SerializedData.Set(cameras, "_topDownMode", LockedMode<TopDownCameraMode>(camera.transform, CameraModeType.TOPDOWN, rotation));
       var flyby = Add<FlybyCameraMode>(Child("Flyby", camera.transform, true));
       Mode(flyby, CameraModeType.FLYBY);
       SerializedData.Set(cameras, "_flybyMode", flyby);
@@ -250,15 +292,6 @@ namespace Host {
       // The map's name labels as the player left them in the map layers panel: all shown.
       labels.SetShowMode((ObjectLabelType)~0u, true);
 
-      // The grid shown over the terrain while a build mode is on, fading the pollution fog out.
-      WorldGrid grid = Add<WorldGrid>("WorldGrid");
-      grid.overlayId = "grid";
-      grid.postProcessLayer = postProcessingLayer;
-      grid.overridePost = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(grid.gameObject);
-      grid.overridePost.sharedProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
-      SerializedData.Set(grid, "material", new Material(Shader.Find("Terrain")) { name = "Grid" });
-      SerializedData.Set(grid, "_fogFadingDuration", 0.5f);
-
       TextPopupManager popups = Add<TextPopupManager>(Child("TextPopups", Add<Canvas>("Overlay").transform, true));
       popups.initialPoolCapacity = 16;
       popups.animationTime = 1f;
@@ -268,11 +301,60 @@ namespace Host {
       Resources.Add("HostPrefabs/TextPopup", popupPrefab);
     }
 
-    private static T LockedMode<T>(Transform camera, CameraModeType type) where T : LockedCameraMode {
+    /// <summary>
+    /// The campaign (the assistant's steps): its panel with the step's objectives, the help entries it points at, and
+    /// the help panel, closed until the player opens it.
+    /// </summary>
+    private static void CampaignPanels() {
+      Campaign.CampaignController campaign = Add<Campaign.CampaignController>("CampaignController");
+      campaign.campaignCanvas = Child("CampaignCanvas", campaign.transform, true);
+      campaign.campaignPanel = Add<Campaign.CampaignPanel>(Child("CampaignPanel", campaign.campaignCanvas.transform, true));
+      campaign.campaignPanel.closeConfirmationPopup = Child("CloseConfirmation", campaign.campaignPanel.transform, false);
+      var helpEntries = Add<Campaign.CampaignHelpEntriesPanel>(Child("HelpEntries", campaign.campaignCanvas.transform, true));
+      helpEntries.nextEntryButton = Add<Button>(Child("Next", helpEntries.transform, true));
+      helpEntries.previousEntryButton = Add<Button>(Child("Previous", helpEntries.transform, true));
+      campaign.helpEntriesPanel = helpEntries;
+      campaign.helpPanelViewModel = Add<HelpPanelViewModel>(Child("HelpPanel", campaign.transform, false));
+      campaign.stepCompletedAudioEvent = new ThemedAudioEvent(null);
+      campaign.objectiveCompletedAudioEvent = new ThemedAudioEvent(null);
+    }
+
+    /// <summary>
+    /// The map's overlays, one shown at a time: pollution (a heatmap effect of the overlays' volume), traffic on the
+    /// roads (a heatmap shader on the road's materials) and the grid that the build modes show (on the terrain).
+    /// </summary>
+    private static void MapOverlays(Material terrain) {
+      var overlays = new GameObject("MapOverlays");
+      var volume = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(overlays);
+      volume.sharedProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+      volume.sharedProfile.AddSettings<PollutionHeatmap>();
+      volume.sharedProfile.AddSettings<PollutionFog>();
+      PollutionOverlay pollution = Overlay<PollutionOverlay>(overlays, "pollution", "Pollution");
+      pollution.overlaysVolume = volume;
+      HeatmapOverlay traffic = Overlay<HeatmapOverlay>(overlays, "traffic", "Traffic");
+      traffic.networkName = "Road";
+      traffic.shader = Shader.Find("Heatmap");
+      traffic.alpha = 0.8f;
+      traffic.hotColor = Color.red;
+      traffic.coldColor = Color.green;
+      WorldGrid grid = Overlay<WorldGrid>(overlays, "grid", "Grid");
+      grid.overridePost = volume;
+      grid.postProcessLayer = Object.FindObjectOfType<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
+      SerializedData.Set(grid, "material", terrain);
+      SerializedData.Set(grid, "_fogFadingDuration", 0.5f);
+    }
+
+    private static T Overlay<T>(GameObject overlays, string id, string displayName) where T : MapOverlayBase {
+      T overlay = Add<T>(Child(displayName, overlays.transform, true));
+      overlay.overlayId = id;
+      overlay._displayName = displayName;
+      return overlay;
+    }
+
+    private static T LockedMode<T>(Transform camera, CameraModeType type, CameraRotationController rotation) where T : LockedCameraMode {
       var mode = Add<T>(Child(type.ToString(), camera, true));
       Mode(mode, type);
-      mode.rotationController = Add<CameraRotationController>(mode.gameObject);
-      SerializedData.Set(mode.rotationController, "pitchAngles", new[] { 30f, 45f, 60f });
+      mode.rotationController = rotation;
       SerializedData.Set(mode, "angles", new[] { 30f, 45f, 60f });
       var zoom = Add<CameraZoomController>(mode.gameObject);
       SerializedData.Set(mode, "zoomController", zoom);
