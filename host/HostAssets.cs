@@ -68,8 +68,10 @@ namespace Host {
         common.assets.Add(productCategory);
       }
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
-      // Building categories (no content model) that the buildings of the content folder name.
-      foreach (string category in new[] { "Residential", "Civic" }) {
+      common.assets.AddRange(HostIndustry.Assets());
+      // Building categories (no content model) that the buildings of the content folder name (the warehouse's
+      // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
+      foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
         var buildingCategory = Create<BuildingCategory>(category);
         buildingCategory.categoryName = category;
         buildingCategory.categoryGroupName = "buildingCategories";

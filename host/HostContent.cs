@@ -64,6 +64,7 @@ namespace Host {
       Register(Personality());
       Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
+      HostIndustry.Complete(loaded);
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
       data.FlushNameOnlyObjects();

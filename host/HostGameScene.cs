@@ -116,6 +116,13 @@ namespace Host {
       Add<SeasonManager>("SeasonManager");
       PollutionManager pollution = Add<PollutionManager>("PollutionManager");
       pollution.pollutionStrategy = Add<DummyPollutionStrategy>(pollution.gameObject);
+      // The pools of the production and transport chain: storage reservations, transport requests, dispatch tickets,
+      // logistic requests and their tickets.
+      Add<StorageReservationManager>("StorageReservationManager");
+      Add<TransportRequestManager>("TransportRequestManager");
+      Add<VehicleDispatchTicketManager>("VehicleDispatchTicketManager");
+      Add<LogisticRequestManager>("LogisticRequestManager");
+      Add<LogisticTicketManager>("LogisticTicketManager");
       Add<VehicleManager>("VehicleManager");
       Add<VehicleMovementManager>("VehicleMovementManager");
       Add<TrafficManager>("TrafficManager");

@@ -1,0 +1,59 @@
+// The parts of the production, transport and trade content that no content model expresses, made by the host as the
+// engine would load them with the base game's prefabs: the icons shown over buildings (blank placeholders: an icon,
+// its fill, its text), and, once the content folder is read, what the buildings' component models leave unset.
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host {
+  public static class HostIndustry {
+    private static EfficiencyIcon s_EfficiencyIcon;
+
+    /// <summary>The icons over buildings that content files name (the recipe users' "ProductIcon"), before they are read.</summary>
+    public static IEnumerable<Object> Assets() {
+      ProductIcon productIcon = Icon<ProductIcon>("ProductIcon", OverlayIcon.IconType.Product);
+      SerializedData.Set(productIcon, "_progressFill", Child<Image>("Progress", productIcon.transform));
+      SerializedData.Set(productIcon, "_disabledFill", Child<Image>("Disabled", productIcon.transform));
+      s_EfficiencyIcon = Icon<EfficiencyIcon>("EfficiencyIcon", OverlayIcon.IconType.Efficiency);
+      s_EfficiencyIcon.textField = Child<TextMeshProUGUI>("Text", s_EfficiencyIcon.transform);
+      BuildingRequirementAlertIcon alertIcon = Icon<BuildingRequirementAlertIcon>("AlertIcon", OverlayIcon.IconType.Notification);
+      SerializedData.Set(alertIcon, "_colors", ScriptableObject.CreateInstance<NotificationPriorityColorPalette>());
+      return new Object[] { productIcon, alertIcon };
+    }
+
+    /// <summary>Completes the buildings of the content folder with what their component models don't set.</summary>
+    public static void Complete(List<Object> loaded) {
+      foreach (Building building in loaded.OfType<Building>()) {
+        BuildingEfficiency efficiency = building.GetComponent<BuildingEfficiency>();
+        if (efficiency) efficiency.efficiencyIconPrefab = s_EfficiencyIcon;
+        // A farm's field grows its crop without resource nodes; the field's model has no field for it.
+        Field field = building.GetComponent<Field>();
+        if (field) field.maxResources = 0;
+      }
+    }
+
+    /// <summary>A blank icon prefab: its image and background, and the tracker that keeps it over its building.</summary>
+    private static T Icon<T>(string name, OverlayIcon.IconType type) where T : OverlayIcon {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.SetActive(false);
+      T icon = SerializedData.Fill(go.AddComponent<T>());
+      SerializedData.Set(icon, "_iconType", type);
+      SerializedData.Set(icon, "_icon", Child<SVGImporter.SVGImage>("Icon", go.transform));
+      SerializedData.Set(icon, "_iconBackground", Child<SVGImporter.SVGImage>("Background", go.transform));
+      SerializedData.Set(icon, "_tracker", SerializedData.Fill(go.AddComponent<TrackGameObject>()));
+      Resources.Add("HostPrefabs/" + name, go);
+      go.SetActive(true);
+      return icon;
+    }
+
+    private static T Child<T>(string name, Transform parent) where T : Component {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.transform.SetParent(parent, false);
+      return SerializedData.Fill(go.AddComponent<T>());
+    }
+  }
+}

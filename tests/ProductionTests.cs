@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>A running game as the player plays it: a new game from the menu, buildings placed, days run.</summary>
+  internal static class PlayedGame
+  {
+    /// <summary>Starts a new career game on a small map without competitors and waits until it is ready (paused).</summary>
+    internal static void NewGame(string seed = "42")
+    {
+      HostStartTests.Start(600);
+      var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
+      HostNewGame.Play(screen, seed, false, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
+      for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
+        Engine.Step();
+      Assert.True(World.instance.isWorldReady);
+    }
+
+    /// <summary>A tile near the given one where the prefab fits, its road connection on a road tile.</summary>
+    internal static (int tile, Direction rotation) FindSpot(Building prefab, int near, Building hub = null)
+    {
+      var context = new PlacementContext { hub = hub };
+      var road = ConnectivityNetworks.Road.realityLayer;
+      var affected = new List<int>();
+      var connections = new List<int>();
+      Tile.GetCoordinates(near, out int cx, out int cy);
+      for (int r = 1; r < 30; r++)
+        for (int x = cx - r; x <= cx + r; x++)
+          for (int y = cy - r; y <= cy + r; y++)
+          {
+            if (Math.Max(Math.Abs(x - cx), Math.Abs(y - cy)) != r || !Tile.IsValid(x, y)) continue;
+            int tile = Tile.GetIndex(x, y);
+            foreach (Direction rotation in new[] { Direction.South, Direction.West, Direction.North, Direction.East })
+            {
+              affected.Clear();
+              connections.Clear();
+              prefab.topology.GetAffectedTiles(tile, rotation, affected);
+              if (affected.Any(t => t < 0 || road.At(t))) continue;
+              prefab.topology.GetConnectionTiles(connections, tile, rotation);
+              if (!hub && connections.Count == 0 || !connections.All(t => t >= 0 && road.At(t))) continue;
+              if (prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, context, tile, rotation, affected) != BuildingValidationResponse.VALID) continue;
+              return (tile, rotation);
+            }
+          }
+      throw new InvalidOperationException($"No place for {prefab.name}");
+    }
+
+    internal static Building Place(string prefabName, int near, Building hub = null)
+    {
+      Building prefab = GameData.instance.GetAsset<Building>(prefabName);
+      var (tile, rotation) = FindSpot(prefab, near, hub);
+      Tile.GetCoordinates(tile, out int x, out int y);
+      Building building = Building.Create(prefab, x, y, rotation, Player.humanPlayer, hub ? hub.gameObject : null);
+      Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
+      return building;
+    }
+
+    internal static void RunDays(int days)
+    {
+      GameDate end = TimeManager.instance.today.AddDays(days);
+      if (SpeedControls.instance.isPaused) UnityEngine.Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+      for (int i = 0; i < 100000 && TimeManager.instance.today < end; i++) Engine.Step();
+    }
+  }
+
+  public class ProductionTests
+  {
+    private readonly ITestOutputHelper _out;
+    public ProductionTests(ITestOutputHelper output) { _out = output; }
+
+    [Fact]
+    public void Scratch()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.Last().region.center);
+        for (int i = 0; i < 2; i++) PlayedGame.Place("WheatField", farm.tile, farm);
+        var node = World.instance.resourceNodes.resourceNodes.First(n => n != null);
+        var mine = PlayedGame.Place("IronMine", Tile.GetIndex(node.transform.position));
+        Console.WriteLine($"node {Tile.GetCoordinateString(Tile.GetIndex(node.transform.position))} mine {Tile.GetCoordinateString(mine.tile)} nodes near: " + string.Join(",", World.instance.resourceNodes.resourceNodes.Where(n => n != null).Select(n => Tile.GetCoordinateString(Tile.GetIndex(n.transform.position)) + (n.prefab ? n.prefab.name : "noprefab"))));
+        var hp = GameData.instance.GetAsset<Building>("IronOreHarvester");
+        foreach (var r in hp.validator.restrictions) { var l = new List<int>(); int t = Tile.GetIndex(node.transform.position); hp.topology.GetAffectedTiles(t, Direction.South, l); Console.WriteLine($"{r.name}: {r.ValidatePlacement(hp, Player.humanPlayer, new PlacementContext { hub = mine }, t, Direction.South, l, null)} {string.Join(",", l)} {t} blocked {World.instance.block.blocked[t]}"); }
+        PlayedGame.Place("IronOreHarvester", mine.tile, mine);
+        var settlement = SettlementManager.instance.settlements.First();
+        Building mill = PlayedGame.Place("Mill", settlement.region.center);
+        var factory = mill.GetComponent<Factory>();
+        Console.WriteLine($"mill at {Tile.GetCoordinateString(mill.tile)} recipe {factory.currentRecipe}");
+        factory.productStorage.Put(GameData.instance.GetAsset<ProductDefinition>("Wheat"), 10);
+        PlayedGame.RunDays(40);
+        foreach (var m in farm.moduleOwner.modules) Console.WriteLine($"field {Tile.GetCoordinateString(m.building.tile)} flags {m.building.buildingStateFlags} progress {m.currentProgress} owner {m.moduleOwner}");
+        foreach (var b in new[] { farm, mine }) Console.WriteLine($"{b.name} at {Tile.GetCoordinateString(b.tile)}: modules {b.moduleOwner.moduleCount} produced {b.recipeUser.totalProduced} stored {b.recipeUser.productStorage.Count(null)} flags {b.buildingStateFlags}");
+        foreach (var p in new[] { "Wheat", "IronOre", "Flour" }) Console.WriteLine($"stats {p}: {ProductionStatsTracker.instance.GetProducedAmount(GameData.instance.GetAsset<ProductDefinition>(p))}");
+        Console.WriteLine($"money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)} upkeep farm {farm.GetComponent<Upkeep>().totalMonthlyUpkeep}");
+        Console.WriteLine($"flour {factory.productStorage.Count(GameData.instance.GetAsset<ProductDefinition>("Flour"))} wheat {factory.productStorage.Count(GameData.instance.GetAsset<ProductDefinition>("Wheat"))} produced {factory.totalProduced} date {TimeManager.instance.dateVisual}");
+      }
+      finally { Engine.Reset(); }
+    }
+  }
+}
