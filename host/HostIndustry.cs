@@ -27,9 +27,19 @@ namespace Host {
 
     /// <summary>Completes the buildings of the content folder with what their component models don't set.</summary>
     public static void Complete(List<Object> loaded) {
+      // Trucks read the road's one-way tiles, a module of its reality layer that no content model adds.
+      var road = GameData.instance.GetAsset<ConnectivityNetwork>("Road");
+      SerializedData.Fill(road.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>());
+      // A truck gives way to others through its lock override, which no content model adds.
+      foreach (TruckMover truck in loaded.OfType<Vehicle>().Select(v => v.GetComponent<TruckMover>()).Where(t => t))
+        SerializedData.Fill(truck.gameObject.AddComponent<VehicleLockOverride>());
       foreach (Building building in loaded.OfType<Building>()) {
         BuildingEfficiency efficiency = building.GetComponent<BuildingEfficiency>();
         if (efficiency) efficiency.efficiencyIconPrefab = s_EfficiencyIcon;
+        // A building that sends vehicles keeps its transport requests and paths in a BuildingTransportManager, a
+        // component that no content model adds.
+        if (building.GetComponent<TransportManagerUser>() || building.GetComponent<VehicleDispatcher>())
+          SerializedData.Fill(building.gameObject.AddComponent<BuildingTransportManager>());
         // A farm's field grows its crop without resource nodes; the field's model has no field for it.
         Field field = building.GetComponent<Field>();
         if (field) field.maxResources = 0;

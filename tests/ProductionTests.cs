@@ -80,25 +80,17 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
-        var farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.Last().region.center);
-        for (int i = 0; i < 2; i++) PlayedGame.Place("WheatField", farm.tile, farm);
-        var node = World.instance.resourceNodes.resourceNodes.First(n => n != null);
-        var mine = PlayedGame.Place("IronMine", Tile.GetIndex(node.transform.position));
-        Console.WriteLine($"node {Tile.GetCoordinateString(Tile.GetIndex(node.transform.position))} mine {Tile.GetCoordinateString(mine.tile)} nodes near: " + string.Join(",", World.instance.resourceNodes.resourceNodes.Where(n => n != null).Select(n => Tile.GetCoordinateString(Tile.GetIndex(n.transform.position)) + (n.prefab ? n.prefab.name : "noprefab"))));
-        var hp = GameData.instance.GetAsset<Building>("IronOreHarvester");
-        foreach (var r in hp.validator.restrictions) { var l = new List<int>(); int t = Tile.GetIndex(node.transform.position); hp.topology.GetAffectedTiles(t, Direction.South, l); Console.WriteLine($"{r.name}: {r.ValidatePlacement(hp, Player.humanPlayer, new PlacementContext { hub = mine }, t, Direction.South, l, null)} {string.Join(",", l)} {t} blocked {World.instance.block.blocked[t]}"); }
-        PlayedGame.Place("IronOreHarvester", mine.tile, mine);
         var settlement = SettlementManager.instance.settlements.First();
         Building mill = PlayedGame.Place("Mill", settlement.region.center);
-        var factory = mill.GetComponent<Factory>();
-        Console.WriteLine($"mill at {Tile.GetCoordinateString(mill.tile)} recipe {factory.currentRecipe}");
-        factory.productStorage.Put(GameData.instance.GetAsset<ProductDefinition>("Wheat"), 10);
-        PlayedGame.RunDays(40);
-        foreach (var m in farm.moduleOwner.modules) Console.WriteLine($"field {Tile.GetCoordinateString(m.building.tile)} flags {m.building.buildingStateFlags} progress {m.currentProgress} owner {m.moduleOwner}");
-        foreach (var b in new[] { farm, mine }) Console.WriteLine($"{b.name} at {Tile.GetCoordinateString(b.tile)}: modules {b.moduleOwner.moduleCount} produced {b.recipeUser.totalProduced} stored {b.recipeUser.productStorage.Count(null)} flags {b.buildingStateFlags}");
-        foreach (var p in new[] { "Wheat", "IronOre", "Flour" }) Console.WriteLine($"stats {p}: {ProductionStatsTracker.instance.GetProducedAmount(GameData.instance.GetAsset<ProductDefinition>(p))}");
-        Console.WriteLine($"money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)} upkeep farm {farm.GetComponent<Upkeep>().totalMonthlyUpkeep}");
-        Console.WriteLine($"flour {factory.productStorage.Count(GameData.instance.GetAsset<ProductDefinition>("Flour"))} wheat {factory.productStorage.Count(GameData.instance.GetAsset<ProductDefinition>("Wheat"))} produced {factory.totalProduced} date {TimeManager.instance.dateVisual}");
+        var farm = PlayedGame.Place("WheatFarm", settlement.region.center);
+        for (int i = 0; i < 2; i++) PlayedGame.Place("WheatField", farm.tile, farm);
+        var destinations = farm.GetComponent<ManualDestinationManager>();
+        Console.WriteLine($"mill {Tile.GetCoordinateString(mill.tile)} farm {Tile.GetCoordinateString(farm.tile)} slots {destinations.slots.Count}");
+        destinations.slots[0].destination = mill.logistics;
+        PlayedGame.RunDays(70);
+        var wheat = GameData.instance.GetAsset<ProductDefinition>("Wheat");
+        Console.WriteLine($"farm produced {farm.recipeUser.totalProduced} stored {farm.recipeUser.productStorage.Count(wheat)}; mill wheat {mill.recipeUser.productStorage.Count(wheat)} produced {mill.recipeUser.totalProduced}; slot product {destinations.slots[0].product} error {destinations.slots[0].validationError}");
+        Console.WriteLine($"vehicles {VehicleManager.instance} money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)}");
       }
       finally { Engine.Reset(); }
     }

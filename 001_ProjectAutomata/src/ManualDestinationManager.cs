@@ -40,9 +40,9 @@ namespace ProjectAutomata
 		}
 
 		/// <summary>
-		/// The owner's flag can force infinite mode even when the serialized flag is off.
+		/// The owner's flag can force infinite mode even when the serialized flag is off; a prefab has no owner.
 		/// </summary>
-		public bool infiniteSlots => _infiniteSlots || building.buildingOwner.infiniteManualDestinations;
+		public bool infiniteSlots => _infiniteSlots || building.buildingOwner != null && building.buildingOwner.infiniteManualDestinations;
 
 		public List<ManualDestinationSlot> slots => _slots;
 
