@@ -11,6 +11,9 @@ namespace Host {
     private static void BuildGame() {
       Texts(Add<LocalizedTextTable>("LocalizedTextTable"));
       Add<EventDispatcher>("EventDispatcher");
+      // The script execution order: vehicles move first in a frame, so a move that starts later in the frame (a truck
+      // just dispatched, whose Start runs next frame) is first driven in the next frame.
+      Add<VehicleMovementManager>("VehicleMovementManager");
       Add<CustomUpdateManager>("CustomUpdateManager");
       CameraRig();
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
@@ -123,8 +126,9 @@ namespace Host {
       Add<VehicleDispatchTicketManager>("VehicleDispatchTicketManager");
       Add<LogisticRequestManager>("LogisticRequestManager");
       Add<LogisticTicketManager>("LogisticTicketManager");
+      // The warehouses' automatic deliveries to the buildings that pull from them.
+      Add<WarehouseDistributionSystem>("WarehouseDistributionSystem").shopTag = Asset<BuildingTag>("Shop");
       Add<VehicleManager>("VehicleManager");
-      Add<VehicleMovementManager>("VehicleMovementManager");
       Add<TrafficManager>("TrafficManager");
       TrafficHeatmapManager heatmap = Add<TrafficHeatmapManager>("TrafficHeatmapManager");
       heatmap.secondsToUpdate = 1f;

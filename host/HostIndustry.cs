@@ -11,6 +11,9 @@ using Object = UnityEngine.Object;
 
 namespace Host {
   public static class HostIndustry {
+    /// <summary>The tiles around a warehouse in which it serves buildings.</summary>
+    public const float WarehouseRadius = 15f;
+
     private static EfficiencyIcon s_EfficiencyIcon;
 
     /// <summary>The icons over buildings that content files name (the recipe users' "ProductIcon"), before they are read.</summary>
@@ -36,14 +39,30 @@ namespace Host {
       foreach (Building building in loaded.OfType<Building>()) {
         BuildingEfficiency efficiency = building.GetComponent<BuildingEfficiency>();
         if (efficiency) efficiency.efficiencyIconPrefab = s_EfficiencyIcon;
-        // A building that sends vehicles keeps its transport requests and paths in a BuildingTransportManager, a
-        // component that no content model adds.
-        if (building.GetComponent<TransportManagerUser>() || building.GetComponent<VehicleDispatcher>())
+        // A building that sends vehicles keeps its transport requests and paths in a BuildingTransportManager and
+        // orders its kinds of transport with a TransportPriorityResolver; a warehouse finds its clients in range with
+        // a BuildingDiscoverer. No content model adds these.
+        if (building.GetComponent<TransportManagerUser>() || building.GetComponent<VehicleDispatcher>()) {
           SerializedData.Fill(building.gameObject.AddComponent<BuildingTransportManager>());
+          SerializedData.Fill(building.gameObject.AddComponent<TransportPriorityResolver>());
+        }
+        Warehouse warehouse = building.GetComponent<Warehouse>();
+        if (warehouse) {
+          SerializedData.Fill(building.gameObject.AddComponent<BuildingDiscoverer>()).baseRadius = WarehouseRadius;
+          // The warehouse's model sets none of its fields: which buildings are shops, and the stat of its clients.
+          warehouse.shopTag = GameData.instance.GetAsset<BuildingTag>("Shop");
+          warehouse.clientsStat = HostContent.Register(Stat(building.name + "Clients"));
+        }
         // A farm's field grows its crop without resource nodes; the field's model has no field for it.
         Field field = building.GetComponent<Field>();
         if (field) field.maxResources = 0;
       }
+    }
+
+    private static Stat Stat(string id) {
+      var stat = SerializedData.Fill(ScriptableObject.CreateInstance<Stat>());
+      stat.name = stat.statId = id;
+      return stat;
     }
 
     /// <summary>A blank icon prefab: its image and background, and the tracker that keeps it over its building.</summary>

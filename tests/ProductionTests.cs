@@ -82,14 +82,16 @@ namespace ProjectAutomata.Tests
       {
         var settlement = SettlementManager.instance.settlements.First();
         Building mill = PlayedGame.Place("Mill", settlement.region.center);
+        Building warehouse = PlayedGame.Place("Warehouse", settlement.region.center);
         var farm = PlayedGame.Place("WheatFarm", settlement.region.center);
         for (int i = 0; i < 2; i++) PlayedGame.Place("WheatField", farm.tile, farm);
         var destinations = farm.GetComponent<ManualDestinationManager>();
         Console.WriteLine($"mill {Tile.GetCoordinateString(mill.tile)} farm {Tile.GetCoordinateString(farm.tile)} slots {destinations.slots.Count}");
-        destinations.slots[0].destination = mill.logistics;
+        destinations.slots[0].destination = warehouse.logistics;
         PlayedGame.RunDays(70);
         var wheat = GameData.instance.GetAsset<ProductDefinition>("Wheat");
         Console.WriteLine($"farm produced {farm.recipeUser.totalProduced} stored {farm.recipeUser.productStorage.Count(wheat)}; mill wheat {mill.recipeUser.productStorage.Count(wheat)} produced {mill.recipeUser.totalProduced}; slot product {destinations.slots[0].product} error {destinations.slots[0].validationError}");
+        Console.WriteLine($"warehouse {Tile.GetCoordinateString(warehouse.tile)} wheat {warehouse.storage.Count(wheat)} clients {warehouse.GetComponent<Warehouse>().GetClients().Count}");
         Console.WriteLine($"vehicles {VehicleManager.instance} money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)}");
       }
       finally { Engine.Reset(); }
