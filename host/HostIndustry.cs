@@ -25,7 +25,42 @@ namespace Host {
       s_EfficiencyIcon.textField = Child<TextMeshProUGUI>("Text", s_EfficiencyIcon.transform);
       BuildingRequirementAlertIcon alertIcon = Icon<BuildingRequirementAlertIcon>("AlertIcon", OverlayIcon.IconType.Notification);
       SerializedData.Set(alertIcon, "_colors", ScriptableObject.CreateInstance<NotificationPriorityColorPalette>());
-      return new Object[] { productIcon, alertIcon };
+      return new Object[] { productIcon, alertIcon, BuildingPanel() };
+    }
+
+    /// <summary>
+    /// The contents of building panel tabs that content files name (ModLoader's assets, before they are read): the
+    /// destinations tab, with the lists the player picks a destination or a warehouse from. Kept inactive, as a
+    /// panel wakes the tab it shows.
+    /// </summary>
+    public static IEnumerable<Object> PanelContents() {
+      var destinations = new GameObject("DestinationsPanel", typeof(RectTransform));
+      destinations.SetActive(false);
+      var viewModel = SerializedData.Fill(destinations.AddComponent<DestinationsPanelViewModel>());
+      // The lists are popups, shown while the player picks from them.
+      viewModel.destinationSelectionUi = Child<BuildingOverviewUI>("Destinations", destinations.transform);
+      viewModel.destinationSelectionUi.gameObject.SetActive(false);
+      viewModel.warehouseSelectionUI = Child<BuildingOverviewUI>("Warehouses", destinations.transform);
+      viewModel.warehouseSelectionUI.gameObject.SetActive(false);
+      Resources.Add("HostPrefabs/DestinationsPanel", destinations);
+      return new Object[] { destinations };
+    }
+
+    /// <summary>
+    /// The window that opens when the player clicks a building ("BuildingPanel", the buildings' default context
+    /// UI): the panel's view model shows a tab for each building panel module that fits the building.
+    /// </summary>
+    private static ContextBasedUI BuildingPanel() {
+      var go = new GameObject("BuildingPanel", typeof(RectTransform));
+      go.SetActive(false);
+      SerializedData.Fill(go.AddComponent<UI.DataBindings.DataBindingGameObjectRoot>());
+      ContextBasedUI window = SerializedData.Fill(go.AddComponent<ContextBasedUI>());
+      BuildingPanelViewModel panel = SerializedData.Fill(go.AddComponent<BuildingPanelViewModel>());
+      panel.content = (RectTransform)Child<RectTransform>("Content", go.transform).transform;
+      panel.contentAnimation = SerializedData.Fill(go.AddComponent<AnimationSet>());
+      Resources.Add("HostPrefabs/BuildingPanel", go);
+      go.SetActive(true);
+      return window;
     }
 
     /// <summary>Completes the buildings of the content folder with what their component models don't set.</summary>
@@ -56,6 +91,11 @@ namespace Host {
         // A farm's field grows its crop without resource nodes; the field's model has no field for it.
         Field field = building.GetComponent<Field>();
         if (field) field.maxResources = 0;
+      }
+      // The destinations tab lists the player's warehouses in the group that the content folder names.
+      foreach (BuildingPanelModule module in loaded.OfType<BuildingPanelModule>()) {
+        DestinationsPanelViewModel destinations = module.GetComponent<DestinationsPanelViewModel>();
+        if (destinations) destinations.warehousesGroup = GameData.instance.GetAsset<BuildingSelectionCategoryGroup>("Warehouses");
       }
     }
 

@@ -87,7 +87,16 @@ namespace ProjectAutomata.Tests
         for (int i = 0; i < 2; i++) PlayedGame.Place("WheatField", farm.tile, farm);
         var destinations = farm.GetComponent<ManualDestinationManager>();
         Console.WriteLine($"mill {Tile.GetCoordinateString(mill.tile)} farm {Tile.GetCoordinateString(farm.tile)} slots {destinations.slots.Count}");
-        destinations.slots[0].destination = warehouse.logistics;
+        var opener = farm.GetComponent<OpenContextBasedUIOnClick>();
+        opener.Open();
+        var panel = opener.alreadyExistingUI.GetComponent<BuildingPanelViewModel>();
+        Console.WriteLine("tabs: " + string.Join(",", panel.tabs.Select(t => t.name)));
+        panel.SelectTab(panel.tabs.First(t => t.name == "Destinations"));
+        var tab = panel.content.GetComponentInChildren<DestinationsPanelViewModel>();
+        tab.BeginDestinationSelection(tab.slots[0]);
+        Engine.Step();
+        tab.SelectDestination(warehouse);
+        Console.WriteLine($"slot dest {destinations.slots[0].destination}");
         PlayedGame.RunDays(70);
         var wheat = GameData.instance.GetAsset<ProductDefinition>("Wheat");
         Console.WriteLine($"farm produced {farm.recipeUser.totalProduced} stored {farm.recipeUser.productStorage.Count(wheat)}; mill wheat {mill.recipeUser.productStorage.Count(wheat)} produced {mill.recipeUser.totalProduced}; slot product {destinations.slots[0].product} error {destinations.slots[0].validationError}");

@@ -22,7 +22,7 @@ namespace ProjectAutomata.ContentCreationModels
 			obj.uiOrder = uiOrder;
 			// Uses ResolveAssets rather than ResolveGameDataAssets, unlike the other category
 			// lookups here.
-			obj.categories = ContentCreationUtil.ResolveAssets<DataCategory>(categories).ToArray();
+			obj.categories = ContentCreationUtil.ResolveGameDataAssets<DataCategory>(categories).ToArray();
 			obj.ownedByPlayerOnly = ownedByPlayerOnly;
 			obj.includeContractDestinations = includeContractDestinations;
 			obj.isManualDestinationGroup = isManualDestinationGroup;
