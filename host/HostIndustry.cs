@@ -36,7 +36,7 @@ namespace Host {
     public static IEnumerable<Object> PanelContents() {
       var destinations = new GameObject("DestinationsPanel", typeof(RectTransform));
       destinations.SetActive(false);
-      var viewModel = SerializedData.Fill(destinations.AddComponent<DestinationsPanelViewModel>());
+      var viewModel = destinations.AddComponent<DestinationsPanelViewModel>();
       // The lists are popups, shown while the player picks from them.
       viewModel.destinationSelectionUi = Child<BuildingOverviewUI>("Destinations", destinations.transform);
       viewModel.destinationSelectionUi.gameObject.SetActive(false);
@@ -53,11 +53,11 @@ namespace Host {
     private static ContextBasedUI BuildingPanel() {
       var go = new GameObject("BuildingPanel", typeof(RectTransform));
       go.SetActive(false);
-      SerializedData.Fill(go.AddComponent<UI.DataBindings.DataBindingGameObjectRoot>());
-      ContextBasedUI window = SerializedData.Fill(go.AddComponent<ContextBasedUI>());
-      BuildingPanelViewModel panel = SerializedData.Fill(go.AddComponent<BuildingPanelViewModel>());
+      go.AddComponent<UI.DataBindings.DataBindingGameObjectRoot>();
+      ContextBasedUI window = go.AddComponent<ContextBasedUI>();
+      BuildingPanelViewModel panel = go.AddComponent<BuildingPanelViewModel>();
       panel.content = (RectTransform)Child<RectTransform>("Content", go.transform).transform;
-      panel.contentAnimation = SerializedData.Fill(go.AddComponent<AnimationSet>());
+      panel.contentAnimation = go.AddComponent<AnimationSet>();
       Resources.Add("HostPrefabs/BuildingPanel", go);
       go.SetActive(true);
       return window;
@@ -67,10 +67,10 @@ namespace Host {
     public static void Complete(List<Object> loaded) {
       // Trucks read the road's one-way tiles, a module of its reality layer that no content model adds.
       var road = GameData.instance.GetAsset<ConnectivityNetwork>("Road");
-      SerializedData.Fill(road.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>());
+      road.realityLayer.gameObject.AddComponent<OneWayTraversabilityModule>();
       // A truck gives way to others through its lock override, which no content model adds.
       foreach (TruckMover truck in loaded.OfType<Vehicle>().Select(v => v.GetComponent<TruckMover>()).Where(t => t))
-        SerializedData.Fill(truck.gameObject.AddComponent<VehicleLockOverride>());
+        truck.gameObject.AddComponent<VehicleLockOverride>();
       foreach (Building building in loaded.OfType<Building>()) {
         BuildingEfficiency efficiency = building.GetComponent<BuildingEfficiency>();
         if (efficiency) efficiency.efficiencyIconPrefab = s_EfficiencyIcon;
@@ -78,12 +78,12 @@ namespace Host {
         // orders its kinds of transport with a TransportPriorityResolver; a warehouse finds its clients in range with
         // a BuildingDiscoverer. No content model adds these.
         if (building.GetComponent<TransportManagerUser>() || building.GetComponent<VehicleDispatcher>()) {
-          SerializedData.Fill(building.gameObject.AddComponent<BuildingTransportManager>());
-          SerializedData.Fill(building.gameObject.AddComponent<TransportPriorityResolver>());
+          building.gameObject.AddComponent<BuildingTransportManager>();
+          building.gameObject.AddComponent<TransportPriorityResolver>();
         }
         Warehouse warehouse = building.GetComponent<Warehouse>();
         if (warehouse) {
-          SerializedData.Fill(building.gameObject.AddComponent<BuildingDiscoverer>()).baseRadius = WarehouseRadius;
+          building.gameObject.AddComponent<BuildingDiscoverer>().baseRadius = WarehouseRadius;
           // The warehouse's model sets none of its fields: which buildings are shops, and the stat of its clients.
           warehouse.shopTag = GameData.instance.GetAsset<BuildingTag>("Shop");
           warehouse.clientsStat = HostContent.Register(Stat(building.name + "Clients"));
@@ -100,7 +100,7 @@ namespace Host {
     }
 
     private static Stat Stat(string id) {
-      var stat = SerializedData.Fill(ScriptableObject.CreateInstance<Stat>());
+      var stat = ScriptableObject.CreateInstance<Stat>();
       stat.name = stat.statId = id;
       return stat;
     }
@@ -109,11 +109,11 @@ namespace Host {
     private static T Icon<T>(string name, OverlayIcon.IconType type) where T : OverlayIcon {
       var go = new GameObject(name, typeof(RectTransform));
       go.SetActive(false);
-      T icon = SerializedData.Fill(go.AddComponent<T>());
+      T icon = go.AddComponent<T>();
       SerializedData.Set(icon, "_iconType", type);
       SerializedData.Set(icon, "_icon", Child<SVGImporter.SVGImage>("Icon", go.transform));
       SerializedData.Set(icon, "_iconBackground", Child<SVGImporter.SVGImage>("Background", go.transform));
-      SerializedData.Set(icon, "_tracker", SerializedData.Fill(go.AddComponent<TrackGameObject>()));
+      SerializedData.Set(icon, "_tracker", go.AddComponent<TrackGameObject>());
       Resources.Add("HostPrefabs/" + name, go);
       go.SetActive(true);
       return icon;
@@ -122,7 +122,7 @@ namespace Host {
     private static T Child<T>(string name, Transform parent) where T : Component {
       var go = new GameObject(name, typeof(RectTransform));
       go.transform.SetParent(parent, false);
-      return SerializedData.Fill(go.AddComponent<T>());
+      return go.AddComponent<T>();
     }
   }
 }
