@@ -25,7 +25,16 @@ namespace Host {
       s_EfficiencyIcon.textField = Child<TextMeshProUGUI>("Text", s_EfficiencyIcon.transform);
       BuildingRequirementAlertIcon alertIcon = Icon<BuildingRequirementAlertIcon>("AlertIcon", OverlayIcon.IconType.Notification);
       SerializedData.Set(alertIcon, "_colors", ScriptableObject.CreateInstance<NotificationPriorityColorPalette>());
-      return new Object[] { productIcon, alertIcon, BuildingPanel() };
+      // Shops read their demand from the first formula of their formula category; neither the category nor a
+      // formula's category has a content model. The demand per consumption grows with the town and with how
+      // often the product can be made.
+      var shopDemand = ScriptableObject.CreateInstance<FormulaCategory>();
+      shopDemand.name = shopDemand.categoryName = "ShopDemand";
+      var demandFormula = ScriptableObject.CreateInstance<Formula>();
+      demandFormula.name = "ShopDemand";
+      demandFormula._category = shopDemand;
+      demandFormula.formula = "max(1, population * producedAmount * consumeInterval / (max(timeToProduce, 1) * 400) * tierValue * difficulty)";
+      return new Object[] { productIcon, alertIcon, BuildingPanel(), shopDemand, demandFormula };
     }
 
     /// <summary>
@@ -92,6 +101,16 @@ namespace Host {
         Field field = building.GetComponent<Field>();
         if (field) field.maxResources = 0;
       }
+      // A shop belongs to the settlement types and tiers that place it, which its model doesn't set: the town's.
+      foreach (Shop shop in loaded.OfType<Building>().Select(b => b.GetComponent<Shop>()).Where(s => s)) {
+        shop.settlementTypes = GameData.instance.GetAssets<SettlementType>();
+        shop.settlementTiers = GameData.instance.GetAssets<SettlementTier>();
+      }
+      // Food sells in amounts up to a cap per shop, read from the product categories' modifiers.
+      var modifiers = GameData.instance.GetAsset<ProductCategoryModifierInfo>("ProductCategoryModifiers");
+      var food = GameData.instance.GetAsset<ProductCategory>("Food");
+      if (modifiers && food && !modifiers.HasCategory(food))
+        modifiers.modifiers.Add(new ProductCategoryModifierInfo.Entry { category = food, priceModifier = 1, growthModifier = 1, demandCap = new RangedInt(5, 20) });
       // The destinations tab lists the player's warehouses in the group that the content folder names.
       foreach (BuildingPanelModule module in loaded.OfType<BuildingPanelModule>()) {
         DestinationsPanelViewModel destinations = module.GetComponent<DestinationsPanelViewModel>();

@@ -75,6 +75,29 @@ namespace ProjectAutomata.Tests
     public ProductionTests(ITestOutputHelper output) { _out = output; }
 
     [Fact]
+    public void Scratch7()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var bread = GameData.instance.GetAsset<ProductDefinition>("Bread");
+        foreach (var st in SettlementManager.instance.settlements)
+          Console.WriteLine($"{st.settlementName} pop {st.population} tier {st.tier.tierName} shops {st.buildings.shops.Count}: " + string.Join(";", st.buildings.shops.Select(sh => string.Join(",", sh.sold.Select(p => p.name + " demand " + sh.GetDemand(p, Player.humanPlayer))))));
+        var town = SettlementManager.instance.settlements.First(st => st.buildings.shops.Count > 0);
+        var shop = town.buildings.shops[0];
+        var bakery = PlayedGame.Place("Bakery", shop.building.tile);
+        bakery.recipeUser.productStorage.Put(GameData.instance.GetAsset<ProductDefinition>("Flour"), 20);
+        var destinations = bakery.GetComponent<ManualDestinationManager>();
+        destinations.slots[0].destination = shop.logistics;
+        double money = MoneyManager.instance.GetBalance(Player.humanPlayer.money);
+        int pop = town.population;
+        PlayedGame.RunDays(90);
+        Console.WriteLine($"bakery made {bakery.recipeUser.totalProduced}; shop bread {shop.storage.Count(bread)} sold {shop.GetSoldCount(bread, GamePeriod.year)}; pop {pop} -> {town.population}; money {money} -> {MoneyManager.instance.GetBalance(Player.humanPlayer.money)}");
+      }
+      finally { Engine.Reset(); }
+    }
+
+    [Fact]
     public void Scratch()
     {
       PlayedGame.NewGame();
