@@ -81,6 +81,7 @@ namespace ProjectAutomata.Tests
       try
       {
         var bread = GameData.instance.GetAsset<ProductDefinition>("Bread");
+        Console.WriteLine($"unlocked farm {Player.humanPlayer.techTree.IsBuildingUnlocked(GameData.instance.GetAsset<Building>("WheatFarm"))} bread {Player.humanPlayer.techTree.IsRecipeUnlocked(GameData.instance.GetAsset<Recipe>("Bread"))}");
         foreach (var st in SettlementManager.instance.settlements)
           Console.WriteLine($"{st.settlementName} pop {st.population} tier {st.tier.tierName} shops {st.buildings.shops.Count}: " + string.Join(";", st.buildings.shops.Select(sh => string.Join(",", sh.sold.Select(p => p.name + " demand " + sh.GetDemand(p, Player.humanPlayer))))));
         var town = SettlementManager.instance.settlements.First(st => st.buildings.shops.Count > 0);
