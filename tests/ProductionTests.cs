@@ -125,6 +125,7 @@ namespace ProjectAutomata.Tests
         var wheat = GameData.instance.GetAsset<ProductDefinition>("Wheat");
         Console.WriteLine($"farm produced {farm.recipeUser.totalProduced} stored {farm.recipeUser.productStorage.Count(wheat)}; mill wheat {mill.recipeUser.productStorage.Count(wheat)} produced {mill.recipeUser.totalProduced}; slot product {destinations.slots[0].product} error {destinations.slots[0].validationError}");
         Console.WriteLine($"warehouse {Tile.GetCoordinateString(warehouse.tile)} wheat {warehouse.storage.Count(wheat)} clients {warehouse.GetComponent<Warehouse>().GetClients().Count}");
+        Console.WriteLine($"farm handler {destinations.paymentHandler} paid stats {ProductionStatsTracker.instance.GetDistributionCost(wheat)}");
         Console.WriteLine($"vehicles {VehicleManager.instance} money {MoneyManager.instance.GetBalance(Player.humanPlayer.money)}");
       }
       finally { Engine.Reset(); }

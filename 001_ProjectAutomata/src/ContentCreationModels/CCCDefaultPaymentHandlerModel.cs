@@ -5,7 +5,7 @@ namespace ProjectAutomata.ContentCreationModels
 	/// <summary>
 	/// The formula, bill category and analysis item are each resolved by name in game data.
 	/// </summary>
-	[ContentCreationModel(entityType = typeof(DefaultTransportRequestPaymentHandlerBehaviour))]
+	[ContentCreationComponentModel(componentType = typeof(DefaultTransportRequestPaymentHandlerBehaviour))]
 	public class CCCDefaultPaymentHandlerModel : ContentCreationComponentModel<DefaultTransportRequestPaymentHandlerBehaviour>
 	{
 		public string formula;
