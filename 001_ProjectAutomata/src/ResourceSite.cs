@@ -130,7 +130,8 @@ namespace ProjectAutomata
 
             if (_resourceAmount == 0)
             {
-                foreach (var node in _nodes)
+                // A copy: a node that depletes removes itself from the site.
+                foreach (var node in _nodes.ToArray())
                 {
                     node.OnDepleted();
                 }

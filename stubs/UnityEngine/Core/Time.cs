@@ -35,9 +35,9 @@ namespace UnityEngine {
 
     internal static void EndFixedStep() => s_DeltaTime = s_SavedDeltaTime;
 
+    /// <summary>The clock starts again; the frame count goes on, as the game's per-frame caches in statics expect.</summary>
     internal static void Reset() {
       time = unscaledTime = unscaledDeltaTime = s_DeltaTime = 0f;
-      frameCount = 0;
       s_TimeScale = 1f;
       fixedDeltaTime = 0.02f;
     }

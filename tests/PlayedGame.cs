@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>
+  /// A game of production, transport and trade as the player plays it: a new career game from the menu (128 tiles,
+  /// seed 42, no competitor), buildings placed beside the towns' roads, windows opened by clicking buildings, days run.
+  /// </summary>
+  internal static class PlayedGame
+  {
+    /// <summary>Starts the game and runs frames until its calendar is set (it starts paused).</summary>
+    internal static void NewGame()
+    {
+      HostStartTests.Start(600);
+      var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
+      HostNewGame.Play(screen, "42", false, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
+      for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
+        Engine.Step();
+      Assert.True(World.instance.isWorldReady);
+    }
+
+    internal static T Asset<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
+
+    /// <summary>
+    /// The nearest tile to another where the prefab fits (every one of its placement rules; a module within its hub's
+    /// range) with its road connection on a road tile.
+    /// </summary>
+    internal static (int tile, Direction rotation) FindSpot(Building prefab, int near, Building hub = null)
+    {
+      var road = ConnectivityNetworks.Road.realityLayer;
+      var context = new PlacementContext { hub = hub };
+      var affected = new List<int>();
+      var connections = new List<int>();
+      Tile.GetCoordinates(near, out int cx, out int cy);
+      for (int r = 1; r < 30; r++)
+        for (int x = cx - r; x <= cx + r; x++)
+          for (int y = cy - r; y <= cy + r; y++)
+          {
+            if (Math.Max(Math.Abs(x - cx), Math.Abs(y - cy)) != r || !Tile.IsValid(x, y)) continue;
+            int tile = Tile.GetIndex(x, y);
+            foreach (Direction rotation in new[] { Direction.South, Direction.West, Direction.North, Direction.East })
+            {
+              affected.Clear();
+              connections.Clear();
+              prefab.topology.GetAffectedTiles(tile, rotation, affected);
+              prefab.topology.GetConnectionTiles(connections, tile, rotation);
+              if (affected.Any(t => t < 0 || road.At(t)) || !connections.All(t => t >= 0 && road.At(t))) continue;
+              if (prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, context, tile, rotation, affected) == BuildingValidationResponse.VALID)
+                return (tile, rotation);
+            }
+          }
+      throw new InvalidOperationException($"No place for {prefab.name}");
+    }
+
+    /// <summary>Places a building for the player near a tile (a module for its hub), as the building mode does.</summary>
+    internal static Building Place(string prefabName, int near, Building hub = null)
+    {
+      Building prefab = Asset<Building>(prefabName);
+      var (tile, rotation) = FindSpot(prefab, near, hub);
+      Tile.GetCoordinates(tile, out int x, out int y);
+      Building building = Building.Create(prefab, x, y, rotation, Player.humanPlayer, hub ? hub.gameObject : null);
+      Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
+      return building;
+    }
+
+    /// <summary>Clicks a building and returns the window that opens, its tab of the given name selected.</summary>
+    internal static GameObject OpenTab(Building building, string tabName)
+    {
+      var opener = building.GetComponent<OpenContextBasedUIOnClick>();
+      opener.Open();
+      var panel = opener.alreadyExistingUI.GetComponent<BuildingPanelViewModel>();
+      return panel.SelectModule(panel.tabs.Single(t => t.name == tabName).module);
+    }
+
+    /// <summary>In the building's destinations tab, picks the destination of its first free slot from the list.</summary>
+    internal static ManualDestinationSlot SendTo(Building origin, Building destination)
+    {
+      var tab = OpenTab(origin, "Destinations").GetComponent<DestinationsPanelViewModel>();
+      ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
+      tab.BeginDestinationSelection(slot);
+      Engine.Step();
+      tab.SelectDestination(destination);
+      return slot;
+    }
+
+    /// <summary>Plays at the fastest speed until the calendar has moved on by the given days.</summary>
+    internal static void RunDays(int days)
+    {
+      GameDate end = TimeManager.instance.today.AddDays(days);
+      if (SpeedControls.instance.isPaused) UnityEngine.Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+      for (int i = 0; i < 100000 && TimeManager.instance.today < end; i++) Engine.Step();
+    }
+
+    internal static double Expenses(string billCategory, GameDate from) =>
+      ((MoneyAgent)Player.humanPlayer.money).GetExpenses(from, TimeManager.instance.today, Asset<MoneyBillCategory>(billCategory));
+  }
+}
