@@ -28,9 +28,9 @@ namespace ProjectAutomata.Tests
 
     /// <summary>
     /// The nearest tile to another where the prefab fits (every one of its placement rules; a module within its hub's
-    /// range) with its road connection on a road tile.
+    /// range) with its road connection on a road tile, or (offRoad) with no road next to it.
     /// </summary>
-    internal static (int tile, Direction rotation) FindSpot(Building prefab, int near, Building hub = null)
+    internal static (int tile, Direction rotation) FindSpot(Building prefab, int near, Building hub = null, bool offRoad = false)
     {
       var road = ConnectivityNetworks.Road.realityLayer;
       var context = new PlacementContext { hub = hub };
@@ -49,7 +49,8 @@ namespace ProjectAutomata.Tests
               connections.Clear();
               prefab.topology.GetAffectedTiles(tile, rotation, affected);
               prefab.topology.GetConnectionTiles(connections, tile, rotation);
-              if (affected.Any(t => t < 0 || road.At(t)) || !connections.All(t => t >= 0 && road.At(t))) continue;
+              if (affected.Any(t => t < 0 || road.At(t)) || connections.Any(t => t < 0)) continue;
+              if (offRoad ? connections.Any(t => Enumerable.Range(0, 4).Select(d => Tile.Move(t, d)).Any(n => n < 0 || road.At(n))) : !connections.All(t => road.At(t))) continue;
               if (prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, context, tile, rotation, affected) == BuildingValidationResponse.VALID)
                 return (tile, rotation);
             }
@@ -58,10 +59,10 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>Places a building for the player near a tile (a module for its hub), as the building mode does.</summary>
-    internal static Building Place(string prefabName, int near, Building hub = null)
+    internal static Building Place(string prefabName, int near, Building hub = null, bool offRoad = false)
     {
       Building prefab = Asset<Building>(prefabName);
-      var (tile, rotation) = FindSpot(prefab, near, hub);
+      var (tile, rotation) = FindSpot(prefab, near, hub, offRoad);
       Tile.GetCoordinates(tile, out int x, out int y);
       Building building = Building.Create(prefab, x, y, rotation, Player.humanPlayer, hub ? hub.gameObject : null);
       Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
