@@ -22,6 +22,8 @@ namespace ProjectAutomata.Tests
       for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
         Engine.Step();
       Assert.True(World.instance.isWorldReady);
+      // The frame in which what the towns built first wakes up (Start).
+      Engine.Step();
     }
 
     internal static T Asset<T>(string name) where T : UnityEngine.Object => GameData.instance.GetAsset<T>(name);
