@@ -1,6 +1,7 @@
 // The parts of the production, transport and trade content that no content model expresses, made by the host as the
 // engine would load them with the base game's prefabs: the icons shown over buildings (blank placeholders: an icon,
-// its fill, its text), and, once the content folder is read, what the buildings' component models leave unset.
+// its fill, its text), the building panel and its destinations tab, the shops' demand formula; and, once the content
+// folder is read, what the buildings', vehicles' and road's component models leave unset.
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
