@@ -14,6 +14,9 @@ namespace Host {
       // Before the dispatcher, whose events its conditions stop listening to as the scene goes.
       Add<EndGameManager>("EndGameManager").scoreFormula = Asset<Formula>("EndGameScore");
       Add<EventDispatcher>("EventDispatcher");
+      // The script execution order: vehicles move first in a frame, so a move that starts later in the frame (a truck
+      // just dispatched, whose Start runs next frame) is first driven in the next frame.
+      Add<VehicleMovementManager>("VehicleMovementManager");
       Add<CustomUpdateManager>("CustomUpdateManager");
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
@@ -136,8 +139,16 @@ namespace Host {
       var pollutionStrategy = Add<DummyPollutionStrategy>(pollution.gameObject);
       pollutionStrategy.polluterColor = Color.red;
       pollution.pollutionStrategy = pollutionStrategy;
+      // The pools of the production and transport chain: storage reservations, transport requests, dispatch tickets,
+      // logistic requests and their tickets.
+      Add<StorageReservationManager>("StorageReservationManager");
+      Add<TransportRequestManager>("TransportRequestManager");
+      Add<VehicleDispatchTicketManager>("VehicleDispatchTicketManager");
+      Add<LogisticRequestManager>("LogisticRequestManager");
+      Add<LogisticTicketManager>("LogisticTicketManager");
+      // The warehouses' automatic deliveries to the buildings that pull from them.
+      Add<WarehouseDistributionSystem>("WarehouseDistributionSystem").shopTag = Asset<BuildingTag>("Shop");
       Add<VehicleManager>("VehicleManager");
-      Add<VehicleMovementManager>("VehicleMovementManager");
       Add<TrafficManager>("TrafficManager");
       TrafficHeatmapManager heatmap = Add<TrafficHeatmapManager>("TrafficHeatmapManager");
       heatmap.secondsToUpdate = 1f;
