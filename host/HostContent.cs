@@ -61,6 +61,7 @@ namespace Host {
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
       data.FlushNameOnlyObjects();
+      HostCompanies.Assets();
     }
 
     /// <summary>

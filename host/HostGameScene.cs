@@ -2,6 +2,7 @@
 // generates or loads the world, the World object with its parts, the State and the human player, and the managers
 // that a running game finds through their instances or by scanning the scene. Root objects come in the scene's order,
 // which is the order in which World.FinishInitialization tells them that the world is ready.
+using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -131,9 +132,14 @@ namespace Host {
       Add<QuicksaveManager>("QuicksaveManager");
       Add<AutosaveManager>("AutosaveManager");
       Add<UIManager>("UIManager");
-      Add<NotificationManager>("NotificationManager");
+      // The notifications panel lists the content's notification categories.
+      var notifications = new GameObject("NotificationManager");
+      notifications.SetActive(false);
+      SerializedData.Set(Add<NotificationManager>(notifications), "_categorySpecifications", GameData.instance.GetAssets<NotificationCategorySpecification>().ToArray());
+      notifications.SetActive(true);
       Add<AudioManager>("AudioManager");
       Add<ObjectIconManager>(Add<Canvas>("ObjectIcons").gameObject);
+      Add<CullManager>("CullManager").camera = Camera.main;
       Add<OverpassManager>("OverpassManager");
       Add<PassivePollutionEffectManager>("PassivePollutionEffectManager");
       Add<PrefabPool>("PrefabPool");
@@ -154,6 +160,7 @@ namespace Host {
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
       Add<EscapeControl>("EscapeControl");
       Add<FullscreenPanelManager>("FullscreenPanelManager");
+      Companies(human.gameObject, hud.transform);
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");

@@ -30,7 +30,7 @@ namespace ProjectAutomata.ContentCreationModels
 
         public override void LoadData()
         {
-            // The loan type is read from JSON but never assigned to the asset here.
+            obj.type              = this.type;
             obj.title             = this.displayName;
             obj.icon              = ContentCreationUtil.ResolveAsset<SVGAsset>(this.svgIcon);
             obj.amount            = this.amount;

@@ -121,6 +121,7 @@ namespace UnityEngine.UI {
 namespace UnityEngine {
   public sealed class Font : Object { }
 
+  [RequireComponent(typeof(RectTransform))]
   public sealed class Canvas : Behaviour { }
 
   public sealed class CanvasGroup : Behaviour {

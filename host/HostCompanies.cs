@@ -1,0 +1,115 @@
+// The parts of the companies' economy that no content model expresses, made by the host as the base game's assets and
+// prefabs would hold them: the auctions (the contracts a town offers, the assets of a bankrupt company, a region's
+// permit) with their bid controllers, reward generators and info panels; the contract target of the town halls and
+// the icon a town shows over an offered contract; the sounds of contracts and auctions (missing art: silence); the
+// stat that counts loans taken; and the tuning of the AI player prefab's agents (when it buys shares, how it lays
+// out its zones, how it bids).
+using ProjectAutomata;
+using UnityEngine;
+
+namespace Host {
+  public static class HostCompanies {
+    /// <summary>Makes the assets once the content folder is read and registered, and completes the content objects that need them.</summary>
+    public static void Assets() {
+      GameData data = GameData.instance;
+      var fullPermit = data.GetAsset<PermitType>("FullPermit");
+
+      // A town's contract goes to the company that offers to deliver for the lowest share of the market price,
+      // down to the market price itself, which ends the auction at once.
+      var contractBids = Create<ContractBidController>("ContractBids");
+      contractBids.bidType = BidController.BidType.DESCENDING;
+      contractBids.bidAmount = 10;
+      contractBids.useThreshold = true;
+      contractBids.threshold = 100;
+      var contractRewards = Create<ContractRewardGenerator>("ContractRewards");
+      Auction("ContractAuction", "Contract", contractBids, contractRewards, Info<ContractsAuctionInfoUI>("ContractsAuctionInfo"), 200, 10);
+
+      // A bankrupt company's buildings and regions, and a free region's permit, go to the highest offer, a share of
+      // what they cost.
+      var assetBids = Create<AssetsBidController>("AssetsBids");
+      assetBids.bidType = BidController.BidType.ASCENDING;
+      assetBids.bidAmount = 10;
+      assetBids.billCategory = data.GetAsset<MoneyBillCategory>("BuildingBuyout");
+      var bankruptcyRewards = Create<BankruptcyRewardGenerator>("BankruptcyRewards");
+      bankruptcyRewards.permitType = fullPermit;
+      Auction("BankruptcyAuction", "Bankruptcy", assetBids, bankruptcyRewards, Info<AssetsAuctionInfoUI>("AssetsAuctionInfo"), 50, 15);
+      var permitBids = Create<AssetsBidController>("PermitBids");
+      permitBids.bidType = BidController.BidType.ASCENDING;
+      permitBids.bidAmount = 10;
+      permitBids.billCategory = data.GetAsset<MoneyBillCategory>("PermitPurchase");
+      var permitRewards = Create<AssetRewardGenerator>("PermitRewards");
+      permitRewards.permitType = fullPermit;
+      Auction("PermitAuction", "Region permit", permitBids, permitRewards, Info<PermitAuctionInfoUI>("PermitAuctionInfo"), 100, 10);
+
+      var loansTaken = Create<Stat>("LoansTaken");
+      loansTaken.statId = "LoansTaken";
+      loansTaken.accumulate = true;
+
+      // Contracts are delivered to the town hall, which holds what is delivered for them; the town shows the
+      // product of an offered contract over it.
+      var contractIcon = Prefab<SettlementActionIcon>("ContractIcon");
+      SerializedData.Set(contractIcon, "_icon", contractIcon.gameObject.AddComponent<SVGImporter.SVGImage>());
+      SerializedData.Set(contractIcon, "_tracker", contractIcon.gameObject.AddComponent<TrackGameObject>());
+      var silence = Create<SimpleAudioEvent>("Silence");
+      foreach (Settlement settlement in data.GetAssets<Settlement>()) {
+        var contracts = settlement.GetComponent<SettlementContractManager>();
+        contracts.iconPrefab = contractIcon;
+        contracts.contractOfferedEvent = contracts.contractAcceptedEvent = contracts.contractRejectedEvent = silence;
+        contracts.contractCompletedEvent = contracts.contractFailedEvent = silence;
+      }
+      foreach (Building building in data.GetAssets<Building>()) {
+        if (!building.GetComponent<TownCenter>()) continue;
+        building.gameObject.AddComponent<ContractsTarget>();
+        building.gameObject.AddComponent<ContractConsumeStorage>();
+        if (!building.GetComponent<BuildingLogistics>()) building.gameObject.AddComponent<BuildingLogistics>();
+      }
+
+      // The AI players: they go bankrupt as the player does, buy shares every few months, lay out their zones on
+      // the map's scale and weigh each auction for a few days before they bid.
+      foreach (AiPlayer ai in data.GetAssets<AiPlayer>()) {
+        ai.GetComponent<BankruptcyAgent>().assetsAuction = data.GetAsset<AuctionDefinition>("BankruptcyAuction");
+        var shares = ai.GetComponent<AiPlayerCompanySharesAgent>();
+        shares.purchaseInitialCooldownInMonths = new RangedInt(6, 12);
+        shares.purchaseCooldownInMonths = new RangedInt(3, 6);
+        RegionZonesEvaluationParameters zones = ai.GetComponent<AiPlayerZoneManager>().evaluationParameters;
+        zones.radius = 4;
+        zones.minDistanceBetweenCenters = 16;
+      }
+      foreach (AiPlayerPersonality personality in data.GetAssets<AiPlayerPersonality>()) {
+        AiAuctionsEvaluator auctions = personality.auctions;
+        auctions.hesitationDaysRange = new RangedFloat(1, 3);
+        auctions.localPlayerBalanceRange = new RangedFloat(0.5f, 1);
+        auctions.minContractsPercentage = 100;
+      }
+      data.FlushNameOnlyObjects();
+    }
+
+    private static AuctionDefinition Auction(string name, string title, BidController bids, AuctionRewardGenerator rewards, AuctionInfoUI info,
+      float startingBid, int days) {
+      var auction = Create<AuctionDefinition>(name);
+      auction.title = title;
+      auction.bidController = bids;
+      auction.rewardGenerator = rewards;
+      auction.customAuctionInfo = info;
+      auction.startingBid = startingBid;
+      auction.duration = days;
+      return auction;
+    }
+
+    /// <summary>The panel that an auction of a kind shows beside its bids.</summary>
+    private static T Info<T>(string name) where T : AuctionInfoUI => Prefab<T>(name);
+
+    /// <summary>A prefab holding a T, kept with the content objects.</summary>
+    private static T Prefab<T>(string name) where T : Component {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
+      return HostContent.Register(go.AddComponent<T>());
+    }
+
+    private static T Create<T>(string name) where T : ScriptableObject {
+      var asset = ScriptableObject.CreateInstance<T>();
+      asset.name = name;
+      return HostContent.Register(asset);
+    }
+  }
+}

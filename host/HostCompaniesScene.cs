@@ -1,0 +1,37 @@
+// The companies' part of the scene "game": the contract spawner that offers towns' contracts for auction, the human
+// company's bankruptcy auction and loans stat, the auction of region permits, and the HUD panels through which the
+// player bids in auctions and takes loans from towns.
+using ProjectAutomata;
+using UnityEngine;
+
+namespace Host {
+  public static partial class HostScenes {
+    private static void Companies(GameObject human, Transform hud) {
+      human.GetComponent<BankruptcyAgent>().assetsAuction = Asset<AuctionDefinition>("BankruptcyAuction");
+      human.GetComponent<LoansAgent>().loanStat = Asset<Stat>("LoansTaken");
+      Object.FindObjectOfType<PermitManager>().permitAuction = Asset<AuctionDefinition>("PermitAuction");
+
+      ContractSpawner contracts = Add<ContractSpawner>("ContractSpawner");
+      SerializedData.Set(contracts, "_spawnChanceFormula", Asset<Formula>("ContractSpawnChance"));
+      SerializedData.Set(contracts, "_spawnCooldown", 30);
+      contracts.auctionDefinition = Asset<AuctionDefinition>("ContractAuction");
+
+      AuctionUIPanel auctions = Add<AuctionUIPanel>(Child("Auction", hud, true));
+      auctions.panel = Child("Panel", auctions.transform, false);
+      auctions.customAuctionInfo = Child("Info", auctions.panel.transform, true).transform;
+      auctions.playerBidAudioEvent = auctions.aiBidAudioEvent = auctions.auctionStartAudioEvent = Asset<AudioEvent>("Silence");
+      auctions.auctionEndAiWinAudioEvent = auctions.auctionEndPlayerWinAudioEvent = Asset<AudioEvent>("Silence");
+      auctions.winAlertNotification = Asset<NotificationSpecification>("AuctionWon");
+      auctions.loseAlertNotification = Asset<NotificationSpecification>("AuctionLost");
+      var contractsAgent = human.GetComponent<HumanPlayerContractsAgent>();
+      contractsAgent.contractCompletedSpec = Asset<NotificationSpecification>("ContractCompleted");
+      contractsAgent.contractExpiredSpec = Asset<NotificationSpecification>("ContractExpired");
+
+      LoansPanelUIViewModel loans = Add<LoansPanelUIViewModel>(Child("Loans", hud, true));
+      SerializedData.Set(loans, "_settlementLoanTemplate", Asset<LoanInfo>("SettlementLoan"));
+      SerializedData.Set(loans, "_defaultDuration", 24);
+      SerializedData.Set(loans, "_minimumAmount", 10000f);
+      SerializedData.Set(loans, "_minimumDuration", 6);
+    }
+  }
+}
