@@ -2,7 +2,7 @@
 // prefabs would hold them: the auctions (the contracts a town offers, the assets of a bankrupt company, a region's
 // permit) with their bid controllers, reward generators and info panels; the contract target of the town halls and
 // the icon a town shows over an offered contract; the sounds of contracts and auctions (missing art: silence); the
-// stat that counts loans taken; and the tuning of the AI player prefab's agents (when it buys shares, how it lays
+// stat that counts loans taken; the budget screen's categories; and the tuning of the AI player prefab's agents (when it buys shares, how it lays
 // out its zones, how it bids).
 using ProjectAutomata;
 using UnityEngine;
@@ -41,6 +41,17 @@ namespace Host {
       permitRewards.permitType = fullPermit;
       Auction("PermitAuction", "Region permit", permitBids, permitRewards, Info<PermitAuctionInfoUI>("PermitAuctionInfo"), 100, 10);
 
+      // The budget screen's totals: what a company earned and spent in a period, by bill category.
+      var income = Create<TotalBudgetCategoryInfo>("BudgetIncome");
+      income.categoryName = "Income";
+      var expenses = Create<TotalBudgetCategoryInfo>("BudgetExpenses");
+      expenses.categoryName = "Expenses";
+      expenses.orderIndex = 1;
+      int order = 0;
+      foreach (string bill in new[] { "ProductTrade", "Contracts", "StarterLoan", "Loans" }) BudgetEntry(income, bill, false, order++);
+      foreach (string bill in new[] { "BuildingConstruction", "InfrastructureConstruction", "Upkeep", "VehicleUpkeep", "LoanPayments", "PermitPurchase",
+                 "SharePurchases", "Research" }) BudgetEntry(expenses, bill, true, order++);
+
       var loansTaken = Create<Stat>("LoansTaken");
       loansTaken.statId = "LoansTaken";
       loansTaken.accumulate = true;
@@ -64,9 +75,10 @@ namespace Host {
         if (!building.GetComponent<BuildingLogistics>()) building.gameObject.AddComponent<BuildingLogistics>();
       }
 
-      // The AI players: they go bankrupt as the player does, buy shares every few months, lay out their zones on
-      // the map's scale and weigh each auction for a few days before they bid.
+      // The AI players: they keep their bills, their assets are auctioned when they go bankrupt, they buy shares
+      // every few months, lay out their zones on the map's scale and weigh each auction for a few days before they bid.
       foreach (AiPlayer ai in data.GetAssets<AiPlayer>()) {
+        SerializedData.Set(ai.GetComponent<MoneyAgent>(), "_keepsHistoricalData", true);
         ai.GetComponent<BankruptcyAgent>().assetsAuction = data.GetAsset<AuctionDefinition>("BankruptcyAuction");
         var shares = ai.GetComponent<AiPlayerCompanySharesAgent>();
         shares.purchaseInitialCooldownInMonths = new RangedInt(6, 12);
@@ -82,6 +94,15 @@ namespace Host {
         auctions.minContractsPercentage = 100;
       }
       data.FlushNameOnlyObjects();
+    }
+
+    private static void BudgetEntry(TotalBudgetCategoryInfo parent, string bill, bool isExpense, int order) {
+      var entry = Create<TotalBudgetEntry>("Budget" + bill);
+      entry.parent = parent;
+      entry.category = GameData.instance.GetAsset<MoneyBillCategory>(bill);
+      entry.entryName = entry.category.categoryName;
+      entry.isExpense = isExpense;
+      entry.orderIndex = order;
     }
 
     private static AuctionDefinition Auction(string name, string title, BidController bids, AuctionRewardGenerator rewards, AuctionInfoUI info,

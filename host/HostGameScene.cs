@@ -159,7 +159,10 @@ namespace Host {
       speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
       Add<EscapeControl>("EscapeControl");
-      Add<FullscreenPanelManager>("FullscreenPanelManager");
+      var fullscreenPanels = new GameObject("FullscreenPanelManager");
+      fullscreenPanels.SetActive(false);
+      SerializedData.Set(Add<FullscreenPanelManager>(fullscreenPanels), "_entries", FullscreenPanels(hud.transform));
+      fullscreenPanels.SetActive(true);
       Companies(human.gameObject, hud.transform);
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.

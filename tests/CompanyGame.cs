@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using UnityEngine;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>
+  /// A new career game on a small map, started as the player starts it from the menu's new-game screen, for the tests
+  /// of the companies' economy: the days pass at the fastest speed.
+  /// </summary>
+  internal static class CompanyGame
+  {
+    internal static void Start(int aiPlayers, string seed = "42")
+    {
+      HostStartTests.Start(600);
+      var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
+      HostNewGame.Play(screen, seed, false, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", aiPlayers.ToString() } });
+      for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
+        Engine.Step();
+      Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+    }
+
+    /// <summary>Runs frames until the calendar has moved on the days asked for, or until the game stays paused.</summary>
+    internal static void Days(int days)
+    {
+      GameDate end = TimeManager.instance.today.AddDays(days);
+      for (int frames = 0; TimeManager.instance.today < end && frames < days * 200; frames++)
+        Engine.Step();
+    }
+
+    /// <summary>Runs frames until the condition holds or the days have passed; returns whether it holds.</summary>
+    internal static bool Until(System.Func<bool> condition, int days)
+    {
+      GameDate end = TimeManager.instance.today.AddDays(days);
+      for (int frames = 0; !condition() && TimeManager.instance.today < end && frames < days * 200; frames++)
+        Engine.Step();
+      return condition();
+    }
+
+    internal static double Balance(IActor actor) => MoneyManager.instance.GetBalance(actor.money);
+  }
+}

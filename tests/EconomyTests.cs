@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>Money, loans, bankruptcy, market prices and the budget of a company in a running game.</summary>
+  public class EconomyTests
+  {
+    [Fact]
+    public void ATownLoanIsPaidMonthlyAfterItsFreeMonthShowsInTheBudgetAndIsRepaidEarly()
+    {
+      CompanyGame.Start(0);
+      try
+      {
+        HumanPlayer human = Player.humanPlayer;
+        var panel = Object.FindObjectOfType<LoansPanelUIViewModel>();
+        LoanUIVIewModel starter = Assert.Single(panel.loans);
+        Assert.Equal(2000000, starter.loan.amount);
+        Assert.Equal(2000000, CompanyGame.Balance(human), 0);
+
+        // The player takes the largest loan a town offers, from the loans panel of the headquarters.
+        SettlementLoanViewModel offer = panel.availableSettlementLoans[0];
+        float amount = offer.selectedAmount;
+        Assert.True(amount > 0);
+        panel.BeginTakeLoan(offer);
+        panel.ConfirmTakeLoan();
+        Assert.Equal(2000000 + amount, CompanyGame.Balance(human), 0);
+        Assert.DoesNotContain(panel.availableSettlementLoans, l => l.settlement == offer.settlement);
+        Loan townLoan = human.loans.loans.Single(l => l.grantingActor == offer.settlement);
+        Assert.Equal(LoanType.SETTLEMENT, townLoan.type);
+
+        // Market prices come from the products' formulas and are updated after a month from demand, sales and stock
+        // (the market formula, twice as steep downwards), with a point of chance where that is unchanged.
+        var market = GlobalMarket.instance;
+        var changes = new Dictionary<ProductDefinition, double>();
+        var previous = new Dictionary<ProductDefinition, float>();
+        var current = GameData.instance.GetAssets<ProductDefinition>().ToDictionary(p => p, p => market.GetPricingInfo(p).modifier);
+        market.pricesUpdated += () => {
+          foreach (ProductDefinition product in current.Keys.ToList())
+          {
+            previous[product] = current[product];
+            current[product] = market.GetPricingInfo(product).modifier;
+            changes[product] = market.priceModifierFormula.EvaluateWithArguments(new Dictionary<string, double> {
+              { "demand", market.GetProductDemand(product, human) }, { "sold", market.GetSoldAmount(product, market.salesImpactPeriod) },
+              { "stored", market.GetStoredAmount(product) } });
+          }
+        };
+        ProductDefinition ore = GameData.instance.GetAsset<ProductDefinition>("IronOre");
+        Assert.Equal(5, market.GetPricingInfo(ore).price);
+
+        // Both loans skip their first month; on the first day of the third month each takes its first payment.
+        Assert.True(CompanyGame.Until(() => TimeManager.instance.today >= new GameDate(1, 3, 1), 70));
+        float payments = starter.loan.GetMonthlyPaymentAmount(human) + townLoan.GetMonthlyPaymentAmount(human);
+        Assert.Equal(2000000 * 1.05 / 60 + amount * (1 + townLoan.apr) / townLoan.duration, payments, 1);
+        Assert.Equal(2000000 + amount - payments, CompanyGame.Balance(human), 0);
+        Assert.NotEmpty(changes);
+        foreach (KeyValuePair<ProductDefinition, double> change in changes)
+        {
+          ProductPricingInfo info = market.GetPricingInfo(change.Key);
+          double points = info.modifier * 100 - (change.Value > 0 ? change.Value : 2 * change.Value);
+          bool stable = Mathf.Approximately(previous[change.Key] * 100, (float)(change.Value > 0 ? change.Value : 2 * change.Value));
+          Assert.Contains(Mathf.Round((float)points), stable ? new[] { -1f, 0f, 1f } : new[] { 0f });
+          float moved = info.modifier - previous[change.Key];
+          Assert.Equal(Mathf.Approximately(moved, 0) ? PriceTrend.STABLE : moved > 0 ? PriceTrend.GOING_UP : PriceTrend.GOING_DOWN, info.trend);
+          Assert.Equal(info.price * (1 + info.modifier), market.GetFinalPrice(change.Key), 3);
+        }
+        Assert.Contains(changes.Keys, p => market.GetPricingInfo(p).trend != PriceTrend.STABLE);
+
+        // The money overview and the budget screen add up the bills of the month.
+        CompanyGame.Days(1);
+        var overview = Object.FindObjectOfType<MoneyOverviewUI>();
+        Assert.Equal(-payments, overview.monthlyFlow, 0);
+        Assert.Equal(-payments, overview.reoccurringCategories.Single(c => c.label == "Loan payments").currentMonth, 0);
+        var budget = Object.FindObjectOfType<TotalBudgetViewModel>();
+        List<BudgetVMEntryCollection> shown = null;
+        budget.OnModelSelected.AddListener(collections => shown = collections);
+        budget.SetDataPeriod(new GamePeriod(0, 3, 0));
+        budget.Show();
+        BudgetViewModelEntry loanPayments = shown.Single(c => c.name == "Expenses").entries.Single(e => e.name == "Loan payments");
+        Assert.Equal(payments, loanPayments.aggregatedData, 0);
+        Assert.Equal(2000000 + amount, shown.Single(c => c.name == "Income").entries.Sum(e => e.aggregatedData), 0);
+
+        // Repaying early costs what is left of the principal, without interest.
+        double before = CompanyGame.Balance(human);
+        LoanUIVIewModel row = panel.loans.Single(l => l.loan == townLoan);
+        Assert.True(row.canAffordRepaying);
+        row.Repay();
+        Assert.Equal(before - amount * (townLoan.duration - 1) / townLoan.duration, CompanyGame.Balance(human), 0);
+        Assert.DoesNotContain(townLoan, human.loans.loans);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ACompanyThatEndsAMonthInDebtIsOfferedTheBankruptcyLoanUntilItHasNoRoomForALoan()
+    {
+      CompanyGame.Start(0);
+      try
+      {
+        HumanPlayer human = Player.humanPlayer;
+        var bankruptcy = Object.FindObjectOfType<BankruptcyUI>();
+        MoneyManager.instance.SetRawBalance(human.money, -1000);
+
+        // At the month's end the bankruptcy screen opens and the game stops.
+        Assert.True(CompanyGame.Until(() => FullscreenPanelManager.instance.IsPanelOpen("Bankruptcy"), 35));
+        Engine.Step();
+        Assert.Equal(0, Time.timeScale);
+        Assert.True(bankruptcy.canTakeLoan);
+        Assert.False(bankruptcy.gameOver);
+
+        bankruptcy.TakeLoan();
+        Assert.False(FullscreenPanelManager.instance.IsAnyPanelOpen());
+        Assert.Equal(1000000 - 1000, CompanyGame.Balance(human), 0);
+        Assert.Contains(human.loans.loans, l => l.type == LoanType.BANKRUPTCY && l.grantingActor == State.instance);
+
+        // With the starter, bankruptcy and a town loan the company has all the loans it may have: no loan saves it.
+        var loans = Object.FindObjectOfType<LoansPanelUIViewModel>();
+        loans.BeginTakeLoan(loans.availableSettlementLoans[0]);
+        loans.ConfirmTakeLoan();
+        Assert.Equal(3, human.loans.loans.Count);
+        Assert.False(loans.canTakeNewLoan);
+        Assert.False(bankruptcy.canTakeLoan);
+        Assert.True(bankruptcy.gameOver);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+  }
+}
