@@ -30,6 +30,9 @@ namespace Host {
       human.GetComponent<LoansAgent>().loanStat = Asset<Stat>("LoansTaken");
       Object.FindObjectOfType<PermitManager>().permitAuction = Asset<AuctionDefinition>("PermitAuction");
 
+      // A town's PR and marketing is auctioned from the second month on.
+      Object.FindObjectOfType<PrAndMarketingManager>().initialDelay = 30;
+
       ContractSpawner contracts = Add<ContractSpawner>("ContractSpawner");
       SerializedData.Set(contracts, "_spawnChanceFormula", Asset<Formula>("ContractSpawnChance"));
       SerializedData.Set(contracts, "_spawnCooldown", 30);
@@ -38,8 +41,8 @@ namespace Host {
       AuctionUIPanel auctions = Add<AuctionUIPanel>(Child("Auction", hud, true));
       auctions.panel = Child("Panel", auctions.transform, false);
       auctions.customAuctionInfo = Child("Info", auctions.panel.transform, true).transform;
-      auctions.playerBidAudioEvent = auctions.aiBidAudioEvent = auctions.auctionStartAudioEvent = Asset<AudioEvent>("Silence");
-      auctions.auctionEndAiWinAudioEvent = auctions.auctionEndPlayerWinAudioEvent = Asset<AudioEvent>("Silence");
+      auctions.playerBidAudioEvent = auctions.aiBidAudioEvent = auctions.auctionStartAudioEvent = Asset<AudioEvent>("CompanySilence");
+      auctions.auctionEndAiWinAudioEvent = auctions.auctionEndPlayerWinAudioEvent = Asset<AudioEvent>("CompanySilence");
       auctions.winAlertNotification = Asset<NotificationSpecification>("AuctionWon");
       auctions.loseAlertNotification = Asset<NotificationSpecification>("AuctionLost");
       var contractsAgent = human.GetComponent<HumanPlayerContractsAgent>();
