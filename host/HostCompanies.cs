@@ -1,9 +1,9 @@
 // The parts of the companies' economy that no content model expresses, made by the host as the base game's assets and
 // prefabs would hold them: the auctions (the contracts a town offers, the assets of a bankrupt company, a region's
-// permit, a town's PR and marketing) with their bid controllers, reward generators, events and info panels; the
-// contract target of the town halls and the icon a town shows over an offered contract; the sounds of contracts and
-// auctions (missing art: silence); the stat that counts loans taken; the budget screen's categories; and the tuning
-// of the AI player prefab's agents (when it buys shares, how it lays out its zones, how it bids).
+// permit) with their bid controllers, reward generators and info panels; the contract target of the town halls and
+// the icon a town shows over an offered contract; the sounds of contracts and auctions (missing art: silence); the
+// stat that counts loans taken; the budget screen's categories; and the tuning of the AI player prefab's agents (when
+// it buys shares, how it lays out its zones, how it bids).
 using ProjectAutomata;
 using UnityEngine;
 
@@ -52,24 +52,6 @@ namespace Host {
       foreach (string bill in new[] { "BuildingConstruction", "InfrastructureConstruction", "Upkeep", "VehicleUpkeep", "LoanPayments", "PermitPurchase",
                  "SharePurchases", "Research" }) BudgetEntry(expenses, bill, true, order++);
 
-      // PR and marketing: a town's favour goes to the highest bidder; here, a cheaper town loan for a few months.
-      var interest = Create<LoansInterestPrAndMarketingEventEffectType>("LoanInterest");
-      var deal = Create<PrAndMarketingEventDefinition>("TownBankDeal");
-      deal.duration = new RangedInt(2, 4);
-      deal.eventDescription = "Loans from the town cost {interest}% less interest for {duration} months.";
-      deal.effects.Add(new PrAndMarketingEventDefinition.PrAndMarketingEventEffectDefinition { id = "interest", modifier = new RangedInt(-50, -25), type = interest });
-      var prBids = Create<PrAndMarketingBidController>("PrAndMarketingBids");
-      prBids.bidType = BidController.BidType.ASCENDING;
-      prBids.bidAmount = 10000;
-      prBids.billCategory = data.GetAsset<MoneyBillCategory>("PrAndMarketing");
-      var dealAuction = Create<PrAndMarketingAuctionDefinition>("TownBankDealAuction");
-      dealAuction.title = "PR and marketing";
-      dealAuction.bidController = prBids;
-      dealAuction.customAuctionInfo = Info<PrAndMarketingAuctionInfoUI>("PrAndMarketingAuctionInfo");
-      dealAuction.startingBid = 50000;
-      dealAuction.duration = 10;
-      dealAuction.rewardEvent = deal;
-
       var loansTaken = Create<Stat>("LoansTaken");
       loansTaken.statId = "LoansTaken";
       loansTaken.accumulate = true;
@@ -85,7 +67,6 @@ namespace Host {
         contracts.iconPrefab = contractIcon;
         contracts.contractOfferedEvent = contracts.contractAcceptedEvent = contracts.contractRejectedEvent = silence;
         contracts.contractCompletedEvent = contracts.contractFailedEvent = silence;
-        settlement.gameObject.AddComponent<PrAndMarketingEventSource>().notificationSpecification = data.GetAsset<NotificationSpecification>("PrAndMarketingEvent");
       }
       foreach (Building building in data.GetAssets<Building>()) {
         if (!building.GetComponent<TownCenter>()) continue;

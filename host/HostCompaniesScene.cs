@@ -30,9 +30,6 @@ namespace Host {
       human.GetComponent<LoansAgent>().loanStat = Asset<Stat>("LoansTaken");
       Object.FindObjectOfType<PermitManager>().permitAuction = Asset<AuctionDefinition>("PermitAuction");
 
-      // A town's PR and marketing is auctioned from the second month on.
-      Object.FindObjectOfType<PrAndMarketingManager>().initialDelay = 30;
-
       ContractSpawner contracts = Add<ContractSpawner>("ContractSpawner");
       SerializedData.Set(contracts, "_spawnChanceFormula", Asset<Formula>("ContractSpawnChance"));
       SerializedData.Set(contracts, "_spawnCooldown", 30);
