@@ -81,6 +81,7 @@ namespace Host {
         SerializedData.Set(ai.GetComponent<MoneyAgent>(), "_keepsHistoricalData", true);
         ai.GetComponent<BankruptcyAgent>().assetsAuction = data.GetAsset<AuctionDefinition>("BankruptcyAuction");
         var shares = ai.GetComponent<AiPlayerCompanySharesAgent>();
+        shares.bundlePurchaseBillCategory = data.GetAsset<MoneyBillCategory>("SharePurchases");
         shares.purchaseInitialCooldownInMonths = new RangedInt(6, 12);
         shares.purchaseCooldownInMonths = new RangedInt(3, 6);
         RegionZonesEvaluationParameters zones = ai.GetComponent<AiPlayerZoneManager>().evaluationParameters;
