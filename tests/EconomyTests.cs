@@ -73,6 +73,7 @@ namespace ProjectAutomata.Tests
         var overview = Object.FindObjectOfType<MoneyOverviewUI>();
         Assert.Equal(-payments, overview.monthlyFlow, 0);
         Assert.Equal(-payments, overview.reoccurringCategories.Single(c => c.label == "Loan payments").currentMonth, 0);
+        Assert.Equal(0, overview.reoccurringCategories.Single(c => c.label == "Trade").currentMonth);
         var budget = Object.FindObjectOfType<TotalBudgetViewModel>();
         List<BudgetVMEntryCollection> shown = null;
         budget.OnModelSelected.AddListener(collections => shown = collections);

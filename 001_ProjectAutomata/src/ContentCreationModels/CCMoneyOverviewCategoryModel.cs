@@ -25,7 +25,7 @@ namespace ProjectAutomata.ContentCreationModels
             obj.uiOrder           = this.uiOrder;
             // Each bill category name is resolved and the results are copied into a new list, in
             // the order they were given.
-            obj.billCategories    = ContentCreationUtil.ResolveAssets<MoneyBillCategory>(this.billCategories).ToList();
+            obj.billCategories    = ContentCreationUtil.ResolveGameDataAssets<MoneyBillCategory>(this.billCategories).ToList();
         }
     }
 }
