@@ -29,7 +29,9 @@ namespace ProjectAutomata.Tests
         var seen = new List<string>();
         events.eventActivated += e => seen.Add($"{e.data.eventName}, wheat price x{WheatPriceRatio():0.00}");
         events.eventEnded += e => seen.Add($"end {e.data.eventName}, wheat price x{WheatPriceRatio():0.00}");
-        SavegameTests.PlayDays(62);
+        // (Which events the roll draws, and when, follows the game's whole random sequence: play until the first
+        // bumper harvest is over.)
+        for (int day = 0; day < 150 && !seen.Contains("end Bumper harvest, wheat price x1.00"); day++) SavegameTests.PlayDays(1);
 
         Assert.Contains("Bumper harvest, wheat price x0.80", seen);
         Assert.Contains("end Bumper harvest, wheat price x1.00", seen);
@@ -37,7 +39,7 @@ namespace ProjectAutomata.Tests
         // March: spring, and the frost is over.
         Assert.Equal("Spring", SeasonManager.instance.activeSeason.seasonName);
         Assert.Contains(seen, e => e.StartsWith("end Frost"));
-        Assert.Equal(1f, road.GetMovementCoefficient(0, 0, player), 3);
+        Assert.Equal(events.GetActiveStaticEvents().Any(e => e.data.eventName == "Road works") ? 0.75f : 1f, road.GetMovementCoefficient(0, 0, player), 3);
       }
       finally
       {
