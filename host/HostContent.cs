@@ -121,6 +121,7 @@ namespace Host {
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
       data.FlushNameOnlyObjects();
+      HostCompanies.Assets();
     }
 
     /// <summary>

@@ -2,6 +2,7 @@
 // generates or loads the world, the World object with its parts, the State and the human player, and the managers
 // that a running game finds through their instances or by scanning the scene. Root objects come in the scene's order,
 // which is the order in which World.FinishInitialization tells them that the world is ready.
+using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
 using UnityEngine.UI;
@@ -166,8 +167,9 @@ namespace Host {
       AutosaveManager autosave = Add<AutosaveManager>("AutosaveManager");
       autosave.uiAnimation = Add<Animator>(Child("SavingAnimation", autosave.transform, false));
       Add<UIManager>("UIManager");
+      // The notifications panel lists the content's notification categories.
       SerializedData.Set(Add<NotificationManager>("NotificationManager"), "_categorySpecifications",
-        new[] { Asset<NotificationCategorySpecification>("EventsNotifications") });
+        GameData.instance.GetAssets<NotificationCategorySpecification>().ToArray());
       // The sounds of placing, rotating and building networks: missing art, one silent event.
       AudioManager audio = Add<AudioManager>("AudioManager");
       var silence = ScriptableObject.CreateInstance<SimpleAudioEvent>();
@@ -176,6 +178,7 @@ namespace Host {
       foreach (var field in typeof(AudioManager).GetFields())
         if (field.FieldType == typeof(ThemedAudioEvent)) field.SetValue(audio, new ThemedAudioEvent(silence));
       Add<ObjectIconManager>(Add<Canvas>("ObjectIcons").gameObject);
+      Add<CullManager>("CullManager").camera = Camera.main;
       Add<OverpassManager>("OverpassManager");
       Add<PassivePollutionEffectManager>("PassivePollutionEffectManager");
       Add<PrefabPool>("PrefabPool");
@@ -209,7 +212,7 @@ namespace Host {
       console.iWorkedHardAchievement = ScriptableObject.CreateInstance<Achievement>();
       console.iWorkedHardAchievement.name = "IWorkedHard";
       Add<EscapeControl>("EscapeControl");
-      // The fullscreen panels: the end of the game, over the paused game.
+      // The fullscreen panels: the end of the game, over the paused game; the company's bankruptcy.
       FullscreenPanelManager panels = Add<FullscreenPanelManager>("FullscreenPanelManager");
       var endGamePanel = new GameObject("EndGamePanel", typeof(RectTransform));
       endGamePanel.transform.SetParent(hud.transform);
@@ -220,7 +223,8 @@ namespace Host {
           id = "End Game", panel = (RectTransform)endGamePanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
           openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
         }
-      });
+      }.Concat(FullscreenPanels(hud.transform)).ToArray());
+      Companies(human.gameObject, hud.transform);
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");
