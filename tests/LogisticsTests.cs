@@ -61,10 +61,10 @@ namespace ProjectAutomata.Tests
         farm.storage.Put(wheat, 8);
         double money = MoneyManager.instance.GetBalance(Player.humanPlayer.money);
 
-        // The town hall takes no goods: picking it leaves the slot as it was.
+        // A town's house takes no goods: picking it leaves the slot as it was.
         var tab = PlayedGame.OpenTab(farm, "Destinations").GetComponent<DestinationsPanelViewModel>();
         tab.BeginDestinationSelection(tab.slots[0]);
-        tab.SelectDestination(settlement.region.regionalBuilding);
+        tab.SelectDestination(BuildingManager.instance.buildingsList.First(b => !b.logistics));
         Assert.Null(tab.slots[0].destination);
         tab.SelectDestination(remote);
         Assert.Same(remote.logistics, tab.slots[0].destination);
