@@ -1,0 +1,21 @@
+// The company shares' part of the scene "game": the HUD's players panel, closed until the player opens it, which lists
+// the companies and shows each in a company view (a player's with its shares: a competitor's bundles to buy, the
+// player's own to sell; or the State's), and the popup that offers to sell the buildings of a company taken over.
+using ProjectAutomata;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host {
+  public static partial class HostScenes {
+    private static void PlayersPanel(Transform hud) {
+      PlayersInfoUIPanel players = Add<PlayersInfoUIPanel>(Child("Players", hud, false));
+      SellCompanyBuildingsConfirmation sell = Add<SellCompanyBuildingsConfirmation>(Child("SellCompanyBuildings", players.transform, false));
+      sell.yesButton = Add<Button>(Child("Yes", sell.transform, true));
+      players.sellCompanyBuildingPopup = sell;
+      // The list's element, a sibling of the views the list makes from it, one for each company it lists.
+      ActorInfoElementViewModel element = Add<ActorInfoElementViewModel>(Child("Company", players.transform, false));
+      element.playerInfo = Add<PlayerInfoViewModel>(Child("Player", element.transform, false));
+      element.stateInfo = Add<StateInfoViewModel>(Child("State", element.transform, false));
+    }
+  }
+}
