@@ -84,6 +84,8 @@ namespace Host {
         shares.bundlePurchaseBillCategory = data.GetAsset<MoneyBillCategory>("SharePurchases");
         shares.purchaseInitialCooldownInMonths = new RangedInt(6, 12);
         shares.purchaseCooldownInMonths = new RangedInt(3, 6);
+        // A bundle of another company priced up to twice one of its own (so its own always, when it buys them back).
+        shares.bundlePriceThreshold = 2;
         RegionZonesEvaluationParameters zones = ai.GetComponent<AiPlayerZoneManager>().evaluationParameters;
         zones.radius = 4;
         zones.minDistanceBetweenCenters = 16;
@@ -94,6 +96,9 @@ namespace Host {
         auctions.localPlayerBalanceRange = new RangedFloat(0.5f, 1);
         auctions.minContractsPercentage = 100;
       }
+      // The warning that a competitor bought shares of the player's company comes from the shares agent, not from the
+      // daily roll of world events.
+      data.GetAsset<StaticWorldEventData>("ShareBundleAcquired").triggerMode = WorldEventTriggerMode.AUTO;
       data.FlushNameOnlyObjects();
     }
 

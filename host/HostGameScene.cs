@@ -225,7 +225,7 @@ namespace Host {
         }
       }.Concat(FullscreenPanels(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
-      PlayersPanel(hud.transform);
+      Shares(human.gameObject, hud.transform);
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");

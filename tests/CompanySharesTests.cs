@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Host;
 using UnityEngine;
 using Xunit;
 
@@ -67,6 +69,91 @@ namespace ProjectAutomata.Tests
         Assert.All(aiRegions, r => Assert.Same(player, PermitManager.instance.GetPermitOwner(r)));
         Assert.Same(player, aiPark.buildingOwner);
         Assert.True(Resources.FindObjectsOfTypeAll<SellCompanyBuildingsConfirmation>().Single().gameObject.activeInHierarchy);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+    [Fact]
+    public void ABundleCostsItsShareOfTheCompanysValueRaisedByTheBundlesOthersHoldAndIsNotSoldBeforeTheHeadquartersOrWithoutTheMoney()
+    {
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        IActor player = Player.humanPlayer;
+        List<SharesBundleViewModel> bundles = OpenCompany(ai).companySharesViewModel.bundles;
+        double money = TestPlayer.Money(player);
+        // The competitor has no headquarters until the player has one.
+        bundles[0].Purchase();
+        Assert.Same(ai, bundles[0].bundle.owner);
+        Assert.Equal(money, TestPlayer.Money(player));
+
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        // The competitor's value: the permit of its region (its headquarters cost it nothing).
+        int value = PermitManager.instance.GetPermitCost(ai.hq.region);
+        Assert.Equal(Mathf.RoundToInt(0.1f * value), bundles[0].bundle.GetPrice());
+        money = TestPlayer.Money(player);
+        for (int i = 0; i < 3; i++) bundles[i].Purchase();
+        Assert.Equal(Mathf.RoundToInt(0.1f * value * 1.3f), bundles[3].bundle.GetPrice());
+
+        // A bundle sold back goes for its share of the regions' value alone, to a competitor that pays it.
+        double aiMoney = TestPlayer.Money(ai);
+        money = TestPlayer.Money(player);
+        Assert.True(bundles[0].canSell);
+        bundles[0].Sell();
+        Assert.Same(ai, bundles[0].bundle.owner);
+        Assert.Equal(money + Mathf.RoundToInt(0.1f * value), TestPlayer.Money(player));
+        Assert.Equal(aiMoney - Mathf.RoundToInt(0.1f * value), TestPlayer.Money(ai));
+
+        // Without the money, nothing is bought.
+        MoneyManager.instance.EasyMoneySend(player.money, State.instance.money, TestPlayer.Money(player) - 100, MoneyManager.instance.cheatCategory);
+        bundles[4].Purchase();
+        Assert.Same(ai, bundles[4].bundle.owner);
+        Assert.Equal(100, TestPlayer.Money(player));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ACompetitorBuyingAllThePlayersSharesTakesTheCompanyOverAndTheGameIsLost()
+    {
+      HostStartTests.Start(600);
+      // A competitor that tries to buy shares every day from the start.
+      var tuning = GameData.instance.GetAssets<AiPlayer>().Single().GetComponent<AiPlayerCompanySharesAgent>();
+      tuning.purchaseInitialCooldownInMonths = tuning.purchaseCooldownInMonths = new RangedInt(0, 0);
+      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), "42", false,
+        new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "Rivers", "1" } });
+      try
+      {
+        TestPlayer.Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        IActor player = Player.humanPlayer;
+        // The player's company, in the smallest region, is worth less than twice the competitor's.
+        Building hq = TestPlayer.PlaceHq(RegionManager.instance.regions.OrderBy(r => r.tiles.count).First());
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        var regions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == player).ToList();
+        double money = TestPlayer.Money(player);
+        CompanySharesAgent shares = player.Get<CompanySharesAgent>();
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+
+        // One bundle a day; the player is warned each time, the last warning replacing the one before.
+        Assert.True(CompanyGame.Until(() => shares.CountBundlesOwnedByCompetition() == 9, 30));
+        Assert.All(shares.bundles.Take(9), b => Assert.Same(ai, b.owner));
+        Assert.True(TestPlayer.Money(player) > money);
+        Assert.Single(player.worldEvents.GetActiveStaticEvents(), e => e.data.name == "ShareBundleAcquired");
+        Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 5));
+
+        var ui = FullscreenPanelManager.instance.GetPanelGameObject("End Game").GetComponent<EndGameUI>();
+        Assert.True(ui.isFailure);
+        Assert.Equal("Hostile takeover", ui.title);
+        Assert.All(regions, r => Assert.Same(ai, PermitManager.instance.GetPermitOwner(r)));
+        Assert.Null(BuildingManager.instance.GetBuilding(hq.tile));
       }
       finally
       {
