@@ -75,6 +75,7 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
     [Fact]
     public void ABundleCostsItsShareOfTheCompanysValueRaisedByTheBundlesOthersHoldAndIsNotSoldBeforeTheHeadquartersOrWithoutTheMoney()
     {
@@ -95,7 +96,6 @@ namespace ProjectAutomata.Tests
         // The competitor's value: the permit of its region (its headquarters cost it nothing).
         int value = PermitManager.instance.GetPermitCost(ai.hq.region);
         Assert.Equal(Mathf.RoundToInt(0.1f * value), bundles[0].bundle.GetPrice());
-        money = TestPlayer.Money(player);
         for (int i = 0; i < 3; i++) bundles[i].Purchase();
         Assert.Equal(Mathf.RoundToInt(0.1f * value * 1.3f), bundles[3].bundle.GetPrice());
 
