@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -70,7 +71,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(new[] { new Key { keyCode = KeyCode.Space } }, InputManager.instance.GetKeys(pause));
         Assert.Equal(rotate.keys, InputManager.instance.GetKeys(rotate));
         Assert.Equal(KeyCode.P, pause.keys[0].keyCode);
-        string saved = File.ReadAllText(System.IO.Path.Combine(folder, "RiseOfIndustry/Keybindings.json"));
+        string saved = File.ReadAllText(Directory.GetFiles(folder, "Keybindings.json", SearchOption.AllDirectories).Single());
         Assert.Contains("Pause", saved);
         Assert.DoesNotContain("Rotate", saved);
       }

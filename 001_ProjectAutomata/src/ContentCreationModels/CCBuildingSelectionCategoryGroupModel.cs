@@ -20,8 +20,6 @@ namespace ProjectAutomata.ContentCreationModels
 		{
 			obj.groupName = groupName;
 			obj.uiOrder = uiOrder;
-			// Uses ResolveAssets rather than ResolveGameDataAssets, unlike the other category
-			// lookups here.
 			obj.categories = ContentCreationUtil.ResolveGameDataAssets<DataCategory>(categories).ToArray();
 			obj.ownedByPlayerOnly = ownedByPlayerOnly;
 			obj.includeContractDestinations = includeContractDestinations;
