@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Host;
 using UnityEngine;
 using Xunit;
 
@@ -15,11 +14,8 @@ namespace ProjectAutomata.Tests
     /// <summary>Starts a new game from the menu as the host does and runs frames until its calendar is set (paused).</summary>
     public static void StartGame(int ai = 0, bool freePlay = false, string terraforming = "On")
     {
-      HostStartTests.Start(600);
-      var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
       var choices = new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", ai.ToString() }, { "Rivers", "1" }, { "Terraforming", terraforming } };
-      HostNewGame.Play(screen, "42", freePlay, choices);
-      Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
+      SavegameTests.StartNewGame("42", choices, freePlay);
     }
 
     /// <summary>Runs frames until the condition holds (at most the given number); true if it held.</summary>

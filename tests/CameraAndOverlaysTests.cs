@@ -66,6 +66,10 @@ namespace ProjectAutomata.Tests
         double money = MoneyManager.instance.GetBalance(player.money);
         Assert.False(EndGameManager.instance.usedCheats);
 
+        // The one command the game lists as no cheat leaves the game unmarked.
+        Assert.True(Console.ExecuteCommand("iworkedhard"));
+        Assert.False(EndGameManager.instance.usedCheats);
+
         Assert.True(Console.ExecuteCommand("smallloan 5000"));
         Assert.Equal(money + 5000, MoneyManager.instance.GetBalance(player.money), 0);
         Assert.True(EndGameManager.instance.usedCheats);
@@ -80,6 +84,10 @@ namespace ProjectAutomata.Tests
         Engine.Step();
         Assert.True(BuildBuildingMode.instance.enabled);
         Assert.Equal("Headquarters", BuildBuildingMode.instance.currentPrefab.name);
+
+        // The game's log is mirrored into the console.
+        Debug.Log("Saved.");
+        Assert.EndsWith("[Log]: Saved.", Console.loggedLines.Last());
       }
       finally
       {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using Host;
 using UnityEngine;
 
 namespace ProjectAutomata.Tests
@@ -13,11 +11,7 @@ namespace ProjectAutomata.Tests
   {
     internal static void Start(int aiPlayers, string seed = "42")
     {
-      HostStartTests.Start(600);
-      var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
-      HostNewGame.Play(screen, seed, false, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", aiPlayers.ToString() } });
-      for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
-        Engine.Step();
+      SavegameTests.StartNewGame(seed, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", aiPlayers.ToString() } });
       Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
     }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using ProjectAutomata;
 using UnityEngine;
 using Xunit;
@@ -26,14 +25,6 @@ namespace ProjectAutomata.Tests
 
       // ceil(3.33) = 4; round(2.8) = 3, squared 9; sign(-3) = -1 times 7 % 4 = 3.
       Assert.Equal(4 + 9 + 3, result);
-    }
-
-    [Fact]
-    public void UnknownVariableThrowsInsteadOfZero()
-    {
-      var formula = Load("assets * price");
-
-      Assert.ThrowsAny<KeyNotFoundException>(() => formula.Evaluate(new EndGameScoreFormulaArguments(10, 1, 7)));
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -13,16 +12,11 @@ namespace ProjectAutomata.Tests
     [Fact]
     public void ANewGameGeneratesItsWorldFromTheSeedAndItsCalendarAdvancesADayOnTheGamesSchedule()
     {
-      HostStartTests.Start(600);
-      var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
-      var choices = new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "Rivers", "1" } };
-      HostNewGame.Play(screen, "42", false, choices);
+      // The new-game screen's Play: WorldInitializer runs World.Generate, GenerateMeshes and FinishInitialization,
+      // whose late listeners start the calendar; a new game starts paused.
+      SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "Rivers", "1" } });
       try
       {
-        // WorldInitializer runs World.Generate, GenerateMeshes and FinishInitialization, whose late listeners
-        // start the calendar; a new game starts paused.
-        for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
-          Engine.Step();
         Assert.Equal("game", SceneManager.GetActiveScene().name);
         Assert.True(World.instance.isWorldReady);
         Assert.Equal(42, World.seed);

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Host;
 using UnityEngine;
-using Xunit;
 
 namespace ProjectAutomata.Tests
 {
@@ -16,12 +14,7 @@ namespace ProjectAutomata.Tests
     /// <summary>Starts the game and runs frames until its calendar is set (it starts paused).</summary>
     internal static void NewGame()
     {
-      HostStartTests.Start(600);
-      var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
-      HostNewGame.Play(screen, "42", false, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
-      for (int i = 0; i < 600 && !(TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")); i++)
-        Engine.Step();
-      Assert.True(World.instance.isWorldReady);
+      SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
       // The frame in which what the towns built first wakes up (Start).
       Engine.Step();
     }

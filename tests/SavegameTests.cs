@@ -31,10 +31,10 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>Starts a new game from the menu's new-game screen and runs until the world is ready and its calendar set.</summary>
-    internal static void StartNewGame(string seed, Dictionary<string, string> choices = null)
+    internal static void StartNewGame(string seed, Dictionary<string, string> choices = null, bool freePlay = false)
     {
       HostStartTests.Start(600);
-      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), seed, false,
+      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), seed, freePlay,
         choices ?? new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" } });
       WaitForGame(null);
     }
