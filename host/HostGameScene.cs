@@ -121,6 +121,7 @@ namespace Host {
       techTree.config = ScriptableObject.CreateInstance<TechTreeManagerConfig>();
       techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
       techTree.config.refundBillCategory = Asset<MoneyBillCategory>("ResearchRefund");
+      techTree.config.researchCompletedNotification = Asset<NotificationSpecification>("ResearchCompleted");
       // The scenario editor's panel: export the scenario being made.
       ScenarioEditorViewModel editor = Add<ScenarioEditorViewModel>(Child("ScenarioEditor", Add<ScenarioManager>("ScenarioManager").transform, true));
       editor.scenarioExporter = Add<ScenarioExporter>(editor.gameObject);
@@ -223,7 +224,7 @@ namespace Host {
           id = "End Game", panel = (RectTransform)endGamePanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
           openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
         }
-      }.Concat(FullscreenPanels(hud.transform)).ToArray());
+      }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.

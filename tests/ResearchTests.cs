@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>Research in a played career game (the tech tree is on): the tech tree screen, the research queue, its daily costs.</summary>
+  public class ResearchTests
+  {
+    [Fact]
+    public void AResearchStartedOnTheTechTreeScreenIsPaidDailyAndUnlocksItsBuildingOnTheConstructionBar()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var unlock = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
+        Building store = PlayedGame.Asset<Building>("GroceryStore");
+        var entry = new BuildingConstructionBarMenuEntryViewModel(store, null);
+        Assert.True(entry.isLocked);
+        Region home = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        var started = new List<LocalPlayerResearchStartEvent>();
+        EventDispatcher.instance.AddReceiver<LocalPlayerResearchStartEvent>(this, started.Add);
+
+        // The HUD's button opens the tech tree screen on its first tree, laid out on the grid.
+        FullscreenPanelManager.instance.OpenPanel("Tech Tree");
+        TestPlayer.Run(30);
+        var grid = Object.FindObjectOfType<TechTreeUnlockGrid>();
+        Assert.Equal(7, grid.unlocks.Count(c => !c.empty));
+        TechTreeUnlockUIViewModel cell = grid.unlocks.Single(c => c.unlock == unlock);
+        Assert.True(cell.locked);
+        // A tier-2 research can't take the free unlock points: it is researched, 10 days at 2,000 a day.
+        Assert.False(cell.canBeUnlockedWithPoints);
+        Assert.True(cell.canBeResearched);
+        Assert.Equal(10, cell.researchTime);
+
+        cell.Research();
+
+        var queue = Object.FindObjectOfType<ResearchUIViewModel>();
+        Assert.Same(unlock, queue.activeUnlock);
+        Assert.Equal(10, queue.remainingTime);
+        Assert.True(cell.researching);
+        Assert.False(Assert.Single(started).unlockedFromPoints);
+        FullscreenPanelManager.instance.ClosePanel();
+        GameDate start = TimeManager.instance.today;
+
+        PlayedGame.RunDays(5);
+        Assert.InRange(queue.researchProgress, 0.4f, 0.6f);
+        Assert.True(entry.isLocked);
+        PlayedGame.RunDays(7);
+
+        Assert.True(Player.humanPlayer.techTree.IsUnlocked(unlock));
+        Assert.Null(queue.activeUnlock);
+        Assert.True(cell.unlocked);
+        // Each day of research is billed at the day's end, the day it completes too.
+        Assert.InRange(PlayedGame.Expenses("Research", start), 20000, 22000);
+        Assert.Equal("ResearchCompleted", NotificationManager.instance.GetNotificationForContext(unlock).specification.name);
+        Assert.False(entry.isLocked);
+        TestPlayer.Place(store, home);
+        Assert.Contains(BuildingManager.instance.buildingsList, b => b.prefab == store && b.buildingOwner == Player.humanPlayer);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+  }
+}
