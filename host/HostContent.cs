@@ -120,6 +120,7 @@ namespace Host {
 
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
+      HostAchievements.Assets();
       data.FlushNameOnlyObjects();
       HostCompanies.Assets();
     }

@@ -130,7 +130,7 @@ namespace Host {
       TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
       SerializedData.Set(tutorial, "_targetIndicatorManager", Add<TargetIndicatorManager>(tutorial.gameObject));
       CampaignPanels();
-      Add<AchievementManager>("AchievementManager");
+      Achievements(Add<AchievementManager>("AchievementManager"));
       Add<WorldEventManager>("WorldEventManager");
       // The seasons blend their looks through two post-processing volumes.
       SeasonManager seasons = Add<SeasonManager>("SeasonManager");

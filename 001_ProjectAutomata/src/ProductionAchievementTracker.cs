@@ -18,6 +18,7 @@ namespace ProjectAutomata {
         private void OnDayEnd(GameDate date) {
             // The list is reused between days. The stats tracker is given the list to fill, so
             // this avoids a new allocation each day.
+            _recipeUsers.Clear();
             ManagerBehaviour<ProductionStatsTracker>.instance.GetRecipeUsersForProduct(product, _recipeUsers);
             int prodCount = 0;
             foreach (RecipeUser recipeUser in _recipeUsers) {
