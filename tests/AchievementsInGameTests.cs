@@ -43,5 +43,25 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void ACheatFromTheConsoleTurnsTheGamesAchievementsOff()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        Assert.True(AchievementManager.instance.achievementsEnabled);
+        Assert.True(DevConsole.Console.ExecuteCommand("force_input_unlock"));
+
+        PlayedGame.RunDays(2);
+
+        Assert.False(AchievementManager.instance.achievementsEnabled);
+        Assert.Equal(0, PlayedGame.Asset<Stat>("Balance").value);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }

@@ -64,5 +64,45 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void ResearchWaitsForTheHeadquartersAndCostsNothingWhileStoppedACancelledResearchKeepsItsProgress()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var unlock = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
+        TechTreeAgentResearchState research = Player.humanPlayer.techTree.research;
+        GameDate start = TimeManager.instance.today;
+        research.ResearchUnlock(unlock);
+
+        // Without a headquarters the research waits, and nothing is billed.
+        PlayedGame.RunDays(3);
+        Assert.Same(unlock, research.activeUnlock);
+        Assert.Equal(0, research.researchProgress);
+        // Stopped (the efficiency slider at 0), it takes forever and costs nothing.
+        research.SetEfficiency(0);
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        PlayedGame.RunDays(3);
+        Assert.Equal(0, research.researchProgress);
+        Assert.Equal(float.PositiveInfinity, research.remainingTime);
+        Assert.Equal(0, PlayedGame.Expenses("Research", start));
+
+        research.SetEfficiency(1);
+        PlayedGame.RunDays(2);
+        float progress = research.researchProgress;
+        Assert.InRange(progress, 0.1f, 0.3f);
+        research.CancelResearch(unlock);
+
+        Assert.Null(research.activeUnlock);
+        Assert.True(research.CanResearchUnlock(unlock));
+        Assert.Equal(progress, research.GetResearchProgress(unlock));
+        Assert.False(Player.humanPlayer.techTree.IsUnlocked(unlock));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }
