@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ProjectAutomata.Tests
 {
-  /// <summary>Achievements and statistics in a played career game: the scene's trackers report stats as the days end; the play time.</summary>
+  /// <summary>Achievements and statistics in a played game: the scene's trackers report stats as the days end (in career games); the play time.</summary>
   public class AchievementsInGameTests
   {
     [Fact]
@@ -45,14 +45,11 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void ACheatFromTheConsoleTurnsTheGamesAchievementsOff()
+    public void AFreePlayGameEarnsNoAchievements()
     {
-      PlayedGame.NewGame();
+      TestPlayer.StartGame(freePlay: true);
       try
       {
-        Assert.True(AchievementManager.instance.achievementsEnabled);
-        Assert.True(DevConsole.Console.ExecuteCommand("force_input_unlock"));
-
         PlayedGame.RunDays(2);
 
         Assert.False(AchievementManager.instance.achievementsEnabled);
