@@ -124,7 +124,7 @@ namespace Host {
     }
 
     /// <summary>The panel that an auction of a kind shows beside its bids.</summary>
-    private static T Info<T>(string name) where T : AuctionInfoUI => Prefab<T>(name);
+    internal static T Info<T>(string name) where T : AuctionInfoUI => Prefab<T>(name);
 
     /// <summary>A prefab holding a T, kept with the content objects.</summary>
     private static T Prefab<T>(string name) where T : Component {

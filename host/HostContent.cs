@@ -262,6 +262,7 @@ namespace Host {
       bids.billCategory = data.GetAsset<MoneyBillCategory>("ProductTrade");
       bids.bidAmount = 5000;
       auction.bidController = bids;
+      auction.customAuctionInfo = HostCompanies.Info<PrAndMarketingAuctionInfoUI>("PrAndMarketingAuctionInfo");
       Register(auction);
     }
 
