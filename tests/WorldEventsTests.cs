@@ -63,10 +63,12 @@ namespace ProjectAutomata.Tests
         Assert.NotNull(town);
         Assert.StartsWith(town.region.regionName + " spreads the word", auction.description);
 
-        // The player bids; no one bids higher, and the auction ends with the campaign the player's in that town.
+        // The player bids on the HUD's auction panel, which shows the campaign; no one bids higher, and the auction
+        // ends with the campaign the player's in that town.
         IActor player = Player.humanPlayer;
         double money = MoneyManager.instance.GetBalance(player.money);
-        player.Get<AuctionsAgent>().MakeBid();
+        Assert.NotNull(AuctionUIPanel.instance.customAuctionInfo.GetComponentInChildren<PrAndMarketingAuctionInfoUI>());
+        AuctionUIPanel.instance.MakeBid();
         for (int i = 0; i < 2000 && auctions.currentAuction == auction; i++) Engine.Step();
         var source = town.GetComponent<PrAndMarketingEventSource>();
         Assert.Equal(player, source.targetedActor);
