@@ -71,7 +71,7 @@ namespace Host {
       common.assets.AddRange(HostIndustry.Assets());
       // Building categories (no content model) that the buildings of the content folder name (the warehouse's
       // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
-      foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
+      foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics", "WarehouseModules" }) {
         var buildingCategory = Create<BuildingCategory>(category);
         buildingCategory.categoryName = category;
         buildingCategory.categoryGroupName = "buildingCategories";
@@ -127,6 +127,10 @@ namespace Host {
       GameObject roadPiece = Prefab("RoadPiece", true);
       SerializedData.Set(roadVisualizations, "visualizations", Enumerable.Repeat(roadPiece, 16).ToArray());
       baseAssets.assets.Add(roadVisualizations);
+      // And one for each of the 256 ways a rail tile connects to its eight neighbours.
+      var railVisualizations = Create<ConnectivityNetworkVisualizationList>("RailVisualizations");
+      SerializedData.Set(railVisualizations, "visualizations", Enumerable.Repeat(roadPiece, 256).ToArray());
+      baseAssets.assets.Add(railVisualizations);
 
       // The prototypes that content files for buildings and settlements are cloned from.
       // Buildings are kept inactive until Building.Create has placed them.

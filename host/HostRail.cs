@@ -1,0 +1,37 @@
+// The parts of the rail content that no content model expresses, completed by the host once the content folder is
+// read, as the base game's prefabs would hold them: a warehouse that has room for modules sends its goods through
+// them (its destinations manager is the warehouse's kind), and a train station is a module of its warehouse whose
+// trains are the source of the warehouse's destinations.
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using Object = UnityEngine.Object;
+
+namespace Host {
+  public static class HostRail {
+    public static void Complete(List<Object> loaded) {
+      foreach (Building building in loaded.OfType<Building>()) {
+        ManualDestinationManager plain = building.GetComponent<ManualDestinationManager>();
+        if (building.GetComponent<MultiModuleOwner>() && plain && !(plain is WarehouseManualDestinationManager)) {
+          var manager = building.gameObject.AddComponent<WarehouseManualDestinationManager>();
+          manager.networkName = plain.networkName;
+          SerializedData.Set(manager, "_slotCount", plain.slotCount);
+          manager.cannotReachDestinationError = plain.cannotReachDestinationError;
+          manager.cannotGoBackToOriginError = plain.cannotGoBackToOriginError;
+          manager.reservationError = plain.reservationError;
+          manager.paymentHandler = plain.paymentHandler;
+          Object.DestroyImmediate(plain);
+        }
+        // A module that shares its owner's storage and has vehicles of its own is a station of its owner.
+        JITVehicleFleet fleet = building.GetComponent<JITVehicleFleet>();
+        if (building.GetComponent<ModuleSharedProductStorage>() && fleet) {
+          building.gameObject.AddComponent<LogisticNetworkModule>();
+          var source = building.gameObject.AddComponent<ManualDestinationSource>();
+          SerializedData.Set(source, "_fleet", fleet);
+          SerializedData.Set(source, "_paymentHandler", building.GetComponent<DefaultTransportRequestPaymentHandlerBehaviour>());
+          SerializedData.Set(source, "_vehicleQueue", building.GetComponent<VehicleQueue>());
+        }
+      }
+    }
+  }
+}
