@@ -5,11 +5,19 @@
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
+using UnityEngine;
 using Object = UnityEngine.Object;
 
 namespace Host {
   public static class HostRail {
     public static void Complete(List<Object> loaded) {
+      // Where wagons couple, which the models look up among the children of the look they add (missing art: the blank
+      // one, which has none): the train's rear, a wagon's front and back.
+      foreach (TrainVehicle train in loaded.OfType<TrainVehicle>().Where(t => !t.anchor)) train.anchor = Anchor(train, "Anchor", -0.5f);
+      foreach (TrainWagon wagon in loaded.OfType<TrainWagon>().Where(w => !w.anchorFront)) {
+        wagon.anchorFront = Anchor(wagon, "Front", 0.4f);
+        wagon.anchorBack = Anchor(wagon, "Back", -0.4f);
+      }
       foreach (Building building in loaded.OfType<Building>()) {
         ManualDestinationManager plain = building.GetComponent<ManualDestinationManager>();
         if (building.GetComponent<MultiModuleOwner>() && plain && !(plain is WarehouseManualDestinationManager)) {
@@ -32,6 +40,13 @@ namespace Host {
           SerializedData.Set(source, "_vehicleQueue", building.GetComponent<VehicleQueue>());
         }
       }
+    }
+
+    private static Transform Anchor(Component owner, string name, float z) {
+      var anchor = new GameObject(name).transform;
+      anchor.SetParent(owner.transform, false);
+      anchor.localPosition = new Vector3(0, 0, z);
+      return anchor;
     }
   }
 }

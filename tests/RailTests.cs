@@ -97,6 +97,9 @@ namespace ProjectAutomata.Tests
         for (int d = 0; d < 10; d++)
         {
           PlayedGame.RunDays(1);
+          var road = ConnectivityNetworks.Road;
+          output.WriteLine($"paths rail {stationFrom.GetComponent<BuildingTransportManager>().HasPathTo(stationTo.logistics, Rail)} {stationFrom.GetComponent<BuildingTransportManager>().HasPathFrom(stationTo.logistics, Rail)} road A {stationFrom.GetComponent<BuildingTransportManager>().HasPath(from.logistics, road)} B {stationTo.GetComponent<BuildingTransportManager>().HasPath(to.logistics, road)} sources {from.manualDestinations.sources.Count} {to.manualDestinations.sources.Count}");
+          foreach (var v in VehicleManager.instance.vehicles) output.WriteLine($"  {v.name} {v.GetType().Name} at {v.transform.position} tile {Tile.GetIndex(v.transform.position)} rail {Rail.At(Tile.GetIndex(v.transform.position))} active {v.gameObject.activeSelf} mover {v.GetComponent<WaypointMover>()?.progress} load {v.productStorage.Count(wheat)} wagons {(v as TrainVehicle)?.wagons.count}");
           output.WriteLine($"day {d} vehicles {VehicleManager.instance.activeVehicles} from {from.storage.Count(wheat)} to {to.storage.Count(wheat)} err {slot.validationError.type}");
         }
         Assert.True(to.storage.Count(wheat) > 0);

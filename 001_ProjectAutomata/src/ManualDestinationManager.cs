@@ -311,6 +311,8 @@ namespace ProjectAutomata
 		public void AddSource(ManualDestinationSource source)
 		{
 			sources.Add(source);
+			// A source's vehicles load and unload at this building, which the source reaches by road.
+			source.transport.AddPath(logistics, ConnectivityNetworks.Road);
 			source.transport.requestHandled += OnRequestHandled;
 		}
 
