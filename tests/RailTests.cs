@@ -3,19 +3,23 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace ProjectAutomata.Tests
 {
-  /// <summary>Rail: track dragged by the player, a warehouse's train station, trains between stations.</summary>
+  /// <summary>Rail: track dragged by the player, warehouses' train stations, trains sent from a warehouse's destinations.</summary>
   public class RailTests
   {
-    readonly ITestOutputHelper output;
-    public RailTests(ITestOutputHelper output) { this.output = output; }
-
     static ConnectivityNetworkUiConfig RailUi => PlayedGame.Asset<ConnectivityNetworkUiConfig>("RailUi");
 
     static ConnectivityNetwork Rail => RailUi.network;
+
+    static ConnectivityNetwork Road => ConnectivityNetworks.Road;
+
+    static int At(int tile, int dx, int dy)
+    {
+      Tile.GetCoordinates(tile, out int x, out int y);
+      return Tile.IsValid(x + dx, y + dy) ? Tile.GetIndex(x + dx, y + dy) : -1;
+    }
 
     /// <summary>
     /// Adds a train station to a warehouse from its module owner, as the warehouse's panel does, on the first spot
@@ -42,17 +46,13 @@ namespace ProjectAutomata.Tests
             prefab.topology.GetAffectedTiles(tile, rotation, affected);
             prefab.topology.GetConnectionTiles(road, tile, rotation, "Road");
             prefab.topology.GetConnectionTiles(rail, tile, rotation, "Rail");
-            if (affected.Any(t => t < 0 || ConnectivityNetworks.Road.At(t)) || !road.All(t => t >= 0 && ConnectivityNetworks.Road.At(t))
-                || !rail.All(t => t >= 0 && BuildingManager.instance.CanBuild(t) && !ConnectivityNetworks.Road.At(t))) continue;
-            var resp = prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, new PlacementContext { hub = warehouse }, tile, rotation, affected);
-            Console.WriteLine($"cand {tile} {resp} " + string.Join(",", prefab.validator.restrictions.Select(rr => rr.name + ":" + rr.ValidatePlacement(prefab, Player.humanPlayer, new PlacementContext { hub = warehouse }, tile, rotation, affected, null))));
-            if (resp != BuildingValidationResponse.VALID) continue;
-            Console.WriteLine($"click {tile} mode {BuildBuildingMode.instance.enabled} {BuildBuildingMode.instance.currentPrefab}");
+            if (affected.Any(t => t < 0 || Road.At(t)) || !road.All(t => t >= 0 && Road.At(t))
+                || !rail.All(t => t >= 0 && BuildingManager.instance.CanBuild(t) && !Road.At(t))
+                || prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, new PlacementContext { hub = warehouse }, tile, rotation, affected) != BuildingValidationResponse.VALID) continue;
             TestPlayer.Click(tile);
-            Console.WriteLine($"after mode {BuildBuildingMode.instance.enabled} {BuildingManager.instance.GetBuilding(tile)} modules {warehouse.moduleOwner.moduleCount}");
             return BuildingManager.instance.GetBuilding(tile);
           }
-      throw new InvalidOperationException("No place for a station");
+      throw new InvalidOperationException("No place for a train station");
     }
 
     static int RailTile(Building station)
@@ -62,47 +62,71 @@ namespace ProjectAutomata.Tests
       return rail.Single();
     }
 
+    /// <summary>Two warehouses in two towns, each with its train station.</summary>
+    static (Building from, Building to, Building stationFrom, Building stationTo) TwoStations()
+    {
+      var towns = SettlementManager.instance.settlements.ToList();
+      Building from = PlayedGame.Place("Warehouse", towns[0].region.center);
+      Building to = PlayedGame.Place("Warehouse", towns[1].region.center);
+      return (from, to, AddStation(from), AddStation(to));
+    }
+
+    /// <summary>In the warehouse's destinations tab, a slot that sends the product to another warehouse by its station's trains.</summary>
+    static ManualDestinationSlot SendByTrain(Building from, Building to, ProductDefinition product)
+    {
+      var tab = PlayedGame.OpenTab(from, "Destinations").GetComponent<DestinationsPanelViewModel>();
+      ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
+      // The slot's row: the product, then the destination picked from the list, with the train station as the source.
+      var row = new GameObject("Slot").AddComponent<ManualDestinationSlotViewModel>();
+      row.slot = slot;
+      row.destinationsManager = from.manualDestinations;
+      row.SetProduct(product);
+      tab.BeginDestinationSelection(slot);
+      Engine.Step();
+      tab.SelectDestination(to);
+      row.SetSourcePrefab(PlayedGame.Asset<Building>("TrainStation").GetComponent<ManualDestinationSource>());
+      return slot;
+    }
+
     [Fact]
-    public void WheatGoesByTrainOnTrackThePlayerBuiltBetweenTwoWarehousesStations()
+    public void WheatGoesByTrainOnTrackThePlayerLaidBetweenTwoWarehousesStationsAndTheTripIsPaid()
     {
       PlayedGame.NewGame();
       try
       {
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
-        var towns = SettlementManager.instance.settlements.ToList();
-        output.WriteLine("towns " + towns.Count);
-        Building from = PlayedGame.Place("Warehouse", towns[0].region.center);
-        Building to = PlayedGame.Place("Warehouse", towns.Count > 1 ? towns[1].region.center : towns[0].region.center);
-        output.WriteLine($"from {from.tile} to {to.tile}");
-        Building stationFrom = AddStation(from);
-        Building stationTo = AddStation(to);
-        output.WriteLine($"stations {stationFrom} {stationTo} {RailTile(stationFrom)} {RailTile(stationTo)}");
+        var (from, to, stationFrom, stationTo) = TwoStations();
         double money = TestPlayer.Money(Player.humanPlayer);
+
         new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        Assert.Same(Rail, BuildModeConnectivityNetwork.instance.network);
         TestPlayer.Drag(RailTile(stationFrom), RailTile(stationTo));
-        output.WriteLine($"rail tiles {Enumerable.Range(0, World.SizeIndex).Count(Rail.At)} paid {money - TestPlayer.Money(Player.humanPlayer)}");
         BuildModeConnectivityNetwork.instance.StopMode();
+        List<int> track = Enumerable.Range(0, World.SizeIndex).Where(Rail.At).ToList();
+        Assert.True(track.Count > Tile.AxisDistance(RailTile(stationFrom), RailTile(stationTo)));
+        Assert.All(track, t => Assert.Same(Player.humanPlayer, Rail.realityLayer.GetOwner(t)));
+        Assert.True(TestPlayer.Money(Player.humanPlayer) < money);
 
         from.storage.Put(wheat, 20);
-        var tab = PlayedGame.OpenTab(from, "Destinations").GetComponent<DestinationsPanelViewModel>();
-        ManualDestinationSlot slot = tab.slots[0];
-        var row = new GameObject("Slot").AddComponent<ManualDestinationSlotViewModel>();
-        row.slot = slot;
-        row.destinationsManager = from.manualDestinations;
-        row.SetProduct(wheat);
-        tab.BeginDestinationSelection(slot);
-        tab.SelectSource(stationFrom.GetComponent<ManualDestinationSource>());
-        tab.SelectDestination(to);
-        output.WriteLine($"slot {slot.destination} {slot.source} {slot.product}");
-        for (int d = 0; d < 10; d++)
-        {
-          PlayedGame.RunDays(1);
-          var road = ConnectivityNetworks.Road;
-          output.WriteLine($"paths rail {stationFrom.GetComponent<BuildingTransportManager>().HasPathTo(stationTo.logistics, Rail)} {stationFrom.GetComponent<BuildingTransportManager>().HasPathFrom(stationTo.logistics, Rail)} road A {stationFrom.GetComponent<BuildingTransportManager>().HasPath(from.logistics, road)} B {stationTo.GetComponent<BuildingTransportManager>().HasPath(to.logistics, road)} sources {from.manualDestinations.sources.Count} {to.manualDestinations.sources.Count}");
-          foreach (var v in VehicleManager.instance.vehicles) output.WriteLine($"  {v.name} {v.GetType().Name} at {v.transform.position} tile {Tile.GetIndex(v.transform.position)} rail {Rail.At(Tile.GetIndex(v.transform.position))} active {v.gameObject.activeSelf} mover {v.GetComponent<WaypointMover>()?.progress} load {v.productStorage.Count(wheat)} wagons {(v as TrainVehicle)?.wagons.count}");
-          output.WriteLine($"day {d} vehicles {VehicleManager.instance.activeVehicles} from {from.storage.Count(wheat)} to {to.storage.Count(wheat)} err {slot.validationError.type}");
-        }
-        Assert.True(to.storage.Count(wheat) > 0);
+        GameDate start = TimeManager.instance.today;
+        ManualDestinationSlot slot = SendByTrain(from, to, wheat);
+        Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
+
+        UnityEngine.Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        // The station's train loads the warehouse's wheat into a wagon for each unit and runs along the track.
+        Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
+        var train = (TrainVehicle)VehicleManager.instance.vehicles.Single();
+        Assert.True(TestPlayer.Run(600, () => train.productStorage.Count(wheat) == 20));
+        Assert.Equal(20, train.wagons.count);
+        Assert.Equal(0, from.storage.Count(wheat));
+        PlayedGame.RunDays(2);
+        Assert.Contains(Tile.GetIndex(train.transform.position), track);
+
+        PlayedGame.RunDays(20);
+        Assert.Equal(20, to.storage.Count(wheat));
+        Assert.Equal(0, train.wagons.count);
+        // The trip is paid under the transport routes bill, as a truck's is.
+        Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
       }
       finally
       {
