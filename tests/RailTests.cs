@@ -71,8 +71,11 @@ namespace ProjectAutomata.Tests
       return (from, to, AddStation(from), AddStation(to));
     }
 
-    /// <summary>In the warehouse's destinations tab, a slot that sends the product to another warehouse by its station's trains.</summary>
-    static ManualDestinationSlot SendByTrain(Building from, Building to, ProductDefinition product)
+    /// <summary>
+    /// In the warehouse's destinations tab, a slot that sends the product to another warehouse, by its station's trains
+    /// where the slot's list lets the player pick them; returns the slot and the list's train entry.
+    /// </summary>
+    static (ManualDestinationSlot, ManualSlotDepotItemViewModel) SendByTrain(Building from, Building to, ProductDefinition product)
     {
       var tab = PlayedGame.OpenTab(from, "Destinations").GetComponent<DestinationsPanelViewModel>();
       ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
@@ -84,8 +87,9 @@ namespace ProjectAutomata.Tests
       tab.BeginDestinationSelection(slot);
       Engine.Step();
       tab.SelectDestination(to);
-      row.SetSourcePrefab(PlayedGame.Asset<Building>("TrainStation").GetComponent<ManualDestinationSource>());
-      return slot;
+      ManualSlotDepotItemViewModel train = row.sources.Single(s => !s.isDefault);
+      if (train.canSelect) row.SetSourcePrefab(train.sourcePrefab);
+      return (slot, train);
     }
 
     [Fact]
@@ -109,7 +113,7 @@ namespace ProjectAutomata.Tests
 
         from.storage.Put(wheat, 20);
         GameDate start = TimeManager.instance.today;
-        ManualDestinationSlot slot = SendByTrain(from, to, wheat);
+        var (slot, _) = SendByTrain(from, to, wheat);
         Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
 
         UnityEngine.Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
@@ -127,6 +131,86 @@ namespace ProjectAutomata.Tests
         Assert.Equal(0, train.wagons.count);
         // The trip is paid under the transport routes bill, as a truck's is.
         Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    /// <summary>A road tile that runs straight north-south with free, flat land at one height for three tiles east and west.</summary>
+    static int StraightRoad()
+    {
+      bool Free(int t, int height) => t >= 0 && BuildingManager.instance.CanBuild(t) && !Road.At(t) && World.Height.GetEdgeMaxHeight(t) == height;
+      byte northSouth = Tile.ConnectivitySetDir(Tile.ConnectivitySetDir(0, Direction.North), Direction.South);
+      return Enumerable.Range(0, World.SizeIndex).First(t =>
+      {
+        if (!Road.At(t) || Road.realityLayer.GetConnectivity(t) != northSouth) return false;
+        int height = World.Height.GetEdgeMaxHeight(t);
+        return Enumerable.Range(-3, 7).All(dy => Enumerable.Range(1, 3).All(dx => Free(At(t, dx, dy), height) && Free(At(t, -dx, dy), height)))
+          && Road.At(At(t, 0, -1)) && Road.At(At(t, 0, 1));
+      });
+    }
+
+    [Fact]
+    public void TrackCrossesARoadOnlySquarelyWhereverThePlayerDragsItAndTheRoadStillRuns()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        int road = StraightRoad();
+        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        // Straight across, diagonally across, and from the road along it.
+        TestPlayer.Drag(At(road, -3, 0), At(road, 3, 0));
+        TestPlayer.Drag(At(road, -3, -3), At(road, 3, 3));
+        TestPlayer.Drag(At(road, 0, -1), At(road, 0, 1));
+
+        Assert.True(Rail.At(road) && Rail.At(At(road, -3, -3)) && Rail.At(At(road, 3, 3)));
+        List<int> crossings = Enumerable.Range(0, World.SizeIndex).Where(t => Rail.At(t) && Road.At(t)).ToList();
+        Assert.Contains(road, crossings);
+        // Where the track meets the road it crosses it at a right angle: no diagonal, no link along the road.
+        Assert.All(crossings, t =>
+        {
+          byte rail = Rail.realityLayer.GetConnectivity(t);
+          Assert.True(rail < 0b0001_0000 && (rail & Road.realityLayer.GetConnectivity(t)) == 0);
+        });
+        Assert.True(Road.realityLayer.ValidateVehiclePath(new List<int> { At(road, 0, -1), road, At(road, 0, 1) }));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ATrainGoesOnlyToAWarehouseWithAStationAndOnlyOnTrackElseTheSlotShowsNoRoute()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        var (from, to, stationFrom, _) = TwoStations();
+        Building plain = PlayedGame.Place("Warehouse", SettlementManager.instance.settlements.ToList()[2].region.center);
+        // A warehouse takes one station.
+        from.GetComponent<MultiModuleOwner>().StartBuildNode(PlayedGame.Asset<Building>("TrainStation"));
+        Assert.False(BuildBuildingMode.instance.enabled);
+        Assert.Equal(1, from.moduleOwner.moduleCount);
+
+        // To a warehouse without a station the slot keeps no train: its own trucks would go.
+        var (toPlain, train) = SendByTrain(from, plain, wheat);
+        Assert.Same(plain.logistics, toPlain.destination);
+        Assert.True(train.isBuilt);
+        Assert.False(train.canSelect);
+        Assert.Null(toPlain.source);
+        from.manualDestinations.ClearSlot(toPlain);
+
+        from.storage.Put(wheat, 20);
+        var (slot, _) = SendByTrain(from, to, wheat);
+        Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
+        PlayedGame.RunDays(5);
+        Assert.Equal(PlayedGame.Asset<TransportErrorType>("NoRoute"), slot.validationError.type);
+        Assert.Equal(0, VehicleManager.instance.activeVehicles);
+        Assert.Equal(20, from.storage.Count(wheat));
       }
       finally
       {
