@@ -75,7 +75,7 @@ namespace Host {
 
       // The competitors: an AI player prefab whose brain runs a behaviour tree of the game's AI actions.
       Register(Personality());
-      Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
+      AiPlayer competitor = Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
       HostIndustry.Complete(loaded);
       // The world events of the content folder take part in the daily roll, which draws the events whose trigger mode
@@ -120,6 +120,7 @@ namespace Host {
 
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
+      competitor.difficultyPreset = CompetitorsDifficulty(data);
       data.FlushNameOnlyObjects();
       HostCompanies.Assets();
     }
@@ -137,11 +138,7 @@ namespace Host {
       player.brain = ScriptableObject.CreateInstance<BehaviourTreeAiPlayerBrain>();
       var tree = go.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
       tree.externalBehavior = ScriptableObject.CreateInstance<BehaviorDesigner.Runtime.ExternalBehavior>();
-      var turn = new BehaviorDesigner.Runtime.Tasks.Sequence();
-      turn.Children.Add(Action(new EnsureHeadquartersAction { hq = hq.gameObject }));
-      turn.Children.Add(Action(new FreeUnlocksAction()));
-      turn.Children.Add(Action(new AddProductGoalAction()));
-      tree.externalBehavior.rootTask = turn;
+      tree.externalBehavior.rootTask = Turn(hq);
 
       Part<MoneyAgent>(go);
       Loans(Part<LoansAgent>(go));
@@ -170,12 +167,38 @@ namespace Host {
       Part<AiRoadDemolishingAgent>(go);
       Part<AiPlayerBuildingQueue>(go).hq = hq;
       go.GetComponent<AiPlayerBuildingQueue>().network = road;
+      go.GetComponent<AiPlayerBuildingQueue>().warehouse = GameData.instance.GetAsset<Building>("Warehouse");
       Part<ActorPlacementFinder>(go).placementFinder = HostWorld.PlacementFinder(road);
       var zones = Part<AiPlayerZoneManager>(go);
       zones.rawResourceCategory = GameData.instance.GetAsset<ProductCategory>("Raw");
+      // What the zones hold: raw resources and processed goods in the industrial zone, crops in the rural one.
+      zones.producerCategories = new[] { "Farms", "Factories", "GathererBuildings" }.Select(c => GameData.instance.GetAsset<BuildingCategory>(c)).ToList();
+      zones.industrialProducts = new[] { "Raw", "Food" }.Select(c => GameData.instance.GetAsset<ProductCategory>(c)).ToList();
+      zones.ruralProducts = new List<ProductCategory> { GameData.instance.GetAsset<ProductCategory>("Crops") };
       go.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
       go.SetActive(true);
       return player;
+    }
+
+    /// <summary>
+    /// The competitors' difficulty (AiPlayer.difficultyPreset, no model): a preset of the values they play at for the
+    /// new-game options that the AI reads by id (prices, upkeep, dispatch). It sorts after the new-game screen's own
+    /// preset, which stays the screen's first.
+    /// </summary>
+    private static Preset CompetitorsDifficulty(GameData data) {
+      var preset = ScriptableObject.CreateInstance<Preset>();
+      preset.name = "Competitors";
+      preset.displayName = "Normal";
+      preset.uiOrder = -1;
+      foreach (string option in new[] { "prices", "upkeep", "dispatch" }) {
+        var value = ScriptableObject.CreateInstance<PresetValue>();
+        value.name = "Competitors" + option;
+        value.preset = preset;
+        value.option = data.GetAsset<NewGameOptionIndexable>(option);
+        value.valueIndex = 1;
+        Register(value);
+      }
+      return Register(preset);
     }
 
     /// <summary>A company's loans: the starter loan of the difficulty the player chose, and the bill categories.</summary>
@@ -185,6 +208,45 @@ namespace Host {
       loans.starterLoanBillCategory = data.GetAsset<MoneyBillCategory>("StarterLoan");
       loans.loansTakenRepayedBillCategory = data.GetAsset<MoneyBillCategory>("Loans");
       loans.loanPaymentsBillCategory = data.GetAsset<MoneyBillCategory>("LoanPayments");
+    }
+
+    /// <summary>
+    /// A turn of the AI's behaviour tree: make sure of a headquarters, take the free research, settle the towns'
+    /// advancements, add product goals, drop what no goal needs, route the goals' deliveries and the zones' transport,
+    /// then build one step towards the most urgent goal (the deepest missing ingredient, in its zone, beside a
+    /// warehouse) and set up its recipe and transport.
+    /// </summary>
+    private static BehaviorDesigner.Runtime.Tasks.Task Turn(Building hq) {
+      GameData data = GameData.instance;
+      var raw = data.GetAsset<ProductCategory>("Raw");
+      var gatherers = data.GetAsset<BuildingCategory>("GathererBuildings");
+      var goal = new SharedAiProductGoal { Name = "productGoal" };
+      var goalZone = new SharedRegionZone { Name = "productGoalZone" };
+      var product = new SharedProductDefinition { Name = "product" };
+      var parentProduct = new SharedProductDefinition { Name = "parentProduct" };
+      var whatToBuild = new SharedBuilding { Name = "whatToBuild" };
+      var moduleOwner = new SharedBuilding { Name = "moduleOwner" };
+      var whereToBuild = new SharedRegionZone { Name = "whereToBuild" };
+      var built = new SharedBuilding { Name = "building" };
+      var turn = new BehaviorDesigner.Runtime.Tasks.Sequence();
+      foreach (AiPlayerAction action in new AiPlayerAction[] {
+        new EnsureHeadquartersAction { hq = hq.gameObject }, new FreeUnlocksAction(), new AcceptAdvancementContractAction(),
+        new AddProductGoalAction(), new DemolishUnusedBuildingsAction(), new SetupProductGoalsDeliveriesAction(),
+        new SetupInterZoneTransportAction(),
+        new ChooseProductGoalAction { result = goal }, new GetProductGoalProductionZoneAction { productGoal = goal, result = goalZone },
+        new ChooseNextProductAction { productGoal = goal, result = product, parentProduct = parentProduct },
+        new UnlockNextProductAction { product = product },
+        new PrepareToBuildForNextProductAction {
+          rawResourceCategory = raw, productGoal = goal, productGoalZone = goalZone, product = product, parentProduct = parentProduct,
+          whatToBuild = whatToBuild, moduleOwner = moduleOwner, whereToBuild = whereToBuild
+        },
+        new EnsureZoneLogisticsAction { warehouse = data.GetAsset<Building>("Warehouse").gameObject, zone = whereToBuild },
+        new BuildForNextProductAction { gathererCategory = gatherers, whatToBuild = whatToBuild, moduleOwner = moduleOwner, whereToBuild = whereToBuild, building = built },
+        new SetRecipe { gathererCategory = gatherers, product = product, producer = built },
+        new SetupTransportAction { gathererCategory = gatherers, productGoal = goal, productionZone = goalZone, lastBuilt = built, lastBuiltZone = whereToBuild }
+      })
+        turn.Children.Add(Action(action));
+      return turn;
     }
 
     private static T Action<T>(T action) where T : AiPlayerAction {

@@ -18,7 +18,7 @@ namespace Host {
     public static readonly Dictionary<string, string> Choices = new Dictionary<string, string> {
       { "size", "MapSize" }, { "ai", "AiNumber" }, { "rivers", "Rivers" }, { "coasts", "CoastAmount" }, { "lakes", "Lakes" },
       { "terrain", "TerrainFlatness" }, { "resources", "ResourceAmounts" }, { "frequency", "ResourceFrequency" },
-      { "loan", "StartingLoan" }, { "prices", "Prices" }, { "upkeep", "Upkeep" }, { "traffic", "Traffic" },
+      { "loan", "StartingLoan" }, { "prices", "prices" }, { "upkeep", "upkeep" }, { "traffic", "Traffic" },
       { "towns", "SettlementNames" }, { "companies", "AiNames" }, { "assistant", "Assistant" }
     };
 
@@ -61,9 +61,9 @@ namespace Host {
       Indexable<WorldOptionInt, int>("preset", "Preset", s_World, 0, new[] { 0 }, "Custom");
       // Difficulty.
       list.startingLoan = Difficulty<DifficultyOptionFloat, float>("StartingLoan", "Starting loan", 2, new[] { 0f, 1f, 2f, 5f }, "None", "1M", "2M", "5M");
-      list.prices = Difficulty<DifficultyOptionFloat, float>("Prices", "Prices", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
-      list.upkeep = Difficulty<DifficultyOptionFloat, float>("Upkeep", "Upkeep", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
-      list.dispatch = Difficulty<DifficultyOptionFloat, float>("Dispatch", "Dispatch", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
+      list.prices = Difficulty<DifficultyOptionFloat, float>("prices", "Prices", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
+      list.upkeep = Difficulty<DifficultyOptionFloat, float>("upkeep", "Upkeep", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
+      list.dispatch = Difficulty<DifficultyOptionFloat, float>("dispatch", "Dispatch", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
       list.resourceFrequency = Difficulty<DifficultyOptionInt, int>("ResourceFrequency", "Resource sites", 1, new[] { 0, 1, 2 }, "Many", "Normal", "Few");
       list.eventDifficulty = Difficulty<DifficultyOptionWorldEventDifficultyValue, WorldEventDifficultyValue>("EventDifficulty", "Events", 0,
         new[] { new WorldEventDifficultyValue { effect = 0, chanceModifier = 1f }, new WorldEventDifficultyValue { effect = 1, chanceModifier = 1.5f } }, "Normal", "Hard");
