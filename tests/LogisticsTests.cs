@@ -63,6 +63,9 @@ namespace ProjectAutomata.Tests
 
         // A town's house takes no goods: picking it leaves the slot as it was.
         var tab = PlayedGame.OpenTab(farm, "Destinations").GetComponent<DestinationsPanelViewModel>();
+        // The farm, a warehouse client in the warehouse's range, starts in auto mode: the player switches to manual.
+        Assert.True(tab.isAutoWarehouseModeActive);
+        tab.ToggleAutoWarehouseMode();
         tab.BeginDestinationSelection(tab.slots[0]);
         tab.SelectDestination(BuildingManager.instance.buildingsList.First(b => !b.logistics));
         Assert.Null(tab.slots[0].destination);
