@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Host;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -70,13 +69,9 @@ namespace ProjectAutomata.Tests
     [Fact]
     public void ACompetitorPlaysAtItsOwnDifficultyWhateverThePlayerChose()
     {
-      HostStartTests.Start(600);
+      SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "upkeep", "High" }, { "prices", "Low" } });
       try
       {
-        var screen = Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single();
-        HostNewGame.Play(screen, "42", false, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "upkeep", "High" }, { "prices", "Low" } });
-        Assert.True(TestPlayer.Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay")));
-
         DifficultyParameters player = GameParametersManager.instance.GetDifficultyParameters(Player.humanPlayer);
         DifficultyParameters competitor = GameParametersManager.instance.GetDifficultyParameters(Competitor());
         Assert.Equal((1.25f, 0.75f, 1f), (player.upkeep, player.prices, player.dispatch));
