@@ -323,6 +323,10 @@ namespace Host {
       bids.billCategory = data.GetAsset<MoneyBillCategory>("ProductTrade");
       bids.bidAmount = 5000;
       auction.bidController = bids;
+      // The auction panel shows the campaign beside the bids (a blank panel: missing art).
+      var info = new GameObject("PrAndMarketingAuctionInfo", typeof(RectTransform));
+      info.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
+      auction.customAuctionInfo = Register(info.AddComponent<PrAndMarketingAuctionInfoUI>());
       Register(auction);
     }
 
