@@ -67,6 +67,31 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void TheCompetitorsTakeTurnsInTheirOrderOneEverySeventhDay()
+    {
+      TestPlayer.StartGame(ai: 2);
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        ReadOnlyList<AiPlayer> players = AiPlayerManager.instance.aiPlayers;
+        Assert.Equal(2, players.count);
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        int Goals(int player) => players[player].GetState<BehaviourTreeAiPlayerBrainState>().productGoals.count;
+
+        // The first turn is the first competitor's; its goal is the first thing its turn sets.
+        Assert.True(CompanyGame.Until(() => Goals(0) > 0, 10));
+        int first = TimeManager.instance.today.CountDays();
+        Assert.Equal(0, Goals(1));
+        Assert.True(CompanyGame.Until(() => Goals(1) > 0, 10));
+        Assert.Equal(first + 7, TimeManager.instance.today.CountDays());
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void ACompetitorPlaysAtItsOwnDifficultyWhateverThePlayerChose()
     {
       SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "upkeep", "High" }, { "prices", "Low" } });
