@@ -121,6 +121,7 @@ namespace Host {
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
       competitor.difficultyPreset = CompetitorsDifficulty(data);
+      HostAchievements.Assets();
       data.FlushNameOnlyObjects();
       HostCompanies.Assets();
     }
@@ -323,10 +324,7 @@ namespace Host {
       bids.billCategory = data.GetAsset<MoneyBillCategory>("ProductTrade");
       bids.bidAmount = 5000;
       auction.bidController = bids;
-      // The auction panel shows the campaign beside the bids (a blank panel: missing art).
-      var info = new GameObject("PrAndMarketingAuctionInfo", typeof(RectTransform));
-      info.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
-      auction.customAuctionInfo = Register(info.AddComponent<PrAndMarketingAuctionInfoUI>());
+      auction.customAuctionInfo = HostCompanies.Info<PrAndMarketingAuctionInfoUI>("PrAndMarketingAuctionInfo");
       Register(auction);
     }
 

@@ -1,0 +1,164 @@
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>Company shares: the players panel's company view, buying a competitor's bundles, a takeover.</summary>
+  public class CompanySharesTests
+  {
+    /// <summary>
+    /// Opens the HUD's players panel and shows a company in it as the panel's list does: a view made from the list's
+    /// element for the company's entry.
+    /// </summary>
+    static PlayerInfoViewModel OpenCompany(IActor company)
+    {
+      PlayersInfoUIPanel panel = Resources.FindObjectsOfTypeAll<PlayersInfoUIPanel>().Single();
+      if (!panel.gameObject.activeSelf) panel.TogglePanel();
+      var element = panel.GetComponentInChildren<ActorInfoElementViewModel>(true);
+      var view = Object.Instantiate(element.gameObject, panel.transform).GetComponent<ActorInfoElementViewModel>();
+      view.gameObject.SetActive(true);
+      view.model = panel.actorViewModels.Single(e => e.actor == company);
+      return view.playerInfo;
+    }
+
+    [Fact]
+    public void ThePlayerBuysACompetitorsSharesFromThePlayersPanelAndTakesItOverWithTheLastOne()
+    {
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        IActor player = Player.humanPlayer;
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Building aiHq = ai.hq;
+        Building park = TestPlayer.Asset<Building>("Park");
+        int spot = TestPlayer.FindSpot(park, aiHq.region, Direction.South, 0, TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt"));
+        Tile.GetCoordinates(spot, out int x, out int y);
+        Building aiPark = Building.Create(park, x, y, Direction.South, ai);
+        var aiRegions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == ai).ToList();
+        GameDate today = TimeManager.instance.today;
+        double money = TestPlayer.Money(player);
+
+        CompanySharesViewModel shares = OpenCompany(ai).companySharesViewModel;
+        Assert.Equal(10, shares.bundles.Count);
+        Assert.All(shares.bundles, b => Assert.True(b.canPurchase));
+        double paid = 0;
+        foreach (SharesBundleViewModel bundle in shares.bundles)
+        {
+          // The bills with a competitor go with it: the player's expenses under the share-purchase bill are read before
+          // the last one.
+          if (bundle == shares.bundles.Last())
+            Assert.Equal(paid, PlayedGame.Expenses("SharePurchases", new GameDate(today.Year, today.Month, 1)));
+          int price = bundle.bundle.GetPrice();
+          bundle.Purchase();
+          paid += price;
+          Assert.True(bundle.owns);
+          Assert.Equal(money - paid, TestPlayer.Money(player));
+        }
+
+        // The last bundle made the player the owner of all: the competitor is gone, its headquarters demolished, its
+        // regions and what it built there are the player's, who is offered to sell those buildings.
+        Engine.Step();
+        Assert.False(ai);
+        Assert.Empty(AiPlayerManager.instance.aiPlayers);
+        Assert.Null(BuildingManager.instance.GetBuilding(aiHq.tile));
+        Assert.All(aiRegions, r => Assert.Same(player, PermitManager.instance.GetPermitOwner(r)));
+        Assert.Same(player, aiPark.buildingOwner);
+        Assert.True(Resources.FindObjectsOfTypeAll<SellCompanyBuildingsConfirmation>().Single().gameObject.activeInHierarchy);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ABundleCostsItsShareOfTheCompanysValueRaisedByTheBundlesOthersHoldAndIsNotSoldBeforeTheHeadquartersOrWithoutTheMoney()
+    {
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        IActor player = Player.humanPlayer;
+        List<SharesBundleViewModel> bundles = OpenCompany(ai).companySharesViewModel.bundles;
+        double money = TestPlayer.Money(player);
+        // The competitor has no headquarters until the player has one.
+        bundles[0].Purchase();
+        Assert.Same(ai, bundles[0].bundle.owner);
+        Assert.Equal(money, TestPlayer.Money(player));
+
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        // The competitor's value: the permit of its region (its headquarters cost it nothing).
+        int value = PermitManager.instance.GetPermitCost(ai.hq.region);
+        Assert.Equal(Mathf.RoundToInt(0.1f * value), bundles[0].bundle.GetPrice());
+        for (int i = 0; i < 3; i++) bundles[i].Purchase();
+        Assert.Equal(Mathf.RoundToInt(0.1f * value * 1.3f), bundles[3].bundle.GetPrice());
+
+        // A bundle sold back goes for its share of the regions' value alone, to a competitor that pays it.
+        double aiMoney = TestPlayer.Money(ai);
+        money = TestPlayer.Money(player);
+        Assert.True(bundles[0].canSell);
+        bundles[0].Sell();
+        Assert.Same(ai, bundles[0].bundle.owner);
+        Assert.Equal(money + Mathf.RoundToInt(0.1f * value), TestPlayer.Money(player));
+        Assert.Equal(aiMoney - Mathf.RoundToInt(0.1f * value), TestPlayer.Money(ai));
+
+        // Without the money, nothing is bought.
+        MoneyManager.instance.EasyMoneySend(player.money, State.instance.money, TestPlayer.Money(player) - 100, MoneyManager.instance.cheatCategory);
+        bundles[4].Purchase();
+        Assert.Same(ai, bundles[4].bundle.owner);
+        Assert.Equal(100, TestPlayer.Money(player));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ACompetitorBuyingAllThePlayersSharesTakesTheCompanyOverAndTheGameIsLost()
+    {
+      HostStartTests.Start(600);
+      // A competitor that tries to buy shares every day from the start.
+      var tuning = GameData.instance.GetAssets<AiPlayer>().Single().GetComponent<AiPlayerCompanySharesAgent>();
+      tuning.purchaseInitialCooldownInMonths = tuning.purchaseCooldownInMonths = new RangedInt(0, 0);
+      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), "42", false,
+        new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "Rivers", "1" } });
+      try
+      {
+        TestPlayer.Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        IActor player = Player.humanPlayer;
+        // The player's company, in the smallest region, is worth less than twice the competitor's.
+        Building hq = TestPlayer.PlaceHq(RegionManager.instance.regions.OrderBy(r => r.tiles.count).First());
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        var regions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == player).ToList();
+        double money = TestPlayer.Money(player);
+        CompanySharesAgent shares = player.Get<CompanySharesAgent>();
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+
+        // One bundle a day; the player is warned each time, the last warning replacing the one before.
+        Assert.True(CompanyGame.Until(() => shares.CountBundlesOwnedByCompetition() == 9, 30));
+        Assert.All(shares.bundles.Take(9), b => Assert.Same(ai, b.owner));
+        Assert.True(TestPlayer.Money(player) > money);
+        Assert.Single(player.worldEvents.GetActiveStaticEvents(), e => e.data.name == "ShareBundleAcquired");
+        Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 5));
+
+        var ui = FullscreenPanelManager.instance.GetPanelGameObject("End Game").GetComponent<EndGameUI>();
+        Assert.True(ui.isFailure);
+        Assert.Equal("Hostile takeover", ui.title);
+        Assert.All(regions, r => Assert.Same(ai, PermitManager.instance.GetPermitOwner(r)));
+        Assert.Null(BuildingManager.instance.GetBuilding(hq.tile));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+  }
+}
