@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -88,6 +89,45 @@ namespace ProjectAutomata.Tests
       finally
       {
         Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ASavedCompetitorGoesOnFromItsGoalAndZonesOnceLoaded()
+    {
+      string saves = System.IO.Path.Combine(Application.persistentDataPath, "TestSaves");
+      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", saves);
+      typeof(SavegameStorage).GetField("savegamePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        SavegameTests.PlayDays(25);
+        AiPlayer ai = Competitor();
+        var saved = ai.buildings.Select(b => b.tile).OrderBy(t => t).ToList();
+        var goal = ai.GetState<BehaviourTreeAiPlayerBrainState>().productGoals[0];
+        MainMenu.instance.Show();
+        MainMenu.instance.saveGameDialog.SetActive(true);
+        MainMenu.instance.savegameUi.CreateSavegame("Competitor");
+
+        World previous = World.instance;
+        MainMenu.instance.LoadLatestSave();
+        SavegameTests.WaitForGame(previous);
+
+        ai = Competitor();
+        Assert.Equal(saved, ai.buildings.Select(b => b.tile).OrderBy(t => t));
+        var loaded = Assert.Single(ai.GetState<BehaviourTreeAiPlayerBrainState>().productGoals);
+        Assert.Equal((goal.product, goal.destination.building.tile), (loaded.product, loaded.destination.building.tile));
+        Assert.True(ai.zones.TryGetZonesIfReady(ai.ownedRegions[0], out RegionZones zones));
+        Assert.NotNull(zones.ruralZone.lastWarehouse ?? zones.industrialZone.lastWarehouse);
+        // Its next turns build on.
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        Assert.True(CompanyGame.Until(() => ai.buildings.Count() > saved.Count, 15));
+      }
+      finally
+      {
+        Engine.Reset();
+        if (System.IO.Directory.Exists(saves)) System.IO.Directory.Delete(saves, true);
       }
     }
 
