@@ -1,7 +1,7 @@
 // The parts of the rail content that no content model expresses, completed by the host once the content folder is
 // read, as the base game's prefabs would hold them: a warehouse that has room for modules sends its goods through
 // them (its destinations manager is the warehouse's kind), and a train station is a module of its warehouse whose
-// trains are the source of the warehouse's destinations.
+// trains are the source of the warehouse's destinations; the rail's signals, and where trains and wagons couple.
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
@@ -18,6 +18,11 @@ namespace Host {
         wagon.anchorFront = Anchor(wagon, "Front", 0.4f);
         wagon.anchorBack = Anchor(wagon, "Back", -0.4f);
       }
+      // The rail's junctions split its track into signal blocks, with a signal at each end of a block (a module of its
+      // reality layer that no content model adds; missing art: blank signals).
+      var rail = GameData.instance.GetAsset<ConnectivityNetwork>("Rail");
+      if (rail && !rail.realityLayer.GetComponent<SignalingModule>())
+        rail.realityLayer.gameObject.AddComponent<SignalingModule>().signalPrefabs = Signals();
       foreach (Building building in loaded.OfType<Building>()) {
         ManualDestinationManager plain = building.GetComponent<ManualDestinationManager>();
         if (building.GetComponent<MultiModuleOwner>() && plain && !(plain is WarehouseManualDestinationManager)) {
@@ -32,7 +37,7 @@ namespace Host {
         }
         // A module that shares its owner's storage and has vehicles of its own is a station of its owner.
         JITVehicleFleet fleet = building.GetComponent<JITVehicleFleet>();
-        if (building.GetComponent<ModuleSharedProductStorage>() && fleet) {
+        if (building.GetComponent<ModuleSharedProductStorage>() && fleet && !building.GetComponent<ManualDestinationSource>()) {
           building.gameObject.AddComponent<LogisticNetworkModule>();
           var source = building.gameObject.AddComponent<ManualDestinationSource>();
           SerializedData.Set(source, "_fleet", fleet);
@@ -40,6 +45,19 @@ namespace Host {
           SerializedData.Set(source, "_vehicleQueue", building.GetComponent<VehicleQueue>());
         }
       }
+    }
+
+    /// <summary>The signals of each state, placed on the block's end tile (the same spot whichever way it faces).</summary>
+    private static SignalPrefabSet Signals() {
+      var go = new GameObject("Signals");
+      go.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
+      var set = go.AddComponent<SignalPrefabSet>();
+      set.allPassSignalPrefab = set.oneWayPassSignalPrefab = set.oneWayPassInvertedSignalPrefab = set.noPassSignalPrefab = new GameObject("Signal");
+      set.noPassSignalPrefab.transform.SetParent(go.transform, false);
+      // One position and rotation for each of the eight directions.
+      set.deltaPositions = new Vector3[8];
+      set.rotations = Enumerable.Range(0, 8).Select(d => Tile.GetRotation((Direction)d).eulerAngles).ToArray();
+      return set;
     }
 
     private static Transform Anchor(Component owner, string name, float z) {

@@ -217,5 +217,43 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void TheTrackBetweenTwoJunctionsIsOneSignalBlockThatTrainsPassBothWays()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        bool Free(int t, int height) => t >= 0 && BuildingManager.instance.CanBuild(t) && !Road.At(t) && World.Height.GetEdgeMaxHeight(t) == height;
+        int west = Enumerable.Range(0, World.SizeIndex).First(t =>
+          Free(t, World.Height.GetEdgeMaxHeight(t)) && Enumerable.Range(0, 13).All(dx => Enumerable.Range(-3, 4).All(dy => Free(At(t, dx, dy), World.Height.GetEdgeMaxHeight(t)))));
+        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        // A line with two spurs off it: two junctions.
+        TestPlayer.Drag(west, At(west, 12, 0));
+        TestPlayer.Drag(At(west, 3, 0), At(west, 3, -3));
+        TestPlayer.Drag(At(west, 9, 0), At(west, 9, -3));
+
+        var signals = Rail.realityLayer.GetComponent<SignalingModule>();
+        SignalBlock block = signals.GetSignalBlockAt(At(west, 6, 0));
+        Assert.NotNull(block);
+        Assert.Equal(new[] { At(west, 3, 0), At(west, 9, 0) }, block.intersections.OrderBy(t => t));
+        Assert.Equal(Enumerable.Range(4, 5).Select(dx => At(west, dx, 0)), block.tiles.OrderBy(t => t));
+        Assert.All(block.tiles, t => Assert.Same(block, signals.GetSignalBlockAt(t)));
+        Assert.Equal(SignalState.ALL_PASS, block.signalState);
+        // Runs that end in a dead end make no block.
+        Assert.Null(signals.GetSignalBlockAt(At(west, 1, 0)));
+        Assert.Null(signals.GetSignalBlockAt(At(west, 3, -2)));
+        // An open block lets trains into it, through it and out of it either way.
+        for (int dx = 2; dx < 10; dx++)
+        {
+          Assert.Equal(10, Rail.realityLayer.GetVehiclePathfinderCost(At(west, dx, 0), At(west, dx + 1, 0)));
+          Assert.Equal(10, Rail.realityLayer.GetVehiclePathfinderCost(At(west, dx + 1, 0), At(west, dx, 0)));
+        }
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }
