@@ -122,6 +122,7 @@ namespace Host {
       baseAssets.assets.Add(Prefab("BlankVisualization", true, typeof(MeshFilter), typeof(MeshRenderer)));
       baseAssets.assets.Add(Prefab("Dust", true, typeof(ParticleSystem)));
       baseAssets.assets.AddRange(HostIndustry.PanelContents());
+      baseAssets.assets.AddRange(HostTransport.Assets());
       // A network piece for each of the 16 ways a road tile connects to its four neighbours.
       var roadVisualizations = Create<ConnectivityNetworkVisualizationList>("RoadVisualizations");
       GameObject roadPiece = Prefab("RoadPiece", true);

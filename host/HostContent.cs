@@ -77,6 +77,7 @@ namespace Host {
       Register(Personality());
       Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
+      HostTransport.Complete(loaded);
       HostIndustry.Complete(loaded);
       // The world events of the content folder take part in the daily roll, which draws the events whose trigger mode
       // is MANUAL: their model has no field for it. The seasons have no model at all.

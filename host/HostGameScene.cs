@@ -58,6 +58,7 @@ namespace Host {
       Add<WorldWater>(world.gameObject);
       Add<WormholeManager>(world.gameObject);
       Add<StaticBatching>(world.gameObject);
+      HostTransport.Networks();
       // After the World: the camera's first transition looks at the world's water level as it wakes.
       CameraRig();
 

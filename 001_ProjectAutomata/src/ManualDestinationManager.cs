@@ -312,6 +312,8 @@ namespace ProjectAutomata
 		{
 			sources.Add(source);
 			source.transport.requestHandled += OnRequestHandled;
+			// Slots sent through the source need its road path to this building (ValidateRequestForSlot).
+			source.transport.AddPath(logistics, ConnectivityNetworks.Road);
 		}
 
 		/// <summary>
