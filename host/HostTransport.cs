@@ -27,6 +27,10 @@ namespace Host {
       air.SetActive(false);
       air.AddComponent<AirNetworkManager>().networkName = "Air";
       air.SetActive(true);
+      var water = new GameObject("WaterNetworkManager");
+      water.SetActive(false);
+      water.AddComponent<WaterNetworkManager>().networkName = "Water";
+      water.SetActive(true);
     }
 
     /// <summary>
@@ -38,18 +42,20 @@ namespace Host {
     public static void Complete(List<Object> loaded) {
       foreach (Building building in loaded.OfType<Building>()) {
         GameObject go = building.gameObject;
+        JITVehicleFleet fleet = building.GetComponent<JITVehicleFleet>();
+        if (fleet && building.GetComponent<ModuleSharedProductStorage>()) {
+          go.AddComponent<LogisticNetworkModule>();
+          var source = go.AddComponent<ManualDestinationSource>();
+          SerializedData.Set(source, "_fleet", fleet);
+          SerializedData.Set(source, "_paymentHandler", building.GetComponent<DefaultTransportRequestPaymentHandlerBehaviour>());
+        }
         Airfield airfield = building.GetComponent<Airfield>();
         if (airfield) {
           // The model looks its spot up among the active children, and the host's prefabs are kept inactive.
           airfield.originPosition = go.GetComponentsInChildren<Transform>(true).First(t => t.name == "Runway");
-          JITVehicleFleet fleet = building.GetComponent<JITVehicleFleet>();
-          go.AddComponent<LogisticNetworkModule>();
           var dispatcher = go.AddComponent<AirTransportJobVehicleDispatcher>();
           dispatcher.fleet = fleet;
           dispatcher.maxDispatchedVehiclesDaily = 4;
-          var source = go.AddComponent<ManualDestinationSource>();
-          SerializedData.Set(source, "_fleet", fleet);
-          SerializedData.Set(source, "_paymentHandler", building.GetComponent<DefaultTransportRequestPaymentHandlerBehaviour>());
         }
         ManualDestinationManager destinations = building.GetComponent<ManualDestinationManager>();
         if (building.GetComponent<MultiModuleOwner>() && destinations && destinations.GetType() == typeof(ManualDestinationManager))

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -41,7 +42,7 @@ namespace ProjectAutomata.Tests
 
         // Until the destination has an airfield too, the slot can't go by air.
         ManualDestinationSlotViewModel row = SlotRow(from, to, wheat);
-        ManualSlotDepotItemViewModel depot = row.sources.Single(s => !s.isDefault);
+        ManualSlotDepotItemViewModel depot = row.sources.Single(s => s.sourceName == "Airfield");
         Assert.False(depot.canSelect);
         PlayedGame.Place("Airfield", to.tile, to);
         Assert.True(depot.canSelect);
@@ -63,6 +64,98 @@ namespace ProjectAutomata.Tests
         Assert.Equal(20, to.storage.Count(wheat));
         Assert.Equal(0, from.storage.Count(wheat));
         Assert.True(highest >= runway + 4);
+        Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    /// <summary>
+    /// The nearest spot to a warehouse where the player may build its harbour with the dock on the river, and the
+    /// tile of the harbour's road connection.
+    /// </summary>
+    private static (int tile, Direction rotation, int road) HarbourSpot(Building warehouse, ICollection<int> river)
+    {
+      Building prefab = PlayedGame.Asset<Building>("Harbour");
+      var context = new PlacementContext { hub = warehouse };
+      var affected = new List<int>();
+      var roads = new List<int>();
+      var dock = new List<int>();
+      foreach (int tile in Enumerable.Range(0, World.SizeIndex).OrderBy(t => Tile.Distance(t, warehouse.tile)).Take(300))
+        foreach (Direction rotation in new[] { Direction.South, Direction.West, Direction.North, Direction.East })
+        {
+          affected.Clear();
+          roads.Clear();
+          dock.Clear();
+          prefab.topology.GetAffectedTiles(tile, rotation, affected);
+          prefab.topology.GetConnectionTiles(roads, tile, rotation);
+          prefab.topology.GetConnectionTiles(dock, tile, rotation, "Water", true);
+          if (affected.Any(t => t < 0 || ConnectivityNetworks.Road.At(t)) || roads.Any(t => t < 0 || World.Water.IsWater(t)) || !dock.All(river.Contains)) continue;
+          if (prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, context, tile, rotation, affected) == BuildingValidationResponse.VALID)
+            return (tile, rotation, roads[0]);
+        }
+      throw new System.InvalidOperationException("No place for a harbour");
+    }
+
+    /// <summary>
+    /// Drags a road from the spot of the warehouse's harbour on the river to the warehouse's road, then builds the
+    /// harbour there.
+    /// </summary>
+    private static Building BuildHarbour(Building warehouse, ICollection<int> river)
+    {
+      var (tile, rotation, road) = HarbourSpot(warehouse, river);
+      var roadUi = PlayedGame.Asset<ConnectivityNetworkUiConfig>("RoadUi");
+      new StandardNetworkConstructionBarMenuEntryViewModel(roadUi, roadUi.tiers[0]).Invoke();
+      var warehouseRoad = new List<int>();
+      warehouse.topology.GetConnectionTiles(warehouseRoad, "Road");
+      TestPlayer.Drag(road, warehouseRoad[0]);
+      BuildModeConnectivityNetwork.instance.StopMode();
+      Assert.Equal((tile, rotation, road), HarbourSpot(warehouse, river));
+      Tile.GetCoordinates(tile, out int x, out int y);
+      Building harbour = Building.Create(PlayedGame.Asset<Building>("Harbour"), x, y, rotation, Player.humanPlayer, warehouse.gameObject);
+      Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(harbour, (r, b) => r.OnBuilt(b));
+      return harbour;
+    }
+
+    [Fact]
+    public void AShipCarriesGoodsAlongTheRiverFromAWarehousesHarbourToAnothers()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        var river = new HashSet<int>(World.Water.waterBodies.GetWaterBodies().Values.OrderByDescending(b => b.Count).First());
+        // The two towns where a warehouse beside the road comes nearest to the river.
+        Building warehouse = PlayedGame.Asset<Building>("Warehouse");
+        var banks = SettlementManager.instance.settlements
+          .Select(town => PlayedGame.FindSpot(warehouse, river.OrderBy(t => Tile.Distance(t, town.region.center)).First()).tile)
+          .OrderBy(spot => river.Min(t => Tile.Distance(t, spot))).ToList();
+        Building from = PlayedGame.Place("Warehouse", banks[0]);
+        Building to = PlayedGame.Place("Warehouse", banks[1]);
+        Building harbour = BuildHarbour(from, river);
+        BuildHarbour(to, river);
+        from.storage.Put(wheat, 20);
+        GameDate start = TimeManager.instance.today;
+
+        ManualDestinationSlotViewModel row = SlotRow(from, to, wheat);
+        row.SetSourcePrefab(row.sources.Single(s => s.sourceName == "Harbour").sourcePrefab);
+        Assert.Same(harbour.GetComponent<ManualDestinationSource>(), row.slot.source);
+
+        // The ship sails from the harbour's dock to the other's, on the water all the way, and back.
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        for (int i = 0; i < 600 && VehicleManager.instance.activeVehicles == 0; i++) Engine.Step();
+        Vehicle ship = VehicleManager.instance.vehicles.Single();
+        Assert.IsType<BoatMover>(ship.mover);
+        bool afloat = true;
+        while (VehicleManager.instance.activeVehicles > 0 && TimeManager.instance.today < start.AddDays(10))
+        {
+          Engine.Step();
+          afloat &= river.Contains(Tile.GetIndex(ship.transform.position));
+        }
+        Assert.True(afloat);
+        Assert.Equal(20, to.storage.Count(wheat));
         Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
       }
       finally

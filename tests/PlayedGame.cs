@@ -23,9 +23,10 @@ namespace ProjectAutomata.Tests
 
     /// <summary>
     /// The nearest tile to another where the prefab fits (every one of its placement rules; a module within its hub's
-    /// range) with its road connection on a road tile, or (offRoad) with no road next to it.
+    /// range) with its road connection on a road tile, or (offRoad) with no road next to it; and (also) where the caller's
+    /// own condition holds.
     /// </summary>
-    internal static (int tile, Direction rotation) FindSpot(Building prefab, int near, Building hub = null, bool offRoad = false)
+    internal static (int tile, Direction rotation) FindSpot(Building prefab, int near, Building hub = null, bool offRoad = false, Func<int, Direction, bool> also = null)
     {
       var road = ConnectivityNetworks.Road.realityLayer;
       var context = new PlacementContext { hub = hub };
@@ -45,6 +46,7 @@ namespace ProjectAutomata.Tests
               prefab.topology.GetAffectedTiles(tile, rotation, affected);
               prefab.topology.GetConnectionTiles(connections, tile, rotation);
               if (affected.Any(t => t < 0 || road.At(t)) || connections.Any(t => t < 0)) continue;
+              if (also != null && !also(tile, rotation)) continue;
               if (offRoad ? connections.Any(t => Enumerable.Range(0, 4).Select(d => Tile.Move(t, d)).Any(n => n < 0 || road.At(n))) : !connections.All(t => road.At(t))) continue;
               if (prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, context, tile, rotation, affected) == BuildingValidationResponse.VALID)
                 return (tile, rotation);
@@ -54,10 +56,10 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>Places a building for the player near a tile (a module for its hub), as the building mode does.</summary>
-    internal static Building Place(string prefabName, int near, Building hub = null, bool offRoad = false)
+    internal static Building Place(string prefabName, int near, Building hub = null, bool offRoad = false, Func<int, Direction, bool> also = null)
     {
       Building prefab = Asset<Building>(prefabName);
-      var (tile, rotation) = FindSpot(prefab, near, hub, offRoad);
+      var (tile, rotation) = FindSpot(prefab, near, hub, offRoad, also);
       Tile.GetCoordinates(tile, out int x, out int y);
       Building building = Building.Create(prefab, x, y, rotation, Player.humanPlayer, hub ? hub.gameObject : null);
       Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
