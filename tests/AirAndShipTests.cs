@@ -163,5 +163,51 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void AHarbourOnOtherWaterIsNoRouteForShipsAndADemolishedDepotSendsTheSlotBackToTheTrucks()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        Building warehouse = PlayedGame.Asset<Building>("Warehouse");
+        var bodies = World.Water.waterBodies.GetWaterBodies().Values.OrderByDescending(b => b.Count).ToList();
+        // A pond that a warehouse beside a road comes near to, and the river.
+        List<int> pond = bodies.Skip(1).First(b => b.Min(t => Tile.Distance(t, PlayedGame.FindSpot(warehouse, b[0]).tile)) <= 3);
+        var river = new HashSet<int>(bodies[0]);
+        Building riverside = PlayedGame.Place("Warehouse", SettlementManager.instance.settlements
+          .Select(town => PlayedGame.FindSpot(warehouse, river.OrderBy(t => Tile.Distance(t, town.region.center)).First()).tile)
+          .OrderBy(spot => river.Min(t => Tile.Distance(t, spot))).First());
+        Building pondside = PlayedGame.Place("Warehouse", pond[0]);
+        Building harbour = BuildHarbour(riverside, river);
+        BuildHarbour(pondside, pond);
+        riverside.storage.Put(wheat, 20);
+
+        ManualDestinationSlotViewModel row = SlotRow(riverside, pondside, wheat);
+        ManualSlotDepotItemViewModel depot = row.sources.Single(s => s.sourceName == "Harbour");
+        row.SetSourcePrefab(depot.sourcePrefab);
+        PlayedGame.RunDays(3);
+        Assert.Equal(PlayedGame.Asset<TransportErrorType>("NoRoute"), row.slot.validationError.type);
+        Assert.Equal(0, VehicleManager.instance.activeVehicles);
+        Assert.Equal(20, riverside.storage.Count(wheat));
+
+        // The player demolishes the harbour: the slot goes by the warehouse's own trucks again, its error withdrawn.
+        var popup = Object.FindObjectOfType<ConfirmationPopup>();
+        DemolishBuildMode.instance.StartMode();
+        TestPlayer.Drag(harbour.tile, harbour.tile, 2);
+        popup.Confirm();
+        TestPlayer.Run(2);
+        DemolishBuildMode.instance.StopMode();
+        Assert.False(harbour);
+        Assert.Null(row.slot.source);
+        Assert.False(depot.isBuilt);
+        Assert.False(row.slot.hasError);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }
