@@ -11,9 +11,9 @@ using Object = UnityEngine.Object;
 
 namespace Host {
   public static class HostTransport {
-    /// <summary>Missing art: the depots' blank looks, each with the spot its vehicles start from and stop at.</summary>
+    /// <summary>Missing art: the airfield's blank look, with the spot its aircraft take off from and land on.</summary>
     public static IEnumerable<Object> Assets() {
-      var airfield = new GameObject("AirfieldVisualization");
+      var airfield = new GameObject("AirfieldVisualization", typeof(MeshFilter), typeof(MeshRenderer));
       airfield.SetActive(false);
       new GameObject("Runway").transform.SetParent(airfield.transform, false);
       Resources.Add("HostPrefabs/AirfieldVisualization", airfield);
