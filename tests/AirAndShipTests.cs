@@ -73,10 +73,10 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// The nearest spot to a warehouse where the player may build its harbour with the dock on the river, and the
+    /// The nearest spot to a warehouse where the player may build its harbour with the dock on the water, and the
     /// tile of the harbour's road connection.
     /// </summary>
-    private static (int tile, Direction rotation, int road) HarbourSpot(Building warehouse, ICollection<int> river)
+    private static (int tile, Direction rotation, int road) HarbourSpot(Building warehouse, ICollection<int> water)
     {
       Building prefab = PlayedGame.Asset<Building>("Harbour");
       var context = new PlacementContext { hub = warehouse };
@@ -92,7 +92,7 @@ namespace ProjectAutomata.Tests
           prefab.topology.GetAffectedTiles(tile, rotation, affected);
           prefab.topology.GetConnectionTiles(roads, tile, rotation);
           prefab.topology.GetConnectionTiles(dock, tile, rotation, "Water", true);
-          if (affected.Any(t => t < 0 || ConnectivityNetworks.Road.At(t)) || roads.Any(t => t < 0 || World.Water.IsWater(t)) || !dock.All(river.Contains)) continue;
+          if (affected.Any(t => t < 0 || ConnectivityNetworks.Road.At(t)) || roads.Any(t => t < 0 || World.Water.IsWater(t)) || !dock.All(water.Contains)) continue;
           if (prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, context, tile, rotation, affected) == BuildingValidationResponse.VALID)
             return (tile, rotation, roads[0]);
         }
@@ -100,19 +100,19 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// Drags a road from the spot of the warehouse's harbour on the river to the warehouse's road, then builds the
+    /// Drags a road from the spot of the warehouse's harbour on the water to the warehouse's road, then builds the
     /// harbour there.
     /// </summary>
-    private static Building BuildHarbour(Building warehouse, ICollection<int> river)
+    private static Building BuildHarbour(Building warehouse, ICollection<int> water)
     {
-      var (tile, rotation, road) = HarbourSpot(warehouse, river);
+      var (tile, rotation, road) = HarbourSpot(warehouse, water);
       var roadUi = PlayedGame.Asset<ConnectivityNetworkUiConfig>("RoadUi");
       new StandardNetworkConstructionBarMenuEntryViewModel(roadUi, roadUi.tiers[0]).Invoke();
       var warehouseRoad = new List<int>();
       warehouse.topology.GetConnectionTiles(warehouseRoad, "Road");
       TestPlayer.Drag(road, warehouseRoad[0]);
       BuildModeConnectivityNetwork.instance.StopMode();
-      Assert.Equal((tile, rotation, road), HarbourSpot(warehouse, river));
+      Assert.Equal((tile, rotation, road), HarbourSpot(warehouse, water));
       Tile.GetCoordinates(tile, out int x, out int y);
       Building harbour = Building.Create(PlayedGame.Asset<Building>("Harbour"), x, y, rotation, Player.humanPlayer, warehouse.gameObject);
       Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(harbour, (r, b) => r.OnBuilt(b));
