@@ -77,6 +77,7 @@ namespace Host {
       Register(Personality());
       AiPlayer competitor = Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
+      HostTransport.Complete(loaded);
       HostRail.Complete(loaded);
       HostIndustry.Complete(loaded);
       // The world events of the content folder take part in the daily roll, which draws the events whose trigger mode

@@ -1,7 +1,6 @@
 // The parts of the rail content that no content model expresses, completed by the host once the content folder is
-// read, as the base game's prefabs would hold them: a warehouse that has room for modules sends its goods through
-// them (its destinations manager is the warehouse's kind), and a train station is a module of its warehouse whose
-// trains are the source of the warehouse's destinations; the rail's signals, and where trains and wagons couple.
+// read, as the base game's prefabs would hold them: the rail's signals, and where trains and wagons couple. (A train
+// station is a warehouse's depot, which host/HostTransport.cs completes.)
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
@@ -23,28 +22,6 @@ namespace Host {
       var rail = GameData.instance.GetAsset<ConnectivityNetwork>("Rail");
       if (rail && !rail.realityLayer.GetComponent<SignalingModule>())
         rail.realityLayer.gameObject.AddComponent<SignalingModule>().signalPrefabs = Signals();
-      foreach (Building building in loaded.OfType<Building>()) {
-        ManualDestinationManager plain = building.GetComponent<ManualDestinationManager>();
-        if (building.GetComponent<MultiModuleOwner>() && plain && !(plain is WarehouseManualDestinationManager)) {
-          var manager = building.gameObject.AddComponent<WarehouseManualDestinationManager>();
-          manager.networkName = plain.networkName;
-          SerializedData.Set(manager, "_slotCount", plain.slotCount);
-          manager.cannotReachDestinationError = plain.cannotReachDestinationError;
-          manager.cannotGoBackToOriginError = plain.cannotGoBackToOriginError;
-          manager.reservationError = plain.reservationError;
-          manager.paymentHandler = plain.paymentHandler;
-          Object.DestroyImmediate(plain);
-        }
-        // A module that shares its owner's storage and has vehicles of its own is a station of its owner.
-        JITVehicleFleet fleet = building.GetComponent<JITVehicleFleet>();
-        if (building.GetComponent<ModuleSharedProductStorage>() && fleet && !building.GetComponent<ManualDestinationSource>()) {
-          building.gameObject.AddComponent<LogisticNetworkModule>();
-          var source = building.gameObject.AddComponent<ManualDestinationSource>();
-          SerializedData.Set(source, "_fleet", fleet);
-          SerializedData.Set(source, "_paymentHandler", building.GetComponent<DefaultTransportRequestPaymentHandlerBehaviour>());
-          SerializedData.Set(source, "_vehicleQueue", building.GetComponent<VehicleQueue>());
-        }
-      }
     }
 
     /// <summary>The signals of each state, placed on the block's end tile (the same spot whichever way it faces).</summary>

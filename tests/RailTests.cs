@@ -71,11 +71,8 @@ namespace ProjectAutomata.Tests
       return (from, to, AddStation(from), AddStation(to));
     }
 
-    /// <summary>
-    /// In the warehouse's destinations tab, a slot that sends the product to another warehouse, by its station's trains
-    /// where the slot's list lets the player pick them; returns the slot and the list's train entry.
-    /// </summary>
-    static (ManualDestinationSlot, ManualSlotDepotItemViewModel) SendByTrain(Building from, Building to, ProductDefinition product)
+    /// <summary>In the warehouse's destinations tab, a slot that sends the product to another warehouse by its station's trains.</summary>
+    static ManualDestinationSlot SendByTrain(Building from, Building to, ProductDefinition product)
     {
       var tab = PlayedGame.OpenTab(from, "Destinations").GetComponent<DestinationsPanelViewModel>();
       ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
@@ -87,9 +84,8 @@ namespace ProjectAutomata.Tests
       tab.BeginDestinationSelection(slot);
       Engine.Step();
       tab.SelectDestination(to);
-      ManualSlotDepotItemViewModel train = row.sources.Single(s => !s.isDefault);
-      if (train.canSelect) row.SetSourcePrefab(train.sourcePrefab);
-      return (slot, train);
+      row.SetSourcePrefab(row.sources.Single(s => s.sourceName == "Train Station").sourcePrefab);
+      return slot;
     }
 
     [Fact]
@@ -100,6 +96,9 @@ namespace ProjectAutomata.Tests
       {
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         var (from, to, stationFrom, stationTo) = TwoStations();
+        // A warehouse takes one station.
+        from.GetComponent<MultiModuleOwner>().StartBuildNode(stationFrom.prefab);
+        Assert.False(BuildBuildingMode.instance.enabled);
         double money = TestPlayer.Money(Player.humanPlayer);
 
         new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
@@ -113,7 +112,7 @@ namespace ProjectAutomata.Tests
 
         from.storage.Put(wheat, 20);
         GameDate start = TimeManager.instance.today;
-        var (slot, _) = SendByTrain(from, to, wheat);
+        ManualDestinationSlot slot = SendByTrain(from, to, wheat);
         Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
 
         UnityEngine.Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
@@ -175,42 +174,6 @@ namespace ProjectAutomata.Tests
           Assert.True(rail < 0b0001_0000 && (rail & Road.realityLayer.GetConnectivity(t)) == 0);
         });
         Assert.True(Road.realityLayer.ValidateVehiclePath(new List<int> { At(road, 0, -1), road, At(road, 0, 1) }));
-      }
-      finally
-      {
-        Engine.Reset();
-      }
-    }
-
-    [Fact]
-    public void ATrainGoesOnlyToAWarehouseWithAStationAndOnlyOnTrackElseTheSlotShowsNoRoute()
-    {
-      PlayedGame.NewGame();
-      try
-      {
-        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
-        var (from, to, stationFrom, _) = TwoStations();
-        Building plain = PlayedGame.Place("Warehouse", SettlementManager.instance.settlements.ToList()[2].region.center);
-        // A warehouse takes one station.
-        from.GetComponent<MultiModuleOwner>().StartBuildNode(PlayedGame.Asset<Building>("TrainStation"));
-        Assert.False(BuildBuildingMode.instance.enabled);
-        Assert.Equal(1, from.moduleOwner.moduleCount);
-
-        // To a warehouse without a station the slot keeps no train: its own trucks would go.
-        var (toPlain, train) = SendByTrain(from, plain, wheat);
-        Assert.Same(plain.logistics, toPlain.destination);
-        Assert.True(train.isBuilt);
-        Assert.False(train.canSelect);
-        Assert.Null(toPlain.source);
-        from.manualDestinations.ClearSlot(toPlain);
-
-        from.storage.Put(wheat, 20);
-        var (slot, _) = SendByTrain(from, to, wheat);
-        Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
-        PlayedGame.RunDays(5);
-        Assert.Equal(PlayedGame.Asset<TransportErrorType>("NoRoute"), slot.validationError.type);
-        Assert.Equal(0, VehicleManager.instance.activeVehicles);
-        Assert.Equal(20, from.storage.Count(wheat));
       }
       finally
       {

@@ -311,9 +311,9 @@ namespace ProjectAutomata
 		public void AddSource(ManualDestinationSource source)
 		{
 			sources.Add(source);
-			// A source's vehicles load and unload at this building, which the source reaches by road.
-			source.transport.AddPath(logistics, ConnectivityNetworks.Road);
 			source.transport.requestHandled += OnRequestHandled;
+			// Slots sent through the source need its road path to this building (ValidateRequestForSlot).
+			source.transport.AddPath(logistics, ConnectivityNetworks.Road);
 		}
 
 		/// <summary>
