@@ -21,16 +21,17 @@ namespace Host {
       // reality layer that no content model adds; missing art: blank signals).
       var rail = GameData.instance.GetAsset<ConnectivityNetwork>("Rail");
       if (rail && !rail.realityLayer.GetComponent<SignalingModule>())
-        rail.realityLayer.gameObject.AddComponent<SignalingModule>().signalPrefabs = Signals();
+        rail.realityLayer.gameObject.AddComponent<SignalingModule>().signalPrefabs = Signals(rail.realityLayer.gameObject);
     }
 
-    /// <summary>The signals of each state, placed on the block's end tile (the same spot whichever way it faces).</summary>
-    private static SignalPrefabSet Signals() {
-      var go = new GameObject("Signals");
-      go.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
-      var set = go.AddComponent<SignalPrefabSet>();
-      set.allPassSignalPrefab = set.oneWayPassSignalPrefab = set.oneWayPassInvertedSignalPrefab = set.noPassSignalPrefab = new GameObject("Signal");
-      set.noPassSignalPrefab.transform.SetParent(go.transform, false);
+    /// <summary>
+    /// The signals of each state (a blank piece, as the track's), placed on the block's end tile whichever way it faces;
+    /// the set is kept on the layer it serves.
+    /// </summary>
+    private static SignalPrefabSet Signals(GameObject layer) {
+      var set = layer.AddComponent<SignalPrefabSet>();
+      set.allPassSignalPrefab = set.oneWayPassSignalPrefab = set.oneWayPassInvertedSignalPrefab = set.noPassSignalPrefab =
+        Resources.Load<GameObject>("HostPrefabs/RoadPiece");
       // One position and rotation for each of the eight directions.
       set.deltaPositions = new Vector3[8];
       set.rotations = Enumerable.Range(0, 8).Select(d => Tile.GetRotation((Direction)d).eulerAngles).ToArray();

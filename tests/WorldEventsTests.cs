@@ -11,7 +11,7 @@ namespace ProjectAutomata.Tests
     [Fact]
     public void TheSeasonAndTheDailyRollBringTheContentsEventsWhoseEffectsLastTheirDays()
     {
-      SavegameTests.StartNewGame("42");
+      SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
       try
       {
         IActor player = Player.humanPlayer;
