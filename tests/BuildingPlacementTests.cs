@@ -24,9 +24,19 @@ namespace ProjectAutomata.Tests
       for (int i = 0; i < frames; i++)
       {
         if (until != null && until()) return true;
-        Engine.Step();
+        Step();
       }
       return until == null || until();
+    }
+
+    /// <summary>
+    /// One frame, once the build modes' path search on its own thread has ended: a player's frames take the time that
+    /// search needs, the stand-in's take none, and a search still running when the next one starts shares its pooled path.
+    /// </summary>
+    public static void Step()
+    {
+      Pathfinding.astar.customThread?.Join();
+      Engine.Step();
     }
 
     /// <summary>The pointer over a tile (the engine's raycast finds nothing here, so the tile is set as MousePos publishes it).</summary>
@@ -35,7 +45,7 @@ namespace ProjectAutomata.Tests
       MousePos.tileIndex = tile;
       Tile.GetCoordinates(tile, out MousePos.tileX, out MousePos.tileY);
       MousePos.terrainPos = World.Pos(tile);
-      Engine.Step();
+      Step();
     }
 
     /// <summary>Points at a tile and clicks it (the left button, or another), then lets the given frames run.</summary>
@@ -43,7 +53,7 @@ namespace ProjectAutomata.Tests
     {
       Point(tile);
       Input.PressMouseButton(button, true);
-      Engine.Step();
+      Step();
       Input.PressMouseButton(button, false);
       Run(frames);
     }
