@@ -18,12 +18,17 @@ namespace ProjectAutomata.Tests
       SavegameTests.StartNewGame("42", choices, freePlay);
     }
 
-    /// <summary>Runs frames until the condition holds (at most the given number); true if it held.</summary>
+    /// <summary>
+    /// Runs frames until the condition holds (at most the given number); true if it held. While it waits, each frame
+    /// also lets a millisecond pass, as a player's frames do, for the game's work on pool threads (path searches,
+    /// the AI's placement search) that the condition may wait for.
+    /// </summary>
     public static bool Run(int frames, System.Func<bool> until = null)
     {
       for (int i = 0; i < frames; i++)
       {
         if (until != null && until()) return true;
+        if (until != null) System.Threading.Thread.Sleep(1);
         Step();
       }
       return until == null || until();

@@ -27,7 +27,7 @@ namespace ProjectAutomata.Tests
 
         // Once the crop is in, a truck drives it along the roads.
         PlayedGame.RunDays(33);
-        for (int i = 0; i < 600 && VehicleManager.instance.activeVehicles == 0; i++) Engine.Step();
+        TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
         Vehicle truck = VehicleManager.instance.vehicles.Single();
         Vector3 from = truck.transform.position;
         for (int i = 0; i < 120; i++) Engine.Step();
