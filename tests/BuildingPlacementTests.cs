@@ -27,8 +27,11 @@ namespace ProjectAutomata.Tests
     {
       for (int i = 0; i < frames; i++)
       {
-        if (until != null && until()) return true;
-        if (until != null) System.Threading.Thread.Sleep(1);
+        if (until != null)
+        {
+          if (until()) return true;
+          System.Threading.Thread.Sleep(1);
+        }
         Step();
       }
       return until == null || until();
@@ -38,7 +41,7 @@ namespace ProjectAutomata.Tests
     /// One frame, once the build modes' path search on its own thread has ended: a player's frames take the time that
     /// search needs, the stand-in's take none, and a search still running when the next one starts shares its pooled path.
     /// </summary>
-    public static void Step()
+    private static void Step()
     {
       Pathfinding.astar.customThread?.Join();
       Engine.Step();
