@@ -103,7 +103,12 @@ namespace Host {
       profit.defaultData = new ScenarioProfitObjective.Data(5000000);
       profit.maxScoreReward = 1000;
       var deadline = Create<ScenarioTimeConstraint>("TimeConstraint");
-      deadline.category = profit.category;
+      // The deadline's text names the time left, in its own category.
+      deadline.category = Create<ScenarioCategory>("Time");
+      deadline.category.categoryName = "Time";
+      deadline.category.uiDescriptionFormat = "Within {0}";
+      deadline.category.uiStatusFormat = "{0} left";
+      common.assets.Add(deadline.category);
       deadline.defaultData = new ScenarioTimeConstraint.Data(default(GamePeriod).AddYears(1));
       deadline.maxScorePenalty = 500;
       common.assets.Add(profit);

@@ -84,6 +84,7 @@ namespace Host {
       // is MANUAL: their model has no field for it. The seasons have no model at all.
       foreach (StaticWorldEventData worldEvent in loaded.OfType<StaticWorldEventData>()) worldEvent.triggerMode = WorldEventTriggerMode.MANUAL;
       Seasons(data.GetAsset<StaticWorldEventData>("WinterFrost"));
+      HostWorldRules.Complete(loaded);
       // The in-game help, the assistant's campaign and the tutorial (no models).
       var mapLayersHelp = ScriptableObject.CreateInstance<HelpPanelEntry>();
       mapLayersHelp.name = mapLayersHelp.title = "Map layers";

@@ -133,6 +133,7 @@ namespace Host {
       CampaignPanels();
       Achievements(Add<AchievementManager>("AchievementManager"));
       Add<WorldEventManager>("WorldEventManager");
+      WorldEventObjectives();
       // The seasons blend their looks through two post-processing volumes.
       SeasonManager seasons = Add<SeasonManager>("SeasonManager");
       seasons.seasonVolumeCurrent = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(seasons.gameObject);
@@ -155,8 +156,9 @@ namespace Host {
       Add<TrafficManager>("TrafficManager");
       TrafficHeatmapManager heatmap = Add<TrafficHeatmapManager>("TrafficHeatmapManager");
       heatmap.secondsToUpdate = 1f;
-      heatmap.cooldownSpeed = 10;
-      heatmap.heatupSpeed = 10;
+      // A vehicle heats its tile faster than the tile cools, so a road that trucks drive stays warm for a while.
+      heatmap.cooldownSpeed = 5;
+      heatmap.heatupSpeed = 50;
       Add<PathRebuildManager>("PathRebuildManager");
       Add<PathValidationManager>("PathValidationManager");
       Add<ProductionStatsTracker>("ProductionStatsTracker");

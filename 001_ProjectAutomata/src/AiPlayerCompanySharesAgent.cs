@@ -135,7 +135,8 @@ namespace ProjectAutomata
                     continue;
                 }
 
-                if (!(otherActor is IPlayer otherPlayer))
+                // A company's shares are on sale once its headquarters stands (the purchase refuses them before).
+                if (!(otherActor is IPlayer otherPlayer) || !otherPlayer.hqBuilt)
                 {
                     continue;
                 }

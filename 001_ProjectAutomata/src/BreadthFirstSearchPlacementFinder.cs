@@ -257,8 +257,9 @@ namespace ProjectAutomata
             SettlementTier tier, List<IPlacementFinderDecorator> decorators = null)
         {
             // A zero timeout tests without blocking; a call made while a search is running is
-            // logged and ignored.
-            if (!_searchFinished.Wait(0))
+            // logged and ignored. A search whose state reads STOPPED is only releasing its shared
+            // state (the worker signals last): that is waited for, so the new search is not lost.
+            if (!_searchFinished.Wait(state == PlacementFinderState.STOPPED ? Timeout.Infinite : 0))
             {
                 Debug.LogError($"{nameof(FindPlacement)} invoked while state was {state}.");
                 return;

@@ -53,8 +53,10 @@ namespace ProjectAutomata
             {
                 var currentTile = ListPool<int>.Get();
                 currentTile.AddRange(leftTiles);
-                // Tiles in the same pass may read values that neighbours are writing at the same
-                // time; only the set removal is locked.
+                // Tiles in the same pass read the strengths of the pass before, which no tile of
+                // this pass writes, so the threads' order changes nothing; only the set removal is
+                // locked.
+                var previous = (float[]) flatten.Clone();
                 Parallel.For(currentTile.Count, WORLD_PARALLEL_BATCH_SIZE, i =>
                 {
                     var currI = currentTile[i];
@@ -66,7 +68,7 @@ namespace ProjectAutomata
                         var index = Tile.GetIndex(newCoords);
                         if (Tile.IsValid(newCoords))
                             max = Mathf.Max(
-                                flatten[index] - new Vector2(dir.x,
+                                previous[index] - new Vector2(dir.x,
                                     dir.y).magnitude, max);
                     }
                     

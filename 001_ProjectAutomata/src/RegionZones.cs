@@ -47,6 +47,8 @@ public class RegionZones : IProductionTracker
 
 	private List<int> _preferredTiles = new List<int>();
 
+	private System.Random _random;
+
 	public Region region => _region;
 
 	public RegionZone industrialZone => _industrialZone;
@@ -109,6 +111,9 @@ public class RegionZones : IProductionTracker
 			// Reset before queuing so isWorking reads true as soon as Setup returns, not only once
 			// the worker starts.
 			_waitHandle.Reset();
+			// The worker draws its centers from a generator seeded here, on the main thread, from
+			// the world's: the world's own sequence is not shared with a thread that races it.
+			_random = new System.Random(ManagerBehaviour<World>.instance.deterministicRandom.Next());
 			ThreadPool.QueueUserWorkItem(SetupWorker, paramaters);
 		}
 	}
@@ -124,6 +129,9 @@ public class RegionZones : IProductionTracker
 		{
 			RegionZonesEvaluationParameters parameters = (RegionZonesEvaluationParameters)state;
 			ValidateTiles(parameters, _validTiles, _preferredTiles);
+			// The sampling threads add their tiles in no fixed order.
+			_validTiles.Sort();
+			_preferredTiles.Sort();
 			if (!TryFindCenters(parameters, FindCentersOptions.NONE, out var industrialCenter, out var ruralCenter))
 			{
 				TryFindCenters(parameters, FindCentersOptions.IGNORE_DISTANCE, out industrialCenter, out ruralCenter);
@@ -279,14 +287,14 @@ public class RegionZones : IProductionTracker
 	}
 
 	/// <summary>
-	/// Draws at most findCentersPanic random pairs from the world's deterministic random; both
+	/// Draws at most findCentersPanic random pairs from the generator seeded by Setup; both
 	/// lists must be non-empty. The two centers may be the same tile when IGNORE_DISTANCE is set.
 	/// </summary>
 	private bool TryFindCenters(RegionZonesEvaluationParameters parameters, List<int> industrialCenterCandidates, List<int> ruralCenterCandidates, FindCentersOptions options, out int industrialCenter, out int ruralCenter)
 	{
 		industrialCenter = (ruralCenter = 0);
 		int findCentersPanic = parameters.findCentersPanic;
-		System.Random deterministicRandom = ManagerBehaviour<World>.instance.deterministicRandom;
+		System.Random deterministicRandom = _random;
 		// Compared as squares to avoid a square root, e.g. 40 becomes 1600.
 		int minDistanceSq = parameters.minDistanceBetweenCenters * parameters.minDistanceBetweenCenters;
 		while (findCentersPanic-- > 0)

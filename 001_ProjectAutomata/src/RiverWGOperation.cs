@@ -286,8 +286,9 @@ namespace ProjectAutomata {
 
         private void DigRiver(List<int> tiles) {
             List<Segment> segments = new List<Segment>();
-            // Consecutive segments share their end tile. Segments are added under a lock, so their
-            // order in the list is not fixed, and DistanceToClosestSegment does not depend on it.
+            // Consecutive segments share their end tile. Segments are added under a lock, in no fixed
+            // order, and then sorted along the river: DistanceToClosestSegment keeps the first of
+            // equally close segments (at a shared end tile), whose side picks the bank's noise.
             Parallel.For(Mathf.CeilToInt((float) tiles.Count / riverSegmentLength), i => {
                 int segmentStart = i * riverSegmentLength;
                 // Clamped to the last tile so the final segment can be shorter than
@@ -309,6 +310,7 @@ namespace ProjectAutomata {
                     segments.Add(seg);
                 }
             });
+            segments.Sort((a, b) => a.minIndex.CompareTo(b.minIndex));
 
             int widthRange = maxWidth - minWidth;
             WorldHeight worldHeight = world.height;

@@ -294,8 +294,10 @@ namespace ProjectAutomata {
 		public static object DeserializeGameDate(BinaryReader reader) {
 			var day = reader.ReadInt32();
 			var month = reader.ReadInt32();
+			var year = reader.ReadInt32();
 
-			return new GameDate(reader.ReadInt32(), month, day);
+			// An unset date (a scenario's objective not completed yet) is written as 0/0/0 and read back as such.
+			return day == 0 && month == 0 && year == 0 ? default(GameDate) : new GameDate(year, month, day);
 		}
 
 		[SerializerMethod(type = typeof(SavegamePrefabIdentifier))]

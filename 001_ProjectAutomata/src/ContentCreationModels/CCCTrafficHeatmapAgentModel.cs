@@ -2,7 +2,7 @@ using ProjectAutomata;
 
 namespace ProjectAutomata.ContentCreationModels
 {
-	[ContentCreationModel(entityType = typeof(TrafficHeatmapAgent))]
+	[ContentCreationComponentModel(componentType = typeof(TrafficHeatmapAgent))]
 	public class CCCTrafficHeatmapAgentModel : ContentCreationComponentModel<TrafficHeatmapAgent>
 	{
 	    /// <summary>
