@@ -127,7 +127,7 @@ namespace Host {
       ScenarioEditorViewModel editor = Add<ScenarioEditorViewModel>(Child("ScenarioEditor", Add<ScenarioManager>("ScenarioManager").transform, true));
       editor.scenarioExporter = Add<ScenarioExporter>(editor.gameObject);
       editor.dialog = Dialog(editor.transform);
-      editor.generalLocalizations = ScriptableObject.CreateInstance<GeneralLocalizations>();
+      editor.generalLocalizations = HostWorldRules.Localizations();
       TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
       SerializedData.Set(tutorial, "_targetIndicatorManager", Add<TargetIndicatorManager>(tutorial.gameObject));
       CampaignPanels();

@@ -111,7 +111,7 @@ namespace Host {
       var screen = go.AddComponent<DifficultyScreenViewModel>();
       screen.gameMode = DifficultyScreenViewModel.GameMode.CAREER;
       screen.dialog = dialog;
-      screen.localizations = ScriptableObject.CreateInstance<GeneralLocalizations>();
+      screen.localizations = HostWorldRules.Localizations();
       SerializedData.Set(screen, "_optionsUi", options);
       SerializedData.Set(screen, "_options", s_List);
       return screen;

@@ -87,7 +87,7 @@ namespace Host {
       scenarioScreen.eventsCategory = GameData.instance.GetAsset<ScenarioCategory>("Events");
       scenarioScreen.loadSaveComposition = HostAssets.baseModule.standardComposition;
       SerializedData.Set(scenarioScreen, "scenarioLocalizations", ScriptableObject.CreateInstance<ScenarioLocalizations>());
-      SerializedData.Set(scenarioScreen, "generalLocalizations", ScriptableObject.CreateInstance<GeneralLocalizations>());
+      SerializedData.Set(scenarioScreen, "generalLocalizations", HostWorldRules.Localizations());
       // The tutorials the menu starts, on their own map.
       menu.tutorials = new List<Tutorial> { HostContent.tutorial };
       menu.tutorialComposition = HostContent.tutorialComposition;

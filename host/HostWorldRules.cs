@@ -2,7 +2,8 @@
 // hold them: the dynamic world event's name, text, months and trigger mode (its model reads none of them), the period
 // and title of the bread-selling way to win (its model reads neither), the towns' death manager (no model), and the
 // starter loan's bill category, which a company with infinite money (the scenario editor's) books all the same (no
-// field in its model); in the scene "game", the manager that follows the dynamic events' objectives with its checker.
+// field in its model), and the units of time the screens' general texts name (no model); in the scene "game", the
+// manager that follows the dynamic events' objectives with its checker.
 using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
@@ -37,6 +38,13 @@ namespace Host {
       // The starting loan is the company's money even while the scenario editor gives it infinite money, so that the
       // scenario it exports starts the player with it.
       data.GetAsset<MoneyBillCategory>("StarterLoan").infiniteMoneyHandleAnyway = true;
+    }
+
+    /// <summary>The general texts the screens use (no content model): the units of a period, as a deadline reads.</summary>
+    public static GeneralLocalizations Localizations() {
+      var texts = ScriptableObject.CreateInstance<GeneralLocalizations>();
+      texts.time = new GeneralLocalizations.Time { year = "year", years = "years", month = "month", months = "months", day = "day", days = "days" };
+      return texts;
     }
   }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -49,6 +50,47 @@ namespace ProjectAutomata.Tests
         BuildBuildingMode.instance.StopMode();
         Engine.Step();
         Assert.True(traffic.visible);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ATruckHeatsTheRoadItDrivesOnTheTrafficLayer()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        int town = SettlementManager.instance.settlements.First().region.center;
+        Building warehouse = PlayedGame.Place("Warehouse", town);
+        Building farm = PlayedGame.Place("WheatFarm", town);
+        farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
+        PlayedGame.SendTo(farm, warehouse);
+        var layers = Object.FindObjectOfType<MapLayersUI>();
+        layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(0);
+        Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
+        Vehicle truck = VehicleManager.instance.vehicles.Single();
+
+        // The road tiles the truck drives over warm up, and the traffic layer's map shows the heat.
+        var driven = new HashSet<int>();
+        for (int i = 0; i < 300; i++)
+        {
+          Engine.Step();
+          driven.Add(Tile.GetIndex(truck.transform.position));
+        }
+        TrafficHeatmapManager heat = TrafficHeatmapManager.instance;
+        int hot = driven.First(t => heat.GetHeatClamped(t) > 0);
+        Assert.True(ConnectivityNetworks.Road.realityLayer.At(hot));
+        var map = (Texture2D)typeof(HeatmapOverlay).GetField("_heatTexture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+          .GetValue(layers.overlays.Single(o => o.overlay.id == "traffic").overlay);
+        StepSeconds(heat.secondsToUpdate);
+        Tile.GetCoordinates(hot, out int x, out int y);
+        Assert.True(map.GetPixel(x, y).r > 0);
+        // Where no truck drives, the road stays cold.
+        Assert.Contains(ConnectivityNetworks.Road.realityLayer.GetAllTiles(), t => !driven.Contains(t) && heat.GetHeatClamped(t) == 0);
       }
       finally
       {

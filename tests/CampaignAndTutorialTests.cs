@@ -148,19 +148,29 @@ namespace ProjectAutomata.Tests
         ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
         Assert.Equal("Quick fortune", entry.name);
         Assert.True(entry.isValid);
+        // Selected, it shows its objective with its deadline.
+        screen.SetSelectedScenario(entry);
+        ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
+        Assert.Equal("Within 1 month", objective.constraintStatus);
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+        Application.logMessageReceived += onError;
         screen.LoadScenario(entry);
         SavegameTests.WaitForGame(null);
+        Application.logMessageReceived -= onError;
 
-        // The scenario is played, not edited, on the exported map (the editor's company had no money of its own); its
-        // objective isn't met and its month runs out.
+        // The scenario is played, not edited, on the exported map, with the money the editor set (its starting loan);
+        // its objective (a company value of 2.5M) isn't met, and its month runs out.
         ScenarioManager scenario = ScenarioManager.instance;
+        Assert.Empty(errors);
+        Assert.Equal(2000000, MoneyManager.instance.GetBalance(Player.humanPlayer.money), 0);
         Assert.True(World.instance.isLoadedFromSavegame);
         Assert.False(scenario.isEditing);
         Assert.True(scenario.isScenarioActive);
         Assert.Equal(1, scenario.ObjectivesCount);
         SavegameTests.PlayDays(1);
         Assert.False(scenario.IsCompleted(0));
-        Assert.Equal(0f, scenario.GetProgress(0));
+        Assert.Equal(0.8f, scenario.GetProgress(0), 2);
         Assert.False(scenario.hasScenarioFailed);
         SavegameTests.PlayDays(31);
         Assert.True(scenario.hasScenarioFailed);

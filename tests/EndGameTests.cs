@@ -1,4 +1,5 @@
 using System.Linq;
+using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -39,6 +40,67 @@ namespace ProjectAutomata.Tests
         ui.ReturnToMainMenu();
         for (int i = 0; i < 10; i++) Engine.Step();
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    static EndGameUI Panel() => FullscreenPanelManager.instance.GetPanelGameObject("End Game").GetComponent<EndGameUI>();
+
+    [Fact]
+    public void BreadSoldInTheTownsShopsOverTheYearWinsTheGame()
+    {
+      HostStartTests.Start(600);
+      // The goal of a year's bread, made a dozen loaves: more than a town buys on one shopping day.
+      var goal = GameData.instance.GetAsset<ProductSoldEndGameCondition>("BreadEmpire");
+      Assert.Equal((500, 360), (goal.amount, goal.checkPeriod.CountDays()));
+      goal.amount = 12;
+      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), "42", false,
+        new System.Collections.Generic.Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
+      SavegameTests.WaitForGame(null);
+      try
+      {
+        var bread = PlayedGame.Asset<ProductDefinition>("Bread");
+        Shop shop = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region.settlement.buildings.shops.Single();
+        shop.storage.Put(bread, 20, Player.humanPlayer);
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+
+        // The town buys the player's bread on its shopping days; the sales of the year add up to the goal.
+        Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 60));
+        GameDate today = TimeManager.instance.today;
+        Assert.True(shop.GetSoldCount(Player.humanPlayer, bread, GamePeriod.year) >= 12);
+        Assert.True(shop.GetSoldCount(Player.humanPlayer, bread, today, today) < 12);
+        Assert.False(Panel().isFailure);
+        Assert.Equal("Bread empire", Panel().title);
+        Assert.Equal("Sell 12 Bread in the towns' shops within a year.", Panel().description);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ATownWhosePeopleAreAllGoneDiesAndWithTheLastTownTheGameIsLost()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        var towns = SettlementManager.instance.settlements.ToList();
+        foreach (SettlementBase town in towns.Skip(1)) town.growth.ChangePopulation(-town.population);
+        PlayedGame.RunDays(2);
+        Assert.All(towns.Skip(1), t => Assert.True(t.isDead));
+        Assert.All(towns.Skip(1), t => Assert.False(t.advancement.canAdvance));
+        Assert.False(towns[0].isDead);
+        Assert.False(EndGameManager.instance.gameEnded);
+
+        towns[0].growth.ChangePopulation(-towns[0].population);
+        Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 2));
+        Assert.True(Panel().isFailure);
+        Assert.Equal("Ghost towns", Panel().title);
       }
       finally
       {

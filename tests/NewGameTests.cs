@@ -14,9 +14,11 @@ namespace ProjectAutomata.Tests
     {
       // The new-game screen's Play: WorldInitializer runs World.Generate, GenerateMeshes and FinishInitialization,
       // whose late listeners start the calendar; a new game starts paused.
-      SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "Rivers", "1" } });
+      var choices = new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "Rivers", "1" } };
+      SavegameTests.StartNewGame("42", choices);
       try
       {
+        string world = Print();
         Assert.Equal("game", SceneManager.GetActiveScene().name);
         Assert.True(World.instance.isWorldReady);
         Assert.Equal(42, World.seed);
@@ -47,11 +49,26 @@ namespace ProjectAutomata.Tests
         }
         Assert.Equal(start.AddDays(1), TimeManager.instance.today);
         Assert.InRange(frames, TimeManager.instance.secondsPerDay / Engine.stepSeconds - 2, TimeManager.instance.secondsPerDay / Engine.stepSeconds + 2);
+
+        // The same seed and choices make the same world again, down to the houses the towns built.
+        SavegameTests.StartNewGame("42", choices);
+        Assert.Equal(world, Print());
       }
       finally
       {
         Engine.Reset();
       }
+    }
+
+    /// <summary>What the host prints of the world (Host.HostReport), and where each building stands.</summary>
+    static string Print()
+    {
+      var printed = new System.IO.StringWriter();
+      System.IO.TextWriter console = System.Console.Out;
+      System.Console.SetOut(printed);
+      Host.HostReport.World();
+      System.Console.SetOut(console);
+      return printed + string.Join(" ", BuildingManager.instance.buildingsList.Select(b => $"{b.prefab.name}@{b.tile}").OrderBy(b => b));
     }
   }
 }

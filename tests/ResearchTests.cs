@@ -33,6 +33,9 @@ namespace ProjectAutomata.Tests
         Assert.False(cell.canBeUnlockedWithPoints);
         Assert.True(cell.canBeResearched);
         Assert.Equal(10, cell.researchTime);
+        Assert.Equal(Currency.ToString(20000f), cell.totalCost);
+        // Every cell shows its time and cost: the unlocks the game starts with are tier 0, free and immediate.
+        Assert.All(grid.unlocks.Where(c => !c.empty && c != cell), c => Assert.Equal((0, Currency.ToString(0f)), (c.researchTime, c.totalCost)));
 
         cell.Research();
 

@@ -82,21 +82,63 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void APollutersTilesArePollutedFromTheNextDay()
+    public void AWorkingMinePollutesItsTilesOnThePollutionLayer()
     {
-      SavegameTests.StartNewGame("42");
+      PlayedGame.NewGame();
       try
       {
-        // What a polluting building registers while it works: its tiles.
+        ResourceNode node = World.instance.resourceNodes.resourceNodes.First(n => n != null);
+        Building mine = PlayedGame.Place("IronMine", Tile.GetIndex(node.transform.position));
+        var tiles = new List<int>();
+        mine.topology.GetAffectedTiles(tiles);
         PollutionManager pollution = PollutionManager.instance;
-        int tile = Tile.GetIndex(60, 60);
-        var tiles = new List<int> { tile, tile + 1 };
-        pollution.RegisterPolluter(tiles, 1f);
-        Assert.Equal(0f, pollution.GetPollution(tile));
-        SavegameTests.PlayDays(1);
-        Assert.Equal(1f, pollution.GetPollution(tile));
-        Assert.Equal(1f, pollution.GetPollution(tile + 1));
-        Assert.Equal(0f, pollution.GetPollution(tile + 2));
+        Assert.All(tiles, t => Assert.Equal(0f, pollution.GetPollution(t)));
+
+        // Once its shaft mines, the mine pollutes the ground it stands on, from the next day on; the layer's map
+        // shows it there and nowhere else.
+        PlayedGame.Place("IronOreHarvester", mine.tile, mine);
+        Assert.True(CompanyGame.Until(() => mine.IsStateFlagSet(BuildingStateFlags.IsWorking), 15));
+        PlayedGame.RunDays(1);
+        var layer = (Texture2D)pollution.AsTexture();
+        foreach (int tile in tiles)
+        {
+          Tile.GetCoordinates(tile, out int x, out int y);
+          Assert.Equal(1f, pollution.GetPollution(tile));
+          Assert.Equal(1f, layer.GetPixel(x, y).r);
+        }
+        Assert.Equal(tiles.Count, Enumerable.Range(0, World.SizeIndex).Count(t => pollution.GetPollution(t) > 0));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheDailyRollsDynamicEventSetsTheResearchOfTheGroceryStoreAndItsCompletionMakesBreadDearer()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var events = (WorldEventAgent)Player.humanPlayer.worldEvents;
+        var unlock = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
+        // Without the headquarters the player builds nowhere, and no dynamic event is drawn.
+        Assert.False(WorldEventManager.instance.TriggerRandomDynamicEvent(TimeManager.instance.today));
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+
+        // The daily roll's dynamic draw: the race for the grocery store, for a month.
+        Assert.True(WorldEventManager.instance.TriggerRandomDynamicEvent(TimeManager.instance.today));
+        DynamicWorldEvent race = Assert.Single(events.GetActiveDynamicEvents());
+        Assert.Equal("Grocery race", race.data.eventName);
+        Assert.Equal("Finish 1 research: the grocery store.", race.dynamicEventData.objective.Description(race));
+
+        // Researched within the month, it is won, and its reward follows at the next day's start.
+        Player.humanPlayer.techTree.research.ResearchUnlock(unlock);
+        PlayedGame.RunDays(12);
+        Assert.True(Player.humanPlayer.techTree.IsUnlocked(unlock));
+        Assert.Empty(events.GetActiveDynamicEvents());
+        Assert.True(race.completed);
+        Assert.Contains(events.GetActiveStaticEvents(), e => e.data.name == "BreadCraze");
       }
       finally
       {
