@@ -110,7 +110,8 @@ namespace Host {
       common.assets.Add(deadline);
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
-      baseManifest.assets.Add(theme);
+      // The theme is the module's, and the player's choice before a module is set: always loaded.
+      common.assets.Add(theme);
 
       var gameData = Create<GameData>("GDB");
       gameData.commonManifest = common;

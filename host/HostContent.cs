@@ -122,6 +122,7 @@ namespace Host {
 
       HostWorld.Compose(HostAssets.baseModule.standardComposition);
       HostNewGame.Assets();
+      HostScenes.ScenarioEditorAssets();
       competitor.difficultyPreset = CompetitorsDifficulty(data);
       HostAchievements.Assets();
       data.FlushNameOnlyObjects();

@@ -23,6 +23,9 @@ namespace Host {
     };
 
     private static NewGameOptionList s_List;
+
+    /// <summary>The option list of the new-game screens (the scenario editor's setup adds its own options to it).</summary>
+    public static NewGameOptionList options => s_List;
     private static NewGameOptionTag s_World, s_Difficulty;
     private static GameMode s_Career;
 
@@ -57,6 +60,9 @@ namespace Host {
       list.aiNames = Dynamic("AiNames", "Company names", typeof(AiPlayerNameList), 0);
       var heightmap = Option(Named(ScriptableObject.CreateInstance<WorldOptionHeightmap>(), "Heightmap"), "Heightmap", s_World);
       heightmap.viewModelPrefab = Prefab<HeightmapSelectionViewModel>("HeightmapSelection");
+      // The panel starts closed (its prefab inactive) and reads the map sizes it suggests from.
+      heightmap.viewModelPrefab.gameObject.SetActive(false);
+      heightmap.viewModelPrefab.mapSizeOption = (WorldOptionInt)list.mapSize;
       list.heightmap = heightmap;
       Indexable<WorldOptionInt, int>("preset", "Preset", s_World, 0, new[] { 0 }, "Custom");
       // Difficulty.

@@ -46,6 +46,7 @@ namespace Host {
 
       StoreClientActivator store = Add<StoreClientActivator>("StoreClientActivator");
       store.gogGalaxyManager = Prefab<GogGalaxyManager>("GogGalaxyManager");
+      ErrorPopup(modLoader);
     }
 
     private static void BuildIntro() {
@@ -74,7 +75,7 @@ namespace Host {
       menu.savegameUi = Add<SavegameUI>(menu.saveGameDialog);
       menu.savegameUi.dialog = menu.dialog;
       menu.savegameUi.dialogs = menu.dialogs;
-      HostNewGame.Screen(shown.transform, menu.dialog);
+      DifficultyScreenViewModel newGame = HostNewGame.Screen(shown.transform, menu.dialog);
       // The scenarios screen: the scenarios of the game database (the exported ones among them) to pick and play.
       GameObject scenarios = Child("ScenariosScreen", shown.transform, false);
       ScenarioLoadUIViewModel scenarioScreen = Add<ScenarioLoadUIViewModel>(scenarios);
@@ -111,6 +112,7 @@ namespace Host {
       sound.speedSnapshots = new[] { new AudioMixerSnapshot(), new AudioMixerSnapshot(), new AudioMixerSnapshot(), new AudioMixerSnapshot() };
       Add<GameOptionsInitializer>("GameOptionsInitializer");
       Add<GameModuleRepositoryLoader>("GameModuleRepositoryLoader");
+      MenuScreens(menu, newGame, scenarios);
     }
 
     private static EasyDialog Dialog(Transform parent) {

@@ -62,6 +62,7 @@ namespace Host {
           info = bootstrapper.info;
           Console.WriteLine($"[screen] {bootstrapper.progress * 100:0}% {info}");
         }
+        HostScenes.ShowErrorPopup();
         if (days <= 0) continue;
 
         // The player opens the new-game screen once the menu has its module, makes the choices and presses Play.

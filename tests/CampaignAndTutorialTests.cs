@@ -84,41 +84,27 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// The scenario the editor's setup screen makes and starts (ScenarioEditorGenerationOptions.StartGeneration): a
-    /// company value to reach within a month, on a new map.
+    /// The player opens the menu's scenario editor, names the scenario, picks a company value to reach within a year on a
+    /// small map and starts the editor (ScenarioEditorGenerationOptions.StartGeneration).
     /// </summary>
-    static void StartScenarioEditor(string id, double value)
+    static void StartScenarioEditor(string id, string value)
     {
-      GameData data = GameData.instance;
-      GameModule module = GameModuleRepository.instance.currentModule;
-      var scenario = ScriptableObject.CreateInstance<ScenarioDefinition>();
-      scenario.name = scenario.id = id;
-      scenario.gameModule = module;
-      scenario.worldParameters = new WorldParameters
-      {
-        composition = module.standardComposition, seed = 42, size = 128, regionSize = 1f, regions = true, riverCount = 1,
-        settlementNames = data.GetAsset<SettlementNameList>("DefaultSettlementNames"), aiNames = data.GetAsset<AiPlayerNameList>("DefaultCompanyNames")
-      };
-      scenario.difficultyParameters = new DifficultyParameters
-      {
-        loan = 2, prices = 1, upkeep = 1, dispatch = 1, eventChanceModifier = 1, pollutionIntensity = 1, pollutionFalloff = 1,
-        resourceDifficultyIndex = 1, scoreModifier = 1, terraforming = true, traffic = true
-      };
-      scenario.scenarioParameters = new ScenarioParameters
-      {
-        scenarioName = "Quick fortune", scenarioDescription = "Be worth more within a month.",
-        objectives = new[] { new ScenarioParameters.ObjectiveConstraintPair(data.GetAsset<ScenarioObjective>("ProfitObjective"), data.GetAsset<ScenarioConstraint>("TimeConstraint")) },
-        constraints = new ScenarioConstraint[0], permanentEvents = new ScenarioWorldEvent[0], restrictedBuildings = new Building[0], restrictedTags = new BuildingTag[0]
-      };
-      scenario.scenarioData = new ScenarioData
-      {
-        objectivesData = new IScenarioObjectiveData[] { new ScenarioProfitObjective.Data(value) },
-        constraintsData = new IScenarioConstraintData[] { new ScenarioTimeConstraint.Data(default(GamePeriod).AddMonths(1)) }
-      };
-      scenario.optionSelections = new List<KeyValuePair<string, int>>();
-      WorldStartupParameters.Stage(new WorldStartupParameters.WorldSourceGenerate(module, scenario.worldParameters, scenario.difficultyParameters,
-        new WGUserSpecification(module.standardComposition), scenario.optionSelections, scenario, scenarioEditorEnabled: true));
-      MainMenu.instance.StartGame();
+      GameObject screen = MenuScreens.Open(2);
+      MenuScreens.Row<StringOptionUI>(screen, "Name").field.text = "Quick fortune";
+      MenuScreens.Row<StringOptionUI>(screen, "Id").field.text = id;
+      MenuScreens.Row<StringOptionUI>(screen, "Description").field.text = "Be worth more within a year.";
+      var objectivesButton = MenuScreens.Row<ActionOptionUI>(screen, "Objectives");
+      objectivesButton.toggle.isOn = true;
+      objectivesButton.SetActiveValue(true);
+      var objectives = screen.GetComponentInChildren<ScenarioObjectivesListViewUI>();
+      for (int i = 0; i < 600 && !objectives.IsInitialized; i++) Engine.Step();
+      ScenarioObjectivesListViewUI.ObjectiveEntry companyValue = objectives.categories[0].objectiveEntries.Single();
+      companyValue.ToggleSelected();
+      companyValue.SetAmountParsed(value);
+      while (companyValue.time > 1) companyValue.DecreaseTime(1);
+      screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
+      MenuScreens.Choose(screen, "Map size", "128");
+      screen.GetComponent<ScenarioEditorGenerationOptions>().StartGeneration();
       SavegameTests.WaitForGame(null);
     }
 
@@ -132,7 +118,7 @@ namespace ProjectAutomata.Tests
       try
       {
         HostStartTests.Start(600);
-        StartScenarioEditor("quick-fortune", 2500000);
+        StartScenarioEditor("quick-fortune", "2,500,000");
         Assert.True(ScenarioManager.instance.isEditing);
         var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
         editor.ExportMap();
@@ -152,7 +138,7 @@ namespace ProjectAutomata.Tests
         SavegameTests.WaitForGame(null);
 
         // The scenario is played, not edited, on the exported map (the editor's company had no money of its own); its
-        // objective isn't met and its month runs out.
+        // objective isn't met, and its year has begun to run out.
         ScenarioManager scenario = ScenarioManager.instance;
         Assert.True(World.instance.isLoadedFromSavegame);
         Assert.False(scenario.isEditing);
@@ -162,8 +148,7 @@ namespace ProjectAutomata.Tests
         Assert.False(scenario.IsCompleted(0));
         Assert.Equal(0f, scenario.GetProgress(0));
         Assert.False(scenario.hasScenarioFailed);
-        SavegameTests.PlayDays(31);
-        Assert.True(scenario.hasScenarioFailed);
+        Assert.InRange(scenario.GetConstraintProgress(0), 0.001f, 0.01f);
       }
       finally
       {

@@ -75,6 +75,11 @@ namespace ProjectAutomata.Tests
         Assert.Equal(HostScenes.FirstScene, SceneManager.GetActiveScene().name);
         Assert.True(ModLoader.instance.loadingModsFailed);
         Assert.True(ModLoader.instance.TryGetMod("Broken", out ModInstance mod) && !mod.isEnabled);
+        // The error popup shows the player which mod failed and why.
+        var popup = Object.FindObjectOfType<ErrorPopupViewModel>();
+        Assert.True(popup.visible);
+        Assert.Equal("Broken", popup.modName);
+        Assert.False(string.IsNullOrEmpty(popup.error));
       }
       finally
       {

@@ -29,12 +29,9 @@ namespace ProjectAutomata.Tests
       try
       {
         HostStartTests.Start(600);
-        // The manager as the menu opens it: built while hidden, then shown in place of the menu's navigation.
-        var screen = new GameObject("ModManager");
-        screen.SetActive(false);
-        var manager = screen.AddComponent<ModManagerViewModel>();
-        manager._mainNavigation = MainMenu.instance.mainNavigation;
-        screen.SetActive(true);
+        // The menu's mods button opens the manager in place of the menu's navigation.
+        var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
+        Assert.False(MainMenu.instance.mainNavigation.gameObject.activeSelf);
 
         // Beta needs Alpha: it comes after every mod without needs and can't be moved.
         ModViewModel beta = manager.mods.Last();
@@ -44,18 +41,23 @@ namespace ProjectAutomata.Tests
         manager.MoveModDown(manager.mods[0]);
         Assert.Equal(new[] { order[1], order[0], order[2], "Beta" }, manager.mods.Select(m => m.name));
         manager.mods.First(m => m.name == "Gamma").SetEnabledState(false);
+        // Leaving asks to restart for the changes; "not now" goes back to the game modes.
+        manager.GoBack();
+        EasyDialog dialog = MainMenu.instance.dialog;
+        Assert.Equal("Mods changed", dialog.headlineText.text);
+        Assert.Equal("Not now", dialog.option2Text.text);
+        dialog.OnOption2Clicked();
+        Assert.False(manager.gameObject.activeSelf);
+        Assert.True(MainMenu.instance.mainNavigation.gameObject.activeSelf);
+        Assert.Equal((int)MainMenu.ViewId.GAME_MODES, MainMenu.instance.mainNavigation.currentlySelected);
 
         HostStartTests.Start(600, keepSettings: true);
         order = new[] { order[1], order[0], order[2] }.Where(n => n != "Gamma").Concat(new[] { "Beta" }).ToList();
         Assert.Equal(order, Names(ModLoader.instance.loadedMods));
         Assert.Equal(new[] { "Gamma" }, Names(ModLoader.instance.disabledMods));
 
-        // The resetter of a new build switches Gamma on again for the start after it.
-        var resetter = new GameObject("ModsResetter");
-        resetter.SetActive(false);
-        resetter.AddComponent<ModsResetter>().modsToEnable = new List<string> { "Gamma" };
-        resetter.GetComponent<ModsResetter>().modsToDisable = new List<string>();
-        resetter.SetActive(true);
+        // Switched on again in the manager, Gamma is loaded by the start after.
+        MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>().mods.First(m => m.name == "Gamma").ToggleEnabledState();
         HostStartTests.Start(600, keepSettings: true);
         Assert.Contains("Gamma", Names(ModLoader.instance.loadedMods));
       }

@@ -1,14 +1,29 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ProjectAutomata.Tests
 {
-  /// <summary>The player's options, applied at the next start by the menu's GameOptionsInitializer, and the game's languages.</summary>
+  /// <summary>
+  /// The menu's options screen and language popup: what the player applies is kept and applied again at the next start
+  /// (by the menu's GameOptionsInitializer); the menu's texts come from the language's .lang tables.
+  /// </summary>
   public class OptionsTests
   {
     static readonly string Mod = Application.streamingAssetsPath + "/DevMods/Deutsch";
+
+    /// <summary>A language mod: .lang tables (key, tab, text) and the LanguageData that give them to a language.</summary>
+    static void WriteLanguageMod()
+    {
+      Write("desc.json", "{\"name\":\"Deutsch\",\"version\":1,\"dependencies\":[\"Base\"]}");
+      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\nmainmenudialogconfig.exittodesktop.title\tBeenden\n");
+      Write("assets/en.lang", "greeting\tHello\nfarewell\tGoodbye\n");
+      Write("content/german.json", "{\"type\":\"ProjectAutomata.Language\",\"object\":{\"name\":\"German\",\"keycode\":\"de-DE\",\"displayName\":\"Deutsch\"}}");
+      Write("content/strings_de.json", "{\"type\":\"ProjectAutomata.LanguageData\",\"object\":{\"name\":\"StringsDE\",\"language\":\"German\",\"data\":\"de\"}}");
+      Write("content/strings_en.json", "{\"type\":\"ProjectAutomata.LanguageData\",\"object\":{\"name\":\"StringsEN\",\"language\":\"English\",\"data\":\"en\"}}");
+    }
 
     static void Write(string file, string text)
     {
@@ -16,32 +31,80 @@ namespace ProjectAutomata.Tests
       File.WriteAllText(Mod + "/" + file, text);
     }
 
-    [Fact]
-    public void TheNextStartAppliesTheChosenVolumeAndLanguageWhoseLangFileGivesTheStringsOverEnglish()
+    static string ExitDialogTitle()
     {
-      // A language mod: .lang tables (key, tab, text) and the LanguageData that give them to a language.
-      Write("desc.json", "{\"name\":\"Deutsch\",\"version\":1,\"dependencies\":[\"Base\"]}");
-      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\n");
-      Write("assets/en.lang", "greeting\tHello\nfarewell\tGoodbye\n");
-      Write("content/german.json", "{\"type\":\"ProjectAutomata.Language\",\"object\":{\"name\":\"German\",\"keycode\":\"de-DE\",\"displayName\":\"Deutsch\"}}");
-      Write("content/strings_de.json", "{\"type\":\"ProjectAutomata.LanguageData\",\"object\":{\"name\":\"StringsDE\",\"language\":\"German\",\"data\":\"de\"}}");
-      Write("content/strings_en.json", "{\"type\":\"ProjectAutomata.LanguageData\",\"object\":{\"name\":\"StringsEN\",\"language\":\"English\",\"data\":\"en\"}}");
+      MainMenu.instance.Exit();
+      string title = MainMenu.instance.dialog.headlineText.text;
+      MainMenu.instance.dialog.OnOption2Clicked();
+      return title;
+    }
+
+    [Fact]
+    public void AVolumeAndALanguageAppliedOnTheOptionsScreenAreKeptAndAppliedAtTheNextStart()
+    {
+      WriteLanguageMod();
       try
       {
         HostStartTests.Start(600);
         Assert.Equal("en-US", I18n.instance.currentLanguage.keycode);
-        Assert.Equal("Hello", I18n.Get("greeting"));
-        GameOptions.language = I18n.GetLanguages().First(l => l.keycode == "de-DE");
-        GameOptions.soundMasterVolume = 0.25f;
+        Assert.Equal("Quit", ExitDialogTitle());
+
+        // The sound page's slider applies the volume as it moves; the graphics page shows the module's theme.
+        GameObject audio = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Audio);
+        MenuScreens.Row<DynamicPercentageOptionUI>(audio, "Master volume").sliderUi.value = 0.25;
+        Assert.Equal(0.25f, GameOptions.soundMasterVolume);
+        GameObject graphics = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Graphics);
+        Assert.Equal("Default", MenuScreens.Row<EnumOptionUI>(graphics, "Theme").selectionControl.valueText.text);
+        // The interface page's language, applied: the menu's texts switch at once.
+        GameObject page = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Interface);
+        MenuScreens.Choose(page, "Language", "Deutsch");
+        Assert.Equal("en-US", I18n.instance.currentLanguage.keycode);
+        page.GetComponent<GameOptionsUI>().SyncUIToLogic();
+        Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
+        Assert.Equal("Beenden", ExitDialogTitle());
 
         HostStartTests.Start(600, keepSettings: true);
 
         Assert.Equal(0.25f, AudioListener.volume);
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
+        Assert.Equal("Beenden", ExitDialogTitle());
         Assert.Equal("Hallo", I18n.Get("greeting"));
         Assert.Equal("A\nB", I18n.Get("newline"));
+        // What the language lacks comes from English, else from the caller.
         Assert.Equal("Goodbye", I18n.Get("farewell"));
+        Assert.Equal("Not now", MainMenu.instance.dialogs.modsChanged.option2);
         Assert.Equal("?", I18n.Get("missing", "?"));
+      }
+      finally
+      {
+        Directory.Delete(Mod, true);
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheFirstStartAsksForALanguageAmongThoseTheContentAndModsGiveAndTheNextDoesNot()
+    {
+      WriteLanguageMod();
+      try
+      {
+        HostStartTests.Start(600);
+        var popup = Object.FindObjectOfType<LanguageSelectionPopup>();
+        Assert.True(popup.popup.activeSelf);
+        LanguageSelectionButtonViewModel[] buttons = popup.popup.GetComponentsInChildren<LanguageSelectionButtonViewModel>();
+        Assert.Equal(new[] { "English", "Deutsch" }, buttons.Select(b => b.language.displayName));
+        Assert.True(buttons[0].isSelected);
+
+        // The player picks Deutsch and confirms: the language is loaded at once and the popup closes.
+        buttons[1].GetComponent<Button>().onClick.Invoke();
+        Assert.True(buttons[1].isSelected && !buttons[0].isSelected);
+        popup.popup.GetComponent<LanguageSelectionViewModel>().ConfirmSelection();
+        Assert.False(popup.popup.activeSelf);
+        Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
+
+        HostStartTests.Start(600, keepSettings: true);
+        Assert.False(Object.FindObjectOfType<LanguageSelectionPopup>().popup.activeSelf);
+        Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
       }
       finally
       {

@@ -1,0 +1,284 @@
+// The main menu's screens, built in code as the menu scene holds them, each opened by a button of the menu's navigation
+// (NavigationMenuUI, in the order of MainMenu.ViewId): the new game (GAME_MODES), the scenarios, the scenario editor's
+// setup, the options with their pages and the key bindings, the savegames and the mod manager (MOD_MANAGER); the
+// language popup of the first start; the theme manager that the options and seasons read; the texts of the menu's
+// dialogs, options and key bindings, which the content's language gives (a localization table of the scene). In the
+// scene "Bootstrap", the error popup that shows a broken mod's error.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ProjectAutomata;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host {
+  public static partial class HostScenes {
+    /// <summary>
+    /// The values each choice of the options screen has (its labels come from the content's language); the other
+    /// rows are sliders, on/off rows with the on/off values, or list what the game database holds.
+    /// </summary>
+    private static readonly Dictionary<string, int> OptionValueCounts = new Dictionary<string, int> {
+      { "onOffOption", 2 }, { "aaOption", 3 }, { "anisoOption", 3 }, { "autosaveIntervalOption", 6 }, { "autosaveSlotsOption", 11 },
+      { "fogOption", 3 }, { "fullscreenOption", 3 }, { "helpTypeOption", 3 }, { "shadowDistanceOption", 6 }, { "shadowFilteringOption", 3 },
+      { "shadowQualityOption", 4 }, { "sharpenOption", 4 }, { "tiltShiftDistanceOption", 3 }, { "tiltShiftStrengthOption", 4 },
+      { "transportPriorityOption", 6 }
+    };
+
+    /// <summary>What the scenario editor's setup screen offers beside the new game's options (no content models).</summary>
+    public static void ScenarioEditorAssets() {
+      NewGameOptionList list = HostNewGame.options;
+      var scenario = HostContent.Register(NewAsset<NewGameOptionTag>("Scenario"));
+      HostContent.Register(NewAsset<GameMode>("ScenarioCreate"));
+      var products = HostContent.Register(NewAsset<ScenarioCategory>("Products"));
+      products.categoryName = "Products";
+      products.categoryGroupName = "objectiveCategories";
+      products.uiDescriptionFormat = "Make {1:N0} {0}";
+      products.uiStatusFormat = "{0}: {1:N0} of {2:N0}";
+      products.objectiveMeasure = "units";
+      var productObjective = HostContent.Register(NewAsset<ScenarioProductObjective>("ProductObjective"));
+      productObjective.category = products;
+      productObjective.maxScoreReward = 1000;
+
+      list.scenarioName = ScenarioOption(NewAsset<NewGameOptionString>("ScenarioName"), "Name", scenario);
+      list.scenarioId = ScenarioOption(NewAsset<ScenarioOptionId>("ScenarioId"), "Id", scenario);
+      list.scenarioDescription = ScenarioOption(NewAsset<NewGameOptionStringArea>("ScenarioDescription"), "Description", scenario);
+      ((NewGameOptionStringArea)list.scenarioDescription).maxLength = 500;
+      var objectives = ScenarioOption(NewAsset<ScenarioOptionObjectives>("Objectives"), "Objectives", scenario);
+      objectives.viewModelPrefab = Expandable<ScenarioObjectivesListViewUI>("ObjectivesList");
+      objectives.viewModelPrefab.moneyObjectiveCategory = GameData.instance.GetAsset<ScenarioCategory>("Money");
+      objectives.viewModelPrefab.productCateogry = products;
+      SerializedData.Set(objectives, "_buttonText", "Choose");
+      list.objectives = objectives;
+      var events = ScenarioOption(NewAsset<ScenarioOptionEvents>("Events"), "Events", scenario);
+      events.viewModelPrefab = Expandable<ScenarioEventsListViewUI>("EventsList");
+      events.viewModelPrefab.eventDifficultyOption = list.eventDifficulty;
+      SerializedData.Set(events, "_buttonText", "Choose");
+      list.events = events;
+      var buildings = ScenarioOption(NewAsset<ScenarioOptionBuildings>("Buildings"), "Restricted buildings", scenario);
+      buildings.viewModelPrefab = Expandable<ValueMaskListViewUIBuildings>("BuildingsList");
+      SerializedData.Set(buildings, "_buttonText", "Choose");
+      list.buildings = buildings;
+      list.techTree = OnOff("TechTree", "Tech tree", scenario, 1);
+      OnOff("bankruptcy", "Bankruptcy", scenario, 1);
+      OnOff("demolishing", "Demolishing", scenario, 1);
+      OnOff("loans", "Loans", scenario, 1);
+    }
+
+    /// <summary>The menu's screens and the buttons that open them, under the menu that BuildMainMenu made.</summary>
+    private static void MenuScreens(MainMenu menu, DifficultyScreenViewModel newGame, GameObject scenarios) {
+      Transform shown = menu.mainMenuWrappedObject.transform;
+      // The theme that the options and the seasons read: the module's, else the player's choice.
+      ThemeManager themes = Add<ThemeManager>(Inactive("ThemeManager"));
+      themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
+      themes.gameObject.SetActive(true);
+
+      // The texts of these screens, in the content's language.
+      var general = NewAsset<GeneralLocalizations>("Menu");
+      var keybindingTexts = NewAsset<KeybindingsLocalizations>("Keybindings");
+
+      GameObject options = Child("OptionsScreen", shown, false);
+      var config = Add<GameOptionsUIConfig>(options);
+      foreach (var field in typeof(GameOptionsUIConfig).GetFields().Where(f => f.FieldType == typeof(GameOptionsUIConfig.OptionUIConfig))) {
+        OptionValueCounts.TryGetValue(field.Name, out int values);
+        field.SetValue(config, new GameOptionsUIConfig.OptionUIConfig { name = "", description = "", values = new string[values] });
+      }
+      var rows = new[] {
+        Row(OptionsUI.OptionType.Enum, Resources.Load<GameObject>("HostPrefabs/EnumOption")),
+        Row(OptionsUI.OptionType.Action, Resources.Load<GameObject>("HostPrefabs/ActionOption")),
+        Row(OptionsUI.OptionType.Percentage, SliderRow<PercentageOptionUI>("PercentageOption").gameObject),
+        Row(OptionsUI.OptionType.DynamicPercentage, SliderRow<DynamicPercentageOptionUI>("DynamicPercentageOption").gameObject)
+      };
+      var pages = new List<GameObject>();
+      foreach (GameOptionsUI.OptionCategory category in Enum.GetValues(typeof(GameOptionsUI.OptionCategory))) {
+        GameObject page = Child(category.ToString(), options.transform, false);
+        GameOptionsUI ui = Add<GameOptionsUI>(page);
+        ui.optionsType = "Options";
+        ui.category = category;
+        ui.config = config;
+        ui.easyDialog = menu.dialog;
+        ui.generalLocalizations = general;
+        ui.prefabs = rows;
+        ui.optionParent = page.transform;
+        pages.Add(page);
+      }
+      pages.Add(Keybindings(options.transform, menu.dialog, general, keybindingTexts));
+      // The options' own tabs, one page at a time, the first when the screen opens.
+      NavigationMenuUI tabs = Add<NavigationMenuUI>(Child("Tabs", options.transform, true));
+      tabs.selectedOnEnable = 0;
+      tabs.menu = pages.Select(p => new NavigationMenuUI.MenuEntry { content = new[] { p } }).ToArray();
+
+      ScenarioEditorGenerationOptions editor = ScenarioEditor(shown, menu.dialog, general);
+      GameObject mods = Child("ModManager", shown, false);
+      Add<ModManagerViewModel>(mods)._mainNavigation = menu.mainNavigation;
+      // The menu's buttons, in the order of MainMenu.ViewId.
+      menu.mainNavigation.menu = new[] {
+        Entry(newGame.gameObject, true), Entry(scenarios, true), Entry(editor.gameObject, true), Entry(options, false),
+        Entry(menu.saveGameDialog, false), Entry(mods, true)
+      };
+      LanguagePopup(shown);
+
+      var table = Add<UnityObjectLocalizationTable>(menu.gameObject);
+      table.objects = new List<Object> { menu.dialogs, config, general, keybindingTexts, editor };
+      table.InitializeTable();
+    }
+
+    private static NavigationMenuUI.MenuEntry Entry(GameObject screen, bool onlyInMainMenu) =>
+      new NavigationMenuUI.MenuEntry { content = new[] { screen }, onlyInMainMenu = onlyInMainMenu };
+
+    /// <summary>The key bindings: a header per button category and a row per button with its two keys.</summary>
+    private static GameObject Keybindings(Transform options, EasyDialog dialog, GeneralLocalizations general, KeybindingsLocalizations texts) {
+      GameObject page = Child("Keybindings", options, false);
+      var ui = Add<KeybindingsOptionsUI>(page);
+      ui.optionsType = "Keybindings";
+      ui.easyDialog = dialog;
+      ui.generalLocalizations = general;
+      ui.localizations = texts;
+      ui.optionParent = ui.categoriesParent = page.transform;
+      ui.keyBindingPopup = Child("PressAKey", page.transform, false);
+      var row = Prefab<KeybindingOptionUI>("KeybindingOption", "Label");
+      row.buttonTexts = new TMP_Text[] { Text("Key1", row.transform), Text("Key2", row.transform) };
+      ui.prefabs = new[] { Row(OptionsUI.OptionType.Keybinding, row.gameObject) };
+      ui.categoryPrefab = Prefab<KeyBindingCategoryView>("KeybindingCategory", null);
+      ui.categoryPrefab.name = Text("Name", ui.categoryPrefab.transform);
+      return page;
+    }
+
+    /// <summary>The scenario editor's setup screen: the scenario's name, id and objectives, then the world and difficulty.</summary>
+    private static ScenarioEditorGenerationOptions ScenarioEditor(Transform shown, EasyDialog dialog, GeneralLocalizations general) {
+      GameObject screen = Child("ScenarioEditor", shown, false);
+      var options = Add<ScenarioOptionsUI>(screen);
+      options.optionsType = "ScenarioEditor";
+      options.gameMode = options.scenarioGameMode = GameData.instance.GetAsset<GameMode>("ScenarioCreate");
+      NewGameOptionTag world = GameData.instance.GetAsset<NewGameOptionTag>("World");
+      options.tagGroups = new[] { "Scenario", "World", "Difficulty" }
+        .Select(tag => new ConfigurableOptionsUI.TagGroup { name = tag, tag = GameData.instance.GetAsset<NewGameOptionTag>(tag) }).ToArray();
+      options.optionParent = Child("Options", screen.transform, true).transform;
+      options.expandablesParent = Child("Expandables", screen.transform, true).transform;
+      options.activeActionsToggleGroup = Add<ToggleGroup>(screen);
+      var description = Add<ScenarioOptionDescription>(Child("Description", screen.transform, true));
+      description.headline = Text("Headline", description.transform);
+      description.description = Text("Text", description.transform);
+      options.descriptionController = description;
+      var text = Prefab<StringOptionUI>("StringOption", "Label");
+      text.field = Add<TMP_InputField>(Child("Field", text.transform, true));
+      var area = Prefab<StringOptionUI>("StringAreaOption", "Label");
+      area.field = Add<TMP_InputField>(Child("Field", area.transform, true));
+      options.prefabs = new[] {
+        Row(OptionsUI.OptionType.Enum, Resources.Load<GameObject>("HostPrefabs/EnumOption")),
+        Row(OptionsUI.OptionType.DifficultyEnum, Resources.Load<GameObject>("HostPrefabs/DifficultyOption")),
+        Row(OptionsUI.OptionType.Seed, Resources.Load<GameObject>("HostPrefabs/SeedOption")),
+        Row(OptionsUI.OptionType.Action, Resources.Load<GameObject>("HostPrefabs/ActionOption")),
+        Row(OptionsUI.OptionType.String, text.gameObject), Row(OptionsUI.OptionType.StringArea, area.gameObject)
+      };
+      var editor = Add<ScenarioEditorGenerationOptions>(screen);
+      editor.terrainTag = world;
+      editor.scenarioExporter = Add<ScenarioExporter>(screen);
+      editor.productObjectivePrefab = GameData.instance.GetAsset<ScenarioProductObjective>("ProductObjective");
+      editor.timeConstraintPrefab = GameData.instance.GetAsset<ScenarioTimeConstraint>("TimeConstraint");
+      editor.moneyObjectivePrefab = GameData.instance.GetAsset<ScenarioProfitObjective>("ProfitObjective");
+      editor.easyDialog = dialog;
+      editor.generalLocalizations = general;
+      SerializedData.Set(editor, "_optionsUi", options);
+      SerializedData.Set(editor, "_options", HostNewGame.options);
+      return editor;
+    }
+
+    /// <summary>The popup of the first start: a button per language that the content and the mods give.</summary>
+    private static void LanguagePopup(Transform shown) {
+      var controller = Add<LanguageSelectionPopup>(Child("LanguageSelection", shown, true));
+      controller.popup = Child("Popup", controller.transform, false);
+      foreach (Language language in GameData.instance.GetAssets<Language>()) {
+        GameObject button = Child(language.displayName, controller.popup.transform, true);
+        Add<Button>(button);
+        var choice = Add<LanguageSelectionButtonViewModel>(button);
+        choice.language = language;
+        Text("Name", button.transform).text = language.displayName;
+        choice.normalStateEnabledUi = Child("Normal", button.transform, true).transform;
+        choice.selectedStateEnabledUi = Child("Selected", button.transform, false).transform;
+      }
+      var languages = Add<LanguageSelectionViewModel>(controller.popup);
+      languages.languagePopup = controller;
+      languages.defaultLanguage = GameData.instance.GetAssets<Language>().FirstOrDefault(l => l.keycode == I18n.DEFAULT_LANGUAGE_KEYCODE);
+    }
+
+    /// <summary>The popup of the scene "Bootstrap" that shows the error of a mod that failed to load.</summary>
+    private static void ErrorPopup(ModLoader modLoader) {
+      var popup = Add<ErrorPopupViewModel>(Inactive("ErrorPopup"));
+      popup.modLoader = modLoader;
+      popup.gameObject.SetActive(true);
+    }
+
+    private static bool s_ErrorShown;
+
+    /// <summary>What the error popup shows once it is up (the host prints what the screen shows).</summary>
+    public static void ShowErrorPopup() {
+      var popup = Object.FindObjectOfType<ErrorPopupViewModel>();
+      if (s_ErrorShown == (popup && popup.visible)) return;
+      s_ErrorShown = !s_ErrorShown;
+      if (s_ErrorShown) Console.WriteLine($"[screen] error popup: the mod {popup.modName ?? "?"} ({popup.modPath}) could not be loaded: {popup.error}");
+    }
+
+    private static OptionsUI.OptionPrefab Row(OptionsUI.OptionType type, GameObject prefab) =>
+      new OptionsUI.OptionPrefab { optionType = type, prefab = prefab.GetComponent<OptionUI>() };
+
+    private static T SliderRow<T>(string name) where T : OptionUI {
+      T row = Prefab<T>(name, "Label");
+      var slider = Add<FloatSlider>(Child("Slider", row.transform, true));
+      slider.valueText = Text("Value", slider.transform);
+      typeof(T).GetField("sliderUi").SetValue(row, slider);
+      return row;
+    }
+
+    /// <summary>A prefab asset of the menu's screens holding a T, with its label when it is a row.</summary>
+    private static T Prefab<T>(string name, string label) where T : Component {
+      var go = new GameObject(name, typeof(RectTransform));
+      T component = Add<T>(go);
+      if (label != null) ((OptionUI)(Component)component).label = Text(label, go.transform);
+      Resources.Add("HostPrefabs/" + name, go);
+      return component;
+    }
+
+    /// <summary>The panel an expandable option opens, kept inactive as a prefab until its option is opened.</summary>
+    private static T Expandable<T>(string name) where T : Component {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.SetActive(false);
+      T component = Add<T>(go);
+      Resources.Add("HostPrefabs/" + name, go);
+      return component;
+    }
+
+    /// <summary>A root object, inactive until its serialized fields are set.</summary>
+    private static GameObject Inactive(string name) {
+      var go = new GameObject(name);
+      go.SetActive(false);
+      return go;
+    }
+
+    private static TextMeshProUGUI Text(string name, Transform parent) => Add<TextMeshProUGUI>(Child(name, parent, true));
+
+    private static T NewAsset<T>(string name) where T : ScriptableObject {
+      var asset = ScriptableObject.CreateInstance<T>();
+      asset.name = name;
+      return asset;
+    }
+
+    private static T ScenarioOption<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
+      option.displayName = displayName;
+      option.tags = new[] { tag };
+      option.uiOrdering = -100 + s_ScenarioOrder++;
+      return HostContent.Register(option);
+    }
+
+    private static int s_ScenarioOrder;
+
+    private static WorldOptionBool OnOff(string id, string displayName, NewGameOptionTag tag, int initial) {
+      var option = ScenarioOption(NewAsset<WorldOptionBool>(id), displayName, tag);
+      option.values = new[] { false, true };
+      option.valueNames = new[] { "Off", "On" };
+      option._initialValueIndex = initial;
+      return option;
+    }
+  }
+}
