@@ -108,6 +108,7 @@ namespace Host {
       deadline.maxScorePenalty = 500;
       common.assets.Add(profit);
       common.assets.Add(deadline);
+      common.assets.AddRange(HostScenes.ScenarioAssets());
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
       // The theme is the module's, and the player's choice before a module is set: always loaded.

@@ -26,21 +26,28 @@ namespace Host {
       { "transportPriorityOption", 6 }
     };
 
-    /// <summary>What the scenario editor's setup screen offers beside the new game's options (no content models).</summary>
-    public static void ScenarioEditorAssets() {
-      NewGameOptionList list = HostNewGame.options;
-      var scenario = HostContent.Register(NewAsset<NewGameOptionTag>("Scenario"));
-      HostContent.Register(NewAsset<GameMode>("ScenarioCreate"));
-      var products = HostContent.Register(NewAsset<ScenarioCategory>("Products"));
+    /// <summary>
+    /// The objective to make a product, which the scenario editor offers beside the company value and exported scenarios
+    /// name (no model): in the game database before the mods are read.
+    /// </summary>
+    public static IEnumerable<ScriptableObject> ScenarioAssets() {
+      var products = NewAsset<ScenarioCategory>("Products");
       products.categoryName = "Products";
       products.categoryGroupName = "objectiveCategories";
       products.uiDescriptionFormat = "Make {1:N0} {0}";
       products.uiStatusFormat = "{0}: {1:N0} of {2:N0}";
       products.objectiveMeasure = "units";
-      var productObjective = HostContent.Register(NewAsset<ScenarioProductObjective>("ProductObjective"));
+      var productObjective = NewAsset<ScenarioProductObjective>("ProductObjective");
       productObjective.category = products;
       productObjective.maxScoreReward = 1000;
+      return new ScriptableObject[] { products, productObjective };
+    }
 
+    /// <summary>What the scenario editor's setup screen offers beside the new game's options (no content models).</summary>
+    public static void ScenarioEditorAssets() {
+      NewGameOptionList list = HostNewGame.options;
+      var scenario = HostContent.Register(NewAsset<NewGameOptionTag>("Scenario"));
+      HostContent.Register(NewAsset<GameMode>("ScenarioCreate"));
       list.scenarioName = ScenarioOption(NewAsset<NewGameOptionString>("ScenarioName"), "Name", scenario);
       list.scenarioId = ScenarioOption(NewAsset<ScenarioOptionId>("ScenarioId"), "Id", scenario);
       list.scenarioDescription = ScenarioOption(NewAsset<NewGameOptionStringArea>("ScenarioDescription"), "Description", scenario);
@@ -48,7 +55,7 @@ namespace Host {
       var objectives = ScenarioOption(NewAsset<ScenarioOptionObjectives>("Objectives"), "Objectives", scenario);
       objectives.viewModelPrefab = Expandable<ScenarioObjectivesListViewUI>("ObjectivesList");
       objectives.viewModelPrefab.moneyObjectiveCategory = GameData.instance.GetAsset<ScenarioCategory>("Money");
-      objectives.viewModelPrefab.productCateogry = products;
+      objectives.viewModelPrefab.productCateogry = GameData.instance.GetAsset<ScenarioCategory>("Products");
       SerializedData.Set(objectives, "_buttonText", "Choose");
       list.objectives = objectives;
       var events = ScenarioOption(NewAsset<ScenarioOptionEvents>("Events"), "Events", scenario);
