@@ -69,6 +69,7 @@ namespace Host {
       }
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
       common.assets.AddRange(HostIndustry.Assets());
+      common.assets.AddRange(HostInput.Categories());
       // Building categories (no content model) that the buildings of the content folder name (the warehouse's
       // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
       foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {

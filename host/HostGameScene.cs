@@ -228,6 +228,7 @@ namespace Host {
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
       Shares(human.gameObject, hud.transform);
+      HostInput.Game();
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");

@@ -64,6 +64,7 @@ namespace Host {
       menu.mainMenuMainObject = menu.gameObject;
       menu.standardModule = HostAssets.baseModule;
       menu.module2130 = HostAssets.dlcModule;
+      HostInput.Menu(menu);
       menu.dialogs = Add<MainMenuDialogConfig>(menu.gameObject);
       GameObject shown = Child("Menu", menu.transform, true);
       menu.mainMenuWrappedObject = shown;

@@ -22,7 +22,8 @@ namespace ProjectAutomata.Tests
       {
         MapOverlayManager manager = MapOverlayManager.instance;
         var layers = Object.FindObjectOfType<MapLayersUI>();
-        Assert.Equal(new[] { "Grid", "Pollution", "Traffic" }, layers.overlays.Select(o => o.name).OrderBy(n => n));
+        // Each named with its toggle key.
+        Assert.Equal(new[] { "Grid (G)", "Pollution (P)", "Traffic (T)" }, layers.overlays.Select(o => o.name).OrderBy(n => n));
         MapLayersUI.MapOverlay pollution = layers.overlays.Single(o => o.overlay.id == "pollution");
         MapLayersUI.MapOverlay traffic = layers.overlays.Single(o => o.overlay.id == "traffic");
         PollutionHeatmap heatmap = ((PollutionOverlay)pollution.overlay).overlaysVolume.profile.GetSetting<PollutionHeatmap>();

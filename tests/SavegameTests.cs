@@ -151,6 +151,35 @@ namespace ProjectAutomata.Tests
       Assert.Equal(saved, Snapshot());
     }
 
+    /// <summary>The player presses and releases the key that the content binds to a button.</summary>
+    static void PressKey(string button)
+    {
+      KeyCode key = InputManager.instance.GetKeys(GameData.instance.GetAsset<InputButton>(button))[0].keyCode;
+      Input.PressKey(key, true);
+      Engine.Step();
+      Engine.Step();
+      Input.PressKey(key, false);
+      Engine.Step();
+    }
+
+    [Fact]
+    public void TheQuickSaveKeySavesTheGameAndTheQuickLoadKeyLoadsItBack()
+    {
+      StartNewGame("11", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
+      PlayDays(2);
+      List<string> saved = Snapshot();
+      PressKey("QuickSave");
+      SavegameStorage.WaitSavingCompleted();
+      Assert.True(SavegameStorage.SavegameExists("Quicksave"));
+
+      PlayDays(2);
+      World played = World.instance;
+      PressKey("QuickLoad");
+      WaitForGame(played);
+      Assert.True(World.instance.isLoadedFromSavegame);
+      Assert.Equal(saved, Snapshot());
+    }
+
     [Fact]
     public void LoadingASaveChecksItsModuleVersionAndModsFirstAndAsksBeforeLoadingAnOutdatedOne()
     {

@@ -1,15 +1,14 @@
 // Stand-in for the engine's UnityEngine.Input: no device is attached, so nothing is pressed unless a test, acting as
-// the player, holds a mouse button (PressMouseButton); axes read 0 and the mouse sits at the origin.
+// the player, holds a mouse button (PressMouseButton) or a key (PressKey); axes read 0 and the mouse sits at the origin.
+using System.Collections.Generic;
+
 namespace UnityEngine {
   public static class Input {
-    public static bool GetKey(KeyCode key) => false;
-    public static bool GetKey(string name) => false;
-    public static bool GetKeyDown(KeyCode key) => false;
-    public static bool GetKeyDown(string name) => false;
-    public static bool GetKeyUp(KeyCode key) => false;
-    public static bool GetKeyUp(string name) => false;
     private static readonly bool[] s_MouseHeld = new bool[3];
     private static readonly int[] s_MouseChangedFrame = { -1, -1, -1 };
+    // The keys held, and the frame each key last went down or up.
+    private static readonly HashSet<KeyCode> s_KeysHeld = new HashSet<KeyCode>();
+    private static readonly Dictionary<KeyCode, int> s_KeyChangedFrame = new Dictionary<KeyCode, int>();
 
     /// <summary>A test acting as the player holds (true) or releases a mouse button; the game sees it from the next frame.</summary>
     public static void PressMouseButton(int button, bool held) {
@@ -18,13 +17,33 @@ namespace UnityEngine {
       s_MouseChangedFrame[button] = Time.frameCount + 1;
     }
 
+    /// <summary>A test acting as the player holds (true) or releases a key; the game sees it from the next frame.</summary>
+    public static void PressKey(KeyCode key, bool held) {
+      if (s_KeysHeld.Contains(key) == held) return;
+      if (held) s_KeysHeld.Add(key);
+      else s_KeysHeld.Remove(key);
+      s_KeyChangedFrame[key] = Time.frameCount + 1;
+    }
+
     internal static void Reset() {
       for (int i = 0; i < s_MouseHeld.Length; i++) {
         s_MouseHeld[i] = false;
         s_MouseChangedFrame[i] = -1;
       }
+      s_KeysHeld.Clear();
+      s_KeyChangedFrame.Clear();
     }
 
+    // The mouse buttons also answer as keys (Mouse0..Mouse2), as the engine's do.
+    private static int MouseButtonOf(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 ? key - KeyCode.Mouse0 : -1;
+    private static bool KeyChangedThisFrame(KeyCode key) => s_KeyChangedFrame.TryGetValue(key, out int frame) && frame == Time.frameCount;
+
+    public static bool GetKey(KeyCode key) => MouseButtonOf(key) >= 0 ? GetMouseButton(MouseButtonOf(key)) : s_KeysHeld.Contains(key);
+    public static bool GetKey(string name) => false;
+    public static bool GetKeyDown(KeyCode key) => MouseButtonOf(key) >= 0 ? GetMouseButtonDown(MouseButtonOf(key)) : s_KeysHeld.Contains(key) && KeyChangedThisFrame(key);
+    public static bool GetKeyDown(string name) => false;
+    public static bool GetKeyUp(KeyCode key) => MouseButtonOf(key) >= 0 ? GetMouseButtonUp(MouseButtonOf(key)) : !s_KeysHeld.Contains(key) && KeyChangedThisFrame(key);
+    public static bool GetKeyUp(string name) => false;
     public static bool GetMouseButton(int button) => s_MouseHeld[button];
     public static bool GetMouseButtonDown(int button) => s_MouseHeld[button] && s_MouseChangedFrame[button] == Time.frameCount;
     public static bool GetMouseButtonUp(int button) => !s_MouseHeld[button] && s_MouseChangedFrame[button] == Time.frameCount;
