@@ -93,6 +93,8 @@ namespace Host {
         while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
         MainMenu.instance.savegameUi.CreateSavegame(saveName);
         if (MainMenu.instance.dialog.gameObject.activeSelf) MainMenu.instance.dialog.OnOption1Clicked();
+        // The dialog reads the list again with the new save: the player sees it before quitting.
+        while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
         Console.WriteLine($"[screen] saved as {saveName}");
       }
       PlayerPrefs.Save();

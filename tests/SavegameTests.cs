@@ -79,7 +79,10 @@ namespace ProjectAutomata.Tests
       lines.AddRange(SettlementManager.instance.settlements.Select(s => $"town {s.settlementName} {s.population}"));
       lines.AddRange(RegionManager.instance.regions.Select(r => $"region {r.id} {r.settlement?.settlementName} {PermitManager.instance.GetPermitOwner(r)?.id}"));
       lines.AddRange(ActorManager.instance.actors.Where(a => a.worldEvents != null)
-        .SelectMany(a => a.worldEvents.GetActiveStaticEvents().Select(e => $"event {a.id} {e.data.name} {e.duration} {e.effects.Count}")));
+        .SelectMany(a => a.worldEvents.GetActiveStaticEvents().Select(e => $"event {a.id} {e.data.name} {e.duration} {e.effects.Count} {e.region?.regionName}")));
+      lines.AddRange(ActorManager.instance.actors.Where(a => a.loans != null)
+        .SelectMany(a => a.loans.loans.Select(l => $"loan {a.id} {l.title} {l.amount} {l.remainingPayments}")));
+      lines.Add("overlay " + MapOverlayManager.instance.currentOverlay?.id);
       lines.Add("season " + SeasonManager.instance.activeSeason?.name);
       SavegameCameraData camera = CameraManager.instance.GetSavegameData();
       lines.Add($"camera {camera.mode} {camera.position} {camera.zoom}");
@@ -94,10 +97,16 @@ namespace ProjectAutomata.Tests
     public void AGameSavedFromThePauseMenuLoadsFromTheMenusListWithItsDateMoneyWorldAndBuildings()
     {
       StartNewGame("42");
-      PlayDays(3);
-      // The player looks at a town from above (the top-down camera's key).
+      // Days pass before the first building: the daily roll brings the player an event that touches no region.
+      var events = (WorldEventAgent)Player.humanPlayer.worldEvents;
+      var seasonal = events.GetActiveStaticEvents().ToList();
+      for (int d = 0; d < 50 && events.GetActiveStaticEvents().All(seasonal.Contains); d++) PlayDays(1);
+      Assert.Contains(events.GetActiveStaticEvents(), e => e.region == null && !seasonal.Contains(e));
+      // The player looks at a town from above (the top-down camera's key), with the pollution overlay shown.
       CameraManager.instance.ActivateMode(CameraModeType.TOPDOWN);
       CameraManager.instance.LookAt(SettlementManager.instance.settlements.Last().region.center);
+      var layers = Object.FindObjectOfType<MapLayersUI>();
+      layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
       Engine.Step();
       List<string> saved = Snapshot();
       MainMenu menu = MainMenu.instance;
@@ -121,6 +130,13 @@ namespace ProjectAutomata.Tests
 
       Assert.True(World.instance.isLoadedFromSavegame);
       Assert.Equal(saved, Snapshot());
+      Assert.Contains(saved, l => l.StartsWith("loan " + Player.humanPlayer.id));
+      // The other overlays work as well: the traffic overlay fades in.
+      MapLayersUI.MapOverlay traffic = Object.FindObjectOfType<MapLayersUI>().overlays.Single(o => o.overlay.id == "traffic");
+      traffic.Toggle();
+      for (int i = 0; i < 60; i++) Engine.Step();
+      Assert.True(traffic.visible);
+      Assert.False(((MapOverlayBase)traffic.overlay).isFading);
       // The loaded game goes on from the saved day.
       GameDate day = TimeManager.instance.today;
       PlayDays(1);

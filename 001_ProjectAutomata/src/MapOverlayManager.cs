@@ -22,8 +22,7 @@ namespace ProjectAutomata
 		
 		public void OnLateWorldBecameReady(bool isLoadedFromSavegame)
 		{
-			// The loop stops at the first saved overlay, so overlays after it in the dictionary
-			// are never initialized.
+			// Every overlay is initialized; the one the savegame had visible is shown again.
 			foreach (var pair in _overlays)
 			{
 				var id = pair.Key;
@@ -34,7 +33,6 @@ namespace ProjectAutomata
 				{
 					overlay.Show();
 					_currentOverlay = id;
-					break;
 				}
 			}
 

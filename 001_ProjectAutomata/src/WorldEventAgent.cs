@@ -391,7 +391,9 @@ namespace ProjectAutomata {
 				var serializedWorldEvent = new SerializedWorldEvent {
 					eventData = e.data.name,
 					duration = e.duration,
-					region = GuidMapper.instance.GetGUIDForObject(e.region),
+					// An event with no region (rolled while the actor had no building) is kept as
+					// Guid.Empty, as an effect's missing region is; its load finds no region.
+					region = e.region != null ? GuidMapper.instance.GetGUIDForObject(e.region) : Guid.Empty,
 					actorId = e.actor.id,
 				};
 
