@@ -109,6 +109,9 @@ namespace ProjectAutomata.Tests
       layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
       Engine.Step();
       List<string> saved = Snapshot();
+      var errors = new List<string>();
+      Application.LogCallback log = (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+      Application.logMessageReceived += log;
       MainMenu menu = MainMenu.instance;
       menu.Show();
       menu.saveGameDialog.SetActive(true);
@@ -141,6 +144,25 @@ namespace ProjectAutomata.Tests
       GameDate day = TimeManager.instance.today;
       PlayDays(1);
       Assert.Equal(day.AddDays(1), TimeManager.instance.today);
+      Application.logMessageReceived -= log;
+      Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void ADateNeverSetSuchAsAQueuedAuctionsStartIsReadBackUnsetWithoutAnError()
+    {
+      var errors = new List<string>();
+      Application.LogCallback log = (text, trace, type) => { if (type == LogType.Error) errors.Add(text); };
+      Application.logMessageReceived += log;
+      var stream = new MemoryStream();
+      Serializer.Serialize(new BinaryWriter(stream), default(GameDate));
+      Serializer.Serialize(new BinaryWriter(stream), new GameDate(2, 3, 4));
+      stream.Position = 0;
+      var reader = new BinaryReader(stream);
+      Assert.Equal(default(GameDate), Serializer.Deserialize(reader));
+      Assert.Equal(new GameDate(2, 3, 4), Serializer.Deserialize(reader));
+      Application.logMessageReceived -= log;
+      Assert.Empty(errors);
     }
 
     [Fact]

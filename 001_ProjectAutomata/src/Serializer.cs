@@ -294,8 +294,11 @@ namespace ProjectAutomata {
 		public static object DeserializeGameDate(BinaryReader reader) {
 			var day = reader.ReadInt32();
 			var month = reader.ReadInt32();
+			var year = reader.ReadInt32();
 
-			return new GameDate(reader.ReadInt32(), month, day);
+			// A date never set (a queued auction has no start date yet) is written as zeros and
+			// reads back unset, as it was.
+			return day == 0 && month == 0 && year == 0 ? default(GameDate) : new GameDate(year, month, day);
 		}
 
 		[SerializerMethod(type = typeof(SavegamePrefabIdentifier))]
