@@ -69,6 +69,7 @@ namespace Host {
       }
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
       common.assets.AddRange(HostIndustry.Assets());
+      common.assets.AddRange(HostInput.Categories());
       // Building categories (no content model) that the buildings of the content folder name (the warehouse's
       // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
       foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
@@ -113,9 +114,11 @@ namespace Host {
       deadline.maxScorePenalty = 500;
       common.assets.Add(profit);
       common.assets.Add(deadline);
+      common.assets.AddRange(HostScenes.ScenarioAssets());
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
-      baseManifest.assets.Add(theme);
+      // The theme is the module's, and the player's choice before a module is set: always loaded.
+      common.assets.Add(theme);
 
       var gameData = Create<GameData>("GDB");
       gameData.commonManifest = common;

@@ -62,6 +62,7 @@ namespace Host {
           info = bootstrapper.info;
           Console.WriteLine($"[screen] {bootstrapper.progress * 100:0}% {info}");
         }
+        HostScenes.ShowErrorPopup();
         if (days <= 0) continue;
 
         // The player opens the new-game screen once the menu has its module, makes the choices and presses Play.
@@ -93,6 +94,8 @@ namespace Host {
         while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
         MainMenu.instance.savegameUi.CreateSavegame(saveName);
         if (MainMenu.instance.dialog.gameObject.activeSelf) MainMenu.instance.dialog.OnOption1Clicked();
+        // The dialog reads the list again with the new save: the player sees it before quitting.
+        while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
         Console.WriteLine($"[screen] saved as {saveName}");
       }
       PlayerPrefs.Save();

@@ -296,7 +296,8 @@ namespace ProjectAutomata {
 			var month = reader.ReadInt32();
 			var year = reader.ReadInt32();
 
-			// An unset date (a scenario's objective not completed yet) is written as 0/0/0 and read back as such.
+			// A date never set (a queued auction has no start date yet) is written as zeros and
+			// reads back unset, as it was.
 			return day == 0 && month == 0 && year == 0 ? default(GameDate) : new GameDate(year, month, day);
 		}
 
