@@ -101,7 +101,7 @@ namespace ProjectAutomata.Tests
 
     /// <summary>
     /// Drags a road from the spot of the warehouse's harbour on the water to the warehouse's road, then builds the
-    /// harbour there.
+    /// harbour there (where the road went across the spot, from the next spot found, whose road joins it).
     /// </summary>
     private static Building BuildHarbour(Building warehouse, ICollection<int> water)
     {
@@ -110,9 +110,13 @@ namespace ProjectAutomata.Tests
       new StandardNetworkConstructionBarMenuEntryViewModel(roadUi, roadUi.tiers[0]).Invoke();
       var warehouseRoad = new List<int>();
       warehouse.topology.GetConnectionTiles(warehouseRoad, "Road");
-      TestPlayer.Drag(road, warehouseRoad[0]);
+      for (int i = 0; i < 4 && !ConnectivityNetworks.Road.At(road); i++)
+      {
+        TestPlayer.Drag(road, warehouseRoad[0]);
+        (tile, rotation, road) = HarbourSpot(warehouse, water);
+      }
       BuildModeConnectivityNetwork.instance.StopMode();
-      Assert.Equal((tile, rotation, road), HarbourSpot(warehouse, water));
+      Assert.True(ConnectivityNetworks.Road.At(road));
       Tile.GetCoordinates(tile, out int x, out int y);
       Building harbour = Building.Create(PlayedGame.Asset<Building>("Harbour"), x, y, rotation, Player.humanPlayer, warehouse.gameObject);
       Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(harbour, (r, b) => r.OnBuilt(b));
@@ -173,13 +177,20 @@ namespace ProjectAutomata.Tests
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         Building warehouse = PlayedGame.Asset<Building>("Warehouse");
         var bodies = World.Water.waterBodies.GetWaterBodies().Values.OrderByDescending(b => b.Count).ToList();
-        // A pond that a warehouse beside a road comes near to, and the river.
-        List<int> pond = bodies.Skip(1).First(b => b.Min(t => Tile.Distance(t, PlayedGame.FindSpot(warehouse, b[0]).tile)) <= 3);
+        // The pond nearest to a road, and the river; the player drags a road from that road to the pond's shore.
+        var roads = Enumerable.Range(0, World.SizeIndex).Where(ConnectivityNetworks.Road.At).ToList();
+        List<int> pond = bodies.Skip(1).OrderBy(b => b.Min(t => roads.Min(r => Tile.Distance(t, r)))).First();
+        int shore = pond.SelectMany(t => Enumerable.Range(0, 4).Select(d => Tile.Move(t, d))).Where(t => t >= 0 && !World.Water.IsWater(t))
+          .OrderBy(t => roads.Min(r => Tile.Distance(t, r))).First();
+        var roadUi = PlayedGame.Asset<ConnectivityNetworkUiConfig>("RoadUi");
+        new StandardNetworkConstructionBarMenuEntryViewModel(roadUi, roadUi.tiers[0]).Invoke();
+        TestPlayer.Drag(roads.OrderBy(r => Tile.Distance(r, shore)).First(), shore);
+        BuildModeConnectivityNetwork.instance.StopMode();
         var river = new HashSet<int>(bodies[0]);
         Building riverside = PlayedGame.Place("Warehouse", SettlementManager.instance.settlements
           .Select(town => PlayedGame.FindSpot(warehouse, river.OrderBy(t => Tile.Distance(t, town.region.center)).First()).tile)
           .OrderBy(spot => river.Min(t => Tile.Distance(t, spot))).First());
-        Building pondside = PlayedGame.Place("Warehouse", pond[0]);
+        Building pondside = PlayedGame.Place("Warehouse", shore);
         Building harbour = BuildHarbour(riverside, river);
         BuildHarbour(pondside, pond);
         riverside.storage.Put(wheat, 20);

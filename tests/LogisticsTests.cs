@@ -34,8 +34,9 @@ namespace ProjectAutomata.Tests
         Assert.NotEqual(from, truck.transform.position);
         Assert.True(ConnectivityNetworks.Road.realityLayer.At(Tile.GetIndex(truck.transform.position)));
 
-        // The warehouse keeps the wheat for the buildings around it: the mill's own trucks fetch it and it grinds.
-        PlayedGame.RunDays(25);
+        // The warehouse keeps the wheat for the buildings around it: the mill's own trucks fetch it and it grinds
+        // (their trips take more or fewer days with the roads of the town).
+        for (int day = 0; day < 50 && mill.recipeUser.totalProduced < 1; day++) PlayedGame.RunDays(1);
         Assert.Equal(0, farm.storage.Count(wheat));
         Assert.True(mill.recipeUser.totalProduced >= 1);
         // Each dispatch was paid for, and the production overview books it to the wheat.

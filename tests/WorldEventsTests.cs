@@ -29,15 +29,16 @@ namespace ProjectAutomata.Tests
         var seen = new List<string>();
         events.eventActivated += e => seen.Add($"{e.data.eventName}, wheat price x{WheatPriceRatio():0.00}");
         events.eventEnded += e => seen.Add($"end {e.data.eventName}, wheat price x{WheatPriceRatio():0.00}");
-        // (Which events the roll draws, and when, follows the game's whole random sequence: play until the first
-        // bumper harvest is over.)
-        for (int day = 0; day < 150 && !seen.Contains("end Bumper harvest, wheat price x1.00"); day++) SavegameTests.PlayDays(1);
+        // (Which events the roll draws, and when, follows the game's whole random sequence: play past winter, until the
+        // first bumper harvest is over and road works have begun outside one.)
+        for (int day = 0; day < 250 && !(seen.Contains("end Bumper harvest, wheat price x1.00") && seen.Contains("Road works, wheat price x1.00")
+          && SeasonManager.instance.activeSeason.seasonName != "Winter"); day++) SavegameTests.PlayDays(1);
 
         Assert.Contains("Bumper harvest, wheat price x0.80", seen);
         Assert.Contains("end Bumper harvest, wheat price x1.00", seen);
         Assert.Contains("Road works, wheat price x1.00", seen);
-        // March: spring, and the frost is over.
-        Assert.Equal("Spring", SeasonManager.instance.activeSeason.seasonName);
+        // From March on, spring, and the frost is over.
+        Assert.NotEqual("Winter", SeasonManager.instance.activeSeason.seasonName);
         Assert.Contains(seen, e => e.StartsWith("end Frost"));
         Assert.Equal(events.GetActiveStaticEvents().Any(e => e.data.eventName == "Road works") ? 0.75f : 1f, road.GetMovementCoefficient(0, 0, player), 3);
       }

@@ -391,7 +391,7 @@ namespace ProjectAutomata {
 				var serializedWorldEvent = new SerializedWorldEvent {
 					eventData = e.data.name,
 					duration = e.duration,
-					region = GuidMapper.instance.GetGUIDForObject(e.region),
+					region = e.region != null ? GuidMapper.instance.GetGUIDForObject(e.region) : Guid.Empty,
 					actorId = e.actor.id,
 				};
 

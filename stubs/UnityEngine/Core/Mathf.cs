@@ -66,8 +66,9 @@ namespace UnityEngine {
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
+    /// <summary>Equal within a millionth of the larger magnitude, or of 1 near zero: a float's rounding stays inside it.</summary>
     public static bool Approximately(float a, float b) =>
-      Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
+      Math.Abs(a - b) <= 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
 
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
@@ -93,25 +94,26 @@ namespace UnityEngine {
     public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
       SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 
-    /// <summary>Critically damped spring towards target (no overshoot), limited to maxSpeed.</summary>
+    /// <summary>Moves current towards target as a critically damped spring that settles in about smoothTime:
+    /// never past the target, never faster than maxSpeed; currentVelocity carries the speed from call to call.</summary>
     public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime) {
-      smoothTime = Max(0.0001f, smoothTime);
-      float omega = 2f / smoothTime;
-      float x = omega * deltaTime;
-      float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-      float change = current - target;
-      float originalTarget = target;
-      float maxChange = maxSpeed * smoothTime;
-      change = Clamp(change, -maxChange, maxChange);
-      target = current - change;
-      float temp = (currentVelocity + omega * change) * deltaTime;
-      currentVelocity = (currentVelocity - omega * temp) * exp;
-      float result = target + (change + temp) * exp;
-      if (originalTarget - current > 0f == result > originalTarget) {
-        result = originalTarget;
-        currentVelocity = deltaTime > 0f ? (result - originalTarget) / deltaTime : 0f;
+      if (deltaTime <= 0f) return current;
+      // The spring's exact motion over deltaTime: x(t) = (x0 + (v0 + rate x0) t) e^(-rate t), x0 the offset from the target.
+      double rate = 2.0 / Math.Max(smoothTime, 1e-4f), offset = current - target, decay = Math.Exp(-rate * deltaTime);
+      double drift = currentVelocity + rate * offset;
+      double next = target + (offset + drift * deltaTime) * decay;
+      double velocity = (currentVelocity - rate * drift * deltaTime) * decay;
+      double maxStep = (double)maxSpeed * deltaTime;
+      if (Math.Abs(next - current) > maxStep) {
+        next = current + Math.Sign(next - current) * maxStep;
+        velocity = Math.Sign(velocity) * Math.Min(Math.Abs(velocity), maxSpeed);
       }
-      return result;
+      if ((current - target) * (next - target) < 0.0) {
+        next = target;
+        velocity = 0.0;
+      }
+      currentVelocity = (float)velocity;
+      return (float)next;
     }
 
     public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime) =>

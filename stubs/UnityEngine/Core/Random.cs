@@ -1,16 +1,17 @@
-// Stand-in for the engine's UnityEngine.Random: a seeded xorshift128 generator, deterministic from InitState
-// (seed 0 at start) and restorable through Random.state.
+// Stand-in for the engine's UnityEngine.Random, written from what the game asks of it: one shared generator,
+// deterministic from InitState (seed 0 at start), whose state the game reads and puts back (PerlinHeightMap);
+// floats in [0, 1], int and float ranges, points in the unit circle and sphere, and colours.
+// The generator is SplitMix64: a 64-bit counter advanced by a fixed odd step, each value scrambled out of it.
 using System;
 
 namespace UnityEngine {
   public static class Random {
     [Serializable]
     public struct State {
-      [SerializeField] internal uint s0;
-      [SerializeField] internal uint s1;
-      [SerializeField] internal uint s2;
-      [SerializeField] internal uint s3;
+      [SerializeField] internal ulong counter;
     }
+
+    private const ulong Step = 0x9E3779B97F4A7C15UL;
 
     private static State s_State = Seeded(0);
 
@@ -19,54 +20,56 @@ namespace UnityEngine {
       set => s_State = value;
     }
 
-    private static State Seeded(int seed) {
+    /// <summary>Scrambles a 64-bit value so that neighbouring inputs give unrelated outputs.</summary>
+    private static ulong Mix(ulong z) {
       unchecked {
-        var st = new State { s0 = (uint)seed };
-        st.s1 = st.s0 * 1812433253u + 1u;
-        st.s2 = st.s1 * 1812433253u + 1u;
-        st.s3 = st.s2 * 1812433253u + 1u;
-        return st;
+        z = (z ^ (z >> 30)) * 0xBF58476D1CE4E5B9UL;
+        z = (z ^ (z >> 27)) * 0x94D049BB133111EBUL;
+        return z ^ (z >> 31);
       }
     }
 
+    private static State Seeded(int seed) => new State { counter = Mix((ulong)(long)seed) };
+
     public static void InitState(int seed) => s_State = Seeded(seed);
 
-    private static uint Next() {
-      uint t = s_State.s0 ^ (s_State.s0 << 11);
-      s_State.s0 = s_State.s1;
-      s_State.s1 = s_State.s2;
-      s_State.s2 = s_State.s3;
-      s_State.s3 = s_State.s3 ^ (s_State.s3 >> 19) ^ t ^ (t >> 8);
-      return s_State.s3;
+    private static ulong Next() {
+      unchecked { s_State.counter += Step; }
+      return Mix(s_State.counter);
     }
 
-    /// <summary>A float in [0, 1], both ends included.</summary>
-    public static float value => (Next() & 0x7FFFFFu) / 8388607f;
+    /// <summary>A float in [0, 1], both ends included: the top 24 bits of a draw over their largest value.</summary>
+    public static float value => (Next() >> 40) / 16777215f;
 
     /// <summary>A float in [minInclusive, maxInclusive].</summary>
     public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
 
-    /// <summary>An int in [minInclusive, maxExclusive); minInclusive when the range is empty.</summary>
+    /// <summary>An int in [minInclusive, maxExclusive) (the whole int range included); minInclusive when the range is empty.</summary>
     public static int Range(int minInclusive, int maxExclusive) {
       if (maxExclusive <= minInclusive) return minInclusive;
-      return (int)(minInclusive + (long)(Next() % (uint)((long)maxExclusive - minInclusive)));
+      ulong span = (ulong)((long)maxExclusive - minInclusive);
+      return (int)(minInclusive + (long)(((Next() >> 32) * span) >> 32));
     }
 
+    /// <summary>A point drawn evenly from the disc of radius 1: points of the square outside it are drawn again.</summary>
     public static Vector2 insideUnitCircle {
       get {
-        float angle = value * 2f * Mathf.PI, radius = Mathf.Sqrt(value);
-        return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
+        while (true) {
+          var p = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
+          if (p.x * p.x + p.y * p.y <= 1f) return p;
+        }
       }
     }
 
-    private static Vector3 onUnitSphere {
+    /// <summary>A point drawn evenly from the ball of radius 1: points of the cube outside it are drawn again.</summary>
+    public static Vector3 insideUnitSphere {
       get {
-        float z = Range(-1f, 1f), angle = value * 2f * Mathf.PI, r = Mathf.Sqrt(1f - z * z);
-        return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
+        while (true) {
+          var p = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
+          if (p.x * p.x + p.y * p.y + p.z * p.z <= 1f) return p;
+        }
       }
     }
-
-    public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
 
     public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
     public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
