@@ -1,8 +1,11 @@
 // Stand-in for the engine's textures: a Texture2D really holds its pixels (SetPixel/GetPixel,
-// raw data in its format, PNG images through BigGustave); nothing is uploaded or drawn.
+// raw data in its format, PNG and JPEG images read by the served StbImageSharp and written by
+// StbImageWriteSharp); nothing is uploaded or drawn.
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
-using BigGustave;
+using StbImageSharp;
+using StbImageWriteSharp;
 using Unity.Collections;
 
 namespace UnityEngine {
@@ -121,38 +124,46 @@ namespace UnityEngine {
 
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
-    /// <summary>Takes the size and pixels of a PNG image (no JPEG decoder here: other data is refused
-    /// and the texture stays as it is).</summary>
+    /// <summary>Takes the size and pixels of a PNG or JPEG image; other data is refused and the texture stays as it is.</summary>
     public bool LoadImage(byte[] data) {
-      Png png;
+      ImageResult image;
       try {
-        png = Png.Open(data);
+        image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
       } catch (Exception) {
         return false;
       }
-      Resize(png.Width, png.Height, TextureFormat.RGBA32, false);
+      Resize(image.Width, image.Height, TextureFormat.RGBA32, false);
       for (int y = 0; y < height; y++) {
         for (int x = 0; x < width; x++) {
-          Pixel p = png.GetPixel(x, height - 1 - y);
-          _pixels[y * width + x] = new Color32(p.R, p.G, p.B, p.A);
+          int at = ((height - 1 - y) * width + x) * 4;
+          _pixels[y * width + x] = new Color32(image.Data[at], image.Data[at + 1], image.Data[at + 2], image.Data[at + 3]);
         }
       }
       return true;
     }
 
-    public byte[] EncodeToPNG() {
-      PngBuilder builder = PngBuilder.Create(width, height, true);
+    public byte[] EncodeToPNG() => EncodeImage((writer, rgba, output) =>
+      writer.WritePng(rgba, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, output));
+
+    /// <summary>A JPEG of the pixels at quality 75 (the alpha is dropped).</summary>
+    public byte[] EncodeToJPG() => EncodeImage((writer, rgba, output) =>
+      writer.WriteJpg(rgba, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, output, 75));
+
+    /// <summary>Hands the pixels, top row first as image files hold them, to one of StbImageWriteSharp's writers.</summary>
+    private byte[] EncodeImage(Action<ImageWriter, byte[], Stream> write) {
+      var rgba = new byte[width * height * 4];
       for (int y = 0; y < height; y++) {
         for (int x = 0; x < width; x++) {
           Color32 c = _pixels[y * width + x];
-          builder.SetPixel(new Pixel(c.r, c.g, c.b, c.a, false), x, height - 1 - y);
+          int at = ((height - 1 - y) * width + x) * 4;
+          rgba[at] = c.r; rgba[at + 1] = c.g; rgba[at + 2] = c.b; rgba[at + 3] = c.a;
         }
       }
-      return builder.Save();
+      using (var output = new MemoryStream()) {
+        write(new ImageWriter(), rgba, output);
+        return output.ToArray();
+      }
     }
-
-    /// <summary>No JPEG encoder here: the image comes back empty.</summary>
-    public byte[] EncodeToJPG() => new byte[0];
 
     public void LoadRawTextureData<T>(NativeArray<T> data) where T : struct {
       byte[] bytes = ToBytes(data.items);
