@@ -63,9 +63,10 @@ namespace ProjectAutomata.Tests
         PlayedGame.RunDays(12);
         Assert.Equal(0, storage.Count(flour));
 
-        // With the second unit the 10-day batch of 2 wheat into 1 flour runs.
+        // With the second unit the 10-day batch of 2 wheat into 1 flour runs (once the mill's requirements are
+        // checked again, every 1 to 2 seconds of real time: up to a few days at the fastest speed).
         storage.Put(wheat, 2);
-        PlayedGame.RunDays(12);
+        PlayedGame.RunDays(15);
         Assert.Equal(1, storage.Count(flour));
 
         // A full storage fails the mill's requirement: it may not work, and no batch starts.
@@ -76,7 +77,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(2, storage.Count(wheat));
 
         storage.Pull(flour, 10);
-        PlayedGame.RunDays(12);
+        PlayedGame.RunDays(15);
         Assert.True(mill.IsStateFlagSet(BuildingStateFlags.CanWork));
         Assert.Equal(11, storage.Count(flour));
       }
