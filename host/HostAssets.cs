@@ -69,6 +69,7 @@ namespace Host {
       }
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
       common.assets.AddRange(HostIndustry.Assets());
+      common.assets.AddRange(HostPanels.Assets());
       // Building categories (no content model) that the buildings of the content folder name (the warehouse's
       // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
       foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
@@ -122,6 +123,7 @@ namespace Host {
       baseAssets.assets.Add(Prefab("BlankVisualization", true, typeof(MeshFilter), typeof(MeshRenderer)));
       baseAssets.assets.Add(Prefab("Dust", true, typeof(ParticleSystem)));
       baseAssets.assets.AddRange(HostIndustry.PanelContents());
+      baseAssets.assets.AddRange(HostPanels.PanelContents());
       baseAssets.assets.AddRange(HostTransport.Assets());
       // A network piece for each of the 16 ways a road tile connects to its four neighbours.
       var roadVisualizations = Create<ConnectivityNetworkVisualizationList>("RoadVisualizations");

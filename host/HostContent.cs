@@ -80,6 +80,7 @@ namespace Host {
       HostTransport.Complete(loaded);
       HostRail.Complete(loaded);
       HostIndustry.Complete(loaded);
+      HostPanels.Complete(loaded);
       // The world events of the content folder take part in the daily roll, which draws the events whose trigger mode
       // is MANUAL: their model has no field for it. The seasons have no model at all.
       foreach (StaticWorldEventData worldEvent in loaded.OfType<StaticWorldEventData>()) worldEvent.triggerMode = WorldEventTriggerMode.MANUAL;

@@ -207,6 +207,7 @@ namespace Host {
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
+      Panels(hud.transform);
       // The developer console, with the commands that act on the world.
       PAConsole console = Add<PAConsole>("DevConsole");
       console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);
@@ -225,7 +226,7 @@ namespace Host {
           id = "End Game", panel = (RectTransform)endGamePanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
           openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
         }
-      }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).ToArray());
+      }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
       Shares(human.gameObject, hud.transform);
 
@@ -298,6 +299,7 @@ namespace Host {
       var flyby = Add<FlybyCameraMode>(Child("Flyby", camera.transform, true));
       Mode(flyby, CameraModeType.FLYBY);
       SerializedData.Set(cameras, "_flybyMode", flyby);
+      CameraControls(cameras, camera);
 
       var labelsRoot = new GameObject("ObjectLabels", typeof(RectTransform));
       labelsRoot.transform.SetParent(Add<Canvas>("Labels").transform);

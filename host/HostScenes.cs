@@ -75,6 +75,7 @@ namespace Host {
       menu.savegameUi.dialog = menu.dialog;
       menu.savegameUi.dialogs = menu.dialogs;
       HostNewGame.Screen(shown.transform, menu.dialog);
+      BugReportForm(menu, shown.transform);
       // The scenarios screen: the scenarios of the game database (the exported ones among them) to pick and play.
       GameObject scenarios = Child("ScenariosScreen", shown.transform, false);
       ScenarioLoadUIViewModel scenarioScreen = Add<ScenarioLoadUIViewModel>(scenarios);

@@ -1,5 +1,6 @@
 // Stand-in for the DevConsole asset's commands: a name and the method it runs, with its arguments
-// parsed from the command line (separated by spaces; the last one takes the rest of the line).
+// parsed from the command line (separated by spaces; the last one takes the rest of the line). A line
+// whose arguments don't parse is refused before the method runs.
 using System;
 using System.Globalization;
 
@@ -14,19 +15,27 @@ namespace DevConsole
       this.name = name;
     }
 
-    internal abstract void Execute(string arguments);
+    /// <summary>The call that the arguments make; throws FormatException or ArgumentException when they don't parse.</summary>
+    internal abstract Action Bind(string arguments);
 
     /// <summary>Splits the arguments into count values, the last taking what remains.</summary>
     protected static string[] Split(string arguments, int count)
     {
       var parts = arguments.Split(new[] { ' ' }, count, StringSplitOptions.RemoveEmptyEntries);
-      if (parts.Length < count) throw new ArgumentException("The command takes " + count + " argument(s).");
+      if (parts.Length < count) throw new ArgumentException("'" + arguments + "': the command takes " + count + " argument(s).");
       return parts;
     }
 
     protected static T Parse<T>(string text)
     {
-      return (T) Convert.ChangeType(text.Trim(), typeof(T), CultureInfo.InvariantCulture);
+      try
+      {
+        return (T) Convert.ChangeType(text.Trim(), typeof(T), CultureInfo.InvariantCulture);
+      }
+      catch (Exception e) when (e is InvalidCastException || e is OverflowException)
+      {
+        throw new FormatException("'" + text.Trim() + "' is no " + typeof(T).Name + ".", e);
+      }
     }
   }
 
@@ -39,9 +48,9 @@ namespace DevConsole
       this.method = method;
     }
 
-    internal override void Execute(string arguments)
+    internal override Action Bind(string arguments)
     {
-      method();
+      return method;
     }
   }
 
@@ -54,9 +63,10 @@ namespace DevConsole
       this.method = method;
     }
 
-    internal override void Execute(string arguments)
+    internal override Action Bind(string arguments)
     {
-      method(Parse<T>(Split(arguments, 1)[0]));
+      T value = Parse<T>(Split(arguments, 1)[0]);
+      return () => method(value);
     }
   }
 
@@ -69,10 +79,12 @@ namespace DevConsole
       this.method = method;
     }
 
-    internal override void Execute(string arguments)
+    internal override Action Bind(string arguments)
     {
       var parts = Split(arguments, 2);
-      method(Parse<T1>(parts[0]), Parse<T2>(parts[1]));
+      T1 first = Parse<T1>(parts[0]);
+      T2 second = Parse<T2>(parts[1]);
+      return () => method(first, second);
     }
   }
 }

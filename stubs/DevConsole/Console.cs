@@ -24,7 +24,7 @@ namespace DevConsole
       commands[command.name] = command;
     }
 
-    /// <summary>Runs a typed command line; false when no command has that name.</summary>
+    /// <summary>Runs a typed command line; false, with the reason in the log, when no command has that name or its arguments don't parse.</summary>
     public static bool ExecuteCommand(string commandLine)
     {
       string line = commandLine.Trim();
@@ -35,8 +35,18 @@ namespace DevConsole
         LogError("Unknown command '" + name + "'.");
         return false;
       }
+      Action call;
+      try
+      {
+        call = command.Bind(space < 0 ? "" : line.Substring(space + 1).Trim());
+      }
+      catch (Exception e) when (e is FormatException || e is ArgumentException)
+      {
+        LogError("Bad command line '" + line + "': " + e.Message);
+        return false;
+      }
       executingCommand?.Invoke(line);
-      command.Execute(space < 0 ? "" : line.Substring(space + 1).Trim());
+      call();
       return true;
     }
 

@@ -1,6 +1,9 @@
 // Stand-in for the engine's cameras and lights: they hold their settings and do the projection math
-// (screen, viewport and world points, rays, frustum planes); nothing is drawn.
+// (screen, viewport and world points, rays, frustum planes); nothing is drawn. Each frame every enabled camera
+// "renders": the image effects on it (OnRenderImage) get its image, a blank render texture of its size.
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Rendering;
 
 namespace UnityEngine {
@@ -19,7 +22,38 @@ namespace UnityEngine {
   }
 
   public class Camera : Behaviour {
+    private static readonly List<Camera> s_Cameras = new List<Camera>();
+    private static readonly Dictionary<Type, MethodInfo> s_ImageEffects = new Dictionary<Type, MethodInfo>();
     private Matrix4x4? _projection;
+
+    public Camera() {
+      s_Cameras.Add(this);
+    }
+
+    /// <summary>The frame's render, after LateUpdate: each enabled camera hands its blank image to the image effects on it.</summary>
+    internal static void RenderAll() {
+      s_Cameras.RemoveAll(c => c == null);
+      foreach (Camera camera in s_Cameras.ToArray()) {
+        if (camera == null || !camera.isActiveAndEnabled) continue;
+        RenderTexture image = null;
+        foreach (MonoBehaviour effect in camera.GetComponents<MonoBehaviour>()) {
+          MethodInfo onRenderImage = ImageEffect(effect.GetType());
+          if (onRenderImage == null || effect == null || !effect.isActiveAndEnabled) continue;
+          image = image ?? new RenderTexture(camera.pixelWidth, camera.pixelHeight, 24);
+          Lifecycle.Run(() => onRenderImage.Invoke(effect, new object[] { image, camera.targetTexture }), effect);
+        }
+      }
+    }
+
+    private static MethodInfo ImageEffect(Type type) {
+      if (!s_ImageEffects.TryGetValue(type, out MethodInfo method)) {
+        for (Type t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType)
+          method = t.GetMethod("OnRenderImage", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+            null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+        s_ImageEffects[type] = method;
+      }
+      return method;
+    }
 
     /// <summary>The first enabled camera tagged MainCamera.</summary>
     public static Camera main {

@@ -1,0 +1,131 @@
+// The contents of the building panel's tabs that content files name (ModLoader's assets, made before the content folder
+// is read), as the base game's prefabs would hold them: the efficiency tab, the depots tab with a button for each depot
+// a warehouse can build, the region tab of a town hall and the town's advancement tab with its contracts; and the rows
+// of the destinations tab, one for each of its slots. Each view reads the panel's building through a data binding of
+// its own object, as a tab's prefab does. Once the content folder is read: the category of the warehouses' depots, the
+// region tab's permit, the town hall's advancement tab, the towns' pay-off markup and the sales budget's entries.
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ProjectAutomata;
+using UI;
+using UI.DataBindings;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Host {
+  public static class HostPanels {
+    /// <summary>The category of the depots that a warehouse builds beside it (its MultiModuleOwner's), among the logistics buildings.</summary>
+    public static IEnumerable<Object> Assets() {
+      var depots = ScriptableObject.CreateInstance<BuildingCategory>();
+      depots.name = depots.categoryName = "Depots";
+      depots.categoryGroupName = "buildingCategories";
+      return new Object[] { depots };
+    }
+
+    /// <summary>The tabs' contents, kept inactive as a panel wakes the tab it shows.</summary>
+    public static IEnumerable<Object> PanelContents() {
+      GameObject efficiency = Content("EfficiencyPanel");
+      efficiency.AddComponent<BuildingPanelModuleViewModel>();
+      Leaf(Bind<BuildingPanelModuleViewModel>(efficiency), "building", efficiency.AddComponent<BuildingEfficiencyViewModel>(), "building");
+
+      GameObject depots = Content("DepotsPanel");
+      depots.AddComponent<MultiModuleOwnerButtonsViewModel>();
+      List(depots.transform, "Buttons", Bind<MultiModuleOwnerButtonsViewModel>(depots), "modulePrefabs");
+
+      GameObject region = Content("RegionPanel");
+      region.AddComponent<RegionTabViewModel>();
+
+      GameObject advancement = Content("AdvancementPanel");
+      advancement.AddComponent<SettlementAdvancementUIView>();
+      List(advancement.transform, "Contracts", Bind<SettlementAdvancementUIView>(advancement), "contracts");
+
+      // The destinations tab's slots, a row each: the product picked for it and the depot it is sent from.
+      var destinations = Resources.Load<GameObject>("HostPrefabs/DestinationsPanel");
+      DataBinding tab = Bind<DestinationsPanelViewModel>(destinations);
+      GameObject row = List(destinations.transform, "Slots", tab, "slots");
+      ManualDestinationSlotViewModel slot = row.AddComponent<ManualDestinationSlotViewModel>();
+      Leaf(row.GetComponent<DataBindingListElement>(), null, slot, "slot");
+      Leaf(tab, "destinationsManager", slot, "destinationsManager");
+      return new Object[] { efficiency, depots, region, advancement };
+    }
+
+    /// <summary>Completes the content folder's objects that the tabs and budget screens need with what their models don't set.</summary>
+    public static void Complete(List<Object> loaded) {
+      GameData data = GameData.instance;
+      data.GetAsset<BuildingCategory>("Depots").parentCategory = data.GetAsset<BuildingCategory>("Logistics");
+      foreach (BuildingPanelModule module in loaded.OfType<BuildingPanelModule>()) {
+        RegionTabViewModel region = module.GetComponent<RegionTabViewModel>();
+        if (region) region.fullPermit = data.GetAsset<PermitType>("FullPermit");
+      }
+      // The town hall shows its town's advancement while the player's town advances; a town is paid off its
+      // advancement's contracts at twice the market price.
+      var advancement = data.GetAsset<BuildingPanelModule>("AdvancementModule");
+      foreach (TownCenter town in loaded.OfType<Building>().Select(b => b.GetComponent<TownCenter>()).Where(t => t)) town.advancementModule = advancement;
+      foreach (Settlement settlement in loaded.OfType<Settlement>()) settlement.GetComponent<SettlementAdvancement>().payoutPriceMarkup = 2;
+      // The product and sales budget screens' figures: what the towns' shops sold, the demand and what they had in stock.
+      SalesEntry("Sales", BudgetEntryType.SALES, Color.green);
+      SalesEntry("Demand", BudgetEntryType.DEMAND, Color.red);
+      SalesEntry("Supply", BudgetEntryType.SUPPLY, Color.blue);
+    }
+
+    private static void SalesEntry(string name, BudgetEntryType type, Color color) {
+      var entry = ScriptableObject.CreateInstance<TotalSalesEntryInfo>();
+      entry.name = "SalesBudget" + name;
+      entry.entryName = name;
+      entry.entryType = type;
+      entry.color = color;
+      HostContent.Register(entry);
+    }
+
+    private static GameObject Content(string name) {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.SetActive(false);
+      Resources.Add("HostPrefabs/" + name, go);
+      return go;
+    }
+
+    /// <summary>The object's data binding root, bound to its own component T, as the leaves under it read it.</summary>
+    internal static DataBinding Bind<T>(GameObject go) where T : Component {
+      var root = go.AddComponent<DataBindingGameObjectRoot>();
+      root.context = go;
+      var binding = go.AddComponent<DataBindingGameObjectComponentRoot>();
+      binding.root = root;
+      binding.componentType = SerializableType.Get(typeof(T));
+      return binding;
+    }
+
+    /// <summary>A leaf that writes a member of what the binding holds (the bound object itself if none) into a member of the target.</summary>
+    internal static void Leaf(DataBinding binding, string from, Object target, string to) {
+      var leaf = ((Component)target).gameObject.AddComponent<DataBindingGenericLeaf>();
+      leaf.dataBinding = binding;
+      leaf.isDirectBinding = from == null;
+      if (from != null) leaf.targetField = Member(binding.targetType.type, from);
+      leaf.genericTargetObject = target;
+      leaf.genericTargetField = Member(target.GetType(), to);
+    }
+
+    /// <summary>
+    /// A list of the binding's collection member under the parent: a view made from the returned element for each item,
+    /// which the element's list binding holds.
+    /// </summary>
+    internal static GameObject List(Transform parent, string name, DataBinding binding, string member) {
+      var list = new GameObject(name, typeof(RectTransform));
+      list.transform.SetParent(parent, false);
+      var leaf = list.AddComponent<DataBindingListLeaf>();
+      leaf.dataBinding = binding;
+      leaf.targetField = Member(binding.targetType.type, member);
+      var element = new GameObject(name + "Element", typeof(RectTransform));
+      element.transform.SetParent(list.transform, false);
+      element.SetActive(false);
+      leaf.elementPrefab = element.AddComponent<DataBindingListElement>();
+      leaf.elementPrefab.SetListElementType(leaf.listElementType);
+      return element;
+    }
+
+    private static SerializableFieldPropertyInfo Member(System.Type type, string name) {
+      PropertyInfo property = type.GetProperty(name);
+      return property != null ? SerializableFieldPropertyInfo.Get(property) : SerializableFieldPropertyInfo.Get(type.GetField(name));
+    }
+  }
+}

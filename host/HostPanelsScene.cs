@@ -1,0 +1,140 @@
+// The panels of the scene "game" that a player opens beside the building panel: the product and sales budget screens
+// beside the total one, the tutorial's panel (shown once a tutorial starts), the query tool's window (its rows, one
+// for each of the query's parameters, filled by the query of what lies under the pointer) and the scenario's end
+// screen, a fullscreen panel over the paused game. The camera's controls: its tilted start, the keys that toggle its
+// modes and move it, the flyby mode's raycaster and the screenshot manager among its image effects. On the pause menu
+// (the menu's root, kept in a game): the bug report form, whose send goes to the reporter's outside address.
+using System.Linq;
+using ProjectAutomata;
+using ProjectAutomata.ScenarioEndPanel;
+using TMPro;
+using UI.DataBindings;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+
+namespace Host {
+  public static partial class HostScenes {
+    private static void Panels(Transform hud) {
+      BudgetProductInfoViewModel products = Add<BudgetProductInfoViewModel>(Child("ProductBudget", hud, true));
+      products.mainCollectionName = "Products";
+      TotalSalesViewModel sales = Add<TotalSalesViewModel>(Child("SalesBudget", hud, true));
+      sales.mainCollectionName = "Sales";
+      sales.SettlementCollectionName = "Towns";
+      sales.ShopCollectionName = "Shops";
+      sales.ProductCollectionName = "Products";
+      sales.secondaryCollectionColors = new[] { Color.cyan, Color.magenta, Color.yellow, Color.white };
+
+      GameObject tutorialPanel = Child("TutorialPanel", hud, false);
+      Add<TutorialViewModel>(tutorialPanel);
+      var activated = new UnityEvent();
+      activated.AddListener(() => tutorialPanel.SetActive(true));
+      SerializedData.Set(Object.FindObjectOfType<TutorialManager>(), "_onActivated", activated);
+
+      QueryToolUI query = Add<QueryToolUI>(Child("QueryTool", hud, true));
+      query.window = Child("Window", query.transform, false);
+      query.listLeaf = HostPanels.List(query.window.transform, "Parameters", HostPanels.Bind<QueryToolUI>(query.gameObject), "parameters")
+        .transform.parent.GetComponent<DataBindingListLeaf>();
+      GlobalQueryProvider provider = Add<GlobalQueryProvider>(query.window);
+      provider.terrainTitle = "Terrain";
+      provider.networksTile = "Networks";
+      foreach (object group in new object[] { provider.terrainParameters, provider.networkParameters, provider.buildingParameters,
+                 provider.resourceNodeParameters, provider.recipeUserParameters })
+        foreach (var field in group.GetType().GetFields().Where(f => f.FieldType == typeof(QueryParameter)))
+          ((QueryParameter)field.GetValue(group))._name = Label(field.Name);
+      provider.generalLocalizations = Localizations();
+      provider.queryLocalizations = ScriptableObject.CreateInstance<QueryLocalizations>();
+      provider.queryLocalizations.notOnMap = "Not on the map";
+      provider.queryLocalizations.working = "Working";
+    }
+
+    /// <summary>A query parameter's row name from its field: "regionOwnerParameter" is "Region owner".</summary>
+    private static string Label(string field) {
+      string name = System.Text.RegularExpressions.Regex.Replace(field.Replace("Parameters", "").Replace("Parameter", ""), "([A-Z])", " $1").ToLowerInvariant();
+      return char.ToUpperInvariant(name[0]) + name.Substring(1);
+    }
+
+    private static GeneralLocalizations Localizations() {
+      var texts = ScriptableObject.CreateInstance<GeneralLocalizations>();
+      texts.ui.none = "None";
+      texts.ui.enabled = "Enabled";
+      texts.ui.disabled = "Disabled";
+      texts.time.day = "day";
+      texts.time.days = "days";
+      texts.time.month = "month";
+      texts.time.months = "months";
+      texts.time.year = "year";
+      texts.time.years = "years";
+      return texts;
+    }
+
+    /// <summary>The scenario's end screen: the results of its objectives, shown once it is completed or failed.</summary>
+    private static FullscreenPanelManager.FullscreenPanelConfigEntry[] ScenarioEndPanel(Transform hud) {
+      ScenarioEndUIViewModel end = Add<ScenarioEndUIViewModel>(Child("ScenarioEnd", hud, true));
+      end.scenarioPanel = new GameObject("Panel", typeof(RectTransform));
+      end.scenarioPanel.transform.SetParent(end.transform);
+      end.scenarioPanel.SetActive(false);
+      end.localizations = new ScenarioEndUIViewModel.Localizations { doneIn = "Done in {0}", notCompleted = "Not completed" };
+      end.generalLocalizations = Localizations();
+      return new[] {
+        new FullscreenPanelManager.FullscreenPanelConfigEntry {
+          id = "ScenarioEnd", panel = (RectTransform)end.scenarioPanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
+          openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
+        }
+      };
+    }
+
+    /// <summary>
+    /// The camera starts tilted down as its locked modes expect; the content's keys toggle the flyby and top-down modes
+    /// and move the camera (the locked modes' keyboard handler, the flyby's movement); the flyby mode frees the pointer
+    /// from the raycaster while it flies.
+    /// </summary>
+    private static void CameraControls(CameraManager cameras, Camera camera) {
+      camera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
+      // Its image effects: the highlights read their settings from the camera's post-processing; the screenshots.
+      camera.GetComponent<HighlightsEffect>().layer = camera.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
+      Add<ScreenshotManager>(camera.gameObject);
+      SerializedData.Set(cameras, "_toggleFlyby", Asset<InputButton>("ToggleFlyby"));
+      SerializedData.Set(cameras, "_toggleTopDown", Asset<InputButton>("ToggleTopDown"));
+      foreach (LockedCameraMode mode in camera.GetComponentsInChildren<LockedCameraMode>()) {
+        CameraKeyboardInputHandler keys = Add<CameraKeyboardInputHandler>(mode.gameObject);
+        keys.leftButton = Asset<InputButton>("CameraLeft");
+        keys.rightButton = Asset<InputButton>("CameraRight");
+        keys.upButton = Asset<InputButton>("CameraForward");
+        keys.downButton = Asset<InputButton>("CameraBack");
+        SerializedData.Set(mode.GetComponent<CameraMovementController>(), "inputHandlers", new CameraMovementInputHandler[] { keys });
+      }
+      FlybyCameraMode flyby = camera.GetComponentInChildren<FlybyCameraMode>();
+      SerializedData.Set(flyby, "_physicsRaycaster", Add<PhysicsRaycaster>(camera.gameObject));
+      var input = new FlybyCameraMode.InputSettings {
+        moveLeftButton = Asset<InputButton>("CameraLeft"), moveRightButton = Asset<InputButton>("CameraRight"),
+        moveForwardButton = Asset<InputButton>("CameraForward"), moveBackButton = Asset<InputButton>("CameraBack")
+      };
+      SerializedData.Set(flyby, "_input", input);
+    }
+
+    /// <summary>The pause menu's bug report form, an entry of the menu's navigation shown in a game only.</summary>
+    private static void BugReportForm(MainMenu menu, Transform shown) {
+      GameObject form = Child("BugReport", shown, false);
+      BugReporterUI reporter = Add<BugReporterUI>(form);
+      reporter.bugreporter = Add<BugReporter>(form);
+      reporter.canvasGroup = Add<CanvasGroup>(form);
+      reporter.titleField = Add<TMP_InputField>(Child("Title", form.transform, true));
+      reporter.nameField = Add<TMP_InputField>(Child("Name", form.transform, true));
+      reporter.emailField = Add<TMP_InputField>(Child("Email", form.transform, true));
+      reporter.descriptionField = Add<TMP_InputField>(Child("Description", form.transform, true));
+      reporter.responseOkRect = Rect("Sent", form.transform);
+      reporter.responseErrorRect = Rect("Error", form.transform);
+      reporter.responseErrorText = Add<TextMeshProUGUI>(reporter.responseErrorRect.gameObject);
+      menu.mainNavigation.menu = menu.mainNavigation.menu
+        .Concat(new[] { new NavigationMenuUI.MenuEntry { content = new[] { form }, onlyInGame = true } }).ToArray();
+    }
+
+    private static RectTransform Rect(string name, Transform parent) {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.transform.SetParent(parent);
+      go.SetActive(false);
+      return (RectTransform)go.transform;
+    }
+  }
+}
