@@ -299,7 +299,7 @@ namespace Host {
       var flyby = Add<FlybyCameraMode>(Child("Flyby", camera.transform, true));
       Mode(flyby, CameraModeType.FLYBY);
       SerializedData.Set(cameras, "_flybyMode", flyby);
-      CameraControls(cameras, camera);
+      CameraControls(camera);
 
       var labelsRoot = new GameObject("ObjectLabels", typeof(RectTransform));
       labelsRoot.transform.SetParent(Add<Canvas>("Labels").transform);

@@ -60,7 +60,7 @@ namespace Host {
       }
       // The town hall shows its town's advancement while the player's town advances; a town is paid off its
       // advancement's contracts at twice the market price.
-      var advancement = data.GetAsset<BuildingPanelModule>("AdvancementModule");
+      BuildingPanelModule advancement = loaded.OfType<BuildingPanelModule>().Single(m => m.GetComponent<SettlementAdvancementUIView>());
       foreach (TownCenter town in loaded.OfType<Building>().Select(b => b.GetComponent<TownCenter>()).Where(t => t)) town.advancementModule = advancement;
       foreach (Settlement settlement in loaded.OfType<Settlement>()) settlement.GetComponent<SettlementAdvancement>().payoutPriceMarkup = 2;
       // The product and sales budget screens' figures: what the towns' shops sold, the demand and what they had in stock.

@@ -1,8 +1,8 @@
 // The panels of the scene "game" that a player opens beside the building panel: the product and sales budget screens
 // beside the total one, the tutorial's panel (shown once a tutorial starts), the query tool's window (its rows, one
 // for each of the query's parameters, filled by the query of what lies under the pointer) and the scenario's end
-// screen, a fullscreen panel over the paused game. The camera's controls: its tilted start, the keys that toggle its
-// modes and move it, the flyby mode's raycaster and the screenshot manager among its image effects. On the pause menu
+// screen, a fullscreen panel over the paused game. The camera: its tilted start, the flyby mode's raycaster, and the
+// screenshot manager among its image effects. On the pause menu
 // (the menu's root, kept in a game): the bug report form, whose send goes to the reporter's outside address.
 using System.Linq;
 using ProjectAutomata;
@@ -85,32 +85,15 @@ namespace Host {
     }
 
     /// <summary>
-    /// The camera starts tilted down as its locked modes expect; the content's keys toggle the flyby and top-down modes
-    /// and move the camera (the locked modes' keyboard handler, the flyby's movement); the flyby mode frees the pointer
+    /// The camera starts tilted down, as its locked modes expect; its image effects; the flyby mode takes the pointer
     /// from the raycaster while it flies.
     /// </summary>
-    private static void CameraControls(CameraManager cameras, Camera camera) {
+    private static void CameraControls(Camera camera) {
       camera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
       // Its image effects: the highlights read their settings from the camera's post-processing; the screenshots.
       camera.GetComponent<HighlightsEffect>().layer = camera.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
       Add<ScreenshotManager>(camera.gameObject);
-      SerializedData.Set(cameras, "_toggleFlyby", Asset<InputButton>("ToggleFlyby"));
-      SerializedData.Set(cameras, "_toggleTopDown", Asset<InputButton>("ToggleTopDown"));
-      foreach (LockedCameraMode mode in camera.GetComponentsInChildren<LockedCameraMode>()) {
-        CameraKeyboardInputHandler keys = Add<CameraKeyboardInputHandler>(mode.gameObject);
-        keys.leftButton = Asset<InputButton>("CameraLeft");
-        keys.rightButton = Asset<InputButton>("CameraRight");
-        keys.upButton = Asset<InputButton>("CameraForward");
-        keys.downButton = Asset<InputButton>("CameraBack");
-        SerializedData.Set(mode.GetComponent<CameraMovementController>(), "inputHandlers", new CameraMovementInputHandler[] { keys });
-      }
-      FlybyCameraMode flyby = camera.GetComponentInChildren<FlybyCameraMode>();
-      SerializedData.Set(flyby, "_physicsRaycaster", Add<PhysicsRaycaster>(camera.gameObject));
-      var input = new FlybyCameraMode.InputSettings {
-        moveLeftButton = Asset<InputButton>("CameraLeft"), moveRightButton = Asset<InputButton>("CameraRight"),
-        moveForwardButton = Asset<InputButton>("CameraForward"), moveBackButton = Asset<InputButton>("CameraBack")
-      };
-      SerializedData.Set(flyby, "_input", input);
+      SerializedData.Set(camera.GetComponentInChildren<FlybyCameraMode>(), "_physicsRaycaster", Add<PhysicsRaycaster>(camera.gameObject));
     }
 
     /// <summary>The pause menu's bug report form, an entry of the menu's navigation shown in a game only.</summary>

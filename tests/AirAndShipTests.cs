@@ -14,14 +14,7 @@ namespace ProjectAutomata.Tests
     /// </summary>
     private static ManualDestinationSlotViewModel SlotRow(Building origin, Building destination, ProductDefinition product)
     {
-      ManualDestinationSlot slot = PlayedGame.SendTo(origin, destination);
-      var go = new GameObject("Slot");
-      go.SetActive(false);
-      var row = go.AddComponent<ManualDestinationSlotViewModel>();
-      row.slot = slot;
-      row.destinationsManager = origin.manualDestinations;
-      go.SetActive(true);
-      Engine.Step();
+      ManualDestinationSlotViewModel row = PlayedGame.SlotRow(origin, PlayedGame.SendTo(origin, destination));
       row.SetProduct(product);
       return row;
     }

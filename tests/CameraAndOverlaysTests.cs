@@ -70,6 +70,12 @@ namespace ProjectAutomata.Tests
         Assert.True(Console.ExecuteCommand("iworkedhard"));
         Assert.False(EndGameManager.instance.usedCheats);
 
+        // A line whose arguments don't parse is refused, with the reason in the console's log, and runs nothing.
+        Assert.False(Console.ExecuteCommand("smallloan lots"));
+        Assert.StartsWith("[Error] Bad command line 'smallloan lots'", Console.loggedLines.Last());
+        Assert.False(Console.ExecuteCommand("smallloan"));
+        Assert.False(EndGameManager.instance.usedCheats);
+
         Assert.True(Console.ExecuteCommand("smallloan 5000"));
         Assert.Equal(money + 5000, MoneyManager.instance.GetBalance(player.money), 0);
         Assert.True(EndGameManager.instance.usedCheats);

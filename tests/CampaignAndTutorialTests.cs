@@ -63,12 +63,15 @@ namespace ProjectAutomata.Tests
         Assert.Equal(0, AiPlayerManager.instance.aiPlayers.count);
         Assert.Equal("Welcome", tutorial.step.name);
 
-        // The welcome has no objective: the player reads it and presses Next.
-        Assert.True(tutorial.CanAdvanceTutorial());
-        tutorial.AdvanceTutorial();
+        // The tutorial's panel opened with it. The welcome has no objective: the player reads it and presses Next.
+        TutorialViewModel panel = Resources.FindObjectsOfTypeAll<TutorialViewModel>().Single();
+        Assert.True(panel.gameObject.activeInHierarchy);
+        Assert.Equal("Welcome! Press Next to begin.", panel.stepDescription);
+        Assert.True(panel.nextButtonVisible);
+        panel.Next();
         StepSeconds(0.1f);
-        Assert.Equal("Wait", tutorial.step.name);
-        Assert.False(tutorial.CanAdvanceTutorial());
+        Assert.Equal("Watch the calendar for a moment.", panel.stepDescription);
+        Assert.False(panel.canAdvance);
 
         // Each step's objectives complete in turn and move the tutorial on: the wait, then the world event it shows.
         StepSeconds(3f);
@@ -162,8 +165,19 @@ namespace ProjectAutomata.Tests
         Assert.False(scenario.IsCompleted(0));
         Assert.Equal(0f, scenario.GetProgress(0));
         Assert.False(scenario.hasScenarioFailed);
-        SavegameTests.PlayDays(31);
-        Assert.True(scenario.hasScenarioFailed);
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        Assert.True(TestPlayer.Run(31 * 200, () => scenario.hasScenarioFailed));
+
+        // The scenario's end screen shows its objective's result over the paused game; the player may keep playing.
+        var end = Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>();
+        Engine.Step();
+        Assert.True(FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd"));
+        Assert.True(end.scenarioPanel.activeInHierarchy);
+        Assert.True(end.failedScenario);
+        Assert.False(end.objectiveCategories.Single().elements.Single().completed);
+        Assert.True(SpeedControls.instance.isPaused);
+        end.KeepPlaying();
+        Assert.False(end.scenarioPanel.activeInHierarchy);
       }
       finally
       {

@@ -86,6 +86,23 @@ namespace ProjectAutomata.Tests
       return slot;
     }
 
+    /// <summary>The row of one of the building's slots in its destinations tab, whose list shows a row for each slot.</summary>
+    internal static ManualDestinationSlotViewModel SlotRow(Building building, ManualDestinationSlot slot)
+    {
+      GameObject tab = OpenTab(building, "Destinations");
+      Engine.Step();
+      return tab.GetComponentsInChildren<ManualDestinationSlotViewModel>().Single(row => row.slot == slot);
+    }
+
+    /// <summary>In the building's depots tab, the button that builds the depot of the given name beside it.</summary>
+    internal static MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel DepotButton(Building building, string depot)
+    {
+      GameObject tab = OpenTab(building, "Depots");
+      Engine.Step();
+      return tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+        .Select(button => (MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel)button.cachedObject).Single(button => button.prefab.name == depot);
+    }
+
     /// <summary>Plays at the fastest speed until the calendar has moved on by the given days.</summary>
     internal static void RunDays(int days)
     {

@@ -132,11 +132,12 @@ namespace ProjectAutomata.Tests
         Building mill = PlayedGame.Place("Mill", SettlementManager.instance.settlements.First().region.center);
         var upkeep = mill.GetComponent<Upkeep>();
         float fullUpkeep = upkeep.totalMonthlyUpkeep;
-        var efficiencyPanel = new GameObject("Efficiency").AddComponent<BuildingEfficiencyViewModel>();
-        efficiencyPanel.building = mill;
+        var efficiencyPanel = PlayedGame.OpenTab(mill, "Efficiency").GetComponent<BuildingEfficiencyViewModel>();
+        Assert.Same(mill, efficiencyPanel.building);
 
         // Half efficiency: a 10-day batch takes 20 days, for 40% of the upkeep at full efficiency.
-        efficiencyPanel.SetEfficiencyIndex(1);
+        efficiencyPanel.values[1].Select();
+        Assert.True(efficiencyPanel.values[1].isSelected);
         Assert.Equal(20f, mill.recipeUser.GetFinalProductionTime(), 3);
         Assert.Equal(fullUpkeep / 0.8f * 0.4f, upkeep.totalMonthlyUpkeep, 1);
         mill.storage.Put(wheat, 2);

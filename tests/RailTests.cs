@@ -22,13 +22,13 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// Adds a train station to a warehouse from its module owner, as the warehouse's panel does, on the first spot
-    /// near it where the station fits with its road connection on a road and its rail connection on free land.
+    /// Adds a train station to a warehouse with its panel's button, on the first spot near it where the station fits
+    /// with its road connection on a road and its rail connection on free land.
     /// </summary>
     static Building AddStation(Building warehouse)
     {
       Building prefab = PlayedGame.Asset<Building>("TrainStation");
-      warehouse.GetComponent<MultiModuleOwner>().StartBuildNode(prefab);
+      PlayedGame.DepotButton(warehouse, "TrainStation").Build();
       Direction rotation = BuildBuildingMode.instance.rotation;
       var affected = new List<int>();
       var road = new List<int>();
@@ -77,9 +77,7 @@ namespace ProjectAutomata.Tests
       var tab = PlayedGame.OpenTab(from, "Destinations").GetComponent<DestinationsPanelViewModel>();
       ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
       // The slot's row: the product, then the destination picked from the list, with the train station as the source.
-      var row = new GameObject("Slot").AddComponent<ManualDestinationSlotViewModel>();
-      row.slot = slot;
-      row.destinationsManager = from.manualDestinations;
+      ManualDestinationSlotViewModel row = PlayedGame.SlotRow(from, slot);
       row.SetProduct(product);
       tab.BeginDestinationSelection(slot);
       Engine.Step();
@@ -96,8 +94,10 @@ namespace ProjectAutomata.Tests
       {
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         var (from, to, stationFrom, stationTo) = TwoStations();
-        // A warehouse takes one station.
-        from.GetComponent<MultiModuleOwner>().StartBuildNode(stationFrom.prefab);
+        // A warehouse takes one station: its button no longer builds one.
+        MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel stationButton = PlayedGame.DepotButton(from, "TrainStation");
+        Assert.False(stationButton.canBuild);
+        stationButton.Build();
         Assert.False(BuildBuildingMode.instance.enabled);
         double money = TestPlayer.Money(Player.humanPlayer);
 

@@ -5,7 +5,6 @@ namespace ProjectAutomata.ContentCreationModels
     /// <summary>
     /// Copies key bindings and display data onto an InputButton asset.
     /// </summary>
-    [ContentCreationModel(entityType = typeof(InputButton))]
     public class CCInputButtonModel : CCSingleSOModel<InputButton>
     {
         public string                    category;

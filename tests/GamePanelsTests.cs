@@ -1,0 +1,181 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Console = DevConsole.Console;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>
+  /// The windows of a running game that the player opens: a town hall's region and advancement tabs, the budget screens,
+  /// the query tool, screenshots and the pause menu's bug report form.
+  /// </summary>
+  public class GamePanelsTests
+  {
+    [Fact]
+    public void ATownHallsRegionTabShowsTheRegionsWorthAndStartsTheAuctionOfItsPermit()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region home = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        Region region = RegionManager.instance.regions.First(r => r.regionalBuilding && r != home);
+        PermitType permit = PermitManager.instance.fullPermit;
+
+        var tab = PlayedGame.OpenTab(region.regionalBuilding, "Region").GetComponent<RegionTabViewModel>();
+        Assert.Same(region, tab.region);
+        Assert.Equal(Currency.ToString(PermitManager.instance.GetPermitCost(region, permit)), tab.regionWorth);
+        Assert.True(tab.startAuctionUiVisible);
+        tab.AuctionPermit();
+
+        Assert.True(AuctionsManager.instance.HasPermitAuction(region, permit));
+        Assert.True(tab.permitAlreadyAuctionedUiVisible);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void AnAdvancingTownsContractIsPaidOffFromItsTownHallsAdvancementTab()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        SettlementBase town = SettlementManager.instance.settlements.First(s => s.advancement.canAdvance);
+        TestPlayer.PlaceHq(town.region);
+        // The developer console starts the advancement that the town's growth would, accepted by the permit's owner.
+        Assert.True(Console.ExecuteCommand("advance_town " + town.settlementName));
+        Assert.True(town.advancement.isAdvancing);
+
+        var tab = PlayedGame.OpenTab(town.region.regionalBuilding, "Advancement").GetComponent<SettlementAdvancementUIView>();
+        ContractUIView contract = tab.contracts.Single();
+        Assert.Equal("Bread", contract.productName);
+        Assert.True(contract.canPayOut);
+        double money = TestPlayer.Money(Player.humanPlayer);
+        float payOff = ((AdvancementContract)contract.baseContract).payOutSum;
+        Assert.True(payOff > 0);
+        contract.PayOutContract();
+
+        Assert.Equal(money - payOff, TestPlayer.Money(Player.humanPlayer), 0);
+        Assert.True(contract.baseContract.completed);
+        Assert.Empty(tab.contracts);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheProductAndSalesBudgetScreensShowWhatATownsShopSold()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var bread = PlayedGame.Asset<ProductDefinition>("Bread");
+        SettlementBase town = SettlementManager.instance.settlements.First();
+        Shop shop = town.buildings.shops.Single();
+        shop.storage.Put(bread, 10, Player.humanPlayer);
+        GameDate start = TimeManager.instance.today;
+        PlayedGame.RunDays(town.config.growth.consumeProductsInterval + 1);
+        float sold = shop.GetSalesFigures(Player.humanPlayer, bread, start, TimeManager.instance.today);
+        Assert.True(sold > 0);
+
+        // The product screen: all products, then the food category's bread.
+        var products = Object.FindObjectOfType<BudgetProductInfoViewModel>();
+        Assert.Equal(sold, Figure(products, "Sales"), 1);
+        BudgetProductInfoViewModel.BudgetProductCategoryViewModel food = products.productCategories.Single(c => c.name == "Food");
+        products.SelectCategory(food);
+        products.SelectProduct(food.budgetProducts.Single(p => p.model == bread));
+        Assert.Equal(sold, Figure(products, "Sales"), 1);
+
+        // The sales screen: all towns, then the town, then its shop.
+        var sales = Object.FindObjectOfType<TotalSalesViewModel>();
+        Assert.Equal(sold, Figure(sales, "Sales"), 1);
+        TotalSalesViewModel.BudgetSettlementViewModel row = sales.settlements.Single(s => s.model == town);
+        sales.SelectSettlement(row);
+        sales.SelectShop(row.shops.Single());
+        Assert.Equal(sold, Figure(sales, "Sales"), 1);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    /// <summary>The figure of the screen's first collection that the player reads for this month, once the screen is shown.</summary>
+    static double Figure(BaseBudgetPanelScreen screen, string entry)
+    {
+      List<BudgetVMEntryCollection> shown = null;
+      screen.OnModelSelected.AddListener(collections => shown = collections);
+      screen.SetDataPeriod(new GamePeriod(0, 1, 0));
+      screen.Show();
+      return shown.First().entries.Single(e => e.name == entry).aggregatedData;
+    }
+
+    [Fact]
+    public void TheQueryToolDescribesWhatLiesUnderThePointerAndAScreenshotIsTaken()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        QueryToolUI query = QueryToolUI.instance;
+        Building shop = SettlementManager.instance.settlements.First().buildings.shops.Single().building;
+        query.Toggle();
+        TestPlayer.Point(shop.tile);
+        Engine.Step();
+
+        Assert.Equal(shop.buildingName, query.currentInfoTile);
+        Assert.Equal(shop.buildingName, query.parameters.Single(p => p.name == "Building name").value);
+        Assert.Equal("Commercial", query.parameters.Single(p => p.name == "Building type").value);
+        Assert.Equal(query.parameters.Count, query.listLeaf.representations.Count);
+
+        // The camera hands its image to the screenshot manager, which the player saves.
+        ScreenshotHandle screenshot = ScreenshotManager.instance.TakeScreenshot();
+        Engine.Step();
+        Assert.True(screenshot.isDone);
+        Assert.Equal(Screen.width, screenshot.tex.width);
+        string file = System.IO.Path.Combine(Application.persistentDataPath, "screenshot.png");
+        System.IO.File.WriteAllBytes(file, screenshot.tex.EncodeToPNG());
+        Assert.True(new Texture2D(1, 1).LoadImage(System.IO.File.ReadAllBytes(file)));
+        System.IO.File.Delete(file);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ThePauseMenusBugReportFormRefusesAShortTitleAndSendsNothing()
+    {
+      SavegameTests.StartNewGame("42");
+      try
+      {
+        MainMenu.instance.Show();
+        NavigationMenuUI navigation = MainMenu.instance.mainNavigation;
+        int entry = System.Array.FindIndex(navigation.menu, e => e.content.Any(c => c.GetComponent<BugReporterUI>()));
+        navigation.Select(entry);
+        BugReporterUI form = navigation.menu[entry].content.Single().GetComponent<BugReporterUI>();
+        Assert.True(form.gameObject.activeInHierarchy);
+
+        form.titleField.text = "Crash";
+        form.nameField.text = "A patient tester";
+        form.descriptionField.text = "The game stopped while I was placing a road.";
+        form.Send();
+        Engine.Step();
+
+        Assert.True(form.responseErrorRect.gameObject.activeSelf);
+        Assert.Equal("Invalid form data: 'Title' has to be at least 10 characters long", form.responseErrorText.text);
+        Assert.False(form.isUploading);
+        Assert.False(form.responseOkRect.gameObject.activeSelf);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+  }
+}
