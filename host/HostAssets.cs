@@ -71,7 +71,7 @@ namespace Host {
       common.assets.AddRange(HostIndustry.Assets());
       // Building categories (no content model) that the buildings of the content folder name (the warehouse's
       // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
-      foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
+      foreach (string category in new[] { "Administrative", "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
         var buildingCategory = Create<BuildingCategory>(category);
         buildingCategory.categoryName = category;
         buildingCategory.categoryGroupName = "buildingCategories";

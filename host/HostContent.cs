@@ -77,6 +77,7 @@ namespace Host {
       Register(Personality());
       AiPlayer competitor = Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
+      HostScenes.ConstructionBarCommands();
       HostTransport.Complete(loaded);
       HostRail.Complete(loaded);
       HostIndustry.Complete(loaded);

@@ -206,6 +206,7 @@ namespace Host {
       Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
+      ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       // The developer console, with the commands that act on the world.
       PAConsole console = Add<PAConsole>("DevConsole");

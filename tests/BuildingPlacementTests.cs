@@ -113,10 +113,33 @@ namespace ProjectAutomata.Tests
       return Player.humanPlayer.hq;
     }
 
-    /// <summary>Picks a building on the construction bar and places it on a free spot of the region; returns the spot.</summary>
-    public static int Place(Building prefab, Region region, int skip = 0)
+    /// <summary>The construction bar on the HUD.</summary>
+    public static ConstructionBarViewModel Bar => Object.FindObjectOfType<ConstructionBarViewModel>();
+
+    /// <summary>Clicks the construction bar's button of the command that does the given thing (a button shown and enabled).</summary>
+    public static void Command(ConstructionBarCommandBehaviour behaviour)
     {
-      new BuildingConstructionBarMenuEntryViewModel(prefab, null).Invoke();
+      ConstructionBarCommandViewModel button = Bar.commands.Single(c => c.command.behaviour == behaviour);
+      Assert.True(button.isEnabled, button.commandName + " is disabled");
+      button.Execute();
+    }
+
+    /// <summary>Clicks the construction bar's command, then the entry of the given name in the menu it opens.</summary>
+    public static IConstructionBarMenuEntry Pick(ConstructionBarCommandBehaviour behaviour, string entry)
+    {
+      Command(behaviour);
+      IConstructionBarMenuEntry picked = Bar.menu.groups.SelectMany(g => g.entries).Single(e => e.name == entry);
+      picked.Invoke();
+      return picked;
+    }
+
+    /// <summary>
+    /// Picks a building in a menu of the construction bar (the decorations' by default) and places it on a free spot of
+    /// the region; returns the spot.
+    /// </summary>
+    public static int Place(Building prefab, Region region, int skip = 0, ConstructionBarCommandBehaviour menu = ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU)
+    {
+      Pick(menu, prefab.constructionBarLabel);
       int spot = FindSpot(prefab, region, BuildBuildingMode.instance.rotation, skip);
       Click(spot);
       return spot;
@@ -129,7 +152,7 @@ namespace ProjectAutomata.Tests
   public class BuildingPlacementTests
   {
     [Fact]
-    public void TheHeadquartersPlacedFromItsButtonGrantsItsRegionAndTheAiStartsElsewhere()
+    public void TheHeadquartersPickedInTheMenuANewGameOpensGrantsItsRegionAndTheAiStartsElsewhere()
     {
       TestPlayer.StartGame(ai: 1);
       try
@@ -139,13 +162,20 @@ namespace ProjectAutomata.Tests
         Assert.False(ai.buildingQueue.HasRequestForBuilding(hqPrefab));
         Region region = TestPlayer.LargestRegion();
 
-        Building hq = TestPlayer.PlaceHq(region);
+        // A new game opens the construction bar's headquarters menu, where the player picks the headquarters.
+        Assert.True(TestPlayer.Bar.menu.isOpen);
+        TestPlayer.Bar.menu.groups.Single().entries.Single(e => e.name == "Headquarters").Invoke();
+        TestPlayer.Click(TestPlayer.FindSpot(hqPrefab, region, BuildBuildingMode.instance.rotation));
+        Building hq = Player.humanPlayer.hq;
 
         Assert.NotNull(hq);
         Assert.Equal(region, hq.region);
         Assert.Same(Player.humanPlayer, hq.buildingOwner);
         Assert.Same(hq, BuildingManager.instance.GetBuilding(hq.tile));
         Assert.False(BuildBuildingMode.instance.enabled);
+        // The menu closes, and its command leaves the bar.
+        Assert.False(TestPlayer.Bar.menu.isOpen);
+        Assert.DoesNotContain(TestPlayer.Bar.commands, c => c.command.behaviour == ConstructionBarCommandBehaviour.OPEN_ADMINISTRATIVE_BUILDINGS_MENU);
         Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
         // Only now is the AI handed a starting region, which is not the player's, and it builds there.
         Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
@@ -167,8 +197,6 @@ namespace ProjectAutomata.Tests
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         Building park = TestPlayer.Asset<Building>("Park");
         double money = TestPlayer.Money(Player.humanPlayer);
-        Assert.False(new BuildingConstructionBarMenuEntryViewModel(park, null).isLocked);
-
         int spot = TestPlayer.Place(park, region);
 
         Building built = BuildingManager.instance.GetBuilding(spot);
@@ -181,13 +209,12 @@ namespace ProjectAutomata.Tests
         Assert.False(BuildBuildingMode.instance.enabled);
 
         // The construction bar's undo removes it and gives the whole price back.
-        Assert.True(BuildModeUndo.instance.canUndo);
-        BuildModeUndo.instance.UndoLastAction();
+        TestPlayer.Command(ConstructionBarCommandBehaviour.UNDO);
         TestPlayer.Run(2);
         Assert.Null(BuildingManager.instance.GetBuilding(spot));
         Assert.False(World.Block.IsBlocked(spot, BlockReason.Building));
         Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
-        Assert.False(BuildModeUndo.instance.canUndo);
+        Assert.False(TestPlayer.Bar.commands.Single(c => c.command.behaviour == ConstructionBarCommandBehaviour.UNDO).isEnabled);
 
         // Once the game runs, what was built can no longer be undone.
         TestPlayer.Place(park, region);
@@ -217,7 +244,7 @@ namespace ProjectAutomata.Tests
         Tile.GetCoordinates(spot, out int x, out int y);
 
         // The construction bar's demolish tool: a drag over the park and the tiles around it.
-        DemolishBuildMode.instance.StartMode();
+        TestPlayer.Command(ConstructionBarCommandBehaviour.START_DEMOLISH_MODE);
         TestPlayer.Drag(Tile.GetIndex(x - 1, y - 1), Tile.GetIndex(x + 2, y + 2), 2);
 
         Assert.True(popup.visible);
@@ -255,7 +282,7 @@ namespace ProjectAutomata.Tests
         double money = TestPlayer.Money(Player.humanPlayer);
         int buildings = BuildingManager.instance.buildingsList.Count;
 
-        new BuildingConstructionBarMenuEntryViewModel(park, null).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, "Park");
         Direction rotation = BuildBuildingMode.instance.rotation;
         // Free ground, but in a region whose permit the player does not hold.
         TestPlayer.Click(TestPlayer.FindSpot(park, other, rotation, 0, ground));
@@ -287,7 +314,7 @@ namespace ProjectAutomata.Tests
         Building park = TestPlayer.Asset<Building>("Park");
         Building first = BuildingManager.instance.GetBuilding(TestPlayer.Place(park, region));
 
-        BuildEyedropperMode.instance.StartMode();
+        TestPlayer.Command(ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE);
         TestPlayer.Click(first.tile, 1);
 
         Assert.False(BuildEyedropperMode.instance.enabled);
@@ -371,9 +398,7 @@ namespace ProjectAutomata.Tests
         var before = Corners(x - 6, y - 6, x + 9, y + 9);
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        var flatten = new TerraformingActionConstructionBarMenuEntryViewModel(TestPlayer.Asset<TerraformingAction>("Flatten"));
-        Assert.False(flatten.isLocked);
-        flatten.Invoke();
+        Assert.False(TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU, "Flatten").isLocked);
         TestPlayer.Drag(area, Tile.GetIndex(x + 3, y + 3), 3);
 
         var after = Corners(x - 6, y - 6, x + 9, y + 9);
@@ -402,7 +427,7 @@ namespace ProjectAutomata.Tests
         int other = RegionManager.instance.regions.First(r => r != region).tiles.First(t => BuildingManager.instance.CanBuild(t) && !World.ResourceNodes.resourceNodes[t]);
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new TerraformingActionConstructionBarMenuEntryViewModel(action).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU, "IronOre");
         TestPlayer.Click(free, 5);
         TestPlayer.Click(other, 5);
 
@@ -426,9 +451,12 @@ namespace ProjectAutomata.Tests
       {
         Assert.False(GameParametersManager.instance.difficulty.terraforming);
         Assert.Null(TerraformingEditMode.instance);
-        Assert.True(new TerraformingActionConstructionBarMenuEntryViewModel(TestPlayer.Asset<TerraformingAction>("Flatten")).isLocked);
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Command(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU);
+        List<IConstructionBarMenuEntry> entries = TestPlayer.Bar.menu.groups.SelectMany(g => g.entries).ToList();
+        Assert.True(entries.Single(e => e.name == "Flatten").isLocked);
         // Resource nodes are still painted.
-        Assert.False(new TerraformingActionConstructionBarMenuEntryViewModel(TestPlayer.Asset<TerraformingAction>("IronOre")).isLocked);
+        Assert.False(entries.Single(e => e.name == "IronOre").isLocked);
       }
       finally
       {

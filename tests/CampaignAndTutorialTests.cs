@@ -87,7 +87,7 @@ namespace ProjectAutomata.Tests
     /// The scenario the editor's setup screen makes and starts (ScenarioEditorGenerationOptions.StartGeneration): a
     /// company value to reach within a month, on a new map.
     /// </summary>
-    static void StartScenarioEditor(string id, double value)
+    internal static void StartScenarioEditor(string id, double value)
     {
       GameData data = GameData.instance;
       GameModule module = GameModuleRepository.instance.currentModule;

@@ -46,7 +46,7 @@ namespace ProjectAutomata.Tests
         int end = At(start, 7, 0);
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new StandardNetworkConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
         Assert.True(BuildModeConnectivityNetwork.instance.enabled);
         TestPlayer.Drag(start, end);
 
@@ -80,7 +80,7 @@ namespace ProjectAutomata.Tests
         int start = FindCross(hq.region, 8);
         int tiles = Enumerable.Range(0, World.SizeIndex).Count(Road.At);
 
-        new StandardNetworkConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
         TestPlayer.Drag(start, hq.tile);
         Assert.Equal(tiles, Enumerable.Range(0, World.SizeIndex).Count(Road.At));
 
@@ -108,7 +108,7 @@ namespace ProjectAutomata.Tests
         var module = Road.realityLayer.GetModule<TunnelBridgeModule>();
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new TunnelConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tunnelTiers[0], WormholeType.TUNNEL).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU, "Road tunnel");
         // Not an entrance: nothing is built.
         TestPlayer.Click(At(entrance, 1, 1), 2);
         Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
@@ -137,12 +137,12 @@ namespace ProjectAutomata.Tests
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         int west = FindCross(region, 7);
-        new StandardNetworkConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
         TestPlayer.Drag(At(west, 3, -3), At(west, 3, 3));
         var module = Road.realityLayer.GetModule<TunnelBridgeModule>();
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new OverpassesConstructionBarMenuEntryViewModel(RoadUi, RoadUi.bridgeTiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU, "Road bridge");
         Assert.True(BuildModeOverPasses.instance.enabled);
         // Along the road: refused.
         TestPlayer.Drag(At(west, 3, -3), At(west, 3, 3));
@@ -164,16 +164,18 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AStateConnectionIsAddedAndRemovedOnlyOnTheMapsBorder()
+    public void AStateConnectionIsAddedAndRemovedOnlyOnTheMapsBorderInTheScenarioEditor()
     {
-      TestPlayer.StartGame();
+      HostStartTests.Start(600);
+      CampaignAndTutorialTests.StartScenarioEditor("connections", 1000000);
       try
       {
         int border = Enumerable.Range(1, World.Size - 2).Select(x => Tile.GetIndex(x, 0))
           .First(t => !World.Block.IsBlocked(t, BlockReason.CantBuildNetwork) && !Road.At(t));
         int connections = State.instance.stateConnections.count;
 
-        new StateConnectionConstructionBarMenuEntryViewModel(null, "").Invoke();
+        // The networks menu of the scenario editor has the State's connections (an entry without a name).
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "");
         TestPlayer.Click(At(border, 0, 1), 2);
         Assert.Equal(connections, State.instance.stateConnections.count);
         TestPlayer.Click(border, 2);

@@ -65,7 +65,7 @@ namespace ProjectAutomata.Tests
         Assert.DoesNotContain(park, Player.humanPlayer.buildings);
         Assert.Same(ai, ConnectivityNetworks.Road.realityLayer.GetOwner(roadTile));
         // The player can no longer build there.
-        new BuildingConstructionBarMenuEntryViewModel(TestPlayer.Asset<Building>("Park"), null).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, "Park");
         Assert.Equal(-1, TestPlayer.FindSpot(TestPlayer.Asset<Building>("Park"), region, BuildBuildingMode.instance.rotation));
       }
       finally

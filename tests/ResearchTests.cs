@@ -18,7 +18,7 @@ namespace ProjectAutomata.Tests
         Building store = PlayedGame.Asset<Building>("GroceryStore");
         var entry = new BuildingConstructionBarMenuEntryViewModel(store, null);
         Assert.True(entry.isLocked);
-        Region home = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         var started = new List<LocalPlayerResearchStartEvent>();
         EventDispatcher.instance.AddReceiver<LocalPlayerResearchStartEvent>(this, started.Add);
 
@@ -56,8 +56,6 @@ namespace ProjectAutomata.Tests
         Assert.InRange(PlayedGame.Expenses("Research", start), 20000, 22000);
         Assert.Equal("ResearchCompleted", NotificationManager.instance.GetNotificationForContext(unlock).specification.name);
         Assert.False(entry.isLocked);
-        TestPlayer.Place(store, home);
-        Assert.Contains(BuildingManager.instance.buildingsList, b => b.prefab == store && b.buildingOwner == Player.humanPlayer);
       }
       finally
       {

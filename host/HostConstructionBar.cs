@@ -1,0 +1,119 @@
+// The construction bar of the scene "game", as the game's code builds it: the bar's commands (ConstructionBarCommand,
+// no content model: made here and registered in the game database), the HUD's bar (ConstructionBarViewModel, its
+// commands and the menu a command opens), the built-in behaviours that register what each command does (a menu of
+// buildings by category, the networks, bridges and tunnels, terraforming, resource nodes; demolishing, the eyedropper,
+// undo, the query tool, the blueprints panel) and the bar's hotkeys (a right click reopens the last menu).
+// The blueprints: the panel that the bar's blueprints command opens (its buttons, the delete popup, the cost panel and
+// the upload screen), the create mode with its screenshot camera and the place mode.
+using BuildModes;
+using Blueprints;
+using ProjectAutomata;
+using UI.BlueprintsPanel;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host {
+  public static partial class HostScenes {
+    /// <summary>The bar's commands in their order on the bar: id, name, behaviour.</summary>
+    private static readonly (string id, string name, ConstructionBarCommandBehaviour behaviour)[] s_BarCommands = {
+      ("administrative", "Headquarters", ConstructionBarCommandBehaviour.OPEN_ADMINISTRATIVE_BUILDINGS_MENU),
+      ("gatherers", "Gatherers", ConstructionBarCommandBehaviour.OPEN_GATHERERS_MENU),
+      ("farms", "Farms", ConstructionBarCommandBehaviour.OPEN_FARMS_MENU),
+      ("factories", "Factories", ConstructionBarCommandBehaviour.OPEN_FACTORIES_MENU),
+      ("logistics", "Logistics", ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU),
+      ("decorations", "Decorations", ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU),
+      ("shops", "Shops", ConstructionBarCommandBehaviour.OPEN_SHOPS_MENU),
+      ("networks", "Networks", ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU),
+      ("bridges-tunnels", "Bridges & tunnels", ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU),
+      ("terraforming", "Terraforming", ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU),
+      ("resources", "Resources", ConstructionBarCommandBehaviour.OPEN_RESOURCE_NODES_MENU),
+      ("demolish", "Demolish", ConstructionBarCommandBehaviour.START_DEMOLISH_MODE),
+      ("eyedropper", "Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE),
+      ("undo", "Undo", ConstructionBarCommandBehaviour.UNDO),
+      ("query", "Query tool", ConstructionBarCommandBehaviour.START_QUERY_TOOL),
+      ("blueprints", "Blueprints", ConstructionBarCommandBehaviour.TOGGLE_BLUEPRINTS_MENU),
+    };
+
+    /// <summary>Registers the bar's commands in the game database, once it holds the content.</summary>
+    internal static void ConstructionBarCommands() {
+      for (int i = 0; i < s_BarCommands.Length; i++) {
+        var command = ScriptableObject.CreateInstance<ConstructionBarCommand>();
+        command.name = "ConstructionBar_" + s_BarCommands[i].id;
+        command.commandId = s_BarCommands[i].id;
+        command.commandName = s_BarCommands[i].name;
+        command.behaviour = s_BarCommands[i].behaviour;
+        command.uiOrder = i;
+        HostContent.Register(command);
+      }
+    }
+
+    /// <summary>The bar on the HUD, with its behaviours and hotkeys.</summary>
+    private static void ConstructionBar(Transform hud) {
+      ConstructionBarViewModel bar = Add<ConstructionBarViewModel>(Child("ConstructionBar", hud, true));
+      // Every command fits on the bar.
+      bar.maxCommandCount = s_BarCommands.Length;
+      ConstructionBarBuiltInBehaviours behaviours = Add<ConstructionBarBuiltInBehaviours>(bar.gameObject);
+      behaviours.constructionBar = bar;
+      behaviours.hqBuilding = Asset<Building>("Headquarters");
+      behaviours.administrativeCategory = Asset<DataCategory>("Administrative");
+      behaviours.gatherersCategory = Asset<DataCategory>("GathererBuildings");
+      behaviours.farmsCategory = Asset<DataCategory>("Farms");
+      behaviours.factoriesCategory = Asset<DataCategory>("Factories");
+      behaviours.logisticsCategory = Asset<DataCategory>("Logistics");
+      behaviours.pollutionCategory = Asset<DataCategory>("Decorations");
+      behaviours.shopsCategory = Asset<DataCategory>("Commercial");
+      behaviours.openAdministrativeMenuCommand = Command("administrative");
+      behaviours.defaultOpenMenuCommand = Command("factories");
+      behaviours.scenarioEditorOpenMenuCommand = Command("resources");
+      behaviours.standardNetworksMenuName = "Networks";
+      behaviours.bridgesMenuName = "Bridges";
+      behaviours.tunnelsMenuName = "Tunnels";
+      behaviours.terraformingMenuName = "Terraforming";
+      behaviours.resourcesMenuName = "Resources";
+      ConstructionBarHotkeys hotkeys = Add<ConstructionBarHotkeys>(bar.gameObject);
+      hotkeys.constructionBar = bar;
+      hotkeys.constructionBarBehaviours = behaviours;
+      BlueprintsPanel(hud);
+    }
+
+    /// <summary>
+    /// The blueprints panel (active as the scene wakes, it hides itself), the mode that selects buildings and roads for
+    /// a new blueprint, with the camera that takes its screenshot, and the mode that places a blueprint.
+    /// </summary>
+    private static void BlueprintsPanel(Transform hud) {
+      var selection = new Material(Shader.Find("Hologram")) { name = "BlueprintSelection" };
+      BlueprintCreateMode create = Mode<BlueprintCreateMode>();
+      create.edgeSelectionMesh = new Mesh();
+      create.edgeSelectionMaterial = create.objectSelectionMaterial = selection;
+      // The screenshot camera, off until a screenshot is asked for, with its ground plane and light; the scene's suns
+      // are off while it takes one.
+      Camera camera = Add<Camera>(Child("BlueprintScreenshotCamera", create.transform, true));
+      BlueprintScreenshotMaker screenshots = Add<BlueprintScreenshotMaker>(camera.gameObject);
+      screenshots.groundPlane = Child("GroundPlane", camera.transform, true);
+      screenshots.screenshotLightSource = Add<Light>(Child("ScreenshotLight", camera.transform, true)).gameObject;
+      screenshots.sun1 = Add<Light>("Sun").gameObject;
+      screenshots.sun2 = Add<Light>("Sun2").gameObject;
+      screenshots.connectivityTilesMatColor = Color.white;
+      create.screenshotMaker = screenshots;
+      BlueprintPlaceMode place = Mode<BlueprintPlaceMode>();
+      place.validObjectMaterial = new Material(Shader.Find("Hologram")) { name = "BlueprintValid" };
+      place.invalidObjectMaterial = new Material(Shader.Find("Hologram")) { name = "BlueprintInvalid" };
+      place.rotateHint = Child("BlueprintRotateHint", hud, false);
+      place.holdButtonsToContinuePlacing.Add(KeyCode.LeftShift);
+
+      var panel = Add<UI.BlueprintsPanel.BlueprintsPanel>(Child("BlueprintsPanel", hud, true));
+      panel.newBlueprintButton = Add<Button>(Child("NewBlueprint", panel.transform, true));
+      panel.saveBlueprintButton = Add<Button>(Child("SaveBlueprint", panel.transform, true));
+      panel.deleteLayoutPopUp = Child("DeleteLayoutPopUp", panel.transform, false);
+      panel.deleteLayoutYesButton = Add<Button>(Child("Yes", panel.deleteLayoutPopUp.transform, true));
+      panel.deleteLayoutNoButton = Add<Button>(Child("No", panel.deleteLayoutPopUp.transform, true));
+      panel.costPanel = Add<BlueprintCostPanel>(Child("CostPanel", panel.transform, true));
+      panel.costPanel.totalCostEnoughColor = panel.costPanel.amountLimitNormalColor = Color.white;
+      panel.costPanel.totalCostNotEnoughColor = panel.costPanel.amountLimitRestrictedColor = Color.red;
+      panel.uploadScreen = Child("UploadScreen", panel.transform, false);
+      Add<Animator>(panel.uploadScreen);
+    }
+
+    private static ConstructionBarCommand Command(string id) => Asset<ConstructionBarCommand>("ConstructionBar_" + id);
+  }
+}
