@@ -82,9 +82,9 @@ namespace ProjectAutomata.Tests
 
     /// <summary>
     /// A tile of the region, away from the map's edges, where a rule (by default all the prefab's placement rules)
-    /// lets the player build.
+    /// lets the player build (in a context, such as the hub of a module).
     /// </summary>
-    public static int FindSpot(Building prefab, Region region, Direction rotation, int skip = 0, IBuildingPlacementRestriction rule = null)
+    public static int FindSpot(Building prefab, Region region, Direction rotation, int skip = 0, IBuildingPlacementRestriction rule = null, PlacementContext context = null)
     {
       var validator = rule ?? prefab.GetComponent<BuildingPlacementValidator>();
       var tiles = new List<int>();
@@ -94,7 +94,7 @@ namespace ProjectAutomata.Tests
         if (x < 3 || y < 3 || x > World.Size - 4 || y > World.Size - 4) continue;
         tiles.Clear();
         prefab.topology.GetAffectedTiles(tile, rotation, tiles);
-        if (validator.ValidatePlacement(prefab, Player.activeActor, new PlacementContext(), tile, rotation, tiles, null) == BuildingValidationResponse.VALID
+        if (validator.ValidatePlacement(prefab, Player.activeActor, context ?? new PlacementContext(), tile, rotation, tiles, null) == BuildingValidationResponse.VALID
             && skip-- <= 0)
           return tile;
       }
@@ -364,6 +364,48 @@ namespace ProjectAutomata.Tests
       }
       finally
       {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void AParkIsRefusedAtTheMapsCornersAndAFarmsAddFieldRestartsItsFieldsWithoutAnError()
+    {
+      TestPlayer.StartGame();
+      var errors = new List<string>();
+      Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+      Application.logMessageReceived += log;
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        double money = TestPlayer.Money(Player.humanPlayer);
+        int buildings = BuildingManager.instance.buildingsList.Count;
+
+        // Pointed at the map's corners, the park's footprint runs off the map: it is refused there.
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, "Park");
+        int last = World.Size - 1;
+        foreach (int corner in new[] { Tile.GetIndex(0, 0), Tile.GetIndex(last, 0), Tile.GetIndex(0, last), Tile.GetIndex(last, last) })
+          TestPlayer.Click(corner, 2);
+        Assert.True(BuildBuildingMode.instance.enabled);
+        Assert.Equal(buildings, BuildingManager.instance.buildingsList.Count);
+        Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
+
+        // Once the farm stands, the mode goes on with its fields; the farm's "add field" starts them again.
+        Building field = TestPlayer.Asset<Building>("WheatField");
+        Building farm = BuildingManager.instance.GetBuilding(TestPlayer.Place(TestPlayer.Asset<Building>("WheatFarm"), region, 0, ConstructionBarCommandBehaviour.OPEN_FARMS_MENU));
+        Assert.Same(field, BuildBuildingMode.instance.currentPrefab);
+        farm.GetComponent<ModuleOwner>().StartBuildNode();
+        TestPlayer.Run(2);
+        Assert.True(BuildBuildingMode.instance.enabled);
+        Assert.Same(field, BuildBuildingMode.instance.currentPrefab);
+        Assert.Same(farm, BuildBuildingMode.instance.context.hub);
+        TestPlayer.Click(TestPlayer.FindSpot(field, region, BuildBuildingMode.instance.rotation, 0, null, BuildBuildingMode.instance.context));
+        Assert.Single(farm.GetComponent<ModuleOwner>().modules);
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        Application.logMessageReceived -= log;
         Engine.Reset();
       }
     }

@@ -72,6 +72,8 @@ namespace ProjectAutomata
 
         public void PrepareAndStart(Building prefab, Action<Building> builtCallback = null, GameObject context = null)
         {
+            // A running mode stops before the new prefab is set: StartMode's restart would clear it.
+            StopModeIfRunning();
             Prepare(prefab, builtCallback, context);
             StartMode();
         }

@@ -58,9 +58,20 @@ namespace ProjectAutomata {
             return GetEdgeHeightFloat(TileEdge.GetIndex(x, y));
         }
 
+        /// <summary>
+        /// Callers also ask for tiles off the map (a building's footprint at the map's edge, the
+        /// tiles beside the last row and column): those answer with the nearest corner on the map.
+        /// </summary>
         public byte GetHeightTile(int tile) {
             Tile.GetCoordinates(tile, out int x, out int y);
-            return heights[TileEdge.GetIndex(x, y)];
+            return GetCorner(x, y);
+        }
+
+        /// <summary>
+        /// The height of a corner, or of the nearest corner on the map for one off it.
+        /// </summary>
+        private byte GetCorner(int x, int y) {
+            return heights[TileEdge.GetIndex(Mathf.Clamp(x, 0, World.Size), Mathf.Clamp(y, 0, World.Size))];
         }
 
         /// <summary>
@@ -99,8 +110,7 @@ namespace ProjectAutomata {
         }
 
         public byte GetEdgeMinHeight(int x, int y) {
-            TileEdge.GetTileEdges(Tile.GetIndex(x, y), out int sw, out int se, out int nw, out int ne);
-            return (byte) Mathf.Min(Mathf.Min(heights[sw], heights[se]), Mathf.Min(heights[nw], heights[ne]));
+            return (byte) Mathf.Min(Mathf.Min(GetCorner(x, y), GetCorner(x + 1, y)), Mathf.Min(GetCorner(x, y + 1), GetCorner(x + 1, y + 1)));
         }
 
         /// <summary>
@@ -112,8 +122,7 @@ namespace ProjectAutomata {
         }
 
         public byte GetEdgeMaxHeight(int x, int y) {
-            TileEdge.GetTileEdges(Tile.GetIndex(x, y), out int sw, out int se, out int nw, out int ne);
-            return (byte) Mathf.Max(Mathf.Max(heights[sw], heights[se]), Mathf.Max(heights[nw], heights[ne]));
+            return (byte) Mathf.Max(Mathf.Max(GetCorner(x, y), GetCorner(x + 1, y)), Mathf.Max(GetCorner(x, y + 1), GetCorner(x + 1, y + 1)));
         }
 
         /// <summary>
