@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Blueprints;
 using UnityEngine;
 using Xunit;
@@ -8,6 +9,85 @@ namespace ProjectAutomata.Tests
   /// <summary>Layouts saved by the blueprint create mode to StreamingAssets/Layouts and read back by the blueprints panel.</summary>
   public class BlueprintTests
   {
+    [Fact]
+    public void ABlueprintOfAParkAndItsRoadMadeInThePanelIsSavedListedAndPlacedElsewhereForItsCost()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        Building park = TestPlayer.Asset<Building>("Park");
+        Building first = BuildingManager.instance.GetBuilding(TestPlayer.Place(park, region));
+        int road = first.topology.GetAnyConnectionTile(first.tile, first.rotation, "Road");
+        Tile.GetCoordinates(road, out int rx, out int ry);
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
+        TestPlayer.Drag(Tile.GetIndex(rx - 1, ry), Tile.GetIndex(rx + 1, ry));
+        BuildModeConnectivityNetwork.instance.StopMode();
+
+        // The bar's blueprints command opens the panel; its "new" button starts the selection, a drag over the park
+        // and its road selects them, and the "save" button saves the blueprint, which is listed and picked to place.
+        TestPlayer.Command(ConstructionBarCommandBehaviour.TOGGLE_BLUEPRINTS_MENU);
+        var panel = Object.FindObjectOfType<UI.BlueprintsPanel.BlueprintsPanel>();
+        Assert.NotNull(panel);
+        panel.newBlueprintButton.onClick.Invoke();
+        Assert.True(BuildModes.BlueprintCreateMode.instance.enabled);
+        Tile.GetCoordinates(first.tile, out int px, out int py);
+        TestPlayer.Drag(Tile.GetIndex(System.Math.Min(px, rx) - 1, System.Math.Min(py, ry) - 1), Tile.GetIndex(System.Math.Max(px, rx) + 2, System.Math.Max(py, ry) + 1), 3);
+        Assert.True(panel.saveBlueprintButton.gameObject.activeSelf);
+        Assert.Equal(new[] { "Park" }, panel.costPanel.buildingsEntries.Select(e => e.name));
+        panel.saveBlueprintButton.onClick.Invoke();
+
+        TestPlayer.Run(1);
+        Assert.True(File.Exists(System.IO.Path.Combine(BlueprintsSaveLoad.saveFilesPath, "New Layout.layout")));
+        // Its screenshot, taken as the frame renders.
+        Assert.True(File.Exists(System.IO.Path.Combine(BlueprintScreenshotMaker.saveFilesPath, "New Layout.jpg")));
+        UI.BlueprintsPanel.BlueprintUIEntry entry = Assert.Single(panel.entries);
+        Assert.Equal("New Layout", entry.blueprintName);
+        Assert.Same(entry, panel.selectedBlueprintEntry);
+        Assert.True(BuildModes.BlueprintPlaceMode.instance.enabled);
+
+        // The player points where the cost panel lists nothing that can't be placed, and clicks.
+        int buildings = BuildingManager.instance.buildingsList.Count;
+        double money = TestPlayer.Money(Player.humanPlayer), cost = 0;
+        Vector3 parkOffset = entry.blueprint.buildingsData[0].position;
+        int spot = -1;
+        for (int k = 0; spot < 0 || panel.costPanel.hasInvalidEntries; k++)
+        {
+          int parkSpot = TestPlayer.FindSpot(park, region, first.rotation, k);
+          Assert.True(parkSpot >= 0);
+          Tile.GetCoordinates(parkSpot, out int x, out int y);
+          if (System.Math.Abs(x - px) < 6 && System.Math.Abs(y - py) < 6) continue;
+          spot = Tile.GetIndex(x - Mathf.RoundToInt(parkOffset.x), y - Mathf.RoundToInt(parkOffset.z));
+          TestPlayer.Point(spot);
+          cost = panel.costPanel.totalCost;
+        }
+        TestPlayer.Click(spot, 2);
+
+        Assert.Equal(buildings + 1, BuildingManager.instance.buildingsList.Count);
+        Building copy = BuildingManager.instance.buildingsList.Last();
+        Assert.Same(park, copy.prefab);
+        Assert.Same(Player.humanPlayer, copy.buildingOwner);
+        Assert.True(ConnectivityNetworks.Road.At(copy.topology.GetAnyConnectionTile(copy.tile, copy.rotation, "Road")));
+        Assert.True(cost > 10000);
+        Assert.Equal(money - cost, TestPlayer.Money(Player.humanPlayer), 3);
+        Assert.False(BuildModes.BlueprintPlaceMode.instance.enabled);
+
+        // The entry's delete asks first; yes deletes the file and the entry. The bar's command closes the panel.
+        panel.OpenDeleteConfirmationPopUp(entry);
+        Assert.True(panel.deleteLayoutPopUp.activeSelf);
+        panel.deleteLayoutYesButton.onClick.Invoke();
+        Assert.Empty(panel.entries);
+        Assert.False(File.Exists(System.IO.Path.Combine(BlueprintsSaveLoad.saveFilesPath, "New Layout.layout")));
+        TestPlayer.Command(ConstructionBarCommandBehaviour.TOGGLE_BLUEPRINTS_MENU);
+        Assert.False(panel.gameObject.activeSelf);
+      }
+      finally
+      {
+        if (Directory.Exists(BlueprintsSaveLoad.saveFilesPath)) Directory.Delete(BlueprintsSaveLoad.saveFilesPath, true);
+        Engine.Reset();
+      }
+    }
+
     [Fact]
     public void ASavedLayoutLoadsBackWithItsRoadsAndBridgeAroundTheSameCentre()
     {

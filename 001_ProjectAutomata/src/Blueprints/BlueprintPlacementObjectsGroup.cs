@@ -216,7 +216,8 @@ namespace Blueprints
                         placedOneWayTiles.Add(tileData);
                     }
 
-                    if (succeeded)
+                    // A building's connection tile came with its building, as the cost panel counts it.
+                    if (succeeded && !tileData.isBuildingTile)
                     {
                         int tile = Tile.GetIndex(GetChildPosConsideringRotation(tileData.position));
 

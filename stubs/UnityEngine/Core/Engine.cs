@@ -2,7 +2,8 @@
 // drives it: Engine.Step() runs one frame, Engine.Run(n) runs frames until Application.Quit or n frames.
 // Each frame advances the simulated clock by stepSeconds (scaled by Time.timeScale), loads a scene requested in the
 // frame before, then runs Start for new behaviours, FixedUpdate (per fixed step), Update, due Invokes, coroutines,
-// afterUpdate, LateUpdate, end-of-frame coroutines and due Destroys.
+// afterUpdate, LateUpdate, the cameras' rendering (nothing is drawn: the scripts on an enabled camera get OnPostRender),
+// end-of-frame coroutines and due Destroys.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,6 +56,7 @@ namespace UnityEngine {
       ResumeCoroutines(false);
       Lifecycle.Run(() => afterUpdate?.Invoke(), null);
       Lifecycle.Broadcast(mb => mb.m_LateUpdate);
+      Lifecycle.Broadcast(mb => mb.m_PostRender != null && mb.GetComponent<Camera>() is Camera camera && camera.isActiveAndEnabled ? mb.m_PostRender : null);
       ResumeCoroutines(true);
       RunDestroys();
       if (Application.s_QuitRequested) Quit();

@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.MonoBehaviour: the game's scripts. Their message methods (Awake, OnEnable,
-// Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit), public or private, own or
+// Start, FixedUpdate, Update, LateUpdate, OnPostRender, OnDisable, OnDestroy, OnApplicationQuit), public or private, own or
 // inherited, are found by reflection and called by the player loop (Engine) in the engine's order; coroutines and
 // Invoke run on the simulated clock.
 using System;
@@ -15,7 +15,7 @@ namespace UnityEngine {
     internal bool m_Started;
     internal bool m_StartQueued;
     internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
-    internal Action m_Update, m_LateUpdate, m_FixedUpdate;
+    internal Action m_Update, m_LateUpdate, m_FixedUpdate, m_PostRender;
 
     public static void print(object message) => Debug.Log(message);
 
@@ -133,6 +133,7 @@ namespace UnityEngine {
       mb.m_Update = Bind(mb, FindMessage(type, "Update"));
       mb.m_LateUpdate = Bind(mb, FindMessage(type, "LateUpdate"));
       mb.m_FixedUpdate = Bind(mb, FindMessage(type, "FixedUpdate"));
+      mb.m_PostRender = Bind(mb, FindMessage(type, "OnPostRender"));
       s_Behaviours.Add(mb);
     }
 
