@@ -2,7 +2,8 @@
 // no content model: made here and registered in the game database), the HUD's bar (ConstructionBarViewModel, its
 // commands and the menu a command opens), the built-in behaviours that register what each command does (a menu of
 // buildings by category, the networks, bridges and tunnels, terraforming, resource nodes; demolishing, the eyedropper,
-// undo, the query tool, the blueprints panel) and the bar's hotkeys (a right click reopens the last menu).
+// undo, the query tool, the blueprints panel) and the bar's hotkeys (the commands' input buttons, the terraforming
+// tools' keys; a right click reopens the last menu).
 // The blueprints: the panel that the bar's blueprints command opens (its buttons, the delete popup, the cost panel and
 // the upload screen), the create mode with its screenshot camera and the place mode.
 using BuildModes;
@@ -14,24 +15,27 @@ using UnityEngine.UI;
 
 namespace Host {
   public static partial class HostScenes {
-    /// <summary>The bar's commands in their order on the bar: id, name, behaviour.</summary>
-    private static readonly (string id, string name, ConstructionBarCommandBehaviour behaviour)[] s_BarCommands = {
-      ("administrative", "Headquarters", ConstructionBarCommandBehaviour.OPEN_ADMINISTRATIVE_BUILDINGS_MENU),
-      ("gatherers", "Gatherers", ConstructionBarCommandBehaviour.OPEN_GATHERERS_MENU),
-      ("farms", "Farms", ConstructionBarCommandBehaviour.OPEN_FARMS_MENU),
-      ("factories", "Factories", ConstructionBarCommandBehaviour.OPEN_FACTORIES_MENU),
-      ("logistics", "Logistics", ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU),
-      ("decorations", "Decorations", ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU),
-      ("shops", "Shops", ConstructionBarCommandBehaviour.OPEN_SHOPS_MENU),
-      ("networks", "Networks", ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU),
-      ("bridges-tunnels", "Bridges & tunnels", ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU),
-      ("terraforming", "Terraforming", ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU),
-      ("resources", "Resources", ConstructionBarCommandBehaviour.OPEN_RESOURCE_NODES_MENU),
-      ("demolish", "Demolish", ConstructionBarCommandBehaviour.START_DEMOLISH_MODE),
-      ("eyedropper", "Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE),
-      ("undo", "Undo", ConstructionBarCommandBehaviour.UNDO),
-      ("query", "Query tool", ConstructionBarCommandBehaviour.START_QUERY_TOOL),
-      ("blueprints", "Blueprints", ConstructionBarCommandBehaviour.TOGGLE_BLUEPRINTS_MENU),
+    /// <summary>
+    /// The bar's commands in their order on the bar: id, name, behaviour and the input button of its hotkey (undo has
+    /// none: the undo stack reads that button itself).
+    /// </summary>
+    private static readonly (string id, string name, ConstructionBarCommandBehaviour behaviour, string hotkey)[] s_BarCommands = {
+      ("administrative", "Headquarters", ConstructionBarCommandBehaviour.OPEN_ADMINISTRATIVE_BUILDINGS_MENU, null),
+      ("gatherers", "Gatherers", ConstructionBarCommandBehaviour.OPEN_GATHERERS_MENU, "GatherersMenu"),
+      ("farms", "Farms", ConstructionBarCommandBehaviour.OPEN_FARMS_MENU, "FarmsMenu"),
+      ("factories", "Factories", ConstructionBarCommandBehaviour.OPEN_FACTORIES_MENU, "FactoriesMenu"),
+      ("logistics", "Logistics", ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU, "LogisticsMenu"),
+      ("decorations", "Decorations", ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, null),
+      ("shops", "Shops", ConstructionBarCommandBehaviour.OPEN_SHOPS_MENU, "ShopsMenu"),
+      ("networks", "Networks", ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "NetworksMenu"),
+      ("bridges-tunnels", "Bridges & tunnels", ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU, "OverpassesAndTunnelsMenu"),
+      ("terraforming", "Terraforming", ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU, "TerraformingMenu"),
+      ("resources", "Resources", ConstructionBarCommandBehaviour.OPEN_RESOURCE_NODES_MENU, "ResourceNodesMenu"),
+      ("demolish", "Demolish", ConstructionBarCommandBehaviour.START_DEMOLISH_MODE, "Demolish"),
+      ("eyedropper", "Eyedropper", ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE, "Eyedropper"),
+      ("undo", "Undo", ConstructionBarCommandBehaviour.UNDO, null),
+      ("query", "Query tool", ConstructionBarCommandBehaviour.START_QUERY_TOOL, "QueryTool"),
+      ("blueprints", "Blueprints", ConstructionBarCommandBehaviour.TOGGLE_BLUEPRINTS_MENU, "Blueprints"),
     };
 
     /// <summary>Registers the bar's commands in the game database, once it holds the content.</summary>
@@ -43,6 +47,7 @@ namespace Host {
         command.commandName = s_BarCommands[i].name;
         command.behaviour = s_BarCommands[i].behaviour;
         command.uiOrder = i;
+        if (s_BarCommands[i].hotkey != null) command.hotkeyButton = GameData.instance.GetAsset<InputButton>(s_BarCommands[i].hotkey);
         HostContent.Register(command);
       }
     }
@@ -73,6 +78,12 @@ namespace Host {
       ConstructionBarHotkeys hotkeys = Add<ConstructionBarHotkeys>(bar.gameObject);
       hotkeys.constructionBar = bar;
       hotkeys.constructionBarBehaviours = behaviours;
+      // The terraforming tools' own hotkeys, which open the terraforming menu.
+      BuildModeHotkeys toolHotkeys = Add<BuildModeHotkeys>(bar.gameObject);
+      toolHotkeys.openTerraformingMenuCommand = Command("terraforming");
+      toolHotkeys.flattenHotkeyButton = Asset<InputButton>("TerraformFlatten");
+      toolHotkeys.raiseLowerHotkeyButton = Asset<InputButton>("TerraformRaiseLower");
+      toolHotkeys.buildResourceeHotkeyButton = Asset<InputButton>("TerraformBuildResource");
       BlueprintsPanel(hud);
     }
 
@@ -99,6 +110,8 @@ namespace Host {
       place.validObjectMaterial = new Material(Shader.Find("Hologram")) { name = "BlueprintValid" };
       place.invalidObjectMaterial = new Material(Shader.Find("Hologram")) { name = "BlueprintInvalid" };
       place.rotateHint = Child("BlueprintRotateHint", hud, false);
+      SerializedData.Set(place, "_rotateButton", Asset<InputButton>("RotateBuilding"));
+      SerializedData.Set(place, "_rotateBuildingAxis", Asset<InputButton>("RotateBuildingAxis"));
       place.holdButtonsToContinuePlacing.Add(KeyCode.LeftShift);
 
       var panel = Add<UI.BlueprintsPanel.BlueprintsPanel>(Child("BlueprintsPanel", hud, true));

@@ -46,7 +46,10 @@ namespace ProjectAutomata.Tests
         int end = At(start, 7, 0);
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
+        // The networks menu's key opens it, with the road in it.
+        SavegameTests.PressKey("NetworksMenu");
+        Assert.True(TestPlayer.Bar.menu.isOpen);
+        TestPlayer.Bar.menu.groups.SelectMany(g => g.entries).Single(e => e.name == "Road").Invoke();
         Assert.True(BuildModeConnectivityNetwork.instance.enabled);
         TestPlayer.Drag(start, end);
 
@@ -63,6 +66,14 @@ namespace ProjectAutomata.Tests
         // Dragging over the road that stands costs nothing more.
         TestPlayer.Drag(end, start);
         Assert.Equal(money - 320, TestPlayer.Money(Player.humanPlayer));
+
+        // A right click leaves the mode; the key now goes straight back to building roads.
+        TestPlayer.Click(start, 2, 1);
+        Assert.False(BuildModeConnectivityNetwork.instance.enabled);
+        SavegameTests.PressKey("NetworksMenu");
+        Assert.True(BuildModeConnectivityNetwork.instance.enabled);
+        Assert.Same(Road, BuildModeConnectivityNetwork.instance.network);
+        Assert.False(TestPlayer.Bar.menu.isOpen);
       }
       finally
       {

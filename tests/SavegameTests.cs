@@ -152,7 +152,7 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>The player presses and releases the key that the content binds to a button.</summary>
-    static void PressKey(string button)
+    internal static void PressKey(string button)
     {
       KeyCode key = InputManager.instance.GetKeys(GameData.instance.GetAsset<InputButton>(button))[0].keyCode;
       Input.PressKey(key, true);
