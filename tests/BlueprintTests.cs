@@ -10,31 +10,35 @@ namespace ProjectAutomata.Tests
   public class BlueprintTests
   {
     [Fact]
-    public void ABlueprintOfAParkAndItsRoadMadeInThePanelIsSavedListedAndPlacedElsewhereForItsCost()
+    public void ABlueprintOfAFarmWithItsFieldAndRoadMadeInThePanelIsSavedListedAndPlacedElsewhereForItsCost()
     {
       TestPlayer.StartGame();
       try
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
-        Building park = TestPlayer.Asset<Building>("Park");
-        Building first = BuildingManager.instance.GetBuilding(TestPlayer.Place(park, region));
+        Building farmPrefab = TestPlayer.Asset<Building>("WheatFarm");
+        Building first = BuildingManager.instance.GetBuilding(TestPlayer.Place(farmPrefab, region, 0, ConstructionBarCommandBehaviour.OPEN_FARMS_MENU));
+        // The mode goes on with the farm's fields: one field, then a right click ends it.
+        TestPlayer.Click(TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, region, BuildBuildingMode.instance.rotation, 0, null, BuildBuildingMode.instance.context));
+        TestPlayer.Click(first.tile, 2, 1);
+        Building field = Assert.Single(first.GetComponent<ModuleOwner>().modules).building;
         int road = first.topology.GetAnyConnectionTile(first.tile, first.rotation, "Road");
         Tile.GetCoordinates(road, out int rx, out int ry);
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
         TestPlayer.Drag(Tile.GetIndex(rx - 1, ry), Tile.GetIndex(rx + 1, ry));
-        BuildModeConnectivityNetwork.instance.StopMode();
+        TestPlayer.Click(road, 2, 1);
 
-        // The bar's blueprints command opens the panel; its "new" button starts the selection, a drag over the park
-        // and its road selects them, and the "save" button saves the blueprint, which is listed and picked to place.
+        // The bar's blueprints command opens the panel; its "new" button starts the selection, a drag over the farm, its
+        // field and road selects them, and the "save" button saves the blueprint, which is listed and picked to place.
         TestPlayer.Command(ConstructionBarCommandBehaviour.TOGGLE_BLUEPRINTS_MENU);
         var panel = Object.FindObjectOfType<UI.BlueprintsPanel.BlueprintsPanel>();
         Assert.NotNull(panel);
         panel.newBlueprintButton.onClick.Invoke();
         Assert.True(BuildModes.BlueprintCreateMode.instance.enabled);
-        Tile.GetCoordinates(first.tile, out int px, out int py);
-        TestPlayer.Drag(Tile.GetIndex(System.Math.Min(px, rx) - 1, System.Math.Min(py, ry) - 1), Tile.GetIndex(System.Math.Max(px, rx) + 2, System.Math.Max(py, ry) + 1), 3);
+        var corners = new[] { first.tile, field.tile, road }.Select(t => Tile.GetCoordinates(t)).ToList();
+        TestPlayer.Drag(Tile.GetIndex(corners.Min(c => c.x) - 2, corners.Min(c => c.y) - 2), Tile.GetIndex(corners.Max(c => c.x) + 2, corners.Max(c => c.y) + 2), 3);
         Assert.True(panel.saveBlueprintButton.gameObject.activeSelf);
-        Assert.Equal(new[] { "Park" }, panel.costPanel.buildingsEntries.Select(e => e.name));
+        Assert.Equal(new[] { "Wheat Farm", "Wheat Field" }, panel.costPanel.buildingsEntries.Select(e => e.name));
         panel.saveBlueprintButton.onClick.Invoke();
 
         TestPlayer.Run(1);
@@ -49,26 +53,26 @@ namespace ProjectAutomata.Tests
         // The player points where the cost panel lists nothing that can't be placed, and clicks.
         int buildings = BuildingManager.instance.buildingsList.Count;
         double money = TestPlayer.Money(Player.humanPlayer), cost = 0;
-        Vector3 parkOffset = entry.blueprint.buildingsData[0].position;
+        Vector3 farmOffset = entry.blueprint.buildingsData[0].position;
         int spot = -1;
         for (int k = 0; spot < 0 || panel.costPanel.hasInvalidEntries; k++)
         {
-          int parkSpot = TestPlayer.FindSpot(park, region, first.rotation, k);
-          Assert.True(parkSpot >= 0);
-          Tile.GetCoordinates(parkSpot, out int x, out int y);
-          if (System.Math.Abs(x - px) < 6 && System.Math.Abs(y - py) < 6) continue;
-          spot = Tile.GetIndex(x - Mathf.RoundToInt(parkOffset.x), y - Mathf.RoundToInt(parkOffset.z));
+          int farmSpot = TestPlayer.FindSpot(farmPrefab, region, first.rotation, k);
+          Assert.True(farmSpot >= 0);
+          Tile.GetCoordinates(farmSpot, out int x, out int y);
+          if (System.Math.Abs(x - corners[0].x) < 12 && System.Math.Abs(y - corners[0].y) < 12) continue;
+          spot = Tile.GetIndex(x - Mathf.RoundToInt(farmOffset.x), y - Mathf.RoundToInt(farmOffset.z));
           TestPlayer.Point(spot);
           cost = panel.costPanel.totalCost;
         }
         TestPlayer.Click(spot, 2);
 
-        Assert.Equal(buildings + 1, BuildingManager.instance.buildingsList.Count);
-        Building copy = BuildingManager.instance.buildingsList.Last();
-        Assert.Same(park, copy.prefab);
+        Assert.Equal(buildings + 2, BuildingManager.instance.buildingsList.Count);
+        Building copy = BuildingManager.instance.buildingsList.Single(b => b.prefab == farmPrefab && b != first);
         Assert.Same(Player.humanPlayer, copy.buildingOwner);
+        Assert.Same(field.prefab, Assert.Single(copy.GetComponent<ModuleOwner>().modules).building.prefab);
         Assert.True(ConnectivityNetworks.Road.At(copy.topology.GetAnyConnectionTile(copy.tile, copy.rotation, "Road")));
-        Assert.True(cost > 10000);
+        Assert.True(cost > 32000);
         Assert.Equal(money - cost, TestPlayer.Money(Player.humanPlayer), 3);
         Assert.False(BuildModes.BlueprintPlaceMode.instance.enabled);
 

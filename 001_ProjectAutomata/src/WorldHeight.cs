@@ -50,8 +50,12 @@ namespace ProjectAutomata {
             heights[TileEdge.GetIndex(x, y)] = height;
         }
 
+        /// <summary>
+        /// A corner off the map (a brush's tiles at the map's edge) answers as the nearest one on it.
+        /// </summary>
         public float GetEdgeHeightFloat(int edge) {
-            return heights[edge] * levelHeight;
+            TileEdge.GetCoordinates(edge, out int x, out int y);
+            return GetCorner(x, y) * levelHeight;
         }
 
         public float GetEdgeHeightFloat(int x, int y) {
