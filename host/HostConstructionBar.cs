@@ -85,6 +85,7 @@ namespace Host {
       toolHotkeys.raiseLowerHotkeyButton = Asset<InputButton>("TerraformRaiseLower");
       toolHotkeys.buildResourceeHotkeyButton = Asset<InputButton>("TerraformBuildResource");
       BlueprintsPanel(hud);
+      BuildingToTargetLine(hud);
     }
 
     /// <summary>
@@ -125,6 +126,24 @@ namespace Host {
       panel.costPanel.totalCostNotEnoughColor = panel.costPanel.amountLimitRestrictedColor = Color.red;
       panel.uploadScreen = Child("UploadScreen", panel.transform, false);
       Add<Animator>(panel.uploadScreen);
+    }
+
+    /// <summary>
+    /// The line a building's destinations selection draws to the destination picked, with its distance (the
+    /// selection reads its colour once the building's outline lights it up).
+    /// </summary>
+    private static void BuildingToTargetLine(Transform hud) {
+      var linePrefab = new GameObject("ConnectionLine");
+      CurvedConnectionLine line = Add<CurvedConnectionLine>(linePrefab);
+      line.lineRenderer = Add<LineRenderer>(linePrefab);
+      line.lineRenderer.sharedMaterial = new Material(Shader.Find("Line")) { name = "ConnectionLine" };
+      Resources.Add("HostPrefabs/ConnectionLine", linePrefab);
+      linePrefab.SetActive(false);
+      BuildingToTargetLine target = Add<BuildingToTargetLine>(Child("BuildingToTargetLine", hud, true));
+      target.linePrefab = line;
+      target.distanceTextfield = Add<TMPro.TextMeshProUGUI>(Child("Distance", target.transform, true));
+      target.defaultColor = Color.white;
+      target.snappedColor = Color.green;
     }
 
     private static ConstructionBarCommand Command(string id) => Asset<ConstructionBarCommand>("ConstructionBar_" + id);
