@@ -206,6 +206,7 @@ namespace Host {
       Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
+      ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       Panels(hud.transform);
       // The developer console, with the commands that act on the world.
@@ -229,6 +230,7 @@ namespace Host {
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
       Shares(human.gameObject, hud.transform);
+      HostInput.Game();
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
       Add<WorldInitializer>("WorldInitializer");

@@ -22,7 +22,8 @@ namespace ProjectAutomata.Tests
       {
         MapOverlayManager manager = MapOverlayManager.instance;
         var layers = Object.FindObjectOfType<MapLayersUI>();
-        Assert.Equal(new[] { "Grid", "Pollution", "Traffic" }, layers.overlays.Select(o => o.name).OrderBy(n => n));
+        // Each named with its toggle key.
+        Assert.Equal(new[] { "Grid (G)", "Pollution (P)", "Traffic (T)" }, layers.overlays.Select(o => o.name).OrderBy(n => n));
         MapLayersUI.MapOverlay pollution = layers.overlays.Single(o => o.overlay.id == "pollution");
         MapLayersUI.MapOverlay traffic = layers.overlays.Single(o => o.overlay.id == "traffic");
         PollutionHeatmap heatmap = ((PollutionOverlay)pollution.overlay).overlaysVolume.profile.GetSetting<PollutionHeatmap>();
@@ -49,6 +50,38 @@ namespace ProjectAutomata.Tests
         BuildBuildingMode.instance.StopMode();
         Engine.Step();
         Assert.True(traffic.visible);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheCameraModeKeysEnterAndLeaveTheFlybyAndTopDownViewsAndTheMovementKeysFly()
+    {
+      SavegameTests.StartNewGame("42");
+      try
+      {
+        CameraManager cameras = CameraManager.instance;
+        Transform camera = cameras.targetCamera.transform;
+        Assert.Equal(CameraModeType.LOCKED, cameras.activeMode.type);
+        foreach (var (key, mode) in new[] { ("ToggleFlyby", CameraModeType.FLYBY), ("ToggleFlyby", CameraModeType.LOCKED),
+                   ("ToggleTopDown", CameraModeType.TOPDOWN), ("ToggleTopDown", CameraModeType.LOCKED), ("ToggleFlyby", CameraModeType.FLYBY) })
+        {
+          SavegameTests.PressKey(key);
+          Assert.Equal(mode, cameras.activeMode.type);
+          StepSeconds(1f);
+          Assert.False(float.IsNaN(camera.position.x + camera.position.y + camera.position.z), mode + " at " + camera.position);
+        }
+
+        // Flying: the forward key moves the camera along its view.
+        Vector3 start = camera.position;
+        KeyCode forward = InputManager.instance.GetKeys(GameData.instance.GetAsset<InputButton>("CameraUp"))[0].keyCode;
+        Input.PressKey(forward, true);
+        StepSeconds(0.5f);
+        Input.PressKey(forward, false);
+        Assert.True(Vector3.Dot(camera.position - start, camera.forward) > 1f);
       }
       finally
       {

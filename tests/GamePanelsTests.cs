@@ -123,7 +123,10 @@ namespace ProjectAutomata.Tests
       {
         QueryToolUI query = QueryToolUI.instance;
         Building shop = SettlementManager.instance.settlements.First().buildings.shops.Single().building;
-        query.Toggle();
+        // The bar's commands wait for the headquarters.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Command(ConstructionBarCommandBehaviour.START_QUERY_TOOL);
+        Assert.True(query.window.activeSelf);
         TestPlayer.Point(shop.tile);
         Engine.Step();
 

@@ -46,7 +46,10 @@ namespace ProjectAutomata.Tests
         int end = At(start, 7, 0);
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new StandardNetworkConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tiers[0]).Invoke();
+        // The networks menu's key opens it, with the road in it.
+        SavegameTests.PressKey("NetworksMenu");
+        Assert.True(TestPlayer.Bar.menu.isOpen);
+        TestPlayer.Bar.menu.groups.SelectMany(g => g.entries).Single(e => e.name == "Road").Invoke();
         Assert.True(BuildModeConnectivityNetwork.instance.enabled);
         TestPlayer.Drag(start, end);
 
@@ -63,6 +66,14 @@ namespace ProjectAutomata.Tests
         // Dragging over the road that stands costs nothing more.
         TestPlayer.Drag(end, start);
         Assert.Equal(money - 320, TestPlayer.Money(Player.humanPlayer));
+
+        // A right click leaves the mode; the key now goes straight back to building roads.
+        TestPlayer.Click(start, 2, 1);
+        Assert.False(BuildModeConnectivityNetwork.instance.enabled);
+        SavegameTests.PressKey("NetworksMenu");
+        Assert.True(BuildModeConnectivityNetwork.instance.enabled);
+        Assert.Same(Road, BuildModeConnectivityNetwork.instance.network);
+        Assert.False(TestPlayer.Bar.menu.isOpen);
       }
       finally
       {
@@ -80,7 +91,7 @@ namespace ProjectAutomata.Tests
         int start = FindCross(hq.region, 8);
         int tiles = Enumerable.Range(0, World.SizeIndex).Count(Road.At);
 
-        new StandardNetworkConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
         TestPlayer.Drag(start, hq.tile);
         Assert.Equal(tiles, Enumerable.Range(0, World.SizeIndex).Count(Road.At));
 
@@ -108,7 +119,7 @@ namespace ProjectAutomata.Tests
         var module = Road.realityLayer.GetModule<TunnelBridgeModule>();
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new TunnelConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tunnelTiers[0], WormholeType.TUNNEL).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU, "Road tunnel");
         // Not an entrance: nothing is built.
         TestPlayer.Click(At(entrance, 1, 1), 2);
         Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
@@ -137,12 +148,12 @@ namespace ProjectAutomata.Tests
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         int west = FindCross(region, 7);
-        new StandardNetworkConstructionBarMenuEntryViewModel(RoadUi, RoadUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
         TestPlayer.Drag(At(west, 3, -3), At(west, 3, 3));
         var module = Road.realityLayer.GetModule<TunnelBridgeModule>();
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new OverpassesConstructionBarMenuEntryViewModel(RoadUi, RoadUi.bridgeTiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU, "Road bridge");
         Assert.True(BuildModeOverPasses.instance.enabled);
         // Along the road: refused.
         TestPlayer.Drag(At(west, 3, -3), At(west, 3, 3));
@@ -164,16 +175,18 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AStateConnectionIsAddedAndRemovedOnlyOnTheMapsBorder()
+    public void AStateConnectionIsAddedAndRemovedOnlyOnTheMapsBorderInTheScenarioEditor()
     {
-      TestPlayer.StartGame();
+      HostStartTests.Start(600);
+      CampaignAndTutorialTests.StartScenarioEditor("connections", 1000000);
       try
       {
         int border = Enumerable.Range(1, World.Size - 2).Select(x => Tile.GetIndex(x, 0))
           .First(t => !World.Block.IsBlocked(t, BlockReason.CantBuildNetwork) && !Road.At(t));
         int connections = State.instance.stateConnections.count;
 
-        new StateConnectionConstructionBarMenuEntryViewModel(null, "").Invoke();
+        // The networks menu of the scenario editor has the State's connections (an entry without a name).
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "");
         TestPlayer.Click(At(border, 0, 1), 2);
         Assert.Equal(connections, State.instance.stateConnections.count);
         TestPlayer.Click(border, 2);
