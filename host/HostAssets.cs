@@ -70,9 +70,10 @@ namespace Host {
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
       common.assets.AddRange(HostIndustry.Assets());
       common.assets.AddRange(HostInput.Categories());
+      common.assets.AddRange(HostPanels.Assets());
       // Building categories (no content model) that the buildings of the content folder name (the warehouse's
       // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
-      foreach (string category in new[] { "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
+      foreach (string category in new[] { "Administrative", "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
         var buildingCategory = Create<BuildingCategory>(category);
         buildingCategory.categoryName = category;
         buildingCategory.categoryGroupName = "buildingCategories";
@@ -125,6 +126,7 @@ namespace Host {
       baseAssets.assets.Add(Prefab("BlankVisualization", true, typeof(MeshFilter), typeof(MeshRenderer)));
       baseAssets.assets.Add(Prefab("Dust", true, typeof(ParticleSystem)));
       baseAssets.assets.AddRange(HostIndustry.PanelContents());
+      baseAssets.assets.AddRange(HostPanels.PanelContents());
       baseAssets.assets.AddRange(HostTransport.Assets());
       // A network piece for each of the 16 ways a road tile connects to its four neighbours.
       var roadVisualizations = Create<ConnectivityNetworkVisualizationList>("RoadVisualizations");

@@ -50,17 +50,32 @@ namespace ProjectAutomata {
             heights[TileEdge.GetIndex(x, y)] = height;
         }
 
+        /// <summary>
+        /// A corner off the map (a brush's tiles at the map's edge) answers as the nearest one on it.
+        /// </summary>
         public float GetEdgeHeightFloat(int edge) {
-            return heights[edge] * levelHeight;
+            TileEdge.GetCoordinates(edge, out int x, out int y);
+            return GetCorner(x, y) * levelHeight;
         }
 
         public float GetEdgeHeightFloat(int x, int y) {
             return GetEdgeHeightFloat(TileEdge.GetIndex(x, y));
         }
 
+        /// <summary>
+        /// Callers also ask for tiles off the map (a building's footprint at the map's edge, the
+        /// tiles beside the last row and column): those answer with the nearest corner on the map.
+        /// </summary>
         public byte GetHeightTile(int tile) {
             Tile.GetCoordinates(tile, out int x, out int y);
-            return heights[TileEdge.GetIndex(x, y)];
+            return GetCorner(x, y);
+        }
+
+        /// <summary>
+        /// The height of a corner, or of the nearest corner on the map for one off it.
+        /// </summary>
+        private byte GetCorner(int x, int y) {
+            return heights[TileEdge.GetIndex(Mathf.Clamp(x, 0, World.Size), Mathf.Clamp(y, 0, World.Size))];
         }
 
         /// <summary>
@@ -99,8 +114,7 @@ namespace ProjectAutomata {
         }
 
         public byte GetEdgeMinHeight(int x, int y) {
-            TileEdge.GetTileEdges(Tile.GetIndex(x, y), out int sw, out int se, out int nw, out int ne);
-            return (byte) Mathf.Min(Mathf.Min(heights[sw], heights[se]), Mathf.Min(heights[nw], heights[ne]));
+            return (byte) Mathf.Min(Mathf.Min(GetCorner(x, y), GetCorner(x + 1, y)), Mathf.Min(GetCorner(x, y + 1), GetCorner(x + 1, y + 1)));
         }
 
         /// <summary>
@@ -112,8 +126,7 @@ namespace ProjectAutomata {
         }
 
         public byte GetEdgeMaxHeight(int x, int y) {
-            TileEdge.GetTileEdges(Tile.GetIndex(x, y), out int sw, out int se, out int nw, out int ne);
-            return (byte) Mathf.Max(Mathf.Max(heights[sw], heights[se]), Mathf.Max(heights[nw], heights[ne]));
+            return (byte) Mathf.Max(Mathf.Max(GetCorner(x, y), GetCorner(x + 1, y)), Mathf.Max(GetCorner(x, y + 1), GetCorner(x + 1, y + 1)));
         }
 
         /// <summary>
