@@ -109,9 +109,11 @@ namespace Host {
       deadline.maxScorePenalty = 500;
       common.assets.Add(profit);
       common.assets.Add(deadline);
+      common.assets.AddRange(HostScenes.ScenarioAssets());
       var baseManifest = Create<GameDataManifest>("BaseModule");
       baseManifest.gameModule = baseModule;
-      baseManifest.assets.Add(theme);
+      // The theme is the module's, and the player's choice before a module is set: always loaded.
+      common.assets.Add(theme);
 
       var gameData = Create<GameData>("GDB");
       gameData.commonManifest = common;
