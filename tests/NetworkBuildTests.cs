@@ -203,6 +203,9 @@ namespace ProjectAutomata.Tests
       finally
       {
         Engine.Reset();
+        // The editor's setup made the mod that its scenarios are exported to.
+        string mod = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.dataPath), "Mods", "ExportedScenarios");
+        if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
       }
     }
   }
