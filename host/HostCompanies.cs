@@ -67,11 +67,17 @@ namespace Host {
         contracts.iconPrefab = contractIcon;
         contracts.contractOfferedEvent = contracts.contractAcceptedEvent = contracts.contractRejectedEvent = silence;
         contracts.contractCompletedEvent = contracts.contractFailedEvent = silence;
+        // An advancement's contracts are paid off at twice the market price (an advancement contract's own default); the
+        // permit holder is told when the town has advanced (a world event outside the daily roll).
+        var advancement = settlement.GetComponent<SettlementAdvancement>();
+        advancement.payoutPriceMarkup = 2;
+        advancement.completedWorldEvent = data.GetAsset<StaticWorldEventData>("TownAdvanced");
       }
       foreach (Building building in data.GetAssets<Building>()) {
         if (!building.GetComponent<TownCenter>()) continue;
         building.gameObject.AddComponent<ContractsTarget>();
-        building.gameObject.AddComponent<ContractConsumeStorage>();
+        // Room for two truckloads: a truck reserves its load in the storage before it sets off.
+        building.gameObject.AddComponent<ContractConsumeStorage>().slots = 20;
         if (!building.GetComponent<BuildingLogistics>()) building.gameObject.AddComponent<BuildingLogistics>();
       }
 

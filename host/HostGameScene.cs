@@ -113,7 +113,9 @@ namespace Host {
       money.permitPurchaseCategory = Asset<MoneyBillCategory>("PermitPurchase");
       money.terraformingCategory = Asset<MoneyBillCategory>("Terraforming");
       money.contracts = Asset<MoneyBillCategory>("Contracts");
-      Add<GlobalMarket>("GlobalMarket").priceModifierFormula = Asset<Formula>("MarketPriceModifier");
+      GlobalMarket market = Add<GlobalMarket>("GlobalMarket");
+      market.priceModifierFormula = Asset<Formula>("MarketPriceModifier");
+      market.upkeepComponentFormula = Asset<Formula>("UpkeepPriceComponent");
       Add<AuctionsManager>("AuctionsManager");
       AiPlayerManager ai = Add<AiPlayerManager>("AiPlayerManager");
       ai.defaultNameList = Asset<AiPlayerNameList>("DefaultCompanyNames");

@@ -52,6 +52,21 @@ namespace Host {
       viewModel.destinationSelectionUi.gameObject.SetActive(false);
       viewModel.warehouseSelectionUI = Child<BuildingOverviewUI>("Warehouses", destinations.transform);
       viewModel.warehouseSelectionUI.gameObject.SetActive(false);
+      // The destinations list offers what takes the product of the slot being set, and the places of the player's
+      // contracts for it: a data binding hands the slot's product to the list's filter (which no code sets).
+      var root = destinations.AddComponent<UI.DataBindings.DataBindingGameObjectRoot>();
+      root.context = destinations;
+      var panel = destinations.AddComponent<UI.DataBindings.DataBindingGameObjectComponentRoot>();
+      panel.root = root;
+      panel.componentType = UI.SerializableType.Get(typeof(DestinationsPanelViewModel));
+      var slot = destinations.AddComponent<UI.DataBindings.DataBindingNode>();
+      slot.parentBinding = panel;
+      slot.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(DestinationsPanelViewModel).GetProperty("selectedSlot"));
+      var product = destinations.AddComponent<UI.DataBindings.DataBindingGenericLeaf>();
+      product.dataBinding = slot;
+      product.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(ManualDestinationSlot).GetProperty("product"));
+      product.genericTargetObject = viewModel.destinationSelectionUi;
+      product.genericTargetField = UI.SerializableFieldPropertyInfo.Get(typeof(BuildingOverviewUI).GetProperty("productOutputFilter"));
       Resources.Add("HostPrefabs/DestinationsPanel", destinations);
       return new Object[] { destinations };
     }
@@ -98,14 +113,26 @@ namespace Host {
           warehouse.shopTag = GameData.instance.GetAsset<BuildingTag>("Shop");
           warehouse.clientsStat = HostContent.Register(Stat(building.name + "Clients"));
         }
+        // Where trucks stop at a building, which the model looks up among the children of the look it adds (missing art:
+        // the blank one, which has none): on the building's tile beside its road connection.
+        BuildingConnectionManager connector = building.GetComponent<BuildingConnectionManager>();
+        Connection entrance = connector ? connector.connections?.FirstOrDefault(c => c.network == "Road") : null;
+        if (entrance != null && connector.parkingPath.Length == 0) {
+          var spot = new GameObject("ParkingSpot").transform;
+          spot.SetParent(building.transform, false);
+          spot.localPosition = new Vector3(entrance.x, 0, entrance.y) - Tile.GetRotation(entrance.direction) * Vector3.forward;
+          spot.localRotation = Tile.GetRotation(Tile.InvertDirection(entrance.direction));
+          connector.parkingPath = new[] { spot };
+        }
         // A farm's field grows its crop without resource nodes; the field's model has no field for it.
         Field field = building.GetComponent<Field>();
         if (field) field.maxResources = 0;
       }
-      // A shop belongs to the settlement types and tiers that place it, which its model doesn't set: the town's.
+      // A shop belongs to the settlement types and tiers that place it, which its model doesn't set: the town's. Every
+      // town has the grocery store from its first tier; the other shops are those a town advancing picks from.
       foreach (Shop shop in loaded.OfType<Building>().Select(b => b.GetComponent<Shop>()).Where(s => s)) {
         shop.settlementTypes = GameData.instance.GetAssets<SettlementType>();
-        shop.settlementTiers = GameData.instance.GetAssets<SettlementTier>();
+        shop.settlementTiers = GameData.instance.GetAssets<SettlementTier>().Where(t => shop.name == "GroceryStore" || t.tierId > 0).ToList();
       }
       // Food sells in amounts up to a cap per shop, read from the product categories' modifiers.
       var modifiers = GameData.instance.GetAsset<ProductCategoryModifierInfo>("ProductCategoryModifiers");

@@ -61,7 +61,8 @@ namespace Host {
       Indexable<WorldOptionInt, int>("preset", "Preset", s_World, 0, new[] { 0 }, "Custom");
       // Difficulty.
       list.startingLoan = Difficulty<DifficultyOptionFloat, float>("StartingLoan", "Starting loan", 2, new[] { 0f, 1f, 2f, 5f }, "None", "1M", "2M", "5M");
-      list.prices = Difficulty<DifficultyOptionFloat, float>("prices", "Prices", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
+      // The game adds the prices option to 1 (a shop's price, a contract's reward, an event's fine): an offset, not a factor.
+      list.prices = Difficulty<DifficultyOptionFloat, float>("prices", "Prices", 1, new[] { -0.25f, 0f, 0.25f }, "Low", "Normal", "High");
       list.upkeep = Difficulty<DifficultyOptionFloat, float>("upkeep", "Upkeep", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
       list.dispatch = Difficulty<DifficultyOptionFloat, float>("dispatch", "Dispatch", 1, new[] { 0.75f, 1f, 1.25f }, "Low", "Normal", "High");
       list.resourceFrequency = Difficulty<DifficultyOptionInt, int>("ResourceFrequency", "Resource sites", 1, new[] { 0, 1, 2 }, "Many", "Normal", "Few");

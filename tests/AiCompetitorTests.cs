@@ -139,8 +139,8 @@ namespace ProjectAutomata.Tests
       {
         DifficultyParameters player = GameParametersManager.instance.GetDifficultyParameters(Player.humanPlayer);
         DifficultyParameters competitor = GameParametersManager.instance.GetDifficultyParameters(Competitor());
-        Assert.Equal((1.25f, 0.75f, 1f), (player.upkeep, player.prices, player.dispatch));
-        Assert.Equal((1f, 1f, 1f), (competitor.upkeep, competitor.prices, competitor.dispatch));
+        Assert.Equal((1.25f, -0.25f, 1f), (player.upkeep, player.prices, player.dispatch));
+        Assert.Equal((1f, 0f, 1f), (competitor.upkeep, competitor.prices, competitor.dispatch));
       }
       finally
       {

@@ -121,5 +121,39 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void AContractForOreIsDeliveredByTheMinesTrucksSentToTheTownHallFromItsDestinationsTabAndPaid()
+    {
+      CompanyGame.Start(1);
+      try
+      {
+        HumanPlayer human = Player.humanPlayer;
+        DeliveryContract contract = UntilAContractIsAuctioned();
+        Assert.Equal("IronOre", contract.product.name);
+        WinTheAuction();
+        Building hall = contract.target.building;
+        Building mine = PlayedGame.Place("IronMine", hall.tile);
+        mine.storage.Put(contract.product, contract.amount);
+
+        // The destinations tab lists the town hall among the places that take the mine's ore, for the contract.
+        var tab = PlayedGame.OpenTab(mine, "Destinations").GetComponent<DestinationsPanelViewModel>();
+        tab.BeginDestinationSelection(tab.slots[0]);
+        Assert.True(TestPlayer.Run(120, () => tab.destinationSelectionUi.groups.SelectMany(g => g.buildings).Any(b => b.building == hall)));
+        tab.SelectDestination(hall);
+        Assert.Same(contract.product, tab.slots[0].product);
+
+        // The mine's trucks carry the ore to the town hall, and the town pays the reward once it is all there.
+        Assert.True(CompanyGame.Until(() => contract.fulfilled, 20));
+        CompanyGame.Days(1);
+        Assert.Equal(0, mine.storage.Count(contract.product));
+        Assert.Equal(contract.reward.money, ((MoneyAgent)human.money).GetIncome(GameDate.MIN_DATE, TimeManager.instance.today, MoneyManager.instance.contracts));
+        Assert.Empty(human.contracts.activeContracts);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }

@@ -48,7 +48,9 @@ namespace ProjectAutomata.Tests
           }
         };
         ProductDefinition ore = GameData.instance.GetAsset<ProductDefinition>("IronOre");
-        Assert.Equal(5, market.GetPricingInfo(ore).price);
+        // Ore's price covers the mine's upkeep over a batch: 5 + a day's upkeep (a month's, thirty days) times 10 days.
+        Upkeep mineUpkeep = GameData.instance.GetAsset<Building>("IronMine").GetComponent<Upkeep>();
+        Assert.Equal(5 + mineUpkeep.GetMonthlyUpkeep(Upkeep.GetMonthlyUpkeepOptions.PURE) / 30 * 10, market.GetPricingInfo(ore).price, 1);
 
         // Both loans skip their first month; on the first day of the third month each takes its first payment.
         Assert.True(CompanyGame.Until(() => TimeManager.instance.today >= new GameDate(1, 3, 1), 70));

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -25,14 +26,15 @@ namespace ProjectAutomata.Tests
         Assert.Same(warehouse.logistics, slot.destination);
         Assert.Same(wheat, slot.product);
 
-        // Once the crop is in, a truck drives it along the roads.
+        // Once the crop is in, a truck drives it along the roads (and into the yard of the building at either end).
         PlayedGame.RunDays(33);
         TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
         Vehicle truck = VehicleManager.instance.vehicles.Single();
         Vector3 from = truck.transform.position;
         for (int i = 0; i < 120; i++) Engine.Step();
         Assert.NotEqual(from, truck.transform.position);
-        Assert.True(ConnectivityNetworks.Road.realityLayer.At(Tile.GetIndex(truck.transform.position)));
+        int at = Tile.GetIndex(truck.transform.position);
+        Assert.True(ConnectivityNetworks.Road.realityLayer.At(at) || BuildingManager.instance.GetBuilding(at) == farm || BuildingManager.instance.GetBuilding(at) == warehouse);
 
         // The warehouse keeps the wheat for the buildings around it: the mill's own trucks fetch it and it grinds.
         PlayedGame.RunDays(25);
@@ -82,6 +84,61 @@ namespace ProjectAutomata.Tests
       {
         Engine.Reset();
       }
+    }
+
+    [Fact]
+    public void GoodsSentBetweenTwoBuildingsThatShareOneRoadTileArriveAndTheTripIsPaid()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        Building warehousePrefab = PlayedGame.Asset<Building>("Warehouse"), farmPrefab = PlayedGame.Asset<Building>("WheatFarm");
+        // A warehouse and a farm that face one road tile: the truck's road between them is that tile alone.
+        (int tile, Direction rotation) farmSpot = default;
+        var warehouseSpot = PlayedGame.FindSpot(warehousePrefab, SettlementManager.instance.settlements.First().region.center,
+          also: (tile, rotation) => (farmSpot = FacingSpot(farmPrefab, warehousePrefab, tile, rotation)).tile >= 0);
+        Building warehouse = PlayedGame.Place(warehousePrefab, warehouseSpot), farm = PlayedGame.Place(farmPrefab, farmSpot);
+        farm.storage.Put(wheat, 8);
+        PlayedGame.SendTo(farm, warehouse);
+        GameDate start = TimeManager.instance.today;
+
+        PlayedGame.RunDays(10);
+        Assert.Equal(8, warehouse.storage.Count(wheat));
+        Assert.Equal(0, farm.storage.Count(wheat));
+        Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    /// <summary>Where a building fits with its road connection on the tile that another one, not yet placed, connects to.</summary>
+    static (int tile, Direction rotation) FacingSpot(Building prefab, Building other, int otherTile, Direction otherRotation)
+    {
+      var taken = new List<int>();
+      other.topology.GetAffectedTiles(otherTile, otherRotation, taken);
+      var shared = new List<int>();
+      other.topology.GetConnectionTiles(shared, otherTile, otherRotation);
+      var affected = new List<int>();
+      var connections = new List<int>();
+      Tile.GetCoordinates(shared.Single(), out int cx, out int cy);
+      for (int x = cx - 2; x <= cx + 2; x++)
+        for (int y = cy - 2; y <= cy + 2; y++)
+          foreach (Direction rotation in new[] { Direction.South, Direction.West, Direction.North, Direction.East })
+          {
+            if (!Tile.IsValid(x, y)) continue;
+            int tile = Tile.GetIndex(x, y);
+            affected.Clear();
+            connections.Clear();
+            prefab.topology.GetAffectedTiles(tile, rotation, affected);
+            prefab.topology.GetConnectionTiles(connections, tile, rotation);
+            if (connections.SequenceEqual(shared) && !affected.Any(t => t < 0 || taken.Contains(t) || ConnectivityNetworks.Road.realityLayer.At(t))
+              && prefab.validator.ValidatePlacement(prefab, Player.humanPlayer, new PlacementContext(), tile, rotation, affected) == BuildingValidationResponse.VALID)
+              return (tile, rotation);
+          }
+      return (-1, Direction.South);
     }
   }
 }

@@ -59,9 +59,14 @@ namespace ProjectAutomata.Tests
     internal static Building Place(string prefabName, int near, Building hub = null, bool offRoad = false, Func<int, Direction, bool> also = null)
     {
       Building prefab = Asset<Building>(prefabName);
-      var (tile, rotation) = FindSpot(prefab, near, hub, offRoad, also);
-      Tile.GetCoordinates(tile, out int x, out int y);
-      Building building = Building.Create(prefab, x, y, rotation, Player.humanPlayer, hub ? hub.gameObject : null);
+      return Place(prefab, FindSpot(prefab, near, hub, offRoad, also), hub);
+    }
+
+    /// <summary>Places a building for the player on a spot found (a module for its hub), as the building mode does.</summary>
+    internal static Building Place(Building prefab, (int tile, Direction rotation) spot, Building hub = null)
+    {
+      Tile.GetCoordinates(spot.tile, out int x, out int y);
+      Building building = Building.Create(prefab, x, y, spot.rotation, Player.humanPlayer, hub ? hub.gameObject : null);
       Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
       return building;
     }

@@ -55,6 +55,9 @@ namespace ProjectAutomata.Tests
         shop.storage.Put(bread, 10, Player.humanPlayer);
         double money = MoneyManager.instance.GetBalance(Player.humanPlayer.money);
         float price = shop.GetPrice(bread, Player.humanPlayer);
+        // At Normal prices the shop sells at the market's price with its modifier (the difficulty adds nothing).
+        ProductPricingInfo market = GlobalMarket.instance.GetPricingInfo(bread);
+        Assert.Equal(market.price * (1 + market.modifier), price, 2);
 
         PlayedGame.RunDays(interval - 2);
         Assert.Equal(10, shop.storage.Count(bread));
@@ -66,6 +69,46 @@ namespace ProjectAutomata.Tests
         PlayedGame.RunDays(interval);
         Assert.Equal(10 - 2 * demand, shop.storage.Count(bread));
         Assert.Equal(2 * demand, shop.GetSoldCount(Player.humanPlayer, bread, GameDate.MIN_DATE, TimeManager.instance.today));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ATownAdvancesToItsNextTierOnceItsBreadIsDeliveredAndItBuildsTheShopThePlayerPicked()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var bread = PlayedGame.Asset<ProductDefinition>("Bread");
+        var town = (Settlement)SettlementManager.instance.settlements.First(s => s.advancement.canAdvance);
+        TestPlayer.PlaceHq(town.region);
+        SettlementTier next = town.tier.nextTier;
+        // The town at its limit starts its advancement (here from the developer console), which the holder of its
+        // region's permit accepts: bread to deliver to the town hall, or to pay off at twice the market price.
+        Assert.True(DevConsole.Console.ExecuteCommand("advance_town " + town.settlementName));
+        Assert.True(town.advancement.isAdvancing);
+        AdvancementContract contract = town.advancement.contracts.Single();
+        Assert.Same(bread, contract.product);
+        Assert.Same(Player.humanPlayer, contract.acceptedActor);
+        Assert.Equal(2 * contract.amount * GlobalMarket.instance.GetPricingInfo(bread).price, contract.payOutSum, 0);
+        // The player picks the town's new shop among those of the next tier that it has not (as the advancement view's
+        // button does), and trucks the bread from a bakery.
+        Shop shop = town.advancement.possibleShops.Single();
+        Assert.DoesNotContain(town.buildings.shops, s => s.building.prefab == shop.building);
+        town.advancement.SelectShop(shop);
+        Building hall = town.buildings.contractTarget.building;
+        Building bakery = PlayedGame.Place("Bakery", hall.tile);
+        bakery.storage.Put(bread, contract.amount);
+        PlayedGame.SendTo(bakery, hall);
+
+        PlayedGame.RunDays(15);
+        Assert.Equal(contract.amount, contract.delivered);
+        Assert.Same(next, town.tier);
+        Assert.False(town.advancement.isAdvancing);
+        Assert.True(town.buildingQueue.HasRequestForBuilding(shop.building) || town.buildings.shops.Any(s => s.building.prefab == shop.building));
       }
       finally
       {

@@ -52,7 +52,8 @@ namespace ProjectAutomata
 
         public override void ReleaseReservation(StorageReservationHandle reservation)
         {
-            if (_contractTarget.TryGetContract(reservation.reserver, reservation.definition, out var c))
+            // A contract's reservation is released after the delivery that completes the contract, too.
+            if (_contractReservations.ContainsReservation(reservation))
             {
                 _contractReservations.RemoveReservation(reservation);
                 _contractTarget.OnReservationReleased(reservation);
