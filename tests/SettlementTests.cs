@@ -55,9 +55,11 @@ namespace ProjectAutomata.Tests
         shop.storage.Put(bread, 10, Player.humanPlayer);
         double money = MoneyManager.instance.GetBalance(Player.humanPlayer.money);
         float price = shop.GetPrice(bread, Player.humanPlayer);
-        // At Normal prices the shop sells at the market's price with its modifier (the difficulty adds nothing).
+        // At Normal prices the shop sells at the market's price with its modifier (the difficulty adds nothing), times
+        // the player's own price modifier (world events).
         ProductPricingInfo market = GlobalMarket.instance.GetPricingInfo(bread);
-        Assert.Equal(market.price * (1 + market.modifier), price, 2);
+        float events = Player.humanPlayer.modifiers.GetProductPriceModifier(bread, shop.building.region);
+        Assert.Equal(market.price * (1 + market.modifier) * events, price, 2);
 
         PlayedGame.RunDays(interval - 2);
         Assert.Equal(10, shop.storage.Count(bread));
