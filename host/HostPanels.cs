@@ -3,7 +3,7 @@
 // a warehouse can build, the region tab of a town hall and the town's advancement tab with its contracts; and the rows
 // of the destinations tab, one for each of its slots. Each view reads the panel's building through a data binding of
 // its own object, as a tab's prefab does. Once the content folder is read: the category of the warehouses' depots, the
-// region tab's permit, the town hall's advancement tab, the towns' pay-off markup and the sales budget's entries.
+// region tab's permit, the town hall's advancement tab and the sales budget's entries.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -58,11 +58,9 @@ namespace Host {
         RegionTabViewModel region = module.GetComponent<RegionTabViewModel>();
         if (region) region.fullPermit = data.GetAsset<PermitType>("FullPermit");
       }
-      // The town hall shows its town's advancement while the player's town advances; a town is paid off its
-      // advancement's contracts at twice the market price.
+      // The town hall shows its town's advancement while the player's town advances.
       BuildingPanelModule advancement = loaded.OfType<BuildingPanelModule>().Single(m => m.GetComponent<SettlementAdvancementUIView>());
       foreach (TownCenter town in loaded.OfType<Building>().Select(b => b.GetComponent<TownCenter>()).Where(t => t)) town.advancementModule = advancement;
-      foreach (Settlement settlement in loaded.OfType<Settlement>()) settlement.GetComponent<SettlementAdvancement>().payoutPriceMarkup = 2;
       // The product and sales budget screens' figures: what the towns' shops sold, the demand and what they had in stock.
       SalesEntry("Sales", BudgetEntryType.SALES, Color.green);
       SalesEntry("Demand", BudgetEntryType.DEMAND, Color.red);
