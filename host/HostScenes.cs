@@ -77,7 +77,6 @@ namespace Host {
       menu.savegameUi.dialog = menu.dialog;
       menu.savegameUi.dialogs = menu.dialogs;
       DifficultyScreenViewModel newGame = HostNewGame.Screen(shown.transform, menu.dialog);
-      BugReportForm(menu, shown.transform);
       // The scenarios screen: the scenarios of the game database (the exported ones among them) to pick and play.
       GameObject scenarios = Child("ScenariosScreen", shown.transform, false);
       ScenarioLoadUIViewModel scenarioScreen = Add<ScenarioLoadUIViewModel>(scenarios);
@@ -115,6 +114,7 @@ namespace Host {
       Add<GameOptionsInitializer>("GameOptionsInitializer");
       Add<GameModuleRepositoryLoader>("GameModuleRepositoryLoader");
       MenuScreens(menu, newGame, scenarios);
+      BugReportForm(menu, shown.transform);
     }
 
     private static EasyDialog Dialog(Transform parent) {
