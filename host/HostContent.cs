@@ -77,9 +77,11 @@ namespace Host {
       Register(Personality());
       AiPlayer competitor = Register(AiPlayerPrefab(road, data.GetAsset<Building>("Headquarters")));
 
+      HostScenes.ConstructionBarCommands();
       HostTransport.Complete(loaded);
       HostRail.Complete(loaded);
       HostIndustry.Complete(loaded);
+      HostPanels.Complete(loaded);
       // The world events of the content folder take part in the daily roll, which draws the events whose trigger mode
       // is MANUAL: their model has no field for it. The seasons have no model at all.
       foreach (StaticWorldEventData worldEvent in loaded.OfType<StaticWorldEventData>()) worldEvent.triggerMode = WorldEventTriggerMode.MANUAL;

@@ -113,7 +113,9 @@ namespace Host {
       money.permitPurchaseCategory = Asset<MoneyBillCategory>("PermitPurchase");
       money.terraformingCategory = Asset<MoneyBillCategory>("Terraforming");
       money.contracts = Asset<MoneyBillCategory>("Contracts");
-      Add<GlobalMarket>("GlobalMarket").priceModifierFormula = Asset<Formula>("MarketPriceModifier");
+      GlobalMarket market = Add<GlobalMarket>("GlobalMarket");
+      market.priceModifierFormula = Asset<Formula>("MarketPriceModifier");
+      market.upkeepComponentFormula = Asset<Formula>("UpkeepPriceComponent");
       Add<AuctionsManager>("AuctionsManager");
       AiPlayerManager ai = Add<AiPlayerManager>("AiPlayerManager");
       ai.defaultNameList = Asset<AiPlayerNameList>("DefaultCompanyNames");
@@ -208,7 +210,9 @@ namespace Host {
       Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
+      ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
+      Panels(hud.transform);
       // The developer console, with the commands that act on the world.
       PAConsole console = Add<PAConsole>("DevConsole");
       console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);
@@ -227,7 +231,7 @@ namespace Host {
           id = "End Game", panel = (RectTransform)endGamePanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
           openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
         }
-      }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).ToArray());
+      }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
       Shares(human.gameObject, hud.transform);
       HostInput.Game();
@@ -301,6 +305,7 @@ namespace Host {
       var flyby = Add<FlybyCameraMode>(Child("Flyby", camera.transform, true));
       Mode(flyby, CameraModeType.FLYBY);
       SerializedData.Set(cameras, "_flybyMode", flyby);
+      CameraControls(camera);
 
       var labelsRoot = new GameObject("ObjectLabels", typeof(RectTransform));
       labelsRoot.transform.SetParent(Add<Canvas>("Labels").transform);

@@ -114,6 +114,7 @@ namespace Host {
       Add<GameOptionsInitializer>("GameOptionsInitializer");
       Add<GameModuleRepositoryLoader>("GameModuleRepositoryLoader");
       MenuScreens(menu, newGame, scenarios);
+      BugReportForm(menu, shown.transform);
     }
 
     private static EasyDialog Dialog(Transform parent) {

@@ -100,6 +100,38 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void TheCameraModeKeysEnterAndLeaveTheFlybyAndTopDownViewsAndTheMovementKeysFly()
+    {
+      SavegameTests.StartNewGame("42");
+      try
+      {
+        CameraManager cameras = CameraManager.instance;
+        Transform camera = cameras.targetCamera.transform;
+        Assert.Equal(CameraModeType.LOCKED, cameras.activeMode.type);
+        foreach (var (key, mode) in new[] { ("ToggleFlyby", CameraModeType.FLYBY), ("ToggleFlyby", CameraModeType.LOCKED),
+                   ("ToggleTopDown", CameraModeType.TOPDOWN), ("ToggleTopDown", CameraModeType.LOCKED), ("ToggleFlyby", CameraModeType.FLYBY) })
+        {
+          SavegameTests.PressKey(key);
+          Assert.Equal(mode, cameras.activeMode.type);
+          StepSeconds(1f);
+          Assert.False(float.IsNaN(camera.position.x + camera.position.y + camera.position.z), mode + " at " + camera.position);
+        }
+
+        // Flying: the forward key moves the camera along its view.
+        Vector3 start = camera.position;
+        KeyCode forward = InputManager.instance.GetKeys(GameData.instance.GetAsset<InputButton>("CameraUp"))[0].keyCode;
+        Input.PressKey(forward, true);
+        StepSeconds(0.5f);
+        Input.PressKey(forward, false);
+        Assert.True(Vector3.Dot(camera.position - start, camera.forward) > 1f);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void ConsoleCommandsActOnTheRunningGameAndMarkItAsCheated()
     {
       SavegameTests.StartNewGame("42");
@@ -111,6 +143,12 @@ namespace ProjectAutomata.Tests
 
         // The one command the game lists as no cheat leaves the game unmarked.
         Assert.True(Console.ExecuteCommand("iworkedhard"));
+        Assert.False(EndGameManager.instance.usedCheats);
+
+        // A line whose arguments don't parse is refused, with the reason in the console's log, and runs nothing.
+        Assert.False(Console.ExecuteCommand("smallloan lots"));
+        Assert.StartsWith("[Error] Bad command line 'smallloan lots'", Console.loggedLines.Last());
+        Assert.False(Console.ExecuteCommand("smallloan"));
         Assert.False(EndGameManager.instance.usedCheats);
 
         Assert.True(Console.ExecuteCommand("smallloan 5000"));

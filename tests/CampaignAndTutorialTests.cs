@@ -63,12 +63,15 @@ namespace ProjectAutomata.Tests
         Assert.Equal(0, AiPlayerManager.instance.aiPlayers.count);
         Assert.Equal("Welcome", tutorial.step.name);
 
-        // The welcome has no objective: the player reads it and presses Next.
-        Assert.True(tutorial.CanAdvanceTutorial());
-        tutorial.AdvanceTutorial();
+        // The tutorial's panel opened with it. The welcome has no objective: the player reads it and presses Next.
+        TutorialViewModel panel = Resources.FindObjectsOfTypeAll<TutorialViewModel>().Single();
+        Assert.True(panel.gameObject.activeInHierarchy);
+        Assert.Equal("Welcome! Press Next to begin.", panel.stepDescription);
+        Assert.True(panel.nextButtonVisible);
+        panel.Next();
         StepSeconds(0.1f);
-        Assert.Equal("Wait", tutorial.step.name);
-        Assert.False(tutorial.CanAdvanceTutorial());
+        Assert.Equal("Watch the calendar for a moment.", panel.stepDescription);
+        Assert.False(panel.canAdvance);
 
         // Each step's objectives complete in turn and move the tutorial on: the wait, then the world event it shows.
         StepSeconds(3f);
@@ -87,7 +90,7 @@ namespace ProjectAutomata.Tests
     /// The player opens the menu's scenario editor, names the scenario, picks a company value to reach within a year on a
     /// small map and starts the editor (ScenarioEditorGenerationOptions.StartGeneration).
     /// </summary>
-    static void StartScenarioEditor(string id, string value)
+    internal static void StartScenarioEditor(string id, string value)
     {
       GameObject screen = MenuScreens.Open(2);
       MenuScreens.Row<StringOptionUI>(screen, "Name").field.text = "Quick fortune";
@@ -159,6 +162,19 @@ namespace ProjectAutomata.Tests
         Assert.Equal(0.8f, scenario.GetProgress(0), 2);
         Assert.False(scenario.hasScenarioFailed);
         Assert.InRange(scenario.GetConstraintProgress(0), 0.001f, 0.01f);
+        // Money from the console lifts the company's value over the objective's: the scenario's end screen shows the
+        // objective reached over the paused game; the player may keep playing.
+        Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        var end = Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>();
+        Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
+        Engine.Step();
+        Assert.True(end.scenarioPanel.activeInHierarchy);
+        Assert.False(end.failedScenario);
+        Assert.True(end.objectiveCategories.Single().elements.Single().completed);
+        Assert.True(SpeedControls.instance.isPaused);
+        end.KeepPlaying();
+        Assert.False(end.scenarioPanel.activeInHierarchy);
       }
       finally
       {

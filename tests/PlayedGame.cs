@@ -59,9 +59,14 @@ namespace ProjectAutomata.Tests
     internal static Building Place(string prefabName, int near, Building hub = null, bool offRoad = false, Func<int, Direction, bool> also = null)
     {
       Building prefab = Asset<Building>(prefabName);
-      var (tile, rotation) = FindSpot(prefab, near, hub, offRoad, also);
-      Tile.GetCoordinates(tile, out int x, out int y);
-      Building building = Building.Create(prefab, x, y, rotation, Player.humanPlayer, hub ? hub.gameObject : null);
+      return Place(prefab, FindSpot(prefab, near, hub, offRoad, also), hub);
+    }
+
+    /// <summary>Places a building for the player on a spot found (a module for its hub), as the building mode does.</summary>
+    internal static Building Place(Building prefab, (int tile, Direction rotation) spot, Building hub = null)
+    {
+      Tile.GetCoordinates(spot.tile, out int x, out int y);
+      Building building = Building.Create(prefab, x, y, spot.rotation, Player.humanPlayer, hub ? hub.gameObject : null);
       Utils.Invoke<Building, IBuildingBuiltCallbackReceiver>(building, (r, b) => r.OnBuilt(b));
       return building;
     }
@@ -84,6 +89,23 @@ namespace ProjectAutomata.Tests
       Engine.Step();
       tab.SelectDestination(destination);
       return slot;
+    }
+
+    /// <summary>The row of one of the building's slots in its destinations tab, whose list shows a row for each slot.</summary>
+    internal static ManualDestinationSlotViewModel SlotRow(Building building, ManualDestinationSlot slot)
+    {
+      GameObject tab = OpenTab(building, "Destinations");
+      Engine.Step();
+      return tab.GetComponentsInChildren<ManualDestinationSlotViewModel>().Single(row => row.slot == slot);
+    }
+
+    /// <summary>In the building's depots tab, the button that builds the depot of the given name beside it.</summary>
+    internal static MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel DepotButton(Building building, string depot)
+    {
+      GameObject tab = OpenTab(building, "Depots");
+      Engine.Step();
+      return tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+        .Select(button => (MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel)button.cachedObject).Single(button => button.prefab.name == depot);
     }
 
     /// <summary>Plays at the fastest speed until the calendar has moved on by the given days.</summary>
