@@ -63,7 +63,8 @@ namespace Host {
         new RegionsWGOperation.RegionCountInfo { mapSize = 512, count = new RangedInt(20, 25) }
       };
 
-      // Resource sites per region; the difficulty picks how many of each.
+      // Resource sites per region; the difficulty picks how many of each. Some regions have iron ore, some coal, some
+      // both or neither: a competitor whose regions lack one wants a region that has it (ExpansionAgent).
       var resources = Op<ResourcesWGOperation>(composition);
       resources.amountMap = new List<float> { 0.5f, 1f, 1.5f };
       resources.amountIndex = 1;
@@ -73,7 +74,8 @@ namespace Host {
         new ResourcesWGOperation.RegionType {
           settlementType = Content<SettlementType>("Town"), minCoverage = 1f,
           resources = new List<ResourcesWGOperation.ResourceSpawnInfo> {
-            new ResourcesWGOperation.ResourceSpawnInfo { resource = Content<ResourceNode>("IronOreDeposit"), chance = 0.6f, minAmount = 0 }
+            new ResourcesWGOperation.ResourceSpawnInfo { resource = Content<ResourceNode>("IronOreDeposit"), chance = 0.6f, minAmount = 0 },
+            new ResourcesWGOperation.ResourceSpawnInfo { resource = Content<ResourceNode>("CoalDeposit"), chance = 0.4f, minAmount = 0 }
           }
         }
       };
