@@ -67,6 +67,49 @@ namespace ProjectAutomata.Tests
       }
     }
 
+    /// <summary>The resources of the region that none of the competitor's regions has.</summary>
+    static IEnumerable<ProductDefinition> Lacking(AiPlayer ai, Region region) =>
+      region.availableResources.Keys.Where(p => !ai.ownedRegions.Any(r => r.IsResourceAvailable(p)));
+
+    [Fact]
+    public void ACompetitorWhoseRegionsLackARawResourceAuctionsARegionThatHasItOrOffersForThePlayersWithinAYear()
+    {
+      // A world where the competitor's region lacks a raw resource that a free region has: searched, seed by seed.
+      AiPlayer ai = null;
+      for (int seed = 1; ai == null; seed++)
+      {
+        Assert.True(seed < 20);
+        SavegameTests.StartNewGame(seed.ToString(), new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" } });
+        if (AiPlayerManager.instance.aiPlayers.count == 1)
+        {
+          TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+          ai = Competitor();
+          if (TestPlayer.Run(600, () => ai.ownedRegions.count == 1) && RegionManager.instance.regions.Any(r => PermitManager.instance.GetPermitOwner(r) == null && Lacking(ai, r).Any()))
+            break;
+        }
+        ai = null;
+        Engine.Reset();
+      }
+      try
+      {
+        var offers = Player.humanPlayer.Get<LocalPlayerPurchaseOfferAgent>();
+        Auction PermitAuction() => AuctionsManager.instance.auctionQueue.Append(AuctionsManager.instance.currentAuction)
+          .FirstOrDefault(a => a?.reward is AssetsAuctionReward r && r.regions.count > 0);
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+
+        Assert.True(CompanyGame.Until(() => PermitAuction() != null || offers.HasOffer(), 365));
+        // It opened the auction with its bid (or made the offer), for a region with the resource its own lack.
+        Auction auction = PermitAuction();
+        Region region = auction != null ? ((AssetsAuctionReward)auction.reward).regions[0] : offers.currentOffer.region;
+        Assert.Same(ai, auction != null ? auction.bids.Last().bidder : offers.currentOffer.offeringActor);
+        Assert.NotEmpty(Lacking(ai, region));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
     [Fact]
     public void TheCompetitorsTakeTurnsInTheirOrderOneEverySeventhDay()
     {

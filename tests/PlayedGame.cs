@@ -55,6 +55,14 @@ namespace ProjectAutomata.Tests
       throw new InvalidOperationException($"No place for {prefab.name}");
     }
 
+    /// <summary>The tile of the iron ore nearest to a road: a mine beside the road reaches the deposit with its shafts.</summary>
+    internal static int IronOreByARoad()
+    {
+      List<int> roads = ConnectivityNetworks.Road.realityLayer.GetAllTiles().ToList();
+      return World.instance.resourceNodes.resourceNodes.Where(n => n != null && n.resourceProduct.name == "IronOre")
+        .Select(n => Tile.GetIndex(n.transform.position)).OrderBy(t => roads.Min(r => Tile.DistanceSq(t, r))).First();
+    }
+
     /// <summary>Places a building for the player near a tile (a module for its hub), as the building mode does.</summary>
     internal static Building Place(string prefabName, int near, Building hub = null, bool offRoad = false, Func<int, Direction, bool> also = null)
     {

@@ -18,8 +18,7 @@ namespace ProjectAutomata.Tests
         Building farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.First().region.center);
         PlayedGame.Place("WheatField", farm.tile, farm);
         PlayedGame.Place("WheatField", farm.tile, farm);
-        ResourceNode node = World.instance.resourceNodes.resourceNodes.First(n => n != null);
-        Building mine = PlayedGame.Place("IronMine", Tile.GetIndex(node.transform.position));
+        Building mine = PlayedGame.Place("IronMine", PlayedGame.IronOreByARoad());
         Building shaft = PlayedGame.Place("IronOreHarvester", mine.tile, mine);
         int oreLeft = World.instance.resourceNodes.resourceNodes[shaft.tile].resourceAmount;
         GameDate start = TimeManager.instance.today;
@@ -94,8 +93,7 @@ namespace ProjectAutomata.Tests
       try
       {
         var ore = PlayedGame.Asset<ProductDefinition>("IronOre");
-        ResourceNode node = World.instance.resourceNodes.resourceNodes.First(n => n != null);
-        Building mine = PlayedGame.Place("IronMine", Tile.GetIndex(node.transform.position));
+        Building mine = PlayedGame.Place("IronMine", PlayedGame.IronOreByARoad());
         PlayedGame.RunDays(12);
         Assert.False(mine.IsStateFlagSet(BuildingStateFlags.CanWork));
         Assert.Equal(0, mine.storage.Count(ore));

@@ -32,7 +32,7 @@ namespace ProjectAutomata.Tests
         // (Which events the roll draws, and when, follows the game's whole random sequence: play past winter, until the
         // first bumper harvest is over and road works have begun outside one.)
         for (int day = 0; day < 250 && !(seen.Contains("end Bumper harvest, wheat price x1.00") && seen.Contains("Road works, wheat price x1.00")
-          && SeasonManager.instance.activeSeason.seasonName != "Winter"); day++) SavegameTests.PlayDays(1);
+          && SeasonManager.instance.activeSeason?.seasonName is string season && season != "Winter"); day++) SavegameTests.PlayDays(1);
 
         Assert.Contains("Bumper harvest, wheat price x0.80", seen);
         Assert.Contains("end Bumper harvest, wheat price x1.00", seen);
@@ -88,8 +88,7 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
-        ResourceNode node = World.instance.resourceNodes.resourceNodes.First(n => n != null);
-        Building mine = PlayedGame.Place("IronMine", Tile.GetIndex(node.transform.position));
+        Building mine = PlayedGame.Place("IronMine", PlayedGame.IronOreByARoad());
         var tiles = new List<int>();
         mine.topology.GetAffectedTiles(tiles);
         PollutionManager pollution = PollutionManager.instance;
