@@ -26,7 +26,7 @@ namespace ProjectAutomata.Tests
         FullscreenPanelManager.instance.OpenPanel("Tech Tree");
         TestPlayer.Run(30);
         var grid = Object.FindObjectOfType<TechTreeUnlockGrid>();
-        Assert.Equal(7, grid.unlocks.Count(c => !c.empty));
+        Assert.Equal(8, grid.unlocks.Count(c => !c.empty));
         TechTreeUnlockUIViewModel cell = grid.unlocks.Single(c => c.unlock == unlock);
         Assert.True(cell.locked);
         // A tier-2 research can't take the free unlock points: it is researched, 10 days at 2,000 a day.
