@@ -37,7 +37,9 @@ namespace ProjectAutomata.Tests
         var changes = new Dictionary<ProductDefinition, double>();
         var previous = new Dictionary<ProductDefinition, float>();
         var current = GameData.instance.GetAssets<ProductDefinition>().ToDictionary(p => p, p => market.GetPricingInfo(p).modifier);
+        int updates = 0;
         market.pricesUpdated += () => {
+          updates++;
           foreach (ProductDefinition product in current.Keys.ToList())
           {
             previous[product] = current[product];
@@ -54,6 +56,8 @@ namespace ProjectAutomata.Tests
 
         // Both loans skip their first month; on the first day of the third month each takes its first payment.
         Assert.True(CompanyGame.Until(() => TimeManager.instance.today >= new GameDate(1, 3, 1), 70));
+        // The market updates its prices a few products a frame: the month's update ends a frame or so later.
+        Assert.True(CompanyGame.Until(() => updates == 2, 1));
         float payments = starter.loan.GetMonthlyPaymentAmount(human) + townLoan.GetMonthlyPaymentAmount(human);
         Assert.Equal(2000000 * 1.05 / 60 + amount * (1 + townLoan.apr) / townLoan.duration, payments, 1);
         Assert.Equal(2000000 + amount - payments, CompanyGame.Balance(human), 0);

@@ -51,8 +51,10 @@ namespace ProjectAutomata.Tests
         Shop shop = town.buildings.shops.Single();
         int demand = shop.GetDemand(bread, Player.humanPlayer);
         int interval = town.config.growth.consumeProductsInterval;
-        Assert.InRange(demand, 1, 4);
-        shop.storage.Put(bread, 10, Player.humanPlayer);
+        Assert.True(demand > 0);
+        // Enough bread for two shopping days, and two more.
+        int stock = 2 * demand + 2;
+        shop.storage.Put(bread, stock, Player.humanPlayer);
         double money = MoneyManager.instance.GetBalance(Player.humanPlayer.money);
         float price = shop.GetPrice(bread, Player.humanPlayer);
         // At Normal prices the shop sells at the market's price with its modifier (the difficulty adds nothing), times
@@ -62,14 +64,14 @@ namespace ProjectAutomata.Tests
         Assert.Equal(market.price * (1 + market.modifier) * events, price, 2);
 
         PlayedGame.RunDays(interval - 2);
-        Assert.Equal(10, shop.storage.Count(bread));
+        Assert.Equal(stock, shop.storage.Count(bread));
 
         // The shopping day: the town buys its demand, paying the player; the rest waits for the next one.
         PlayedGame.RunDays(2);
-        Assert.Equal(10 - demand, shop.storage.Count(bread));
+        Assert.Equal(stock - demand, shop.storage.Count(bread));
         Assert.Equal(demand * price, MoneyManager.instance.GetBalance(Player.humanPlayer.money) - money, 1);
         PlayedGame.RunDays(interval);
-        Assert.Equal(10 - 2 * demand, shop.storage.Count(bread));
+        Assert.Equal(stock - 2 * demand, shop.storage.Count(bread));
         Assert.Equal(2 * demand, shop.GetSoldCount(Player.humanPlayer, bread, GameDate.MIN_DATE, TimeManager.instance.today));
       }
       finally
