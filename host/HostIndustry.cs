@@ -54,11 +54,7 @@ namespace Host {
       viewModel.warehouseSelectionUI.gameObject.SetActive(false);
       // The destinations list offers what takes the product of the slot being set, and the places of the player's
       // contracts for it: a data binding hands the slot's product to the list's filter (which no code sets).
-      var root = destinations.AddComponent<UI.DataBindings.DataBindingGameObjectRoot>();
-      root.context = destinations;
-      var panel = destinations.AddComponent<UI.DataBindings.DataBindingGameObjectComponentRoot>();
-      panel.root = root;
-      panel.componentType = UI.SerializableType.Get(typeof(DestinationsPanelViewModel));
+      UI.DataBindings.DataBinding panel = HostPanels.Bind<DestinationsPanelViewModel>(destinations);
       var slot = destinations.AddComponent<UI.DataBindings.DataBindingNode>();
       slot.parentBinding = panel;
       slot.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(DestinationsPanelViewModel).GetProperty("selectedSlot"));

@@ -77,7 +77,7 @@ namespace Host {
     private static void MenuScreens(MainMenu menu, DifficultyScreenViewModel newGame, GameObject scenarios) {
       Transform shown = menu.mainMenuWrappedObject.transform;
       // The theme that the options and the seasons read: the module's, else the player's choice.
-      ThemeManager themes = Add<ThemeManager>(Inactive("ThemeManager"));
+      ThemeManager themes = Add<ThemeManager>(Child("ThemeManager", null, false));
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);
       themes.gameObject.SetActive(true);
 
@@ -212,7 +212,7 @@ namespace Host {
 
     /// <summary>The popup of the scene "Bootstrap" that shows the error of a mod that failed to load.</summary>
     private static void ErrorPopup(ModLoader modLoader) {
-      var popup = Add<ErrorPopupViewModel>(Inactive("ErrorPopup"));
+      var popup = Add<ErrorPopupViewModel>(Child("ErrorPopup", null, false));
       popup.modLoader = modLoader;
       popup.gameObject.SetActive(true);
     }
@@ -248,20 +248,7 @@ namespace Host {
     }
 
     /// <summary>The panel an expandable option opens, kept inactive as a prefab until its option is opened.</summary>
-    private static T Expandable<T>(string name) where T : Component {
-      var go = new GameObject(name, typeof(RectTransform));
-      go.SetActive(false);
-      T component = Add<T>(go);
-      Resources.Add("HostPrefabs/" + name, go);
-      return component;
-    }
-
-    /// <summary>A root object, inactive until its serialized fields are set.</summary>
-    private static GameObject Inactive(string name) {
-      var go = new GameObject(name);
-      go.SetActive(false);
-      return go;
-    }
+    private static T Expandable<T>(string name) where T : Component => Add<T>(HostPanels.Content(name));
 
     private static TextMeshProUGUI Text(string name, Transform parent) => Add<TextMeshProUGUI>(Child(name, parent, true));
 

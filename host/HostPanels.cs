@@ -42,7 +42,8 @@ namespace Host {
 
       // The destinations tab's slots, a row each: the product picked for it and the depot it is sent from.
       var destinations = Resources.Load<GameObject>("HostPrefabs/DestinationsPanel");
-      DataBinding tab = Bind<DestinationsPanelViewModel>(destinations);
+      // The tab's data binding is the one HostIndustry gave it for the destinations list's filter.
+      DataBinding tab = destinations.GetComponent<DataBindingGameObjectComponentRoot>();
       GameObject row = List(destinations.transform, "Slots", tab, "slots");
       ManualDestinationSlotViewModel slot = row.AddComponent<ManualDestinationSlotViewModel>();
       Leaf(row.GetComponent<DataBindingListElement>(), null, slot, "slot");
@@ -76,7 +77,8 @@ namespace Host {
       HostContent.Register(entry);
     }
 
-    private static GameObject Content(string name) {
+    /// <summary>A prefab of the panels, kept inactive until the game instantiates it.</summary>
+    internal static GameObject Content(string name) {
       var go = new GameObject(name, typeof(RectTransform));
       go.SetActive(false);
       Resources.Add("HostPrefabs/" + name, go);

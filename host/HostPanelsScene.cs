@@ -42,7 +42,7 @@ namespace Host {
                  provider.resourceNodeParameters, provider.recipeUserParameters })
         foreach (var field in group.GetType().GetFields().Where(f => f.FieldType == typeof(QueryParameter)))
           ((QueryParameter)field.GetValue(group))._name = Label(field.Name);
-      provider.generalLocalizations = Localizations();
+      provider.generalLocalizations = HostWorldRules.Localizations();
       provider.queryLocalizations = ScriptableObject.CreateInstance<QueryLocalizations>();
       provider.queryLocalizations.notOnMap = "Not on the map";
       provider.queryLocalizations.working = "Working";
@@ -54,20 +54,6 @@ namespace Host {
       return char.ToUpperInvariant(name[0]) + name.Substring(1);
     }
 
-    private static GeneralLocalizations Localizations() {
-      var texts = ScriptableObject.CreateInstance<GeneralLocalizations>();
-      texts.ui.none = "None";
-      texts.ui.enabled = "Enabled";
-      texts.ui.disabled = "Disabled";
-      texts.time.day = "day";
-      texts.time.days = "days";
-      texts.time.month = "month";
-      texts.time.months = "months";
-      texts.time.year = "year";
-      texts.time.years = "years";
-      return texts;
-    }
-
     /// <summary>The scenario's end screen: the results of its objectives, shown once it is completed or failed.</summary>
     private static FullscreenPanelManager.FullscreenPanelConfigEntry[] ScenarioEndPanel(Transform hud) {
       ScenarioEndUIViewModel end = Add<ScenarioEndUIViewModel>(Child("ScenarioEnd", hud, true));
@@ -75,7 +61,7 @@ namespace Host {
       end.scenarioPanel.transform.SetParent(end.transform);
       end.scenarioPanel.SetActive(false);
       end.localizations = new ScenarioEndUIViewModel.Localizations { doneIn = "Done in {0}", notCompleted = "Not completed" };
-      end.generalLocalizations = Localizations();
+      end.generalLocalizations = HostWorldRules.Localizations();
       return new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {
           id = "ScenarioEnd", panel = (RectTransform)end.scenarioPanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,

@@ -40,9 +40,12 @@ namespace Host {
       data.GetAsset<MoneyBillCategory>("StarterLoan").infiniteMoneyHandleAnyway = true;
     }
 
-    /// <summary>The general texts the screens use (no content model): the units of a period, as a deadline reads.</summary>
+    /// <summary>The general texts the screens use (no content model): none, on and off, and the units of a period, as a deadline reads.</summary>
     public static GeneralLocalizations Localizations() {
       var texts = ScriptableObject.CreateInstance<GeneralLocalizations>();
+      texts.ui.none = "None";
+      texts.ui.enabled = "Enabled";
+      texts.ui.disabled = "Disabled";
       texts.time = new GeneralLocalizations.Time { year = "year", years = "years", month = "month", months = "months", day = "day", days = "days" };
       return texts;
     }
