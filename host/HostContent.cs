@@ -342,7 +342,7 @@ namespace Host {
 
     /// <summary>
     /// The tutorial's map (the size the menu gives tutorials, 256): flat land in two halves, a town in each, the
-    /// State's building and no roads yet.
+    /// State's building; each town with its town hall, houses and road.
     /// </summary>
     private static WorldData TutorialMap(GameData data) {
       const int size = 256;
@@ -358,6 +358,24 @@ namespace Host {
         settlementType = data.GetAsset<SettlementType>("Town"), config = data.GetAsset<SettlementConfig>("TownConfig"),
         sites = new WorldData.ExportedResourceSite[0]
       }).ToArray();
+      // Each town's buildings, as an exported map holds them: its town hall at the centre, houses for its people beside
+      // it (a house holds 250), all facing the town's road along their south side.
+      var buildings = new List<WorldData.ExportedBuilding>();
+      map.roads = map.regions.Select(town => {
+        int x = town.center % size, y = town.center / size, houses = (town.settlementPopulation + 249) / 250 + 1;
+        var road = Enumerable.Range(x - 2, houses + 6).Select(rx => Tile.GetIndex(rx, y - 1, size)).ToArray();
+        foreach (int at in new[] { x }.Concat(Enumerable.Range(x + 2, houses)))
+          buildings.Add(new WorldData.ExportedBuilding {
+            guid = town.settlementName + at, prefab = data.GetAsset<Building>(at == x ? "TownHall" : "House"), tile = Tile.GetIndex(at, y, size),
+            settlement = town.settlementName, manualDestinations = new WorldData.ExportedJob[0], storage = new ProductDefinition[0]
+          });
+        return new WorldData.ExportedRoadList {
+          settlement = town.settlementName, roads = road, tiers = road.Select(_ => 0).ToArray(),
+          // Each tile joined to its east (bit 1) and west (bit 3) neighbours, the ends to the one they have.
+          connectivity = road.Select((_, i) => (byte)((i < road.Length - 1 ? 2 : 0) | (i > 0 ? 8 : 0))).ToArray()
+        };
+      }).ToArray();
+      map.buildings = buildings.ToArray();
       return map;
     }
 

@@ -79,6 +79,21 @@ namespace ProjectAutomata.Tests
         StepSeconds(2f);
         Assert.Equal("Done", tutorial.step.name);
         Assert.True(tutorial.tutorialCompleted);
+
+        // The map's towns stand with their town halls and people in houses, and live on from day to day.
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
+        Application.logMessageReceived += onError;
+        SavegameTests.PlayDays(2);
+        Application.logMessageReceived -= onError;
+        Assert.Empty(errors);
+        Assert.Equal(2, SettlementManager.instance.settlements.Count);
+        foreach (SettlementBase town in SettlementManager.instance.settlements)
+        {
+          Assert.True(town.region.regionalBuilding.GetComponent<TownCenter>());
+          Assert.InRange(town.population, 1, int.MaxValue);
+          Assert.Contains(town.buildings, b => b.GetComponent<ResidentialBuilding>());
+        }
       }
       finally
       {

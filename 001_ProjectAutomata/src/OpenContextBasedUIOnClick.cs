@@ -71,7 +71,9 @@ namespace ProjectAutomata
             if (alreadyExistingUI != null)
             {
                 // Owned windows are destroyed along with their source object, but only the one
-                // tracked when onlyOneAtATime was set.
+                // tracked when onlyOneAtATime was set. It is hidden at once, so it no longer
+                // updates for a context that is gone until the destroy lands at the frame's end.
+                alreadyExistingUI.Hide();
                 Destroy(alreadyExistingUI.gameObject);
             }
         }
