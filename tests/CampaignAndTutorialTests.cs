@@ -157,7 +157,7 @@ namespace ProjectAutomata.Tests
         ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
         Assert.Equal("Within 1 year", objective.constraintStatus);
         var errors = new System.Collections.Generic.List<string>();
-        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
         Application.logMessageReceived += onError;
         screen.LoadScenario(entry);
         SavegameTests.WaitForGame(null);
@@ -190,12 +190,30 @@ namespace ProjectAutomata.Tests
         Assert.True(SpeedControls.instance.isPaused);
         end.KeepPlaying();
         Assert.False(end.scenarioPanel.activeInHierarchy);
+
+        // The player quick-saves the scenario with its objective met and quick-loads it: the scenario goes on, its
+        // objective and deadline read again (the game tells completion anew once the world is ready).
+        errors.Clear();
+        Application.logMessageReceived += onError;
+        SavegameTests.PressKey("QuickSave");
+        SavegameStorage.WaitSavingCompleted();
+        World played = World.instance;
+        SavegameTests.PressKey("QuickLoad");
+        SavegameTests.WaitForGame(played);
+        TestPlayer.Run(120);
+        Application.logMessageReceived -= onError;
+        Assert.Empty(errors);
+        Assert.True(World.instance.isLoadedFromSavegame);
+        Assert.Equal(scenario.scenario.name, ScenarioManager.instance.scenario.name);
+        Assert.True(ScenarioManager.instance.isScenarioActive);
+        Assert.InRange(ScenarioManager.instance.GetConstraintProgress(0), 0.001f, 0.1f);
       }
       finally
       {
         Engine.Reset();
         System.Environment.CurrentDirectory = workingDirectory;
         if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+        System.IO.File.Delete(SavegameStorage.GetSavegamePath("Quicksave"));
       }
     }
   }

@@ -3,6 +3,9 @@ using UnityEngine;
 
 namespace ProjectAutomata
 {
+    // Saved fields name this base type (a completed objective's constraint), so it carries the game data mark that
+    // its kinds (ScenarioTimeConstraint) carry, as ScenarioObjective does for objectives.
+    [SavegameGameDataObject(gameDataType = "scenarioConstraints")]
     public abstract class ScenarioConstraint : ScenarioElement
     {
         protected IScenarioConstraintData _data;
