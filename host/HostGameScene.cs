@@ -130,6 +130,10 @@ namespace Host {
       editor.scenarioExporter = Add<ScenarioExporter>(editor.gameObject);
       editor.dialog = Dialog(editor.transform);
       editor.generalLocalizations = HostWorldRules.Localizations();
+      // Its export dialog's texts, in the content's language (a localization table of the scene, as the menu's).
+      var editorTexts = Add<UnityObjectLocalizationTable>(editor.gameObject);
+      editorTexts.objects = new System.Collections.Generic.List<Object> { editor };
+      editorTexts.InitializeTable();
       TutorialManager tutorial = Add<TutorialManager>("TutorialManager");
       SerializedData.Set(tutorial, "_targetIndicatorManager", Add<TargetIndicatorManager>(tutorial.gameObject));
       CampaignPanels();

@@ -47,7 +47,7 @@ namespace Host {
       var destinations = new GameObject("DestinationsPanel", typeof(RectTransform));
       destinations.SetActive(false);
       var viewModel = destinations.AddComponent<DestinationsPanelViewModel>();
-      // The lists are popups, shown while the player picks from them.
+      // The lists are popups, shown while the player picks from them (a toggle leaf each, below).
       viewModel.destinationSelectionUi = Child<BuildingOverviewUI>("Destinations", destinations.transform);
       viewModel.destinationSelectionUi.gameObject.SetActive(false);
       viewModel.warehouseSelectionUI = Child<BuildingOverviewUI>("Warehouses", destinations.transform);
@@ -63,6 +63,13 @@ namespace Host {
       product.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(ManualDestinationSlot).GetProperty("product"));
       product.genericTargetObject = viewModel.destinationSelectionUi;
       product.genericTargetField = UI.SerializableFieldPropertyInfo.Get(typeof(BuildingOverviewUI).GetProperty("productOutputFilter"));
+      // Each list shows while the panel says its popup is visible, and then runs its own refresh.
+      foreach (var (flag, list) in new[] { ("destinationSelectionPopupVisible", viewModel.destinationSelectionUi), ("warehouseSelectionPopupVisible", viewModel.warehouseSelectionUI) }) {
+        var shown = destinations.AddComponent<UI.DataBindings.DataBindingToggleLeaf>();
+        shown.dataBinding = panel;
+        shown.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(DestinationsPanelViewModel).GetProperty(flag));
+        shown.enableDisableTarget = list.gameObject;
+      }
       Resources.Add("HostPrefabs/DestinationsPanel", destinations);
       return new Object[] { destinations };
     }

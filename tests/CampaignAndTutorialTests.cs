@@ -140,7 +140,9 @@ namespace ProjectAutomata.Tests
         Assert.True(ScenarioManager.instance.isEditing);
         var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
         editor.ExportMap();
-        // The game offers to restart; the player closes it and starts it again.
+        // The game offers to restart, in the content's language; the player closes it and starts it again.
+        Assert.Equal("Scenario exported", editor.dialog.headlineText.text);
+        Assert.Equal("Restart", editor.dialog.option1Text.text);
         editor.dialog.OnOption2Clicked();
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "desc.json")));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.json")));

@@ -8,7 +8,7 @@ namespace ProjectAutomata.Tests
 {
   /// <summary>
   /// The windows of a running game that the player opens: a town hall's region and advancement tabs, the budget screens,
-  /// the query tool, screenshots and the pause menu's bug report form.
+  /// the query tool, screenshots, the pause menu's bug report form and a panel whose building is demolished.
   /// </summary>
   public class GamePanelsTests
   {
@@ -177,6 +177,38 @@ namespace ProjectAutomata.Tests
       }
       finally
       {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ABuildingsOpenPanelGoesWithTheBuildingWhenThePlayerDemolishesIt()
+    {
+      TestPlayer.StartGame();
+      var errors = new List<string>();
+      Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+      try
+      {
+        Region home = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        Building warehouse = PlayedGame.Place("Warehouse", home.center);
+        PlayedGame.OpenTab(warehouse, "Destinations");
+        ContextBasedUI panel = warehouse.GetComponent<OpenContextBasedUIOnClick>().alreadyExistingUI;
+        TestPlayer.Run(2);
+        Application.logMessageReceived += log;
+        // The player demolishes it with the panel open and confirms the refund.
+        var popup = Object.FindObjectOfType<ConfirmationPopup>();
+        DemolishBuildMode.instance.StartMode();
+        TestPlayer.Drag(warehouse.tile, warehouse.tile, 2);
+        popup.Confirm();
+        TestPlayer.Run(5);
+        DemolishBuildMode.instance.StopMode();
+        Assert.False(warehouse);
+        Assert.False(panel);
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        Application.logMessageReceived -= log;
         Engine.Reset();
       }
     }

@@ -70,10 +70,16 @@ namespace ProjectAutomata.Tests
         Assert.True(tab.isAutoWarehouseModeActive);
         tab.ToggleAutoWarehouseMode();
         tab.BeginDestinationSelection(tab.slots[0]);
+        // The destinations list pops up, its own refresh listing what takes wheat.
+        TestPlayer.Run(20);
+        Assert.True(tab.destinationSelectionUi.gameObject.activeInHierarchy);
+        Assert.Contains(tab.destinationSelectionUi.groups.SelectMany(g => g.buildings), b => b.building == remote);
         tab.SelectDestination(BuildingManager.instance.buildingsList.First(b => !b.logistics));
         Assert.Null(tab.slots[0].destination);
         tab.SelectDestination(remote);
         Assert.Same(remote.logistics, tab.slots[0].destination);
+        TestPlayer.Run(20);
+        Assert.False(tab.destinationSelectionUi.gameObject.activeSelf);
 
         PlayedGame.RunDays(10);
         Assert.Equal(PlayedGame.Asset<TransportErrorType>("NoRoute"), tab.slots[0].validationError.type);
