@@ -71,18 +71,20 @@ namespace Host {
       common.assets.AddRange(HostIndustry.Assets());
       common.assets.AddRange(HostInput.Categories());
       common.assets.AddRange(HostPanels.Assets());
-      // Building categories (no content model) that the buildings of the content folder name (the warehouse's
-      // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name).
-      foreach (string category in new[] { "Administrative", "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
-        var buildingCategory = Create<BuildingCategory>(category);
-        buildingCategory.categoryName = category;
-        buildingCategory.categoryGroupName = "buildingCategories";
-        common.assets.Add(buildingCategory);
-      }
       // The permit that a region's owner holds (no content model).
       var fullPermit = Create<PermitType>("FullPermit");
       fullPermit.displayName = "Region permit";
       common.assets.Add(fullPermit);
+      // Building categories (no content model) that the buildings of the content folder name (the warehouse's
+      // dispatch panel looks up Farms, Factories, GathererBuildings and Commercial by name). A company's buildings
+      // need the permit of the regions they stand in; the towns' (houses, town halls, shops) need none.
+      foreach (string category in new[] { "Administrative", "Residential", "Civic", "Farms", "Factories", "GathererBuildings", "Commercial", "Logistics" }) {
+        var buildingCategory = Create<BuildingCategory>(category);
+        buildingCategory.categoryName = category;
+        buildingCategory.categoryGroupName = "buildingCategories";
+        if (category != "Residential" && category != "Civic" && category != "Commercial") buildingCategory.requiredPermit = fullPermit;
+        common.assets.Add(buildingCategory);
+      }
       // Decorations: a player's building needs the permit of the region it stands in.
       var decorations = Create<BuildingCategory>("Decorations");
       decorations.categoryName = "Decorations";

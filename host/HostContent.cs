@@ -45,6 +45,9 @@ namespace Host {
       // A headquarters grants its owner the permit of the region it stands in (a field its model lacks).
       foreach (Headquarters hq in loaded.OfType<Building>().Select(b => b.GetComponent<Headquarters>()).Where(h => h))
         hq.permitGrantedWhenBuilt = data.GetAsset<PermitType>("FullPermit");
+      // The first headquarters goes where nobody holds the permit, the next ones where the owner holds it (a field the
+      // restriction's model lacks).
+      data.GetAsset<OwnsPermitRestriction>("OwnsPermitOrFreeRegion").ignoreIfNoPermitsOwned = true;
 
       // Settlements build on the road network: their placement search and pathfinder name the content's road.
       var road = data.GetAsset<ConnectivityNetwork>("Road");

@@ -210,6 +210,17 @@ namespace Host {
       Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
+      // The headquarters' overview (its styles, listed as it wakes, and its relocate button), opened by its button on the
+      // HUD's toolbar, which shows once the headquarters stands.
+      GameObject hqOverview = Child("HQOverview", hud.transform, false);
+      HQOverviewUIViewModel overview = Add<HQOverviewUIViewModel>(hqOverview);
+      Add<Button>(Child("Relocate", hqOverview.transform, true)).onClick.AddListener(overview.RelocateHq);
+      GameObject toolbar = Child("Toolbar", hud.transform, false);
+      Button hqOverviewButton = Add<Button>(Child("HQOverviewButton", toolbar.transform, true));
+      hqOverviewButton.onClick.AddListener(() => hqOverview.SetActive(!hqOverview.activeSelf));
+      Add<MainUIToolButton>(hqOverviewButton.gameObject);
+      Add<MainUIToolbar>(toolbar);
+      toolbar.SetActive(true);
       ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       Panels(hud.transform);

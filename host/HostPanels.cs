@@ -1,5 +1,5 @@
 // The contents of the building panel's tabs that content files name (ModLoader's assets, made before the content folder
-// is read), as the base game's prefabs would hold them: the efficiency tab, the depots tab with a button for each depot
+// is read), as the base game's prefabs would hold them: the efficiency tab, the recipe tab, the depots tab with a button for each depot
 // a warehouse can build, the region tab of a town hall and the town's advancement tab with its contracts; and the rows
 // of the destinations tab, one for each of its slots. Each view reads the panel's building through a data binding of
 // its own object, as a tab's prefab does. Once the content folder is read: the category of the warehouses' depots, the
@@ -29,6 +29,10 @@ namespace Host {
       efficiency.AddComponent<BuildingPanelModuleViewModel>();
       Leaf(Bind<BuildingPanelModuleViewModel>(efficiency), "building", efficiency.AddComponent<BuildingEfficiencyViewModel>(), "building");
 
+      // The recipe tab: what the building makes, and its button that adds a module (a farm's field).
+      GameObject recipe = Content("RecipePanel");
+      recipe.AddComponent<RecipeUserUIView>();
+
       GameObject depots = Content("DepotsPanel");
       depots.AddComponent<MultiModuleOwnerButtonsViewModel>();
       List(depots.transform, "Buttons", Bind<MultiModuleOwnerButtonsViewModel>(depots), "modulePrefabs");
@@ -48,7 +52,7 @@ namespace Host {
       ManualDestinationSlotViewModel slot = row.AddComponent<ManualDestinationSlotViewModel>();
       Leaf(row.GetComponent<DataBindingListElement>(), null, slot, "slot");
       Leaf(tab, "destinationsManager", slot, "destinationsManager");
-      return new Object[] { efficiency, depots, region, advancement };
+      return new Object[] { efficiency, recipe, depots, region, advancement };
     }
 
     /// <summary>Completes the content folder's objects that the tabs and budget screens need with what their models don't set.</summary>

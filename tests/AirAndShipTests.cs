@@ -99,8 +99,7 @@ namespace ProjectAutomata.Tests
     private static Building BuildHarbour(Building warehouse, ICollection<int> water)
     {
       var (tile, rotation, road) = HarbourSpot(warehouse, water);
-      var roadUi = PlayedGame.Asset<ConnectivityNetworkUiConfig>("RoadUi");
-      new StandardNetworkConstructionBarMenuEntryViewModel(roadUi, roadUi.tiers[0]).Invoke();
+      TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
       var warehouseRoad = new List<int>();
       warehouse.topology.GetConnectionTiles(warehouseRoad, "Road");
       for (int i = 0; i < 4 && !ConnectivityNetworks.Road.At(road); i++)
@@ -175,8 +174,7 @@ namespace ProjectAutomata.Tests
         List<int> pond = bodies.Skip(1).OrderBy(b => b.Min(t => roads.Min(r => Tile.Distance(t, r)))).First();
         int shore = pond.SelectMany(t => Enumerable.Range(0, 4).Select(d => Tile.Move(t, d))).Where(t => t >= 0 && !World.Water.IsWater(t))
           .OrderBy(t => roads.Min(r => Tile.Distance(t, r))).First();
-        var roadUi = PlayedGame.Asset<ConnectivityNetworkUiConfig>("RoadUi");
-        new StandardNetworkConstructionBarMenuEntryViewModel(roadUi, roadUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
         TestPlayer.Drag(roads.OrderBy(r => Tile.Distance(r, shore)).First(), shore);
         BuildModeConnectivityNetwork.instance.StopMode();
         var river = new HashSet<int>(bodies[0]);

@@ -47,9 +47,13 @@ namespace ProjectAutomata.Tests
       Engine.Step();
     }
 
-    /// <summary>The pointer over a tile (the engine's raycast finds nothing here, so the tile is set as MousePos publishes it).</summary>
+    /// <summary>
+    /// The pointer over a tile: on the screen where the camera shows the tile, and the tile set as MousePos publishes it
+    /// (the engine's raycast finds nothing here).
+    /// </summary>
     public static void Point(int tile)
     {
+      Input.MovePointer(Camera.main.WorldToScreenPoint(World.Pos(tile)));
       MousePos.tileIndex = tile;
       Tile.GetCoordinates(tile, out MousePos.tileX, out MousePos.tileY);
       MousePos.terrainPos = World.Pos(tile);
@@ -340,9 +344,12 @@ namespace ProjectAutomata.Tests
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         int oldTile = hq.tile;
         double money = TestPlayer.Money(Player.humanPlayer);
-        var overview = new GameObject("HQOverview").AddComponent<HQOverviewUIViewModel>();
+        // The HUD's toolbar shows the headquarters' button once it stands; it opens the overview with its relocate button.
+        var hqButton = Object.FindObjectsOfType<MainUIToolButton>().Single(b => b.name == "HQOverviewButton").GetComponent<UnityEngine.UI.Button>();
+        hqButton.onClick.Invoke();
+        UnityEngine.UI.Button relocate = Object.FindObjectOfType<HQOverviewUIViewModel>().GetComponentInChildren<UnityEngine.UI.Button>();
 
-        overview.RelocateHq();
+        relocate.onClick.Invoke();
         TestPlayer.Run(2);
         Assert.False(Player.humanPlayer.hqBuilt);
         Assert.Null(BuildingManager.instance.GetBuilding(oldTile));
@@ -353,7 +360,7 @@ namespace ProjectAutomata.Tests
         Assert.True(Player.humanPlayer.hqBuilt);
         Assert.Equal(oldTile, Player.humanPlayer.hq.tile);
 
-        overview.RelocateHq();
+        relocate.onClick.Invoke();
         TestPlayer.Run(2);
         int spot = TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, hq.region, BuildBuildingMode.instance.rotation, 20);
         TestPlayer.Click(spot);
@@ -369,9 +376,10 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AParkIsRefusedAtTheMapsCornersAndAFarmsAddFieldRestartsItsFieldsWithoutAnError()
+    public void AParkIsRefusedWhereItsFootprintRunsOffTheMapAndAFarmsRecipeTabAddsAField()
     {
-      TestPlayer.StartGame();
+      // Every region is the player's: only the map's edges refuse the park.
+      PlayedGame.NewGame();
       var errors = new List<string>();
       Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
       Application.logMessageReceived += log;
@@ -390,11 +398,26 @@ namespace ProjectAutomata.Tests
         Assert.Equal(buildings, BuildingManager.instance.buildingsList.Count);
         Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
 
-        // Once the farm stands, the mode goes on with its fields; the farm's "add field" starts them again.
+        // On a row free at both the west and the east edge, the footprint fits at one edge and runs off the other,
+        // where it is refused rather than wrapped onto the other side of the map.
+        bool Free(int x, int y) => !World.Block.IsBlocked(Tile.GetIndex(x, y), BlockReason.CantBuild | BlockReason.CantBuildNetwork);
+        int row = Enumerable.Range(3, World.Size - 6).First(y => new[] { 0, 1, last - 1, last }.All(x => Enumerable.Range(-2, 5).All(d => Free(x, y + d))));
+        TestPlayer.Click(Tile.GetIndex(0, row));
+        TestPlayer.Click(Tile.GetIndex(last, row));
+        Building built = Assert.Single(Player.humanPlayer.buildings, b => b.prefab.name == "Park");
+        var footprint = new List<int>();
+        built.prefab.topology.GetAffectedTiles(built.tile, built.rotation, footprint);
+        Assert.Equal(1, footprint.Max(t => t % World.Size) - footprint.Min(t => t % World.Size));
+        Assert.Equal(money - 10000, TestPlayer.Money(Player.humanPlayer));
+
+        // Once the farm stands, the mode goes on with its fields. Left, the "add field" of the recipe tab in the farm's
+        // panel starts them again.
         Building field = TestPlayer.Asset<Building>("WheatField");
         Building farm = BuildingManager.instance.GetBuilding(TestPlayer.Place(TestPlayer.Asset<Building>("WheatFarm"), region, 0, ConstructionBarCommandBehaviour.OPEN_FARMS_MENU));
         Assert.Same(field, BuildBuildingMode.instance.currentPrefab);
-        farm.GetComponent<ModuleOwner>().StartBuildNode();
+        TestPlayer.Click(farm.tile, 2, 1);
+        Assert.False(BuildBuildingMode.instance.enabled);
+        PlayedGame.OpenTab(farm, "Recipe").GetComponent<RecipeUserUIView>().AddModule();
         TestPlayer.Run(2);
         Assert.True(BuildBuildingMode.instance.enabled);
         Assert.Same(field, BuildBuildingMode.instance.currentPrefab);
@@ -420,6 +443,54 @@ namespace ProjectAutomata.Tests
       return heights;
     }
 
+    /// <summary>The first tile of a 4 x 4 area of the region (hilly, or any) with nothing on it or near it.</summary>
+    static int FreeArea(Region region, bool hilly)
+    {
+      bool Free(int tx, int ty) => Tile.IsValid(tx, ty) && RegionManager.instance.GetRegionByTile(Tile.GetIndex(tx, ty)) == region
+        && !World.Block.IsBlocked(Tile.GetIndex(tx, ty), BlockReason.CantTerraform | BlockReason.Water) && !ConnectivityNetworks.Road.At(Tile.GetIndex(tx, ty));
+      return region.tiles.First(t =>
+      {
+        Tile.GetCoordinates(t, out int ax, out int ay);
+        return (!hilly || Corners(ax + 1, ay + 1, ax + 3, ay + 3).Values.Distinct().Count() > 1)
+          && Enumerable.Range(-3, 10).All(d => Enumerable.Range(-3, 10).All(e => Free(ax + d, ay + e)));
+      });
+    }
+
+    [Fact]
+    public void RaisingADraggedAreaFollowsThePointerUpTheScreenAndChargesEveryHeightLevelMoved()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        int area = FreeArea(region, false);
+        Tile.GetCoordinates(area, out int x, out int y);
+        var before = Corners(x - 6, y - 6, x + 9, y + 9);
+        double money = TestPlayer.Money(Player.humanPlayer);
+
+        // The dragged area is picked; then the pointer, moved up the screen, lifts it, and a click raises it there.
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU, "RaiseLower");
+        TestPlayer.Drag(area, Tile.GetIndex(x + 3, y + 3), 3);
+        Assert.Equal(before, Corners(x - 6, y - 6, x + 9, y + 9));
+        Input.MovePointer(Input.mousePosition + new Vector3(0, 200));
+        TestPlayer.Run(3);
+        Input.PressMouseButton(0, true);
+        TestPlayer.Run(1);
+        Input.PressMouseButton(0, false);
+        TestPlayer.Run(3);
+
+        var after = Corners(x - 6, y - 6, x + 9, y + 9);
+        Assert.All(before.Keys, c => Assert.True(after[c] >= before[c]));
+        int moved = before.Keys.Sum(c => after[c] - before[c]);
+        Assert.True(moved > 0);
+        Assert.Equal(money - moved * TerraformingEditMode.instance.terraformCostPerHeightUnit, TestPlayer.Money(Player.humanPlayer));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
     [Fact]
     public void FlatteningADraggedAreaLevelsItAndChargesEveryHeightLevelMoved()
     {
@@ -427,15 +498,7 @@ namespace ProjectAutomata.Tests
       try
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
-        // A hilly 4 x 4 area of the region with nothing on it or near it.
-        bool Free(int tx, int ty) => Tile.IsValid(tx, ty) && RegionManager.instance.GetRegionByTile(Tile.GetIndex(tx, ty)) == region
-          && !World.Block.IsBlocked(Tile.GetIndex(tx, ty), BlockReason.CantTerraform | BlockReason.Water) && !ConnectivityNetworks.Road.At(Tile.GetIndex(tx, ty));
-        int area = region.tiles.First(t =>
-        {
-          Tile.GetCoordinates(t, out int ax, out int ay);
-          var corners = Corners(ax + 1, ay + 1, ax + 3, ay + 3);
-          return corners.Values.Distinct().Count() > 1 && Enumerable.Range(-3, 10).All(d => Enumerable.Range(-3, 10).All(e => Free(ax + d, ay + e)));
-        });
+        int area = FreeArea(region, true);
         Tile.GetCoordinates(area, out int x, out int y);
         var before = Corners(x - 6, y - 6, x + 9, y + 9);
         double money = TestPlayer.Money(Player.humanPlayer);

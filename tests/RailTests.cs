@@ -101,7 +101,7 @@ namespace ProjectAutomata.Tests
         Assert.False(BuildBuildingMode.instance.enabled);
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
         Assert.Same(Rail, BuildModeConnectivityNetwork.instance.network);
         TestPlayer.Drag(RailTile(stationFrom), RailTile(stationTo));
         BuildModeConnectivityNetwork.instance.StopMode();
@@ -158,7 +158,7 @@ namespace ProjectAutomata.Tests
       try
       {
         int road = StraightRoad();
-        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
         // Straight across, diagonally across, and from the road along it.
         TestPlayer.Drag(At(road, -3, 0), At(road, 3, 0));
         TestPlayer.Drag(At(road, -3, -3), At(road, 3, 3));
@@ -190,7 +190,7 @@ namespace ProjectAutomata.Tests
         bool Free(int t, int height) => t >= 0 && BuildingManager.instance.CanBuild(t) && !Road.At(t) && World.Height.GetEdgeMaxHeight(t) == height;
         int west = Enumerable.Range(0, World.SizeIndex).First(t =>
           Free(t, World.Height.GetEdgeMaxHeight(t)) && Enumerable.Range(0, 13).All(dx => Enumerable.Range(-3, 4).All(dy => Free(At(t, dx, dy), World.Height.GetEdgeMaxHeight(t)))));
-        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
         // A line with two spurs off it: two junctions.
         TestPlayer.Drag(west, At(west, 12, 0));
         TestPlayer.Drag(At(west, 3, 0), At(west, 3, -3));

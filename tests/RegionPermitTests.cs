@@ -27,6 +27,46 @@ namespace ProjectAutomata.Tests
       return second;
     }
 
+    [Fact]
+    public void AWarehouseOrTheHeadquartersIsRefusedInACompetitorsRegionAndAWarehouseBuiltInThePlayersOwn()
+    {
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Building warehouse = TestPlayer.Asset<Building>("Warehouse");
+        var ground = TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt");
+        double money = TestPlayer.Money(Player.humanPlayer);
+
+        // Free ground in the competitor's region: the warehouse needs that region's permit.
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_LOGISTICS_MENU, "Warehouse");
+        int theirs = TestPlayer.FindSpot(warehouse, ai.hq.region, BuildBuildingMode.instance.rotation, 0, ground);
+        TestPlayer.Click(theirs);
+        Assert.Null(BuildingManager.instance.GetBuilding(theirs));
+        Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
+        int ours = TestPlayer.FindSpot(warehouse, hq.region, BuildBuildingMode.instance.rotation);
+        TestPlayer.Click(ours);
+        Assert.Same(Player.humanPlayer, BuildingManager.instance.GetBuilding(ours).buildingOwner);
+        Assert.Equal(money - warehouse.baseCost, TestPlayer.Money(Player.humanPlayer));
+
+        // Moved through its overview on the HUD, the headquarters can't go to the competitor's region either.
+        BuildBuildingMode.instance.StopMode();
+        TestPlayer.Run(2);
+        Object.FindObjectsOfType<MainUIToolButton>().Single(b => b.name == "HQOverviewButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Object.FindObjectOfType<HQOverviewUIViewModel>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        TestPlayer.Run(2);
+        TestPlayer.Click(TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, ai.hq.region, BuildBuildingMode.instance.rotation, 0, ground));
+        Assert.False(Player.humanPlayer.hqBuilt);
+        Assert.Same(ai, PermitManager.instance.GetPermitOwner(ai.hq.region));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
     static PermitPurchaseOfferWindowViewModel Window => Resources.FindObjectsOfTypeAll<PermitPurchaseOfferWindowViewModel>().Single();
 
     [Fact]

@@ -55,8 +55,12 @@ namespace ProjectAutomata {
 
         #region Index and coordinates
 
+        /// <summary>
+        /// A coordinate off the map (a footprint at the map's edge) answers -1, an index that no
+        /// tile has, rather than a tile of the next or previous row.
+        /// </summary>
         public static int GetIndex(int x, int y) {
-            return x + y * World.Size;
+            return IsValid(x, y) ? x + y * World.Size : -1;
         }
 
         public static int GetIndex(int x, int y, int size) {

@@ -59,7 +59,7 @@ namespace ProjectAutomata {
         }
 
         public float GetEdgeHeightFloat(int x, int y) {
-            return GetEdgeHeightFloat(TileEdge.GetIndex(x, y));
+            return GetCorner(x, y) * levelHeight;
         }
 
         /// <summary>

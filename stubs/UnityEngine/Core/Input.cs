@@ -1,5 +1,6 @@
 // Stand-in for the engine's UnityEngine.Input: no device is attached, so nothing is pressed unless a test, acting as
-// the player, holds a mouse button (PressMouseButton) or a key (PressKey); axes read 0 and the mouse sits at the origin.
+// the player, holds a mouse button (PressMouseButton) or a key (PressKey); axes read 0; the pointer's screen position is
+// where a test last moved it (MovePointer), the origin at first.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -9,6 +10,12 @@ namespace UnityEngine {
     // The keys held, and the frame each key last went down or up.
     private static readonly HashSet<KeyCode> s_KeysHeld = new HashSet<KeyCode>();
     private static readonly Dictionary<KeyCode, int> s_KeyChangedFrame = new Dictionary<KeyCode, int>();
+    private static Vector3 s_PointerPosition;
+
+    /// <summary>A test acting as the player moves the pointer to a screen position (pixels from the bottom left).</summary>
+    public static void MovePointer(Vector3 screenPosition) {
+      s_PointerPosition = screenPosition;
+    }
 
     /// <summary>A test acting as the player holds (true) or releases a mouse button; the game sees it from the next frame.</summary>
     public static void PressMouseButton(int button, bool held) {
@@ -32,6 +39,7 @@ namespace UnityEngine {
       }
       s_KeysHeld.Clear();
       s_KeyChangedFrame.Clear();
+      s_PointerPosition = Vector3.zero;
     }
 
     // The mouse buttons also answer as keys (Mouse0..Mouse2), as the engine's do.
@@ -52,7 +60,7 @@ namespace UnityEngine {
     public static bool GetButtonUp(string buttonName) => false;
     public static float GetAxis(string axisName) => 0f;
     public static float GetAxisRaw(string axisName) => 0f;
-    public static Vector3 mousePosition => Vector3.zero;
+    public static Vector3 mousePosition => s_PointerPosition;
     public static bool mousePresent => false;
   }
 }
