@@ -121,6 +121,8 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         var river = new HashSet<int>(World.Water.waterBodies.GetWaterBodies().Values.OrderByDescending(b => b.Count).First());
         // The two towns where a warehouse beside the road comes nearest to the river.
@@ -166,6 +168,8 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         Building warehouse = PlayedGame.Asset<Building>("Warehouse");
         var bodies = World.Water.waterBodies.GetWaterBodies().Values.OrderByDescending(b => b.Count).ToList();

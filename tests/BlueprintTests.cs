@@ -61,6 +61,8 @@ namespace ProjectAutomata.Tests
           Assert.True(farmSpot >= 0);
           Tile.GetCoordinates(farmSpot, out int x, out int y);
           if (System.Math.Abs(x - corners[0].x) < 12 && System.Math.Abs(y - corners[0].y) < 12) continue;
+          // Not where the copy's road would run on a road already there (the panel lists that tile at its price too).
+          if (Enumerable.Range(-1, 3).Select(d => Tile.GetIndex(rx + d + x - corners[0].x, ry + y - corners[0].y)).Any(t => t < 0 || ConnectivityNetworks.Road.At(t))) continue;
           spot = Tile.GetIndex(x - Mathf.RoundToInt(farmOffset.x), y - Mathf.RoundToInt(farmOffset.z));
           TestPlayer.Point(spot);
           cost = panel.costPanel.totalCost;

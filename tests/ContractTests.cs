@@ -133,6 +133,8 @@ namespace ProjectAutomata.Tests
         Assert.Equal("IronOre", contract.product.name);
         WinTheAuction();
         Building hall = contract.target.building;
+        // The mine needs the permit of the town's region, as a won permit auction gives it.
+        PermitManager.instance.GrantPermitToActor(hall.region, null, human);
         Building mine = PlayedGame.Place("IronMine", hall.tile);
         mine.storage.Put(contract.product, contract.amount);
 

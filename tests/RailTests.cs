@@ -92,6 +92,8 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         var (from, to, stationFrom, stationTo) = TwoStations();
         // A warehouse takes one station: its button no longer builds one.
@@ -157,6 +159,8 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         int road = StraightRoad();
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
         // Straight across, diagonally across, and from the road along it.
@@ -187,6 +191,8 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         bool Free(int t, int height) => t >= 0 && BuildingManager.instance.CanBuild(t) && !Road.At(t) && World.Height.GetEdgeMaxHeight(t) == height;
         int west = Enumerable.Range(0, World.SizeIndex).First(t =>
           Free(t, World.Height.GetEdgeMaxHeight(t)) && Enumerable.Range(0, 13).All(dx => Enumerable.Range(-3, 4).All(dy => Free(At(t, dx, dy), World.Height.GetEdgeMaxHeight(t)))));
