@@ -163,7 +163,7 @@ namespace Host {
       return go;
     }
 
-    private static T Create<T>(string name) where T : ScriptableObject {
+    internal static T Create<T>(string name) where T : ScriptableObject {
       var asset = ScriptableObject.CreateInstance<T>();
       asset.name = name;
       return asset;

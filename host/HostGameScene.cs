@@ -176,11 +176,12 @@ namespace Host {
       // The notifications panel lists the content's notification categories.
       SerializedData.Set(Add<NotificationManager>("NotificationManager"), "_categorySpecifications",
         GameData.instance.GetAssets<NotificationCategorySpecification>().ToArray());
-      // The sounds of placing, rotating and building networks: missing art, one silent event.
+      // The sounds of placing, rotating and building networks, and of the camera's rotation: missing art, one silent event.
       AudioManager audio = Add<AudioManager>("AudioManager");
       var silence = ScriptableObject.CreateInstance<SimpleAudioEvent>();
       silence.name = "Silence";
       silence.clips = new AudioClip[0];
+      SerializedData.Set(Object.FindObjectOfType<CameraRotationController>(), "rotateAudioEvent", silence);
       foreach (var field in typeof(AudioManager).GetFields())
         if (field.FieldType == typeof(ThemedAudioEvent)) field.SetValue(audio, new ThemedAudioEvent(silence));
       Add<ObjectIconManager>(Add<Canvas>("ObjectIcons").gameObject);
@@ -381,7 +382,8 @@ namespace Host {
       var mode = Add<T>(Child(type.ToString(), camera, true));
       Mode(mode, type);
       mode.rotationController = rotation;
-      SerializedData.Set(mode, "angles", new[] { 30f, 45f, 60f });
+      // The top-down mode looks straight down; the locked mode tilts through its three pitches.
+      SerializedData.Set(mode, "angles", type == CameraModeType.TOPDOWN ? new[] { 90f } : new[] { 30f, 45f, 60f });
       var zoom = Add<CameraZoomController>(mode.gameObject);
       SerializedData.Set(mode, "zoomController", zoom);
       var movement = Add<CameraMovementController>(mode.gameObject);

@@ -2,7 +2,6 @@
 // categories have no content model and are made here, and the scenes' components that read buttons by field get
 // them here, by name, as the engine's scene files would hold them.
 using System.Collections.Generic;
-using System.Linq;
 using ProjectAutomata;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -21,14 +20,14 @@ namespace Host {
       }
     }
 
-    private static InputButton Button(string name) => GameData.instance.GetAsset<InputButton>(name);
+    internal static InputButton Button(string name) => GameData.instance.GetAsset<InputButton>(name);
 
     /// <summary>The main menu's debug key.</summary>
     public static void Menu(MainMenu menu) => menu.deletePlayerPrefsButton = Button("DeletePlayerPrefs");
 
     /// <summary>
     /// The scene "game": speed and pause, quick save and load, the camera's modes and controllers (each locked mode
-    /// moved by the keyboard), the build modes, the map's overlays, regions, labels and icons, the tech tree's panel.
+    /// moved by the keyboard), the build modes, the map's overlays, regions, labels and icons.
     /// </summary>
     public static void Game() {
       SpeedControls speed = Object.FindObjectOfType<SpeedControls>();
@@ -90,10 +89,6 @@ namespace Host {
       Object.FindObjectOfType<RegionManager>().regionToggleButton = Button("ToggleRegions");
       Object.FindObjectOfType<ObjectLabelManager>().toggleObjectLabelsButton = Button("ToggleLabels");
       Object.FindObjectOfType<ObjectIconManager>().toggleProductIconsButton = Button("ToggleProductIcons");
-      FullscreenPanelManager panels = Object.FindObjectOfType<FullscreenPanelManager>();
-      var entries = (FullscreenPanelManager.FullscreenPanelConfigEntry[])typeof(FullscreenPanelManager)
-        .GetField("_entries", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panels);
-      entries.Single(e => e.id == "Tech Tree").toggleInputButton = Button("TechTree");
     }
   }
 }

@@ -31,13 +31,13 @@ namespace Host {
     /// name (no model): in the game database before the mods are read.
     /// </summary>
     public static IEnumerable<ScriptableObject> ScenarioAssets() {
-      var products = NewAsset<ScenarioCategory>("Products");
+      var products = HostAssets.Create<ScenarioCategory>("Products");
       products.categoryName = "Products";
       products.categoryGroupName = "objectiveCategories";
       products.uiDescriptionFormat = "Make {1:N0} {0}";
       products.uiStatusFormat = "{0}: {1:N0} of {2:N0}";
       products.objectiveMeasure = "units";
-      var productObjective = NewAsset<ScenarioProductObjective>("ProductObjective");
+      var productObjective = HostAssets.Create<ScenarioProductObjective>("ProductObjective");
       productObjective.category = products;
       productObjective.maxScoreReward = 1000;
       return new ScriptableObject[] { products, productObjective };
@@ -46,24 +46,24 @@ namespace Host {
     /// <summary>What the scenario editor's setup screen offers beside the new game's options (no content models).</summary>
     public static void ScenarioEditorAssets() {
       NewGameOptionList list = HostNewGame.options;
-      var scenario = HostContent.Register(NewAsset<NewGameOptionTag>("Scenario"));
-      HostContent.Register(NewAsset<GameMode>("ScenarioCreate"));
-      list.scenarioName = ScenarioOption(NewAsset<NewGameOptionString>("ScenarioName"), "Name", scenario);
-      list.scenarioId = ScenarioOption(NewAsset<ScenarioOptionId>("ScenarioId"), "Id", scenario);
-      list.scenarioDescription = ScenarioOption(NewAsset<NewGameOptionStringArea>("ScenarioDescription"), "Description", scenario);
+      var scenario = HostContent.Register(HostAssets.Create<NewGameOptionTag>("Scenario"));
+      HostContent.Register(HostAssets.Create<GameMode>("ScenarioCreate"));
+      list.scenarioName = HostNewGame.Option(HostAssets.Create<NewGameOptionString>("ScenarioName"), "Name", scenario);
+      list.scenarioId = HostNewGame.Option(HostAssets.Create<ScenarioOptionId>("ScenarioId"), "Id", scenario);
+      list.scenarioDescription = HostNewGame.Option(HostAssets.Create<NewGameOptionStringArea>("ScenarioDescription"), "Description", scenario);
       ((NewGameOptionStringArea)list.scenarioDescription).maxLength = 500;
-      var objectives = ScenarioOption(NewAsset<ScenarioOptionObjectives>("Objectives"), "Objectives", scenario);
+      var objectives = HostNewGame.Option(HostAssets.Create<ScenarioOptionObjectives>("Objectives"), "Objectives", scenario);
       objectives.viewModelPrefab = Expandable<ScenarioObjectivesListViewUI>("ObjectivesList");
       objectives.viewModelPrefab.moneyObjectiveCategory = GameData.instance.GetAsset<ScenarioCategory>("Money");
       objectives.viewModelPrefab.productCateogry = GameData.instance.GetAsset<ScenarioCategory>("Products");
       SerializedData.Set(objectives, "_buttonText", "Choose");
       list.objectives = objectives;
-      var events = ScenarioOption(NewAsset<ScenarioOptionEvents>("Events"), "Events", scenario);
+      var events = HostNewGame.Option(HostAssets.Create<ScenarioOptionEvents>("Events"), "Events", scenario);
       events.viewModelPrefab = Expandable<ScenarioEventsListViewUI>("EventsList");
       events.viewModelPrefab.eventDifficultyOption = list.eventDifficulty;
       SerializedData.Set(events, "_buttonText", "Choose");
       list.events = events;
-      var buildings = ScenarioOption(NewAsset<ScenarioOptionBuildings>("Buildings"), "Restricted buildings", scenario);
+      var buildings = HostNewGame.Option(HostAssets.Create<ScenarioOptionBuildings>("Buildings"), "Restricted buildings", scenario);
       buildings.viewModelPrefab = Expandable<ValueMaskListViewUIBuildings>("BuildingsList");
       SerializedData.Set(buildings, "_buttonText", "Choose");
       list.buildings = buildings;
@@ -74,7 +74,7 @@ namespace Host {
     }
 
     /// <summary>The menu's screens and the buttons that open them, under the menu that BuildMainMenu made.</summary>
-    private static void MenuScreens(MainMenu menu, DifficultyScreenViewModel newGame, GameObject scenarios) {
+    private static void MenuScreens(MainMenu menu, GameObject newGame, GameObject scenarios) {
       Transform shown = menu.mainMenuWrappedObject.transform;
       // The theme that the options and the seasons read: the module's, else the player's choice.
       ThemeManager themes = Add<ThemeManager>(Child("ThemeManager", null, false));
@@ -82,8 +82,8 @@ namespace Host {
       themes.gameObject.SetActive(true);
 
       // The texts of these screens, in the content's language.
-      var general = NewAsset<GeneralLocalizations>("Menu");
-      var keybindingTexts = NewAsset<KeybindingsLocalizations>("Keybindings");
+      GeneralLocalizations general = HostWorldRules.Localizations();
+      var keybindingTexts = HostAssets.Create<KeybindingsLocalizations>("Keybindings");
 
       GameObject options = Child("OptionsScreen", shown, false);
       var config = Add<GameOptionsUIConfig>(options);
@@ -121,7 +121,7 @@ namespace Host {
       Add<ModManagerViewModel>(mods)._mainNavigation = menu.mainNavigation;
       // The menu's buttons, in the order of MainMenu.ViewId.
       menu.mainNavigation.menu = new[] {
-        Entry(newGame.gameObject, true), Entry(scenarios, true), Entry(editor.gameObject, true), Entry(options, false),
+        Entry(newGame, true), Entry(scenarios, true), Entry(editor.gameObject, true), Entry(options, false),
         Entry(menu.saveGameDialog, false), Entry(mods, true)
       };
       LanguagePopup(shown);
@@ -144,11 +144,11 @@ namespace Host {
       ui.localizations = texts;
       ui.optionParent = ui.categoriesParent = page.transform;
       ui.keyBindingPopup = Child("PressAKey", page.transform, false);
-      var row = Prefab<KeybindingOptionUI>("KeybindingOption", "Label");
-      row.buttonTexts = new TMP_Text[] { Text("Key1", row.transform), Text("Key2", row.transform) };
+      var row = HostNewGame.Prefab<KeybindingOptionUI>("KeybindingOption", "Label");
+      row.buttonTexts = new TMP_Text[] { HostNewGame.Text("Key1", row.transform), HostNewGame.Text("Key2", row.transform) };
       ui.prefabs = new[] { Row(OptionsUI.OptionType.Keybinding, row.gameObject) };
-      ui.categoryPrefab = Prefab<KeyBindingCategoryView>("KeybindingCategory", null);
-      ui.categoryPrefab.name = Text("Name", ui.categoryPrefab.transform);
+      ui.categoryPrefab = HostNewGame.Prefab<KeyBindingCategoryView>("KeybindingCategory", null);
+      ui.categoryPrefab.name = HostNewGame.Text("Name", ui.categoryPrefab.transform);
       return page;
     }
 
@@ -165,12 +165,12 @@ namespace Host {
       options.expandablesParent = Child("Expandables", screen.transform, true).transform;
       options.activeActionsToggleGroup = Add<ToggleGroup>(screen);
       var description = Add<ScenarioOptionDescription>(Child("Description", screen.transform, true));
-      description.headline = Text("Headline", description.transform);
-      description.description = Text("Text", description.transform);
+      description.headline = HostNewGame.Text("Headline", description.transform);
+      description.description = HostNewGame.Text("Text", description.transform);
       options.descriptionController = description;
-      var text = Prefab<StringOptionUI>("StringOption", "Label");
+      var text = HostNewGame.Prefab<StringOptionUI>("StringOption", "Label");
       text.field = Add<TMP_InputField>(Child("Field", text.transform, true));
-      var area = Prefab<StringOptionUI>("StringAreaOption", "Label");
+      var area = HostNewGame.Prefab<StringOptionUI>("StringAreaOption", "Label");
       area.field = Add<TMP_InputField>(Child("Field", area.transform, true));
       options.prefabs = new[] {
         Row(OptionsUI.OptionType.Enum, Resources.Load<GameObject>("HostPrefabs/EnumOption")),
@@ -201,7 +201,7 @@ namespace Host {
         Add<Button>(button);
         var choice = Add<LanguageSelectionButtonViewModel>(button);
         choice.language = language;
-        Text("Name", button.transform).text = language.displayName;
+        HostNewGame.Text("Name", button.transform).text = language.displayName;
         choice.normalStateEnabledUi = Child("Normal", button.transform, true).transform;
         choice.selectedStateEnabledUi = Child("Selected", button.transform, false).transform;
       }
@@ -231,44 +231,18 @@ namespace Host {
       new OptionsUI.OptionPrefab { optionType = type, prefab = prefab.GetComponent<OptionUI>() };
 
     private static T SliderRow<T>(string name) where T : OptionUI {
-      T row = Prefab<T>(name, "Label");
-      var slider = Add<FloatSlider>(Child("Slider", row.transform, true));
-      slider.valueText = Text("Value", slider.transform);
+      T row = HostNewGame.Prefab<T>(name, "Label");
+      var slider = Add<FloatSlider>(HostNewGame.Node("Slider", row.transform, true));
+      slider.valueText = HostNewGame.Text("Value", slider.transform);
       typeof(T).GetField("sliderUi").SetValue(row, slider);
       return row;
-    }
-
-    /// <summary>A prefab asset of the menu's screens holding a T, with its label when it is a row.</summary>
-    private static T Prefab<T>(string name, string label) where T : Component {
-      var go = new GameObject(name, typeof(RectTransform));
-      T component = Add<T>(go);
-      if (label != null) ((OptionUI)(Component)component).label = Text(label, go.transform);
-      Resources.Add("HostPrefabs/" + name, go);
-      return component;
     }
 
     /// <summary>The panel an expandable option opens, kept inactive as a prefab until its option is opened.</summary>
     private static T Expandable<T>(string name) where T : Component => Add<T>(HostPanels.Content(name));
 
-    private static TextMeshProUGUI Text(string name, Transform parent) => Add<TextMeshProUGUI>(Child(name, parent, true));
-
-    private static T NewAsset<T>(string name) where T : ScriptableObject {
-      var asset = ScriptableObject.CreateInstance<T>();
-      asset.name = name;
-      return asset;
-    }
-
-    private static T ScenarioOption<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
-      option.displayName = displayName;
-      option.tags = new[] { tag };
-      option.uiOrdering = -100 + s_ScenarioOrder++;
-      return HostContent.Register(option);
-    }
-
-    private static int s_ScenarioOrder;
-
     private static WorldOptionBool OnOff(string id, string displayName, NewGameOptionTag tag, int initial) {
-      var option = ScenarioOption(NewAsset<WorldOptionBool>(id), displayName, tag);
+      var option = HostNewGame.Option(HostAssets.Create<WorldOptionBool>(id), displayName, tag);
       option.values = new[] { false, true };
       option.valueNames = new[] { "Off", "On" };
       option._initialValueIndex = initial;

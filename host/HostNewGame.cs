@@ -27,13 +27,14 @@ namespace Host {
     /// <summary>The option list of the new-game screens (the scenario editor's setup adds its own options to it).</summary>
     public static NewGameOptionList options => s_List;
     private static NewGameOptionTag s_World, s_Difficulty;
-    private static GameMode s_Career;
+    private static GameMode s_Career, s_FreePlay;
 
     /// <summary>The option assets, registered in the game database once the content folder is read.</summary>
     public static void Assets() {
       s_World = HostContent.Register(Named(ScriptableObject.CreateInstance<NewGameOptionTag>(), "World"));
       s_Difficulty = HostContent.Register(Named(ScriptableObject.CreateInstance<NewGameOptionTag>(), "Difficulty"));
       s_Career = HostContent.Register(Named(ScriptableObject.CreateInstance<GameMode>(), "Career"));
+      s_FreePlay = HostContent.Register(Named(ScriptableObject.CreateInstance<GameMode>(), "FreePlay"));
       HostContent.Register(Named(ScriptableObject.CreateInstance<Preset>(), "Custom")).displayName = "Custom";
       for (int count = 0; count <= 3; count++) {
         var generator = Named(ScriptableObject.CreateInstance<AINumberGenerator>(), "AiPlayers" + count);
@@ -63,6 +64,7 @@ namespace Host {
       // The panel starts closed (its prefab inactive) and reads the map sizes it suggests from.
       heightmap.viewModelPrefab.gameObject.SetActive(false);
       heightmap.viewModelPrefab.mapSizeOption = (WorldOptionInt)list.mapSize;
+      heightmap.viewModelPrefab.localizations = HostWorldRules.Localizations();
       list.heightmap = heightmap;
       Indexable<WorldOptionInt, int>("preset", "Preset", s_World, 0, new[] { 0 }, "Custom");
       // Difficulty.
@@ -91,32 +93,46 @@ namespace Host {
         field.SetValue(list, Named(ScriptableObject.CreateInstance<NewGameOption>(), char.ToUpper(field.Name[0]) + field.Name.Substring(1)));
     }
 
-    /// <summary>The screen, under the menu and closed until the player opens it.</summary>
-    public static DifficultyScreenViewModel Screen(Transform menu, EasyDialog dialog) {
-      var go = new GameObject("NewGameScreen", typeof(RectTransform));
-      go.SetActive(false);
-      go.transform.SetParent(menu, false);
-      var options = go.AddComponent<WorldOptionsUI>();
-      options.optionsType = "NewGame";
-      options.gameMode = s_Career;
-      options.tagGroups = new[] {
-        new ConfigurableOptionsUI.TagGroup { name = "World", tag = s_World }, new ConfigurableOptionsUI.TagGroup { name = "Difficulty", tag = s_Difficulty }
-      };
-      options.optionParent = Node("Options", go.transform, true).transform;
-      options.expandablesParent = Node("Expandables", go.transform, false).transform;
-      options.activeActionsToggleGroup = go.AddComponent<ToggleGroup>();
-      var description = Node("Description", go.transform, true).AddComponent<WorldOptionDescription>();
-      description.headline = Text("Headline", description.transform);
-      description.description = Text("Text", description.transform);
-      options.descriptionController = description;
-      options.prefabs = new[] {
+    /// <summary>
+    /// The new game's view (MainMenu.ViewId.GAME_MODES), under the menu and closed until the player opens it: a tab per
+    /// game mode, career (the first) and free play, each the screen of its mode.
+    /// </summary>
+    public static GameObject Screens(Transform menu, EasyDialog dialog) {
+      GameObject modes = Node("GameModes", menu, false);
+      var rows = new[] {
         Row(OptionsUI.OptionType.Enum, EnumRow<EnumOptionUI>("EnumOption")),
         Row(OptionsUI.OptionType.DifficultyEnum, DifficultyRow()),
         Row(OptionsUI.OptionType.Seed, SeedRow()),
         Row(OptionsUI.OptionType.Action, ActionRow())
       };
+      DifficultyScreenViewModel career = Screen(modes.transform, dialog, rows, DifficultyScreenViewModel.GameMode.CAREER, s_Career, "NewGame");
+      DifficultyScreenViewModel freePlay = Screen(modes.transform, dialog, rows, DifficultyScreenViewModel.GameMode.FREEPLAY, s_FreePlay, "FreePlay");
+      var tabs = Node("Tabs", modes.transform, true).AddComponent<NavigationMenuUI>();
+      tabs.selectedOnEnable = 0;
+      tabs.menu = new[] { career, freePlay }.Select(screen => new NavigationMenuUI.MenuEntry { content = new[] { screen.gameObject } }).ToArray();
+      return modes;
+    }
+
+    /// <summary>The screen of a game mode, closed until its tab is picked.</summary>
+    private static DifficultyScreenViewModel Screen(Transform modes, EasyDialog dialog, OptionsUI.OptionPrefab[] rows, DifficultyScreenViewModel.GameMode mode,
+      GameMode asset, string type) {
+      GameObject go = Node(asset.name, modes, false);
+      var options = go.AddComponent<WorldOptionsUI>();
+      options.optionsType = type;
+      options.gameMode = asset;
+      options.tagGroups = new[] {
+        new ConfigurableOptionsUI.TagGroup { name = "World", tag = s_World }, new ConfigurableOptionsUI.TagGroup { name = "Difficulty", tag = s_Difficulty }
+      };
+      options.optionParent = Node("Options", go.transform, true).transform;
+      options.expandablesParent = Node("Expandables", go.transform, true).transform;
+      options.activeActionsToggleGroup = go.AddComponent<ToggleGroup>();
+      var description = Node("Description", go.transform, true).AddComponent<WorldOptionDescription>();
+      description.headline = Text("Headline", description.transform);
+      description.description = Text("Text", description.transform);
+      options.descriptionController = description;
+      options.prefabs = rows;
       var screen = go.AddComponent<DifficultyScreenViewModel>();
-      screen.gameMode = DifficultyScreenViewModel.GameMode.CAREER;
+      screen.gameMode = mode;
       screen.dialog = dialog;
       screen.localizations = HostWorldRules.Localizations();
       SerializedData.Set(screen, "_optionsUi", options);
@@ -125,11 +141,15 @@ namespace Host {
     }
 
     /// <summary>
-    /// The player's new game: opens the screen, makes each choice (an option id and the value as the screen shows
-    /// it, or the seed) and presses Play.
+    /// The player's new game: presses the menu's new-game button, picks the tab of the game mode (career or free play),
+    /// makes each choice (an option id and the value as the screen shows it, or the seed) and presses Play.
     /// </summary>
-    public static void Play(DifficultyScreenViewModel screen, string seed, bool freePlay, IEnumerable<KeyValuePair<string, string>> choices) {
-      screen.gameObject.SetActive(true);
+    public static void Play(string seed, bool freePlay, IEnumerable<KeyValuePair<string, string>> choices) {
+      NavigationMenuUI navigation = MainMenu.instance.mainNavigation;
+      navigation.Select((int)MainMenu.ViewId.GAME_MODES);
+      var modes = navigation.menu[(int)MainMenu.ViewId.GAME_MODES].content.Single().GetComponentInChildren<NavigationMenuUI>();
+      modes.Select(freePlay ? 1 : 0);
+      var screen = modes.menu[modes.currentlySelected].content.Single().GetComponent<DifficultyScreenViewModel>();
       var options = screen.GetComponent<WorldOptionsUI>();
       OptionUI[] rows = options.optionParent.GetComponentsInChildren<OptionUI>(true);
       foreach (var choice in choices) {
@@ -142,7 +162,6 @@ namespace Host {
           throw new ArgumentException($"{option.displayName} has no value {choice.Value} (it has {string.Join(", ", control.enumValues)}).");
       }
       if (seed != null) rows.OfType<StringOptionUI>().Single().field.text = seed;
-      if (freePlay) screen.gameMode = DifficultyScreenViewModel.GameMode.FREEPLAY;
       screen.Play();
     }
 
@@ -151,7 +170,7 @@ namespace Host {
       return asset;
     }
 
-    private static T Option<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
+    internal static T Option<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
       option.displayName = displayName;
       option.tags = new[] { tag };
       option.uiOrdering = s_Order++;
@@ -225,20 +244,25 @@ namespace Host {
       row.label = Text("Label", go.transform);
       row.actionText = Text("Action", go.transform);
       row.toggle = Node("Toggle", go.transform, true).AddComponent<Toggle>();
+      // A click on the toggle sets the row's value (an expandable option's panel opens or closes), as the prefab wires it.
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(row.toggle.onValueChanged, row.SetActiveValue);
       Resources.Add("HostPrefabs/ActionOption", go);
       return row;
     }
 
-    private static T Prefab<T>(string name) where T : Component {
+    /// <summary>A prefab asset of the menu's screens holding a T, with its label when it is a row.</summary>
+    internal static T Prefab<T>(string name, string label = null) where T : Component {
       var go = new GameObject(name, typeof(RectTransform));
       var component = go.AddComponent<T>();
+      if (label != null) ((OptionUI)(Component)component).label = Text(label, go.transform);
       Resources.Add("HostPrefabs/" + name, go);
       return component;
     }
 
-    private static TextMeshProUGUI Text(string name, Transform parent) => Node(name, parent, true).AddComponent<TextMeshProUGUI>();
+    internal static TextMeshProUGUI Text(string name, Transform parent) => Node(name, parent, true).AddComponent<TextMeshProUGUI>();
 
-    private static GameObject Node(string name, Transform parent, bool active) {
+    /// <summary>A node of the engine's UI (with its RectTransform) under a parent.</summary>
+    internal static GameObject Node(string name, Transform parent, bool active) {
       var go = new GameObject(name, typeof(RectTransform));
       go.transform.SetParent(parent, false);
       go.SetActive(active);

@@ -50,7 +50,8 @@ namespace Host {
       Object.FindObjectOfType<AudioManager>()._techTreeTierUnlockEvents = Enumerable.Repeat(new ThemedAudioEvent(silence), 5).ToList();
       return new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {
-          id = "Tech Tree", panel = (RectTransform)screen.transform, openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
+          id = "Tech Tree", panel = (RectTransform)screen.transform, toggleInputButton = HostInput.Button("TechTree"),
+          openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
         }
       };
     }

@@ -76,7 +76,7 @@ namespace Host {
       menu.savegameUi = Add<SavegameUI>(menu.saveGameDialog);
       menu.savegameUi.dialog = menu.dialog;
       menu.savegameUi.dialogs = menu.dialogs;
-      DifficultyScreenViewModel newGame = HostNewGame.Screen(shown.transform, menu.dialog);
+      GameObject newGame = HostNewGame.Screens(shown.transform, menu.dialog);
       // The scenarios screen: the scenarios of the game database (the exported ones among them) to pick and play.
       GameObject scenarios = Child("ScenariosScreen", shown.transform, false);
       ScenarioLoadUIViewModel scenarioScreen = Add<ScenarioLoadUIViewModel>(scenarios);

@@ -2,7 +2,7 @@
 // hold them: the dynamic world event's name, text, months and trigger mode (its model reads none of them), the period
 // and title of the bread-selling way to win (its model reads neither), the towns' death manager (no model), and the
 // starter loan's bill category, which a company with infinite money (the scenario editor's) books all the same (no
-// field in its model), and the units of time the screens' general texts name (no model); in the scene "game", the
+// field in its model), and the one asset of the screens' general texts (no model); in the scene "game", the
 // manager that follows the dynamic events' objectives with its checker.
 using System.Collections.Generic;
 using System.Linq;
@@ -40,14 +40,18 @@ namespace Host {
       data.GetAsset<MoneyBillCategory>("StarterLoan").infiniteMoneyHandleAnyway = true;
     }
 
-    /// <summary>The general texts the screens use (no content model): none, on and off, and the units of a period, as a deadline reads.</summary>
+    private static GeneralLocalizations s_Localizations;
+
+    /// <summary>
+    /// The general texts the screens use (no content model): one asset for every screen, which the menu's localization
+    /// table fills from the content's language (its keys: generallocalizations.menu.*).
+    /// </summary>
     public static GeneralLocalizations Localizations() {
-      var texts = ScriptableObject.CreateInstance<GeneralLocalizations>();
-      texts.ui.none = "None";
-      texts.ui.enabled = "Enabled";
-      texts.ui.disabled = "Disabled";
-      texts.time = new GeneralLocalizations.Time { year = "year", years = "years", month = "month", months = "months", day = "day", days = "days" };
-      return texts;
+      if (!s_Localizations) {
+        s_Localizations = ScriptableObject.CreateInstance<GeneralLocalizations>();
+        s_Localizations.name = "Menu";
+      }
+      return s_Localizations;
     }
   }
 

@@ -69,7 +69,7 @@ namespace Host {
         if (!started && scene == "MainMenu" && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null) {
           started = true;
           if (continueGame) MainMenu.instance.LoadLatestSave();
-          else HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().First(), seed, freePlay, choices);
+          else HostNewGame.Play(seed, freePlay, choices);
         }
         // The world is ready and the calendar set when the game has started paused: the player clicks a speed.
         TimeManager time = scene == "game" ? TimeManager.instance : null;

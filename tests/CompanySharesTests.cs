@@ -127,7 +127,7 @@ namespace ProjectAutomata.Tests
       // A competitor that tries to buy shares every day from the start.
       var tuning = GameData.instance.GetAssets<AiPlayer>().Single().GetComponent<AiPlayerCompanySharesAgent>();
       tuning.purchaseInitialCooldownInMonths = tuning.purchaseCooldownInMonths = new RangedInt(0, 0);
-      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), "42", false,
+      HostNewGame.Play("42", false,
         new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" }, { "Rivers", "1" } });
       try
       {

@@ -57,7 +57,7 @@ namespace ProjectAutomata.Tests
       var goal = GameData.instance.GetAsset<ProductSoldEndGameCondition>("BreadEmpire");
       Assert.Equal((500, 360), (goal.amount, goal.checkPeriod.CountDays()));
       goal.amount = 12;
-      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), "42", false,
+      HostNewGame.Play("42", false,
         new System.Collections.Generic.Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
       SavegameTests.WaitForGame(null);
       try

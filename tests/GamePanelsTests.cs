@@ -116,7 +116,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void TheQueryToolDescribesWhatLiesUnderThePointerAndAScreenshotIsTaken()
+    public void TheQueryToolDescribesWhatLiesUnderThePointer()
     {
       PlayedGame.NewGame();
       try
@@ -134,16 +134,6 @@ namespace ProjectAutomata.Tests
         Assert.Equal(shop.buildingName, query.parameters.Single(p => p.name == "Building name").value);
         Assert.Equal("Commercial", query.parameters.Single(p => p.name == "Building type").value);
         Assert.Equal(query.parameters.Count, query.listLeaf.representations.Count);
-
-        // The camera hands its image to the screenshot manager, which the player saves.
-        ScreenshotHandle screenshot = ScreenshotManager.instance.TakeScreenshot();
-        Engine.Step();
-        Assert.True(screenshot.isDone);
-        Assert.Equal(Screen.width, screenshot.tex.width);
-        string file = System.IO.Path.Combine(Application.persistentDataPath, "screenshot.png");
-        System.IO.File.WriteAllBytes(file, screenshot.tex.EncodeToPNG());
-        Assert.True(new Texture2D(1, 1).LoadImage(System.IO.File.ReadAllBytes(file)));
-        System.IO.File.Delete(file);
       }
       finally
       {

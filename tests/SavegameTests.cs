@@ -34,7 +34,7 @@ namespace ProjectAutomata.Tests
     internal static void StartNewGame(string seed, Dictionary<string, string> choices = null, bool freePlay = false)
     {
       HostStartTests.Start(600);
-      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), seed, freePlay,
+      HostNewGame.Play(seed, freePlay,
         choices ?? new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "1" } });
       WaitForGame(null);
     }

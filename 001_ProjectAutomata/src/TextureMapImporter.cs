@@ -17,19 +17,21 @@ namespace ProjectAutomata
 
         /// <summary>
         /// Tries jpg, then png, in the Heightmaps folder. The first file that exists and decodes
-        /// wins, a file that fails to decode falls through to the next extension, and no match
-        /// throws.
+        /// wins, a file that fails to decode falls through to the next extension; a file that is
+        /// there but that none decodes gives null (the new-game screens' check), and no file throws.
         /// </summary>
         public virtual Texture2D LoadTexture(string textureName) 
         {
             if(string.IsNullOrEmpty(textureName))
                 throw new Exception("Texture name is null");
 
+            bool found = false;
             foreach(string extension in SUPPORTED_EXTENSIONS) 
             {
                 string path = System.IO.Path.Combine(heightmapsPath, textureName) + "." + extension;
                 if(!File.Exists(path))
                     continue;
+                found = true;
 
                 Texture2D texture = new Texture2D(0, 0);
 
@@ -44,6 +46,8 @@ namespace ProjectAutomata
                 }
             }
 
+            if(found)
+                return null;
             throw new Exception("Could not find texture with name '" + textureName + "' in 'Heightmaps'");
         }
 

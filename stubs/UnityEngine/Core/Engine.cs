@@ -2,7 +2,8 @@
 // drives it: Engine.Step() runs one frame, Engine.Run(n) runs frames until Application.Quit or n frames.
 // Each frame advances the simulated clock by stepSeconds (scaled by Time.timeScale), loads a scene requested in the
 // frame before, then runs Start for new behaviours, FixedUpdate (per fixed step), Update, due Invokes, coroutines,
-// afterUpdate, LateUpdate, the cameras' rendering (nothing is drawn: the scripts on an enabled camera get OnPostRender,
+// what was posted to the main thread's synchronization context (a continuation the game schedules on it), afterUpdate,
+// LateUpdate, the cameras' rendering (nothing is drawn: the scripts on an enabled camera get OnPostRender,
 // then its image effects its blank image through OnRenderImage), end-of-frame coroutines and due Destroys.
 using System;
 using System.Collections.Generic;
@@ -29,6 +30,34 @@ namespace UnityEngine {
     private static readonly List<PendingDestroy> s_Destroys = new List<PendingDestroy>();
     private static float s_FixedAccumulator;
 
+    /// <summary>The main thread's synchronization context: what is posted to it runs in a frame, on the main thread.</summary>
+    private sealed class MainThreadContext : System.Threading.SynchronizationContext {
+      private readonly Queue<KeyValuePair<System.Threading.SendOrPostCallback, object>> m_Posted =
+        new Queue<KeyValuePair<System.Threading.SendOrPostCallback, object>>();
+
+      public override void Post(System.Threading.SendOrPostCallback d, object state) {
+        lock (m_Posted) m_Posted.Enqueue(new KeyValuePair<System.Threading.SendOrPostCallback, object>(d, state));
+      }
+
+      public override System.Threading.SynchronizationContext CreateCopy() => this;
+
+      /// <summary>Runs what was posted before this frame's turn; what that posts waits for the next frame.</summary>
+      internal void RunPosted() {
+        KeyValuePair<System.Threading.SendOrPostCallback, object>[] posted;
+        lock (m_Posted) {
+          posted = m_Posted.ToArray();
+          m_Posted.Clear();
+        }
+        foreach (var call in posted) Lifecycle.Run(() => call.Key(call.Value), null);
+      }
+
+      internal void Clear() {
+        lock (m_Posted) m_Posted.Clear();
+      }
+    }
+
+    private static readonly MainThreadContext s_Context = new MainThreadContext();
+
     /// <summary>Unscaled seconds that one frame lasts on the simulated clock.</summary>
     public static float stepSeconds = 1f / 60f;
 
@@ -38,6 +67,7 @@ namespace UnityEngine {
     /// <summary>Runs one frame of the player loop.</summary>
     public static void Step() {
       Debug.s_MainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+      System.Threading.SynchronizationContext.SetSynchronizationContext(s_Context);
       Time.Advance(stepSeconds);
       Scenes.ProcessPending();
       Lifecycle.RunStarts();
@@ -54,6 +84,7 @@ namespace UnityEngine {
       Lifecycle.Broadcast(mb => mb.m_Update);
       RunInvokes();
       ResumeCoroutines(false);
+      s_Context.RunPosted();
       Lifecycle.Run(() => afterUpdate?.Invoke(), null);
       Lifecycle.Broadcast(mb => mb.m_LateUpdate);
       Lifecycle.Broadcast(mb => mb.m_PostRender != null && mb.GetComponent<Camera>() is Camera camera && camera.isActiveAndEnabled ? mb.m_PostRender : null);
@@ -84,6 +115,7 @@ namespace UnityEngine {
       s_Coroutines.Clear();
       s_Invokes.Clear();
       s_Destroys.Clear();
+      s_Context.Clear();
       s_FixedAccumulator = 0f;
       Lifecycle.Reset();
       Scenes.Reset();

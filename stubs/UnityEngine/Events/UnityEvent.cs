@@ -1,5 +1,7 @@
 // Stand-in for the engine's UnityEvent: a list of listeners that Invoke calls in the order they were
-// added. Persistent (inspector-wired) listeners don't exist here; hosts add listeners in code.
+// added. Persistent (inspector-wired) listeners, a method of an engine object that the scene or prefab names, are wired
+// by a host with UnityEventTools.AddPersistentListener (one-argument events); Instantiate copies them with the event,
+// their target remapped to the copy, and Invoke calls them before the runtime listeners.
 using System;
 using System.Collections.Generic;
 
@@ -18,8 +20,35 @@ namespace UnityEngine.Events {
     [NonSerialized]
     private List<Delegate> _listeners;
 
+    [Serializable]
+    private class PersistentCall {
+      public Object target;
+      public string methodName;
+    }
+
+    [SerializeField]
+    private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
     public int GetPersistentEventCount() {
-      return 0;
+      return m_PersistentCalls.Count;
+    }
+
+    internal void AddPersistentCall(Delegate call) {
+      if (!(call.Target is Object target)) throw new ArgumentException("A persistent listener is a method of an engine object.");
+      m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name });
+    }
+
+    /// <summary>Calls each persistent listener whose target still stands, by its method's name and the arguments.</summary>
+    protected void InvokePersistent(params object[] args) {
+      foreach (PersistentCall call in m_PersistentCalls.ToArray()) {
+        if (!call.target) continue;
+        foreach (var method in call.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)) {
+          if (method.Name == call.methodName && method.GetParameters().Length == args.Length) {
+            method.Invoke(call.target, args);
+            break;
+          }
+        }
+      }
     }
 
     public void RemoveAllListeners() {
@@ -60,6 +89,7 @@ namespace UnityEngine.Events {
     public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
 
     public void Invoke(T0 arg0) {
+      InvokePersistent(arg0);
       foreach (Delegate listener in Delegates()) {
         ((UnityAction<T0>)listener)(arg0);
       }
@@ -90,5 +120,13 @@ namespace UnityEngine.Events {
         ((UnityAction<T0, T1, T2>)listener)(arg0, arg1, arg2);
       }
     }
+  }
+}
+
+namespace UnityEditor.Events {
+  /// <summary>What the engine's editor wires into a scene or prefab: a persistent listener.</summary>
+  public static class UnityEventTools {
+    public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
+      unityEvent.AddPersistentCall(call);
   }
 }
