@@ -16,6 +16,10 @@ namespace Host {
     public static void Compose(WGComposition composition) {
       if (composition.operations.Count > 0) return;
 
+      // The heightmap the player picked on the new-game screen, if any: its terrain, which the next steps leave as it is.
+      var heightmap = Op<ImportHeightmapWGOperation>(composition);
+      heightmap.maxHeight = 20;
+      heightmap.localizations = HostWorldRules.Localizations();
       // Terrain: land with hills, mountains and lakes; coasts on the sides the player asks for; rivers; smoothing.
       var baseLand = Op<BaseLandWGOperation>(composition);
       baseLand.lakesFeature = Feature(0.8f, 3f, 0.02f);

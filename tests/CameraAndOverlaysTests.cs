@@ -115,6 +115,8 @@ namespace ProjectAutomata.Tests
           Assert.Equal(mode, cameras.activeMode.type);
           StepSeconds(1f);
           Assert.False(float.IsNaN(camera.position.x + camera.position.y + camera.position.z), mode + " at " + camera.position);
+          // The top-down view looks straight down.
+          if (mode == CameraModeType.TOPDOWN) Assert.True(camera.forward.y < -0.99f, "top-down looks along " + camera.forward);
         }
 
         // Flying: the forward key moves the camera along its view.

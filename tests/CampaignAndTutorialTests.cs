@@ -96,9 +96,7 @@ namespace ProjectAutomata.Tests
       MenuScreens.Row<StringOptionUI>(screen, "Name").field.text = "Quick fortune";
       MenuScreens.Row<StringOptionUI>(screen, "Id").field.text = id;
       MenuScreens.Row<StringOptionUI>(screen, "Description").field.text = "Be worth more within a year.";
-      var objectivesButton = MenuScreens.Row<ActionOptionUI>(screen, "Objectives");
-      objectivesButton.toggle.isOn = true;
-      objectivesButton.SetActiveValue(true);
+      MenuScreens.Row<ActionOptionUI>(screen, "Objectives").toggle.isOn = true;
       var objectives = screen.GetComponentInChildren<ScenarioObjectivesListViewUI>();
       for (int i = 0; i < 600 && !objectives.IsInitialized; i++) Engine.Step();
       ScenarioObjectivesListViewUI.ObjectiveEntry companyValue = objectives.categories[0].objectiveEntries.Single();

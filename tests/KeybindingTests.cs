@@ -51,12 +51,17 @@ namespace ProjectAutomata.Tests
         bindings.Apply();
         dialog.OnOption1Clicked();
         Assert.Equal(KeyCode.P, InputManager.instance.GetKey(pause, 0).keyCode);
+        // The camera's zoom axis (the wheel, no key code) keeps its binding.
+        var zoom = GameData.instance.GetAsset<InputButton>("ZoomAxis");
+        Assert.Equal(zoom.keys, InputManager.instance.GetKeys(zoom));
 
         HostStartTests.Start(600, keepSettings: true);
         pause = GameData.instance.GetAsset<InputButton>("Pause");
         overlay = GameData.instance.GetAsset<InputButton>("PollutionOverlay");
         Assert.Equal(new[] { new Key { keyCode = KeyCode.P } }, InputManager.instance.GetKeys(pause));
         Assert.Equal(overlay.keys, InputManager.instance.GetKeys(overlay));
+        zoom = GameData.instance.GetAsset<InputButton>("ZoomAxis");
+        Assert.Equal(AxisType.ScrollWheel, InputManager.instance.GetKeys(zoom).Single().axisType);
         Assert.Equal(KeyCode.Space, pause.keys[0].keyCode);
         string saved = File.ReadAllText(Directory.GetFiles(folder, "Keybindings.json", SearchOption.AllDirectories).Single());
         Assert.Contains("Pause", saved);

@@ -60,6 +60,61 @@ namespace ProjectAutomata.Tests
       }
     }
 
+    [Fact]
+    public void FreePlayPickedOnTheNewGameScreenRefusesAHeightmapThatCannotBeReadAndStartsOnOneThatCan()
+    {
+      // In the heightmaps folder: a file that is no image, and a slope rising from west to east.
+      string broken = System.IO.Path.Combine(TextureMapImporter.heightmapsPath, "Broken.png");
+      string slope = System.IO.Path.Combine(TextureMapImporter.heightmapsPath, "Slope.png");
+      System.IO.Directory.CreateDirectory(TextureMapImporter.heightmapsPath);
+      System.IO.File.WriteAllText(broken, "not an image");
+      var image = new Texture2D(128, 128);
+      for (int x = 0; x < 128; x++)
+        for (int y = 0; y < 128; y++) image.SetPixel(x, y, Color.white * (x / 128f));
+      System.IO.File.WriteAllBytes(slope, image.EncodeToPNG());
+      try
+      {
+        HostStartTests.Start(600);
+        // The menu's new game, its free play tab.
+        NavigationMenuUI modes = MenuScreens.Open((int)MainMenu.ViewId.GAME_MODES).GetComponentInChildren<NavigationMenuUI>();
+        modes.Select(1);
+        GameObject screen = modes.menu[1].content.Single();
+        Assert.Equal(DifficultyScreenViewModel.GameMode.FREEPLAY, screen.GetComponent<DifficultyScreenViewModel>().gameMode);
+
+        // A click on the heightmap row opens its panel, which lists the folder's files; the player picks the broken one.
+        MenuScreens.Row<ActionOptionUI>(screen, "Heightmap").toggle.isOn = true;
+        var heightmaps = screen.GetComponentInChildren<HeightmapSelectionViewModel>();
+        Assert.True(heightmaps.gameObject.activeInHierarchy);
+        for (int i = 0; i < 60 && heightmaps.heightmaps.Count < 3; i++) Engine.Step();
+        while (heightmaps.selectedHeightmapName != "Broken") heightmaps.NextHeightmap();
+        for (int i = 0; i < 10; i++) Engine.Step();
+
+        // Play: the screen's error dialog, in the content's language, and no game.
+        screen.GetComponent<DifficultyScreenViewModel>().Play();
+        Engine.Step();
+        EasyDialog dialog = MainMenu.instance.dialog;
+        Assert.Equal("The game could not be started.", dialog.headlineText.text);
+        Assert.Equal("The heightmap could not be read.", dialog.messageText.text);
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        dialog.OnOption1Clicked();
+
+        // On the slope, free play starts: infinite money, no competitors; the land rises eastwards.
+        while (heightmaps.selectedHeightmapName != "Slope") heightmaps.NextHeightmap();
+        screen.GetComponent<DifficultyScreenViewModel>().Play();
+        SavegameTests.WaitForGame(null);
+        Assert.True(float.IsInfinity((float)MoneyManager.instance.GetBalance(Player.humanPlayer.money)));
+        Assert.Equal(0, AiPlayerManager.instance.aiPlayers.count);
+        int row = World.Size / 2;
+        Assert.True(World.Height.GetHeightTile(Tile.GetIndex(World.Size - 8, row)) > World.Height.GetHeightTile(Tile.GetIndex(8, row)) + 5);
+      }
+      finally
+      {
+        System.IO.File.Delete(broken);
+        System.IO.File.Delete(slope);
+        Engine.Reset();
+      }
+    }
+
     /// <summary>What the host prints of the world (Host.HostReport), and where each building stands.</summary>
     static string Print()
     {

@@ -49,9 +49,15 @@ namespace ProjectAutomata.Tests
         Assert.Equal("en-US", I18n.instance.currentLanguage.keycode);
         Assert.Equal("Quit", ExitDialogTitle());
 
-        // The sound page's slider applies the volume as it moves; the graphics page shows the module's theme.
+        // The sound page's slider, dragged to a quarter of its width, applies the volume; the graphics page shows the
+        // module's theme.
         GameObject audio = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Audio);
-        MenuScreens.Row<DynamicPercentageOptionUI>(audio, "Master volume").sliderUi.value = 0.25;
+        FloatSlider slider = MenuScreens.Row<DynamicPercentageOptionUI>(audio, "Master volume").sliderUi;
+        var area = (RectTransform)slider.transform;
+        var pointer = new UnityEngine.EventSystems.PointerEventData(null) { position = area.TransformPoint(new Vector3(Mathf.Lerp(area.rect.xMin, area.rect.xMax, 0.25f), 0)) };
+        slider.OnPointerDown(pointer);
+        slider.OnDrag(pointer);
+        slider.OnPointerUp(pointer);
         Assert.Equal(0.25f, GameOptions.soundMasterVolume);
         GameObject graphics = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Graphics);
         Assert.Equal("Default", MenuScreens.Row<EnumOptionUI>(graphics, "Theme").selectionControl.valueText.text);
