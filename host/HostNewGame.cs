@@ -1,5 +1,6 @@
-// The main menu's new-game screen, built in code as the menu scene holds it: the DifficultyScreenViewModel with its
-// option list and the WorldOptionsUI that makes a row per option, and the option assets of the base game (map size,
+// The main menu's new-game screens, built in code as the menu scene holds them: one per game mode (career, free play),
+// each on its tab, the DifficultyScreenViewModel of its mode with its option list and the WorldOptionsUI that makes a
+// row per option, and the option assets of the base game (map size,
 // seed, AI players, rivers, coasts, lakes, terrain, resources, starting loan, prices...) with the values the player
 // steps through. A player's choice is made the way the player makes it: by stepping an option's row to a value
 // shown on screen, or typing the seed; then the screen's Play button starts the game.
