@@ -29,9 +29,13 @@ namespace Host {
       efficiency.AddComponent<BuildingPanelModuleViewModel>();
       Leaf(Bind<BuildingPanelModuleViewModel>(efficiency), "building", efficiency.AddComponent<BuildingEfficiencyViewModel>(), "building");
 
-      // The recipe tab: what the building makes, and its button that adds a module (a farm's field).
+      // The recipe tab: what the building makes, and its button that adds a module (a farm's field), wired as the
+      // prefab wires it.
       GameObject recipe = Content("RecipePanel");
-      recipe.AddComponent<RecipeUserUIView>();
+      var recipeView = recipe.AddComponent<RecipeUserUIView>();
+      var addModule = new GameObject("AddModule", typeof(RectTransform));
+      addModule.transform.SetParent(recipe.transform, false);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(addModule.AddComponent<UnityEngine.UI.Button>().onClick, recipeView.AddModule);
 
       GameObject depots = Content("DepotsPanel");
       depots.AddComponent<MultiModuleOwnerButtonsViewModel>();

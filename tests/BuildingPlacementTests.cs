@@ -417,7 +417,7 @@ namespace ProjectAutomata.Tests
         Assert.Same(field, BuildBuildingMode.instance.currentPrefab);
         TestPlayer.Click(farm.tile, 2, 1);
         Assert.False(BuildBuildingMode.instance.enabled);
-        PlayedGame.OpenTab(farm, "Recipe").GetComponent<RecipeUserUIView>().AddModule();
+        PlayedGame.OpenTab(farm, "Recipe").GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         TestPlayer.Run(2);
         Assert.True(BuildBuildingMode.instance.enabled);
         Assert.Same(field, BuildBuildingMode.instance.currentPrefab);

@@ -1,6 +1,6 @@
 // Stand-in for the engine's UnityEvent: a list of listeners that Invoke calls in the order they were
 // added. Persistent (inspector-wired) listeners, a method of an engine object that the scene or prefab names, are wired
-// by a host with UnityEventTools.AddPersistentListener (one-argument events); Instantiate copies them with the event,
+// by a host with UnityEventTools.AddPersistentListener (events of none or one argument); Instantiate copies them with the event,
 // their target remapped to the copy, and Invoke calls them before the runtime listeners.
 using System;
 using System.Collections.Generic;
@@ -76,6 +76,7 @@ namespace UnityEngine.Events {
     public void RemoveListener(UnityAction call) => RemoveDelegate(call);
 
     public void Invoke() {
+      InvokePersistent();
       foreach (Delegate listener in Delegates()) {
         ((UnityAction)listener)();
       }
@@ -126,6 +127,9 @@ namespace UnityEngine.Events {
 namespace UnityEditor.Events {
   /// <summary>What the engine's editor wires into a scene or prefab: a persistent listener.</summary>
   public static class UnityEventTools {
+    public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
+      unityEvent.AddPersistentCall(call);
+
     public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
       unityEvent.AddPersistentCall(call);
   }
