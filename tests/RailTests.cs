@@ -92,6 +92,8 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         var (from, to, stationFrom, stationTo) = TwoStations();
         // A warehouse takes one station: its button no longer builds one.
@@ -101,7 +103,7 @@ namespace ProjectAutomata.Tests
         Assert.False(BuildBuildingMode.instance.enabled);
         double money = TestPlayer.Money(Player.humanPlayer);
 
-        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
         Assert.Same(Rail, BuildModeConnectivityNetwork.instance.network);
         TestPlayer.Drag(RailTile(stationFrom), RailTile(stationTo));
         BuildModeConnectivityNetwork.instance.StopMode();
@@ -157,8 +159,10 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         int road = StraightRoad();
-        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
         // Straight across, diagonally across, and from the road along it.
         TestPlayer.Drag(At(road, -3, 0), At(road, 3, 0));
         TestPlayer.Drag(At(road, -3, -3), At(road, 3, 3));
@@ -187,10 +191,12 @@ namespace ProjectAutomata.Tests
       PlayedGame.NewGame();
       try
       {
+        // Networks are built once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         bool Free(int t, int height) => t >= 0 && BuildingManager.instance.CanBuild(t) && !Road.At(t) && World.Height.GetEdgeMaxHeight(t) == height;
         int west = Enumerable.Range(0, World.SizeIndex).First(t =>
           Free(t, World.Height.GetEdgeMaxHeight(t)) && Enumerable.Range(0, 13).All(dx => Enumerable.Range(-3, 4).All(dy => Free(At(t, dx, dy), World.Height.GetEdgeMaxHeight(t)))));
-        new StandardNetworkConstructionBarMenuEntryViewModel(RailUi, RailUi.tiers[0]).Invoke();
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
         // A line with two spurs off it: two junctions.
         TestPlayer.Drag(west, At(west, 12, 0));
         TestPlayer.Drag(At(west, 3, 0), At(west, 3, -3));
