@@ -14,8 +14,11 @@ namespace Host {
       SellCompanyBuildingsConfirmation sell = Add<SellCompanyBuildingsConfirmation>(Child("SellCompanyBuildings", players.transform, false));
       sell.yesButton = Add<Button>(Child("Yes", sell.transform, true));
       players.sellCompanyBuildingPopup = sell;
-      // The list's element, a sibling of the views the list makes from it, one for each company it lists.
-      ActorInfoElementViewModel element = Add<ActorInfoElementViewModel>(Child("Company", players.transform, false));
+      // The list of the companies: a view made from its element for each entry of the panel, which the element's list
+      // binding hands to the view's model.
+      GameObject row = HostPanels.List(players.transform, "Companies", HostPanels.Bind<PlayersInfoUIPanel>(players.gameObject), "actorViewModels");
+      ActorInfoElementViewModel element = Add<ActorInfoElementViewModel>(Child("Company", row.transform, true));
+      HostPanels.Leaf(row.GetComponent<UI.DataBindings.DataBindingListElement>(), null, element, "model");
       element.playerInfo = Add<PlayerInfoViewModel>(Child("Player", element.transform, false));
       element.stateInfo = Add<StateInfoViewModel>(Child("State", element.transform, false));
     }

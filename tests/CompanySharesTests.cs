@@ -10,18 +10,16 @@ namespace ProjectAutomata.Tests
   public class CompanySharesTests
   {
     /// <summary>
-    /// Opens the HUD's players panel and shows a company in it as the panel's list does: a view made from the list's
-    /// element for the company's entry.
+    /// Opens the HUD's players panel and picks a company in its list, which shows each company in a view of its own.
     /// </summary>
     static PlayerInfoViewModel OpenCompany(IActor company)
     {
       PlayersInfoUIPanel panel = Resources.FindObjectsOfTypeAll<PlayersInfoUIPanel>().Single();
       if (!panel.gameObject.activeSelf) panel.TogglePanel();
-      var element = panel.GetComponentInChildren<ActorInfoElementViewModel>(true);
-      var view = Object.Instantiate(element.gameObject, panel.transform).GetComponent<ActorInfoElementViewModel>();
-      view.gameObject.SetActive(true);
-      view.model = panel.actorViewModels.Single(e => e.actor == company);
-      return view.playerInfo;
+      Engine.Step();
+      ActorInfoElementViewModel[] views = panel.GetComponentsInChildren<ActorInfoElementViewModel>();
+      Assert.Equal(panel.actorViewModels.Select(e => e.actor), views.Select(v => v.model.actor));
+      return views.Single(v => v.model.actor == company).playerInfo;
     }
 
     [Fact]
@@ -43,7 +41,10 @@ namespace ProjectAutomata.Tests
         GameDate today = TimeManager.instance.today;
         double money = TestPlayer.Money(player);
 
+        // The list shows each company in its own view: the player's view holds the player's bundles, the competitor's its own.
+        Assert.All(OpenCompany(player).companySharesViewModel.bundles, b => Assert.Same(player, b.bundle.company));
         CompanySharesViewModel shares = OpenCompany(ai).companySharesViewModel;
+        Assert.All(shares.bundles, b => Assert.Same(ai, b.bundle.company));
         Assert.Equal(10, shares.bundles.Count);
         Assert.All(shares.bundles, b => Assert.True(b.canPurchase));
         double paid = 0;
