@@ -40,6 +40,16 @@ namespace Host {
       advancement.AddComponent<SettlementAdvancementUIView>();
       List(advancement.transform, "Contracts", Bind<SettlementAdvancementUIView>(advancement), "contracts");
 
+      // The contracts tabs: the headquarters' (the player's delivery contracts, and the advancements of the player's towns
+      // with their contracts) and a town hall's (the town's contract on offer).
+      GameObject contracts = Content("ContractsPanel");
+      contracts.AddComponent<PlayerContractsUIView>();
+      List(contracts.transform, "Contracts", Bind<PlayerContractsUIView>(contracts), "contracts");
+      GameObject advancements = Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
+      GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
+      List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
+      Content("TownContractsPanel").AddComponent<SettlementContractsUIView>();
+
       // The destinations tab's slots, a row each: the product picked for it and the depot it is sent from.
       var destinations = Resources.Load<GameObject>("HostPrefabs/DestinationsPanel");
       // The tab's data binding is the one HostIndustry gave it for the destinations list's filter.
@@ -48,7 +58,7 @@ namespace Host {
       ManualDestinationSlotViewModel slot = row.AddComponent<ManualDestinationSlotViewModel>();
       Leaf(row.GetComponent<DataBindingListElement>(), null, slot, "slot");
       Leaf(tab, "destinationsManager", slot, "destinationsManager");
-      return new Object[] { efficiency, depots, region, advancement };
+      return new Object[] { efficiency, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") };
     }
 
     /// <summary>Completes the content folder's objects that the tabs and budget screens need with what their models don't set.</summary>
@@ -61,7 +71,12 @@ namespace Host {
       }
       // The town hall shows its town's advancement while the player's town advances.
       BuildingPanelModule advancement = loaded.OfType<BuildingPanelModule>().Single(m => m.GetComponent<SettlementAdvancementUIView>());
-      foreach (TownCenter town in loaded.OfType<Building>().Select(b => b.GetComponent<TownCenter>()).Where(t => t)) town.advancementModule = advancement;
+      foreach (TownCenter town in loaded.OfType<Building>().Select(b => b.GetComponent<TownCenter>()).Where(t => t)) {
+        town.advancementModule = advancement;
+        town.contractsModule = loaded.OfType<BuildingPanelModule>().Single(m => m.GetComponent<SettlementContractsUIView>());
+      }
+      foreach (Headquarters hq in loaded.OfType<Building>().Select(b => b.GetComponent<Headquarters>()).Where(h => h))
+        hq.contractsModule = loaded.OfType<BuildingPanelModule>().Single(m => m.GetComponent<PlayerContractsUIView>());
       // The product and sales budget screens' figures: what the towns' shops sold, the demand and what they had in stock.
       SalesEntry("Sales", BudgetEntryType.SALES, Color.green);
       SalesEntry("Demand", BudgetEntryType.DEMAND, Color.red);
@@ -83,6 +98,12 @@ namespace Host {
       go.SetActive(false);
       Resources.Add("HostPrefabs/" + name, go);
       return go;
+    }
+
+    private static T Child<T>(string name, Transform parent) where T : Component {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.transform.SetParent(parent, false);
+      return go.AddComponent<T>();
     }
 
     /// <summary>The object's data binding root, bound to its own component T, as the leaves under it read it.</summary>

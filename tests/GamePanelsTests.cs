@@ -69,6 +69,37 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void TheHeadquartersContractsTabListsTheAdvancingTownsContractsAndAPaidOneLeavesItsView()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        SettlementBase town = SettlementManager.instance.settlements.First(s => s.advancement.canAdvance);
+        Building hq = TestPlayer.PlaceHq(town.region);
+        Assert.True(Console.ExecuteCommand("advance_town " + town.settlementName));
+        GameObject tab = PlayedGame.OpenTab(hq, "Contracts");
+        Engine.Step();
+        ContractUIView[] Rows() => tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+          .Select(r => r.cachedObject).OfType<ContractUIView>().ToArray();
+        ContractUIView row = Rows().Single();
+        var contract = (AdvancementContract)row.baseContract;
+        Assert.Equal($"{contract.amount} Bread", row.descriptionString);
+        double money = TestPlayer.Money(Player.humanPlayer);
+        float payOff = contract.payOutSum;
+        row.PayOutContract();
+        for (int i = 0; i < 30; i++) Engine.Step();
+        Assert.Equal(money - payOff, TestPlayer.Money(Player.humanPlayer), 0);
+        Assert.Empty(Rows());
+        // The town hall's contracts tab shows its town's contract on offer.
+        Assert.Same(town, PlayedGame.OpenTab(town.region.regionalBuilding, "Contracts").GetComponent<SettlementContractsUIView>().settlement);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void TheProductAndSalesBudgetScreensShowWhatATownsShopSold()
     {
       PlayedGame.NewGame();

@@ -80,5 +80,11 @@ namespace ProjectAutomata
 		{
 			deprecated = true;
 		}
+
+		/// <summary>The contract's description in its views: the amount and the product, as a view shows the amount.</summary>
+		public override string ToString()
+		{
+			return $"{amount} {product.productName}";
+		}
 	}
 }

@@ -39,10 +39,11 @@ namespace ProjectAutomata {
         }
         /// <summary>
         /// Keeps at most one view per advancement: a view is removed when advancing stops and added
-        /// when it starts, again only with a permit.
+        /// when it starts, again only with a permit; a view drops the contracts that are done.
         /// </summary>
         private void UpdateViews(SettlementAdvancement advancement) {
             AdvancementUIVIew view = advancementViews.Find(v => v.advancement == advancement);
+            view?.contractViews.RemoveAll(c => c.expired);
             if(!advancement.isAdvancing && view != null) {
                 advancementViews.Remove(view);
             } else if(advancement.isAdvancing && view == null && PermitManager.instance.OwnsPermitForRegion(Player.activeActor, advancement.settlement.region) ) {
@@ -76,8 +77,7 @@ namespace ProjectAutomata {
                 // Assumes an advancing settlement always has a next tier, since tier.nextTier is
                 // read without a check.
                 nextTierName = settlement.tier.nextTier.tierName;
-                // Contract views are captured once here and are not refreshed when the
-                // advancement's contracts change later.
+                // A contract that is done leaves the views (UpdateViews).
                 foreach (AdvancementContract c in _advancement.contracts) {
                     contractViews.Add(new ContractUIView(c));
                 }
