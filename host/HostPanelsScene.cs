@@ -1,7 +1,7 @@
 // The panels of the scene "game" that a player opens beside the building panel: the product and sales budget screens
 // beside the total one, the tutorial's panel (shown once a tutorial starts), the query tool's window (its rows, one
-// for each of the query's parameters, filled by the query of what lies under the pointer) and the scenario's end
-// screen, a fullscreen panel over the paused game. The camera: its tilted start, the flyby mode's raycaster, and the
+// for each of the query's parameters, filled by the query of what lies under the pointer), the world events' panel
+// and status, and the scenario's end screen, a fullscreen panel over the paused game. The camera: its tilted start, the flyby mode's raycaster, and the
 // screenshot manager among its image effects. On the pause menu
 // (the menu's root, kept in a game): the bug report form, whose send goes to the reporter's outside address.
 using System.Linq;
@@ -46,6 +46,20 @@ namespace Host {
       provider.queryLocalizations = ScriptableObject.CreateInstance<QueryLocalizations>();
       provider.queryLocalizations.notOnMap = "Not on the map";
       provider.queryLocalizations.working = "Working";
+      WorldEvents(hud);
+    }
+
+    /// <summary>
+    /// The world events on the HUD: the panel that lists the player's events (a view each, expanded on a click) and
+    /// the status of the running dynamic events' objectives.
+    /// </summary>
+    private static void WorldEvents(Transform hud) {
+      WorldEventManagerViewModel events = Add<WorldEventManagerViewModel>(Child("WorldEvents", hud, true));
+      events.townAdvancementEvent = Asset<StaticWorldEventData>("TownAdvanced");
+      events.shareBundleAcquiredEvent = Asset<StaticWorldEventData>("ShareBundleAcquired");
+      HostPanels.List(events.transform, "Events", HostPanels.Bind<WorldEventManagerViewModel>(events.gameObject), "worldEvents");
+      WorldEventStatusUI status = Add<WorldEventStatusUI>(Child("WorldEventStatus", hud, true));
+      HostPanels.List(status.transform, "Objectives", HostPanels.Bind<WorldEventStatusUI>(status.gameObject), "objectiveStatuses");
     }
 
     /// <summary>A query parameter's row name from its field: "regionOwnerParameter" is "Region owner".</summary>

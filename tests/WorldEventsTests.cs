@@ -131,6 +131,15 @@ namespace ProjectAutomata.Tests
         DynamicWorldEvent race = Assert.Single(events.GetActiveDynamicEvents());
         Assert.Equal("Grocery race", race.data.eventName);
         Assert.Equal("Finish 1 research: the grocery store.", race.dynamicEventData.objective.Description(race));
+        // The HUD's world events panel shows it in a view of the list, and the status its objective.
+        for (int i = 0; i < 30; i++) Engine.Step();
+        var panel = Object.FindObjectOfType<WorldEventManagerViewModel>();
+        WorldEventViewModel view = panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+          .Select(row => (WorldEventViewModel)row.cachedObject).Single(row => row.worldEvent == race);
+        Assert.Equal("Grocery race", view.eventName);
+        Assert.True(view.hasObjectives);
+        var status = Object.FindObjectOfType<WorldEventStatusUI>();
+        Assert.Same(race, ((WorldEventObjectiveStatusViewModelBase)status.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single().cachedObject).worldEvent);
 
         // Researched within the month, it is won, and its reward follows at the next day's start.
         Player.humanPlayer.techTree.research.ResearchUnlock(unlock);
@@ -139,6 +148,8 @@ namespace ProjectAutomata.Tests
         Assert.Empty(events.GetActiveDynamicEvents());
         Assert.True(race.completed);
         Assert.Contains(events.GetActiveStaticEvents(), e => e.data.name == "BreadCraze");
+        Assert.DoesNotContain(panel.worldEvents, e => e == view);
+        Assert.Empty(status.objectiveStatuses);
       }
       finally
       {
