@@ -8,6 +8,7 @@
 // the upload screen), the create mode with its screenshot camera and the place mode.
 using BuildModes;
 using Blueprints;
+using System.Linq;
 using ProjectAutomata;
 using UI.BlueprintsPanel;
 using UnityEngine;
@@ -147,5 +148,38 @@ namespace Host {
     }
 
     private static ConstructionBarCommand Command(string id) => Asset<ConstructionBarCommand>("ConstructionBar_" + id);
+
+    /// <summary>
+    /// The player's first placement, before the time controls show: a click on the headquarters button, then on the
+    /// first tile of the largest region (away from the map's edges) where the headquarters may stand. Returns the
+    /// region's town.
+    /// </summary>
+    public static string PlaceHeadquarters() {
+      Object.FindObjectOfType<HQConstructionBarUIViewModel>().StartBuildMode();
+      Engine.Run(1);
+      Building prefab = BuildBuildingMode.instance.currentPrefab;
+      Region region = RegionManager.instance.regions.OrderByDescending(r => r.tiles.count).First();
+      var tiles = new System.Collections.Generic.List<int>();
+      foreach (int tile in region.tiles) {
+        Tile.GetCoordinates(tile, out int x, out int y);
+        if (x < 3 || y < 3 || x > World.Size - 4 || y > World.Size - 4) continue;
+        tiles.Clear();
+        prefab.topology.GetAffectedTiles(tile, BuildBuildingMode.instance.rotation, tiles);
+        if (prefab.GetComponent<BuildingPlacementValidator>().ValidatePlacement(prefab, Player.activeActor, new PlacementContext(), tile,
+              BuildBuildingMode.instance.rotation, tiles, null) != BuildingValidationResponse.VALID) continue;
+        MousePos.tileIndex = tile;
+        MousePos.tileX = x;
+        MousePos.tileY = y;
+        MousePos.terrainPos = World.Pos(tile);
+        Engine.Run(1);
+        Input.PressMouseButton(0, true);
+        Engine.Run(1);
+        Input.PressMouseButton(0, false);
+        // Until it stands and the time controls show.
+        for (int i = 0; i < 120 && !Object.FindObjectOfType<SpeedControlsViewModel>(); i++) Engine.Run(1);
+        break;
+      }
+      return Player.humanPlayer.hqBuilt ? region.settlement.settlementName : null;
+    }
   }
 }

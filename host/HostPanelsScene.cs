@@ -47,6 +47,34 @@ namespace Host {
       provider.queryLocalizations.notOnMap = "Not on the map";
       provider.queryLocalizations.working = "Working";
       WorldEvents(hud);
+      MainUi(hud);
+    }
+
+    /// <summary>
+    /// The HUD's main view (MainUI): the money panel and the time controls shown once the player's headquarters stands
+    /// (and not in the scenario editor), the tech tree button while the tech tree is on, which opens its screen, and the
+    /// bug reporter's toggle, shown when the build enables the bug reporter.
+    /// </summary>
+    private static void MainUi(Transform hud) {
+      MainUI main = Add<MainUI>(Child("MainUI", hud, true));
+      main.localizations = HostWorldRules.Localizations();
+      main.easyDialog = Dialog(main.transform);
+      main.bugreporterToggleUiElement = Add<UnityEngine.UI.Toggle>(Child("BugReporterToggle", main.transform, true)).gameObject;
+      var techTree = Add<UnityEngine.UI.Button>(Child("TechTreeButton", main.transform, true));
+      OpenFullscreenPanel opener = Add<OpenFullscreenPanel>(techTree.gameObject);
+      techTree.onClick.AddListener(() => opener.Open("Tech Tree"));
+      DataBinding binding = HostPanels.Bind<MainUI>(main.gameObject);
+      Shown(binding, "isMonetPanelVisible", hud.Find("MoneyOverview").gameObject);
+      Shown(binding, "areTimeControlsVisible", hud.Find("SpeedControls").gameObject);
+      Shown(binding, "techTreeButtonVisible", techTree.gameObject);
+    }
+
+    /// <summary>A toggle leaf on the binding's object that shows the target while the bound bool member is true.</summary>
+    private static void Shown(DataBinding binding, string member, GameObject target) {
+      var leaf = Add<DataBindingToggleLeaf>(binding.gameObject);
+      leaf.dataBinding = binding;
+      leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(MainUI).GetProperty(member));
+      leaf.enableDisableTarget = target;
     }
 
     /// <summary>
@@ -57,9 +85,13 @@ namespace Host {
       WorldEventManagerViewModel events = Add<WorldEventManagerViewModel>(Child("WorldEvents", hud, true));
       events.townAdvancementEvent = Asset<StaticWorldEventData>("TownAdvanced");
       events.shareBundleAcquiredEvent = Asset<StaticWorldEventData>("ShareBundleAcquired");
-      HostPanels.List(events.transform, "Events", HostPanels.Bind<WorldEventManagerViewModel>(events.gameObject), "worldEvents");
       WorldEventStatusUI status = Add<WorldEventStatusUI>(Child("WorldEventStatus", hud, true));
-      HostPanels.List(status.transform, "Objectives", HostPanels.Bind<WorldEventStatusUI>(status.gameObject), "objectiveStatuses");
+      // Shown all game long, the lists update at a fixed interval: a random offset would draw from the game's random
+      // sequence at each update.
+      foreach (GameObject row in new[] {
+                 HostPanels.List(events.transform, "Events", HostPanels.Bind<WorldEventManagerViewModel>(events.gameObject), "worldEvents"),
+                 HostPanels.List(status.transform, "Objectives", HostPanels.Bind<WorldEventStatusUI>(status.gameObject), "objectiveStatuses") })
+        row.transform.parent.GetComponent<DataBindingListLeaf>().randomUpdateOffset = false;
     }
 
     /// <summary>A query parameter's row name from its field: "regionOwnerParameter" is "Region owner".</summary>

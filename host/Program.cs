@@ -77,6 +77,8 @@ namespace Host {
         if (firstDay < 0) {
           firstDay = time.today.CountDays();
           HostReport.World();
+          // The time controls show once the headquarters stands: the player places it first.
+          if (!Player.humanPlayer.hqBuilt) Console.WriteLine($"[screen] headquarters placed in the region of {HostScenes.PlaceHeadquarters()}");
           Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
         }
         int day = time.today.CountDays();

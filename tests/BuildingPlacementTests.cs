@@ -113,6 +113,17 @@ namespace ProjectAutomata.Tests
       return Player.humanPlayer.hq;
     }
 
+    /// <summary>
+    /// The HUD's time controls, which show once the player's headquarters stands: the player places it first (in the
+    /// largest region) if it doesn't.
+    /// </summary>
+    public static SpeedControlsViewModel TimeControls()
+    {
+      if (!Player.humanPlayer.hqBuilt) PlaceHq(LargestRegion());
+      Run(120, () => Object.FindObjectOfType<SpeedControlsViewModel>());
+      return Object.FindObjectOfType<SpeedControlsViewModel>();
+    }
+
     /// <summary>The construction bar on the HUD.</summary>
     public static ConstructionBarViewModel Bar => Object.FindObjectOfType<ConstructionBarViewModel>();
 
@@ -219,7 +230,7 @@ namespace ProjectAutomata.Tests
         // Once the game runs, what was built can no longer be undone.
         TestPlayer.Place(park, region);
         Assert.True(BuildModeUndo.instance.canUndo);
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(0);
+        TestPlayer.TimeControls().SetLevel(0);
         TestPlayer.Run(2);
         Assert.False(BuildModeUndo.instance.canUndo);
       }
@@ -237,7 +248,7 @@ namespace ProjectAutomata.Tests
       {
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         int spot = TestPlayer.Place(TestPlayer.Asset<Building>("Park"), hq.region);
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(0);
+        TestPlayer.TimeControls().SetLevel(0);
         TestPlayer.Run(2);
         double money = TestPlayer.Money(Player.humanPlayer);
         var popup = Object.FindObjectOfType<ConfirmationPopup>();

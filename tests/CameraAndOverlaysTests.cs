@@ -71,7 +71,7 @@ namespace ProjectAutomata.Tests
         PlayedGame.SendTo(farm, warehouse);
         var layers = Object.FindObjectOfType<MapLayersUI>();
         layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(0);
+        TestPlayer.TimeControls().SetLevel(0);
         Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
         Vehicle truck = VehicleManager.instance.vehicles.Single();
 

@@ -165,7 +165,7 @@ namespace ProjectAutomata.Tests
         // Money from the console lifts the company's value over the objective's: the scenario's end screen shows the
         // objective reached over the paused game; the player may keep playing.
         Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        TestPlayer.TimeControls().SetLevel(2);
         var end = Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>();
         Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
         Engine.Step();

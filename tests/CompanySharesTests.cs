@@ -135,22 +135,13 @@ namespace ProjectAutomata.Tests
         TestPlayer.Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
         IActor player = Player.humanPlayer;
-        // Before the headquarters stand, the companies have no shares on sale, and the competitor finds none to buy.
-        var log = new List<string>();
-        Application.LogCallback onLog = (message, stack, type) => log.Add(message);
-        Application.logMessageReceived += onLog;
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
-        CompanyGame.Days(2);
-        Application.logMessageReceived -= onLog;
-        Assert.Contains(log, m => m.EndsWith("could not find any stocks to purchase."));
-        Assert.DoesNotContain(log, m => m.StartsWith("Attempted to purchase"));
         // The player's company, in the smallest region, is worth less than twice the competitor's.
         Building hq = TestPlayer.PlaceHq(RegionManager.instance.regions.OrderBy(r => r.tiles.count).First());
         Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
         var regions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == player).ToList();
         double money = TestPlayer.Money(player);
         CompanySharesAgent shares = player.Get<CompanySharesAgent>();
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        TestPlayer.TimeControls().SetLevel(2);
 
         // One bundle a day; the player is warned each time, the last warning replacing the one before.
         Assert.True(CompanyGame.Until(() => shares.CountBundlesOwnedByCompetition() == 9, 30));

@@ -15,7 +15,7 @@ namespace ProjectAutomata.Tests
       SavegameTests.StartNewGame("42");
       try
       {
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(0);
+        TestPlayer.TimeControls().SetLevel(0);
         Engine.Step();
         FullscreenPanelManager panels = FullscreenPanelManager.instance;
         IActor competitor = AiPlayerManager.instance.aiPlayers.First();
@@ -65,7 +65,7 @@ namespace ProjectAutomata.Tests
         var bread = PlayedGame.Asset<ProductDefinition>("Bread");
         Shop shop = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region.settlement.buildings.shops.Single();
         shop.storage.Put(bread, 20, Player.humanPlayer);
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        TestPlayer.TimeControls().SetLevel(2);
 
         // The town buys the player's bread on its shopping days; the sales of the year add up to the goal.
         Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 60));

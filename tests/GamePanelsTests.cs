@@ -69,6 +69,33 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void TheMoneyPanelAndTheTimeControlsShowOnceTheHeadquartersStandsAndTheTechTreeButtonOpensItsScreen()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        MainUI main = Object.FindObjectOfType<MainUI>();
+        Transform hud = main.transform.parent;
+        TestPlayer.Run(30);
+        Assert.False(hud.Find("SpeedControls").gameObject.activeSelf);
+        Assert.False(hud.Find("MoneyOverview").gameObject.activeSelf);
+        // This build's version has the bug reporter off.
+        Assert.False(main.bugreporterToggleUiElement.activeSelf);
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Run(30);
+        Assert.True(hud.Find("SpeedControls").gameObject.activeSelf);
+        Assert.True(hud.Find("MoneyOverview").gameObject.activeSelf);
+
+        main.transform.Find("TechTreeButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(FullscreenPanelManager.instance.IsPanelOpen("Tech Tree"));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void TheHeadquartersContractsTabListsTheAdvancingTownsContractsAndAPaidOneLeavesItsView()
     {
       TestPlayer.StartGame();

@@ -77,8 +77,9 @@ namespace ProjectAutomata.Tests
         GameDate start = TimeManager.instance.today;
         research.ResearchUnlock(unlock);
 
-        // Without a headquarters the research waits, and nothing is billed.
-        PlayedGame.RunDays(3);
+        // Without a headquarters the research waits: the HUD shows no time controls until it stands.
+        TestPlayer.Run(30);
+        Assert.Null(Object.FindObjectOfType<SpeedControlsViewModel>());
         Assert.Same(unlock, research.activeUnlock);
         Assert.Equal(0, research.researchProgress);
         // Stopped (the efficiency slider at 0), it takes forever and costs nothing.

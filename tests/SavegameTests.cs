@@ -53,7 +53,7 @@ namespace ProjectAutomata.Tests
     internal static void PlayDays(int days)
     {
       int end = TimeManager.instance.today.CountDays() + days;
-      Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+      TestPlayer.TimeControls().SetLevel(2);
       for (int i = 0; i < 100000 && TimeManager.instance.today.CountDays() < end; i++) Engine.Step();
       SpeedControls.instance.SetPause();
     }

@@ -56,7 +56,7 @@ namespace ProjectAutomata.Tests
       {
         // After its first quiet months, PR and marketing puts a town's campaign up for auction.
         AuctionsManager auctions = AuctionsManager.instance;
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        TestPlayer.TimeControls().SetLevel(2);
         for (int i = 0; i < 20000 && !(auctions.currentAuction?.definition is PrAndMarketingAuctionDefinition); i++) Engine.Step();
         Auction auction = auctions.currentAuction;
         Assert.True(TimeManager.instance.today.CountDays() > 90);
