@@ -34,10 +34,15 @@ namespace Host {
       Console.WriteLine($"[world] {AiPlayerManager.instance.aiPlayers.count} AI players: " + string.Join(", ", AiPlayerManager.instance.aiPlayers.Select(p => p.actorName)));
     }
 
-    /// <summary>The calendar and the money, as the HUD shows them each day.</summary>
+    /// <summary>The calendar and the money, as the HUD shows them each day, and its world events panel when it changes.</summary>
     public static void Day() {
       Console.WriteLine($"[screen] {TimeManager.instance.dateVisual}  money {Money()}");
+      string events = string.Join(", ", Object.FindObjectOfType<WorldEventManagerViewModel>().worldEvents.Where(e => e != null).Select(e => e.eventName)) +
+                      string.Concat(Object.FindObjectOfType<WorldEventStatusUI>().objectiveStatuses.Select(s => $"; objective: {s.currentStatus}"));
+      if (events != s_Events) Console.WriteLine($"[screen] world events: {s_Events = events}");
     }
+
+    private static string s_Events;
 
     /// <summary>What the player reads off the screen when the host stops.</summary>
     public static void Screen() {

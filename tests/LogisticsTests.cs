@@ -29,7 +29,8 @@ namespace ProjectAutomata.Tests
         // Once the crop is in, a truck drives it along the roads (and into the yard of the building at either end).
         PlayedGame.RunDays(33);
         TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
-        Vehicle truck = VehicleManager.instance.vehicles.Single();
+        // (The crop may fill more than one truck.)
+        Vehicle truck = VehicleManager.instance.vehicles.First();
         Vector3 from = truck.transform.position;
         for (int i = 0; i < 120; i++) Engine.Step();
         Assert.NotEqual(from, truck.transform.position);
