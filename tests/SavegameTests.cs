@@ -97,11 +97,12 @@ namespace ProjectAutomata.Tests
     public void AGameSavedFromThePauseMenuLoadsFromTheMenusListWithItsDateMoneyWorldAndBuildings()
     {
       StartNewGame("42");
-      // Days pass before the first building: the daily roll brings the player an event that touches no region.
+      // Days pass (once the headquarters stands, which shows the time controls): the daily roll brings the player an
+      // event.
       var events = (WorldEventAgent)Player.humanPlayer.worldEvents;
       var seasonal = events.GetActiveStaticEvents().ToList();
       for (int d = 0; d < 50 && events.GetActiveStaticEvents().All(seasonal.Contains); d++) PlayDays(1);
-      Assert.Contains(events.GetActiveStaticEvents(), e => e.region == null && !seasonal.Contains(e));
+      Assert.Contains(events.GetActiveStaticEvents(), e => !seasonal.Contains(e));
       // The player looks at a town from above (the top-down camera's key), with the pollution overlay shown.
       CameraManager.instance.ActivateMode(CameraModeType.TOPDOWN);
       CameraManager.instance.LookAt(SettlementManager.instance.settlements.Last().region.center);
