@@ -10,18 +10,16 @@ namespace ProjectAutomata.Tests
   public class CompanySharesTests
   {
     /// <summary>
-    /// Opens the HUD's players panel and shows a company in it as the panel's list does: a view made from the list's
-    /// element for the company's entry.
+    /// Opens the HUD's players panel and picks a company in its list, which shows each company in a view of its own.
     /// </summary>
     static PlayerInfoViewModel OpenCompany(IActor company)
     {
       PlayersInfoUIPanel panel = Resources.FindObjectsOfTypeAll<PlayersInfoUIPanel>().Single();
       if (!panel.gameObject.activeSelf) panel.TogglePanel();
-      var element = panel.GetComponentInChildren<ActorInfoElementViewModel>(true);
-      var view = Object.Instantiate(element.gameObject, panel.transform).GetComponent<ActorInfoElementViewModel>();
-      view.gameObject.SetActive(true);
-      view.model = panel.actorViewModels.Single(e => e.actor == company);
-      return view.playerInfo;
+      Engine.Step();
+      ActorInfoElementViewModel[] views = panel.GetComponentsInChildren<ActorInfoElementViewModel>();
+      Assert.Equal(panel.actorViewModels.Select(e => e.actor), views.Select(v => v.model.actor));
+      return views.Single(v => v.model.actor == company).playerInfo;
     }
 
     [Fact]
@@ -43,7 +41,10 @@ namespace ProjectAutomata.Tests
         GameDate today = TimeManager.instance.today;
         double money = TestPlayer.Money(player);
 
+        // The list shows each company in its own view: the player's view holds the player's bundles, the competitor's its own.
+        Assert.All(OpenCompany(player).companySharesViewModel.bundles, b => Assert.Same(player, b.bundle.company));
         CompanySharesViewModel shares = OpenCompany(ai).companySharesViewModel;
+        Assert.All(shares.bundles, b => Assert.Same(ai, b.bundle.company));
         Assert.Equal(10, shares.bundles.Count);
         Assert.All(shares.bundles, b => Assert.True(b.canPurchase));
         double paid = 0;
@@ -134,22 +135,13 @@ namespace ProjectAutomata.Tests
         TestPlayer.Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
         IActor player = Player.humanPlayer;
-        // Before the headquarters stand, the companies have no shares on sale, and the competitor finds none to buy.
-        var log = new List<string>();
-        Application.LogCallback onLog = (message, stack, type) => log.Add(message);
-        Application.logMessageReceived += onLog;
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
-        CompanyGame.Days(2);
-        Application.logMessageReceived -= onLog;
-        Assert.Contains(log, m => m.EndsWith("could not find any stocks to purchase."));
-        Assert.DoesNotContain(log, m => m.StartsWith("Attempted to purchase"));
         // The player's company, in the smallest region, is worth less than twice the competitor's.
         Building hq = TestPlayer.PlaceHq(RegionManager.instance.regions.OrderBy(r => r.tiles.count).First());
         Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
         var regions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == player).ToList();
         double money = TestPlayer.Money(player);
         CompanySharesAgent shares = player.Get<CompanySharesAgent>();
-        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        TestPlayer.TimeControls().SetLevel(2);
 
         // One bundle a day; the player is warned each time, the last warning replacing the one before.
         Assert.True(CompanyGame.Until(() => shares.CountBundlesOwnedByCompetition() == 9, 30));

@@ -69,6 +69,64 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void TheMoneyPanelAndTheTimeControlsShowOnceTheHeadquartersStandsAndTheTechTreeButtonOpensItsScreen()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        MainUI main = Object.FindObjectOfType<MainUI>();
+        Transform hud = main.transform.parent;
+        TestPlayer.Run(30);
+        Assert.False(hud.Find("SpeedControls").gameObject.activeSelf);
+        Assert.False(hud.Find("MoneyOverview").gameObject.activeSelf);
+        // This build's version has the bug reporter off.
+        Assert.False(main.bugreporterToggleUiElement.activeSelf);
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Run(30);
+        Assert.True(hud.Find("SpeedControls").gameObject.activeSelf);
+        Assert.True(hud.Find("MoneyOverview").gameObject.activeSelf);
+
+        main.transform.Find("TechTreeButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(FullscreenPanelManager.instance.IsPanelOpen("Tech Tree"));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheHeadquartersContractsTabListsTheAdvancingTownsContractsAndAPaidOneLeavesItsView()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        SettlementBase town = SettlementManager.instance.settlements.First(s => s.advancement.canAdvance);
+        Building hq = TestPlayer.PlaceHq(town.region);
+        Assert.True(Console.ExecuteCommand("advance_town " + town.settlementName));
+        GameObject tab = PlayedGame.OpenTab(hq, "Contracts");
+        Engine.Step();
+        ContractUIView[] Rows() => tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+          .Select(r => r.cachedObject).OfType<ContractUIView>().ToArray();
+        ContractUIView row = Rows().Single();
+        var contract = (AdvancementContract)row.baseContract;
+        Assert.Equal($"{contract.amount} Bread", row.descriptionString);
+        double money = TestPlayer.Money(Player.humanPlayer);
+        float payOff = contract.payOutSum;
+        row.PayOutContract();
+        for (int i = 0; i < 30; i++) Engine.Step();
+        Assert.Equal(money - payOff, TestPlayer.Money(Player.humanPlayer), 0);
+        Assert.Empty(Rows());
+        // The town hall's contracts tab shows its town's contract on offer.
+        Assert.Same(town, PlayedGame.OpenTab(town.region.regionalBuilding, "Contracts").GetComponent<SettlementContractsUIView>().settlement);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void TheProductAndSalesBudgetScreensShowWhatATownsShopSold()
     {
       PlayedGame.NewGame();
