@@ -26,7 +26,7 @@ namespace ProjectAutomata.Tests
         FullscreenPanelManager.instance.OpenPanel("Tech Tree");
         TestPlayer.Run(30);
         var grid = Object.FindObjectOfType<TechTreeUnlockGrid>();
-        Assert.Equal(8, grid.unlocks.Count(c => !c.empty));
+        Assert.Equal(9, grid.unlocks.Count(c => !c.empty));
         TechTreeUnlockUIViewModel cell = grid.unlocks.Single(c => c.unlock == unlock);
         Assert.True(cell.locked);
         // A tier-2 research can't take the free unlock points: it is researched, 10 days at 2,000 a day.
@@ -35,7 +35,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(10, cell.researchTime);
         Assert.Equal(Currency.ToString(20000f), cell.totalCost);
         // Every cell shows its time and cost: the unlocks the game starts with are tier 0, free and immediate.
-        Assert.All(grid.unlocks.Where(c => !c.empty && c != cell), c => Assert.Equal((0, Currency.ToString(0f)), (c.researchTime, c.totalCost)));
+        Assert.All(grid.unlocks.Where(c => !c.empty && c.unlock.unlockedByDefault), c => Assert.Equal((0, Currency.ToString(0f)), (c.researchTime, c.totalCost)));
 
         cell.Research();
 
@@ -59,6 +59,49 @@ namespace ProjectAutomata.Tests
         Assert.InRange(PlayedGame.Expenses("Research", start), 20000, 22000);
         Assert.Equal("ResearchCompleted", NotificationManager.instance.GetNotificationForContext(unlock).specification.name);
         Assert.False(entry.isLocked);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TwoResearchesQueuedOnTheTechTreeScreenFinishOneAfterTheOther()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var grocery = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
+        var general = PlayedGame.Asset<TechTreeUnlock>("UnlockGeneralStore");
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        FullscreenPanelManager.instance.OpenPanel("Tech Tree");
+        TestPlayer.Run(30);
+        var grid = Object.FindObjectOfType<TechTreeUnlockGrid>();
+        TechTreeUnlockUIViewModel first = grid.unlocks.Single(c => c.unlock == grocery);
+        TechTreeUnlockUIViewModel second = grid.unlocks.Single(c => c.unlock == general);
+        // The general store requires the grocery store, a tier above it: 15 days at 3,000 a day.
+        Assert.Equal((15, Currency.ToString(45000f)), (second.researchTime, second.totalCost));
+
+        first.Research();
+        second.Research();
+
+        // The queue shows the grocery store under way and the general store waiting in its list.
+        var queue = Object.FindObjectOfType<ResearchUIViewModel>();
+        Assert.Same(grocery, queue.activeUnlock);
+        Assert.Same(general, Assert.Single(queue.unlockQueue).unlock);
+        Assert.True(second.researching);
+        FullscreenPanelManager.instance.ClosePanel();
+
+        PlayedGame.RunDays(12);
+        Assert.True(Player.humanPlayer.techTree.IsUnlocked(grocery));
+        Assert.False(Player.humanPlayer.techTree.IsUnlocked(general));
+        Assert.Same(general, queue.activeUnlock);
+        Assert.Empty(queue.unlockQueue);
+        PlayedGame.RunDays(16);
+        Assert.True(Player.humanPlayer.techTree.IsUnlocked(general));
+        Assert.Null(queue.activeUnlock);
+        Assert.True(Player.humanPlayer.techTree.IsBuildingUnlocked(PlayedGame.Asset<Building>("GeneralStore")));
       }
       finally
       {

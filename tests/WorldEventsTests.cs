@@ -145,5 +145,42 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void AGroceryRacesBreadCrazeWonBesideARolledOneIsRefusedAndBreadsPriceIsAsItWasOnceTheCrazeEnds()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        IActor player = Player.humanPlayer;
+        var events = (WorldEventAgent)player.worldEvents;
+        var bread = PlayedGame.Asset<ProductDefinition>("Bread");
+        float BreadPriceRatio() => GlobalMarket.instance.GetFinalPrice(bread, player) / GlobalMarket.instance.GetFinalPrice(bread);
+        bool Craze() => events.GetActiveStaticEvents().Any(e => e.data.name == "BreadCraze");
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+
+        // The race for the grocery store is on, and the roll brings a bread craze beside it.
+        Assert.True(WorldEventManager.instance.TriggerRandomDynamicEvent(TimeManager.instance.today));
+        DynamicWorldEvent race = Assert.Single(events.GetActiveDynamicEvents());
+        Assert.True(WorldEventManager.instance.TriggerStaticEvent(PlayedGame.Asset<StaticWorldEventData>("BreadCraze"), events));
+        Assert.Equal(1.25f, BreadPriceRatio(), 3);
+
+        // Won, the race's reward is a bread craze too: a repeat of the one running, it is refused and adds nothing.
+        player.techTree.research.ResearchUnlock(PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore"));
+        Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
+        Assert.True(CompanyGame.Until(() => race.completed && events.GetActiveDynamicEvents().Count() == 0, 15));
+        PlayedGame.RunDays(1);
+        Assert.Single(events.GetActiveStaticEvents(), e => e.data.name == "BreadCraze");
+        Assert.Equal(1.25f, BreadPriceRatio(), 3);
+
+        // Once the craze ends, bread sells at the market's price again.
+        Assert.True(CompanyGame.Until(() => !Craze(), 40));
+        Assert.Equal(1f, BreadPriceRatio(), 3);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }

@@ -29,8 +29,8 @@ namespace ProjectAutomata {
 
 		private IActorModifiers modifiers => actor.Get<IActorModifiers>();
 		/// <summary>
-		/// Sets, so activating the same instance twice keeps one entry, but its effects would be
-		/// applied again.
+		/// Sets, so an event equal to an active one (the same instance, or one of the same name that
+		/// allows no multiples) is refused and its effects are not applied again.
 		/// </summary>
 		private readonly HashSet<StaticWorldEvent> _activeStaticEvents	 = new HashSet<StaticWorldEvent>();
 		private readonly HashSet<DynamicWorldEvent> _activeDynamicEvents = new HashSet<DynamicWorldEvent>();
@@ -57,7 +57,9 @@ namespace ProjectAutomata {
 				// Ends opposite events first, so their long-term modifiers are removed before this
 				// event's modifiers are added.
 				CancelOpposite(staticEvent.GetData<StaticWorldEventData>());
-				_activeStaticEvents.Add(staticEvent);
+				// A repeat of an active event is refused: only the active one's effects hold, and
+				// they end with it.
+				if (!_activeStaticEvents.Add(staticEvent)) return false;
 				// Effects are applied after the event joins the set, so the set already holds it
 				// when the modifiers take hold.
 				ApplyEventEffect(staticEvent);
