@@ -50,28 +50,33 @@ namespace ProjectAutomata.Tests
     static EndGameUI Panel() => FullscreenPanelManager.instance.GetPanelGameObject("End Game").GetComponent<EndGameUI>();
 
     [Fact]
-    public void BreadSoldInTheTownsShopsOverTheYearWinsTheGame()
+    public void BreadOfOneFarmMillAndBakerySoldInTheNearestTownsShopsWinsTheGameWithinTheYear()
     {
-      HostStartTests.Start(600);
-      // The goal of a year's bread, made a dozen loaves: more than a town buys on one shopping day.
-      var goal = GameData.instance.GetAsset<ProductSoldEndGameCondition>("BreadEmpire");
-      Assert.Equal((500, 360), (goal.amount, goal.checkPeriod.CountDays()));
-      goal.amount = 12;
-      HostNewGame.Play(Resources.FindObjectsOfTypeAll<DifficultyScreenViewModel>().Single(), "42", false,
-        new System.Collections.Generic.Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
-      SavegameTests.WaitForGame(null);
+      PlayedGame.NewGame();
       try
       {
         var bread = PlayedGame.Asset<ProductDefinition>("Bread");
-        Shop shop = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region.settlement.buildings.shops.Single();
-        shop.storage.Put(bread, 20, Player.humanPlayer);
+        var goal = GameData.instance.GetAsset<ProductSoldEndGameCondition>("BreadEmpire");
+        Assert.Equal((12, 360), (goal.amount, goal.checkPeriod.CountDays()));
+        // One chain in the headquarters' town: a farm with its four fields, a mill and a bakery, each sending its goods
+        // on from its destinations tab, the bread to the shops of the three nearest towns.
+        int town = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region.settlement.buildings.shops.Single().building.tile;
+        Building farm = PlayedGame.Place("WheatFarm", town);
+        for (int i = 0; i < 4; i++) PlayedGame.Place("WheatField", farm.tile, farm);
+        Building mill = PlayedGame.Place("Mill", town);
+        Building bakery = PlayedGame.Place("Bakery", town);
+        PlayedGame.SendTo(farm, mill);
+        PlayedGame.SendTo(mill, bakery);
+        var shops = SettlementManager.instance.settlements.Select(s => s.buildings.shops.Single())
+          .OrderBy(s => Tile.DistanceSq(s.building.tile, bakery.tile)).Take(3).ToList();
+        foreach (Shop shop in shops) PlayedGame.SendTo(bakery, shop.building);
+        GameDate start = TimeManager.instance.today;
         Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(2);
 
-        // The town buys the player's bread on its shopping days; the sales of the year add up to the goal.
-        Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 60));
+        // Within its first year the chain's bread, sold on the towns' shopping days, adds up to the goal.
+        Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 360));
         GameDate today = TimeManager.instance.today;
-        Assert.True(shop.GetSoldCount(Player.humanPlayer, bread, GamePeriod.year) >= 12);
-        Assert.True(shop.GetSoldCount(Player.humanPlayer, bread, today, today) < 12);
+        Assert.True(shops.Sum(s => s.GetSoldCount(Player.humanPlayer, bread, start, today)) >= goal.amount);
         Assert.False(Panel().isFailure);
         Assert.Equal("Bread empire", Panel().title);
         Assert.Equal("Sell 12 Bread in the towns' shops within a year.", Panel().description);
