@@ -28,7 +28,7 @@ namespace Host {
       var layout = Add<GridLayoutGroup>(gridObject);
       layout.cellSize = new Vector2(100, 100);
       TechTreeUnlockGrid grid = Add<TechTreeUnlockGrid>(gridObject);
-      SerializedData.Set(grid, "_columnCount", 6);
+      SerializedData.Set(grid, "_columnCount", 7);
       var lines = Add<TechTreeUnlockGridLineRenderer>(Child("Lines", gridObject.transform, true));
       SerializedData.Set(lines, "_grid", layout);
       SerializedData.Set(lines, "_lineRenderer", Add<UILineRenderer>(lines.gameObject));
