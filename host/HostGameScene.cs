@@ -33,6 +33,9 @@ namespace Host {
       Add<BuildModeUndo>("BuildModeUndo");
       BuildModes();
       Add<GameParametersManager>("GameParametersManager");
+      // Before the players (children of the ActorManager): a loaded game's running dynamic events find their objective's
+      // checker when the players' event agents restart them (the world's ready call goes through the root objects in order).
+      WorldEventObjectives();
       Add<ActorManager>("ActorManager");
 
       TimeManager time = Add<TimeManager>("TimeManager");
@@ -139,7 +142,6 @@ namespace Host {
       CampaignPanels();
       Achievements(Add<AchievementManager>("AchievementManager"));
       Add<WorldEventManager>("WorldEventManager");
-      WorldEventObjectives();
       // The seasons blend their looks through two post-processing volumes.
       SeasonManager seasons = Add<SeasonManager>("SeasonManager");
       seasons.seasonVolumeCurrent = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(seasons.gameObject);

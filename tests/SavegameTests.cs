@@ -103,6 +103,8 @@ namespace ProjectAutomata.Tests
       var seasonal = events.GetActiveStaticEvents().ToList();
       for (int d = 0; d < 50 && events.GetActiveStaticEvents().All(seasonal.Contains); d++) PlayDays(1);
       Assert.Contains(events.GetActiveStaticEvents(), e => !seasonal.Contains(e));
+      // A dynamic event runs too: loaded, it finds its objective's checker again.
+      Assert.True(events.GetActiveDynamicEvents().Any() || WorldEventManager.instance.TriggerRandomDynamicEvent(TimeManager.instance.today));
       // The player looks at a town from above (the top-down camera's key), with the pollution overlay shown.
       CameraManager.instance.ActivateMode(CameraModeType.TOPDOWN);
       CameraManager.instance.LookAt(SettlementManager.instance.settlements.Last().region.center);
