@@ -537,9 +537,12 @@ namespace ProjectAutomata.Tests
       TestPlayer.StartGame();
       try
       {
-        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        // The held region reaches the map's east edge, and the node goes on its tile nearest that edge (the brush cut short).
+        bool East(int t) => t % World.Size == World.Size - 1;
+        Region region = TestPlayer.PlaceHq(RegionManager.instance.regions.Where(r => r.tiles.Any(East)).OrderByDescending(r => r.tiles.count).First()).region;
         var action = TestPlayer.Asset<TerraformingAction>("IronOre");
-        int free = region.tiles.First(t => BuildingManager.instance.CanBuild(t) && !ConnectivityNetworks.Road.At(t) && !World.ResourceNodes.resourceNodes[t]);
+        int free = region.tiles.Where(t => BuildingManager.instance.CanBuild(t) && !ConnectivityNetworks.Road.At(t) && !World.ResourceNodes.resourceNodes[t]
+          && ResourceRespawnManager.instance.resourceSpawner.CanPlaceResource(t, false, false)).OrderByDescending(t => t % World.Size).First();
         int other = RegionManager.instance.regions.First(r => r != region).tiles.First(t => BuildingManager.instance.CanBuild(t) && !World.ResourceNodes.resourceNodes[t]);
         double money = TestPlayer.Money(Player.humanPlayer);
 

@@ -125,12 +125,12 @@ namespace ProjectAutomata
             endX = centerX + brushRange;
             endY = centerY + brushRange;
 
-            // Bounds are clamped to 0..World.Size, so a brush at the map edge covers a truncated
-            // square.
-            startX = Mathf.Clamp(leftExtent, 0, World.Size);
-            startY = Mathf.Clamp(startY, 0, World.Size);
-            endX = Mathf.Clamp(endX, 0, World.Size);
-            endY = Mathf.Clamp(endY, 0, World.Size);
+            // Bounds are clamped to the map's tiles, 0..World.Size - 1, so a brush at the map edge
+            // covers a truncated square.
+            startX = Mathf.Clamp(leftExtent, 0, World.Size - 1);
+            startY = Mathf.Clamp(startY, 0, World.Size - 1);
+            endX = Mathf.Clamp(endX, 0, World.Size - 1);
+            endY = Mathf.Clamp(endY, 0, World.Size - 1);
 
             var firstTile = Tile.GetIndex(startX, startY);
             var lastTile = Tile.GetIndex(endX, endY);
