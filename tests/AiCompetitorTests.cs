@@ -119,6 +119,8 @@ namespace ProjectAutomata.Tests
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         ReadOnlyList<AiPlayer> players = AiPlayerManager.instance.aiPlayers;
         Assert.Equal(2, players.count);
+        // Their headquarters are placed first (a search on the game's threads), before the calendar runs.
+        Assert.True(TestPlayer.Run(600, () => players[0].hqBuilt && players[1].hqBuilt));
         TestPlayer.TimeControls().SetLevel(2);
         int Goals(int player) => players[player].GetState<BehaviourTreeAiPlayerBrainState>().productGoals.count;
 
