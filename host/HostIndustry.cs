@@ -64,12 +64,8 @@ namespace Host {
       product.genericTargetObject = viewModel.destinationSelectionUi;
       product.genericTargetField = UI.SerializableFieldPropertyInfo.Get(typeof(BuildingOverviewUI).GetProperty("productOutputFilter"));
       // Each list shows while the panel says its popup is visible, and then runs its own refresh.
-      foreach (var (flag, list) in new[] { ("destinationSelectionPopupVisible", viewModel.destinationSelectionUi), ("warehouseSelectionPopupVisible", viewModel.warehouseSelectionUI) }) {
-        var shown = destinations.AddComponent<UI.DataBindings.DataBindingToggleLeaf>();
-        shown.dataBinding = panel;
-        shown.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(DestinationsPanelViewModel).GetProperty(flag));
-        shown.enableDisableTarget = list.gameObject;
-      }
+      HostPanels.Shown<DestinationsPanelViewModel>(panel, "destinationSelectionPopupVisible", viewModel.destinationSelectionUi.gameObject);
+      HostPanels.Shown<DestinationsPanelViewModel>(panel, "warehouseSelectionPopupVisible", viewModel.warehouseSelectionUI.gameObject);
       Resources.Add("HostPrefabs/DestinationsPanel", destinations);
       return new Object[] { destinations };
     }
@@ -169,7 +165,7 @@ namespace Host {
       return icon;
     }
 
-    private static T Child<T>(string name, Transform parent) where T : Component {
+    internal static T Child<T>(string name, Transform parent) where T : Component {
       var go = new GameObject(name, typeof(RectTransform));
       go.transform.SetParent(parent, false);
       return go.AddComponent<T>();

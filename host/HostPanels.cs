@@ -53,7 +53,7 @@ namespace Host {
       GameObject contracts = Content("ContractsPanel");
       contracts.AddComponent<PlayerContractsUIView>();
       List(contracts.transform, "Contracts", Bind<PlayerContractsUIView>(contracts), "contracts");
-      GameObject advancements = Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
+      GameObject advancements = HostIndustry.Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
       GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
       List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
       Content("TownContractsPanel").AddComponent<SettlementContractsUIView>();
@@ -108,10 +108,12 @@ namespace Host {
       return go;
     }
 
-    private static T Child<T>(string name, Transform parent) where T : Component {
-      var go = new GameObject(name, typeof(RectTransform));
-      go.transform.SetParent(parent, false);
-      return go.AddComponent<T>();
+    /// <summary>A toggle leaf on the binding's object that shows the target while the bound bool member of T is true.</summary>
+    internal static void Shown<T>(DataBinding binding, string member, GameObject target) {
+      var leaf = binding.gameObject.AddComponent<DataBindingToggleLeaf>();
+      leaf.dataBinding = binding;
+      leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(T).GetProperty(member));
+      leaf.enableDisableTarget = target;
     }
 
     /// <summary>The object's data binding root, bound to its own component T, as the leaves under it read it.</summary>

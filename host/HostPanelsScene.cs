@@ -64,17 +64,9 @@ namespace Host {
       OpenFullscreenPanel opener = Add<OpenFullscreenPanel>(techTree.gameObject);
       techTree.onClick.AddListener(() => opener.Open("Tech Tree"));
       DataBinding binding = HostPanels.Bind<MainUI>(main.gameObject);
-      Shown(binding, "isMonetPanelVisible", hud.Find("MoneyOverview").gameObject);
-      Shown(binding, "areTimeControlsVisible", hud.Find("SpeedControls").gameObject);
-      Shown(binding, "techTreeButtonVisible", techTree.gameObject);
-    }
-
-    /// <summary>A toggle leaf on the binding's object that shows the target while the bound bool member is true.</summary>
-    private static void Shown(DataBinding binding, string member, GameObject target) {
-      var leaf = Add<DataBindingToggleLeaf>(binding.gameObject);
-      leaf.dataBinding = binding;
-      leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(MainUI).GetProperty(member));
-      leaf.enableDisableTarget = target;
+      HostPanels.Shown<MainUI>(binding, "isMonetPanelVisible", hud.Find("MoneyOverview").gameObject);
+      HostPanels.Shown<MainUI>(binding, "areTimeControlsVisible", hud.Find("SpeedControls").gameObject);
+      HostPanels.Shown<MainUI>(binding, "techTreeButtonVisible", techTree.gameObject);
     }
 
     /// <summary>

@@ -199,12 +199,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(20, riverside.storage.Count(wheat));
 
         // The player demolishes the harbour: the slot goes by the warehouse's own trucks again, its error withdrawn.
-        var popup = Object.FindObjectOfType<ConfirmationPopup>();
-        DemolishBuildMode.instance.StartMode();
-        TestPlayer.Drag(harbour.tile, harbour.tile, 2);
-        popup.Confirm();
-        TestPlayer.Run(2);
-        DemolishBuildMode.instance.StopMode();
+        TestPlayer.Demolish(harbour.tile, 2);
         Assert.False(harbour);
         Assert.Null(row.slot.source);
         Assert.False(depot.isBuilt);

@@ -128,6 +128,17 @@ namespace ProjectAutomata.Tests
       return Object.FindObjectOfType<SpeedControlsViewModel>();
     }
 
+    /// <summary>Demolishes what stands on the tile with the demolish mode, confirms the refund and lets the given frames run.</summary>
+    public static void Demolish(int tile, int frames)
+    {
+      var popup = Object.FindObjectOfType<ConfirmationPopup>();
+      DemolishBuildMode.instance.StartMode();
+      Drag(tile, tile, 2);
+      popup.Confirm();
+      Run(frames);
+      DemolishBuildMode.instance.StopMode();
+    }
+
     /// <summary>The construction bar on the HUD.</summary>
     public static ConstructionBarViewModel Bar => Object.FindObjectOfType<ConstructionBarViewModel>();
 

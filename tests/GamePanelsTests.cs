@@ -244,12 +244,7 @@ namespace ProjectAutomata.Tests
         TestPlayer.Run(2);
         Application.logMessageReceived += log;
         // The player demolishes it with the panel open and confirms the refund.
-        var popup = Object.FindObjectOfType<ConfirmationPopup>();
-        DemolishBuildMode.instance.StartMode();
-        TestPlayer.Drag(warehouse.tile, warehouse.tile, 2);
-        popup.Confirm();
-        TestPlayer.Run(5);
-        DemolishBuildMode.instance.StopMode();
+        TestPlayer.Demolish(warehouse.tile, 5);
         Assert.False(warehouse);
         Assert.False(panel);
         Assert.Empty(errors);
