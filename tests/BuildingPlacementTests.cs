@@ -172,6 +172,23 @@ namespace ProjectAutomata.Tests
     }
 
     public static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
+
+    /// <summary>Clicks the button of the given name on the HUD's toolbar (MainUIToolbar).</summary>
+    public static void Toolbar(string button) =>
+      Object.FindObjectsOfType<MainUIToolButton>().Single(b => b.name == button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+  }
+
+  /// <summary>The errors and exceptions that the game logs from the collector's making until it is disposed.</summary>
+  internal sealed class LoggedErrors : List<string>, System.IDisposable
+  {
+    public LoggedErrors() => Application.logMessageReceived += Log;
+
+    private void Log(string text, string stack, LogType type)
+    {
+      if (type == LogType.Error || type == LogType.Exception) Add(text);
+    }
+
+    public void Dispose() => Application.logMessageReceived -= Log;
   }
 
   /// <summary>Placing, paying for, undoing and demolishing buildings; the headquarters; the eyedropper; terraforming.</summary>
@@ -367,8 +384,7 @@ namespace ProjectAutomata.Tests
         int oldTile = hq.tile;
         double money = TestPlayer.Money(Player.humanPlayer);
         // The HUD's toolbar shows the headquarters' button once it stands; it opens the overview with its relocate button.
-        var hqButton = Object.FindObjectsOfType<MainUIToolButton>().Single(b => b.name == "HQOverviewButton").GetComponent<UnityEngine.UI.Button>();
-        hqButton.onClick.Invoke();
+        TestPlayer.Toolbar("HQOverviewButton");
         UnityEngine.UI.Button relocate = Object.FindObjectOfType<HQOverviewUIViewModel>().GetComponentInChildren<UnityEngine.UI.Button>();
 
         relocate.onClick.Invoke();
@@ -402,9 +418,7 @@ namespace ProjectAutomata.Tests
     {
       // Every region is the player's: only the map's edges refuse the park.
       PlayedGame.NewGame();
-      var errors = new List<string>();
-      Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
-      Application.logMessageReceived += log;
+      var errors = new LoggedErrors();
       try
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
@@ -450,7 +464,7 @@ namespace ProjectAutomata.Tests
       }
       finally
       {
-        Application.logMessageReceived -= log;
+        errors.Dispose();
         Engine.Reset();
       }
     }

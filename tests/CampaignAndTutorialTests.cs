@@ -81,12 +81,11 @@ namespace ProjectAutomata.Tests
         Assert.True(tutorial.tutorialCompleted);
 
         // The map's towns stand with their town halls and people in houses, and live on from day to day.
-        var errors = new System.Collections.Generic.List<string>();
-        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
-        Application.logMessageReceived += onError;
-        SavegameTests.PlayDays(2);
-        Application.logMessageReceived -= onError;
-        Assert.Empty(errors);
+        using (var errors = new LoggedErrors())
+        {
+          SavegameTests.PlayDays(2);
+          Assert.Empty(errors);
+        }
         Assert.Equal(2, SettlementManager.instance.settlements.Count);
         foreach (SettlementBase town in SettlementManager.instance.settlements)
         {
@@ -156,12 +155,10 @@ namespace ProjectAutomata.Tests
         screen.SetSelectedScenario(entry);
         ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
         Assert.Equal("Within 1 year", objective.constraintStatus);
-        var errors = new System.Collections.Generic.List<string>();
-        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(message); };
-        Application.logMessageReceived += onError;
+        var errors = new LoggedErrors();
         screen.LoadScenario(entry);
         SavegameTests.WaitForGame(null);
-        Application.logMessageReceived -= onError;
+        errors.Dispose();
 
         // The scenario is played, not edited, on the exported map, with the money the editor set (its starting loan);
         // its objective (a company value of 2.5M) isn't met, and its year has begun to run out.
@@ -193,15 +190,14 @@ namespace ProjectAutomata.Tests
 
         // The player quick-saves the scenario with its objective met and quick-loads it: the scenario goes on, its
         // objective and deadline read again (the game tells completion anew once the world is ready).
-        errors.Clear();
-        Application.logMessageReceived += onError;
+        errors = new LoggedErrors();
         SavegameTests.PressKey("QuickSave");
         SavegameStorage.WaitSavingCompleted();
         World played = World.instance;
         SavegameTests.PressKey("QuickLoad");
         SavegameTests.WaitForGame(played);
         TestPlayer.Run(120);
-        Application.logMessageReceived -= onError;
+        errors.Dispose();
         Assert.Empty(errors);
         Assert.True(World.instance.isLoadedFromSavegame);
         Assert.Equal(scenario.scenario.name, ScenarioManager.instance.scenario.name);

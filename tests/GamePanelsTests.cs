@@ -233,8 +233,7 @@ namespace ProjectAutomata.Tests
     public void ABuildingsOpenPanelGoesWithTheBuildingWhenThePlayerDemolishesIt()
     {
       TestPlayer.StartGame();
-      var errors = new List<string>();
-      Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+      LoggedErrors errors = null;
       try
       {
         Region home = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
@@ -242,7 +241,7 @@ namespace ProjectAutomata.Tests
         PlayedGame.OpenTab(warehouse, "Destinations");
         ContextBasedUI panel = warehouse.GetComponent<OpenContextBasedUIOnClick>().alreadyExistingUI;
         TestPlayer.Run(2);
-        Application.logMessageReceived += log;
+        errors = new LoggedErrors();
         // The player demolishes it with the panel open and confirms the refund.
         TestPlayer.Demolish(warehouse.tile, 5);
         Assert.False(warehouse);
@@ -251,7 +250,7 @@ namespace ProjectAutomata.Tests
       }
       finally
       {
-        Application.logMessageReceived -= log;
+        errors?.Dispose();
         Engine.Reset();
       }
     }

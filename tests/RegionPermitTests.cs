@@ -54,7 +54,7 @@ namespace ProjectAutomata.Tests
         // Moved through its overview on the HUD, the headquarters can't go to the competitor's region either.
         BuildBuildingMode.instance.StopMode();
         TestPlayer.Run(2);
-        Object.FindObjectsOfType<MainUIToolButton>().Single(b => b.name == "HQOverviewButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        TestPlayer.Toolbar("HQOverviewButton");
         Object.FindObjectOfType<HQOverviewUIViewModel>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
         TestPlayer.Run(2);
         TestPlayer.Click(TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, ai.hq.region, BuildBuildingMode.instance.rotation, 0, ground));

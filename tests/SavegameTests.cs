@@ -112,9 +112,7 @@ namespace ProjectAutomata.Tests
       layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
       Engine.Step();
       List<string> saved = Snapshot();
-      var errors = new List<string>();
-      Application.LogCallback log = (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
-      Application.logMessageReceived += log;
+      var errors = new LoggedErrors();
       MainMenu menu = MainMenu.instance;
       menu.Show();
       menu.saveGameDialog.SetActive(true);
@@ -147,16 +145,14 @@ namespace ProjectAutomata.Tests
       GameDate day = TimeManager.instance.today;
       PlayDays(1);
       Assert.Equal(day.AddDays(1), TimeManager.instance.today);
-      Application.logMessageReceived -= log;
+      errors.Dispose();
       Assert.Empty(errors);
     }
 
     [Fact]
     public void ADateNeverSetSuchAsAQueuedAuctionsStartIsReadBackUnsetWithoutAnError()
     {
-      var errors = new List<string>();
-      Application.LogCallback log = (text, trace, type) => { if (type == LogType.Error) errors.Add(text); };
-      Application.logMessageReceived += log;
+      var errors = new LoggedErrors();
       var stream = new MemoryStream();
       Serializer.Serialize(new BinaryWriter(stream), default(GameDate));
       Serializer.Serialize(new BinaryWriter(stream), new GameDate(2, 3, 4));
@@ -164,7 +160,7 @@ namespace ProjectAutomata.Tests
       var reader = new BinaryReader(stream);
       Assert.Equal(default(GameDate), Serializer.Deserialize(reader));
       Assert.Equal(new GameDate(2, 3, 4), Serializer.Deserialize(reader));
-      Application.logMessageReceived -= log;
+      errors.Dispose();
       Assert.Empty(errors);
     }
 
