@@ -65,6 +65,7 @@ namespace Host {
         var productCategory = Create<ProductCategory>(category);
         productCategory.categoryName = category;
         productCategory.categoryGroupName = "productCategories";
+        productCategory.visibleInProductionPanel = true;
         common.assets.Add(productCategory);
       }
       common.assets.Add(Create<ProductCategoryModifierInfo>("ProductCategoryModifiers"));
@@ -83,6 +84,8 @@ namespace Host {
         buildingCategory.categoryName = category;
         buildingCategory.categoryGroupName = "buildingCategories";
         if (category != "Residential" && category != "Civic" && category != "Commercial") buildingCategory.requiredPermit = fullPermit;
+        // The production overview lists the player's producers.
+        buildingCategory.visibleInProductionPanel = category == "Farms" || category == "Factories" || category == "GathererBuildings";
         common.assets.Add(buildingCategory);
       }
       // Decorations: a player's building needs the permit of the region it stands in.

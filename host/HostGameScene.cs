@@ -226,6 +226,7 @@ namespace Host {
       Button hqOverviewButton = Add<Button>(Child("HQOverviewButton", toolbar.transform, true));
       hqOverviewButton.onClick.AddListener(() => hqOverview.SetActive(!hqOverview.activeSelf));
       Add<MainUIToolButton>(hqOverviewButton.gameObject);
+      ToolbarScreens(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       toolbar.SetActive(true);
       ConstructionBar(hud.transform);

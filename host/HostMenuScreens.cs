@@ -127,7 +127,7 @@ namespace Host {
       LanguagePopup(shown);
 
       var table = Add<UnityObjectLocalizationTable>(menu.gameObject);
-      table.objects = new List<Object> { menu.dialogs, config, general, keybindingTexts, editor };
+      table.objects = new List<Object> { menu.dialogs, config, general, keybindingTexts, editor, ScenarioTexts() };
       table.InitializeTable();
     }
 

@@ -88,7 +88,7 @@ namespace Host {
       scenarioScreen.userScenarioCategory = GameData.instance.GetAsset<ScenarioCategory>("UserScenarios");
       scenarioScreen.eventsCategory = GameData.instance.GetAsset<ScenarioCategory>("Events");
       scenarioScreen.loadSaveComposition = HostAssets.baseModule.standardComposition;
-      SerializedData.Set(scenarioScreen, "scenarioLocalizations", ScriptableObject.CreateInstance<ScenarioLocalizations>());
+      SerializedData.Set(scenarioScreen, "scenarioLocalizations", ScenarioTexts());
       SerializedData.Set(scenarioScreen, "generalLocalizations", HostWorldRules.Localizations());
       // The tutorials the menu starts, on their own map.
       menu.tutorials = new List<Tutorial> { HostContent.tutorial };

@@ -152,7 +152,8 @@ namespace ProjectAutomata
 
         private void OnDisable()
         {
-            TimeManager.instance.onDayEnd -= UpdateValues;
+            if (TimeManager.instance != null)
+                TimeManager.instance.onDayEnd -= UpdateValues;
 
         }
 

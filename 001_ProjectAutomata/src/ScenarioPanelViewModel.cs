@@ -59,7 +59,8 @@ namespace ProjectAutomata
 
 		private void OnDisable()
 		{
-			ManagerBehaviour< TimeManager >.instance.onDayEnd -= OnDayEnd;
+			if ( ManagerBehaviour< TimeManager >.instance )
+				ManagerBehaviour< TimeManager >.instance.onDayEnd -= OnDayEnd;
 			if ( ManagerBehaviour< EventDispatcher >.instance )
 			{
 				ManagerBehaviour< EventDispatcher >.instance.RemoveReceiver< GameActionPerformedEvent >( this );
@@ -171,8 +172,8 @@ namespace ProjectAutomata
 
 		private void UpdateObjectiveView( ScenarioComponentEntryUIView view )
 		{
-			// don't try to update objective outside current scenario context
-			if ( view.index >= scenarioManager.ObjectivesCount )
+			// don't try to update objective outside current scenario context (a completed scenario's objectives are gone)
+			if ( view.index >= scenarioManager.ObjectivesCount || !scenarioManager.isScenarioActive )
 				return;
 
 			// update view model

@@ -1,0 +1,191 @@
+using System.Linq;
+using UI.DataBindings;
+using UnityEngine;
+using Xunit;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>
+  /// The screens that the HUD's toolbar opens: the State's market, the towns' shops, the production overview and a
+  /// running scenario's panel, each with what the running game gives it.
+  /// </summary>
+  public class ToolbarScreensTests
+  {
+    /// <summary>The rows of T that a screen's lists show.</summary>
+    static T[] Rows<T>(Component screen) =>
+      screen.GetComponentsInChildren<DataBindingListElement>().Select(r => r.cachedObject).OfType<T>().ToArray();
+
+    [Fact]
+    public void TheStatesMarketListsTheGlobalMarketsPricesOfTheCategoryThePlayerPicks()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Run(30);
+        using (var errors = new LoggedErrors())
+        {
+          TestPlayer.Toolbar("StateTradePanelButton");
+          var market = Object.FindObjectOfType<StateTradeProductsPanelUI>();
+          market.SelectCategory(market.categoryViewModels.Single(c => c.categoryName == "Food"));
+          TestPlayer.Run(30);
+          GlobalMarketProductViewModel[] rows = Rows<GlobalMarketProductViewModel>(market);
+          Assert.Equal(new[] { "Bread", "Flour" }, rows.Select(r => r.productName).OrderBy(n => n));
+          foreach (GlobalMarketProductViewModel row in rows)
+          {
+            Assert.True(row.price > 0);
+            Assert.Equal(GlobalMarket.instance.GetPricingInfo(row.product).price, row.price);
+            Assert.Equal(Currency.ToString(row.price), row.priceString);
+          }
+          Assert.Empty(errors);
+        }
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheShopsOverviewListsEveryTownAndTheShopsOfTheTownThePlayerPicks()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Run(30);
+        using (var errors = new LoggedErrors())
+        {
+          TestPlayer.Toolbar("ShopsOverviewButton");
+          var shops = Object.FindObjectOfType<ShopsOverviewUIView>();
+          TestPlayer.Run(30);
+          SettlementSideBarCategory[] towns = Rows<SettlementSideBarCategory>(shops);
+          Assert.Equal(SettlementManager.instance.settlements.Select(s => s.settlementName), towns.Select(t => t.elementName));
+          SettlementBase town = SettlementManager.instance.settlements.First(s => s.buildings.shops.Count > 0);
+          shops.OnSettlementCategorySelected(towns.Single(t => t.elementName == town.settlementName));
+          TestPlayer.Run(30);
+          Assert.Equal(town.buildings.shops, Rows<Shop>(shops));
+          Assert.Empty(errors);
+        }
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheProductionOverviewShowsWhatAFarmGrewItsValueAndTheFarmsUpkeep()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        Building farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.First().region.center);
+        PlayedGame.Place("WheatField", farm.tile, farm);
+        PlayedGame.Place("WheatField", farm.tile, farm);
+        GameDate start = TimeManager.instance.today;
+        PlayedGame.RunDays(40);
+        using (var errors = new LoggedErrors())
+        {
+          TestPlayer.Toolbar("ProductionPanelButton");
+          Assert.True(WindowManager.instance.panels.economy.activeSelf);
+          var products = Object.FindObjectOfType<ProductInfoUIView>();
+          products.TimeFilterLifetime();
+          products.SelectCategory(PlayedGame.Asset<ProductCategory>("Crops"));
+          TestPlayer.Run(30);
+          // The products half: the farm's crop (two fields of 4), and what growing it cost.
+          ProductAnalysisView wheat = Rows<ProductAnalysisView>(products).Single();
+          Assert.Equal("Wheat", wheat.productName);
+          Assert.Equal(8, wheat.producedAmount);
+          Assert.True(wheat.productionCost > 0);
+
+          // The buildings half, from the buildings' analysis: the farm's month of upkeep, what the player paid for it.
+          var buildings = Object.FindObjectOfType<BuildingInfoUIView>();
+          buildings.SelectCategory(PlayedGame.Asset<BuildingCategory>("Farms"));
+          TestPlayer.Run(30);
+          BuildingAnalysisView[] rows = Rows<BuildingAnalysisView>(buildings);
+          Assert.Equal(3, rows.Length);
+          BuildingAnalysisView farmRow = rows.Single(r => r.building == farm);
+          double upkeep = PlayedGame.Expenses("Upkeep", start);
+          Assert.True(upkeep > 0);
+          Assert.Equal(Mathf.CeilToInt((float)upkeep), farmRow.lastMonthExpenses);
+          Assert.Equal(Currency.ToString(farmRow.lastMonthExpenses), farmRow.lastMonthExpensesString);
+          Assert.InRange(farmRow.lastMonthEfficiency, 1, 100);
+
+          // The player leaves for the main menu with the screen open.
+          MainMenu.instance.ReturnToMainMenu();
+          MainMenu.instance.dialog.OnOption1Clicked();
+          Assert.True(TestPlayer.Run(600, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
+          Assert.Empty(errors);
+        }
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void AScenariosPanelShowsItsObjectivesProgressAndItsPropertiesInTheContentsLanguage()
+    {
+      string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
+      string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
+      System.Environment.CurrentDirectory = folder;
+      try
+      {
+        HostStartTests.Start(600);
+        CampaignAndTutorialTests.StartScenarioEditor("hud-fortune", "2,500,000");
+        var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
+        editor.ExportMap();
+        editor.dialog.OnOption2Clicked();
+
+        HostStartTests.Start(600, keepSettings: true);
+        var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
+        screen.gameObject.SetActive(true);
+        ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
+        screen.SetSelectedScenario(entry);
+        // The scenarios screen names the scenario's properties in the content's language.
+        Assert.Equal(new[] { "Game", "Demolishing", "Bankruptcy", "Loans", "Starting money", "Prices", "Upkeep", "Terraforming" },
+          screen.selectedScenarioProperties.Select(p => p.name));
+        screen.LoadScenario(entry);
+        SavegameTests.WaitForGame(null);
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Run(30);
+        using (var errors = new LoggedErrors())
+        {
+          TestPlayer.Toolbar("ScenarioPanelButton");
+          SavegameTests.PlayDays(1);
+          var panel = Object.FindObjectOfType<ScenarioPanelViewModel>();
+          ScenarioComponentEntryUIView objective = Rows<ScenarioComponentEntryUIView>(panel).Single();
+          // The company's value (its starting money) is 80% of the objective's, with the deadline's days running out.
+          Assert.Equal("Reach a company value of 2,500,000", objective.description);
+          Assert.Equal("2,000,000 of 2,500,000", objective.status);
+          Assert.Equal(ScenarioManager.instance.GetProgress(0), objective.progress);
+          Assert.Equal(0.8f, objective.progress, 2);
+          Assert.False(objective.completed);
+          Assert.StartsWith("11 months", objective.constraintStatus);
+          Assert.EndsWith("days left", objective.constraintStatus);
+          Assert.Contains(Rows<ScenarioPropertyUIView>(panel), p => p.name == "Demolishing" && p.value == "Enabled");
+          // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
+          // playing, then leaves for the main menu.
+          Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
+          TestPlayer.TimeControls().SetLevel(2);
+          Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
+          Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>().KeepPlaying();
+          TestPlayer.Run(30);
+          MainMenu.instance.ReturnToMainMenu();
+          MainMenu.instance.dialog.OnOption1Clicked();
+          Assert.True(TestPlayer.Run(600, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
+          Assert.Empty(errors);
+        }
+      }
+      finally
+      {
+        Engine.Reset();
+        System.Environment.CurrentDirectory = workingDirectory;
+        if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+      }
+    }
+  }
+}
