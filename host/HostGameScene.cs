@@ -215,6 +215,7 @@ namespace Host {
       Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false));
       // The hints of the build modes follow the pointer.
       Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
+      Tooltips(hud.transform);
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
       // The headquarters' overview (its styles, listed as it wakes, and its relocate button), opened by its button on the
@@ -226,6 +227,7 @@ namespace Host {
       Button hqOverviewButton = Add<Button>(Child("HQOverviewButton", toolbar.transform, true));
       hqOverviewButton.onClick.AddListener(() => hqOverview.SetActive(!hqOverview.activeSelf));
       Add<MainUIToolButton>(hqOverviewButton.gameObject);
+      RecipeBook(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       toolbar.SetActive(true);
       ConstructionBar(hud.transform);
@@ -252,6 +254,7 @@ namespace Host {
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
       Shares(human.gameObject, hud.transform);
+      StaticPanels(windows, hud.transform);
       HostInput.Game();
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.

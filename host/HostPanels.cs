@@ -36,6 +36,7 @@ namespace Host {
       var addModule = new GameObject("AddModule", typeof(RectTransform));
       addModule.transform.SetParent(recipe.transform, false);
       UnityEditor.Events.UnityEventTools.AddPersistentListener(addModule.AddComponent<UnityEngine.UI.Button>().onClick, recipeView.AddModule);
+      HostScenes.RecipeTabProduct(recipe);
 
       GameObject depots = Content("DepotsPanel");
       depots.AddComponent<MultiModuleOwnerButtonsViewModel>();
@@ -109,11 +110,12 @@ namespace Host {
     }
 
     /// <summary>A toggle leaf on the binding's object that shows the target while the bound bool member of T is true.</summary>
-    internal static void Shown<T>(DataBinding binding, string member, GameObject target) {
+    internal static DataBindingToggleLeaf Shown<T>(DataBinding binding, string member, GameObject target) {
       var leaf = binding.gameObject.AddComponent<DataBindingToggleLeaf>();
       leaf.dataBinding = binding;
       leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(T).GetProperty(member));
       leaf.enableDisableTarget = target;
+      return leaf;
     }
 
     /// <summary>The object's data binding root, bound to its own component T, as the leaves under it read it.</summary>
