@@ -213,8 +213,8 @@ namespace Host {
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
       // The window that shows a competitor's offer for one of the player's regions, closed until one comes.
       Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false));
-      // The hints of the build modes follow the pointer.
-      Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
+      // The hints of the build modes follow the pointer, a place on the screen.
+      Add<RectTransformMouseTrack>(Add<RectTransform>(Child("PointerHints", hud.transform, true)).gameObject);
       Tooltips(hud.transform);
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));

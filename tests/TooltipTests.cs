@@ -33,6 +33,11 @@ namespace ProjectAutomata.Tests
         Assert.True(tooltip.gameObject.activeSelf);
         Assert.Same(RectTransformMouseTrack.instance.transform, tooltip.Context);
         Assert.Equal("INVALID PLACEMENT: YOU NEED THE REGION PERMIT OF THIS REGION.", tooltip.Text.text);
+        // At the pointer's place on the screen, just above it.
+        Input.MovePointer(new Vector3(Screen.width / 2, Screen.height / 2));
+        TestPlayer.Run(2);
+        Assert.Equal(Screen.width / 2, tooltip.transform.position.x, 0);
+        Assert.InRange(tooltip.transform.position.y, Screen.height / 2 + 1, Screen.height / 2 + 200);
         TestPlayer.Point(hq.tile);
         Assert.Equal("INVALID PLACEMENT: SOMETHING IS IN THE WAY.", tooltip.Text.text);
         TestPlayer.Point(TestPlayer.FindSpot(park, hq.region, rotation));
