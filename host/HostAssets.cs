@@ -71,6 +71,7 @@ namespace Host {
       common.assets.AddRange(HostIndustry.Assets());
       common.assets.AddRange(HostInput.Categories());
       common.assets.AddRange(HostPanels.Assets());
+      common.assets.AddRange(HostScenes.HelpAssets());
       // The permit that a region's owner holds (no content model).
       var fullPermit = Create<PermitType>("FullPermit");
       fullPermit.displayName = "Region permit";

@@ -231,6 +231,7 @@ namespace Host {
       ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       Panels(hud.transform);
+      HelpNotificationsAndTransportLines(hud.transform);
       // The developer console, with the commands that act on the world.
       PAConsole console = Add<PAConsole>("DevConsole");
       console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);

@@ -82,6 +82,7 @@ namespace Host {
       BuildingPanelViewModel panel = go.AddComponent<BuildingPanelViewModel>();
       panel.content = (RectTransform)Child<RectTransform>("Content", go.transform).transform;
       panel.contentAnimation = go.AddComponent<AnimationSet>();
+      HostScenes.BuildingPanelButtons(panel);
       Resources.Add("HostPrefabs/BuildingPanel", go);
       go.SetActive(true);
       return window;
@@ -152,7 +153,7 @@ namespace Host {
     }
 
     /// <summary>A blank icon prefab: its image and background, and the tracker that keeps it over its building.</summary>
-    private static T Icon<T>(string name, OverlayIcon.IconType type) where T : OverlayIcon {
+    internal static T Icon<T>(string name, OverlayIcon.IconType type) where T : OverlayIcon {
       var go = new GameObject(name, typeof(RectTransform));
       go.SetActive(false);
       T icon = go.AddComponent<T>();

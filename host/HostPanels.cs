@@ -66,6 +66,7 @@ namespace Host {
       ManualDestinationSlotViewModel slot = row.AddComponent<ManualDestinationSlotViewModel>();
       Leaf(row.GetComponent<DataBindingListElement>(), null, slot, "slot");
       Leaf(tab, "destinationsManager", slot, "destinationsManager");
+      Leaf(row.GetComponent<DataBindingListElement>(), null, row.AddComponent<ShowTransportLineOnHover>(), "destinationSlot");
       return new Object[] { efficiency, recipe, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") };
     }
 

@@ -4,8 +4,9 @@ using ProjectAutomata;
 namespace ProjectAutomata.ContentCreationModels
 {
     /// <summary>
-    /// Has no component attribute. The help text is a HelpInfo asset resolved by name.
+    /// The help text is a HelpInfo asset resolved by name.
     /// </summary>
+    [ContentCreationComponentModel(componentType = typeof(BuildingHelpProvider))]
     public class CCCBuildingHelpProviderModel : ContentCreationComponentModel<BuildingHelpProvider>
     {
         public string help;

@@ -1,5 +1,6 @@
 namespace ProjectAutomata.ContentCreationModels
 {
+    [ContentCreationModel(entityType = typeof(HelpInfo))]
     public class CCHelpInfoModel : CCSingleSOModel<HelpInfo>
     {
         public string guid;

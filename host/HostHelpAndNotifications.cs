@@ -1,0 +1,103 @@
+// The help, the notifications and the transport lines of the scene "game". The help manager at the scene's root (its
+// critical category, the one help category, made here as it has no content model; and the content's help on
+// competitors' buildings, which it names), the help pop-up on the HUD that shows the help the manager opens (closed
+// with its button or a right click) and the main view's button that shows the last help again. The HUD's
+// notifications: a row for each category that holds any (its button expands it, another clears it) with a row for each
+// notification, whose click goes where the notification points (a finished research opens the tech tree). The
+// transport visualization at the scene's root: a building's lines, their product icons and the grey world around them,
+// toggled on the building panel and shown for one slot while the pointer is over its row in the destinations tab.
+// Missing art: silent sounds, blank icons and lines, a grey-out profile with its effect's defaults.
+using System.Collections.Generic;
+using ProjectAutomata;
+using UI;
+using UI.DataBindings;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host {
+  public static partial class HostScenes {
+    /// <summary>The help category (no content model) that the help manager's critical category and the content's help name.</summary>
+    public static IEnumerable<ScriptableObject> HelpAssets() {
+      var critical = HostAssets.Create<HelpCategory>("Critical");
+      critical.categoryName = "Critical";
+      critical.categoryGroupName = "helpCategories";
+      return new ScriptableObject[] { critical };
+    }
+
+    private static void HelpNotificationsAndTransportLines(Transform hud) {
+      var silence = ScriptableObject.CreateInstance<SimpleAudioEvent>();
+      silence.clips = new AudioClip[0];
+      HelpManager help = Add<HelpManager>("HelpManager");
+      help.criticalCategory = Asset<HelpCategory>("Critical");
+      help.aiControlledBuilding = Asset<HelpInfo>("AiControlledBuilding");
+      HelpInfoViewModel popup = Add<HelpInfoViewModel>(Child("HelpInfo", hud, true));
+      popup.openAudioEvent = new ThemedAudioEvent(silence);
+      popup.context = Child("Window", popup.transform, false);
+      Add<Button>(Child("Close", popup.context.transform, true)).onClick.AddListener(popup.Close);
+      Add<Button>(Child("DontShowAgain", popup.context.transform, true)).onClick.AddListener(popup.DismissGlobal);
+      MainUI main = hud.Find("MainUI").GetComponent<MainUI>();
+      Add<Button>(Child("LastHelpButton", main.transform, true)).onClick.AddListener(main.ShowLastHelp);
+
+      GameObject notifications = Child("Notifications", hud, true);
+      SerializedData.Set(Add<NotificationClickHandler>(notifications), "_researchCompletedNotification", Asset<NotificationSpecification>("ResearchCompleted"));
+      NotificationManagerViewModel viewModel = Add<NotificationManagerViewModel>(notifications);
+      viewModel.notificationAddedSound = new ThemedAudioEvent(silence);
+      viewModel.colors = ScriptableObject.CreateInstance<NotificationPriorityColorPalette>();
+      DataBinding binding = HostPanels.Bind<NotificationManagerViewModel>(notifications);
+      GameObject category = HostPanels.List(notifications.transform, "Categories", binding, "categories");
+      var categoryBinding = category.GetComponent<DataBindingListElement>();
+      Invoker(category.transform, "Toggle", binding, "ToggleCategory", categoryBinding);
+      Invoker(category.transform, "Clear", binding, "ClearCategory", categoryBinding);
+      GameObject row = HostPanels.List(category.transform, "Notifications", categoryBinding, "notifications");
+      HostPanels.Shown<NotificationCategoryViewModel>(categoryBinding, "displayExpanded", row.transform.parent.gameObject);
+      var rowBinding = row.GetComponent<DataBindingListElement>();
+      Invoker(row.transform, "Open", rowBinding, "HandleClick");
+      Invoker(row.transform, "Dismiss", rowBinding, "DismissNotification");
+      // Shown all game long: a random offset would draw from the game's random sequence at each update.
+      foreach (GameObject element in new[] { category, row }) element.transform.parent.GetComponent<DataBindingListLeaf>().randomUpdateOffset = false;
+
+      var lines = new GameObject("TransportLines");
+      TransportVisualizationManager transport = Add<TransportVisualizationManager>(lines);
+      transport.grayscaleProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+      transport.grayscaleProfile.AddSettings<TransportVis>();
+      transport.overlayCamera = Add<Camera>(Child("OverlayCamera", Camera.main.transform, false));
+      transport.transportLine = Add<TransportLine>(new GameObject("TransportLine"));
+      transport.transportLine.lineRenderer = Add<LineRenderer>(transport.transportLine.gameObject);
+      Resources.Add("HostPrefabs/TransportLine", transport.transportLine.gameObject);
+      transport.transportIcon = HostIndustry.Icon<TransportIcon>("TransportIcon", OverlayIcon.IconType.Transport);
+      transport.transportIcon.incomingArrow = HostIndustry.Child<SVGImporter.SVGImage>("IncomingArrow", transport.transportIcon.transform);
+      transport.transportIcon.outgoingArrow = HostIndustry.Child<SVGImporter.SVGImage>("OutgoingArrow", transport.transportIcon.transform);
+      transport.transportLineMaterial = new Material(Shader.Find("TransportLine")) { name = "TransportLine" };
+      transport.transportLineAnimationSpeed = 0.01f;
+      transport.transportLineUpdateInterval = 0.5f;
+    }
+
+    /// <summary>
+    /// The building panel's buttons (a prefab's, so each copy calls its own panel): the building's help, shown while
+    /// it has one, and the transport lines' toggle, shown while the building has lines to show.
+    /// </summary>
+    internal static void BuildingPanelButtons(BuildingPanelViewModel panel) {
+      GameObject header = Child("Header", panel.transform, true);
+      DataBinding binding = HostPanels.Bind<BuildingPanelViewModel>(header);
+      header.GetComponent<DataBindingGameObjectRoot>().context = panel.gameObject;
+      Button help = Add<Button>(Child("Help", header.transform, true));
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(help.onClick, panel.ShowBuildingHelp);
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "hasBuildingHelp", help.gameObject);
+      Button transport = Add<Button>(Child("TransportLines", header.transform, true));
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(transport.onClick, panel.ToggleTransporViz);
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "canShowTransportViz", transport.gameObject);
+    }
+
+    /// <summary>A button that calls a method of what the target binding holds, with the argument binding's object, as a prefab's invoker does.</summary>
+    private static void Invoker(Transform parent, string name, DataBinding target, string method, DataBinding argument = null) {
+      var go = new GameObject(name, typeof(RectTransform));
+      go.transform.SetParent(parent, false);
+      DataBindingInvoker invoker = Add<DataBindingInvoker>(go);
+      invoker.targetBinding = target;
+      invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
+      invoker.argumentLeaves = argument == null ? new DataBindingInvoker.ArgumentLeaf[0]
+        : new[] { new DataBindingInvoker.ArgumentLeaf { binding = argument, isDirectBinding = true } };
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(Add<Button>(go).onClick, invoker.Invoke);
+    }
+  }
+}

@@ -1,0 +1,145 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>
+  /// The HUD's help pop-up and notifications, and a building's transport lines, as the player reaches them: a building
+  /// panel's buttons, the main view's last help button, a notification's row.
+  /// </summary>
+  public class HelpAndNotificationsTests
+  {
+    /// <summary>A button of the object's children by name, clicked.</summary>
+    static void Click(Component under, string button) =>
+      under.GetComponentsInChildren<Button>().Single(b => b.name == button).onClick.Invoke();
+
+    static Transform PanelButton(Building building, string button)
+    {
+      var opener = building.GetComponent<OpenContextBasedUIOnClick>();
+      opener.Open();
+      TestPlayer.Run(30);
+      return opener.alreadyExistingUI.transform.Find("Header/" + button);
+    }
+
+    [Fact]
+    public void ACompetitorsBuildingsPanelOpensTheHelpOfAiControlledBuildingsAndTheLastHelpButtonShowsItAgain()
+    {
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        using var errors = new LoggedErrors();
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        var popup = Object.FindObjectOfType<HelpInfoViewModel>();
+        HelpInfo aiHelp = HelpManager.instance.aiControlledBuilding;
+        Assert.Equal("AiControlledBuilding", aiHelp.name);
+
+        // The player's own headquarters has no help of its own; the competitor's has the AI-controlled building's.
+        Assert.False(PanelButton(hq, "Help").gameObject.activeSelf);
+        Transform help = PanelButton(ai.hq, "Help");
+        Assert.True(help.gameObject.activeSelf);
+        help.GetComponent<Button>().onClick.Invoke();
+        Assert.Same(aiHelp, HelpManager.instance.activeInfo);
+        Assert.True(popup.context.activeSelf);
+        Assert.Equal(aiHelp.info, popup.infoText);
+
+        // Closed with its button, it comes back with the main view's last help button; a right click closes it.
+        Click(popup, "Close");
+        Assert.False(popup.context.activeSelf);
+        Click(Object.FindObjectOfType<MainUI>(), "LastHelpButton");
+        Assert.Same(aiHelp, HelpManager.instance.activeInfo);
+        Assert.True(popup.context.activeSelf);
+        popup.OnPointerDown(new PointerEventData(null) { button = PointerEventData.InputButton.Right });
+        Assert.False(popup.context.activeSelf);
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void AFinishedResearchIsNotifiedUnderItsCategoryAndItsRowOpensTheTechTree()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        using var errors = new LoggedErrors();
+        var unlock = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        FullscreenPanelManager.instance.OpenPanel("Tech Tree");
+        TestPlayer.Run(30);
+        Object.FindObjectOfType<TechTreeUnlockGrid>().unlocks.Single(c => c.unlock == unlock).Research();
+        FullscreenPanelManager.instance.ClosePanel();
+        var panel = Object.FindObjectOfType<NotificationManagerViewModel>();
+        Assert.Empty(panel.categories);
+
+        PlayedGame.RunDays(12);
+        TestPlayer.Run(30);
+        var row = panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single();
+        Assert.Equal("Research", ((NotificationCategoryViewModel)row.cachedObject).categoryName);
+        Click(row, "Toggle");
+        TestPlayer.Run(30);
+        var notification = row.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r != row);
+        Assert.Same(unlock, ((NotificationViewModel)notification.cachedObject).notification.context);
+
+        Click(notification, "Open");
+        Assert.True(FullscreenPanelManager.instance.IsPanelOpen("Tech Tree"));
+        Assert.Null(NotificationManager.instance.GetNotificationForContext(unlock));
+        TestPlayer.Run(30);
+        Assert.Empty(panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>());
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheBuildingPanelsToggleShowsTheBuildingsTransportLinesAndASlotsRowShowsItsLineWhileHovered()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        using var errors = new LoggedErrors();
+        int town = SettlementManager.instance.settlements.First().region.center;
+        Building warehouse = PlayedGame.Place("Warehouse", town);
+        Building farm = PlayedGame.Place("WheatFarm", town);
+        farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
+        ManualDestinationSlot slot = PlayedGame.SendTo(farm, warehouse);
+        TestPlayer.TimeControls().SetLevel(0);
+        Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
+        var lines = TransportVisualizationManager.instance;
+
+        // The farm's panel toggles its lines: the line of its slot along the road, and the warehouse in colour.
+        PanelButton(farm, "TransportLines").GetComponent<Button>().onClick.Invoke();
+        Assert.Same(farm, lines.building);
+        Assert.True(TestPlayer.Run(120, () => Object.FindObjectsOfType<TransportLine>().Any(l => l.lineRenderer.positionCount > 0)));
+        Assert.Equal(LayerMask.NameToLayer("TransportVisualisation"), warehouse.gameObject.layer);
+        PanelButton(farm, "TransportLines").GetComponent<Button>().onClick.Invoke();
+        Assert.False(lines.visible);
+        Assert.Equal(LayerMask.NameToLayer("Default"), warehouse.gameObject.layer);
+
+        // The slot's row in the destinations tab shows its one line while the pointer is over it.
+        var hover = PlayedGame.SlotRow(farm, slot).GetComponent<UI.ShowTransportLineOnHover>();
+        hover.OnPointerEnter(new PointerEventData(null));
+        Assert.True(lines.visible);
+        Assert.Null(lines.building);
+        hover.OnPointerExit(new PointerEventData(null));
+        Assert.False(lines.visible);
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+  }
+}
