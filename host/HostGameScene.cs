@@ -213,8 +213,9 @@ namespace Host {
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
       // The window that shows a competitor's offer for one of the player's regions, closed until one comes.
       Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false));
-      // The hints of the build modes follow the pointer.
-      Add<RectTransformMouseTrack>(Child("PointerHints", hud.transform, true));
+      // The hints of the build modes follow the pointer, a place on the screen.
+      Add<RectTransformMouseTrack>(Add<RectTransform>(Child("PointerHints", hud.transform, true)).gameObject);
+      Tooltips(hud.transform);
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
       // The headquarters' overview (its styles, listed as it wakes, and its relocate button), opened by its button on the
@@ -227,11 +228,13 @@ namespace Host {
       hqOverviewButton.onClick.AddListener(() => hqOverview.SetActive(!hqOverview.activeSelf));
       Add<MainUIToolButton>(hqOverviewButton.gameObject);
       ToolbarScreens(hud.transform, toolbar.transform);
+      RecipeBook(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       toolbar.SetActive(true);
       ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       Panels(hud.transform);
+      HelpNotificationsAndTransportLines(hud.transform);
       // The developer console, with the commands that act on the world.
       PAConsole console = Add<PAConsole>("DevConsole");
       console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);
@@ -253,6 +256,7 @@ namespace Host {
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
       Shares(human.gameObject, hud.transform);
+      StaticPanels(windows, hud.transform);
       HostInput.Game();
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.
