@@ -149,27 +149,37 @@ namespace Host {
 
     private static ConstructionBarCommand Command(string id) => Asset<ConstructionBarCommand>("ConstructionBar_" + id);
 
+    /// <summary>The region with the most tiles, where the player puts the headquarters.</summary>
+    public static Region LargestRegion() => RegionManager.instance.regions.OrderByDescending(r => r.tiles.count).First();
+
     /// <summary>
-    /// The player's first placement, before the time controls show: a click on the headquarters button, then on the
-    /// first tile of the largest region (away from the map's edges) where the headquarters may stand. Returns the
-    /// region's town.
+    /// The tiles of the region, away from the map's edges, where a rule (by default all the prefab's placement rules)
+    /// lets the player build the prefab (in a context, such as the hub of a module).
     /// </summary>
-    public static string PlaceHeadquarters() {
-      Object.FindObjectOfType<HQConstructionBarUIViewModel>().StartBuildMode();
-      Engine.Run(1);
-      Building prefab = BuildBuildingMode.instance.currentPrefab;
-      Region region = RegionManager.instance.regions.OrderByDescending(r => r.tiles.count).First();
+    public static System.Collections.Generic.IEnumerable<int> Spots(Building prefab, Region region, Direction rotation,
+        IBuildingPlacementRestriction rule = null, PlacementContext context = null) {
+      var validator = rule ?? prefab.GetComponent<BuildingPlacementValidator>();
       var tiles = new System.Collections.Generic.List<int>();
       foreach (int tile in region.tiles) {
         Tile.GetCoordinates(tile, out int x, out int y);
         if (x < 3 || y < 3 || x > World.Size - 4 || y > World.Size - 4) continue;
         tiles.Clear();
-        prefab.topology.GetAffectedTiles(tile, BuildBuildingMode.instance.rotation, tiles);
-        if (prefab.GetComponent<BuildingPlacementValidator>().ValidatePlacement(prefab, Player.activeActor, new PlacementContext(), tile,
-              BuildBuildingMode.instance.rotation, tiles, null) != BuildingValidationResponse.VALID) continue;
+        prefab.topology.GetAffectedTiles(tile, rotation, tiles);
+        if (validator.ValidatePlacement(prefab, Player.activeActor, context ?? new PlacementContext(), tile, rotation, tiles, null)
+            == BuildingValidationResponse.VALID) yield return tile;
+      }
+    }
+
+    /// <summary>
+    /// The player's first placement, before the time controls show: a click on the headquarters button, then on the
+    /// first spot of the region where the headquarters may stand. Returns the region's town, or null when there is none.
+    /// </summary>
+    public static string PlaceHeadquarters(Region region) {
+      Object.FindObjectOfType<HQConstructionBarUIViewModel>().StartBuildMode();
+      Engine.Run(1);
+      foreach (int tile in Spots(BuildBuildingMode.instance.currentPrefab, region, BuildBuildingMode.instance.rotation)) {
         MousePos.tileIndex = tile;
-        MousePos.tileX = x;
-        MousePos.tileY = y;
+        Tile.GetCoordinates(tile, out MousePos.tileX, out MousePos.tileY);
         MousePos.terrainPos = World.Pos(tile);
         Engine.Run(1);
         Input.PressMouseButton(0, true);

@@ -32,13 +32,13 @@ namespace Host {
 
     /// <summary>The option assets, registered in the game database once the content folder is read.</summary>
     public static void Assets() {
-      s_World = HostContent.Register(Named(ScriptableObject.CreateInstance<NewGameOptionTag>(), "World"));
-      s_Difficulty = HostContent.Register(Named(ScriptableObject.CreateInstance<NewGameOptionTag>(), "Difficulty"));
-      s_Career = HostContent.Register(Named(ScriptableObject.CreateInstance<GameMode>(), "Career"));
-      s_FreePlay = HostContent.Register(Named(ScriptableObject.CreateInstance<GameMode>(), "FreePlay"));
-      HostContent.Register(Named(ScriptableObject.CreateInstance<Preset>(), "Custom")).displayName = "Custom";
+      s_World = HostContent.Register(HostAssets.Create<NewGameOptionTag>("World"));
+      s_Difficulty = HostContent.Register(HostAssets.Create<NewGameOptionTag>("Difficulty"));
+      s_Career = HostContent.Register(HostAssets.Create<GameMode>("Career"));
+      s_FreePlay = HostContent.Register(HostAssets.Create<GameMode>("FreePlay"));
+      HostContent.Register(HostAssets.Create<Preset>("Custom")).displayName = "Custom";
       for (int count = 0; count <= 3; count++) {
-        var generator = Named(ScriptableObject.CreateInstance<AINumberGenerator>(), "AiPlayers" + count);
+        var generator = HostAssets.Create<AINumberGenerator>("AiPlayers" + count);
         generator.displayName = count.ToString();
         generator.uiOrder = count;
         generator.sizeMappings = new[] { 128, 256, 512 }.Select(size => new AINumberGenerator.AINumberSizeMapping { mapSize = size, aiCount = count }).ToArray();
@@ -49,7 +49,7 @@ namespace Host {
       // World.
       list.roadOrientation = Indexable<WorldOptionInt, int>("RoadOrientation", "Drive on", s_World, 1, new[] { 0, 1 }, "Left", "Right");
       list.mapSize = Indexable<WorldOptionInt, int>("MapSize", "Map size", s_World, 1, new[] { 128, 256, 512 }, "128", "256", "512");
-      list.seed = Option(Named(ScriptableObject.CreateInstance<ScenarioOptionSeed>(), "Seed"), "Seed", s_World);
+      list.seed = Option(HostAssets.Create<ScenarioOptionSeed>("Seed"), "Seed", s_World);
       ((ScenarioOptionSeed)list.seed).maxSeedLength = 20;
       list.aiNumber = Dynamic("AiNumber", "AI players", typeof(AINumberGenerator), 1);
       list.rivers = Indexable<WorldOptionInt, int>("Rivers", "Rivers", s_World, 1, new[] { 0, 1, 2, 3 }, "0", "1", "2", "3");
@@ -60,12 +60,13 @@ namespace Host {
       list.staticBatching = Indexable<WorldOptionBool, bool>("StaticBatching", "Static batching", s_World, 0, new[] { false, true }, "Off", "On");
       list.settlementNames = Dynamic("SettlementNames", "Town names", typeof(SettlementNameList), 0);
       list.aiNames = Dynamic("AiNames", "Company names", typeof(AiPlayerNameList), 0);
-      var heightmap = Option(Named(ScriptableObject.CreateInstance<WorldOptionHeightmap>(), "Heightmap"), "Heightmap", s_World);
+      var heightmap = Option(HostAssets.Create<WorldOptionHeightmap>("Heightmap"), "Heightmap", s_World);
       heightmap.viewModelPrefab = Prefab<HeightmapSelectionViewModel>("HeightmapSelection");
       // The panel starts closed (its prefab inactive) and reads the map sizes it suggests from.
       heightmap.viewModelPrefab.gameObject.SetActive(false);
       heightmap.viewModelPrefab.mapSizeOption = (WorldOptionInt)list.mapSize;
       heightmap.viewModelPrefab.localizations = HostWorldRules.Localizations();
+      SerializedData.Set(heightmap, "_buttonText", "Choose");
       list.heightmap = heightmap;
       Indexable<WorldOptionInt, int>("preset", "Preset", s_World, 0, new[] { 0 }, "Custom");
       // Difficulty.
@@ -91,7 +92,7 @@ namespace Host {
       list.assistant = Indexable<WorldOptionBool, bool>("Assistant", "Assistant", s_World, 0, new[] { false, true }, "Off", "On");
       // Options of the other screens (scenarios): not on this screen.
       foreach (var field in typeof(NewGameOptionList).GetFields().Where(f => f.FieldType == typeof(NewGameOption) && f.GetValue(list) == null))
-        field.SetValue(list, Named(ScriptableObject.CreateInstance<NewGameOption>(), char.ToUpper(field.Name[0]) + field.Name.Substring(1)));
+        field.SetValue(list, HostAssets.Create<NewGameOption>(char.ToUpper(field.Name[0]) + field.Name.Substring(1)));
     }
 
     /// <summary>
@@ -166,11 +167,6 @@ namespace Host {
       screen.Play();
     }
 
-    private static T Named<T>(T asset, string name) where T : ScriptableObject {
-      asset.name = name;
-      return asset;
-    }
-
     internal static T Option<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
       option.displayName = displayName;
       option.tags = new[] { tag };
@@ -182,7 +178,7 @@ namespace Host {
 
     private static TOption Indexable<TOption, TValue>(string id, string displayName, NewGameOptionTag tag, int initial, TValue[] values, params string[] names)
       where TOption : NewGameOptionIndexable<TValue> {
-      var option = Option(Named(ScriptableObject.CreateInstance<TOption>(), id), displayName, tag);
+      var option = Option(HostAssets.Create<TOption>(id), displayName, tag);
       option.values = values;
       option.valueNames = names;
       option._initialValueIndex = initial;
@@ -191,7 +187,7 @@ namespace Host {
 
     private static TOption Difficulty<TOption, TValue>(string id, string displayName, int initial, TValue[] values, params string[] names)
       where TOption : DifficultyOption<TValue> {
-      var option = Option(Named(ScriptableObject.CreateInstance<TOption>(), id), displayName, s_Difficulty);
+      var option = Option(HostAssets.Create<TOption>(id), displayName, s_Difficulty);
       option.values = values;
       option.valueNames = names;
       option._initialValueIndex = initial;
@@ -200,7 +196,7 @@ namespace Host {
 
     /// <summary>An option whose values are the game database's assets of a type, ordered by their uiOrder.</summary>
     private static DynamicWorldOption Dynamic(string id, string displayName, Type type, int initial) {
-      var option = Option(Named(ScriptableObject.CreateInstance<DynamicWorldOption>(), id), displayName, s_World);
+      var option = Option(HostAssets.Create<DynamicWorldOption>(id), displayName, s_World);
       option.typeFullName = type.FullName;
       option.nameField = "displayName";
       option.uiOrderField = "uiOrder";

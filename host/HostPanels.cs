@@ -1,7 +1,7 @@
 // The contents of the building panel's tabs that content files name (ModLoader's assets, made before the content folder
 // is read), as the base game's prefabs would hold them: the efficiency tab, the recipe tab, the depots tab with a button for each depot
-// a warehouse can build, the region tab of a town hall and the town's advancement tab with its contracts; and the rows
-// of the destinations tab, one for each of its slots. Each view reads the panel's building through a data binding of
+// a warehouse can build, the region tab of a town hall and the town's advancement tab with its contracts, the contracts
+// tabs of the headquarters and of a town hall; and the rows of the destinations tab, one for each of its slots. Each view reads the panel's building through a data binding of
 // its own object, as a tab's prefab does. Once the content folder is read: the category of the warehouses' depots, the
 // region tab's permit, the town hall's advancement tab and the sales budget's entries.
 using System.Collections.Generic;
@@ -33,9 +33,8 @@ namespace Host {
       // prefab wires it.
       GameObject recipe = Content("RecipePanel");
       var recipeView = recipe.AddComponent<RecipeUserUIView>();
-      var addModule = new GameObject("AddModule", typeof(RectTransform));
-      addModule.transform.SetParent(recipe.transform, false);
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(addModule.AddComponent<UnityEngine.UI.Button>().onClick, recipeView.AddModule);
+      var addModule = HostIndustry.Child<UnityEngine.UI.Button>("AddModule", recipe.transform);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(addModule.onClick, recipeView.AddModule);
 
       GameObject depots = Content("DepotsPanel");
       depots.AddComponent<MultiModuleOwnerButtonsViewModel>();
@@ -141,13 +140,11 @@ namespace Host {
     /// which the element's list binding holds.
     /// </summary>
     internal static GameObject List(Transform parent, string name, DataBinding binding, string member) {
-      var list = new GameObject(name, typeof(RectTransform));
-      list.transform.SetParent(parent, false);
-      var leaf = list.AddComponent<DataBindingListLeaf>();
+      var leaf = HostIndustry.Child<DataBindingListLeaf>(name, parent);
       leaf.dataBinding = binding;
       leaf.targetField = Member(binding.targetType.type, member);
       var element = new GameObject(name + "Element", typeof(RectTransform));
-      element.transform.SetParent(list.transform, false);
+      element.transform.SetParent(leaf.transform, false);
       element.SetActive(false);
       leaf.elementPrefab = element.AddComponent<DataBindingListElement>();
       leaf.elementPrefab.SetListElementType(leaf.listElementType);

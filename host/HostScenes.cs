@@ -33,6 +33,9 @@ namespace Host {
 
       // CodeLoader, AssetLoader and ContentLoader require the ModLoader on their object.
       ModLoader modLoader = Add<ModLoader>("ModLoader");
+      // The game's own data comes ahead of every mod: with no load order saved, the content folder (Base) loads before
+      // the player's mods, which have none (-1) and are found first.
+      if (!PlayerPrefs.HasKey("ModOrder_Base")) PlayerPrefs.SetInt("ModOrder_Base", -2);
       Add<CodeLoader>(modLoader.gameObject);
       SerializedData.Set(Add<AssetLoader>(modLoader.gameObject), "_assetManifests", new List<AssetManifest> { HostAssets.baseAssets });
       Add<ContentLoader>(modLoader.gameObject);

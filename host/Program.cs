@@ -78,7 +78,12 @@ namespace Host {
           firstDay = time.today.CountDays();
           HostReport.World();
           // The time controls show once the headquarters stands: the player places it first.
-          if (!Player.humanPlayer.hqBuilt) Console.WriteLine($"[screen] headquarters placed in the region of {HostScenes.PlaceHeadquarters()}");
+          string town = Player.humanPlayer.hqBuilt ? null : HostScenes.PlaceHeadquarters(HostScenes.LargestRegion());
+          if (town != null) Console.WriteLine($"[screen] headquarters placed in the region of {town}");
+          else if (!Player.humanPlayer.hqBuilt) {
+            Console.WriteLine("[screen] no headquarters placed: the largest region has no free spot for it");
+            break;
+          }
           Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
         }
         int day = time.today.CountDays();

@@ -85,28 +85,15 @@ namespace ProjectAutomata.Tests
     public static double Money(IActor actor) => MoneyManager.instance.GetBalance(actor.money);
 
     /// <summary>
-    /// A tile of the region, away from the map's edges, where a rule (by default all the prefab's placement rules)
-    /// lets the player build (in a context, such as the hub of a module).
+    /// The host's search (HostScenes.Spots): a tile of the region, away from the map's edges, where a rule (by default
+    /// all the prefab's placement rules) lets the player build (in a context, such as the hub of a module); the first
+    /// after skipping some, or -1.
     /// </summary>
     public static int FindSpot(Building prefab, Region region, Direction rotation, int skip = 0, IBuildingPlacementRestriction rule = null, PlacementContext context = null)
-    {
-      var validator = rule ?? prefab.GetComponent<BuildingPlacementValidator>();
-      var tiles = new List<int>();
-      foreach (int tile in region.tiles)
-      {
-        Tile.GetCoordinates(tile, out int x, out int y);
-        if (x < 3 || y < 3 || x > World.Size - 4 || y > World.Size - 4) continue;
-        tiles.Clear();
-        prefab.topology.GetAffectedTiles(tile, rotation, tiles);
-        if (validator.ValidatePlacement(prefab, Player.activeActor, context ?? new PlacementContext(), tile, rotation, tiles, null) == BuildingValidationResponse.VALID
-            && skip-- <= 0)
-          return tile;
-      }
-      return -1;
-    }
+      => Host.HostScenes.Spots(prefab, region, rotation, rule, context).Skip(skip).DefaultIfEmpty(-1).First();
 
-    /// <summary>The region with the most tiles, where the player puts the headquarters.</summary>
-    public static Region LargestRegion() => RegionManager.instance.regions.OrderByDescending(r => r.tiles.count).First();
+    /// <summary>The region with the most tiles, where the player puts the headquarters (as the host's player does).</summary>
+    public static Region LargestRegion() => Host.HostScenes.LargestRegion();
 
     /// <summary>Clicks the headquarters button and places the headquarters in the region.</summary>
     public static Building PlaceHq(Region region)

@@ -101,10 +101,11 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// The player opens the menu's scenario editor, names the scenario, picks a company value to reach within a year on a
-    /// small map and starts the editor (ScenarioEditorGenerationOptions.StartGeneration).
+    /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
+    /// a product) with its amount to reach within a year on a small map and starts the editor
+    /// (ScenarioEditorGenerationOptions.StartGeneration).
     /// </summary>
-    internal static void StartScenarioEditor(string id, string value)
+    internal static void StartScenarioEditor(string id, string objective, string value)
     {
       GameObject screen = MenuScreens.Open(2);
       MenuScreens.Row<StringOptionUI>(screen, "Name").field.text = "Quick fortune";
@@ -113,10 +114,10 @@ namespace ProjectAutomata.Tests
       MenuScreens.Row<ActionOptionUI>(screen, "Objectives").toggle.isOn = true;
       var objectives = screen.GetComponentInChildren<ScenarioObjectivesListViewUI>();
       for (int i = 0; i < 600 && !objectives.IsInitialized; i++) Engine.Step();
-      ScenarioObjectivesListViewUI.ObjectiveEntry companyValue = objectives.categories[0].objectiveEntries.Single();
-      companyValue.ToggleSelected();
-      companyValue.SetAmountParsed(value);
-      while (companyValue.time > 1) companyValue.DecreaseTime(1);
+      ScenarioObjectivesListViewUI.ObjectiveEntry picked = objectives.categories.SelectMany(c => c.objectiveEntries).Single(e => e.name == objective);
+      picked.ToggleSelected();
+      picked.SetAmountParsed(value);
+      while (picked.time > 1) picked.DecreaseTime(1);
       screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
       MenuScreens.Choose(screen, "Map size", "128");
       screen.GetComponent<ScenarioEditorGenerationOptions>().StartGeneration();
@@ -133,7 +134,7 @@ namespace ProjectAutomata.Tests
       try
       {
         HostStartTests.Start(600);
-        StartScenarioEditor("quick-fortune", "2,500,000");
+        StartScenarioEditor("quick-fortune", "Money", "2,500,000");
         Assert.True(ScenarioManager.instance.isEditing);
         var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
         editor.ExportMap();
@@ -210,6 +211,39 @@ namespace ProjectAutomata.Tests
         System.Environment.CurrentDirectory = workingDirectory;
         if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
         System.IO.File.Delete(SavegameStorage.GetSavegamePath("Quicksave"));
+      }
+    }
+
+    [Fact]
+    public void AnExportedScenarioWhoseObjectiveIsAProductOfTheGameIsValidAtTheNextStartAndPlays()
+    {
+      string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
+      string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
+      System.Environment.CurrentDirectory = folder;
+      try
+      {
+        HostStartTests.Start(600);
+        StartScenarioEditor("wheat-farm", "Wheat", "8");
+        Object.FindObjectOfType<ScenarioEditorViewModel>().ExportMap();
+
+        // At the next start the game's products are read before the player's mods: the scenario names a known product.
+        HostStartTests.Start(600, keepSettings: true);
+        var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
+        screen.gameObject.SetActive(true);
+        ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
+        Assert.True(entry.isValid, entry.description);
+        screen.SetSelectedScenario(entry);
+        Assert.Equal("Make 8 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
+        screen.LoadScenario(entry);
+        SavegameTests.WaitForGame(null);
+        Assert.True(ScenarioManager.instance.isScenarioActive);
+        Assert.Equal("Make 8 Wheat", ScenarioManager.instance.GetObjectiveDescription(0));
+      }
+      finally
+      {
+        Engine.Reset();
+        System.Environment.CurrentDirectory = workingDirectory;
+        if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
       }
     }
   }

@@ -135,6 +135,16 @@ namespace ProjectAutomata.Tests
         TestPlayer.Run(600, () => TimeManager.instance && TimeManager.instance.IsInvoking("NewDay"));
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
         IActor player = Player.humanPlayer;
+        // Before the headquarters stand, the competitor finds no shares on sale: days run (the developer console's
+        // hyperspeed, as the HUD has no time controls yet), and the players panel shows the player's bundles still theirs.
+        using (var errors = new LoggedErrors())
+        {
+          Assert.True(DevConsole.Console.ExecuteCommand("hyperspeed 2"));
+          CompanyGame.Days(2);
+          Assert.True(DevConsole.Console.ExecuteCommand("hyperspeed 0"));
+          Assert.Empty(errors);
+        }
+        Assert.All(OpenCompany(player).companySharesViewModel.bundles, b => Assert.Same(player, b.bundle.owner));
         // The player's company, in the smallest region, is worth less than twice the competitor's.
         Building hq = TestPlayer.PlaceHq(RegionManager.instance.regions.OrderBy(r => r.tiles.count).First());
         Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));

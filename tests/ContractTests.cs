@@ -48,6 +48,10 @@ namespace ProjectAutomata.Tests
         ulong reward = (ulong)(GlobalMarket.instance.GetFinalPrice(contract.product) * 2 * contract.amount);
         Assert.Equal(reward, contract.reward.money);
         Assert.Equal(reward / 2, contract.penalty.money);
+        // The town hall's contracts tab shows the town's contract.
+        var tab = PlayedGame.OpenTab(town.region.regionalBuilding, "Contracts").GetComponent<SettlementContractsUIView>();
+        Assert.Same(contract, tab.currentContractView.contract);
+        Assert.Equal(contract.ToString(), tab.currentContractView.descriptionString);
 
         // The player's trucks unload the products at the town hall.
         double money = CompanyGame.Balance(human);

@@ -117,8 +117,6 @@ namespace ProjectAutomata.Tests
         for (int i = 0; i < 30; i++) Engine.Step();
         Assert.Equal(money - payOff, TestPlayer.Money(Player.humanPlayer), 0);
         Assert.Empty(Rows());
-        // The town hall's contracts tab shows its town's contract on offer.
-        Assert.Same(town, PlayedGame.OpenTab(town.region.regionalBuilding, "Contracts").GetComponent<SettlementContractsUIView>().settlement);
       }
       finally
       {

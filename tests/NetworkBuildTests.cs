@@ -178,7 +178,7 @@ namespace ProjectAutomata.Tests
     public void AStateConnectionIsAddedAndRemovedOnlyOnTheMapsBorderInTheScenarioEditor()
     {
       HostStartTests.Start(600);
-      CampaignAndTutorialTests.StartScenarioEditor("connections", "1,000,000");
+      CampaignAndTutorialTests.StartScenarioEditor("connections", "Money", "1,000,000");
       try
       {
         int border = Enumerable.Range(1, World.Size - 2).Select(x => Tile.GetIndex(x, 0))

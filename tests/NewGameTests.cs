@@ -81,7 +81,9 @@ namespace ProjectAutomata.Tests
         GameObject screen = modes.menu[1].content.Single();
         Assert.Equal(DifficultyScreenViewModel.GameMode.FREEPLAY, screen.GetComponent<DifficultyScreenViewModel>().gameMode);
 
-        // A click on the heightmap row opens its panel, which lists the folder's files; the player picks the broken one.
+        // A click on the heightmap row's button ("Choose") opens its panel, which lists the folder's files; the player
+        // picks the broken one.
+        Assert.Equal("Choose", MenuScreens.Row<ActionOptionUI>(screen, "Heightmap").actionText.text);
         MenuScreens.Row<ActionOptionUI>(screen, "Heightmap").toggle.isOn = true;
         var heightmaps = screen.GetComponentInChildren<HeightmapSelectionViewModel>();
         Assert.True(heightmaps.gameObject.activeInHierarchy);

@@ -15,7 +15,8 @@ namespace ProjectAutomata.Tests
     internal static void NewGame()
     {
       SavegameTests.StartNewGame("42", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
-      // Without a competitor, the player holds every region (the towns' roads lie in several).
+      // A career game grants the player only the headquarters' region; the test grants them every region's permit
+      // (the towns' roads lie in several).
       PermitManager.instance.GrantAllPermitsToPlayer();
       // The frame in which what the towns built first wakes up (Start).
       Engine.Step();

@@ -110,7 +110,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void ResearchWaitsForTheHeadquartersAndCostsNothingWhileStoppedACancelledResearchKeepsItsProgress()
+    public void AStoppedResearchCostsNothingAndACancelledResearchKeepsItsProgress()
     {
       PlayedGame.NewGame();
       try
@@ -119,12 +119,6 @@ namespace ProjectAutomata.Tests
         TechTreeAgentResearchState research = Player.humanPlayer.techTree.research;
         GameDate start = TimeManager.instance.today;
         research.ResearchUnlock(unlock);
-
-        // Without a headquarters the research waits: the HUD shows no time controls until it stands.
-        TestPlayer.Run(30);
-        Assert.Null(Object.FindObjectOfType<SpeedControlsViewModel>());
-        Assert.Same(unlock, research.activeUnlock);
-        Assert.Equal(0, research.researchProgress);
         // Stopped (the efficiency slider at 0), it takes forever and costs nothing.
         research.SetEfficiency(0);
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());

@@ -144,10 +144,13 @@ namespace UnityEngine {
       s_Destroys.Add(new PendingDestroy { target = target, due = Time.time + Math.Max(0f, delay) });
     }
 
+    /// <summary>Destroys what is due, and in the same pass what their OnDestroy asks to destroy.</summary>
     private static void RunDestroys() {
-      PendingDestroy[] due = s_Destroys.Where(d => d.due <= Time.time).ToArray();
-      s_Destroys.RemoveAll(d => d.due <= Time.time);
-      foreach (PendingDestroy d in due) Object.DestroyImmediate(d.target);
+      while (s_Destroys.Any(d => d.due <= Time.time)) {
+        PendingDestroy[] due = s_Destroys.Where(d => d.due <= Time.time).ToArray();
+        s_Destroys.RemoveAll(d => d.due <= Time.time);
+        foreach (PendingDestroy d in due) Object.DestroyImmediate(d.target);
+      }
     }
 
     // ---- coroutines ----
