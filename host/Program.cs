@@ -81,7 +81,9 @@ namespace Host {
           string town = Player.humanPlayer.hqBuilt ? null : HostScenes.PlaceHeadquarters(HostScenes.LargestRegion());
           if (town != null) Console.WriteLine($"[screen] headquarters placed in the region of {town}");
           else if (!Player.humanPlayer.hqBuilt) {
+            // Nothing is played (no time controls, no money panel) and nothing saved.
             Console.WriteLine("[screen] no headquarters placed: the largest region has no free spot for it");
+            firstDay = -1;
             break;
           }
           Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
