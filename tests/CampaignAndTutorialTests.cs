@@ -103,9 +103,9 @@ namespace ProjectAutomata.Tests
     /// <summary>
     /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
     /// a product) with its amount to reach within a year on a small map and starts the editor
-    /// (ScenarioEditorGenerationOptions.StartGeneration).
+    /// (ScenarioEditorGenerationOptions.StartGeneration); with a world event, picks it among the scenario's events too.
     /// </summary>
-    internal static void StartScenarioEditor(string id, string objective, string value)
+    internal static void StartScenarioEditor(string id, string objective, string value, string worldEvent = null)
     {
       GameObject screen = MenuScreens.Open(2);
       MenuScreens.Row<StringOptionUI>(screen, "Name").field.text = "Quick fortune";
@@ -118,6 +118,13 @@ namespace ProjectAutomata.Tests
       picked.ToggleSelected();
       picked.SetAmountParsed(value);
       while (picked.time > 1) picked.DecreaseTime(1);
+      if (worldEvent != null)
+      {
+        MenuScreens.Row<ActionOptionUI>(screen, "Events").toggle.isOn = true;
+        var events = screen.GetComponentInChildren<ScenarioEventsListViewUI>();
+        for (int i = 0; i < 600 && !events.IsInitialized; i++) Engine.Step();
+        events.events.Single(e => e.name == worldEvent).ToggleSelected();
+      }
       screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
       MenuScreens.Choose(screen, "Map size", "128");
       screen.GetComponent<ScenarioEditorGenerationOptions>().StartGeneration();

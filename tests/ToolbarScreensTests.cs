@@ -127,7 +127,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AScenariosPanelShowsItsObjectivesProgressAndItsPropertiesInTheContentsLanguage()
+    public void AScenariosPanelShowsItsObjectivesProgressItsEventsAndItsPropertiesInTheContentsLanguage()
     {
       string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
       string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
@@ -135,7 +135,7 @@ namespace ProjectAutomata.Tests
       try
       {
         HostStartTests.Start(600);
-        CampaignAndTutorialTests.StartScenarioEditor("hud-fortune", "2,500,000");
+        CampaignAndTutorialTests.StartScenarioEditor("hud-fortune", "Money", "2,500,000", "Road works");
         var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
         editor.ExportMap();
         editor.dialog.OnOption2Clicked();
@@ -157,7 +157,7 @@ namespace ProjectAutomata.Tests
           TestPlayer.Toolbar("ScenarioPanelButton");
           SavegameTests.PlayDays(1);
           var panel = Object.FindObjectOfType<ScenarioPanelViewModel>();
-          ScenarioComponentEntryUIView objective = Rows<ScenarioComponentEntryUIView>(panel).Single();
+          ScenarioComponentEntryUIView objective = Rows<ScenarioComponentEntryUIView>(panel).Single(r => r.description.StartsWith("Reach"));
           // The company's value (its starting money) is 80% of the objective's, with the deadline's days running out.
           Assert.Equal("Reach a company value of 2,500,000", objective.description);
           Assert.Equal("2,000,000 of 2,500,000", objective.status);
@@ -167,6 +167,11 @@ namespace ProjectAutomata.Tests
           Assert.StartsWith("11 months", objective.constraintStatus);
           Assert.EndsWith("days left", objective.constraintStatus);
           Assert.Contains(Rows<ScenarioPropertyUIView>(panel), p => p.name == "Demolishing" && p.value == "Enabled");
+          // Its permanent event, under the events' category.
+          Assert.Equal(new[] { "Money", "Events" }, Rows<ScenarioCategoryUIView>(panel).Select(c => c.name));
+          ScenarioComponentEntryUIView roadWorks = panel.eventCategories.Single().elements.Single();
+          Assert.Contains(roadWorks, Rows<ScenarioComponentEntryUIView>(panel));
+          Assert.Equal("Road works", roadWorks.status);
           // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
           // playing, then leaves for the main menu.
           Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
