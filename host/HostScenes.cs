@@ -76,6 +76,7 @@ namespace Host {
       menu.savegameUi = Add<SavegameUI>(menu.saveGameDialog);
       menu.savegameUi.dialog = menu.dialog;
       menu.savegameUi.dialogs = menu.dialogs;
+      SaveNameField(menu);
       GameObject newGame = HostNewGame.Screens(shown.transform, menu.dialog);
       // The scenarios screen: the scenarios of the game database (the exported ones among them) to pick and play.
       GameObject scenarios = Child("ScenariosScreen", shown.transform, false);

@@ -10,7 +10,7 @@
 //   --rivers 0..3, --coasts 0..4, --lakes None|Few|Normal|Many, --terrain Flat|Normal|Rough, --resources
 //   Low|Normal|High, --frequency Many|Normal|Few, --loan None|1M|2M|5M, ...), unpauses at the chosen speed and plays
 //   that many days. With --continue the player presses the menu's Continue instead (the latest save, MainMenu.LoadLatestSave);
-//   with --save, once the days are played, the player saves the game under NAME from the pause menu's save dialog.
+//   with --save, once the days are played, the player types NAME into the pause menu's save dialog and presses Enter.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,11 +90,18 @@ namespace Host {
       }
       if (firstDay >= 0) HostReport.Screen();
       if (firstDay >= 0 && saveName != null) {
-        // The pause menu's save dialog lists the saves (read in the background); a name already taken asks to overwrite.
+        // The pause menu's save dialog lists the saves (read in the background); its name field starts with the world's
+        // name: the player types the name and presses Enter. A name already taken asks to overwrite.
         MainMenu.instance.Show();
         MainMenu.instance.saveGameDialog.SetActive(true);
+        var field = MainMenu.instance.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>();
+        Engine.Run(2);
         while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
-        MainMenu.instance.savegameUi.CreateSavegame(saveName);
+        Console.WriteLine($"[screen] save dialog's name field: \"{field.text}\"");
+        field.text = saveName;
+        Input.PressKey(KeyCode.Return, true);
+        Engine.Run(1);
+        Input.PressKey(KeyCode.Return, false);
         if (MainMenu.instance.dialog.gameObject.activeSelf) MainMenu.instance.dialog.OnOption1Clicked();
         // The dialog reads the list again with the new save: the player sees it before quitting.
         while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);

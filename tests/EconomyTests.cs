@@ -80,11 +80,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(-payments, overview.monthlyFlow, 0);
         Assert.Equal(-payments, overview.reoccurringCategories.Single(c => c.label == "Loan payments").currentMonth, 0);
         Assert.Equal(0, overview.reoccurringCategories.Single(c => c.label == "Trade").currentMonth);
-        var budget = Object.FindObjectOfType<TotalBudgetViewModel>();
-        List<BudgetVMEntryCollection> shown = null;
-        budget.OnModelSelected.AddListener(collections => shown = collections);
-        budget.SetDataPeriod(new GamePeriod(0, 3, 0));
-        budget.Show();
+        List<BudgetVMEntryCollection> shown = Budget<TotalBudgetViewModel>("BudgetTab").GetComponentInChildren<BudgetEntriesViewModel>().entries;
         BudgetViewModelEntry loanPayments = shown.Single(c => c.name == "Expenses").entries.Single(e => e.name == "Loan payments");
         Assert.Equal(payments, loanPayments.aggregatedData, 0);
         Assert.Equal(2000000 + amount, shown.Single(c => c.name == "Income").entries.Sum(e => e.aggregatedData), 0);
@@ -139,5 +135,81 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void TheBudgetScreenShowsTheEntriesAndTheGraphOfThePeriodThePlayerPicks()
+    {
+      CompanyGame.Start(0);
+      try
+      {
+        // The starter loan came on the first day, the first loan payments two and three months later.
+        CompanyGame.Days(100);
+        var errors = new LoggedErrors();
+        // The total budget shows the last three months at first: no loan, the payments.
+        var budget = Budget<TotalBudgetViewModel>("BudgetTab");
+        GameDate today = TimeManager.instance.today;
+        BudgetViewModelEntry loan = Rows<BudgetViewModelEntry>(budget).Single(e => e.name == "Starter loan");
+        BudgetViewModelEntry payments = Rows<BudgetViewModelEntry>(budget).Single(e => e.name == "Loan payments");
+        Assert.Equal(0, loan.aggregatedData);
+        Assert.True(payments.aggregatedData > 0);
+        Assert.Equal(PlayedGame.Expenses("LoanPayments", today.AddDays(-90)), payments.aggregatedData, 0);
+        // The graph of money draws a line for each entry with bills in the period, at their days and amounts.
+        UIGraph graph = budget.GetComponentsInChildren<UIGraph>().Single(g => g.name == "CurrencyGraph");
+        Assert.Equal(today.AddDays(-90).CountDays(), graph.horizontalRange.minValue);
+        Assert.True(Drawn(graph, payments));
+        Assert.False(Drawn(graph, loan));
+        // The pointer on the payments' line marks their entry.
+        Vector2 point = graph.TransformPoint(payments.historicalData[0]);
+        Input.MovePointer(new Vector3(point.x - 5, point.y - 3));
+        Engine.Step();
+        Assert.True(payments.hovered);
+
+        // The period toggle "All": the loan comes in, on the screen and on the graph.
+        Click(budget, Rows<BudgetTimelineViewModel.TimelineSizeElement>(budget).Single(p => p.title == "All"));
+        Assert.Equal(2000000, loan.aggregatedData, 0);
+        Assert.True(graph.horizontalRange.minValue < today.AddDays(-90).CountDays());
+        Assert.True(Drawn(graph, loan));
+        // A click on the loan's row takes its line off the graph.
+        Click(budget, loan);
+        Assert.False(Drawn(graph, loan));
+        Assert.True(Drawn(graph, payments));
+        errors.Dispose();
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    /// <summary>
+    /// The player clicks the economy button on the toolbar, then the screen's tab on the economy panel; the screen once
+    /// its rows show.
+    /// </summary>
+    internal static T Budget<T>(string tab) where T : BaseBudgetPanelScreen
+    {
+      TestPlayer.Toolbar("EconomyButton");
+      Engine.Step();
+      Object.FindObjectsOfType<Tab>().Single(t => t.name == tab).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+      Assert.True(TestPlayer.Run(60, () => Object.FindObjectOfType<T>() is T screen && Rows<BudgetViewModelEntry>(screen).Any()));
+      return Object.FindObjectOfType<T>();
+    }
+
+    /// <summary>What the rows of the screen's lists show: its entries, its period toggles.</summary>
+    static List<T> Rows<T>(Component screen) =>
+      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(row => row.cachedObject).OfType<T>().ToList();
+
+    /// <summary>Clicks the row of the item; the screen shows what follows in the next frame.</summary>
+    static void Click(Component screen, object item)
+    {
+      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(row => row.cachedObject == item)
+        .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      Engine.Step();
+    }
+
+    /// <summary>Whether the graph draws the entry: a line through its points, between the two at the graph's edges.</summary>
+    static bool Drawn(UIGraph graph, BudgetViewModelEntry entry) =>
+      entry.historicalData.Count > 0 && graph.GetComponentsInChildren<UIGraphLine>().Any(line => line.positions != null
+        && line.positions.Skip(1).Take(entry.historicalData.Count).SequenceEqual(entry.historicalData.Select(graph.TransformPoint)));
   }
 }

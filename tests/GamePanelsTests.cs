@@ -142,7 +142,9 @@ namespace ProjectAutomata.Tests
         Assert.True(sold > 0);
 
         // The product screen: all products, then the food category's bread.
-        var products = Object.FindObjectOfType<BudgetProductInfoViewModel>();
+        // The player opens the economy panel from the toolbar, which shows once the headquarters stands.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        var products = EconomyTests.Budget<BudgetProductInfoViewModel>("ProductBudgetTab");
         Assert.Equal(sold, Figure(products, "Sales"), 1);
         BudgetProductInfoViewModel.BudgetProductCategoryViewModel food = products.productCategories.Single(c => c.name == "Food");
         products.SelectCategory(food);
@@ -150,7 +152,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(sold, Figure(products, "Sales"), 1);
 
         // The sales screen: all towns, then the town, then its shop.
-        var sales = Object.FindObjectOfType<TotalSalesViewModel>();
+        var sales = EconomyTests.Budget<TotalSalesViewModel>("SalesBudgetTab");
         Assert.Equal(sold, Figure(sales, "Sales"), 1);
         TotalSalesViewModel.BudgetSettlementViewModel row = sales.settlements.Single(s => s.model == town);
         sales.SelectSettlement(row);
@@ -163,15 +165,9 @@ namespace ProjectAutomata.Tests
       }
     }
 
-    /// <summary>The figure of the screen's first collection that the player reads for this month, once the screen is shown.</summary>
-    static double Figure(BaseBudgetPanelScreen screen, string entry)
-    {
-      List<BudgetVMEntryCollection> shown = null;
-      screen.OnModelSelected.AddListener(collections => shown = collections);
-      screen.SetDataPeriod(new GamePeriod(0, 1, 0));
-      screen.Show();
-      return shown.First().entries.Single(e => e.name == entry).aggregatedData;
-    }
+    /// <summary>The figure of the screen's first collection that the player reads (the last three months).</summary>
+    static double Figure(BaseBudgetPanelScreen screen, string entry) =>
+      screen.GetComponentInChildren<BudgetEntriesViewModel>().entries.First().entries.Single(e => e.name == entry).aggregatedData;
 
     [Fact]
     public void TheQueryToolDescribesWhatLiesUnderThePointer()

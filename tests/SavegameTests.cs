@@ -116,7 +116,14 @@ namespace ProjectAutomata.Tests
       MainMenu menu = MainMenu.instance;
       menu.Show();
       menu.saveGameDialog.SetActive(true);
-      menu.savegameUi.CreateSavegame("My game");
+      // The dialog's name field starts with the world's name (a frame after it opens; a new world has none): the player
+      // types the save's name and presses Enter.
+      var field = menu.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>();
+      Engine.Step();
+      field.text = "My game";
+      Input.PressKey(KeyCode.Return, true);
+      Engine.Step();
+      Input.PressKey(KeyCode.Return, false);
       Assert.True(File.Exists(SavegameStorage.GetSavegamePath("My game")));
 
       menu = ReturnToMainMenu();
@@ -127,6 +134,8 @@ namespace ProjectAutomata.Tests
       var watch = System.Diagnostics.Stopwatch.StartNew();
       while (menu.savegameUi.loadingTask != null && watch.Elapsed.TotalSeconds < 20) Engine.Step();
       SavegameUI.SavegameUIEntry entry = Assert.Single(menu.savegameUi.savegames);
+      // The menu's save dialog only loads: it has no name field.
+      Assert.Null(menu.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>());
       Assert.Equal("My game", entry.header.name);
       menu.savegameUi.SetSavegameEntryAndLoadGameWhenAlreadySet(entry);
       menu.savegameUi.SetSavegameEntryAndLoadGameWhenAlreadySet(entry);

@@ -1,0 +1,36 @@
+// The pause menu's save dialog (on the menu's root, kept in a game): its name field (SavegameInputFieldUI), which a
+// game shows (the dialog's own navigation, with one entry that only a game shows) and which starts with the world's
+// name; Enter saves the game under the name typed (the savegame list's CreateSavegame, called by the field's invoker
+// with the field's text). The UI's event system, which selects the field, is on the menu's root too.
+using ProjectAutomata;
+using TMPro;
+using UI;
+using UI.DataBindings;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Host {
+  public static partial class HostScenes {
+    private static void SaveNameField(MainMenu menu) {
+      Add<EventSystem>(Child("EventSystem", menu.transform, true));
+      NavigationMenuUI shown = Add<NavigationMenuUI>(Child("Name", menu.saveGameDialog.transform, true));
+      GameObject field = Child("Field", shown.transform, false);
+      shown.selectedOnEnable = 0;
+      shown.menu = new[] { new NavigationMenuUI.MenuEntry { content = new[] { field }, onlyInGame = true } };
+      SavegameInputFieldUI ui = Add<SavegameInputFieldUI>(field);
+      SerializedData.Set(ui, "_inputField", Add<TMP_InputField>(field));
+      DataBindingInvoker save = Add<DataBindingInvoker>(field);
+      save.targetBinding = HostPanels.Bind<SavegameUI>(menu.saveGameDialog);
+      save.targetMethod = SerializableMethodInfo.Get(typeof(SavegameUI).GetMethod("CreateSavegame"));
+      save.argumentLeaves = new[] {
+        new DataBindingInvoker.ArgumentLeaf {
+          binding = HostPanels.Bind<TMP_InputField>(field), fieldProperty = SerializableFieldPropertyInfo.Get(typeof(TMP_InputField).GetProperty("text")),
+          parameterName = "name", parameterType = SerializableType.Get(typeof(string))
+        }
+      };
+      var enter = new SavegameInputFieldUI.TriggerSaveEvent();
+      enter.AddListener(save.Invoke);
+      SerializedData.Set(ui, "triggerSave", enter);
+    }
+  }
+}
