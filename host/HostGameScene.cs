@@ -226,7 +226,7 @@ namespace Host {
       Button hqOverviewButton = Add<Button>(Child("HQOverviewButton", toolbar.transform, true));
       hqOverviewButton.onClick.AddListener(() => hqOverview.SetActive(!hqOverview.activeSelf));
       Add<MainUIToolButton>(hqOverviewButton.gameObject);
-      Transform economy = EconomyPanel(hud.transform, toolbar.transform);
+      Transform budget = BudgetPanel(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       toolbar.SetActive(true);
       ConstructionBar(hud.transform);
@@ -252,7 +252,7 @@ namespace Host {
         }
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
-      BudgetScreens(hud.transform, economy);
+      BudgetScreens(hud.transform, budget);
       Shares(human.gameObject, hud.transform);
       HostInput.Game();
 

@@ -183,12 +183,12 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// The player clicks the economy button on the toolbar, then the screen's tab on the economy panel; the screen once
-    /// its rows show.
+    /// The player opens the budget panel from the toolbar (unless it is open), then clicks the screen's tab; the screen
+    /// once its rows show.
     /// </summary>
     internal static T Budget<T>(string tab) where T : BaseBudgetPanelScreen
     {
-      TestPlayer.Toolbar("EconomyButton");
+      if (!Object.FindObjectsOfType<Tab>().Any(t => t.name == tab)) TestPlayer.Toolbar("BudgetPanelButton");
       Engine.Step();
       Object.FindObjectsOfType<Tab>().Single(t => t.name == tab).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
       Assert.True(TestPlayer.Run(60, () => Object.FindObjectOfType<T>() is T screen && Rows<BudgetViewModelEntry>(screen).Any()));

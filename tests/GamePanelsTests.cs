@@ -142,7 +142,7 @@ namespace ProjectAutomata.Tests
         Assert.True(sold > 0);
 
         // The product screen: all products, then the food category's bread.
-        // The player opens the economy panel from the toolbar, which shows once the headquarters stands.
+        // The player opens the budget panel from the toolbar, which shows once the headquarters stands.
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         var products = EconomyTests.Budget<BudgetProductInfoViewModel>("ProductBudgetTab");
         Assert.Equal(sold, Figure(products, "Sales"), 1);

@@ -1,9 +1,9 @@
-// The economy panel of the scene "game" (the WindowManager's economy panel), closed until the player clicks its button
-// on the HUD's toolbar, which shows once the headquarters stands: the total, product and sales budget screens, a tab
-// each. Each screen shows the entries it selects (BudgetEntriesViewModel: a row for each, whose click takes its line
-// off the graph or puts it back), their graph (BudgetGraphViewModel: a line graph of money and one of amounts, blank
-// art, and the hover that marks the line under the pointer) and the period toggles (BudgetTimelineViewModel: 3, 6 or
-// 12 months, or all), which set the period of the screen's figures and of the graph.
+// The budget panel of the scene "game", closed until the player clicks its button on the HUD's toolbar (which shows
+// once the headquarters stands; a second click closes it): the total, product and sales budget screens, a tab each.
+// Each screen shows the entries it selects (BudgetEntriesViewModel: a row for each, whose click takes its line off the
+// graph or puts it back), their graph (BudgetGraphViewModel: a line graph of money and one of amounts, blank art, and
+// the hover that marks the line under the pointer) and the period toggles (BudgetTimelineViewModel: 3, 6 or 12
+// months, or all), which set the period of the screen's figures and of the graph.
 using System.Linq;
 using ProjectAutomata;
 using SVGImporter;
@@ -13,20 +13,18 @@ using UnityEngine.UI;
 
 namespace Host {
   public static partial class HostScenes {
-    /// <summary>The economy panel, closed, and its button on the toolbar, which opens it.</summary>
-    private static Transform EconomyPanel(Transform hud, Transform toolbar) {
-      GameObject panel = Child("Economy", hud, false);
+    /// <summary>The budget panel, closed, and its button on the toolbar, which opens or closes it.</summary>
+    private static Transform BudgetPanel(Transform hud, Transform toolbar) {
+      GameObject panel = Child("BudgetPanel", hud, false);
       Add<TabsController>(panel);
-      WindowManager.instance.panels.economy = panel;
-      Button open = Add<Button>(Child("EconomyButton", toolbar, true));
-      open.onClick.AddListener(() => WindowManager.instance.OpenStaticPanel(StaticPanelType.Economy));
-      Add<MainUIToolButton>(open.gameObject);
-      Add<Button>(Child("Close", panel.transform, true)).onClick.AddListener(() => panel.SetActive(false));
+      Button button = Add<Button>(Child("BudgetPanelButton", toolbar, true));
+      button.onClick.AddListener(() => panel.SetActive(!panel.activeSelf));
+      Add<MainUIToolButton>(button.gameObject);
       return panel.transform;
     }
 
     /// <summary>
-    /// The budget screens of the HUD in the economy panel, a tab each (the total budget's first), each with its
+    /// The budget screens of the HUD in the budget panel, a tab each (the total budget's first), each with its
     /// entries, graph and period toggles.
     /// </summary>
     private static void BudgetScreens(Transform hud, Transform panel) {
