@@ -2,8 +2,8 @@
 // once the headquarters stands; a second click closes it): the total, product and sales budget screens, a tab each.
 // Each screen shows the entries it selects (BudgetEntriesViewModel: a row for each, whose click takes its line off the
 // graph or puts it back), their graph (BudgetGraphViewModel: a line graph of money and one of amounts, blank art, and
-// the hover that marks the line under the pointer) and the period toggles (BudgetTimelineViewModel: 3, 6 or 12
-// months, or all), which set the period of the screen's figures and of the graph.
+// the hover that marks the line under the pointer and shows its figure in the hint tooltip) and the period toggles
+// (BudgetTimelineViewModel: 3, 6 or 12 months, or all), which set the period of the screen's figures and of the graph.
 using System.Linq;
 using ProjectAutomata;
 using SVGImporter;
@@ -47,7 +47,7 @@ namespace Host {
 
         var area = GraphRect("Graph", screen.transform);
         BudgetGraphViewModel graph = Add<BudgetGraphViewModel>(area);
-        graph._tooltipParent = Rect("Tooltip", area.transform);
+        graph._tooltipParent = Add<RectTransform>(Child("Tooltip", area.transform, true));
         graph.graphInfo = new[] { BudgetViewModelEntry.EntryType.Currency, BudgetViewModelEntry.EntryType.Amount }
           .Select(type => new BudgetGraphViewModel.GraphInfo { graph = Graph(type + "Graph", area.transform, linePrefab, grid), entryType = type }).ToArray();
         BudgetGraphHoverController hover = Add<BudgetGraphHoverController>(area);

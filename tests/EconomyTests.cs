@@ -158,11 +158,12 @@ namespace ProjectAutomata.Tests
         Assert.Equal(today.AddDays(-90).CountDays(), graph.horizontalRange.minValue);
         Assert.True(Drawn(graph, payments));
         Assert.False(Drawn(graph, loan));
-        // The pointer on the payments' line marks their entry.
+        // The pointer on the payments' line marks their entry, and the hint tooltip shows the figure.
         Vector2 point = graph.TransformPoint(payments.historicalData[0]);
         Input.MovePointer(new Vector3(point.x - 5, point.y - 3));
         Engine.Step();
         Assert.True(payments.hovered);
+        Assert.Equal(payments.FormatData(payments.historicalData[0].y), SimpleTooltip.instance.Text.text);
 
         // The period toggle "All": the loan comes in, on the screen and on the graph.
         Click(budget, Rows<BudgetTimelineViewModel.TimelineSizeElement>(budget).Single(p => p.title == "All"));
