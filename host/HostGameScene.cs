@@ -229,6 +229,7 @@ namespace Host {
       Add<MainUIToolButton>(hqOverviewButton.gameObject);
       ToolbarScreens(hud.transform, toolbar.transform);
       RecipeBook(hud.transform, toolbar.transform);
+      Transform budget = BudgetPanel(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       toolbar.SetActive(true);
       ConstructionBar(hud.transform);
@@ -255,6 +256,7 @@ namespace Host {
         }
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
+      BudgetScreens(hud.transform, budget);
       Shares(human.gameObject, hud.transform);
       StaticPanels(windows, hud.transform);
       HostInput.Game();
