@@ -14,7 +14,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 
 namespace Host {
-  public static class HostPanels {
+  public static partial class HostPanels {
     /// <summary>The category of the depots that a warehouse builds beside it (its MultiModuleOwner's), among the logistics buildings.</summary>
     public static IEnumerable<Object> Assets() {
       var depots = ScriptableObject.CreateInstance<BuildingCategory>();
@@ -66,7 +66,8 @@ namespace Host {
       ManualDestinationSlotViewModel slot = row.AddComponent<ManualDestinationSlotViewModel>();
       Leaf(row.GetComponent<DataBindingListElement>(), null, slot, "slot");
       Leaf(tab, "destinationsManager", slot, "destinationsManager");
-      return new Object[] { efficiency, recipe, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") };
+      return new Object[] { efficiency, recipe, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") }
+        .Concat(TradeTabs());
     }
 
     /// <summary>Completes the content folder's objects that the tabs and budget screens need with what their models don't set.</summary>
@@ -85,6 +86,7 @@ namespace Host {
       }
       foreach (Headquarters hq in loaded.OfType<Building>().Select(b => b.GetComponent<Headquarters>()).Where(h => h))
         hq.contractsModule = loaded.OfType<BuildingPanelModule>().Single(m => m.GetComponent<PlayerContractsUIView>());
+      CompleteTradeTabs(loaded);
       // The product and sales budget screens' figures: what the towns' shops sold, the demand and what they had in stock.
       SalesEntry("Sales", BudgetEntryType.SALES, Color.green);
       SalesEntry("Demand", BudgetEntryType.DEMAND, Color.red);

@@ -1,0 +1,170 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Console = DevConsole.Console;
+
+namespace ProjectAutomata.Tests
+{
+  /// <summary>
+  /// The building panel's tabs of trade and storage, opened by clicking the building: a shop's products, a town hall's
+  /// town, a warehouse's dispatches and pull mode, a building's stored goods.
+  /// </summary>
+  public class TradeTabsTests
+  {
+    [Fact]
+    public void AShopsTabShowsWhatItsProductsSellForAndTheStockThatTheTownBuys()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var bread = PlayedGame.Asset<ProductDefinition>("Bread");
+        SettlementBase town = SettlementManager.instance.settlements.First();
+        Shop shop = town.buildings.shops.Single();
+        shop.storage.Put(bread, 10, Player.humanPlayer);
+
+        GameObject tab = PlayedGame.OpenTab(shop.building, "Shop");
+        Engine.Step();
+        ShopProductViewModel row = Rows<ShopProductViewModel>(tab).Single(r => r.product == bread);
+        Assert.Equal(10, row.storedByPlayer);
+        Assert.Equal(30, row.storageCapacity);
+        Assert.True(row.demand > 0);
+        Assert.Equal(Currency.ToString(shop.GetPrice(bread, Player.humanPlayer)), row.priceString);
+        // The town buys from the shop: the row shows what is left.
+        PlayedGame.RunDays(town.config.growth.consumeProductsInterval + 1);
+        Assert.InRange(row.storedByPlayer, 0, 9);
+        Assert.Equal(shop.storage.Count(bread), row.storedByPlayer);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ATownHallsTownTabShowsTheTownsGrowthTheGoodsItWantsAndTheCampaignThePlayerWon()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        SettlementBase town = SettlementManager.instance.settlements.First(s => s.advancement.canAdvance);
+        TestPlayer.PlaceHq(town.region);
+        Assert.True(Console.ExecuteCommand("advance_town " + town.settlementName));
+        var tab = PlayedGame.OpenTab(town.region.regionalBuilding, "Town").GetComponent<SettlementUiViewModel>();
+        Assert.Equal(town.population, tab.population);
+        Assert.Contains(tab.prosperity, new[] { tab.stagnatingText, tab.growingText, tab.prosperingText, tab.bloatedText, tab.waitingText });
+        Assert.Equal("Bread", tab.seekedProduct.Single().productName);
+        Assert.False(tab.isPrAndMarketingEventActive);
+        Engine.Step();
+        Assert.False(tab.transform.Find("Event").gameObject.activeSelf);
+
+        // The town auctions an advertising campaign; the player's bid wins it, and the tab shows it.
+        Assert.True(Console.ExecuteCommand("trigger_pr_event AdvertisingAuction"));
+        Auction auction = AuctionsManager.instance.currentAuction;
+        AuctionUIPanel.instance.MakeBid();
+        TestPlayer.TimeControls().SetLevel(2);
+        for (int i = 0; i < 3000 && AuctionsManager.instance.currentAuction == auction; i++) Engine.Step();
+        SettlementBase winner = (SettlementBase)auction.auctioner;
+        tab = PlayedGame.OpenTab(winner.region.regionalBuilding, "Town").GetComponent<SettlementUiViewModel>();
+        Assert.True(tab.isPrAndMarketingEventActive);
+        Assert.True(tab.isPrAndMarketingEventForPlayer);
+        Assert.StartsWith(winner.region.regionName + " spreads the word", tab.prAndMarketingEventDescription);
+        Assert.True(tab.transform.Find("Event").gameObject.activeSelf);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void AWarehousesDispatchTabListsItsClientsAndItsPullModeStopsAndRestartsWhatTheyTake()
+    {
+      PlayedGame.NewGame();
+      LoggedErrors errors = null;
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        int town = SettlementManager.instance.settlements.First().region.center;
+        Building warehouse = PlayedGame.Place("Warehouse", town);
+        Building mill = PlayedGame.Place("Mill", town);
+        warehouse.storage.Put(wheat, 10, Player.humanPlayer);
+
+        errors = new LoggedErrors();
+        GameObject tab = PlayedGame.OpenTab(warehouse, "Dispatch");
+        Engine.Step();
+        WarehouseDispatchViewModel Row(string section) => tab.transform.Find(section).GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+          .Select(r => r.cachedObject).OfType<WarehouseDispatchViewModel>().Single(d => d.targetBuilding == mill);
+        // The mill brings its flour and takes its wheat, among the factories.
+        Assert.Equal("Flour", Row("PUSH").productName);
+        Assert.Contains(Row("PULL"), tab.GetComponentsInChildren<WarehouseUIViewModel>().Single(v => v.dispatchType == Warehouse.Operation.PULL)
+          .dispatchCategories.Single(c => c.categoryType == DispatchCategoryType.Factories).dispatches);
+        Assert.True(Row("PULL").enabled);
+
+        // The player turns the pull mode off: the mill gets none of the wheat.
+        ClickPullMode(tab, "Off");
+        Assert.Equal(Warehouse.AwhPullMode.ALL_OFF, warehouse.GetComponent<Warehouse>().awhPullMode);
+        Engine.Step();
+        Assert.False(Row("PULL").enabled);
+        PlayedGame.RunDays(5);
+        Assert.Equal(10, warehouse.storage.Count(wheat));
+
+        // Equally again: the mill's trucks fetch the wheat.
+        ClickPullMode(tab, "Equally");
+        for (int day = 0; day < 20 && warehouse.storage.Count(wheat) == 10; day++) PlayedGame.RunDays(1);
+        Assert.True(warehouse.storage.Count(wheat) < 10);
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        errors?.Dispose();
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ABuildingsStorageTabDumpsAGoodAndSendsAnotherToTheClosestWarehouse()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        var flour = PlayedGame.Asset<ProductDefinition>("Flour");
+        int town = SettlementManager.instance.settlements.First().region.center;
+        Building warehouse = PlayedGame.Place("Warehouse", town);
+        Building mill = PlayedGame.Place("Mill", town);
+        // The mill's goods go where the player sends them, not to the warehouse by itself.
+        PlayedGame.OpenTab(mill, "Destinations").GetComponent<DestinationsPanelViewModel>().ToggleAutoWarehouseMode();
+        mill.storage.Put(wheat, 4, Player.humanPlayer);
+        mill.storage.Put(flour, 6, Player.humanPlayer);
+
+        GameObject tab = PlayedGame.OpenTab(mill, "Storage");
+        Engine.Step();
+        GameObject Row(ProductDefinition product) => tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+          .Single(r => ((ProductStorageUIView.ProductUIViewModel)r.cachedObject).product == product).gameObject;
+        Assert.Equal(6, ((ProductStorageUIView.ProductUIViewModel)Row(flour).GetComponent<UI.DataBindings.DataBindingListElement>().cachedObject).amount);
+        Click(Row(wheat), "Dump");
+        Assert.Equal(0, mill.storage.Count(wheat));
+
+        Assert.True(Row(flour).transform.Find("SendToWarehouse").gameObject.activeSelf);
+        Click(Row(flour), "SendToWarehouse");
+        for (int day = 0; day < 20 && warehouse.storage.Count(flour) < 6; day++) PlayedGame.RunDays(1);
+        Assert.Equal(6, warehouse.storage.Count(flour));
+        Assert.Equal(0, mill.storage.Count(flour));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    static T[] Rows<T>(GameObject tab) =>
+      tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(r => r.cachedObject).OfType<T>().ToArray();
+
+    static void Click(GameObject row, string button) => row.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+    /// <summary>Clicks the option of the given name among the pull modes of the warehouse's dispatch tab.</summary>
+    static void ClickPullMode(GameObject tab, string mode) =>
+      tab.transform.Find("PULL/PullModes").GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
+        .Single(r => ((WarehouseUIViewModel.AWHPullModeOption)r.cachedObject).name == mode).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+  }
+}
