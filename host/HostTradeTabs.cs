@@ -46,7 +46,8 @@ namespace Host {
       Shown<SettlementUiViewModel>(settlement, "isPrAndMarketingEventActive", HostIndustry.Child<RectTransform>("Event", town.transform).gameObject);
 
       // The dispatch tab: the clients that bring goods to the warehouse and those that take them, by category, a row
-      // each whose click turns its dispatch on or off; the takers' pull mode, picked from its options.
+      // each whose click turns its dispatch on or off (hovered, it shows the transport's line on the map); the takers'
+      // pull mode, picked from its options.
       GameObject dispatch = Content("DispatchPanel");
       foreach (Warehouse.Operation operation in new[] { Warehouse.Operation.PUSH, Warehouse.Operation.PULL }) {
         WarehouseUIViewModel clients = HostIndustry.Child<WarehouseUIViewModel>(operation.ToString(), dispatch.transform);
@@ -57,7 +58,9 @@ namespace Host {
         DataBinding binding = Bind<WarehouseUIViewModel>(clients.gameObject);
         GameObject category = List(clients.transform, "Categories", binding, "dispatchCategories");
         GameObject row = List(category.transform, "Dispatches", category.GetComponent<DataBindingListElement>(), "dispatches");
-        Click(row, row.GetComponent<DataBindingListElement>(), "ToggleDispatch");
+        var dispatchRow = row.GetComponent<DataBindingListElement>();
+        Click(row, dispatchRow, "ToggleDispatch");
+        Leaf(dispatchRow, null, row.AddComponent<ShowTransportLineOnHover>(), "warehouseDispatchViewModel");
         AddButton(clients.transform, "EnableAll", clients.EnableAll);
         AddButton(clients.transform, "DisableAll", clients.DisableAll);
         if (operation != Warehouse.Operation.PULL) continue;
