@@ -33,6 +33,10 @@ namespace ProjectAutomata.Tests
         PlayedGame.RunDays(town.config.growth.consumeProductsInterval + 1);
         Assert.InRange(row.storedByPlayer, 0, 9);
         Assert.Equal(shop.storage.Count(bread), row.storedByPlayer);
+        // A product's click opens the recipe book at it.
+        tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == row)
+          .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal("Bread", RecipeBookUI.instance.recipeUi.recipe.name);
       }
       finally
       {
@@ -150,6 +154,15 @@ namespace ProjectAutomata.Tests
         for (int day = 0; day < 20 && warehouse.storage.Count(flour) < 6; day++) PlayedGame.RunDays(1);
         Assert.Equal(6, warehouse.storage.Count(flour));
         Assert.Equal(0, mill.storage.Count(flour));
+
+        // Picking a destination for a good: the destinations tab opens with a free slot set to it and the list to pick from.
+        mill.storage.Put(flour, 2, Player.humanPlayer);
+        tab = PlayedGame.OpenTab(mill, "Storage");
+        Engine.Step();
+        Click(Row(flour), "PickDestination");
+        var destinations = mill.GetComponent<OpenContextBasedUIOnClick>().alreadyExistingUI.GetComponentInChildren<DestinationsPanelViewModel>();
+        Assert.Same(flour, destinations.selectedSlot.product);
+        Assert.True(destinations.destinationSelectionPopupVisible);
       }
       finally
       {
