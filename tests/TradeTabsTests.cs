@@ -103,6 +103,12 @@ namespace ProjectAutomata.Tests
         Assert.Contains(Row("PULL"), tab.GetComponentsInChildren<WarehouseUIViewModel>().Single(v => v.dispatchType == Warehouse.Operation.PULL)
           .dispatchCategories.Single(c => c.categoryType == DispatchCategoryType.Factories).dispatches);
         Assert.True(Row("PULL").enabled);
+        // The pointer over the row shows its transport's line.
+        var hover = tab.GetComponentsInChildren<UI.ShowTransportLineOnHover>().Single(h => h.warehouseDispatchViewModel == Row("PULL"));
+        hover.OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(null));
+        Assert.True(TransportVisualizationManager.instance.visible);
+        hover.OnPointerExit(new UnityEngine.EventSystems.PointerEventData(null));
+        Assert.False(TransportVisualizationManager.instance.visible);
 
         // The player turns the pull mode off: the mill gets none of the wheat.
         ClickPullMode(tab, "Off");
