@@ -228,6 +228,7 @@ namespace Host {
       hqOverviewButton.onClick.AddListener(() => hqOverview.SetActive(!hqOverview.activeSelf));
       Add<MainUIToolButton>(hqOverviewButton.gameObject);
       RecipeBook(hud.transform, toolbar.transform);
+      Transform budget = BudgetPanel(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       toolbar.SetActive(true);
       ConstructionBar(hud.transform);
@@ -254,6 +255,7 @@ namespace Host {
         }
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
+      BudgetScreens(hud.transform, budget);
       Shares(human.gameObject, hud.transform);
       StaticPanels(windows, hud.transform);
       HostInput.Game();
