@@ -219,7 +219,8 @@ namespace Host {
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
       // The headquarters' overview (its styles, listed as it wakes, and its relocate button), opened by its button on the
-      // HUD's toolbar, which shows once the headquarters stands.
+      // HUD's toolbar (shown by the main view while the game has its local player, so not while a save loads), whose
+      // buttons show once the headquarters stands.
       GameObject hqOverview = Child("HQOverview", hud.transform, false);
       HQOverviewUIViewModel overview = Add<HQOverviewUIViewModel>(hqOverview);
       Add<Button>(Child("Relocate", hqOverview.transform, true)).onClick.AddListener(overview.RelocateHq);
@@ -231,7 +232,6 @@ namespace Host {
       RecipeBook(hud.transform, toolbar.transform);
       Transform budget = BudgetPanel(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
-      toolbar.SetActive(true);
       ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       Panels(hud.transform);

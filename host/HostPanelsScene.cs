@@ -67,6 +67,7 @@ namespace Host {
       HostPanels.Shown<MainUI>(binding, "isMonetPanelVisible", hud.Find("MoneyOverview").gameObject);
       HostPanels.Shown<MainUI>(binding, "areTimeControlsVisible", hud.Find("SpeedControls").gameObject);
       HostPanels.Shown<MainUI>(binding, "techTreeButtonVisible", techTree.gameObject);
+      HostPanels.Shown<MainUI>(binding, "localPlayerExists", hud.Find("Toolbar").gameObject);
     }
 
     /// <summary>

@@ -50,7 +50,7 @@ namespace Host {
       HostScenes.Start();
       string info = null, scene = null;
       int frames = 0, firstDay = -1, shownDay = -1;
-      bool started = false;
+      bool started = false, speedSet = false;
       while (frames < maxFrames && Engine.Run(1) == 1) {
         frames++;
         if (SceneManager.GetActiveScene().name != scene) {
@@ -86,7 +86,13 @@ namespace Host {
             firstDay = -1;
             break;
           }
-          Object.FindObjectOfType<SpeedControlsViewModel>().SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
+        }
+        // The time controls show once the main view sees the headquarters: the player clicks a speed.
+        if (!speedSet) {
+          var controls = Object.FindObjectOfType<SpeedControlsViewModel>();
+          if (controls == null) continue;
+          controls.SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
+          speedSet = true;
         }
         int day = time.today.CountDays();
         if (day != shownDay) {
