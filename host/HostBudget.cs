@@ -17,9 +17,7 @@ namespace Host {
     private static Transform BudgetPanel(Transform hud, Transform toolbar) {
       GameObject panel = Child("BudgetPanel", hud, false);
       Add<TabsController>(panel);
-      Button button = Add<Button>(Child("BudgetPanelButton", toolbar, true));
-      button.onClick.AddListener(() => panel.SetActive(!panel.activeSelf));
-      Add<MainUIToolButton>(button.gameObject);
+      ToolbarButton(panel, toolbar);
       return panel.transform;
     }
 
@@ -43,7 +41,7 @@ namespace Host {
         screen.isVisible = true;
         BudgetEntriesViewModel entries = Add<BudgetEntriesViewModel>(Child("Entries", screen.transform, true));
         GameObject collection = HostPanels.List(entries.transform, "Collections", HostPanels.Bind<BudgetEntriesViewModel>(entries.gameObject), "entries");
-        Clicked(HostPanels.List(collection.transform, "Entries", collection.GetComponent<DataBindingListElement>(), "entries"), "ToggleEnabled");
+        Clicked(HostPanels.List(collection.transform, "Entries", collection.GetComponent<DataBindingListElement>(), "entries"));
 
         var area = GraphRect("Graph", screen.transform);
         BudgetGraphViewModel graph = Add<BudgetGraphViewModel>(area);
@@ -69,7 +67,7 @@ namespace Host {
         // The screen's figures first, then the graph, which draws them.
         timeline.OnTimelineChanged.AddListener(screen.SetDataPeriod);
         timeline.OnTimelineChanged.AddListener(graph.SetDataPediod);
-        Clicked(HostPanels.List(timeline.transform, "Toggles", HostPanels.Bind<BudgetTimelineViewModel>(timeline.gameObject), "timeSizeElements"), "ToggleEnabled");
+        Clicked(HostPanels.List(timeline.transform, "Toggles", HostPanels.Bind<BudgetTimelineViewModel>(timeline.gameObject), "timeSizeElements"));
       }
       // The tabs after the screens: the panel's objects go in their order with the scene, and a tab that goes selects
       // the next one, whose screen has gone before it.
@@ -99,13 +97,7 @@ namespace Host {
       return go;
     }
 
-    /// <summary>The list's row is a button: its click calls the method of the row's item, through the row's invoker.</summary>
-    private static void Clicked(GameObject row, string method) {
-      var item = row.GetComponent<DataBindingListElement>();
-      DataBindingInvoker invoker = Add<DataBindingInvoker>(row);
-      invoker.targetBinding = item;
-      invoker.targetMethod = UI.SerializableMethodInfo.Get(item.targetType.type.GetMethod(method));
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(Add<Button>(row).onClick, invoker.Invoke);
-    }
+    /// <summary>The list's row is a button: its click toggles the row's item (its ToggleEnabled).</summary>
+    private static void Clicked(GameObject row) => HostPanels.Click(row, row.GetComponent<DataBindingListElement>(), "ToggleEnabled");
   }
 }

@@ -225,9 +225,7 @@ namespace Host {
       HQOverviewUIViewModel overview = Add<HQOverviewUIViewModel>(hqOverview);
       Add<Button>(Child("Relocate", hqOverview.transform, true)).onClick.AddListener(overview.RelocateHq);
       GameObject toolbar = Child("Toolbar", hud.transform, false);
-      Button hqOverviewButton = Add<Button>(Child("HQOverviewButton", toolbar.transform, true));
-      hqOverviewButton.onClick.AddListener(() => hqOverview.SetActive(!hqOverview.activeSelf));
-      Add<MainUIToolButton>(hqOverviewButton.gameObject);
+      ToolbarButton(hqOverview, toolbar.transform);
       ToolbarScreens(hud.transform, toolbar.transform);
       RecipeBook(hud.transform, toolbar.transform);
       Transform budget = BudgetPanel(hud.transform, toolbar.transform);

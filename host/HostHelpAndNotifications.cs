@@ -46,13 +46,13 @@ namespace Host {
       DataBinding binding = HostPanels.Bind<NotificationManagerViewModel>(notifications);
       GameObject category = HostPanels.List(notifications.transform, "Categories", binding, "categories");
       var categoryBinding = category.GetComponent<DataBindingListElement>();
-      Invoker(category.transform, "Toggle", binding, "ToggleCategory", categoryBinding);
-      Invoker(category.transform, "Clear", binding, "ClearCategory", categoryBinding);
+      HostPanels.Click(HostIndustry.Child<RectTransform>("Toggle", category.transform).gameObject, binding, "ToggleCategory", categoryBinding);
+      HostPanels.Click(HostIndustry.Child<RectTransform>("Clear", category.transform).gameObject, binding, "ClearCategory", categoryBinding);
       GameObject row = HostPanels.List(category.transform, "Notifications", categoryBinding, "notifications");
       HostPanels.Shown<NotificationCategoryViewModel>(categoryBinding, "displayExpanded", row.transform.parent.gameObject);
       var rowBinding = row.GetComponent<DataBindingListElement>();
-      Invoker(row.transform, "Open", rowBinding, "HandleClick");
-      Invoker(row.transform, "Dismiss", rowBinding, "DismissNotification");
+      HostPanels.Click(HostIndustry.Child<RectTransform>("Open", row.transform).gameObject, rowBinding, "HandleClick");
+      HostPanels.Click(HostIndustry.Child<RectTransform>("Dismiss", row.transform).gameObject, rowBinding, "DismissNotification");
       // Shown all game long: a random offset would draw from the game's random sequence at each update.
       foreach (GameObject element in new[] { category, row }) element.transform.parent.GetComponent<DataBindingListLeaf>().randomUpdateOffset = false;
 
@@ -86,18 +86,6 @@ namespace Host {
       Button transport = Add<Button>(Child("TransportLines", header.transform, true));
       UnityEditor.Events.UnityEventTools.AddPersistentListener(transport.onClick, panel.ToggleTransporViz);
       HostPanels.Shown<BuildingPanelViewModel>(binding, "canShowTransportViz", transport.gameObject);
-    }
-
-    /// <summary>A button that calls a method of what the target binding holds, with the argument binding's object, as a prefab's invoker does.</summary>
-    private static void Invoker(Transform parent, string name, DataBinding target, string method, DataBinding argument = null) {
-      var go = new GameObject(name, typeof(RectTransform));
-      go.transform.SetParent(parent, false);
-      DataBindingInvoker invoker = Add<DataBindingInvoker>(go);
-      invoker.targetBinding = target;
-      invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
-      invoker.argumentLeaves = argument == null ? new DataBindingInvoker.ArgumentLeaf[0]
-        : new[] { new DataBindingInvoker.ArgumentLeaf { binding = argument, isDirectBinding = true } };
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(Add<Button>(go).onClick, invoker.Invoke);
     }
   }
 }

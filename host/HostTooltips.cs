@@ -84,11 +84,9 @@ namespace Host {
       HostPanels.Shown<RecipeBookUI>(binding, "moreThanOneRecipe", next.gameObject);
       Add<Button>(Child("Close", go.transform, true)).onClick.AddListener(() => go.SetActive(false));
 
-      foreach (var panel in new[] { ("RecipeBookButton", StaticPanelType.RecipeBook), ("HelpButton", StaticPanelType.Help) }) {
-        Button open = Add<Button>(Child(panel.Item1, toolbar, true));
-        Add<MainUIToolButton>(open.gameObject);
-        open.onClick.AddListener(() => WindowManager.instance.OpenStaticPanel(panel.Item2));
-      }
+      ToolbarButton(go, toolbar, () => WindowManager.instance.OpenStaticPanel(StaticPanelType.RecipeBook));
+      ToolbarButton(Object.FindObjectOfType<Campaign.CampaignController>().helpPanelViewModel.gameObject, toolbar,
+        () => WindowManager.instance.OpenStaticPanel(StaticPanelType.Help));
     }
 
     /// <summary>The window manager's static panels that the scene holds: the recipe book, the help panel and the tech tree screen.</summary>

@@ -105,14 +105,14 @@ namespace Host {
 
     /// <summary>
     /// The object's click (its button's) calls the method of what the target binding holds, with the member of what the
-    /// argument binding holds (no argument if none), through a data binding invoker.
+    /// argument binding holds (what it holds if no member is named; no argument if none), through a data binding invoker.
     /// </summary>
-    private static GameObject Click(GameObject go, DataBinding target, string method, DataBinding argument = null, string member = null) {
+    internal static GameObject Click(GameObject go, DataBinding target, string method, DataBinding argument = null, string member = null) {
       var invoker = go.AddComponent<DataBindingInvoker>();
       invoker.targetBinding = target;
       invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
       invoker.argumentLeaves = argument == null ? new DataBindingInvoker.ArgumentLeaf[0] : new[] {
-        new DataBindingInvoker.ArgumentLeaf { binding = argument, fieldProperty = Member(argument.targetType.type, member) }
+        new DataBindingInvoker.ArgumentLeaf { binding = argument, isDirectBinding = member == null, fieldProperty = member == null ? null : Member(argument.targetType.type, member) }
       };
       UnityEditor.Events.UnityEventTools.AddPersistentListener(go.AddComponent<Button>().onClick, invoker.Invoke);
       return go;

@@ -160,6 +160,18 @@ namespace ProjectAutomata.Tests
 
     public static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
 
+    /// <summary>What the rows of a screen's lists show (the items they are bound to) that are T.</summary>
+    public static T[] Rows<T>(Component screen) =>
+      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(row => row.cachedObject).OfType<T>().ToArray();
+
+    /// <summary>Clicks the screen's row of the item; the screen shows what follows in the next frame.</summary>
+    public static void ClickRow(Component screen, object item)
+    {
+      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(row => row.cachedObject == item)
+        .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      Step();
+    }
+
     /// <summary>Clicks the button of the given name on the HUD's toolbar (MainUIToolbar).</summary>
     public static void Toolbar(string button) =>
       Object.FindObjectsOfType<MainUIToolButton>().Single(b => b.name == button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();

@@ -131,6 +131,24 @@ namespace ProjectAutomata.Tests
       SavegameTests.WaitForGame(null);
     }
 
+    /// <summary>
+    /// Makes a scenario in the editor (as StartScenarioEditor) and exports it to the player's mods; at the next start
+    /// (the settings kept), the scenarios screen shows it selected.
+    /// </summary>
+    internal static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) ExportAndRestart(
+      string id, string objective, string value, string worldEvent = null)
+    {
+      HostStartTests.Start(600);
+      StartScenarioEditor(id, objective, value, worldEvent);
+      Object.FindObjectOfType<ScenarioEditorViewModel>().ExportMap();
+      HostStartTests.Start(600, keepSettings: true);
+      var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
+      screen.gameObject.SetActive(true);
+      ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
+      screen.SetSelectedScenario(entry);
+      return (screen, entry);
+    }
+
     [Fact]
     public void AScenarioMadeInTheEditorIsExportedAsAModThatTheScenariosScreenLoadsAndPlays()
     {
@@ -229,17 +247,9 @@ namespace ProjectAutomata.Tests
       System.Environment.CurrentDirectory = folder;
       try
       {
-        HostStartTests.Start(600);
-        StartScenarioEditor("wheat-farm", "Wheat", "8");
-        Object.FindObjectOfType<ScenarioEditorViewModel>().ExportMap();
-
         // At the next start the game's products are read before the player's mods: the scenario names a known product.
-        HostStartTests.Start(600, keepSettings: true);
-        var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
-        screen.gameObject.SetActive(true);
-        ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
+        var (screen, entry) = ExportAndRestart("wheat-farm", "Wheat", "8");
         Assert.True(entry.isValid, entry.description);
-        screen.SetSelectedScenario(entry);
         Assert.Equal("Make 8 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
         screen.LoadScenario(entry);
         SavegameTests.WaitForGame(null);

@@ -148,8 +148,8 @@ namespace ProjectAutomata.Tests
         // The total budget shows the last three months at first: no loan, the payments.
         var budget = Budget<TotalBudgetViewModel>("BudgetTab");
         GameDate today = TimeManager.instance.today;
-        BudgetViewModelEntry loan = Rows<BudgetViewModelEntry>(budget).Single(e => e.name == "Starter loan");
-        BudgetViewModelEntry payments = Rows<BudgetViewModelEntry>(budget).Single(e => e.name == "Loan payments");
+        BudgetViewModelEntry loan = TestPlayer.Rows<BudgetViewModelEntry>(budget).Single(e => e.name == "Starter loan");
+        BudgetViewModelEntry payments = TestPlayer.Rows<BudgetViewModelEntry>(budget).Single(e => e.name == "Loan payments");
         Assert.Equal(0, loan.aggregatedData);
         Assert.True(payments.aggregatedData > 0);
         Assert.Equal(PlayedGame.Expenses("LoanPayments", today.AddDays(-90)), payments.aggregatedData, 0);
@@ -166,12 +166,12 @@ namespace ProjectAutomata.Tests
         Assert.Equal(payments.FormatData(payments.historicalData[0].y), SimpleTooltip.instance.Text.text);
 
         // The period toggle "All": the loan comes in, on the screen and on the graph.
-        Click(budget, Rows<BudgetTimelineViewModel.TimelineSizeElement>(budget).Single(p => p.title == "All"));
+        TestPlayer.ClickRow(budget, TestPlayer.Rows<BudgetTimelineViewModel.TimelineSizeElement>(budget).Single(p => p.title == "All"));
         Assert.Equal(2000000, loan.aggregatedData, 0);
         Assert.True(graph.horizontalRange.minValue < today.AddDays(-90).CountDays());
         Assert.True(Drawn(graph, loan));
         // A click on the loan's row takes its line off the graph.
-        Click(budget, loan);
+        TestPlayer.ClickRow(budget, loan);
         Assert.False(Drawn(graph, loan));
         Assert.True(Drawn(graph, payments));
         errors.Dispose();
@@ -192,21 +192,10 @@ namespace ProjectAutomata.Tests
       if (!Object.FindObjectsOfType<Tab>().Any(t => t.name == tab)) TestPlayer.Toolbar("BudgetPanelButton");
       Engine.Step();
       Object.FindObjectsOfType<Tab>().Single(t => t.name == tab).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
-      Assert.True(TestPlayer.Run(60, () => Object.FindObjectOfType<T>() is T screen && Rows<BudgetViewModelEntry>(screen).Any()));
+      Assert.True(TestPlayer.Run(60, () => Object.FindObjectOfType<T>() is T screen && TestPlayer.Rows<BudgetViewModelEntry>(screen).Any()));
       return Object.FindObjectOfType<T>();
     }
 
-    /// <summary>What the rows of the screen's lists show: its entries, its period toggles.</summary>
-    static List<T> Rows<T>(Component screen) =>
-      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(row => row.cachedObject).OfType<T>().ToList();
-
-    /// <summary>Clicks the row of the item; the screen shows what follows in the next frame.</summary>
-    static void Click(Component screen, object item)
-    {
-      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(row => row.cachedObject == item)
-        .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-      Engine.Step();
-    }
 
     /// <summary>Whether the graph draws the entry: a line through its points, between the two at the graph's edges.</summary>
     static bool Drawn(UIGraph graph, BudgetViewModelEntry entry) =>

@@ -11,10 +11,6 @@ namespace ProjectAutomata.Tests
   /// </summary>
   public class ToolbarScreensTests
   {
-    /// <summary>The rows of T that a screen's lists show.</summary>
-    static T[] Rows<T>(Component screen) =>
-      screen.GetComponentsInChildren<DataBindingListElement>().Select(r => r.cachedObject).OfType<T>().ToArray();
-
     [Fact]
     public void TheStatesMarketListsTheGlobalMarketsPricesOfTheCategoryThePlayerPicks()
     {
@@ -29,7 +25,7 @@ namespace ProjectAutomata.Tests
           var market = Object.FindObjectOfType<StateTradeProductsPanelUI>();
           market.SelectCategory(market.categoryViewModels.Single(c => c.categoryName == "Food"));
           TestPlayer.Run(30);
-          GlobalMarketProductViewModel[] rows = Rows<GlobalMarketProductViewModel>(market);
+          GlobalMarketProductViewModel[] rows = TestPlayer.Rows<GlobalMarketProductViewModel>(market);
           Assert.Equal(new[] { "Bread", "Flour" }, rows.Select(r => r.productName).OrderBy(n => n));
           foreach (GlobalMarketProductViewModel row in rows)
           {
@@ -59,12 +55,12 @@ namespace ProjectAutomata.Tests
           TestPlayer.Toolbar("ShopsOverviewButton");
           var shops = Object.FindObjectOfType<ShopsOverviewUIView>();
           TestPlayer.Run(30);
-          SettlementSideBarCategory[] towns = Rows<SettlementSideBarCategory>(shops);
+          SettlementSideBarCategory[] towns = TestPlayer.Rows<SettlementSideBarCategory>(shops);
           Assert.Equal(SettlementManager.instance.settlements.Select(s => s.settlementName), towns.Select(t => t.elementName));
           SettlementBase town = SettlementManager.instance.settlements.First(s => s.buildings.shops.Count > 0);
           shops.OnSettlementCategorySelected(towns.Single(t => t.elementName == town.settlementName));
           TestPlayer.Run(30);
-          Assert.Equal(town.buildings.shops, Rows<Shop>(shops));
+          Assert.Equal(town.buildings.shops, TestPlayer.Rows<Shop>(shops));
           Assert.Empty(errors);
         }
       }
@@ -95,7 +91,7 @@ namespace ProjectAutomata.Tests
           products.SelectCategory(PlayedGame.Asset<ProductCategory>("Crops"));
           TestPlayer.Run(30);
           // The products half: the farm's crop (two fields of 4), and what growing it cost.
-          ProductAnalysisView wheat = Rows<ProductAnalysisView>(products).Single();
+          ProductAnalysisView wheat = TestPlayer.Rows<ProductAnalysisView>(products).Single();
           Assert.Equal("Wheat", wheat.productName);
           Assert.Equal(8, wheat.producedAmount);
           Assert.True(wheat.productionCost > 0);
@@ -104,7 +100,7 @@ namespace ProjectAutomata.Tests
           var buildings = Object.FindObjectOfType<BuildingInfoUIView>();
           buildings.SelectCategory(PlayedGame.Asset<BuildingCategory>("Farms"));
           TestPlayer.Run(30);
-          BuildingAnalysisView[] rows = Rows<BuildingAnalysisView>(buildings);
+          BuildingAnalysisView[] rows = TestPlayer.Rows<BuildingAnalysisView>(buildings);
           Assert.Equal(3, rows.Length);
           BuildingAnalysisView farmRow = rows.Single(r => r.building == farm);
           double upkeep = PlayedGame.Expenses("Upkeep", start);
@@ -134,17 +130,7 @@ namespace ProjectAutomata.Tests
       System.Environment.CurrentDirectory = folder;
       try
       {
-        HostStartTests.Start(600);
-        CampaignAndTutorialTests.StartScenarioEditor("hud-fortune", "Money", "2,500,000", "Road works");
-        var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
-        editor.ExportMap();
-        editor.dialog.OnOption2Clicked();
-
-        HostStartTests.Start(600, keepSettings: true);
-        var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
-        screen.gameObject.SetActive(true);
-        ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
-        screen.SetSelectedScenario(entry);
+        var (screen, entry) = CampaignAndTutorialTests.ExportAndRestart("hud-fortune", "Money", "2,500,000", "Road works");
         // The scenarios screen names the scenario's properties in the content's language.
         Assert.Equal(new[] { "Game", "Demolishing", "Bankruptcy", "Loans", "Starting money", "Prices", "Upkeep", "Terraforming" },
           screen.selectedScenarioProperties.Select(p => p.name));
@@ -157,7 +143,7 @@ namespace ProjectAutomata.Tests
           TestPlayer.Toolbar("ScenarioPanelButton");
           SavegameTests.PlayDays(1);
           var panel = Object.FindObjectOfType<ScenarioPanelViewModel>();
-          ScenarioComponentEntryUIView objective = Rows<ScenarioComponentEntryUIView>(panel).Single(r => r.description.StartsWith("Reach"));
+          ScenarioComponentEntryUIView objective = TestPlayer.Rows<ScenarioComponentEntryUIView>(panel).Single(r => r.description.StartsWith("Reach"));
           // The company's value (its starting money) is 80% of the objective's, with the deadline's days running out.
           Assert.Equal("Reach a company value of 2,500,000", objective.description);
           Assert.Equal("2,000,000 of 2,500,000", objective.status);
@@ -166,11 +152,11 @@ namespace ProjectAutomata.Tests
           Assert.False(objective.completed);
           Assert.StartsWith("11 months", objective.constraintStatus);
           Assert.EndsWith("days left", objective.constraintStatus);
-          Assert.Contains(Rows<ScenarioPropertyUIView>(panel), p => p.name == "Demolishing" && p.value == "Enabled");
+          Assert.Contains(TestPlayer.Rows<ScenarioPropertyUIView>(panel), p => p.name == "Demolishing" && p.value == "Enabled");
           // Its permanent event, under the events' category.
-          Assert.Equal(new[] { "Money", "Events" }, Rows<ScenarioCategoryUIView>(panel).Select(c => c.name));
+          Assert.Equal(new[] { "Money", "Events" }, TestPlayer.Rows<ScenarioCategoryUIView>(panel).Select(c => c.name));
           ScenarioComponentEntryUIView roadWorks = panel.eventCategories.Single().elements.Single();
-          Assert.Contains(roadWorks, Rows<ScenarioComponentEntryUIView>(panel));
+          Assert.Contains(roadWorks, TestPlayer.Rows<ScenarioComponentEntryUIView>(panel));
           Assert.Equal("Road works", roadWorks.status);
           // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
           // playing, then leaves for the main menu.

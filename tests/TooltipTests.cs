@@ -138,7 +138,7 @@ namespace ProjectAutomata.Tests
         Assert.Single(Player.humanPlayer.buildings, b => b.prefab == farm);
 
         // The toolbar's help button opens the help panel, the window manager's other static panel.
-        TestPlayer.Toolbar("HelpButton");
+        TestPlayer.Toolbar("HelpPanelButton");
         Assert.True(Object.FindObjectOfType<HelpPanelViewModel>());
         Assert.Empty(errors);
       }

@@ -24,7 +24,7 @@ namespace ProjectAutomata.Tests
 
         GameObject tab = PlayedGame.OpenTab(shop.building, "Shop");
         Engine.Step();
-        ShopProductViewModel row = Rows<ShopProductViewModel>(tab).Single(r => r.product == bread);
+        ShopProductViewModel row = TestPlayer.Rows<ShopProductViewModel>(tab.transform).Single(r => r.product == bread);
         Assert.Equal(10, row.storedByPlayer);
         Assert.Equal(30, row.storageCapacity);
         Assert.True(row.demand > 0);
@@ -34,8 +34,7 @@ namespace ProjectAutomata.Tests
         Assert.InRange(row.storedByPlayer, 0, 9);
         Assert.Equal(shop.storage.Count(bread), row.storedByPlayer);
         // A product's click opens the recipe book at it.
-        tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == row)
-          .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        TestPlayer.ClickRow(tab.transform, row);
         Assert.Equal("Bread", RecipeBookUI.instance.recipeUi.recipe.name);
       }
       finally
@@ -175,9 +174,6 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
-
-    static T[] Rows<T>(GameObject tab) =>
-      tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(r => r.cachedObject).OfType<T>().ToArray();
 
     static void Click(GameObject row, string button) => row.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
