@@ -128,6 +128,9 @@ namespace Host {
       techTree.config.researchCostsBillCategory = Asset<MoneyBillCategory>("Research");
       techTree.config.refundBillCategory = Asset<MoneyBillCategory>("ResearchRefund");
       techTree.config.researchCompletedNotification = Asset<NotificationSpecification>("ResearchCompleted");
+      // Before the ScenarioManager: its permanent events, applied once the world is ready, look up the targets that the
+      // WorldEventManager caches then.
+      Add<WorldEventManager>("WorldEventManager");
       // The scenario editor's panel: export the scenario being made.
       ScenarioEditorViewModel editor = Add<ScenarioEditorViewModel>(Child("ScenarioEditor", Add<ScenarioManager>("ScenarioManager").transform, true));
       editor.scenarioExporter = Add<ScenarioExporter>(editor.gameObject);
@@ -141,7 +144,6 @@ namespace Host {
       SerializedData.Set(tutorial, "_targetIndicatorManager", Add<TargetIndicatorManager>(tutorial.gameObject));
       CampaignPanels();
       Achievements(Add<AchievementManager>("AchievementManager"));
-      Add<WorldEventManager>("WorldEventManager");
       // The seasons blend their looks through two post-processing volumes.
       SeasonManager seasons = Add<SeasonManager>("SeasonManager");
       seasons.seasonVolumeCurrent = Add<UnityEngine.Rendering.PostProcessing.PostProcessVolume>(seasons.gameObject);

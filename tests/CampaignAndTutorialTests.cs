@@ -103,9 +103,9 @@ namespace ProjectAutomata.Tests
     /// <summary>
     /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
     /// a product) with its amount to reach within a year on a small map and starts the editor
-    /// (ScenarioEditorGenerationOptions.StartGeneration); with a world event, picks it among the scenario's events too.
+    /// (ScenarioEditorGenerationOptions.StartGeneration); with world events, picks them among the scenario's events too.
     /// </summary>
-    internal static void StartScenarioEditor(string id, string objective, string value, string worldEvent = null)
+    internal static void StartScenarioEditor(string id, string objective, string value, params string[] worldEvents)
     {
       GameObject screen = MenuScreens.Open(2);
       MenuScreens.Row<StringOptionUI>(screen, "Name").field.text = "Quick fortune";
@@ -118,12 +118,12 @@ namespace ProjectAutomata.Tests
       picked.ToggleSelected();
       picked.SetAmountParsed(value);
       while (picked.time > 1) picked.DecreaseTime(1);
-      if (worldEvent != null)
+      if (worldEvents.Length > 0)
       {
         MenuScreens.Row<ActionOptionUI>(screen, "Events").toggle.isOn = true;
         var events = screen.GetComponentInChildren<ScenarioEventsListViewUI>();
         for (int i = 0; i < 600 && !events.IsInitialized; i++) Engine.Step();
-        events.events.Single(e => e.name == worldEvent).ToggleSelected();
+        foreach (string worldEvent in worldEvents) events.events.Single(e => e.name == worldEvent).ToggleSelected();
       }
       screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
       MenuScreens.Choose(screen, "Map size", "128");
@@ -136,10 +136,10 @@ namespace ProjectAutomata.Tests
     /// (the settings kept), the scenarios screen shows it selected.
     /// </summary>
     internal static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) ExportAndRestart(
-      string id, string objective, string value, string worldEvent = null)
+      string id, string objective, string value, params string[] worldEvents)
     {
       HostStartTests.Start(600);
-      StartScenarioEditor(id, objective, value, worldEvent);
+      StartScenarioEditor(id, objective, value, worldEvents);
       Object.FindObjectOfType<ScenarioEditorViewModel>().ExportMap();
       HostStartTests.Start(600, keepSettings: true);
       var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();

@@ -130,7 +130,7 @@ namespace ProjectAutomata.Tests
       System.Environment.CurrentDirectory = folder;
       try
       {
-        var (screen, entry) = CampaignAndTutorialTests.ExportAndRestart("hud-fortune", "Money", "2,500,000", "Road works");
+        var (screen, entry) = CampaignAndTutorialTests.ExportAndRestart("hud-fortune", "Money", "2,500,000", "Road works", "Bread craze");
         // The scenarios screen names the scenario's properties in the content's language.
         Assert.Equal(new[] { "Game", "Demolishing", "Bankruptcy", "Loans", "Starting money", "Prices", "Upkeep", "Terraforming" },
           screen.selectedScenarioProperties.Select(p => p.name));
@@ -153,11 +153,13 @@ namespace ProjectAutomata.Tests
           Assert.StartsWith("11 months", objective.constraintStatus);
           Assert.EndsWith("days left", objective.constraintStatus);
           Assert.Contains(TestPlayer.Rows<ScenarioPropertyUIView>(panel), p => p.name == "Demolishing" && p.value == "Enabled");
-          // Its permanent event, under the events' category.
+          // Its permanent events, under the events' category, in force from its start: bread sells dearer.
           Assert.Equal(new[] { "Money", "Events" }, TestPlayer.Rows<ScenarioCategoryUIView>(panel).Select(c => c.name));
-          ScenarioComponentEntryUIView roadWorks = panel.eventCategories.Single().elements.Single();
-          Assert.Contains(roadWorks, TestPlayer.Rows<ScenarioComponentEntryUIView>(panel));
-          Assert.Equal("Road works", roadWorks.status);
+          var events = panel.eventCategories.Single().elements;
+          Assert.All(events, e => Assert.Contains(e, TestPlayer.Rows<ScenarioComponentEntryUIView>(panel)));
+          Assert.Equal(new[] { "Bread craze", "Road works" }, events.Select(e => e.status));
+          var bread = TestPlayer.Asset<ProductDefinition>("Bread");
+          Assert.Equal(1.25f, GlobalMarket.instance.GetFinalPrice(bread, Player.humanPlayer) / GlobalMarket.instance.GetFinalPrice(bread), 3);
           // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
           // playing, then leaves for the main menu.
           Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
