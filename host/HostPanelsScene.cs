@@ -71,18 +71,25 @@ namespace Host {
     }
 
     /// <summary>
-    /// The world events on the HUD: the panel that lists the player's events (a view each, expanded on a click) and
-    /// the status of the running dynamic events' objectives.
+    /// The world events on the HUD: the panel that lists the player's events (a view each, expanded on a click to show
+    /// its effects, with a button that moves the camera to what it concerns) and the status of the running dynamic
+    /// events' objectives.
     /// </summary>
     private static void WorldEvents(Transform hud) {
       WorldEventManagerViewModel events = Add<WorldEventManagerViewModel>(Child("WorldEvents", hud, true));
       events.townAdvancementEvent = Asset<StaticWorldEventData>("TownAdvanced");
       events.shareBundleAcquiredEvent = Asset<StaticWorldEventData>("ShareBundleAcquired");
       WorldEventStatusUI status = Add<WorldEventStatusUI>(Child("WorldEventStatus", hud, true));
+      DataBinding binding = HostPanels.Bind<WorldEventManagerViewModel>(events.gameObject);
+      GameObject view = HostPanels.List(events.transform, "Events", binding, "worldEvents");
+      var viewBinding = view.GetComponent<DataBindingListElement>();
+      HostPanels.Click(view, binding, "Expand", viewBinding);
+      HostPanels.Click(HostIndustry.Child<RectTransform>("MoveCamera", view.transform).gameObject, viewBinding, "MoveCamera");
+      GameObject effect = HostPanels.List(view.transform, "Effects", viewBinding, "effects");
+      HostPanels.Shown<WorldEventViewModel>(viewBinding, "expanded", effect.transform.parent.gameObject);
       // Shown all game long, the lists update at a fixed interval: a random offset would draw from the game's random
       // sequence at each update.
-      foreach (GameObject row in new[] {
-                 HostPanels.List(events.transform, "Events", HostPanels.Bind<WorldEventManagerViewModel>(events.gameObject), "worldEvents"),
+      foreach (GameObject row in new[] { view, effect,
                  HostPanels.List(status.transform, "Objectives", HostPanels.Bind<WorldEventStatusUI>(status.gameObject), "objectiveStatuses") })
         row.transform.parent.GetComponent<DataBindingListLeaf>().randomUpdateOffset = false;
     }

@@ -75,6 +75,20 @@ namespace ProjectAutomata.Tests
         Assert.Equal(player, source.targetedActor);
         Assert.InRange(player.modifiers.GetTerraformingCostModifier(null), 0.8f, 0.9f);
         Assert.Equal(money - auction.startBid, MoneyManager.instance.GetBalance(player.money), 0);
+
+        // The HUD's world events list it: a click on its row expands it (its effects shown), its button moves the
+        // camera to the town's hall.
+        var panel = Object.FindObjectOfType<WorldEventManagerViewModel>();
+        TestPlayer.Run(30);
+        PrAndMarketingWorldEventViewModel view = TestPlayer.Rows<PrAndMarketingWorldEventViewModel>(panel).Single();
+        TestPlayer.ClickRow(panel, view);
+        Assert.True(view.expanded);
+        Transform row = panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == view).transform;
+        Assert.True(row.Find("Effects").gameObject.activeSelf);
+        Vector3 hall = town.buildings.contractTarget.building.transform.position;
+        Assert.True(Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) > 10f);
+        row.Find("MoveCamera").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(TestPlayer.Run(300, () => Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) < 1f));
       }
       finally
       {
@@ -134,8 +148,7 @@ namespace ProjectAutomata.Tests
         // The HUD's world events panel shows it in a view of the list, and the status its objective.
         for (int i = 0; i < 30; i++) Engine.Step();
         var panel = Object.FindObjectOfType<WorldEventManagerViewModel>();
-        WorldEventViewModel view = panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
-          .Select(row => (WorldEventViewModel)row.cachedObject).Single(row => row.worldEvent == race);
+        WorldEventViewModel view = TestPlayer.Rows<WorldEventViewModel>(panel).Single(row => row.worldEvent == race);
         Assert.Equal("Grocery race", view.eventName);
         Assert.True(view.hasObjectives);
         var status = Object.FindObjectOfType<WorldEventStatusUI>();
