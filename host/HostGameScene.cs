@@ -218,6 +218,11 @@ namespace Host {
       // The hints of the build modes follow the pointer, a place on the screen.
       Add<RectTransformMouseTrack>(Add<RectTransform>(Child("PointerHints", hud.transform, true)).gameObject);
       Tooltips(hud.transform);
+      // The hint tooltip over a deposit of the content: the amount it has left, and the building that reserved it.
+      ResourceNodeTooltipCaster deposits = Add<ResourceNodeTooltipCaster>("ResourceNodeTooltipCaster");
+      deposits.validNodes = GameData.instance.GetAssets<ResourceNode>().ToArray();
+      deposits.unreservedTooltip = "%a left";
+      deposits.reservedTooltip = "%a left, mined by %r";
       // The construction bar's headquarters button: the player's first placement.
       SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
       // The headquarters' overview (its styles, listed as it wakes, and its relocate button), opened by its button on the

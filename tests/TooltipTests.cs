@@ -55,6 +55,37 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void PointingAtADepositShowsWhatItHasLeftAndTheBuildingThatMinesItInTheTooltip()
+    {
+      PlayedGame.NewGame();
+      var errors = new LoggedErrors();
+      try
+      {
+        ResourceNode[] nodes = World.instance.resourceNodes.resourceNodes;
+        int ore = PlayedGame.IronOreByARoad();
+        SimpleTooltip tooltip = SimpleTooltip.instance;
+        TestPlayer.Point(ore);
+        Assert.True(tooltip.gameObject.activeSelf);
+        Assert.Equal(nodes[ore].resourceAmount + " left", tooltip.Text.text);
+        TestPlayer.Point(System.Array.FindIndex(nodes, n => !n));
+        Assert.False(tooltip.gameObject.activeSelf);
+
+        // A mine's shaft reserves a deposit: the tooltip names it.
+        Building mine = PlayedGame.Place("IronMine", ore);
+        PlayedGame.Place("IronOreHarvester", mine.tile, mine);
+        ResourceNode mined = nodes.Single(n => n && n.reserved);
+        TestPlayer.Point(System.Array.IndexOf(nodes, mined));
+        Assert.Equal($"{mined.resourceAmount} left, mined by {mined.reserver.buildingName.ToUpper()}", tooltip.Text.text);
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        errors.Dispose();
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void HoveringTheRecipeTabsProductShowsItsTooltipAndAClickOpensItInTheRecipeBook()
     {
       PlayedGame.NewGame();
