@@ -213,6 +213,7 @@ namespace Host {
       SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
       speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
+      WorldNameField(hud.transform);
       // The window that shows a competitor's offer for one of the player's regions, closed until one comes.
       Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false));
       // The hints of the build modes follow the pointer, a place on the screen.

@@ -1,7 +1,8 @@
 // The pause menu's save dialog (on the menu's root, kept in a game): its name field (SavegameInputFieldUI), which a
 // game shows (the dialog's own navigation, with one entry that only a game shows) and which starts with the world's
 // name; Enter saves the game under the name typed (the savegame list's CreateSavegame, called by the field's invoker
-// with the field's text). The UI's event system, which selects the field, is on the menu's root too.
+// with the field's text). The UI's event system, which selects the field, is on the menu's root too. On the HUD of the
+// scene "game": the world's name (WorldNameInput), which the player types and the save dialog's field starts with.
 using ProjectAutomata;
 using TMPro;
 using UI;
@@ -31,6 +32,13 @@ namespace Host {
       var enter = new SavegameInputFieldUI.TriggerSaveEvent();
       enter.AddListener(save.Invoke);
       SerializedData.Set(ui, "triggerSave", enter);
+    }
+
+    /// <summary>The world's name field on the HUD: it shows the name once the world is ready; the end of an edit names the world.</summary>
+    private static void WorldNameField(Transform hud) {
+      GameObject field = Child("WorldName", hud, true);
+      WorldNameInput input = Add<WorldNameInput>(field);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(Add<TMP_InputField>(field).onEndEdit, input.OnEndEditString);
     }
   }
 }

@@ -110,16 +110,21 @@ namespace ProjectAutomata.Tests
       CameraManager.instance.LookAt(SettlementManager.instance.settlements.Last().region.center);
       var layers = Object.FindObjectOfType<MapLayersUI>();
       layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
+      // The player names the world in the HUD's field.
+      var worldName = Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>();
+      worldName.text = "Green valley";
+      worldName.onEndEdit.Invoke(worldName.text);
       Engine.Step();
       List<string> saved = Snapshot();
       var errors = new LoggedErrors();
       MainMenu menu = MainMenu.instance;
       menu.Show();
       menu.saveGameDialog.SetActive(true);
-      // The dialog's name field starts with the world's name (a frame after it opens; a new world has none): the player
-      // types the save's name and presses Enter.
+      // The dialog's name field starts with the world's name (a frame after it opens): the player types the save's name
+      // and presses Enter.
       var field = menu.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>();
       Engine.Step();
+      Assert.Equal("Green valley", field.text);
       field.text = "My game";
       Input.PressKey(KeyCode.Return, true);
       Engine.Step();
@@ -154,6 +159,12 @@ namespace ProjectAutomata.Tests
       GameDate day = TimeManager.instance.today;
       PlayDays(1);
       Assert.Equal(day.AddDays(1), TimeManager.instance.today);
+      // The loaded world keeps its name: the HUD's field and the save dialog's start with it.
+      Assert.Equal("Green valley", Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>().text);
+      MainMenu.instance.Show();
+      MainMenu.instance.saveGameDialog.SetActive(true);
+      Engine.Step();
+      Assert.Equal("Green valley", MainMenu.instance.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>().text);
       errors.Dispose();
       Assert.Empty(errors);
     }
