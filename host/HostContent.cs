@@ -30,6 +30,10 @@ namespace Host {
       }
       foreach (Building building in loaded.OfType<Building>()) {
         if (building.tags.Any(t => t && t.name == "Residential")) building.gameObject.AddComponent<ResidentialBuilding>();
+        // A company's buildings (its headquarters and those it pays upkeep for) show, when a competitor's, the help on
+        // buildings that an AI runs: no model adds their help provider.
+        if (building.GetComponent<Headquarters>() || building.GetComponent<Upkeep>())
+          building.gameObject.AddComponent<BuildingHelpProvider>().showAIControlInfo = true;
         // The State buys raw resources: the category its trading handler sells from has no field in the model.
         // A town centre plays its settlement's ambiance through an audio source that its model doesn't add.
         TownCenter townCenter = building.GetComponent<TownCenter>();

@@ -233,7 +233,7 @@ namespace Host {
       ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       Panels(hud.transform);
-      HelpNotificationsAndTransportLines(hud.transform);
+      HelpNotificationsAndTransportLines(hud.transform, silence);
       // The developer console, with the commands that act on the world.
       PAConsole console = Add<PAConsole>("DevConsole");
       console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);

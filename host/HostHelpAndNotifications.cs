@@ -1,6 +1,6 @@
 // The help, the notifications and the transport lines of the scene "game". The help manager at the scene's root (its
-// critical category, the one help category, made here as it has no content model; and the content's help on
-// competitors' buildings, which it names), the help pop-up on the HUD that shows the help the manager opens (closed
+// critical category, the one help category, and the help on competitors' buildings, which it names, made here as they
+// have no content model), the help pop-up on the HUD that shows the help the manager opens (closed
 // with its button or a right click) and the main view's button that shows the last help again. The HUD's
 // notifications: a row for each category that holds any (its button expands it, another clears it) with a row for each
 // notification, whose click goes where the notification points (a finished research opens the tech tree). The
@@ -16,17 +16,22 @@ using UnityEngine.UI;
 
 namespace Host {
   public static partial class HostScenes {
-    /// <summary>The help category (no content model) that the help manager's critical category and the content's help name.</summary>
+    /// <summary>
+    /// The help category and the help on competitors' buildings in it (no content models), which the help manager
+    /// names.
+    /// </summary>
     public static IEnumerable<ScriptableObject> HelpAssets() {
       var critical = HostAssets.Create<HelpCategory>("Critical");
       critical.categoryName = "Critical";
       critical.categoryGroupName = "helpCategories";
-      return new ScriptableObject[] { critical };
+      var aiControlled = HostAssets.Create<HelpInfo>("AiControlledBuilding");
+      aiControlled.guid = "fbb23a4b-839c-4a54-ab5d-f1b601f04125";
+      aiControlled._category = critical;
+      aiControlled.info = "A competitor owns this building and its AI runs it: you can look at it, but not change what it does.";
+      return new ScriptableObject[] { critical, aiControlled };
     }
 
-    private static void HelpNotificationsAndTransportLines(Transform hud) {
-      var silence = ScriptableObject.CreateInstance<SimpleAudioEvent>();
-      silence.clips = new AudioClip[0];
+    private static void HelpNotificationsAndTransportLines(Transform hud, AudioEvent silence) {
       HelpManager help = Add<HelpManager>("HelpManager");
       help.criticalCategory = Asset<HelpCategory>("Critical");
       help.aiControlledBuilding = Asset<HelpInfo>("AiControlledBuilding");

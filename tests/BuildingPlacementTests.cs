@@ -164,13 +164,21 @@ namespace ProjectAutomata.Tests
     public static T[] Rows<T>(Component screen) =>
       screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(row => row.cachedObject).OfType<T>().ToArray();
 
-    /// <summary>Clicks the screen's row of the item; the screen shows what follows in the next frame.</summary>
-    public static void ClickRow(Component screen, object item)
+    /// <summary>
+    /// Clicks the screen's row of the item (or the row's button of the given name); the screen shows what follows in the
+    /// next frame.
+    /// </summary>
+    public static void ClickRow(Component screen, object item, string button = null)
     {
-      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(row => row.cachedObject == item)
-        .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      var row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == item);
+      if (button == null) row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      else ClickButton(row, button);
       Step();
     }
+
+    /// <summary>Clicks the shown button of the given name among the object's children.</summary>
+    public static void ClickButton(Component under, string button) =>
+      under.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == button).onClick.Invoke();
 
     /// <summary>Clicks the button of the given name on the HUD's toolbar (MainUIToolbar).</summary>
     public static void Toolbar(string button) =>

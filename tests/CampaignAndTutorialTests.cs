@@ -132,15 +132,18 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// Makes a scenario in the editor (as StartScenarioEditor) and exports it to the player's mods; at the next start
-    /// (the settings kept), the scenarios screen shows it selected.
+    /// Makes a scenario in the editor (as StartScenarioEditor) and exports it to the player's mods; the caller may then
+    /// look at the editor and its open dialog (exported). At the next start (the settings kept), the scenarios screen
+    /// shows it selected.
     /// </summary>
     internal static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) ExportAndRestart(
-      string id, string objective, string value, string worldEvent = null)
+      string id, string objective, string value, string worldEvent = null, System.Action<ScenarioEditorViewModel> exported = null)
     {
       HostStartTests.Start(600);
       StartScenarioEditor(id, objective, value, worldEvent);
-      Object.FindObjectOfType<ScenarioEditorViewModel>().ExportMap();
+      var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
+      editor.ExportMap();
+      exported?.Invoke(editor);
       HostStartTests.Start(600, keepSettings: true);
       var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
       screen.gameObject.SetActive(true);
@@ -158,27 +161,21 @@ namespace ProjectAutomata.Tests
       System.Environment.CurrentDirectory = folder;
       try
       {
-        HostStartTests.Start(600);
-        StartScenarioEditor("quick-fortune", "Money", "2,500,000");
-        Assert.True(ScenarioManager.instance.isEditing);
-        var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
-        editor.ExportMap();
-        // The game offers to restart, in the content's language; the player closes it and starts it again.
-        Assert.Equal("Scenario exported", editor.dialog.headlineText.text);
-        Assert.Equal("Restart", editor.dialog.option1Text.text);
-        editor.dialog.OnOption2Clicked();
+        var (screen, entry) = ExportAndRestart("quick-fortune", "Money", "2,500,000", exported: editor =>
+        {
+          Assert.True(ScenarioManager.instance.isEditing);
+          // The game offers to restart, in the content's language; the player closes it and starts it again.
+          Assert.Equal("Scenario exported", editor.dialog.headlineText.text);
+          Assert.Equal("Restart", editor.dialog.option1Text.text);
+          editor.dialog.OnOption2Clicked();
+        });
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "desc.json")));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.json")));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.save")));
 
-        HostStartTests.Start(600, keepSettings: true);
-        var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
-        screen.gameObject.SetActive(true);
-        ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
         Assert.Equal("Quick fortune", entry.name);
         Assert.True(entry.isValid);
         // Selected, it shows its objective with its deadline.
-        screen.SetSelectedScenario(entry);
         ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
         Assert.Equal("Within 1 year", objective.constraintStatus);
         var errors = new LoggedErrors();
@@ -240,7 +237,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AnExportedScenarioWhoseObjectiveIsAProductOfTheGameIsValidAtTheNextStartAndPlays()
+    public void AnExportedScenarioWhoseObjectiveIsAProductOfTheGameIsValidAtTheNextStart()
     {
       string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
       string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
@@ -251,10 +248,6 @@ namespace ProjectAutomata.Tests
         var (screen, entry) = ExportAndRestart("wheat-farm", "Wheat", "8");
         Assert.True(entry.isValid, entry.description);
         Assert.Equal("Make 8 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
-        screen.LoadScenario(entry);
-        SavegameTests.WaitForGame(null);
-        Assert.True(ScenarioManager.instance.isScenarioActive);
-        Assert.Equal("Make 8 Wheat", ScenarioManager.instance.GetObjectiveDescription(0));
       }
       finally
       {

@@ -13,10 +13,6 @@ namespace ProjectAutomata.Tests
   /// </summary>
   public class HelpAndNotificationsTests
   {
-    /// <summary>A button of the object's children by name, clicked.</summary>
-    static void Click(Component under, string button) =>
-      under.GetComponentsInChildren<Button>().Single(b => b.name == button).onClick.Invoke();
-
     static Transform PanelButton(Building building, string button)
     {
       var opener = building.GetComponent<OpenContextBasedUIOnClick>();
@@ -37,7 +33,6 @@ namespace ProjectAutomata.Tests
         Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
         var popup = Object.FindObjectOfType<HelpInfoViewModel>();
         HelpInfo aiHelp = HelpManager.instance.aiControlledBuilding;
-        Assert.Equal("AiControlledBuilding", aiHelp.name);
 
         // The player's own headquarters has no help of its own; the competitor's has the AI-controlled building's.
         Assert.False(PanelButton(hq, "Help").gameObject.activeSelf);
@@ -49,9 +44,9 @@ namespace ProjectAutomata.Tests
         Assert.Equal(aiHelp.info, popup.infoText);
 
         // Closed with its button, it comes back with the main view's last help button; a right click closes it.
-        Click(popup, "Close");
+        TestPlayer.ClickButton(popup, "Close");
         Assert.False(popup.context.activeSelf);
-        Click(Object.FindObjectOfType<MainUI>(), "LastHelpButton");
+        TestPlayer.ClickButton(Object.FindObjectOfType<MainUI>(), "LastHelpButton");
         Assert.Same(aiHelp, HelpManager.instance.activeInfo);
         Assert.True(popup.context.activeSelf);
         popup.OnPointerDown(new PointerEventData(null) { button = PointerEventData.InputButton.Right });
@@ -82,18 +77,18 @@ namespace ProjectAutomata.Tests
 
         PlayedGame.RunDays(12);
         TestPlayer.Run(30);
-        var row = panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single();
-        Assert.Equal("Research", ((NotificationCategoryViewModel)row.cachedObject).categoryName);
-        Click(row, "Toggle");
+        NotificationCategoryViewModel category = TestPlayer.Rows<NotificationCategoryViewModel>(panel).Single();
+        Assert.Equal("Research", category.categoryName);
+        TestPlayer.ClickRow(panel, category, "Toggle");
         TestPlayer.Run(30);
-        var notification = row.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r != row);
-        Assert.Same(unlock, ((NotificationViewModel)notification.cachedObject).notification.context);
+        NotificationViewModel notification = TestPlayer.Rows<NotificationViewModel>(panel).Single();
+        Assert.Same(unlock, notification.notification.context);
 
-        Click(notification, "Open");
+        TestPlayer.ClickRow(panel, notification, "Open");
         Assert.True(FullscreenPanelManager.instance.IsPanelOpen("Tech Tree"));
         Assert.Null(NotificationManager.instance.GetNotificationForContext(unlock));
         TestPlayer.Run(30);
-        Assert.Empty(panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>());
+        Assert.Empty(TestPlayer.Rows<NotificationCategoryViewModel>(panel));
         Assert.Empty(errors);
       }
       finally

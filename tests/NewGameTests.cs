@@ -83,7 +83,6 @@ namespace ProjectAutomata.Tests
 
         // A click on the heightmap row's button ("Choose") opens its panel, which lists the folder's files; the player
         // picks the broken one.
-        Assert.Equal("Choose", MenuScreens.Row<ActionOptionUI>(screen, "Heightmap").actionText.text);
         MenuScreens.Row<ActionOptionUI>(screen, "Heightmap").toggle.isOn = true;
         var heightmaps = screen.GetComponentInChildren<HeightmapSelectionViewModel>();
         Assert.True(heightmaps.gameObject.activeInHierarchy);

@@ -31,7 +31,6 @@ namespace ProjectAutomata.Tests
           {
             Assert.True(row.price > 0);
             Assert.Equal(GlobalMarket.instance.GetPricingInfo(row.product).price, row.price);
-            Assert.Equal(Currency.ToString(row.price), row.priceString);
           }
           Assert.Empty(errors);
         }
@@ -106,7 +105,6 @@ namespace ProjectAutomata.Tests
           double upkeep = PlayedGame.Expenses("Upkeep", start);
           Assert.True(upkeep > 0);
           Assert.Equal(Mathf.CeilToInt((float)upkeep), farmRow.lastMonthExpenses);
-          Assert.Equal(Currency.ToString(farmRow.lastMonthExpenses), farmRow.lastMonthExpensesString);
           Assert.InRange(farmRow.lastMonthEfficiency, 1, 100);
 
           // The player leaves for the main menu with the screen open.

@@ -1,8 +1,6 @@
 using System.Linq;
-using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
 namespace ProjectAutomata.Tests
@@ -108,17 +106,15 @@ namespace ProjectAutomata.Tests
         RecipeBookUI book = Object.FindObjectOfType<RecipeBookUI>();
         Assert.NotNull(book);
         TestPlayer.Run(2);
-        Button Button(string name) => book.transform.Find(name).GetComponent<Button>();
 
         // Browsing: the factories' bakery lists bread; a click shows its recipe, whose flour icon leads on to flour's.
-        book.GetComponentsInChildren<DataBindingListElement>()
-          .Single(row => row.cachedObject is RecipeBookUI.Product product && product.productName == "Bread").GetComponent<Button>().onClick.Invoke();
+        TestPlayer.ClickRow(book, TestPlayer.Rows<RecipeBookUI.Product>(book).Single(product => product.productName == "Bread"));
         Assert.Equal("Bread", book.recipeUi.recipe.name);
         TestPlayer.Run(30);
         OpenProductTooltip flour = book.recipeUi.transform.Find("ingredient1").GetComponent<OpenProductTooltip>();
         flour.OnPointerClick(new PointerEventData(null) { button = PointerEventData.InputButton.Left });
         Assert.Equal("Flour", book.recipeUi.recipe.name);
-        Button("Back").onClick.Invoke();
+        TestPlayer.ClickButton(book, "Back");
         Assert.Equal("Bread", book.recipeUi.recipe.name);
 
         // Searching: three letters list the matches; Enter selects the first.
@@ -130,8 +126,7 @@ namespace ProjectAutomata.Tests
 
         // Building from the recipe: the farm that grows wheat.
         TestPlayer.Run(2);
-        Assert.True(Button("Build").gameObject.activeSelf);
-        Button("Build").onClick.Invoke();
+        TestPlayer.ClickButton(book, "Build");
         Building farm = TestPlayer.Asset<Building>("WheatFarm");
         Assert.Same(farm, BuildBuildingMode.instance.currentPrefab);
         TestPlayer.Click(TestPlayer.FindSpot(farm, region, BuildBuildingMode.instance.rotation));

@@ -54,7 +54,8 @@ namespace ProjectAutomata.Tests
         Assert.True(Console.ExecuteCommand("advance_town " + town.settlementName));
         var tab = PlayedGame.OpenTab(town.region.regionalBuilding, "Town").GetComponent<SettlementUiViewModel>();
         Assert.Equal(town.population, tab.population);
-        Assert.Contains(tab.prosperity, new[] { tab.stagnatingText, tab.growingText, tab.prosperingText, tab.bloatedText, tab.waitingText });
+        // The town has bought no goods yet: it stagnates.
+        Assert.Equal(tab.stagnatingText, tab.prosperity);
         Assert.Equal("Bread", tab.seekedProduct.Single().productName);
         Assert.False(tab.isPrAndMarketingEventActive);
         Engine.Step();
@@ -95,8 +96,8 @@ namespace ProjectAutomata.Tests
         errors = new LoggedErrors();
         GameObject tab = PlayedGame.OpenTab(warehouse, "Dispatch");
         Engine.Step();
-        WarehouseDispatchViewModel Row(string section) => tab.transform.Find(section).GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
-          .Select(r => r.cachedObject).OfType<WarehouseDispatchViewModel>().Single(d => d.targetBuilding == mill);
+        WarehouseDispatchViewModel Row(string section) =>
+          TestPlayer.Rows<WarehouseDispatchViewModel>(tab.transform.Find(section)).Single(d => d.targetBuilding == mill);
         // The mill brings its flour and takes its wheat, among the factories.
         Assert.Equal("Flour", Row("PUSH").productName);
         Assert.Contains(Row("PULL"), tab.GetComponentsInChildren<WarehouseUIViewModel>().Single(v => v.dispatchType == Warehouse.Operation.PULL)
@@ -148,14 +149,13 @@ namespace ProjectAutomata.Tests
 
         GameObject tab = PlayedGame.OpenTab(mill, "Storage");
         Engine.Step();
-        GameObject Row(ProductDefinition product) => tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
-          .Single(r => ((ProductStorageUIView.ProductUIViewModel)r.cachedObject).product == product).gameObject;
-        Assert.Equal(6, ((ProductStorageUIView.ProductUIViewModel)Row(flour).GetComponent<UI.DataBindings.DataBindingListElement>().cachedObject).amount);
-        Click(Row(wheat), "Dump");
+        ProductStorageUIView.ProductUIViewModel Row(ProductDefinition product) =>
+          TestPlayer.Rows<ProductStorageUIView.ProductUIViewModel>(tab.transform).Single(r => r.product == product);
+        Assert.Equal(6, Row(flour).amount);
+        TestPlayer.ClickRow(tab.transform, Row(wheat), "Dump");
         Assert.Equal(0, mill.storage.Count(wheat));
 
-        Assert.True(Row(flour).transform.Find("SendToWarehouse").gameObject.activeSelf);
-        Click(Row(flour), "SendToWarehouse");
+        TestPlayer.ClickRow(tab.transform, Row(flour), "SendToWarehouse");
         for (int day = 0; day < 20 && warehouse.storage.Count(flour) < 6; day++) PlayedGame.RunDays(1);
         Assert.Equal(6, warehouse.storage.Count(flour));
         Assert.Equal(0, mill.storage.Count(flour));
@@ -164,7 +164,7 @@ namespace ProjectAutomata.Tests
         mill.storage.Put(flour, 2, Player.humanPlayer);
         tab = PlayedGame.OpenTab(mill, "Storage");
         Engine.Step();
-        Click(Row(flour), "PickDestination");
+        TestPlayer.ClickRow(tab.transform, Row(flour), "PickDestination");
         var destinations = mill.GetComponent<OpenContextBasedUIOnClick>().alreadyExistingUI.GetComponentInChildren<DestinationsPanelViewModel>();
         Assert.Same(flour, destinations.selectedSlot.product);
         Assert.True(destinations.destinationSelectionPopupVisible);
@@ -175,11 +175,8 @@ namespace ProjectAutomata.Tests
       }
     }
 
-    static void Click(GameObject row, string button) => row.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-
     /// <summary>Clicks the option of the given name among the pull modes of the warehouse's dispatch tab.</summary>
     static void ClickPullMode(GameObject tab, string mode) =>
-      tab.transform.Find("PULL/PullModes").GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
-        .Single(r => ((WarehouseUIViewModel.AWHPullModeOption)r.cachedObject).name == mode).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      TestPlayer.ClickRow(tab.transform, TestPlayer.Rows<WarehouseUIViewModel.AWHPullModeOption>(tab.transform).Single(o => o.name == mode));
   }
 }

@@ -152,7 +152,7 @@ namespace ProjectAutomata
 
         private void OnDisable()
         {
-            if (TimeManager.instance != null)
+            if (TimeManager.instance)
                 TimeManager.instance.onDayEnd -= UpdateValues;
 
         }

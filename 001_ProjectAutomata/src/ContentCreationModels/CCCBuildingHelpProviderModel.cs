@@ -4,9 +4,8 @@ using ProjectAutomata;
 namespace ProjectAutomata.ContentCreationModels
 {
     /// <summary>
-    /// The help text is a HelpInfo asset resolved by name.
+    /// Has no component attribute. The help text is a HelpInfo asset resolved by name.
     /// </summary>
-    [ContentCreationComponentModel(componentType = typeof(BuildingHelpProvider))]
     public class CCCBuildingHelpProviderModel : ContentCreationComponentModel<BuildingHelpProvider>
     {
         public string help;

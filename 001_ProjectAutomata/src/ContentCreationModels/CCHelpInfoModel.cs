@@ -1,6 +1,5 @@
 namespace ProjectAutomata.ContentCreationModels
 {
-    [ContentCreationModel(entityType = typeof(HelpInfo))]
     public class CCHelpInfoModel : CCSingleSOModel<HelpInfo>
     {
         public string guid;
