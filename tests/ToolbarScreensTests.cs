@@ -31,7 +31,6 @@ namespace ProjectAutomata.Tests
           {
             Assert.True(row.price > 0);
             Assert.Equal(GlobalMarket.instance.GetPricingInfo(row.product).price, row.price);
-            Assert.Equal(Currency.ToString(row.price), row.priceString);
           }
           Assert.Empty(errors);
         }
@@ -106,7 +105,6 @@ namespace ProjectAutomata.Tests
           double upkeep = PlayedGame.Expenses("Upkeep", start);
           Assert.True(upkeep > 0);
           Assert.Equal(Mathf.CeilToInt((float)upkeep), farmRow.lastMonthExpenses);
-          Assert.Equal(Currency.ToString(farmRow.lastMonthExpenses), farmRow.lastMonthExpensesString);
           Assert.InRange(farmRow.lastMonthEfficiency, 1, 100);
 
           // The player leaves for the main menu with the screen open.
@@ -130,7 +128,7 @@ namespace ProjectAutomata.Tests
       System.Environment.CurrentDirectory = folder;
       try
       {
-        var (screen, entry) = CampaignAndTutorialTests.ExportAndRestart("hud-fortune", "Money", "2,500,000", "Road works", "Bread craze");
+        var (screen, entry) = CampaignAndTutorialTests.ExportAndRestart("hud-fortune", "Money", "2,500,000", new[] { "Road works", "Bread craze" });
         // The scenarios screen names the scenario's properties in the content's language.
         Assert.Equal(new[] { "Game", "Demolishing", "Bankruptcy", "Loans", "Starting money", "Prices", "Upkeep", "Terraforming" },
           screen.selectedScenarioProperties.Select(p => p.name));

@@ -83,11 +83,10 @@ namespace ProjectAutomata.Tests
         PrAndMarketingWorldEventViewModel view = TestPlayer.Rows<PrAndMarketingWorldEventViewModel>(panel).Single();
         TestPlayer.ClickRow(panel, view);
         Assert.True(view.expanded);
-        Transform row = panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == view).transform;
-        Assert.True(row.Find("Effects").gameObject.activeSelf);
+        Assert.True(panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == view).transform.Find("Effects").gameObject.activeSelf);
         Vector3 hall = town.buildings.contractTarget.building.transform.position;
         Assert.True(Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) > 10f);
-        row.Find("MoveCamera").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        TestPlayer.ClickRow(panel, view, "MoveCamera");
         Assert.True(TestPlayer.Run(300, () => Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) < 1f));
       }
       finally
