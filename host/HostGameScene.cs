@@ -256,7 +256,7 @@ namespace Host {
       Companies(human.gameObject, hud.transform);
       BudgetScreens(hud.transform, budget);
       Shares(human.gameObject, hud.transform);
-      StaticPanels(windows, hud.transform);
+      StaticPanels(windows, hud.transform, toolbar.transform);
       HostInput.Game();
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.

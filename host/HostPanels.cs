@@ -33,8 +33,7 @@ namespace Host {
       // prefab wires it.
       GameObject recipe = Content("RecipePanel");
       var recipeView = recipe.AddComponent<RecipeUserUIView>();
-      var addModule = HostIndustry.Child<UnityEngine.UI.Button>("AddModule", recipe.transform);
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(addModule.onClick, recipeView.AddModule);
+      AddButton(recipe.transform, "AddModule", recipeView.AddModule);
       HostScenes.RecipeTabProduct(recipe);
 
       GameObject depots = Content("DepotsPanel");
@@ -118,6 +117,32 @@ namespace Host {
       leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(T).GetProperty(member));
       leaf.enableDisableTarget = target;
       return leaf;
+    }
+
+    /// <summary>A button under the parent whose click calls the action, as the prefab wires it.</summary>
+    internal static void AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action) =>
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<UnityEngine.UI.Button>(name, parent).onClick, action);
+
+    /// <summary>
+    /// The object's click (its button's) calls the method of what the target binding holds, with the member of what the
+    /// argument binding holds (what it holds if no member is named; no argument if none), through a data binding invoker.
+    /// Of a method with overloads, the one that takes the parameter type given.
+    /// </summary>
+    internal static GameObject Click(GameObject go, DataBinding target, string method, DataBinding argument = null, string member = null, System.Type parameter = null) {
+      var invoker = go.AddComponent<DataBindingInvoker>();
+      invoker.targetBinding = target;
+      System.Type type = target.targetType.type;
+      invoker.targetMethod = SerializableMethodInfo.Get(parameter == null ? type.GetMethod(method) : type.GetMethod(method, new[] { parameter }));
+      invoker.argumentLeaves = argument == null ? new DataBindingInvoker.ArgumentLeaf[0] : new[] {
+        new DataBindingInvoker.ArgumentLeaf { binding = argument, isDirectBinding = member == null, fieldProperty = member == null ? null : Member(argument.targetType.type, member) }
+      };
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(go.AddComponent<UnityEngine.UI.Button>().onClick, invoker.Invoke);
+      return go;
+    }
+
+    /// <summary>A button under the parent for each method, named after it, whose click calls it on what the binding holds.</summary>
+    internal static void Buttons(Transform parent, DataBinding target, params string[] methods) {
+      foreach (string method in methods) Click(HostIndustry.Child<RectTransform>(method, parent).gameObject, target, method);
     }
 
     /// <summary>The object's data binding root, bound to its own component T, as the leaves under it read it.</summary>

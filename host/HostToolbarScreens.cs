@@ -6,6 +6,7 @@
 // analysis; its products half: what was produced, its value and costs). The scenarios' texts (no content model): one
 // asset that the scenarios screen and the scenario panel read, which the menu's localization table fills from the
 // content's language (its keys: scenariolocalizations.scenario.*).
+using System.Linq;
 using ProjectAutomata;
 using UI.DataBindings;
 using UnityEngine;
@@ -34,15 +35,20 @@ namespace Host {
       DataBinding scenarioBinding = HostPanels.Bind<ScenarioPanelViewModel>(scenarioPanel);
       foreach (string categories in new[] { "objectiveCategories", "eventCategories" }) {
         GameObject category = HostPanels.List(scenarioPanel.transform, categories, scenarioBinding, categories);
+        HostPanels.Click(category, category.GetComponent<DataBindingListElement>(), "ToggleMinimized");
         HostPanels.List(category.transform, "Entries", category.GetComponent<DataBindingListElement>(), "elements");
       }
       HostPanels.List(scenarioPanel.transform, "Properties", scenarioBinding, "properties");
+      HostPanels.AddButton(scenarioPanel.transform, "ObjectivesTab", scenario.OpenObjectivesTab);
+      HostPanels.AddButton(scenarioPanel.transform, "PropertiesTab", scenario.OpenPropertiesTab);
+      HostPanels.AddButton(scenarioPanel.transform, "Minimize", scenario.ToggleMinimized);
       ToolbarButton(scenarioPanel, toolbar).onlyForScenario = true;
 
       GameObject market = Child("StateTradePanel", hud, false);
       StateTradeProductsPanelUI trade = Add<StateTradeProductsPanelUI>(market);
       DataBinding tradeBinding = HostPanels.Bind<StateTradeProductsPanelUI>(market);
-      HostPanels.List(market.transform, "Categories", tradeBinding, "categoryViewModels");
+      GameObject tradeCategory = HostPanels.List(market.transform, "Categories", tradeBinding, "categoryViewModels");
+      HostPanels.Click(tradeCategory, tradeBinding, "SelectCategory", tradeCategory.GetComponent<DataBindingListElement>());
       trade.listBinding = HostPanels.List(market.transform, "Products", tradeBinding, "productViewModels").transform.parent.GetComponent<DataBindingListLeaf>();
       trade.contentAnimationSet = Add<AnimationSet>(market);
       ToolbarButton(market, toolbar).onlyWithState = true;
@@ -50,29 +56,49 @@ namespace Host {
       GameObject shops = Child("ShopsOverview", hud, false);
       Add<ShopsOverviewUIView>(shops);
       DataBinding shopsBinding = HostPanels.Bind<ShopsOverviewUIView>(shops);
-      HostPanels.List(shops.transform, "Towns", shopsBinding, "settlements");
+      GameObject town = HostPanels.List(shops.transform, "Towns", shopsBinding, "settlements");
+      HostPanels.Click(town, shopsBinding, "OnSettlementCategorySelected", town.GetComponent<DataBindingListElement>());
       HostPanels.List(shops.transform, "Shops", shopsBinding, "selectedShops");
       ToolbarButton(shops, toolbar);
 
       // The production overview: its halves on its object, the products half before the switch, which wakes it on its
-      // first category.
+      // first category. The products half shows all products, as the switch has it: it lists them as it wakes, before
+      // the switch.
       GameObject production = Child("ProductionPanel", hud, false);
       SerializedData.Set(Add<BuildingInfoUIView>(production), "analysisItems", new AnalysisItems {
         upkeep = Asset<AnalysisItemDefinition>("BuildingUpkeep"), dispatchCost = Asset<AnalysisItemDefinition>("DispatchCost"),
         produced = Asset<AnalysisItemDefinition>("UnitsProduced"), efficiency = Asset<AnalysisItemDefinition>("BuildingEfficiency")
       });
-      Add<ProductInfoUIView>(production).entryColorPalette =
+      ProductInfoUIView products = Add<ProductInfoUIView>(production);
+      products.entryColorPalette =
         new ProductInfoUIView.EntryColorPalette { zeroEntryColor = Color.white, positiveEntryColor = Color.green, negativeEntryColor = Color.red };
-      Add<ProductionPanelUI>(production);
+      products.ShowAllProducts = true;
+      ProductionPanelUI panel = Add<ProductionPanelUI>(production);
+      // Each half's categories, whose click selects one, and its collections of the category selected (a header button
+      // for each column it sorts by), a row each.
       foreach (DataBinding half in new[] { HostPanels.Bind<BuildingInfoUIView>(production), HostPanels.Bind<ProductInfoUIView>(production) }) {
         string prefix = half.targetType.type == typeof(BuildingInfoUIView) ? "Building" : "Product";
-        HostPanels.List(production.transform, prefix + "Categories", half, prefix == "Building" ? "categories" : "allowedCategories");
+        GameObject productionCategory = HostPanels.List(production.transform, prefix + "Categories", half, prefix == "Building" ? "categories" : "allowedCategories");
+        HostPanels.Click(productionCategory, half, "SelectCategory", productionCategory.GetComponent<DataBindingListElement>(), "dataCategory");
         GameObject collection = HostPanels.List(production.transform, prefix + "s", half, "selectedCollections");
-        HostPanels.List(collection.transform, "Rows", collection.GetComponent<DataBindingListElement>(), "views");
+        var collectionBinding = collection.GetComponent<DataBindingListElement>();
+        HostPanels.Buttons(collection.transform, collectionBinding,
+          collectionBinding.targetType.type.GetMethods().Where(m => m.Name.StartsWith("OrderBy")).Select(m => m.Name).ToArray());
+        GameObject row = HostPanels.List(collection.transform, "Rows", collectionBinding, "views");
+        if (prefix != "Building") continue;
+        // The buildings' switches: all of a collection's, and a row's building.
+        HostPanels.Buttons(collection.transform, collectionBinding, "ToggleAll", "EnableAll", "DisableAll");
+        HostPanels.Buttons(row.transform, row.GetComponent<DataBindingListElement>(), "ToggleBuilding", "EnableBuilding", "DisableBuilding");
       }
-      WindowManager windows = Object.FindObjectOfType<WindowManager>();
-      windows.panels.economy = production;
-      ToolbarButton(production, toolbar, () => windows.OpenStaticPanel(StaticPanelType.Economy));
+      // The switch between the halves, the products half's periods and its choice of all products or the player's.
+      HostPanels.AddButton(production.transform, "ShowBuildings", panel.ShowBuildings);
+      HostPanels.AddButton(production.transform, "ShowProducts", panel.ShowProducts);
+      HostPanels.AddButton(production.transform, "TimeFilterLifetime", products.TimeFilterLifetime);
+      HostPanels.AddButton(production.transform, "TimeFilterThisMonth", products.TimeFilterThisMonth);
+      HostPanels.AddButton(production.transform, "TimeFilterLastMonth", products.TimeFilterLastMonth);
+      HostPanels.AddButton(production.transform, "TimeFilterLastTwelveMonths", products.TimeFilterLastTwelveMonths);
+      HostPanels.AddButton(production.transform, "ToggleShowAll", products.ToggleShowAll);
+      ToolbarButton(production, toolbar, () => WindowManager.instance.OpenStaticPanel(StaticPanelType.Economy));
     }
 
     /// <summary>The toolbar's button (the screen's name and "Button") that opens the screen, or closes it while it is open.</summary>

@@ -59,8 +59,10 @@ namespace Host {
       // Browsing: each category lists its buildings, each building the products it makes; a click selects one.
       GameObject category = HostPanels.List(go.transform, "Categories", binding, "categories");
       GameObject building = HostPanels.List(category.transform, "Buildings", category.GetComponent<DataBindingListElement>(), "subCategories");
-      SelectOnClick(HostPanels.List(building.transform, "Products", building.GetComponent<DataBindingListElement>(), "products"), binding, null);
-      SelectOnClick(HostPanels.List(go.transform, "SearchResults", binding, "searchResults"), binding, typeof(RecipeBookUI.SearchResult).GetField("product"));
+      GameObject products = HostPanels.List(building.transform, "Products", building.GetComponent<DataBindingListElement>(), "products");
+      HostPanels.Click(products, binding, "SelectProduct", products.GetComponent<DataBindingListElement>(), null, typeof(RecipeBookUI.Product));
+      GameObject result = HostPanels.List(go.transform, "SearchResults", binding, "searchResults");
+      HostPanels.Click(result, binding, "SelectProduct", result.GetComponent<DataBindingListElement>(), "product", typeof(RecipeBookUI.Product));
 
       book.recipeUi = Add<RecipeUIViewHelper>(Child("Recipe", go.transform, true));
       DataBinding recipe = HostPanels.Bind<RecipeUIViewHelper>(book.recipeUi.gameObject);
@@ -85,15 +87,34 @@ namespace Host {
       Add<Button>(Child("Close", go.transform, true)).onClick.AddListener(() => go.SetActive(false));
 
       ToolbarButton(go, toolbar, () => WindowManager.instance.OpenStaticPanel(StaticPanelType.RecipeBook));
-      ToolbarButton(Object.FindObjectOfType<Campaign.CampaignController>().helpPanelViewModel.gameObject, toolbar,
-        () => WindowManager.instance.OpenStaticPanel(StaticPanelType.Help));
     }
 
-    /// <summary>The window manager's static panels that the scene holds: the recipe book, the help panel and the tech tree screen.</summary>
-    private static void StaticPanels(WindowManager windows, Transform hud) {
+    /// <summary>
+    /// The window manager's static panels that the scene holds: the production overview, the recipe book, the help panel
+    /// (the campaign's) and the tech tree screen.
+    /// </summary>
+    private static void StaticPanels(WindowManager windows, Transform hud, Transform toolbar) {
+      windows.panels.economy = hud.Find("ProductionPanel").gameObject;
       windows.panels.recipeBook = hud.Find("RecipeBook").gameObject;
-      windows.panels.help = Object.FindObjectOfType<Campaign.CampaignController>().helpPanelViewModel.gameObject;
+      windows.panels.help = HelpPanel(Object.FindObjectOfType<Campaign.CampaignController>().helpPanelViewModel, toolbar);
       windows.panels.techTree = hud.Find("TechTree").gameObject;
+    }
+
+    /// <summary>
+    /// The help panel, closed until the toolbar's button opens it, as the recipe book's lists: its categories, each with
+    /// its entries (a click selects one), and the entry selected, its title and its body's parts.
+    /// </summary>
+    private static GameObject HelpPanel(HelpPanelViewModel help, Transform toolbar) {
+      DataBinding binding = HostPanels.Bind<HelpPanelViewModel>(help.gameObject);
+      GameObject category = HostPanels.List(help.transform, "Categories", binding, "categoriesViewModels");
+      var categoryBinding = category.GetComponent<DataBindingListElement>();
+      HostPanels.Click(category, binding, "SelectCategory", categoryBinding);
+      GameObject entry = HostPanels.List(category.transform, "Entries", categoryBinding, "enabledEntriesViewModels");
+      HostPanels.Click(entry, categoryBinding, "SelectEntry", entry.GetComponent<DataBindingListElement>());
+      GameObject selected = HostPanels.List(help.transform, "SelectedEntries", binding, "selectedEntries");
+      HostPanels.List(selected.transform, "Content", selected.GetComponent<DataBindingListElement>(), "content");
+      ToolbarButton(help.gameObject, toolbar, () => WindowManager.instance.OpenStaticPanel(StaticPanelType.Help));
+      return help.gameObject;
     }
 
     /// <summary>The recipe tab's icon of what the building makes (a data binding hands it the product), which opens the product's tooltip.</summary>
@@ -101,24 +122,10 @@ namespace Host {
       HostPanels.Leaf(HostPanels.Bind<RecipeUserUIView>(tab), "currentOutputDefinition", ProductIcon("Product", tab.transform), "product");
 
     /// <summary>A product icon: hovered, it opens the product's tooltip above it; clicked, the product in the recipe book.</summary>
-    private static OpenProductTooltip ProductIcon(string name, Transform parent) {
+    internal static OpenProductTooltip ProductIcon(string name, Transform parent) {
       OpenProductTooltip icon = HostIndustry.Child<OpenProductTooltip>(name, parent);
       icon.positionOffset = new Vector2(0, 40);
       return icon;
-    }
-
-    /// <summary>A click on a list's element (its product, or the member of it that holds the product) selects it in the recipe book.</summary>
-    private static void SelectOnClick(GameObject element, DataBinding book, System.Reflection.FieldInfo product) {
-      DataBindingInvoker invoker = Add<DataBindingInvoker>(element);
-      invoker.targetBinding = book;
-      invoker.targetMethod = SerializableMethodInfo.Get(typeof(RecipeBookUI).GetMethod("SelectProduct", new[] { typeof(RecipeBookUI.Product) }));
-      invoker.argumentLeaves = new[] {
-        new DataBindingInvoker.ArgumentLeaf {
-          binding = element.GetComponent<DataBindingListElement>(), isDirectBinding = product == null,
-          fieldProperty = product == null ? null : SerializableFieldPropertyInfo.Get(product)
-        }
-      };
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(Add<Button>(element).onClick, invoker.Invoke);
     }
   }
 }

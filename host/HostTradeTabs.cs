@@ -12,7 +12,6 @@ using ProjectAutomata;
 using UI;
 using UI.DataBindings;
 using UnityEngine;
-using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Host {
@@ -76,7 +75,7 @@ namespace Host {
       GameObject good = List(storage.transform, "Products", stored, "products");
       var goodBinding = good.GetComponent<DataBindingListElement>();
       GameObject Child(string name) => HostIndustry.Child<RectTransform>(name, good.transform).gameObject;
-      Leaf(goodBinding, "product", Child("Icon").AddComponent<OpenProductTooltip>(), "product");
+      Leaf(goodBinding, "product", HostScenes.ProductIcon("Icon", good.transform), "product");
       Click(Child("Dump"), stored, "Dump", goodBinding, "product");
       Shown<ProductStorageUIView.ProductUIViewModel>(goodBinding, "canSendToWarehouse",
         Click(Child("SendToWarehouse"), stored, "SendToWarehouse", goodBinding, "product"));
@@ -97,25 +96,6 @@ namespace Host {
         ProductStorageUIView storage = module.GetComponent<ProductStorageUIView>();
         if (storage) storage.destinationsModule = loaded.OfType<BuildingPanelModule>().Single(m => m.GetComponent<DestinationsPanelViewModel>());
       }
-    }
-
-    /// <summary>A button under the parent whose click calls the action, as the prefab wires it.</summary>
-    private static void AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action) =>
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<Button>(name, parent).onClick, action);
-
-    /// <summary>
-    /// The object's click (its button's) calls the method of what the target binding holds, with the member of what the
-    /// argument binding holds (what it holds if no member is named; no argument if none), through a data binding invoker.
-    /// </summary>
-    internal static GameObject Click(GameObject go, DataBinding target, string method, DataBinding argument = null, string member = null) {
-      var invoker = go.AddComponent<DataBindingInvoker>();
-      invoker.targetBinding = target;
-      invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
-      invoker.argumentLeaves = argument == null ? new DataBindingInvoker.ArgumentLeaf[0] : new[] {
-        new DataBindingInvoker.ArgumentLeaf { binding = argument, isDirectBinding = member == null, fieldProperty = member == null ? null : Member(argument.targetType.type, member) }
-      };
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(go.AddComponent<Button>().onClick, invoker.Invoke);
-      return go;
     }
   }
 }

@@ -172,6 +172,10 @@ namespace ProjectAutomata.Tests
       Step();
     }
 
+    /// <summary>Clicks the button of the given name among the object's children.</summary>
+    public static void Click(Component under, string button) =>
+      under.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == button).onClick.Invoke();
+
     /// <summary>Clicks the button of the given name on the HUD's toolbar (MainUIToolbar).</summary>
     public static void Toolbar(string button) =>
       Object.FindObjectsOfType<MainUIToolButton>().Single(b => b.name == button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();

@@ -6,8 +6,8 @@ using Xunit;
 namespace ProjectAutomata.Tests
 {
   /// <summary>
-  /// The screens that the HUD's toolbar opens: the State's market, the towns' shops, the production overview and a
-  /// running scenario's panel, each with what the running game gives it.
+  /// The screens that the HUD's toolbar opens: the State's market, the towns' shops, the production overview, the help
+  /// panel and a running scenario's panel, each with what the running game gives it, as the player clicks their rows.
   /// </summary>
   public class ToolbarScreensTests
   {
@@ -23,7 +23,7 @@ namespace ProjectAutomata.Tests
         {
           TestPlayer.Toolbar("StateTradePanelButton");
           var market = Object.FindObjectOfType<StateTradeProductsPanelUI>();
-          market.SelectCategory(market.categoryViewModels.Single(c => c.categoryName == "Food"));
+          TestPlayer.ClickRow(market, TestPlayer.Rows<StateTradeProductsPanelUI.CategoryViewModel>(market).Single(c => c.categoryName == "Food"));
           TestPlayer.Run(30);
           GlobalMarketProductViewModel[] rows = TestPlayer.Rows<GlobalMarketProductViewModel>(market);
           Assert.Equal(new[] { "Bread", "Flour" }, rows.Select(r => r.productName).OrderBy(n => n));
@@ -58,7 +58,7 @@ namespace ProjectAutomata.Tests
           SettlementSideBarCategory[] towns = TestPlayer.Rows<SettlementSideBarCategory>(shops);
           Assert.Equal(SettlementManager.instance.settlements.Select(s => s.settlementName), towns.Select(t => t.elementName));
           SettlementBase town = SettlementManager.instance.settlements.First(s => s.buildings.shops.Count > 0);
-          shops.OnSettlementCategorySelected(towns.Single(t => t.elementName == town.settlementName));
+          TestPlayer.ClickRow(shops, towns.Single(t => t.elementName == town.settlementName));
           TestPlayer.Run(30);
           Assert.Equal(town.buildings.shops, TestPlayer.Rows<Shop>(shops));
           Assert.Empty(errors);
@@ -87,10 +87,15 @@ namespace ProjectAutomata.Tests
           TestPlayer.Toolbar("ProductionPanelButton");
           Assert.True(WindowManager.instance.panels.economy.activeSelf);
           var products = Object.FindObjectOfType<ProductInfoUIView>();
-          products.TimeFilterLifetime();
-          products.SelectCategory(PlayedGame.Asset<ProductCategory>("Crops"));
           TestPlayer.Run(30);
-          // The products half: the farm's crop (two fields of 4), and what growing it cost.
+          // The products half opens on its first category, with all its products.
+          Assert.Equal(new[] { "Iron Ore", "Coal" }, TestPlayer.Rows<ProductAnalysisView>(products).Select(r => r.productName));
+          ProductionUICategory Category(string name) => TestPlayer.Rows<ProductionUICategory>(products).Single(c => c.name == name);
+          TestPlayer.Click(products, "TimeFilterLifetime");
+          TestPlayer.ClickRow(products, Category("Crops"));
+          TestPlayer.Run(30);
+          // The products half: the farm's crop (two fields of 4) over the game's lifetime, and what growing it cost.
+          Assert.True(products.isLifetimeFilterSelected);
           ProductAnalysisView wheat = TestPlayer.Rows<ProductAnalysisView>(products).Single();
           Assert.Equal("Wheat", wheat.productName);
           Assert.Equal(8, wheat.producedAmount);
@@ -98,7 +103,7 @@ namespace ProjectAutomata.Tests
 
           // The buildings half, from the buildings' analysis: the farm's month of upkeep, what the player paid for it.
           var buildings = Object.FindObjectOfType<BuildingInfoUIView>();
-          buildings.SelectCategory(PlayedGame.Asset<BuildingCategory>("Farms"));
+          TestPlayer.ClickRow(buildings, Category("Farms"));
           TestPlayer.Run(30);
           BuildingAnalysisView[] rows = TestPlayer.Rows<BuildingAnalysisView>(buildings);
           Assert.Equal(3, rows.Length);
@@ -113,6 +118,41 @@ namespace ProjectAutomata.Tests
           MainMenu.instance.ReturnToMainMenu();
           MainMenu.instance.dialog.OnOption1Clicked();
           Assert.True(TestPlayer.Run(600, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
+          Assert.Empty(errors);
+        }
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheHelpPanelListsTheHelpTheAssistantOpensAndShowsTheEntryClicked()
+    {
+      SavegameTests.StartNewGame("42", new System.Collections.Generic.Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" }, { "Assistant", "On" } });
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Run(30);
+        using (var errors = new LoggedErrors())
+        {
+          TestPlayer.Toolbar("HelpPanelButton");
+          var help = Object.FindObjectOfType<HelpPanelViewModel>();
+          TestPlayer.Run(30);
+          // The assistant's first step opens the help on the map layers, under its category; none is selected yet.
+          HelpPanelCategoryViewModel basics = Assert.Single(TestPlayer.Rows<HelpPanelCategoryViewModel>(help));
+          Assert.Equal("Basics", basics.title);
+          Transform selected = help.transform.Find("SelectedEntries");
+          Assert.Empty(TestPlayer.Rows<HelpPanelEntryViewModel>(selected));
+          // A click on the entry shows its title and body; one on the category selects it.
+          TestPlayer.ClickRow(help, Assert.Single(TestPlayer.Rows<HelpPanelEntryViewModel>(help)));
+          TestPlayer.Run(30);
+          Assert.Equal("Map layers", Assert.Single(TestPlayer.Rows<HelpPanelEntryViewModel>(selected)).title);
+          Assert.StartsWith("The map layers panel shows one overlay", Assert.Single(TestPlayer.Rows<HelpPanelEntryContentViewModel>(selected)).text);
+          Assert.False(basics.isSelected);
+          TestPlayer.ClickRow(help, basics);
+          Assert.True(basics.isSelected);
           Assert.Empty(errors);
         }
       }
