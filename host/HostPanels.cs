@@ -36,16 +36,26 @@ namespace Host {
       AddButton(recipe.transform, "AddModule", recipeView.AddModule);
       HostScenes.RecipeTabProduct(recipe);
 
+      // The depots tab: a button for each depot, whose click starts building it.
       GameObject depots = Content("DepotsPanel");
       depots.AddComponent<MultiModuleOwnerButtonsViewModel>();
-      List(depots.transform, "Buttons", Bind<MultiModuleOwnerButtonsViewModel>(depots), "modulePrefabs");
+      GameObject depot = List(depots.transform, "Buttons", Bind<MultiModuleOwnerButtonsViewModel>(depots), "modulePrefabs");
+      Click(depot, depot.GetComponent<DataBindingListElement>(), "Build");
 
       GameObject region = Content("RegionPanel");
       region.AddComponent<RegionTabViewModel>();
 
+      // The advancement tab: its contracts (a click shows one; each paid off with its button), the shops the town may
+      // build next (a click picks one), and its buttons that hide the contract shown and cancel the advancement.
       GameObject advancement = Content("AdvancementPanel");
       advancement.AddComponent<SettlementAdvancementUIView>();
-      List(advancement.transform, "Contracts", Bind<SettlementAdvancementUIView>(advancement), "contracts");
+      DataBinding advancing = Bind<SettlementAdvancementUIView>(advancement);
+      GameObject contract = List(advancement.transform, "Contracts", advancing, "contracts");
+      Click(contract, advancing, "ShowContract", contract.GetComponent<DataBindingListElement>());
+      Buttons(contract.transform, contract.GetComponent<DataBindingListElement>(), "PayOutContract");
+      GameObject shop = List(advancement.transform, "Shops", advancing, "possibleShops");
+      Click(shop, shop.GetComponent<DataBindingListElement>(), "SelectShop");
+      Buttons(advancement.transform, advancing, "HideContract", "CancelAdvancement");
 
       // The contracts tabs: the headquarters' (the player's delivery contracts, and the advancements of the player's towns
       // with their contracts) and a town hall's (the town's contract on offer).
@@ -54,10 +64,13 @@ namespace Host {
       List(contracts.transform, "Contracts", Bind<PlayerContractsUIView>(contracts), "contracts");
       GameObject advancements = HostIndustry.Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
       GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
-      List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
+      Buttons(town.transform, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
+      GameObject townContract = List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
+      Buttons(townContract.transform, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
       Content("TownContractsPanel").AddComponent<SettlementContractsUIView>();
 
-      // The destinations tab's slots, a row each: the product picked for it and the depot it is sent from.
+      // The destinations tab's slots, a row each: the product picked for it and the depots it may be sent from (a click
+      // picks one), with its buttons.
       var destinations = Resources.Load<GameObject>("HostPrefabs/DestinationsPanel");
       // The tab's data binding is the one HostIndustry gave it for the destinations list's filter.
       DataBinding tab = destinations.GetComponent<DataBindingGameObjectComponentRoot>();
@@ -66,6 +79,10 @@ namespace Host {
       Leaf(row.GetComponent<DataBindingListElement>(), null, slot, "slot");
       Leaf(tab, "destinationsManager", slot, "destinationsManager");
       Leaf(row.GetComponent<DataBindingListElement>(), null, row.AddComponent<ShowTransportLineOnHover>(), "destinationSlot");
+      DataBinding slotView = Bind<ManualDestinationSlotViewModel>(row);
+      GameObject source = List(row.transform, "Sources", slotView, "sources");
+      Click(source, slotView, "SetSourcePrefab", source.GetComponent<DataBindingListElement>(), "sourcePrefab");
+      Buttons(row.transform, slotView, "Clear", "LookAtDestination", "ToggleTemplatePause", "ToggleFillVehicles", "ToggleAutoMaxAmount");
       return new Object[] { efficiency, recipe, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") }
         .Concat(TradeTabs());
     }

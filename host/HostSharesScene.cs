@@ -1,7 +1,7 @@
 // The company shares' part of the scene "game": the warning the player gets when a competitor buys shares of the
-// company; the HUD's players panel, closed until the player opens it, which lists the companies and shows each in a
-// company view (a player's with its shares: a competitor's bundles to buy, the player's own to sell; or the State's);
-// and the popup that offers to sell the buildings of a company taken over.
+// company; the HUD's players panel, closed until the player opens it with its button, which lists the companies and
+// shows each in a company view (a player's with its shares: a competitor's bundles to buy, the player's own to sell; or
+// the State's); and the popup that offers to sell the buildings of a company taken over.
 using ProjectAutomata;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,11 +16,26 @@ namespace Host {
       players.sellCompanyBuildingPopup = sell;
       // The list of the companies: a view made from its element for each entry of the panel, which the element's list
       // binding hands to the view's model.
-      GameObject row = HostPanels.List(players.transform, "Companies", HostPanels.Bind<PlayersInfoUIPanel>(players.gameObject), "actorViewModels");
+      UI.DataBindings.DataBinding panel = HostPanels.Bind<PlayersInfoUIPanel>(players.gameObject);
+      GameObject row = HostPanels.List(players.transform, "Companies", panel, "actorViewModels");
       ActorInfoElementViewModel element = Add<ActorInfoElementViewModel>(Child("Company", row.transform, true));
       HostPanels.Leaf(row.GetComponent<UI.DataBindings.DataBindingListElement>(), null, element, "model");
       element.playerInfo = Add<PlayerInfoViewModel>(Child("Player", element.transform, false));
       element.stateInfo = Add<StateInfoViewModel>(Child("State", element.transform, false));
+      // A player's view: its company's bundles, each with its buy and sell buttons; its buttons that move the camera to
+      // its headquarters and switch a competitor's initiative.
+      UI.DataBindings.DataBinding company = HostPanels.Bind<PlayerInfoViewModel>(element.playerInfo.gameObject);
+      var shares = Add<UI.DataBindings.DataBindingNode>(element.playerInfo.gameObject);
+      shares.parentBinding = company;
+      shares.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(PlayerInfoViewModel).GetProperty("companySharesViewModel"));
+      GameObject bundle = HostPanels.List(element.playerInfo.transform, "Bundles", shares, "bundles");
+      HostPanels.Buttons(bundle.transform, bundle.GetComponent<UI.DataBindings.DataBindingListElement>(), "Purchase", "Sell");
+      HostPanels.Buttons(element.playerInfo.transform, company, "FocusOnHQ", "ToggleInitiative");
+      // The panel's button that adds a competitor (in the scenario editor, while the regions leave room), and the HUD's
+      // button that opens and closes the panel.
+      HostPanels.AddButton(players.transform, "CreateAiPlayer", players.CreateAiPlayer);
+      HostPanels.Shown<PlayersInfoUIPanel>(panel, "canAddMoreAiPlayers", players.transform.Find("CreateAiPlayer").gameObject);
+      HostPanels.AddButton(hud, "PlayersButton", players.TogglePanel);
     }
   }
 }

@@ -56,9 +56,11 @@ namespace Host {
       book.searchField = Add<TMP_InputField>(Child("Search", go.transform, true));
       book.searchField.onSubmit.AddListener(text => book.SelectDefaultResult());
       DataBinding binding = HostPanels.Bind<RecipeBookUI>(go);
-      // Browsing: each category lists its buildings, each building the products it makes; a click selects one.
+      // Browsing: each category lists its buildings, each building the products it makes; a click selects a product.
       GameObject category = HostPanels.List(go.transform, "Categories", binding, "categories");
       GameObject building = HostPanels.List(category.transform, "Buildings", category.GetComponent<DataBindingListElement>(), "subCategories");
+      // A click on a category or a building opens or closes it.
+      foreach (GameObject row in new[] { category, building }) HostPanels.Click(row, binding, "ToggleCategory", row.GetComponent<DataBindingListElement>());
       GameObject products = HostPanels.List(building.transform, "Products", building.GetComponent<DataBindingListElement>(), "products");
       HostPanels.Click(products, binding, "SelectProduct", products.GetComponent<DataBindingListElement>(), null, typeof(RecipeBookUI.Product));
       GameObject result = HostPanels.List(go.transform, "SearchResults", binding, "searchResults");

@@ -39,7 +39,7 @@ namespace ProjectAutomata.Tests
         Assert.False(depot.canSelect);
         PlayedGame.Place("Airfield", to.tile, to);
         Assert.True(depot.canSelect);
-        row.SetSourcePrefab(depot.sourcePrefab);
+        TestPlayer.ClickRow(row, depot);
         Assert.Same(airfield.GetComponent<ManualDestinationSource>(), row.slot.source);
 
         // The aircraft takes off from the airfield, flies above the land and lands at the other one.
@@ -138,7 +138,7 @@ namespace ProjectAutomata.Tests
         GameDate start = TimeManager.instance.today;
 
         ManualDestinationSlotViewModel row = SlotRow(from, to, wheat);
-        row.SetSourcePrefab(row.sources.Single(s => s.sourceName == "Harbour").sourcePrefab);
+        TestPlayer.ClickRow(row, row.sources.Single(s => s.sourceName == "Harbour"));
         Assert.Same(harbour.GetComponent<ManualDestinationSource>(), row.slot.source);
 
         // The ship sails from the harbour's dock to the other's, on the water all the way, and back.
@@ -192,7 +192,7 @@ namespace ProjectAutomata.Tests
 
         ManualDestinationSlotViewModel row = SlotRow(riverside, pondside, wheat);
         ManualSlotDepotItemViewModel depot = row.sources.Single(s => s.sourceName == "Harbour");
-        row.SetSourcePrefab(depot.sourcePrefab);
+        TestPlayer.ClickRow(row, depot);
         PlayedGame.RunDays(3);
         Assert.Equal(PlayedGame.Asset<TransportErrorType>("NoRoute"), row.slot.validationError.type);
         Assert.Equal(0, VehicleManager.instance.activeVehicles);

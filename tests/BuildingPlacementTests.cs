@@ -164,11 +164,14 @@ namespace ProjectAutomata.Tests
     public static T[] Rows<T>(Component screen) =>
       screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(row => row.cachedObject).OfType<T>().ToArray();
 
-    /// <summary>Clicks the screen's row of the item; the screen shows what follows in the next frame.</summary>
-    public static void ClickRow(Component screen, object item)
+    /// <summary>
+    /// Clicks the screen's row of the item (the row's button of the given name, if one is named); the screen shows what
+    /// follows in the next frame.
+    /// </summary>
+    public static void ClickRow(Component screen, object item, string button = null)
     {
-      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(row => row.cachedObject == item)
-        .GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      Transform row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == item).transform;
+      (button == null ? row : row.Find(button)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
       Step();
     }
 

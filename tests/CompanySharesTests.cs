@@ -15,7 +15,7 @@ namespace ProjectAutomata.Tests
     static PlayerInfoViewModel OpenCompany(IActor company)
     {
       PlayersInfoUIPanel panel = Resources.FindObjectsOfTypeAll<PlayersInfoUIPanel>().Single();
-      if (!panel.gameObject.activeSelf) panel.TogglePanel();
+      if (!panel.gameObject.activeSelf) TestPlayer.Click(panel.transform.parent, "PlayersButton");
       Engine.Step();
       ActorInfoElementViewModel[] views = panel.GetComponentsInChildren<ActorInfoElementViewModel>();
       Assert.Equal(panel.actorViewModels.Select(e => e.actor), views.Select(v => v.model.actor));
@@ -43,7 +43,8 @@ namespace ProjectAutomata.Tests
 
         // The list shows each company in its own view: the player's view holds the player's bundles, the competitor's its own.
         Assert.All(OpenCompany(player).companySharesViewModel.bundles, b => Assert.Same(player, b.bundle.company));
-        CompanySharesViewModel shares = OpenCompany(ai).companySharesViewModel;
+        PlayerInfoViewModel view = OpenCompany(ai);
+        CompanySharesViewModel shares = view.companySharesViewModel;
         Assert.All(shares.bundles, b => Assert.Same(ai, b.bundle.company));
         Assert.Equal(10, shares.bundles.Count);
         Assert.All(shares.bundles, b => Assert.True(b.canPurchase));
@@ -55,7 +56,7 @@ namespace ProjectAutomata.Tests
           if (bundle == shares.bundles.Last())
             Assert.Equal(paid, PlayedGame.Expenses("SharePurchases", new GameDate(today.Year, today.Month, 1)));
           int price = bundle.bundle.GetPrice();
-          bundle.Purchase();
+          TestPlayer.ClickRow(view, bundle, "Purchase");
           paid += price;
           Assert.True(bundle.owns);
           Assert.Equal(money - paid, TestPlayer.Money(player));
@@ -85,10 +86,11 @@ namespace ProjectAutomata.Tests
       {
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
         IActor player = Player.humanPlayer;
-        List<SharesBundleViewModel> bundles = OpenCompany(ai).companySharesViewModel.bundles;
+        PlayerInfoViewModel view = OpenCompany(ai);
+        List<SharesBundleViewModel> bundles = view.companySharesViewModel.bundles;
         double money = TestPlayer.Money(player);
         // The competitor has no headquarters until the player has one.
-        bundles[0].Purchase();
+        TestPlayer.ClickRow(view, bundles[0], "Purchase");
         Assert.Same(ai, bundles[0].bundle.owner);
         Assert.Equal(money, TestPlayer.Money(player));
 
@@ -97,21 +99,21 @@ namespace ProjectAutomata.Tests
         // The competitor's value: the permit of its region (its headquarters cost it nothing).
         int value = PermitManager.instance.GetPermitCost(ai.hq.region);
         Assert.Equal(Mathf.RoundToInt(0.1f * value), bundles[0].bundle.GetPrice());
-        for (int i = 0; i < 3; i++) bundles[i].Purchase();
+        for (int i = 0; i < 3; i++) TestPlayer.ClickRow(view, bundles[i], "Purchase");
         Assert.Equal(Mathf.RoundToInt(0.1f * value * 1.3f), bundles[3].bundle.GetPrice());
 
         // A bundle sold back goes for its share of the regions' value alone, to a competitor that pays it.
         double aiMoney = TestPlayer.Money(ai);
         money = TestPlayer.Money(player);
         Assert.True(bundles[0].canSell);
-        bundles[0].Sell();
+        TestPlayer.ClickRow(view, bundles[0], "Sell");
         Assert.Same(ai, bundles[0].bundle.owner);
         Assert.Equal(money + Mathf.RoundToInt(0.1f * value), TestPlayer.Money(player));
         Assert.Equal(aiMoney - Mathf.RoundToInt(0.1f * value), TestPlayer.Money(ai));
 
         // Without the money, nothing is bought.
         MoneyManager.instance.EasyMoneySend(player.money, State.instance.money, TestPlayer.Money(player) - 100, MoneyManager.instance.cheatCategory);
-        bundles[4].Purchase();
+        TestPlayer.ClickRow(view, bundles[4], "Purchase");
         Assert.Same(ai, bundles[4].bundle.owner);
         Assert.Equal(100, TestPlayer.Money(player));
       }

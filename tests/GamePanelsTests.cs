@@ -56,7 +56,7 @@ namespace ProjectAutomata.Tests
         double money = TestPlayer.Money(Player.humanPlayer);
         float payOff = ((AdvancementContract)contract.baseContract).payOutSum;
         Assert.True(payOff > 0);
-        contract.PayOutContract();
+        TestPlayer.ClickRow(tab, contract, "PayOutContract");
 
         Assert.Equal(money - payOff, TestPlayer.Money(Player.humanPlayer), 0);
         Assert.True(contract.baseContract.completed);
@@ -113,7 +113,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal($"{contract.amount} Bread", row.descriptionString);
         double money = TestPlayer.Money(Player.humanPlayer);
         float payOff = contract.payOutSum;
-        row.PayOutContract();
+        TestPlayer.ClickRow(tab.transform, row, "PayOutContract");
         for (int i = 0; i < 30; i++) Engine.Step();
         Assert.Equal(money - payOff, TestPlayer.Money(Player.humanPlayer), 0);
         Assert.Empty(Rows());

@@ -111,12 +111,13 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>In the building's depots tab, the button that builds the depot of the given name beside it.</summary>
-    internal static MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel DepotButton(Building building, string depot)
+    internal static MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel DepotButton(Building building, string depot, bool click = false)
     {
       GameObject tab = OpenTab(building, "Depots");
       Engine.Step();
-      return tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
-        .Select(button => (MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel)button.cachedObject).Single(button => button.prefab.name == depot);
+      var button = TestPlayer.Rows<MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel>(tab.transform).Single(b => b.prefab.name == depot);
+      if (click) TestPlayer.ClickRow(tab.transform, button);
+      return button;
     }
 
     /// <summary>Plays at the fastest speed until the calendar has moved on by the given days.</summary>

@@ -28,7 +28,7 @@ namespace ProjectAutomata.Tests
     static Building AddStation(Building warehouse)
     {
       Building prefab = PlayedGame.Asset<Building>("TrainStation");
-      PlayedGame.DepotButton(warehouse, "TrainStation").Build();
+      PlayedGame.DepotButton(warehouse, "TrainStation", click: true);
       Direction rotation = BuildBuildingMode.instance.rotation;
       var affected = new List<int>();
       var road = new List<int>();
@@ -82,7 +82,7 @@ namespace ProjectAutomata.Tests
       tab.BeginDestinationSelection(slot);
       Engine.Step();
       tab.SelectDestination(to);
-      row.SetSourcePrefab(row.sources.Single(s => s.sourceName == "Train Station").sourcePrefab);
+      TestPlayer.ClickRow(row, row.sources.Single(s => s.sourceName == "Train Station"));
       return slot;
     }
 
@@ -97,9 +97,8 @@ namespace ProjectAutomata.Tests
         var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
         var (from, to, stationFrom, stationTo) = TwoStations();
         // A warehouse takes one station: its button no longer builds one.
-        MultiModuleOwnerButtonsViewModel.ModulePrefabViewModel stationButton = PlayedGame.DepotButton(from, "TrainStation");
-        Assert.False(stationButton.canBuild);
-        stationButton.Build();
+        Assert.False(PlayedGame.DepotButton(from, "TrainStation").canBuild);
+        PlayedGame.DepotButton(from, "TrainStation", click: true);
         Assert.False(BuildBuildingMode.instance.enabled);
         double money = TestPlayer.Money(Player.humanPlayer);
 

@@ -102,7 +102,10 @@ namespace ProjectAutomata.Tests
         // button does), and trucks the bread from a bakery.
         Shop shop = town.advancement.possibleShops.Single();
         Assert.DoesNotContain(town.buildings.shops, s => s.building.prefab == shop.building);
-        town.advancement.SelectShop(shop);
+        GameObject tab = PlayedGame.OpenTab(town.region.regionalBuilding, "Advancement");
+        Engine.Step();
+        TestPlayer.ClickRow(tab.transform, TestPlayer.Rows<SettlementAdvancementUIView.ShopToSpawn>(tab.transform).Single());
+        Assert.Same(shop, town.advancement.selectedShop);
         Building hall = town.buildings.contractTarget.building;
         Building bakery = PlayedGame.Place("Bakery", hall.tile);
         bakery.storage.Put(bread, contract.amount);
