@@ -3,7 +3,9 @@
 // properties and events; the button shows only in a scenario), the State's market (the global market's prices of each
 // product category; the button shows while the State has connections), the shops of every town, and the production
 // overview, the window manager's economy panel (its buildings half: each building's efficiency and expenses from its
-// analysis; its products half: what was produced, its value and costs). The scenarios' texts (no content model): one
+// analysis; its products half: what was produced, its value and costs). A click on a row of the market's categories, of
+// the towns or of the overview's categories selects it; the overview's buttons pick the period and sort, switch and turn
+// buildings on or off, as the scenario panel's pick its tab. The scenarios' texts (no content model): one
 // asset that the scenarios screen and the scenario panel read, which the menu's localization table fills from the
 // content's language (its keys: scenariolocalizations.scenario.*).
 using System.Linq;
