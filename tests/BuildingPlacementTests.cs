@@ -165,18 +165,19 @@ namespace ProjectAutomata.Tests
       screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(row => row.cachedObject).OfType<T>().ToArray();
 
     /// <summary>
-    /// Clicks the screen's row of the item (the row's button of the given name, if one is named); the screen shows what
-    /// follows in the next frame.
+    /// Clicks the screen's row of the item (or the row's button of the given name); the screen shows what follows in the
+    /// next frame.
     /// </summary>
     public static void ClickRow(Component screen, object item, string button = null)
     {
-      Transform row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == item).transform;
-      (button == null ? row : row.Find(button)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      var row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == item);
+      if (button == null) row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+      else ClickButton(row, button);
       Step();
     }
 
-    /// <summary>Clicks the button of the given name among the object's children.</summary>
-    public static void Click(Component under, string button) =>
+    /// <summary>Clicks the shown button of the given name among the object's children.</summary>
+    public static void ClickButton(Component under, string button) =>
       under.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == button).onClick.Invoke();
 
     /// <summary>Clicks the button of the given name on the HUD's toolbar (MainUIToolbar).</summary>

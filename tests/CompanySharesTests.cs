@@ -15,7 +15,7 @@ namespace ProjectAutomata.Tests
     static PlayerInfoViewModel OpenCompany(IActor company)
     {
       PlayersInfoUIPanel panel = Resources.FindObjectsOfTypeAll<PlayersInfoUIPanel>().Single();
-      if (!panel.gameObject.activeSelf) TestPlayer.Click(panel.transform.parent, "PlayersButton");
+      if (!panel.gameObject.activeSelf) TestPlayer.ClickButton(panel.transform.parent, "PlayersButton");
       Engine.Step();
       ActorInfoElementViewModel[] views = panel.GetComponentsInChildren<ActorInfoElementViewModel>();
       Assert.Equal(panel.actorViewModels.Select(e => e.actor), views.Select(v => v.model.actor));

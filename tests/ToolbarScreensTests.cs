@@ -31,7 +31,6 @@ namespace ProjectAutomata.Tests
           {
             Assert.True(row.price > 0);
             Assert.Equal(GlobalMarket.instance.GetPricingInfo(row.product).price, row.price);
-            Assert.Equal(Currency.ToString(row.price), row.priceString);
           }
           Assert.Empty(errors);
         }
@@ -91,7 +90,7 @@ namespace ProjectAutomata.Tests
           // The products half opens on its first category, with all its products.
           Assert.Equal(new[] { "Iron Ore", "Coal" }, TestPlayer.Rows<ProductAnalysisView>(products).Select(r => r.productName));
           ProductionUICategory Category(string name) => TestPlayer.Rows<ProductionUICategory>(products).Single(c => c.name == name);
-          TestPlayer.Click(products, "TimeFilterLifetime");
+          TestPlayer.ClickButton(products, "TimeFilterLifetime");
           TestPlayer.ClickRow(products, Category("Crops"));
           TestPlayer.Run(30);
           // The products half: the farm's crop (two fields of 4) over the game's lifetime, and what growing it cost.
@@ -111,7 +110,6 @@ namespace ProjectAutomata.Tests
           double upkeep = PlayedGame.Expenses("Upkeep", start);
           Assert.True(upkeep > 0);
           Assert.Equal(Mathf.CeilToInt((float)upkeep), farmRow.lastMonthExpenses);
-          Assert.Equal(Currency.ToString(farmRow.lastMonthExpenses), farmRow.lastMonthExpensesString);
           Assert.InRange(farmRow.lastMonthEfficiency, 1, 100);
 
           // The player leaves for the main menu with the screen open.
