@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using ProjectAutomata;
 using SVGImporter;
 using TMPro;
-using UI;
 using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.UI;
