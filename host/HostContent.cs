@@ -395,9 +395,11 @@ namespace Host {
         objective.overlayID = overlay;
         objective.description = $"Show the {overlay} overlay from the map layers panel.";
         objective.associatedEntry = help;
+        objective.InitializeLocalizationKey();
         var step = ScriptableObject.CreateInstance<Campaign.CampaignStep>();
         step.name = objective.name;
         step.description = $"Let's look at the map's {overlay}.";
+        step.InitializeLocalizationKey();
         step.objectives = new Campaign.CampaignObjective[] { objective };
         return step;
       }).ToArray();

@@ -33,9 +33,9 @@ namespace Host {
 
       // CodeLoader, AssetLoader and ContentLoader require the ModLoader on their object.
       ModLoader modLoader = Add<ModLoader>("ModLoader");
-      // The game's own data comes ahead of every mod: with no load order saved, the content folder (Base) loads before
-      // the player's mods, which have none (-1) and are found first.
-      if (!PlayerPrefs.HasKey("ModOrder_Base")) PlayerPrefs.SetInt("ModOrder_Base", -2);
+      // The game's own data comes ahead of every mod at every start: the content folder (Base) loads before the player's
+      // mods, also those that the mod manager's saved order doesn't know yet (-1) and those it put before Base.
+      PlayerPrefs.SetInt("ModOrder_Base", -2);
       Add<CodeLoader>(modLoader.gameObject);
       SerializedData.Set(Add<AssetLoader>(modLoader.gameObject), "_assetManifests", new List<AssetManifest> { HostAssets.baseAssets });
       Add<ContentLoader>(modLoader.gameObject);
@@ -97,6 +97,11 @@ namespace Host {
       // The tutorials the menu starts, on their own map.
       menu.tutorials = new List<Tutorial> { HostContent.tutorial };
       menu.tutorialComposition = HostContent.tutorialComposition;
+      // The texts of the tutorials, of the modules' assistant campaigns and of the game database's assets, made with the
+      // content, in the player's language (a language mod's keys); in the content's own language each stays as it is.
+      SerializedData.Set(Add<TutorialLocalizationTable>(menu.gameObject), "_tutorials", menu.tutorials.ToArray());
+      SerializedData.Set(Add<CampaignLocalizationTable>(menu.gameObject), "_campaigns", new List<CampaignConfig> { HostAssets.baseModule.assistantCampaign });
+      Add<GameDataLocalizationTable>(menu.gameObject);
       menu.moduleLoadingOverlay = Child("ModuleLoadingOverlay", menu.transform, false);
       menu.moduleLoadingName = Add<TextMeshProUGUI>(Child("ModuleName", menu.moduleLoadingOverlay.transform, true));
       menu.loadingOverlayCanvas = Add<Canvas>("LoadingOverlay");

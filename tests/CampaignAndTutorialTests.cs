@@ -141,6 +141,12 @@ namespace ProjectAutomata.Tests
       HostStartTests.Start(600);
       StartScenarioEditor(id, objective, value, worldEvent);
       Object.FindObjectOfType<ScenarioEditorViewModel>().ExportMap();
+      return Restart();
+    }
+
+    /// <summary>The next start (the settings kept): the scenarios screen shows the exported scenario selected.</summary>
+    static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) Restart()
+    {
       HostStartTests.Start(600, keepSettings: true);
       var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
       screen.gameObject.SetActive(true);
@@ -255,6 +261,45 @@ namespace ProjectAutomata.Tests
         SavegameTests.WaitForGame(null);
         Assert.True(ScenarioManager.instance.isScenarioActive);
         Assert.Equal("Make 8 Wheat", ScenarioManager.instance.GetObjectiveDescription(0));
+      }
+      finally
+      {
+        Engine.Reset();
+        System.Environment.CurrentDirectory = workingDirectory;
+        if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+      }
+    }
+
+    [Fact]
+    public void AnExportedProductScenarioLoadsAfterTheGamesDataAlsoOnceAnOrderIsSavedAndCountsEachDaysOutputOnce()
+    {
+      string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
+      string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
+      System.Environment.CurrentDirectory = folder;
+      try
+      {
+        // The player saves a load order in the mod manager that puts the exported scenarios ahead of the game's data:
+        // at the next start the game's data still loads first, and the scenario names a known product.
+        ExportAndRestart("wheat-farm", "Wheat", "10");
+        var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
+        manager.MoveModDown(manager.mods.Single(m => m.name == "Base"));
+        var (screen, entry) = Restart();
+        Assert.True(entry.isValid, entry.description);
+        screen.LoadScenario(entry);
+        SavegameTests.WaitForGame(null);
+
+        // A wheat farm's harvest counts once towards the objective.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        PermitManager.instance.GrantAllPermitsToPlayer();
+        Building farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.First().region.center);
+        PlayedGame.Place("WheatField", farm.tile, farm);
+        PlayedGame.Place("WheatField", farm.tile, farm);
+        // (Played day by day: a completed scenario's end screen pauses the game.)
+        for (int day = 0; day < 45 && !ScenarioManager.instance.IsCompleted(0); day++) PlayedGame.RunDays(1);
+        int made = farm.GetComponent<RecipeUser>().GetProducedInRange(PlayedGame.Asset<ProductDefinition>("Wheat"), GameDate.MIN_DATE, TimeManager.instance.today);
+        Assert.InRange(made, 1, 9);
+        Assert.Equal(made / 10f, ScenarioManager.instance.GetProgress(0));
+        Assert.False(ScenarioManager.instance.IsCompleted(0));
       }
       finally
       {

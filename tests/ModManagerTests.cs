@@ -33,13 +33,15 @@ namespace ProjectAutomata.Tests
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
         Assert.False(MainMenu.instance.mainNavigation.gameObject.activeSelf);
 
-        // Beta needs Alpha: it comes after every mod without needs and can't be moved.
+        // Beta needs Alpha: it comes after every mod without needs and can't be moved. The game's own data (Base) is first.
         ModViewModel beta = manager.mods.Last();
         Assert.Equal("Beta", beta.name);
         Assert.False(beta.canMoveUp);
         List<string> order = manager.mods.Select(m => m.name).ToList();
-        manager.MoveModDown(manager.mods[0]);
-        Assert.Equal(new[] { order[1], order[0], order[2], "Beta" }, manager.mods.Select(m => m.name));
+        Assert.Equal("Base", order[0]);
+        manager.MoveModDown(manager.mods[1]);
+        order = new List<string> { order[0], order[2], order[1], "Beta" };
+        Assert.Equal(order, manager.mods.Select(m => m.name));
         manager.mods.First(m => m.name == "Gamma").SetEnabledState(false);
         // Leaving asks to restart for the changes; "not now" goes back to the game modes.
         manager.GoBack();
@@ -52,12 +54,13 @@ namespace ProjectAutomata.Tests
         Assert.Equal((int)MainMenu.ViewId.GAME_MODES, MainMenu.instance.mainNavigation.currentlySelected);
 
         HostStartTests.Start(600, keepSettings: true);
-        order = new[] { order[1], order[0], order[2] }.Where(n => n != "Gamma").Concat(new[] { "Beta" }).ToList();
-        Assert.Equal(order, Names(ModLoader.instance.loadedMods));
+        Assert.Equal(order.Where(n => n != "Gamma"), Names(ModLoader.instance.loadedMods));
         Assert.Equal(new[] { "Gamma" }, Names(ModLoader.instance.disabledMods));
 
-        // Switched on again in the manager, Gamma is loaded by the start after.
-        MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>().mods.First(m => m.name == "Gamma").ToggleEnabledState();
+        // The manager lists the order chosen; Gamma, switched on again there, is loaded by the start after.
+        manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
+        Assert.Equal(order, manager.mods.Select(m => m.name));
+        manager.mods.First(m => m.name == "Gamma").ToggleEnabledState();
         HostStartTests.Start(600, keepSettings: true);
         Assert.Contains("Gamma", Names(ModLoader.instance.loadedMods));
       }

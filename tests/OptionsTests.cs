@@ -18,7 +18,7 @@ namespace ProjectAutomata.Tests
     static void WriteLanguageMod()
     {
       Write("desc.json", "{\"name\":\"Deutsch\",\"version\":1,\"dependencies\":[\"Base\"]}");
-      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\nmainmenudialogconfig.exittodesktop.title\tBeenden\n");
+      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\nmainmenudialogconfig.exittodesktop.title\tBeenden\nthebasics.step0.description\tWillkommen!\n");
       Write("assets/en.lang", "greeting\tHello\nfarewell\tGoodbye\n");
       Write("content/german.json", "{\"type\":\"ProjectAutomata.Language\",\"object\":{\"name\":\"German\",\"keycode\":\"de-DE\",\"displayName\":\"Deutsch\"}}");
       Write("content/strings_de.json", "{\"type\":\"ProjectAutomata.LanguageData\",\"object\":{\"name\":\"StringsDE\",\"language\":\"German\",\"data\":\"de\"}}");
@@ -111,6 +111,10 @@ namespace ProjectAutomata.Tests
         HostStartTests.Start(600, keepSettings: true);
         Assert.False(Object.FindObjectOfType<LanguageSelectionPopup>().popup.activeSelf);
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
+        // The tutorial started from the menu shows the language's text for its first step.
+        MainMenu.instance.StartTutorial(0);
+        SavegameTests.WaitForGame(null);
+        Assert.Equal("Willkommen!", Resources.FindObjectsOfTypeAll<TutorialViewModel>().Single().stepDescription);
       }
       finally
       {

@@ -102,6 +102,9 @@ namespace ProjectAutomata.Tests
         Assert.True(Player.humanPlayer.techTree.IsUnlocked(general));
         Assert.Null(queue.activeUnlock);
         Assert.True(Player.humanPlayer.techTree.IsBuildingUnlocked(PlayedGame.Asset<Building>("GeneralStore")));
+        // Each finished research's notification names it.
+        Assert.Equal("Grocery Store is researched.", NotificationManager.instance.GetNotificationForContext(grocery).GetDescription());
+        Assert.Equal("General Store is researched.", NotificationManager.instance.GetNotificationForContext(general).GetDescription());
       }
       finally
       {

@@ -109,6 +109,10 @@ namespace ProjectAutomata.Tests
           Assert.Equal(Currency.ToString(farmRow.lastMonthExpenses), farmRow.lastMonthExpensesString);
           Assert.InRange(farmRow.lastMonthEfficiency, 1, 100);
 
+          // Months on, the lifetime figures still count every harvest since the first.
+          PlayedGame.RunDays(60);
+          Assert.Equal(farm.GetComponent<RecipeUser>().GetProducedInRange(wheat.definition, GameDate.MIN_DATE, TimeManager.instance.today), wheat.producedAmount);
+
           // The player leaves for the main menu with the screen open.
           MainMenu.instance.ReturnToMainMenu();
           MainMenu.instance.dialog.OnOption1Clicked();

@@ -236,10 +236,13 @@ namespace ProjectAutomata
 
         private void OnMonthStart(GameDate gameDate)
         {
-            // Shifts the range by a fixed 30 days, not by calendar months, so the window drifts
-            // against month boundaries over time.
-            dateFrom = dateFrom.AddDays(30);
-            dateTo = dateTo.AddDays(30);
+            // Moves the range as set (unclamped) on by a month of 30 days; the lifetime range, from
+            // MIN_DATE with an open end (the largest year), stays.
+            if (_dateTo.Year < ushort.MaxValue)
+            {
+                dateFrom = _dateFrom.AddDays(30);
+                dateTo = _dateTo.AddDays(30);
+            }
             UpdateCaches();
         }
 

@@ -17,11 +17,11 @@ namespace ProjectAutomata
             // data may be a value type, so the change is made on a copy and assigned back to
             // update the stored state.
             var dataCopy = data;
-            // Adds the previous day's production and caps it at the target. For example, a target
-            // of 100, a counter of 90 and 25 produced gives 100.
+            // Adds the production of the day that ends and caps it at the target. For example, a
+            // target of 100, a counter of 90 and 25 produced gives 100.
             dataCopy.productCounter = Mathf.Min(data.targetProductAmount,
                 data.productCounter + ManagerBehaviour<ScenarioManager>.instance.recipeUserTracker
-                    .GetProductionInRange(data.targetProduct, Player.activeActor, today - GamePeriod.day, today));
+                    .GetProductionInRange(data.targetProduct, Player.activeActor, today, today));
 
             data = dataCopy;
             
