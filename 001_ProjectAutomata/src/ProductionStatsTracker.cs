@@ -236,8 +236,9 @@ namespace ProjectAutomata
 
         private void OnMonthStart(GameDate gameDate)
         {
-            // Moves the range as set (unclamped) on by a month of 30 days; the lifetime range, from
-            // MIN_DATE with an open end (the largest year), stays.
+            // Shifts the range by a fixed 30 days, not by calendar months, so the window drifts
+            // against month boundaries over time. It moves the dates as set, not as clamped to the
+            // calendar; the lifetime range, from MIN_DATE with an open end (the largest year), stays.
             if (_dateTo.Year < ushort.MaxValue)
             {
                 dateFrom = _dateFrom.AddDays(30);
