@@ -237,9 +237,13 @@ namespace ProjectAutomata
         private void OnMonthStart(GameDate gameDate)
         {
             // Shifts the range by a fixed 30 days, not by calendar months, so the window drifts
-            // against month boundaries over time.
-            dateFrom = dateFrom.AddDays(30);
-            dateTo = dateTo.AddDays(30);
+            // against month boundaries over time. It moves the dates as set, not as clamped to the
+            // calendar; the lifetime range, from MIN_DATE with an open end (the largest year), stays.
+            if (_dateTo.Year < ushort.MaxValue)
+            {
+                dateFrom = _dateFrom.AddDays(30);
+                dateTo = _dateTo.AddDays(30);
+            }
             UpdateCaches();
         }
 
