@@ -4,6 +4,8 @@
 // graph or puts it back), their graph (BudgetGraphViewModel: a line graph of money and one of amounts, blank art, and
 // the hover that marks the line under the pointer and shows its figure in the hint tooltip) and the period toggles
 // (BudgetTimelineViewModel: 3, 6 or 12 months, or all), which set the period of the screen's figures and of the graph.
+// The product and sales screens narrow their figures by the rows the player picks: a product category, one of its
+// products, then a shop that sells it; a town, one of its shops, then a product it sells (a second click goes back).
 using System.Linq;
 using ProjectAutomata;
 using SVGImporter;
@@ -13,19 +15,28 @@ using UnityEngine.UI;
 
 namespace Host {
   public static partial class HostScenes {
-    /// <summary>The budget panel, closed, and its button on the toolbar, which opens or closes it.</summary>
-    private static Transform BudgetPanel(Transform hud, Transform toolbar) {
-      GameObject panel = Child("BudgetPanel", hud, false);
-      Add<TabsController>(panel);
-      ToolbarButton(panel, toolbar);
-      return panel.transform;
-    }
-
     /// <summary>
-    /// The budget screens of the HUD in the budget panel, a tab each (the total budget's first), each with its
-    /// entries, graph and period toggles.
+    /// The budget panel, closed, its button on the toolbar, which opens or closes it, and its screens, a tab each (the
+    /// total budget's first), each with its entries, graph and period toggles.
     /// </summary>
-    private static void BudgetScreens(Transform hud, Transform panel) {
+    private static void BudgetPanel(Transform hud, Transform toolbar) {
+      Transform panel = Child("BudgetPanel", hud, false).transform;
+      Add<TabsController>(panel.gameObject);
+      ToolbarButton(panel.gameObject, toolbar);
+      TotalBudgetViewModel total = Add<TotalBudgetViewModel>(Child("Budget", panel, true));
+      BudgetProductInfoViewModel products = Add<BudgetProductInfoViewModel>(Child("ProductBudget", panel, false));
+      products.mainCollectionName = "Products";
+      Picks(HostPanels.Bind<BudgetProductInfoViewModel>(products.gameObject), "Categories", "productCategories", "SelectCategory",
+        "Products", "budgetProducts", "SelectProduct", "Shops", "shops", "SelectShop");
+      TotalSalesViewModel sales = Add<TotalSalesViewModel>(Child("SalesBudget", panel, false));
+      sales.mainCollectionName = "Sales";
+      sales.SettlementCollectionName = "Towns";
+      sales.ShopCollectionName = "Shops";
+      sales.ProductCollectionName = "Products";
+      sales.secondaryCollectionColors = new[] { Color.cyan, Color.magenta, Color.yellow, Color.white };
+      Picks(HostPanels.Bind<TotalSalesViewModel>(sales.gameObject), "Towns", "settlements", "SelectSettlement",
+        "Shops", "shops", "SelectShop", "Products", "productsSold", "SelectProduct");
+
       // The graph's lines: the graph makes one from this prefab for each entry it draws.
       var line = new GameObject("GraphLine", typeof(RectTransform));
       line.AddComponent<UILineRenderer>();
@@ -33,11 +44,8 @@ namespace Host {
       Resources.Add("HostPrefabs/GraphLine", line);
       var grid = ScriptableObject.CreateInstance<UIGraphFixedGridLinesGenerator>();
       grid.maxGridLines = 5;
-      string[] names = { "Budget", "ProductBudget", "SalesBudget" };
-      foreach (string name in names) {
-        var screen = hud.Find(name).GetComponent<BaseBudgetPanelScreen>();
-        screen.transform.SetParent(panel);
-        screen.gameObject.SetActive(name == "Budget");
+      BaseBudgetPanelScreen[] screens = { total, products, sales };
+      foreach (BaseBudgetPanelScreen screen in screens) {
         screen.isVisible = true;
         BudgetEntriesViewModel entries = Add<BudgetEntriesViewModel>(Child("Entries", screen.transform, true));
         GameObject collection = HostPanels.List(entries.transform, "Collections", HostPanels.Bind<BudgetEntriesViewModel>(entries.gameObject), "entries");
@@ -71,12 +79,27 @@ namespace Host {
       }
       // The tabs after the screens: the panel's objects go in their order with the scene, and a tab that goes selects
       // the next one, whose screen has gone before it.
-      foreach (string name in names) {
-        Tab tab = Add<Tab>(Child(name + "Tab", panel, true));
-        tab.Content = panel.Find(name).gameObject;
-        tab.StartSelected = name == "Budget";
+      foreach (BaseBudgetPanelScreen screen in screens) {
+        Tab tab = Add<Tab>(Child(screen.name + "Tab", panel, true));
+        tab.Content = screen.gameObject;
+        tab.StartSelected = screen == total;
         // The screens are the panel's: closing the panel hides them with it.
         tab.disableContentOnDisabled = false;
+      }
+    }
+
+    /// <summary>
+    /// The screen's pickers, each a list under the row of the one before (its name, the member of what that row holds
+    /// that it lists, and the screen's method that its row's click calls with the row's item).
+    /// </summary>
+    private static void Picks(DataBinding screen, params string[] levels) {
+      Transform parent = screen.transform;
+      DataBinding items = screen;
+      for (int i = 0; i < levels.Length; i += 3) {
+        GameObject row = HostPanels.List(parent, levels[i], items, levels[i + 1]);
+        items = row.GetComponent<DataBindingListElement>();
+        HostPanels.Click(row, screen, levels[i + 2], items);
+        parent = row.transform;
       }
     }
 

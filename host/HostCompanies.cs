@@ -41,16 +41,20 @@ namespace Host {
       permitRewards.permitType = fullPermit;
       Auction("PermitAuction", "Region permit", permitBids, permitRewards, Info<PermitAuctionInfoUI>("PermitAuctionInfo"), 100, 10);
 
-      // The budget screen's totals: what a company earned and spent in a period, by bill category.
+      // The budget screen's totals: what a company earned and spent in a period, by bill category, a row for each
+      // category on each side that the game charges it to a company (a contract's reward and its penalty or pay-off, a
+      // loan taken and one repaid early, a region or shares sold to a competitor and bought, a grant of a world event,
+      // the console's money), so that the rows add up to the company's bills.
       var income = Create<TotalBudgetCategoryInfo>("BudgetIncome");
       income.categoryName = "Income";
       var expenses = Create<TotalBudgetCategoryInfo>("BudgetExpenses");
       expenses.categoryName = "Expenses";
       expenses.orderIndex = 1;
       int order = 0;
-      foreach (string bill in new[] { "ProductTrade", "Contracts", "StarterLoan", "Loans" }) BudgetEntry(income, bill, false, order++);
+      foreach (string bill in new[] { "ProductTrade", "Contracts", "StarterLoan", "Loans", "BuildingRefund", "PermitPurchase", "SharePurchases",
+                 "MoneyTransfers", "Cheats" }) BudgetEntry(income, bill, false, order++);
       foreach (string bill in new[] { "BuildingConstruction", "InfrastructureConstruction", "Upkeep", "VehicleUpkeep", "LoanPayments", "PermitPurchase",
-                 "SharePurchases", "Research" }) BudgetEntry(expenses, bill, true, order++);
+                 "SharePurchases", "Research", "TransportRoutes", "Contracts", "Loans", "BuildingBuyout", "ProductTrade" }) BudgetEntry(expenses, bill, true, order++);
 
       var loansTaken = Create<Stat>("LoansTaken");
       loansTaken.statId = "LoansTaken";
@@ -109,7 +113,7 @@ namespace Host {
     }
 
     private static void BudgetEntry(TotalBudgetCategoryInfo parent, string bill, bool isExpense, int order) {
-      var entry = Create<TotalBudgetEntry>("Budget" + bill);
+      var entry = Create<TotalBudgetEntry>(parent.name + bill);
       entry.parent = parent;
       entry.category = GameData.instance.GetAsset<MoneyBillCategory>(bill);
       entry.entryName = entry.category.categoryName;

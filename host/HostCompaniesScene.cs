@@ -1,6 +1,6 @@
 // The companies' part of the scene "game": the contract spawner that offers towns' contracts for auction, the human
 // company's bankruptcy auction and loans stat, the auction of region permits, and the HUD panels through which the
-// player bids in auctions, reads the budget and takes loans from towns; the bankruptcy screen.
+// player bids in auctions and takes loans from towns; the bankruptcy screen.
 using ProjectAutomata;
 using UnityEngine;
 
@@ -46,7 +46,6 @@ namespace Host {
       contractsAgent.contractCompletedSpec = Asset<NotificationSpecification>("ContractCompleted");
       contractsAgent.contractExpiredSpec = Asset<NotificationSpecification>("ContractExpired");
 
-      Add<TotalBudgetViewModel>(Child("Budget", hud, true));
       LoansPanelUIViewModel loans = Add<LoansPanelUIViewModel>(Child("Loans", hud, true));
       SerializedData.Set(loans, "_settlementLoanTemplate", Asset<LoanInfo>("SettlementLoan"));
       SerializedData.Set(loans, "_defaultDuration", 24);

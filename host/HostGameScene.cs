@@ -228,7 +228,7 @@ namespace Host {
       ToolbarButton(hqOverview, toolbar.transform);
       ToolbarScreens(hud.transform, toolbar.transform);
       RecipeBook(hud.transform, toolbar.transform);
-      Transform budget = BudgetPanel(hud.transform, toolbar.transform);
+      BudgetPanel(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
@@ -254,7 +254,6 @@ namespace Host {
         }
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
-      BudgetScreens(hud.transform, budget);
       Shares(human.gameObject, hud.transform);
       StaticPanels(windows, hud.transform);
       HostInput.Game();

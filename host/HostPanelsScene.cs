@@ -1,5 +1,5 @@
-// The panels of the scene "game" that a player opens beside the building panel: the product and sales budget screens
-// beside the total one, the tutorial's panel (shown once a tutorial starts), the query tool's window (its rows, one
+// The panels of the scene "game" that a player opens beside the building panel: the tutorial's panel
+// (shown once a tutorial starts), the query tool's window (its rows, one
 // for each of the query's parameters, filled by the query of what lies under the pointer), the world events' panel
 // and status, and the scenario's end screen, a fullscreen panel over the paused game. The camera: its tilted start, the flyby mode's raycaster, and the
 // screenshot manager among its image effects. On the pause menu
@@ -16,15 +16,6 @@ using UnityEngine.Events;
 namespace Host {
   public static partial class HostScenes {
     private static void Panels(Transform hud) {
-      BudgetProductInfoViewModel products = Add<BudgetProductInfoViewModel>(Child("ProductBudget", hud, true));
-      products.mainCollectionName = "Products";
-      TotalSalesViewModel sales = Add<TotalSalesViewModel>(Child("SalesBudget", hud, true));
-      sales.mainCollectionName = "Sales";
-      sales.SettlementCollectionName = "Towns";
-      sales.ShopCollectionName = "Shops";
-      sales.ProductCollectionName = "Products";
-      sales.secondaryCollectionColors = new[] { Color.cyan, Color.magenta, Color.yellow, Color.white };
-
       GameObject tutorialPanel = Child("TutorialPanel", hud, false);
       Add<TutorialViewModel>(tutorialPanel);
       var activated = new UnityEvent();

@@ -144,7 +144,7 @@ namespace ProjectAutomata.Tests
       {
         // The starter loan came on the first day, the first loan payments two and three months later.
         CompanyGame.Days(100);
-        var errors = new LoggedErrors();
+        using var errors = new LoggedErrors();
         // The total budget shows the last three months at first: no loan, the payments.
         var budget = Budget<TotalBudgetViewModel>("BudgetTab");
         GameDate today = TimeManager.instance.today;
@@ -174,8 +174,43 @@ namespace ProjectAutomata.Tests
         TestPlayer.ClickRow(budget, loan);
         Assert.False(Drawn(graph, loan));
         Assert.True(Drawn(graph, payments));
-        errors.Dispose();
         Assert.Empty(errors);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void TheTotalBudgetsRowsAddUpToTheCompanysBillsWithItsRefundsDispatchCostsAndPenalties()
+    {
+      CompanyGame.Start(1);
+      try
+      {
+        // A town's contract that the player wins at auction and does not deliver: its penalty.
+        DeliveryContract contract = ContractTests.UntilAContractIsAuctioned();
+        ContractTests.WinTheAuction();
+        // Wheat sent from a farm to a warehouse in a town: the trip's dispatch cost; the farm demolished: its refund.
+        PermitManager.instance.GrantAllPermitsToPlayer();
+        Building warehouse = PlayedGame.Place("Warehouse", SettlementManager.instance.settlements.First().region.center);
+        Building farm = PlayedGame.Place("WheatFarm", warehouse.tile);
+        farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
+        PlayedGame.SendTo(farm, warehouse);
+        Assert.True(CompanyGame.Until(() => contract.failed, contract.remainingDays + 2));
+        TestPlayer.Demolish(farm.tile, 2);
+
+        // The total budget over all months: its rows' net is the net of the company's bills.
+        var budget = Budget<TotalBudgetViewModel>("BudgetTab");
+        TestPlayer.ClickRow(budget, TestPlayer.Rows<BudgetTimelineViewModel.TimelineSizeElement>(budget).Single(p => p.title == "All"));
+        List<BudgetVMEntryCollection> shown = budget.GetComponentInChildren<BudgetEntriesViewModel>().entries;
+        double Row(string side, string name) => shown.Single(c => c.name == side).entries.Single(e => e.name == name).aggregatedData;
+        IMoneyAgent money = Player.humanPlayer.money;
+        Assert.Equal(money.GetIncome(GameDate.MIN_DATE, TimeManager.instance.today) - money.GetExpenses(GameDate.MIN_DATE, TimeManager.instance.today),
+          shown.Single(c => c.name == "Income").entries.Sum(e => e.aggregatedData) - shown.Single(c => c.name == "Expenses").entries.Sum(e => e.aggregatedData), 0);
+        Assert.True(Row("Income", "Building refunds") > 0);
+        Assert.True(Row("Expenses", "Transport routes") > 0);
+        Assert.Equal(contract.penalty.money, Row("Expenses", "Contracts"), 0);
       }
       finally
       {
@@ -195,7 +230,6 @@ namespace ProjectAutomata.Tests
       Assert.True(TestPlayer.Run(60, () => Object.FindObjectOfType<T>() is T screen && TestPlayer.Rows<BudgetViewModelEntry>(screen).Any()));
       return Object.FindObjectOfType<T>();
     }
-
 
     /// <summary>Whether the graph draws the entry: a line through its points, between the two at the graph's edges.</summary>
     static bool Drawn(UIGraph graph, BudgetViewModelEntry entry) =>

@@ -125,7 +125,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void TheProductAndSalesBudgetScreensShowWhatATownsShopSold()
+    public void TheProductAndSalesBudgetScreensNarrowTheirFiguresToTheRowsThePlayerPicks()
     {
       PlayedGame.NewGame();
       try
@@ -139,23 +139,34 @@ namespace ProjectAutomata.Tests
         float sold = shop.GetSalesFigures(Player.humanPlayer, bread, start, TimeManager.instance.today);
         Assert.True(sold > 0);
 
-        // The product screen: all products, then the food category's bread.
+        // The product screen: all products, then the raw category's (no shop sells them), then the food category's
+        // bread, then the town's shop, whose demand is the shop's alone.
         // The player opens the budget panel from the toolbar, which shows once the headquarters stands.
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         var products = EconomyTests.Budget<BudgetProductInfoViewModel>("ProductBudgetTab");
         Assert.Equal(sold, Figure(products, "Sales"), 1);
-        BudgetProductInfoViewModel.BudgetProductCategoryViewModel food = products.productCategories.Single(c => c.name == "Food");
-        products.SelectCategory(food);
-        products.SelectProduct(food.budgetProducts.Single(p => p.model == bread));
+        Assert.Equal(Demand(SettlementManager.instance.settlements.SelectMany(s => s.buildings.shops), bread), Figure(products, "Demand"));
+        Pick<BudgetProductInfoViewModel.BudgetProductCategoryViewModel>(products, c => c.name == "Raw");
+        Assert.Equal(0, Figure(products, "Sales"));
+        Pick<BudgetProductInfoViewModel.BudgetProductCategoryViewModel>(products, c => c.name == "Food");
+        Pick<BudgetProductInfoViewModel.BudgetProductViewModel>(products, p => p.model == bread);
+        Pick<BudgetProductInfoViewModel.BudgetShopViewModel>(products, s => s.model == shop);
         Assert.Equal(sold, Figure(products, "Sales"), 1);
+        Assert.Equal(Demand(new[] { shop }, bread), Figure(products, "Demand"));
 
-        // The sales screen: all towns, then the town, then its shop.
+        // The sales screen: all towns, then another town (the player sold nothing there), then the town, its shop and
+        // its bread.
         var sales = EconomyTests.Budget<TotalSalesViewModel>("SalesBudgetTab");
         Assert.Equal(sold, Figure(sales, "Sales"), 1);
-        TotalSalesViewModel.BudgetSettlementViewModel row = sales.settlements.Single(s => s.model == town);
-        sales.SelectSettlement(row);
-        sales.SelectShop(row.shops.Single());
+        SettlementBase other = SettlementManager.instance.settlements.Last();
+        Pick<TotalSalesViewModel.BudgetSettlementViewModel>(sales, s => s.model == other);
+        Assert.Equal(0, Figure(sales, "Sales"));
+        Assert.Equal(Demand(other.buildings.shops, bread), Figure(sales, "Demand"));
+        Pick<TotalSalesViewModel.BudgetSettlementViewModel>(sales, s => s.model == town);
+        Pick<TotalSalesViewModel.BudgetShopViewModel>(sales, s => s.model == shop);
+        Pick<TotalSalesViewModel.BudgetProductViewModel>(sales, p => p.model == bread);
         Assert.Equal(sold, Figure(sales, "Sales"), 1);
+        Assert.Equal(Demand(new[] { shop }, bread), Figure(sales, "Demand"));
       }
       finally
       {
@@ -166,6 +177,17 @@ namespace ProjectAutomata.Tests
     /// <summary>The figure of the screen's first collection that the player reads (the last three months).</summary>
     static double Figure(BaseBudgetPanelScreen screen, string entry) =>
       screen.GetComponentInChildren<BudgetEntriesViewModel>().entries.First().entries.Single(e => e.name == entry).aggregatedData;
+
+    /// <summary>The shops' demand for the product that they logged in the game.</summary>
+    static int Demand(IEnumerable<Shop> shops, ProductDefinition product) =>
+      shops.Sum(shop => shop.GetDemandRanged(product, GameDate.MIN_DATE, TimeManager.instance.today).Sum(day => day.amount));
+
+    /// <summary>Clicks the screen's row of the item that the player picks, once the row shows.</summary>
+    static void Pick<T>(BaseBudgetPanelScreen screen, System.Func<T, bool> item)
+    {
+      Assert.True(TestPlayer.Run(60, () => TestPlayer.Rows<T>(screen).Any(item)));
+      TestPlayer.ClickRow(screen, TestPlayer.Rows<T>(screen).Single(item));
+    }
 
     [Fact]
     public void TheQueryToolDescribesWhatLiesUnderThePointer()
