@@ -233,7 +233,7 @@ namespace Host {
       ConstructionBar(hud.transform);
       Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
       Panels(hud.transform);
-      HelpNotificationsAndTransportLines(hud.transform);
+      HelpNotificationsAndTransportLines(hud.transform, silence);
       // The developer console, with the commands that act on the world.
       PAConsole console = Add<PAConsole>("DevConsole");
       console.tilePosDebugGameObject = Child("TileCoordinates", console.transform, false);
@@ -255,7 +255,7 @@ namespace Host {
       }.Concat(FullscreenPanels(hud.transform)).Concat(ResearchPanels(hud.transform)).Concat(ScenarioEndPanel(hud.transform)).ToArray());
       Companies(human.gameObject, hud.transform);
       Shares(human.gameObject, hud.transform);
-      StaticPanels(windows, hud.transform);
+      StaticPanels(windows, hud.transform, toolbar.transform);
       HostInput.Game();
 
       // Last: it wakes with the scene and starts the world's generation from what the menu staged.

@@ -132,15 +132,24 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
-    /// Makes a scenario in the editor (as StartScenarioEditor) and exports it to the player's mods; at the next start
-    /// (the settings kept), the scenarios screen shows it selected.
+    /// Makes a scenario in the editor (as StartScenarioEditor) and exports it to the player's mods; the caller may then
+    /// look at the editor and its open dialog (exported). At the next start (the settings kept), the scenarios screen
+    /// shows it selected.
     /// </summary>
     internal static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) ExportAndRestart(
-      string id, string objective, string value, string worldEvent = null)
+      string id, string objective, string value, string worldEvent = null, System.Action<ScenarioEditorViewModel> exported = null)
     {
       HostStartTests.Start(600);
       StartScenarioEditor(id, objective, value, worldEvent);
-      Object.FindObjectOfType<ScenarioEditorViewModel>().ExportMap();
+      var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
+      editor.ExportMap();
+      exported?.Invoke(editor);
+      return Restart();
+    }
+
+    /// <summary>The next start (the settings kept): the scenarios screen shows the exported scenario selected.</summary>
+    static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) Restart()
+    {
       HostStartTests.Start(600, keepSettings: true);
       var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
       screen.gameObject.SetActive(true);
@@ -158,27 +167,21 @@ namespace ProjectAutomata.Tests
       System.Environment.CurrentDirectory = folder;
       try
       {
-        HostStartTests.Start(600);
-        StartScenarioEditor("quick-fortune", "Money", "2,500,000");
-        Assert.True(ScenarioManager.instance.isEditing);
-        var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
-        editor.ExportMap();
-        // The game offers to restart, in the content's language; the player closes it and starts it again.
-        Assert.Equal("Scenario exported", editor.dialog.headlineText.text);
-        Assert.Equal("Restart", editor.dialog.option1Text.text);
-        editor.dialog.OnOption2Clicked();
+        var (screen, entry) = ExportAndRestart("quick-fortune", "Money", "2,500,000", exported: editor =>
+        {
+          Assert.True(ScenarioManager.instance.isEditing);
+          // The game offers to restart, in the content's language; the player closes it and starts it again.
+          Assert.Equal("Scenario exported", editor.dialog.headlineText.text);
+          Assert.Equal("Restart", editor.dialog.option1Text.text);
+          editor.dialog.OnOption2Clicked();
+        });
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "desc.json")));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.json")));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.save")));
 
-        HostStartTests.Start(600, keepSettings: true);
-        var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
-        screen.gameObject.SetActive(true);
-        ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
         Assert.Equal("Quick fortune", entry.name);
         Assert.True(entry.isValid);
         // Selected, it shows its objective with its deadline.
-        screen.SetSelectedScenario(entry);
         ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
         Assert.Equal("Within 1 year", objective.constraintStatus);
         var errors = new LoggedErrors();
@@ -240,7 +243,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AnExportedScenarioWhoseObjectiveIsAProductOfTheGameIsValidAtTheNextStartAndPlays()
+    public void AnExportedScenarioWhoseObjectiveIsAProductOfTheGameIsValidAtTheNextStart()
     {
       string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
       string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
@@ -251,10 +254,45 @@ namespace ProjectAutomata.Tests
         var (screen, entry) = ExportAndRestart("wheat-farm", "Wheat", "8");
         Assert.True(entry.isValid, entry.description);
         Assert.Equal("Make 8 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
+      }
+      finally
+      {
+        Engine.Reset();
+        System.Environment.CurrentDirectory = workingDirectory;
+        if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+      }
+    }
+
+    [Fact]
+    public void AnExportedProductScenarioLoadsAfterTheGamesDataAlsoOnceAnOrderIsSavedAndCountsEachDaysOutputOnce()
+    {
+      string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
+      string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
+      System.Environment.CurrentDirectory = folder;
+      try
+      {
+        // The player saves a load order in the mod manager that puts the exported scenarios ahead of the game's data:
+        // at the next start the game's data still loads first, and the scenario names a known product.
+        ExportAndRestart("wheat-farm", "Wheat", "10");
+        var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
+        manager.MoveModDown(manager.mods.Single(m => m.name == "Base"));
+        var (screen, entry) = Restart();
+        Assert.True(entry.isValid, entry.description);
         screen.LoadScenario(entry);
         SavegameTests.WaitForGame(null);
-        Assert.True(ScenarioManager.instance.isScenarioActive);
-        Assert.Equal("Make 8 Wheat", ScenarioManager.instance.GetObjectiveDescription(0));
+
+        // A wheat farm's harvest counts once towards the objective.
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        PermitManager.instance.GrantAllPermitsToPlayer();
+        Building farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.First().region.center);
+        PlayedGame.Place("WheatField", farm.tile, farm);
+        PlayedGame.Place("WheatField", farm.tile, farm);
+        // (Played day by day: a completed scenario's end screen pauses the game.)
+        for (int day = 0; day < 45 && !ScenarioManager.instance.IsCompleted(0); day++) PlayedGame.RunDays(1);
+        int made = farm.GetComponent<RecipeUser>().GetProducedInRange(PlayedGame.Asset<ProductDefinition>("Wheat"), GameDate.MIN_DATE, TimeManager.instance.today);
+        Assert.InRange(made, 1, 9);
+        Assert.Equal(made / 10f, ScenarioManager.instance.GetProgress(0));
+        Assert.False(ScenarioManager.instance.IsCompleted(0));
       }
       finally
       {
