@@ -243,27 +243,6 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AnExportedScenarioWhoseObjectiveIsAProductOfTheGameIsValidAtTheNextStart()
-    {
-      string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
-      string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
-      System.Environment.CurrentDirectory = folder;
-      try
-      {
-        // At the next start the game's products are read before the player's mods: the scenario names a known product.
-        var (screen, entry) = ExportAndRestart("wheat-farm", "Wheat", "8");
-        Assert.True(entry.isValid, entry.description);
-        Assert.Equal("Make 8 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
-      }
-      finally
-      {
-        Engine.Reset();
-        System.Environment.CurrentDirectory = workingDirectory;
-        if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
-      }
-    }
-
-    [Fact]
     public void AnExportedProductScenarioLoadsAfterTheGamesDataAlsoOnceAnOrderIsSavedAndCountsEachDaysOutputOnce()
     {
       string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
@@ -278,6 +257,7 @@ namespace ProjectAutomata.Tests
         manager.MoveModDown(manager.mods.Single(m => m.name == "Base"));
         var (screen, entry) = Restart();
         Assert.True(entry.isValid, entry.description);
+        Assert.Equal("Make 10 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
         screen.LoadScenario(entry);
         SavegameTests.WaitForGame(null);
 
