@@ -83,11 +83,11 @@ namespace ProjectAutomata {
                 foreach (int direction in _directions) {
                     int neighbor = current + direction;
 
-                    // Coordinates are taken from the summed index, so a horizontal step past a row
-                    // edge can wrap into the next row rather than fail the validity check.
+                    // Coordinates are taken from the summed index; a horizontal step past a row
+                    // edge wraps to the row's other end, so it is out of bounds as well.
                     Tile.GetCoordinates(neighbor, _mapSize, out int x, out int y);
 
-                    if (!Tile.IsValid(x, y, _mapSize)) {
+                    if (!Tile.IsValid(x, y, _mapSize) || Math.Abs(x - current % _mapSize) > 1) {
                         // Skip tiles out of boundaries.
                         blob.touchesWorldBoundaries = true;
                         continue;
