@@ -114,7 +114,10 @@ namespace ProjectAutomata.Tests
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         var tunnels = WormholeManager.instance.wormholes.GetSafe(WormholeType.TUNNEL);
-        int entrance = tunnels.Keys.First(t => RegionManager.instance.GetRegionByTile(t) == region);
+        // The first of the region whose approaches, behind its two ends, take a road.
+        int entrance = tunnels.Keys.First(t => RegionManager.instance.GetRegionByTile(t) == region
+          && !World.Block.IsBlocked(Tile.Move(t, Tile.GetDirectionNonAdjacent(tunnels[t], t)), Road.checkBlockMask)
+          && !World.Block.IsBlocked(Tile.Move(tunnels[t], Tile.GetDirectionNonAdjacent(t, tunnels[t])), Road.checkBlockMask));
         int exit = tunnels[entrance];
         var module = Road.realityLayer.GetModule<TunnelBridgeModule>();
         double money = TestPlayer.Money(Player.humanPlayer);
