@@ -77,7 +77,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(money - auction.startBid, MoneyManager.instance.GetBalance(player.money), 0);
 
         // The HUD's world events list it: a click on its row expands it (its effects shown), its button moves the
-        // camera to the town's hall.
+        // camera (looking at another town; a new game starts at the largest) to the town's hall.
         var panel = Object.FindObjectOfType<WorldEventManagerViewModel>();
         TestPlayer.Run(30);
         PrAndMarketingWorldEventViewModel view = TestPlayer.Rows<PrAndMarketingWorldEventViewModel>(panel).Single();
@@ -85,6 +85,7 @@ namespace ProjectAutomata.Tests
         Assert.True(view.expanded);
         Assert.True(panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == view).transform.Find("Effects").gameObject.activeSelf);
         Vector3 hall = town.buildings.contractTarget.building.transform.position;
+        CameraManager.instance.LookAt(SettlementManager.instance.settlements.First(s => s != town).region.center);
         Assert.True(Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) > 10f);
         TestPlayer.ClickRow(panel, view, "MoveCamera");
         Assert.True(TestPlayer.Run(300, () => Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) < 1f));
