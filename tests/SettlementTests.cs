@@ -55,6 +55,8 @@ namespace ProjectAutomata.Tests
         // Enough bread for two shopping days, and two more.
         int stock = 2 * demand + 2;
         shop.storage.Put(bread, stock, Player.humanPlayer);
+        PlayedGame.RunDays(interval - 2);
+        Assert.Equal(stock, shop.storage.Count(bread));
         double money = MoneyManager.instance.GetBalance(Player.humanPlayer.money);
         float price = shop.GetPrice(bread, Player.humanPlayer);
         // At Normal prices the shop sells at the market's price with its modifier (the difficulty adds nothing), times
@@ -62,9 +64,6 @@ namespace ProjectAutomata.Tests
         ProductPricingInfo market = GlobalMarket.instance.GetPricingInfo(bread);
         float events = Player.humanPlayer.modifiers.GetProductPriceModifier(bread, shop.building.region);
         Assert.Equal(market.price * (1 + market.modifier) * events, price, 2);
-
-        PlayedGame.RunDays(interval - 2);
-        Assert.Equal(stock, shop.storage.Count(bread));
 
         // The shopping day: the town buys its demand, paying the player; the rest waits for the next one.
         PlayedGame.RunDays(2);
