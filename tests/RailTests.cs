@@ -67,7 +67,9 @@ namespace ProjectAutomata.Tests
     {
       var towns = SettlementManager.instance.settlements.ToList();
       Building from = PlayedGame.Place("Warehouse", towns[0].region.center);
-      Building to = PlayedGame.Place("Warehouse", towns[1].region.center);
+      // The fourth town: the second lies across the river (track crosses water only by a bridge, not unlocked at the
+      // start), and by the third no station fits within the warehouse's range south of a road.
+      Building to = PlayedGame.Place("Warehouse", towns[3].region.center);
       return (from, to, AddStation(from), AddStation(to));
     }
 
