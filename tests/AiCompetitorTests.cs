@@ -57,7 +57,7 @@ namespace ProjectAutomata.Tests
         var road = ConnectivityNetworks.Road.realityLayer;
         Assert.Contains(road.GetAllTiles(), t => road.GetOwner(t) == (IActor)ai);
         // Its own money pays the upkeep of what it built.
-        double upkeep = ((MoneyAgent)ai.money).GetExpenses(start, TimeManager.instance.today, TestPlayer.Asset<MoneyBillCategory>("Upkeep"));
+        double upkeep = ((MoneyAgent)ai.money).GetExpenses(start, TimeManager.instance.today, PlayedGame.Asset<MoneyBillCategory>("Upkeep"));
         Assert.True(upkeep > 0);
         Assert.True(TestPlayer.Money(ai) <= money - upkeep);
       }
@@ -147,7 +147,7 @@ namespace ProjectAutomata.Tests
       try
       {
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        SavegameTests.PlayDays(25);
+        PlayedGame.RunDays(25, pause: true);
         AiPlayer ai = Competitor();
         var saved = ai.buildings.Select(b => b.tile).OrderBy(t => t).ToList();
         var goal = ai.GetState<BehaviourTreeAiPlayerBrainState>().productGoals[0];
@@ -209,10 +209,10 @@ namespace ProjectAutomata.Tests
         queue.requestHandled += handled.Add;
 
         // A producer goes beside its zone's warehouse, and the zone has none yet.
-        Assert.Throws<InvalidOperationException>(() => queue.BuildProducer(TestPlayer.Asset<Building>("Mill"), zone));
+        Assert.Throws<InvalidOperationException>(() => queue.BuildProducer(PlayedGame.Asset<Building>("Mill"), zone));
 
         // The zone's warehouse, then a park in the player's region, whose permit the competitor lacks.
-        Building park = TestPlayer.Asset<Building>("Park");
+        Building park = PlayedGame.Asset<Building>("Park");
         var parkContext = new PlacementContext { owner = ai, zone = zone, placementArea = new RegionPlacementArea(playerRegion, -1) };
         queue.BuildWarehouse(zone);
         queue.RequestBuilding(park, parkContext);

@@ -16,7 +16,7 @@ namespace ProjectAutomata.Tests
       try
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
-        Building farmPrefab = TestPlayer.Asset<Building>("WheatFarm");
+        Building farmPrefab = PlayedGame.Asset<Building>("WheatFarm");
         Building first = BuildingManager.instance.GetBuilding(TestPlayer.Place(farmPrefab, region, 0, ConstructionBarCommandBehaviour.OPEN_FARMS_MENU));
         // The mode goes on with the farm's fields: one field, then a right click ends it.
         TestPlayer.Click(TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, region, BuildBuildingMode.instance.rotation, 0, null, BuildBuildingMode.instance.context));

@@ -158,11 +158,13 @@ namespace ProjectAutomata.Tests
       return spot;
     }
 
-    public static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
-
     /// <summary>What the rows of a screen's lists show (the items they are bound to) that are T.</summary>
     public static T[] Rows<T>(Component screen) =>
       screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Select(row => row.cachedObject).OfType<T>().ToArray();
+
+    /// <summary>The screen's row of the item.</summary>
+    public static UI.DataBindings.DataBindingListElement Row(Component screen, object item) =>
+      screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == item);
 
     /// <summary>
     /// Clicks the screen's row of the item (or the row's button of the given name); the screen shows what follows in the
@@ -170,7 +172,7 @@ namespace ProjectAutomata.Tests
     /// </summary>
     public static void ClickRow(Component screen, object item, string button = null)
     {
-      var row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == item);
+      var row = Row(screen, item);
       if (button == null) row.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
       else ClickButton(row, button);
       Step();
@@ -208,7 +210,7 @@ namespace ProjectAutomata.Tests
       try
       {
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
-        Building hqPrefab = TestPlayer.Asset<Building>("Headquarters");
+        Building hqPrefab = PlayedGame.Asset<Building>("Headquarters");
         Assert.False(ai.buildingQueue.HasRequestForBuilding(hqPrefab));
         Region region = TestPlayer.LargestRegion();
 
@@ -245,7 +247,7 @@ namespace ProjectAutomata.Tests
       try
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
-        Building park = TestPlayer.Asset<Building>("Park");
+        Building park = PlayedGame.Asset<Building>("Park");
         double money = TestPlayer.Money(Player.humanPlayer);
         int spot = TestPlayer.Place(park, region);
 
@@ -286,7 +288,7 @@ namespace ProjectAutomata.Tests
       try
       {
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        int spot = TestPlayer.Place(TestPlayer.Asset<Building>("Park"), hq.region);
+        int spot = TestPlayer.Place(PlayedGame.Asset<Building>("Park"), hq.region);
         TestPlayer.TimeControls().SetLevel(0);
         TestPlayer.Run(2);
         double money = TestPlayer.Money(Player.humanPlayer);
@@ -326,8 +328,8 @@ namespace ProjectAutomata.Tests
       try
       {
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        Building park = TestPlayer.Asset<Building>("Park");
-        var ground = TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt");
+        Building park = PlayedGame.Asset<Building>("Park");
+        var ground = PlayedGame.Asset<CanBuildAtRestriction>("CanBuildAt");
         Region other = RegionManager.instance.regions.First(r => r != hq.region && TestPlayer.FindSpot(park, r, Direction.South, 0, ground) >= 0);
         double money = TestPlayer.Money(Player.humanPlayer);
         int buildings = BuildingManager.instance.buildingsList.Count;
@@ -361,7 +363,7 @@ namespace ProjectAutomata.Tests
       try
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
-        Building park = TestPlayer.Asset<Building>("Park");
+        Building park = PlayedGame.Asset<Building>("Park");
         Building first = BuildingManager.instance.GetBuilding(TestPlayer.Place(park, region));
 
         TestPlayer.Command(ConstructionBarCommandBehaviour.START_EYEDROPPER_MODE);
@@ -392,9 +394,9 @@ namespace ProjectAutomata.Tests
         double money = TestPlayer.Money(Player.humanPlayer);
         // The HUD's toolbar shows the headquarters' button once it stands; it opens the overview with its relocate button.
         TestPlayer.Toolbar("HQOverviewButton");
-        UnityEngine.UI.Button relocate = Object.FindObjectOfType<HQOverviewUIViewModel>().GetComponentInChildren<UnityEngine.UI.Button>();
+        var overview = Object.FindObjectOfType<HQOverviewUIViewModel>();
 
-        relocate.onClick.Invoke();
+        TestPlayer.ClickButton(overview, "Relocate");
         TestPlayer.Run(2);
         Assert.False(Player.humanPlayer.hqBuilt);
         Assert.Null(BuildingManager.instance.GetBuilding(oldTile));
@@ -405,7 +407,7 @@ namespace ProjectAutomata.Tests
         Assert.True(Player.humanPlayer.hqBuilt);
         Assert.Equal(oldTile, Player.humanPlayer.hq.tile);
 
-        relocate.onClick.Invoke();
+        TestPlayer.ClickButton(overview, "Relocate");
         TestPlayer.Run(2);
         int spot = TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, hq.region, BuildBuildingMode.instance.rotation, 20);
         TestPlayer.Click(spot);
@@ -455,12 +457,12 @@ namespace ProjectAutomata.Tests
 
         // Once the farm stands, the mode goes on with its fields. Left, the "add field" of the recipe tab in the farm's
         // panel starts them again.
-        Building field = TestPlayer.Asset<Building>("WheatField");
-        Building farm = BuildingManager.instance.GetBuilding(TestPlayer.Place(TestPlayer.Asset<Building>("WheatFarm"), region, 0, ConstructionBarCommandBehaviour.OPEN_FARMS_MENU));
+        Building field = PlayedGame.Asset<Building>("WheatField");
+        Building farm = BuildingManager.instance.GetBuilding(TestPlayer.Place(PlayedGame.Asset<Building>("WheatFarm"), region, 0, ConstructionBarCommandBehaviour.OPEN_FARMS_MENU));
         Assert.Same(field, BuildBuildingMode.instance.currentPrefab);
         TestPlayer.Click(farm.tile, 2, 1);
         Assert.False(BuildBuildingMode.instance.enabled);
-        PlayedGame.OpenTab(farm, "Recipe").GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        TestPlayer.ClickButton(PlayedGame.OpenTab(farm, "Recipe").transform, "AddModule");
         TestPlayer.Run(2);
         Assert.True(BuildBuildingMode.instance.enabled);
         Assert.Same(field, BuildBuildingMode.instance.currentPrefab);
@@ -572,7 +574,7 @@ namespace ProjectAutomata.Tests
         // The held region reaches the map's east edge, and the node goes on its tile nearest that edge (the brush cut short).
         bool East(int t) => t % World.Size == World.Size - 1;
         Region region = TestPlayer.PlaceHq(RegionManager.instance.regions.Where(r => r.tiles.Any(East)).OrderByDescending(r => r.tiles.count).First()).region;
-        var action = TestPlayer.Asset<TerraformingAction>("IronOre");
+        var action = PlayedGame.Asset<TerraformingAction>("IronOre");
         int free = region.tiles.Where(t => BuildingManager.instance.CanBuild(t) && !ConnectivityNetworks.Road.At(t) && !World.ResourceNodes.resourceNodes[t]
           && ResourceRespawnManager.instance.resourceSpawner.CanPlaceResource(t, false, false)).OrderByDescending(t => t % World.Size).First();
         int other = RegionManager.instance.regions.First(r => r != region).tiles.First(t => BuildingManager.instance.CanBuild(t) && !World.ResourceNodes.resourceNodes[t]);

@@ -10,7 +10,8 @@ namespace ProjectAutomata.Tests
   /// <summary>In a running game: the map's overlays, the camera, and the developer console's commands.</summary>
   public class CameraAndOverlaysTests
   {
-    static void StepSeconds(float seconds)
+    /// <summary>Runs the frames that the given seconds of the simulated clock take.</summary>
+    internal static void StepSeconds(float seconds)
     {
       for (int i = 0; i < seconds / Engine.stepSeconds; i++) Engine.Step();
     }

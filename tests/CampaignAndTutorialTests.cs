@@ -10,11 +10,6 @@ namespace ProjectAutomata.Tests
   /// <summary>The assistant's campaign and the tutorial, started from the menu and followed through a running game.</summary>
   public class CampaignAndTutorialTests
   {
-    static void StepSeconds(float seconds)
-    {
-      for (int i = 0; i < seconds / Engine.stepSeconds; i++) Engine.Step();
-    }
-
     [Fact]
     public void TheAssistantGuidesThePlayerStepByStepUntilItsCampaignIsComplete()
     {
@@ -29,17 +24,17 @@ namespace ProjectAutomata.Tests
 
         // Another overlay doesn't complete the step's objective; the one it asks for does, and the next step follows.
         layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
-        StepSeconds(3f);
+        CameraAndOverlaysTests.StepSeconds(3f);
         Assert.Equal("Let's look at the map's pollution.", panel.currentStepDescription);
         layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
-        StepSeconds(1f);
+        CameraAndOverlaysTests.StepSeconds(1f);
         Assert.True(panel.entries.Single().objective.isCompleted);
-        StepSeconds(2f);
+        CameraAndOverlaysTests.StepSeconds(2f);
         Assert.Equal("Let's look at the map's traffic.", panel.currentStepDescription);
 
         // The last step's objective completes the campaign: its panel goes and the help is all open.
         layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
-        StepSeconds(3f);
+        CameraAndOverlaysTests.StepSeconds(3f);
         Assert.False(campaign.campaignIsActive);
         Assert.False(campaign.campaignCanvas.activeSelf);
       }
@@ -69,21 +64,21 @@ namespace ProjectAutomata.Tests
         Assert.Equal("Welcome! Press Next to begin.", panel.stepDescription);
         Assert.True(panel.nextButtonVisible);
         panel.Next();
-        StepSeconds(0.1f);
+        CameraAndOverlaysTests.StepSeconds(0.1f);
         Assert.Equal("Watch the calendar for a moment.", panel.stepDescription);
         Assert.False(panel.canAdvance);
 
         // Each step's objectives complete in turn and move the tutorial on: the wait, then the world event it shows.
-        StepSeconds(3f);
+        CameraAndOverlaysTests.StepSeconds(3f);
         Assert.Contains(Player.humanPlayer.worldEvents.GetActiveStaticEvents(), e => e.data.name == "RoadWorks");
-        StepSeconds(2f);
+        CameraAndOverlaysTests.StepSeconds(2f);
         Assert.Equal("Done", tutorial.step.name);
         Assert.True(tutorial.tutorialCompleted);
 
         // The map's towns stand with their town halls and people in houses, and live on from day to day.
         using (var errors = new LoggedErrors())
         {
-          SavegameTests.PlayDays(2);
+          PlayedGame.RunDays(2);
           Assert.Empty(errors);
         }
         Assert.Equal(2, SettlementManager.instance.settlements.Count);
@@ -198,7 +193,7 @@ namespace ProjectAutomata.Tests
         Assert.False(scenario.isEditing);
         Assert.True(scenario.isScenarioActive);
         Assert.Equal(1, scenario.ObjectivesCount);
-        SavegameTests.PlayDays(1);
+        PlayedGame.RunDays(1);
         Assert.False(scenario.IsCompleted(0));
         Assert.Equal(0.8f, scenario.GetProgress(0), 2);
         Assert.False(scenario.hasScenarioFailed);

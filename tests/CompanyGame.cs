@@ -15,14 +15,6 @@ namespace ProjectAutomata.Tests
       TestPlayer.TimeControls().SetLevel(2);
     }
 
-    /// <summary>Runs frames until the calendar has moved on the days asked for, or until the game stays paused.</summary>
-    internal static void Days(int days)
-    {
-      GameDate end = TimeManager.instance.today.AddDays(days);
-      for (int frames = 0; TimeManager.instance.today < end && frames < days * 200; frames++)
-        Engine.Step();
-    }
-
     /// <summary>Runs frames until the condition holds or the days have passed; returns whether it holds.</summary>
     internal static bool Until(System.Func<bool> condition, int days)
     {
@@ -31,7 +23,5 @@ namespace ProjectAutomata.Tests
         Engine.Step();
       return condition();
     }
-
-    internal static double Balance(IActor actor) => MoneyManager.instance.GetBalance(actor.money);
   }
 }

@@ -33,8 +33,8 @@ namespace ProjectAutomata.Tests
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
         Building aiHq = ai.hq;
-        Building park = TestPlayer.Asset<Building>("Park");
-        int spot = TestPlayer.FindSpot(park, aiHq.region, Direction.South, 0, TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt"));
+        Building park = PlayedGame.Asset<Building>("Park");
+        int spot = TestPlayer.FindSpot(park, aiHq.region, Direction.South, 0, PlayedGame.Asset<CanBuildAtRestriction>("CanBuildAt"));
         Tile.GetCoordinates(spot, out int x, out int y);
         Building aiPark = Building.Create(park, x, y, Direction.South, ai);
         var aiRegions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == ai).ToList();
@@ -142,7 +142,7 @@ namespace ProjectAutomata.Tests
         using (var errors = new LoggedErrors())
         {
           Assert.True(DevConsole.Console.ExecuteCommand("hyperspeed 2"));
-          CompanyGame.Days(2);
+          PlayedGame.RunDays(2);
           Assert.True(DevConsole.Console.ExecuteCommand("hyperspeed 0"));
           Assert.Empty(errors);
         }

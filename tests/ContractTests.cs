@@ -54,12 +54,12 @@ namespace ProjectAutomata.Tests
         Assert.Equal(contract.ToString(), tab.currentContractView.descriptionString);
 
         // The player's trucks unload the products at the town hall.
-        double money = CompanyGame.Balance(human);
+        double money = TestPlayer.Money(human);
         Assert.Equal(contract.amount, contract.target.storage.Put(contract.product, contract.amount, human));
         Assert.True(contract.fulfilled);
-        CompanyGame.Days(1);
+        PlayedGame.RunDays(1);
 
-        Assert.Equal(money + reward, CompanyGame.Balance(human), 0);
+        Assert.Equal(money + reward, TestPlayer.Money(human), 0);
         Assert.Empty(human.contracts.activeContracts);
         Assert.False(town.contracts.hasContract);
         Assert.Contains(NotificationManager.instance.categories.SelectMany(c => c.notifications), n => n.specification.name == "ContractCompleted");
@@ -151,7 +151,7 @@ namespace ProjectAutomata.Tests
 
         // The mine's trucks carry the ore to the town hall, and the town pays the reward once it is all there.
         Assert.True(CompanyGame.Until(() => contract.fulfilled, 20));
-        CompanyGame.Days(1);
+        PlayedGame.RunDays(1);
         Assert.Equal(0, mine.storage.Count(contract.product));
         Assert.Equal(contract.reward.money, ((MoneyAgent)human.money).GetIncome(GameDate.MIN_DATE, TimeManager.instance.today, MoneyManager.instance.contracts));
         Assert.Empty(human.contracts.activeContracts);

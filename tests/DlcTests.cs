@@ -8,11 +8,6 @@ namespace ProjectAutomata.Tests
   /// <summary>The DLC module behind the store's ownership check, and the demo manager of a full game.</summary>
   public class DlcTests
   {
-    static void RunFrames(int count)
-    {
-      for (int i = 0; i < count; i++) Engine.Step();
-    }
-
     [Fact]
     public void TheDlcModuleLoadsOnlyOnceTheStoreSaysItIsInstalledWhateverTheSavedSetting()
     {
@@ -25,18 +20,18 @@ namespace ProjectAutomata.Tests
         Assert.Equal(HostAssets.baseModule, GameModuleRepository.instance.currentModule);
         Assert.False(MainMenu.instance.owns2130);
         MainMenu.instance.LoadGameModule(HostAssets.dlcModule);
-        RunFrames(120);
+        TestPlayer.Run(120);
         Assert.Equal(HostAssets.baseModule, GameModuleRepository.instance.currentModule);
 
         // A full game has no demo: its demo manager removes itself.
         var demo = new GameObject("DemoManager").AddComponent<DemoManager>();
-        RunFrames(1);
+        TestPlayer.Run(1);
         Assert.True(demo == null);
 
         GalaxyInstance.Apps().SetDlcInstalled(0, true);
         Assert.True(MainMenu.instance.owns2130);
         MainMenu.instance.LoadGameModule(HostAssets.dlcModule);
-        RunFrames(120);
+        TestPlayer.Run(120);
         Assert.Equal(HostAssets.dlcModule, GameModuleRepository.instance.currentModule);
         Assert.Equal(HostAssets.DlcModuleId, GameOptions.gameModule);
       }

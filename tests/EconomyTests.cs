@@ -18,7 +18,7 @@ namespace ProjectAutomata.Tests
         var panel = Object.FindObjectOfType<LoansPanelUIViewModel>();
         LoanUIVIewModel starter = Assert.Single(panel.loans);
         Assert.Equal(2000000, starter.loan.amount);
-        Assert.Equal(2000000, CompanyGame.Balance(human), 0);
+        Assert.Equal(2000000, TestPlayer.Money(human), 0);
 
         // The player takes the largest loan a town offers, from the loans panel of the headquarters.
         SettlementLoanViewModel offer = panel.availableSettlementLoans[0];
@@ -26,7 +26,7 @@ namespace ProjectAutomata.Tests
         Assert.True(amount > 0);
         panel.BeginTakeLoan(offer);
         panel.ConfirmTakeLoan();
-        Assert.Equal(2000000 + amount, CompanyGame.Balance(human), 0);
+        Assert.Equal(2000000 + amount, TestPlayer.Money(human), 0);
         Assert.DoesNotContain(panel.availableSettlementLoans, l => l.settlement == offer.settlement);
         Loan townLoan = human.loans.loans.Single(l => l.grantingActor == offer.settlement);
         Assert.Equal(LoanType.SETTLEMENT, townLoan.type);
@@ -60,7 +60,7 @@ namespace ProjectAutomata.Tests
         Assert.True(CompanyGame.Until(() => updates == 2, 1));
         float payments = starter.loan.GetMonthlyPaymentAmount(human) + townLoan.GetMonthlyPaymentAmount(human);
         Assert.Equal(2000000 * 1.05 / 60 + amount * (1 + townLoan.apr) / townLoan.duration, payments, 1);
-        Assert.Equal(2000000 + amount - payments, CompanyGame.Balance(human), 0);
+        Assert.Equal(2000000 + amount - payments, TestPlayer.Money(human), 0);
         Assert.NotEmpty(changes);
         foreach (KeyValuePair<ProductDefinition, double> change in changes)
         {
@@ -75,7 +75,7 @@ namespace ProjectAutomata.Tests
         Assert.Contains(changes.Keys, p => market.GetPricingInfo(p).trend != PriceTrend.STABLE);
 
         // The money overview and the budget screen add up the bills of the month.
-        CompanyGame.Days(1);
+        PlayedGame.RunDays(1);
         var overview = Object.FindObjectOfType<MoneyOverviewUI>();
         Assert.Equal(-payments, overview.monthlyFlow, 0);
         Assert.Equal(-payments, overview.reoccurringCategories.Single(c => c.label == "Loan payments").currentMonth, 0);
@@ -86,11 +86,11 @@ namespace ProjectAutomata.Tests
         Assert.Equal(2000000 + amount, shown.Single(c => c.name == "Income").entries.Sum(e => e.aggregatedData), 0);
 
         // Repaying early costs what is left of the principal, without interest.
-        double before = CompanyGame.Balance(human);
+        double before = TestPlayer.Money(human);
         LoanUIVIewModel row = panel.loans.Single(l => l.loan == townLoan);
         Assert.True(row.canAffordRepaying);
         row.Repay();
-        Assert.Equal(before - amount * (townLoan.duration - 1) / townLoan.duration, CompanyGame.Balance(human), 0);
+        Assert.Equal(before - amount * (townLoan.duration - 1) / townLoan.duration, TestPlayer.Money(human), 0);
         Assert.DoesNotContain(townLoan, human.loans.loans);
       }
       finally
@@ -118,7 +118,7 @@ namespace ProjectAutomata.Tests
 
         bankruptcy.TakeLoan();
         Assert.False(FullscreenPanelManager.instance.IsAnyPanelOpen());
-        Assert.Equal(1000000 - 1000, CompanyGame.Balance(human), 0);
+        Assert.Equal(1000000 - 1000, TestPlayer.Money(human), 0);
         Assert.Contains(human.loans.loans, l => l.type == LoanType.BANKRUPTCY && l.grantingActor == State.instance);
 
         // With the starter, bankruptcy and a town loan the company has all the loans it may have: no loan saves it.
@@ -143,7 +143,7 @@ namespace ProjectAutomata.Tests
       try
       {
         // The starter loan came on the first day, the first loan payments two and three months later.
-        CompanyGame.Days(100);
+        PlayedGame.RunDays(100);
         using var errors = new LoggedErrors();
         // The total budget shows the last three months at first: no loan, the payments.
         var budget = Budget<TotalBudgetViewModel>("BudgetTab");

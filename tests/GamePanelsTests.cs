@@ -86,7 +86,7 @@ namespace ProjectAutomata.Tests
         Assert.True(hud.Find("SpeedControls").gameObject.activeSelf);
         Assert.True(hud.Find("MoneyOverview").gameObject.activeSelf);
 
-        main.transform.Find("TechTreeButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        TestPlayer.ClickButton(main, "TechTreeButton");
         Assert.True(FullscreenPanelManager.instance.IsPanelOpen("Tech Tree"));
       }
       finally
@@ -106,8 +106,7 @@ namespace ProjectAutomata.Tests
         Assert.True(Console.ExecuteCommand("advance_town " + town.settlementName));
         GameObject tab = PlayedGame.OpenTab(hq, "Contracts");
         Engine.Step();
-        ContractUIView[] Rows() => tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>()
-          .Select(r => r.cachedObject).OfType<ContractUIView>().ToArray();
+        ContractUIView[] Rows() => TestPlayer.Rows<ContractUIView>(tab.transform);
         ContractUIView row = Rows().Single();
         var contract = (AdvancementContract)row.baseContract;
         Assert.Equal($"{contract.amount} Bread", row.descriptionString);

@@ -38,7 +38,7 @@ namespace ProjectAutomata.Tests
         Assert.False(PanelButton(hq, "Help").gameObject.activeSelf);
         Transform help = PanelButton(ai.hq, "Help");
         Assert.True(help.gameObject.activeSelf);
-        help.GetComponent<Button>().onClick.Invoke();
+        TestPlayer.ClickButton(help.parent, "Help");
         Assert.Same(aiHelp, HelpManager.instance.activeInfo);
         Assert.True(popup.context.activeSelf);
         Assert.Equal(aiHelp.info, popup.infoText);
@@ -114,11 +114,11 @@ namespace ProjectAutomata.Tests
         var lines = TransportVisualizationManager.instance;
 
         // The farm's panel toggles its lines: the line of its slot along the road, and the warehouse in colour.
-        PanelButton(farm, "TransportLines").GetComponent<Button>().onClick.Invoke();
+        TestPlayer.ClickButton(PanelButton(farm, "TransportLines").parent, "TransportLines");
         Assert.Same(farm, lines.building);
         Assert.True(TestPlayer.Run(120, () => Object.FindObjectsOfType<TransportLine>().Any(l => l.lineRenderer.positionCount > 0)));
         Assert.Equal(LayerMask.NameToLayer("TransportVisualisation"), warehouse.gameObject.layer);
-        PanelButton(farm, "TransportLines").GetComponent<Button>().onClick.Invoke();
+        TestPlayer.ClickButton(PanelButton(farm, "TransportLines").parent, "TransportLines");
         Assert.False(lines.visible);
         Assert.Equal(LayerMask.NameToLayer("Default"), warehouse.gameObject.layer);
 

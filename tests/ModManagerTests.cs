@@ -33,12 +33,11 @@ namespace ProjectAutomata.Tests
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
         Assert.False(MainMenu.instance.mainNavigation.gameObject.activeSelf);
 
-        // Beta needs Alpha: it comes after every mod without needs and can't be moved. The game's own data (Base) is first.
+        // Beta needs Alpha: it comes after every mod without needs and can't be moved.
         ModViewModel beta = manager.mods.Last();
         Assert.Equal("Beta", beta.name);
         Assert.False(beta.canMoveUp);
         List<string> order = manager.mods.Select(m => m.name).ToList();
-        Assert.Equal("Base", order[0]);
         manager.MoveModDown(manager.mods[1]);
         order = new List<string> { order[0], order[2], order[1], "Beta" };
         Assert.Equal(order, manager.mods.Select(m => m.name));

@@ -8,7 +8,7 @@ namespace ProjectAutomata.Tests
   /// <summary>Roads dragged by the player, tunnels, overpasses and the State's connections at the map's border.</summary>
   public class NetworkBuildTests
   {
-    static ConnectivityNetworkUiConfig RoadUi => TestPlayer.Asset<ConnectivityNetworkUiConfig>("RoadUi");
+    static ConnectivityNetworkUiConfig RoadUi => PlayedGame.Asset<ConnectivityNetworkUiConfig>("RoadUi");
 
     static ConnectivityNetwork Road => RoadUi.network;
 
@@ -29,12 +29,6 @@ namespace ProjectAutomata.Tests
       });
     }
 
-    static int At(int tile, int dx, int dy)
-    {
-      Tile.GetCoordinates(tile, out int x, out int y);
-      return Tile.GetIndex(x + dx, y + dy);
-    }
-
     [Fact]
     public void ARoadDraggedFromTheConstructionBarIsThePlayersAndOnlyItsNewTilesArePaid()
     {
@@ -43,7 +37,7 @@ namespace ProjectAutomata.Tests
       {
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         int start = FindCross(region, 8);
-        int end = At(start, 7, 0);
+        int end = RailTests.At(start, 7, 0);
         double money = TestPlayer.Money(Player.humanPlayer);
 
         // The networks menu's key opens it, with the road in it.
@@ -55,10 +49,10 @@ namespace ProjectAutomata.Tests
 
         for (int d = 0; d < 8; d++)
         {
-          Assert.True(Road.At(At(start, d, 0)));
-          Assert.Same(Player.humanPlayer, Road.realityLayer.GetOwner(At(start, d, 0)));
+          Assert.True(Road.At(RailTests.At(start, d, 0)));
+          Assert.Same(Player.humanPlayer, Road.realityLayer.GetOwner(RailTests.At(start, d, 0)));
         }
-        Assert.False(Road.At(At(start, 8, 0)));
+        Assert.False(Road.At(RailTests.At(start, 8, 0)));
         // Each new tile costs its connection cost for each of its four directions.
         Assert.Equal(money - 8 * 4 * Road.realityLayer.connectionCost, TestPlayer.Money(Player.humanPlayer));
         Assert.True(BuildModeConnectivityNetwork.instance.enabled);
@@ -96,7 +90,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(tiles, Enumerable.Range(0, World.SizeIndex).Count(Road.At));
 
         MoneyManager.instance.EasyMoneySend(Player.humanPlayer.money, State.instance.money, TestPlayer.Money(Player.humanPlayer) - 100, MoneyManager.instance.cheatCategory);
-        TestPlayer.Drag(start, At(start, 7, 0));
+        TestPlayer.Drag(start, RailTests.At(start, 7, 0));
         Assert.Equal(tiles, Enumerable.Range(0, World.SizeIndex).Count(Road.At));
         Assert.Equal(100, TestPlayer.Money(Player.humanPlayer));
       }
@@ -124,7 +118,7 @@ namespace ProjectAutomata.Tests
 
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU, "Road tunnel");
         // Not an entrance: nothing is built.
-        TestPlayer.Click(At(entrance, 1, 1), 2);
+        TestPlayer.Click(RailTests.At(entrance, 1, 1), 2);
         Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
         TestPlayer.Click(entrance, 2);
 
@@ -152,24 +146,24 @@ namespace ProjectAutomata.Tests
         Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         int west = FindCross(region, 7);
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Road");
-        TestPlayer.Drag(At(west, 3, -3), At(west, 3, 3));
+        TestPlayer.Drag(RailTests.At(west, 3, -3), RailTests.At(west, 3, 3));
         var module = Road.realityLayer.GetModule<TunnelBridgeModule>();
         double money = TestPlayer.Money(Player.humanPlayer);
 
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_OVERPASSES_AND_TUNNELS_MENU, "Road bridge");
         Assert.True(BuildModeOverPasses.instance.enabled);
         // Along the road: refused.
-        TestPlayer.Drag(At(west, 3, -3), At(west, 3, 3));
+        TestPlayer.Drag(RailTests.At(west, 3, -3), RailTests.At(west, 3, 3));
         Assert.Equal(money, TestPlayer.Money(Player.humanPlayer));
         // Across it: the ramps one tile in from where the drag starts and ends.
-        TestPlayer.Drag(west, At(west, 6, 0));
+        TestPlayer.Drag(west, RailTests.At(west, 6, 0));
 
-        Assert.True(module.TryGetBridgeExit(At(west, 1, 0), out int exit));
-        Assert.Equal(At(west, 5, 0), exit);
+        Assert.True(module.TryGetBridgeExit(RailTests.At(west, 1, 0), out int exit));
+        Assert.Equal(RailTests.At(west, 5, 0), exit);
         Assert.Equal(money - 4 * 40 - module.bridgeBaseCost - 4 * module.bridgeTileCost, TestPlayer.Money(Player.humanPlayer));
         // Vehicles drive over the road below, and the road below still runs.
-        Assert.True(Road.realityLayer.ValidateVehiclePath(new List<int> { west, At(west, 1, 0), At(west, 5, 0), At(west, 6, 0) }));
-        Assert.True(Road.realityLayer.ValidateVehiclePath(new List<int> { At(west, 3, -1), At(west, 3, 0), At(west, 3, 1) }));
+        Assert.True(Road.realityLayer.ValidateVehiclePath(new List<int> { west, RailTests.At(west, 1, 0), RailTests.At(west, 5, 0), RailTests.At(west, 6, 0) }));
+        Assert.True(Road.realityLayer.ValidateVehiclePath(new List<int> { RailTests.At(west, 3, -1), RailTests.At(west, 3, 0), RailTests.At(west, 3, 1) }));
       }
       finally
       {
@@ -190,7 +184,7 @@ namespace ProjectAutomata.Tests
 
         // The networks menu of the scenario editor has the State's connections (an entry without a name).
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "");
-        TestPlayer.Click(At(border, 0, 1), 2);
+        TestPlayer.Click(RailTests.At(border, 0, 1), 2);
         Assert.Equal(connections, State.instance.stateConnections.count);
         TestPlayer.Click(border, 2);
 

@@ -120,12 +120,16 @@ namespace ProjectAutomata.Tests
       return button;
     }
 
-    /// <summary>Plays at the fastest speed until the calendar has moved on by the given days.</summary>
-    internal static void RunDays(int days)
+    /// <summary>
+    /// Plays (at the fastest speed, set on the HUD's time controls, if the game is paused) until the calendar has moved on
+    /// by the given days; then pauses the game if asked, as the player does before saving.
+    /// </summary>
+    internal static void RunDays(int days, bool pause = false)
     {
       GameDate end = TimeManager.instance.today.AddDays(days);
       if (SpeedControls.instance.isPaused) TestPlayer.TimeControls().SetLevel(2);
       for (int i = 0; i < 100000 && TimeManager.instance.today < end; i++) Engine.Step();
+      if (pause) SpeedControls.instance.SetPause();
     }
 
     internal static double Expenses(string billCategory, GameDate from) =>

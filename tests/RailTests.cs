@@ -15,7 +15,8 @@ namespace ProjectAutomata.Tests
 
     static ConnectivityNetwork Road => ConnectivityNetworks.Road;
 
-    static int At(int tile, int dx, int dy)
+    /// <summary>The tile at an offset from another, or -1 off the map.</summary>
+    internal static int At(int tile, int dx, int dy)
     {
       Tile.GetCoordinates(tile, out int x, out int y);
       return Tile.IsValid(x + dx, y + dy) ? Tile.GetIndex(x + dx, y + dy) : -1;
@@ -73,21 +74,6 @@ namespace ProjectAutomata.Tests
       return (from, to, AddStation(from), AddStation(to));
     }
 
-    /// <summary>In the warehouse's destinations tab, a slot that sends the product to another warehouse by its station's trains.</summary>
-    static ManualDestinationSlot SendByTrain(Building from, Building to, ProductDefinition product)
-    {
-      var tab = PlayedGame.OpenTab(from, "Destinations").GetComponent<DestinationsPanelViewModel>();
-      ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
-      // The slot's row: the product, then the destination picked from the list, with the train station as the source.
-      ManualDestinationSlotViewModel row = PlayedGame.SlotRow(from, slot);
-      row.SetProduct(product);
-      tab.BeginDestinationSelection(slot);
-      Engine.Step();
-      tab.SelectDestination(to);
-      TestPlayer.ClickRow(row, row.sources.Single(s => s.sourceName == "Train Station"));
-      return slot;
-    }
-
     [Fact]
     public void WheatGoesByTrainOnTrackThePlayerLaidBetweenTwoWarehousesStationsAndTheTripIsPaid()
     {
@@ -115,7 +101,12 @@ namespace ProjectAutomata.Tests
 
         from.storage.Put(wheat, 20);
         GameDate start = TimeManager.instance.today;
-        ManualDestinationSlot slot = SendByTrain(from, to, wheat);
+        // In the warehouse's destinations tab, a slot to the other warehouse; its row: the product, and the train station
+        // as the source.
+        ManualDestinationSlot slot = PlayedGame.SendTo(from, to);
+        ManualDestinationSlotViewModel row = PlayedGame.SlotRow(from, slot);
+        row.SetProduct(wheat);
+        TestPlayer.ClickRow(row, row.sources.Single(s => s.sourceName == "Train Station"));
         Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
 
         TestPlayer.TimeControls().SetLevel(2);

@@ -19,9 +19,9 @@ namespace ProjectAutomata.Tests
     {
       TestPlayer.StartGame(ai: 1);
       Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-      Building park = TestPlayer.Asset<Building>("Park");
+      Building park = PlayedGame.Asset<Building>("Park");
       Region second = RegionManager.instance.regions.First(r => PermitManager.instance.GetPermitOwner(r) == null && TestPlayer.FindSpot(park, r, Direction.South, 0,
-        TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt")) >= 0);
+        PlayedGame.Asset<CanBuildAtRestriction>("CanBuildAt")) >= 0);
       Assert.NotEqual(hq.region, second);
       PermitManager.instance.GrantPermitToActor(second, null, Player.humanPlayer);
       return second;
@@ -36,8 +36,8 @@ namespace ProjectAutomata.Tests
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
         Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
-        Building warehouse = TestPlayer.Asset<Building>("Warehouse");
-        var ground = TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt");
+        Building warehouse = PlayedGame.Asset<Building>("Warehouse");
+        var ground = PlayedGame.Asset<CanBuildAtRestriction>("CanBuildAt");
         double money = TestPlayer.Money(Player.humanPlayer);
 
         // Free ground in the competitor's region: the warehouse needs that region's permit.
@@ -55,7 +55,7 @@ namespace ProjectAutomata.Tests
         BuildBuildingMode.instance.StopMode();
         TestPlayer.Run(2);
         TestPlayer.Toolbar("HQOverviewButton");
-        Object.FindObjectOfType<HQOverviewUIViewModel>().GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        TestPlayer.ClickButton(Object.FindObjectOfType<HQOverviewUIViewModel>(), "Relocate");
         TestPlayer.Run(2);
         TestPlayer.Click(TestPlayer.FindSpot(BuildBuildingMode.instance.currentPrefab, ai.hq.region, BuildBuildingMode.instance.rotation, 0, ground));
         Assert.False(Player.humanPlayer.hqBuilt);
@@ -76,7 +76,7 @@ namespace ProjectAutomata.Tests
       try
       {
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
-        Building park = BuildingManager.instance.GetBuilding(TestPlayer.Place(TestPlayer.Asset<Building>("Park"), region));
+        Building park = BuildingManager.instance.GetBuilding(TestPlayer.Place(PlayedGame.Asset<Building>("Park"), region));
         Assert.NotNull(park);
         int roadTile = park.topology.GetAnyConnectionTile(park.tile, park.rotation, "Road");
         Assert.Same(Player.humanPlayer, ConnectivityNetworks.Road.realityLayer.GetOwner(roadTile));
@@ -106,7 +106,7 @@ namespace ProjectAutomata.Tests
         Assert.Same(ai, ConnectivityNetworks.Road.realityLayer.GetOwner(roadTile));
         // The player can no longer build there.
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, "Park");
-        Assert.Equal(-1, TestPlayer.FindSpot(TestPlayer.Asset<Building>("Park"), region, BuildBuildingMode.instance.rotation));
+        Assert.Equal(-1, TestPlayer.FindSpot(PlayedGame.Asset<Building>("Park"), region, BuildBuildingMode.instance.rotation));
       }
       finally
       {

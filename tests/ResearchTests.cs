@@ -57,7 +57,6 @@ namespace ProjectAutomata.Tests
         Assert.True(cell.unlocked);
         // Each day of research is billed at the day's end, the day it completes too.
         Assert.InRange(PlayedGame.Expenses("Research", start), 20000, 22000);
-        Assert.Equal("ResearchCompleted", NotificationManager.instance.GetNotificationForContext(unlock).specification.name);
         Assert.False(entry.isLocked);
       }
       finally

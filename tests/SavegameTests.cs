@@ -50,14 +50,6 @@ namespace ProjectAutomata.Tests
       throw new TimeoutException("The game did not come up.");
     }
 
-    internal static void PlayDays(int days)
-    {
-      int end = TimeManager.instance.today.CountDays() + days;
-      TestPlayer.TimeControls().SetLevel(2);
-      for (int i = 0; i < 100000 && TimeManager.instance.today.CountDays() < end; i++) Engine.Step();
-      SpeedControls.instance.SetPause();
-    }
-
     /// <summary>The player goes back to the main menu from the pause menu and confirms.</summary>
     static MainMenu ReturnToMainMenu()
     {
@@ -101,7 +93,7 @@ namespace ProjectAutomata.Tests
       // event.
       var events = (WorldEventAgent)Player.humanPlayer.worldEvents;
       var seasonal = events.GetActiveStaticEvents().ToList();
-      for (int d = 0; d < 50 && events.GetActiveStaticEvents().All(seasonal.Contains); d++) PlayDays(1);
+      for (int d = 0; d < 50 && events.GetActiveStaticEvents().All(seasonal.Contains); d++) PlayedGame.RunDays(1, pause: true);
       Assert.Contains(events.GetActiveStaticEvents(), e => !seasonal.Contains(e));
       // A dynamic event runs too: loaded, it finds its objective's checker again.
       Assert.True(events.GetActiveDynamicEvents().Any() || WorldEventManager.instance.TriggerRandomDynamicEvent(TimeManager.instance.today));
@@ -157,7 +149,7 @@ namespace ProjectAutomata.Tests
       Assert.False(((MapOverlayBase)traffic.overlay).isFading);
       // The loaded game goes on from the saved day.
       GameDate day = TimeManager.instance.today;
-      PlayDays(1);
+      PlayedGame.RunDays(1);
       Assert.Equal(day.AddDays(1), TimeManager.instance.today);
       // The loaded world keeps its name: the HUD's field and the save dialog's start with it.
       Assert.Equal("Green valley", Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>().text);
@@ -191,7 +183,7 @@ namespace ProjectAutomata.Tests
       // The player's options: autosave off at first, two autosave slots.
       GameOptions.autosaveInterval = float.PositiveInfinity;
       GameOptions.autosaveSlots = 2;
-      PlayDays(2);
+      PlayedGame.RunDays(2, pause: true);
       List<string> saved = Snapshot();
 
       // Autosaving every second of real time: the saves take slots 2, 1, 2...
@@ -223,13 +215,13 @@ namespace ProjectAutomata.Tests
     public void TheQuickSaveKeySavesTheGameAndTheQuickLoadKeyLoadsItBack()
     {
       StartNewGame("11", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
-      PlayDays(2);
+      PlayedGame.RunDays(2, pause: true);
       List<string> saved = Snapshot();
       PressKey("QuickSave");
       SavegameStorage.WaitSavingCompleted();
       Assert.True(SavegameStorage.SavegameExists("Quicksave"));
 
-      PlayDays(2);
+      PlayedGame.RunDays(2, pause: true);
       World played = World.instance;
       PressKey("QuickLoad");
       WaitForGame(played);

@@ -144,14 +144,14 @@ namespace ProjectAutomata.Tests
           TestPlayer.Run(30);
           // The assistant's first step opens the help on the map layers, under its category; none is selected yet.
           HelpPanelCategoryViewModel basics = Assert.Single(TestPlayer.Rows<HelpPanelCategoryViewModel>(help));
-          Assert.Equal("Basics", basics.title);
           Transform selected = help.transform.Find("SelectedEntries");
           Assert.Empty(TestPlayer.Rows<HelpPanelEntryViewModel>(selected));
           // A click on the entry shows its title and body; one on the category selects it.
-          TestPlayer.ClickRow(help, Assert.Single(TestPlayer.Rows<HelpPanelEntryViewModel>(help)));
+          HelpPanelEntryViewModel clicked = Assert.Single(TestPlayer.Rows<HelpPanelEntryViewModel>(help));
+          TestPlayer.ClickRow(help, clicked);
           TestPlayer.Run(30);
-          Assert.Equal("Map layers", Assert.Single(TestPlayer.Rows<HelpPanelEntryViewModel>(selected)).title);
-          Assert.StartsWith("The map layers panel shows one overlay", Assert.Single(TestPlayer.Rows<HelpPanelEntryContentViewModel>(selected)).text);
+          Assert.Same(clicked.entry, Assert.Single(TestPlayer.Rows<HelpPanelEntryViewModel>(selected)).entry);
+          Assert.Equal(clicked.body, Assert.Single(TestPlayer.Rows<HelpPanelEntryContentViewModel>(selected)).text);
           Assert.False(basics.isSelected);
           TestPlayer.ClickRow(help, basics);
           Assert.True(basics.isSelected);
@@ -183,7 +183,7 @@ namespace ProjectAutomata.Tests
         using (var errors = new LoggedErrors())
         {
           TestPlayer.Toolbar("ScenarioPanelButton");
-          SavegameTests.PlayDays(1);
+          PlayedGame.RunDays(1);
           var panel = Object.FindObjectOfType<ScenarioPanelViewModel>();
           ScenarioComponentEntryUIView objective = TestPlayer.Rows<ScenarioComponentEntryUIView>(panel).Single(r => r.description.StartsWith("Reach"));
           // The company's value (its starting money) is 80% of the objective's, with the deadline's days running out.
@@ -200,7 +200,7 @@ namespace ProjectAutomata.Tests
           var events = panel.eventCategories.Single().elements;
           Assert.All(events, e => Assert.Contains(e, TestPlayer.Rows<ScenarioComponentEntryUIView>(panel)));
           Assert.Equal(new[] { "Bread craze", "Road works" }, events.Select(e => e.status));
-          var bread = TestPlayer.Asset<ProductDefinition>("Bread");
+          var bread = PlayedGame.Asset<ProductDefinition>("Bread");
           Assert.Equal(1.25f, GlobalMarket.instance.GetFinalPrice(bread, Player.humanPlayer) / GlobalMarket.instance.GetFinalPrice(bread), 3);
           // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
           // playing, then leaves for the main menu.

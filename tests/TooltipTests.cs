@@ -19,8 +19,8 @@ namespace ProjectAutomata.Tests
       try
       {
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        Building park = TestPlayer.Asset<Building>("Park");
-        var ground = TestPlayer.Asset<CanBuildAtRestriction>("CanBuildAt");
+        Building park = PlayedGame.Asset<Building>("Park");
+        var ground = PlayedGame.Asset<CanBuildAtRestriction>("CanBuildAt");
         TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, park.constructionBarLabel);
         Direction rotation = BuildBuildingMode.instance.rotation;
 
@@ -158,7 +158,7 @@ namespace ProjectAutomata.Tests
         // Building from the recipe: the farm that grows wheat.
         TestPlayer.Run(2);
         TestPlayer.ClickButton(book, "Build");
-        Building farm = TestPlayer.Asset<Building>("WheatFarm");
+        Building farm = PlayedGame.Asset<Building>("WheatFarm");
         Assert.Same(farm, BuildBuildingMode.instance.currentPrefab);
         TestPlayer.Click(TestPlayer.FindSpot(farm, region, BuildBuildingMode.instance.rotation));
         Assert.Single(Player.humanPlayer.buildings, b => b.prefab == farm);

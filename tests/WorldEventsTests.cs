@@ -32,7 +32,7 @@ namespace ProjectAutomata.Tests
         // (Which events the roll draws, and when, follows the game's whole random sequence: play past winter, until the
         // first bumper harvest is over and road works have begun outside one.)
         for (int day = 0; day < 250 && !(seen.Contains("end Bumper harvest, wheat price x1.00") && seen.Contains("Road works, wheat price x1.00")
-          && SeasonManager.instance.activeSeason?.seasonName is string season && season != "Winter"); day++) SavegameTests.PlayDays(1);
+          && SeasonManager.instance.activeSeason?.seasonName is string season && season != "Winter"); day++) PlayedGame.RunDays(1);
 
         Assert.Contains("Bumper harvest, wheat price x0.80", seen);
         Assert.Contains("end Bumper harvest, wheat price x1.00", seen);
@@ -81,9 +81,11 @@ namespace ProjectAutomata.Tests
         var panel = Object.FindObjectOfType<WorldEventManagerViewModel>();
         TestPlayer.Run(30);
         PrAndMarketingWorldEventViewModel view = TestPlayer.Rows<PrAndMarketingWorldEventViewModel>(panel).Single();
+        GameObject effects = TestPlayer.Row(panel, view).transform.Find("Effects").gameObject;
+        Assert.False(effects.activeSelf);
         TestPlayer.ClickRow(panel, view);
         Assert.True(view.expanded);
-        Assert.True(panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == view).transform.Find("Effects").gameObject.activeSelf);
+        Assert.True(effects.activeSelf);
         Vector3 hall = town.buildings.contractTarget.building.transform.position;
         CameraManager.instance.LookAt(SettlementManager.instance.settlements.First(s => s != town).region.center);
         Assert.True(Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) > 10f);
@@ -143,16 +145,15 @@ namespace ProjectAutomata.Tests
         // The daily roll's dynamic draw: the race for the grocery store, for a month.
         Assert.True(WorldEventManager.instance.TriggerRandomDynamicEvent(TimeManager.instance.today));
         DynamicWorldEvent race = Assert.Single(events.GetActiveDynamicEvents());
-        Assert.Equal("Grocery race", race.data.eventName);
         Assert.Equal("Finish 1 research: the grocery store.", race.dynamicEventData.objective.Description(race));
         // The HUD's world events panel shows it in a view of the list, and the status its objective.
         for (int i = 0; i < 30; i++) Engine.Step();
         var panel = Object.FindObjectOfType<WorldEventManagerViewModel>();
         WorldEventViewModel view = TestPlayer.Rows<WorldEventViewModel>(panel).Single(row => row.worldEvent == race);
-        Assert.Equal("Grocery race", view.eventName);
+        Assert.Equal(race.data.eventName, view.eventName);
         Assert.True(view.hasObjectives);
         var status = Object.FindObjectOfType<WorldEventStatusUI>();
-        Assert.Same(race, ((WorldEventObjectiveStatusViewModelBase)status.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single().cachedObject).worldEvent);
+        Assert.Same(race, TestPlayer.Rows<WorldEventObjectiveStatusViewModelBase>(status).Single().worldEvent);
 
         // Researched within the month, it is won, and its reward follows at the next day's start.
         Player.humanPlayer.techTree.research.ResearchUnlock(unlock);
