@@ -26,16 +26,16 @@ namespace Host {
       TotalBudgetViewModel total = Add<TotalBudgetViewModel>(Child("Budget", panel, true));
       BudgetProductInfoViewModel products = Add<BudgetProductInfoViewModel>(Child("ProductBudget", panel, false));
       products.mainCollectionName = "Products";
-      Picks(HostPanels.Bind<BudgetProductInfoViewModel>(products.gameObject), "Categories", "productCategories", "SelectCategory",
-        "Products", "budgetProducts", "SelectProduct", "Shops", "shops", "SelectShop");
+      Picks(HostPanels.Bind<BudgetProductInfoViewModel>(products.gameObject), ("Categories", "productCategories", "SelectCategory"),
+        ("Products", "budgetProducts", "SelectProduct"), ("Shops", "shops", "SelectShop"));
       TotalSalesViewModel sales = Add<TotalSalesViewModel>(Child("SalesBudget", panel, false));
       sales.mainCollectionName = "Sales";
       sales.SettlementCollectionName = "Towns";
       sales.ShopCollectionName = "Shops";
       sales.ProductCollectionName = "Products";
       sales.secondaryCollectionColors = new[] { Color.cyan, Color.magenta, Color.yellow, Color.white };
-      Picks(HostPanels.Bind<TotalSalesViewModel>(sales.gameObject), "Towns", "settlements", "SelectSettlement",
-        "Shops", "shops", "SelectShop", "Products", "productsSold", "SelectProduct");
+      Picks(HostPanels.Bind<TotalSalesViewModel>(sales.gameObject), ("Towns", "settlements", "SelectSettlement"),
+        ("Shops", "shops", "SelectShop"), ("Products", "productsSold", "SelectProduct"));
 
       // The graph's lines: the graph makes one from this prefab for each entry it draws.
       var line = new GameObject("GraphLine", typeof(RectTransform));
@@ -58,8 +58,8 @@ namespace Host {
           .Select(type => new BudgetGraphViewModel.GraphInfo { graph = Graph(type + "Graph", area.transform, linePrefab, grid), entryType = type }).ToArray();
         BudgetGraphHoverController hover = Add<BudgetGraphHoverController>(area);
         hover.graphs = graph.graphInfo.Select(info => info.graph).ToArray();
-        hover._verticalLine = Rect("Line", area.transform);
-        hover._handle = Rect("Handle", area.transform);
+        hover._verticalLine = (RectTransform)HostNewGame.Node("Line", area.transform, false).transform;
+        hover._handle = (RectTransform)HostNewGame.Node("Handle", area.transform, false).transform;
         hover._colorCircle = Add<SVGImage>(hover._handle.gameObject);
         hover.OnLineHovered.AddListener(graph.LineHovered);
         screen.OnModelSelected.AddListener(entries.SetBudgetEntries);
@@ -92,13 +92,13 @@ namespace Host {
     /// The screen's pickers, each a list under the row of the one before (its name, the member of what that row holds
     /// that it lists, and the screen's method that its row's click calls with the row's item).
     /// </summary>
-    private static void Picks(DataBinding screen, params string[] levels) {
+    private static void Picks(DataBinding screen, params (string name, string member, string method)[] levels) {
       Transform parent = screen.transform;
       DataBinding items = screen;
-      for (int i = 0; i < levels.Length; i += 3) {
-        GameObject row = HostPanels.List(parent, levels[i], items, levels[i + 1]);
+      foreach ((string name, string member, string method) in levels) {
+        GameObject row = HostPanels.List(parent, name, items, member);
         items = row.GetComponent<DataBindingListElement>();
-        HostPanels.Click(row, screen, levels[i + 2], items);
+        HostPanels.Click(row, screen, method, items);
         parent = row.transform;
       }
     }

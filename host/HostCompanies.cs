@@ -16,28 +16,28 @@ namespace Host {
 
       // A town's contract goes to the company that offers to deliver for the lowest share of the market price,
       // down to the market price itself, which ends the auction at once.
-      var contractBids = Create<ContractBidController>("ContractBids");
+      var contractBids = HostContent.Register(HostAssets.Create<ContractBidController>("ContractBids"));
       contractBids.bidType = BidController.BidType.DESCENDING;
       contractBids.bidAmount = 10;
       contractBids.useThreshold = true;
       contractBids.threshold = 100;
-      var contractRewards = Create<ContractRewardGenerator>("ContractRewards");
+      var contractRewards = HostContent.Register(HostAssets.Create<ContractRewardGenerator>("ContractRewards"));
       Auction("ContractAuction", "Contract", contractBids, contractRewards, Info<ContractsAuctionInfoUI>("ContractsAuctionInfo"), 200, 10);
 
       // A bankrupt company's buildings and regions, and a free region's permit, go to the highest offer, a share of
       // what they cost.
-      var assetBids = Create<AssetsBidController>("AssetsBids");
+      var assetBids = HostContent.Register(HostAssets.Create<AssetsBidController>("AssetsBids"));
       assetBids.bidType = BidController.BidType.ASCENDING;
       assetBids.bidAmount = 10;
       assetBids.billCategory = data.GetAsset<MoneyBillCategory>("BuildingBuyout");
-      var bankruptcyRewards = Create<BankruptcyRewardGenerator>("BankruptcyRewards");
+      var bankruptcyRewards = HostContent.Register(HostAssets.Create<BankruptcyRewardGenerator>("BankruptcyRewards"));
       bankruptcyRewards.permitType = fullPermit;
       Auction("BankruptcyAuction", "Bankruptcy", assetBids, bankruptcyRewards, Info<AssetsAuctionInfoUI>("AssetsAuctionInfo"), 50, 15);
-      var permitBids = Create<AssetsBidController>("PermitBids");
+      var permitBids = HostContent.Register(HostAssets.Create<AssetsBidController>("PermitBids"));
       permitBids.bidType = BidController.BidType.ASCENDING;
       permitBids.bidAmount = 10;
       permitBids.billCategory = data.GetAsset<MoneyBillCategory>("PermitPurchase");
-      var permitRewards = Create<AssetRewardGenerator>("PermitRewards");
+      var permitRewards = HostContent.Register(HostAssets.Create<AssetRewardGenerator>("PermitRewards"));
       permitRewards.permitType = fullPermit;
       Auction("PermitAuction", "Region permit", permitBids, permitRewards, Info<PermitAuctionInfoUI>("PermitAuctionInfo"), 100, 10);
 
@@ -45,9 +45,9 @@ namespace Host {
       // category on each side that the game charges it to a company (a contract's reward and its penalty or pay-off, a
       // loan taken and one repaid early, a region or shares sold to a competitor and bought, a grant of a world event,
       // the console's money), so that the rows add up to the company's bills.
-      var income = Create<TotalBudgetCategoryInfo>("BudgetIncome");
+      var income = HostContent.Register(HostAssets.Create<TotalBudgetCategoryInfo>("BudgetIncome"));
       income.categoryName = "Income";
-      var expenses = Create<TotalBudgetCategoryInfo>("BudgetExpenses");
+      var expenses = HostContent.Register(HostAssets.Create<TotalBudgetCategoryInfo>("BudgetExpenses"));
       expenses.categoryName = "Expenses";
       expenses.orderIndex = 1;
       int order = 0;
@@ -56,7 +56,7 @@ namespace Host {
       foreach (string bill in new[] { "BuildingConstruction", "InfrastructureConstruction", "Upkeep", "VehicleUpkeep", "LoanPayments", "PermitPurchase",
                  "SharePurchases", "Research", "TransportRoutes", "Contracts", "Loans", "BuildingBuyout", "ProductTrade" }) BudgetEntry(expenses, bill, true, order++);
 
-      var loansTaken = Create<Stat>("LoansTaken");
+      var loansTaken = HostContent.Register(HostAssets.Create<Stat>("LoansTaken"));
       loansTaken.statId = "LoansTaken";
       loansTaken.accumulate = true;
 
@@ -65,7 +65,7 @@ namespace Host {
       var contractIcon = Prefab<SettlementActionIcon>("ContractIcon");
       SerializedData.Set(contractIcon, "_icon", contractIcon.gameObject.AddComponent<SVGImporter.SVGImage>());
       SerializedData.Set(contractIcon, "_tracker", contractIcon.gameObject.AddComponent<TrackGameObject>());
-      var silence = Create<SimpleAudioEvent>("CompanySilence");
+      var silence = HostContent.Register(HostAssets.Create<SimpleAudioEvent>("CompanySilence"));
       foreach (Settlement settlement in data.GetAssets<Settlement>()) {
         var contracts = settlement.GetComponent<SettlementContractManager>();
         contracts.iconPrefab = contractIcon;
@@ -113,7 +113,7 @@ namespace Host {
     }
 
     private static void BudgetEntry(TotalBudgetCategoryInfo parent, string bill, bool isExpense, int order) {
-      var entry = Create<TotalBudgetEntry>(parent.name + bill);
+      var entry = HostContent.Register(HostAssets.Create<TotalBudgetEntry>(parent.name + bill));
       entry.parent = parent;
       entry.category = GameData.instance.GetAsset<MoneyBillCategory>(bill);
       entry.entryName = entry.category.categoryName;
@@ -123,7 +123,7 @@ namespace Host {
 
     private static AuctionDefinition Auction(string name, string title, BidController bids, AuctionRewardGenerator rewards, AuctionInfoUI info,
       float startingBid, int days) {
-      var auction = Create<AuctionDefinition>(name);
+      var auction = HostContent.Register(HostAssets.Create<AuctionDefinition>(name));
       auction.title = title;
       auction.bidController = bids;
       auction.rewardGenerator = rewards;
@@ -141,12 +141,6 @@ namespace Host {
       var go = new GameObject(name, typeof(RectTransform));
       go.transform.SetParent(CachedManagerBehaviour<ModLoader>.instance.prefabsFolder, false);
       return HostContent.Register(go.AddComponent<T>());
-    }
-
-    private static T Create<T>(string name) where T : ScriptableObject {
-      var asset = ScriptableObject.CreateInstance<T>();
-      asset.name = name;
-      return HostContent.Register(asset);
     }
   }
 }

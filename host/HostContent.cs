@@ -154,36 +154,36 @@ namespace Host {
       tree.externalBehavior = ScriptableObject.CreateInstance<BehaviorDesigner.Runtime.ExternalBehavior>();
       tree.externalBehavior.rootTask = Turn(hq);
 
-      Part<MoneyAgent>(go);
-      Loans(Part<LoansAgent>(go));
-      Part<BankruptcyAgent>(go);
-      Part<ActorModifiers>(go);
-      Part<TechTreeAgent>(go);
-      Part<TechTreeLogistics>(go).tunnelsBridgesCostUnlockMultiplier = 1f;
-      Part<AiPlayerContractsAgent>(go);
-      Part<AutoBiddingAuctionsAgent>(go);
-      Part<WorldEventAgent>(go);
-      Part<LogisticNetworkAgent>(go).resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
-      Part<ActorStatisticsAgent>(go);
-      Part<CompanyStats>(go);
-      Part<AiPlayerCompanySharesAgent>(go);
-      Part<AiPlayerRegionPurchaseAgent>(go).billCategory = GameData.instance.GetAsset<MoneyBillCategory>("PermitPurchase");
+      HostScenes.Add<MoneyAgent>(go);
+      Loans(HostScenes.Add<LoansAgent>(go));
+      HostScenes.Add<BankruptcyAgent>(go);
+      HostScenes.Add<ActorModifiers>(go);
+      HostScenes.Add<TechTreeAgent>(go);
+      HostScenes.Add<TechTreeLogistics>(go).tunnelsBridgesCostUnlockMultiplier = 1f;
+      HostScenes.Add<AiPlayerContractsAgent>(go);
+      HostScenes.Add<AutoBiddingAuctionsAgent>(go);
+      HostScenes.Add<WorldEventAgent>(go);
+      HostScenes.Add<LogisticNetworkAgent>(go).resolver = ScriptableObject.CreateInstance<SmartRequestResolver>();
+      HostScenes.Add<ActorStatisticsAgent>(go);
+      HostScenes.Add<CompanyStats>(go);
+      HostScenes.Add<AiPlayerCompanySharesAgent>(go);
+      HostScenes.Add<AiPlayerRegionPurchaseAgent>(go).billCategory = GameData.instance.GetAsset<MoneyBillCategory>("PermitPurchase");
       // Expanding: now and then an offer for one of the player's regions, or an auction of a free one.
-      var expansion = Part<ExpansionAgent>(go);
+      var expansion = HostScenes.Add<ExpansionAgent>(go);
       expansion.rawResourceCategory = GameData.instance.GetAsset<ProductCategory>("Raw");
       expansion.fullPermitType = GameData.instance.GetAsset<PermitType>("FullPermit");
       expansion.initialCooldown = new RangedInt(30, 60);
       expansion.cooldown = new RangedInt(30, 90);
-      Part<RepurposingAgent>(go);
-      Part<TransportPriorityOverride>(go);
-      Part<PollutionEffectsHandler>(go);
-      Part<AiPlayerComponent>(go);
-      Part<AiRoadDemolishingAgent>(go);
-      Part<AiPlayerBuildingQueue>(go).hq = hq;
+      HostScenes.Add<RepurposingAgent>(go);
+      HostScenes.Add<TransportPriorityOverride>(go);
+      HostScenes.Add<PollutionEffectsHandler>(go);
+      HostScenes.Add<AiPlayerComponent>(go);
+      HostScenes.Add<AiRoadDemolishingAgent>(go);
+      HostScenes.Add<AiPlayerBuildingQueue>(go).hq = hq;
       go.GetComponent<AiPlayerBuildingQueue>().network = road;
       go.GetComponent<AiPlayerBuildingQueue>().warehouse = GameData.instance.GetAsset<Building>("Warehouse");
-      Part<ActorPlacementFinder>(go).placementFinder = HostWorld.PlacementFinder(road);
-      var zones = Part<AiPlayerZoneManager>(go);
+      HostScenes.Add<ActorPlacementFinder>(go).placementFinder = HostWorld.PlacementFinder(road);
+      var zones = HostScenes.Add<AiPlayerZoneManager>(go);
       zones.rawResourceCategory = GameData.instance.GetAsset<ProductCategory>("Raw");
       // What the zones hold: raw resources and processed goods in the industrial zone, crops in the rural one.
       zones.producerCategories = new[] { "Farms", "Factories", "GathererBuildings" }.Select(c => GameData.instance.GetAsset<BuildingCategory>(c)).ToList();
@@ -267,8 +267,6 @@ namespace Host {
       action.state = new SharedBehaviourTreeAiPlayerBrainState { Name = "state" };
       return action;
     }
-
-    private static T Part<T>(GameObject go) where T : Component => go.AddComponent<T>();
 
     private static AiPlayerPersonality Personality() {
       var personality = ScriptableObject.CreateInstance<AiPlayerPersonality>();

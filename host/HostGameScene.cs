@@ -231,7 +231,7 @@ namespace Host {
       // buttons show once the headquarters stands.
       GameObject hqOverview = Child("HQOverview", hud.transform, false);
       HQOverviewUIViewModel overview = Add<HQOverviewUIViewModel>(hqOverview);
-      Add<Button>(Child("Relocate", hqOverview.transform, true)).onClick.AddListener(overview.RelocateHq);
+      HostPanels.AddButton(hqOverview.transform, "Relocate", overview.RelocateHq);
       GameObject toolbar = Child("Toolbar", hud.transform, false);
       ToolbarButton(hqOverview, toolbar.transform);
       ToolbarScreens(hud.transform, toolbar.transform);
@@ -427,7 +427,7 @@ namespace Host {
     }
 
     /// <summary>A content asset that the scene refers to, by name, from the game database.</summary>
-    private static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
+    internal static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
 
     /// <summary>The texts of the loading screen and of the build modes' hints, as the scene's table holds them.</summary>
     private static void Texts(LocalizedTextTable t) {

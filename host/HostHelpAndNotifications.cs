@@ -38,10 +38,10 @@ namespace Host {
       HelpInfoViewModel popup = Add<HelpInfoViewModel>(Child("HelpInfo", hud, true));
       popup.openAudioEvent = new ThemedAudioEvent(silence);
       popup.context = Child("Window", popup.transform, false);
-      Add<Button>(Child("Close", popup.context.transform, true)).onClick.AddListener(popup.Close);
-      Add<Button>(Child("DontShowAgain", popup.context.transform, true)).onClick.AddListener(popup.DismissGlobal);
+      HostPanels.AddButton(popup.context.transform, "Close", popup.Close);
+      HostPanels.AddButton(popup.context.transform, "DontShowAgain", popup.DismissGlobal);
       MainUI main = hud.Find("MainUI").GetComponent<MainUI>();
-      Add<Button>(Child("LastHelpButton", main.transform, true)).onClick.AddListener(main.ShowLastHelp);
+      HostPanels.AddButton(main.transform, "LastHelpButton", main.ShowLastHelp);
 
       GameObject notifications = Child("Notifications", hud, true);
       SerializedData.Set(Add<NotificationClickHandler>(notifications), "_researchCompletedNotification", Asset<NotificationSpecification>("ResearchCompleted"));
@@ -85,12 +85,8 @@ namespace Host {
       GameObject header = Child("Header", panel.transform, true);
       DataBinding binding = HostPanels.Bind<BuildingPanelViewModel>(header);
       header.GetComponent<DataBindingGameObjectRoot>().context = panel.gameObject;
-      Button help = Add<Button>(Child("Help", header.transform, true));
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(help.onClick, panel.ShowBuildingHelp);
-      HostPanels.Shown<BuildingPanelViewModel>(binding, "hasBuildingHelp", help.gameObject);
-      Button transport = Add<Button>(Child("TransportLines", header.transform, true));
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(transport.onClick, panel.ToggleTransporViz);
-      HostPanels.Shown<BuildingPanelViewModel>(binding, "canShowTransportViz", transport.gameObject);
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "hasBuildingHelp", HostPanels.AddButton(header.transform, "Help", panel.ShowBuildingHelp).gameObject);
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "canShowTransportViz", HostPanels.AddButton(header.transform, "TransportLines", panel.ToggleTransporViz).gameObject);
     }
   }
 }

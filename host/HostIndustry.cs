@@ -55,9 +55,7 @@ namespace Host {
       // The destinations list offers what takes the product of the slot being set, and the places of the player's
       // contracts for it: a data binding hands the slot's product to the list's filter (which no code sets).
       UI.DataBindings.DataBinding panel = HostPanels.Bind<DestinationsPanelViewModel>(destinations);
-      var slot = destinations.AddComponent<UI.DataBindings.DataBindingNode>();
-      slot.parentBinding = panel;
-      slot.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(DestinationsPanelViewModel).GetProperty("selectedSlot"));
+      UI.DataBindings.DataBinding slot = HostPanels.Node(panel, "selectedSlot");
       var product = destinations.AddComponent<UI.DataBindings.DataBindingGenericLeaf>();
       product.dataBinding = slot;
       product.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(ManualDestinationSlot).GetProperty("product"));

@@ -52,10 +52,11 @@ namespace Host {
       DataBinding advancing = Bind<SettlementAdvancementUIView>(advancement);
       GameObject contract = List(advancement.transform, "Contracts", advancing, "contracts");
       Click(contract, advancing, "ShowContract", contract.GetComponent<DataBindingListElement>());
-      Buttons(contract.transform, contract.GetComponent<DataBindingListElement>(), "PayOutContract");
+      Click(HostIndustry.Child<RectTransform>("PayOutContract", contract.transform).gameObject, contract.GetComponent<DataBindingListElement>(), "PayOutContract");
       GameObject shop = List(advancement.transform, "Shops", advancing, "possibleShops");
       Click(shop, shop.GetComponent<DataBindingListElement>(), "SelectShop");
-      Buttons(advancement.transform, advancing, "HideContract", "CancelAdvancement");
+      foreach (string method in new[] { "HideContract", "CancelAdvancement" })
+        Click(HostIndustry.Child<RectTransform>(method, advancement.transform).gameObject, advancing, method);
 
       // The contracts tabs: the headquarters' (the player's delivery contracts, and the advancements of the player's towns
       // with their contracts) and a town hall's (the town's contract on offer).
@@ -64,9 +65,9 @@ namespace Host {
       List(contracts.transform, "Contracts", Bind<PlayerContractsUIView>(contracts), "contracts");
       GameObject advancements = HostIndustry.Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
       GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
-      Buttons(town.transform, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
+      Click(HostIndustry.Child<RectTransform>("ToggleMaximized", town.transform).gameObject, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
       GameObject townContract = List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
-      Buttons(townContract.transform, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
+      Click(HostIndustry.Child<RectTransform>("PayOutContract", townContract.transform).gameObject, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
       Content("TownContractsPanel").AddComponent<SettlementContractsUIView>();
 
       // The destinations tab's slots, a row each: the product picked for it and the depots it may be sent from (a click
@@ -82,7 +83,8 @@ namespace Host {
       DataBinding slotView = Bind<ManualDestinationSlotViewModel>(row);
       GameObject source = List(row.transform, "Sources", slotView, "sources");
       Click(source, slotView, "SetSourcePrefab", source.GetComponent<DataBindingListElement>(), "sourcePrefab");
-      Buttons(row.transform, slotView, "Clear", "LookAtDestination", "ToggleTemplatePause", "ToggleFillVehicles", "ToggleAutoMaxAmount");
+      foreach (string method in new[] { "Clear", "LookAtDestination", "ToggleTemplatePause", "ToggleFillVehicles", "ToggleAutoMaxAmount" })
+        Click(HostIndustry.Child<RectTransform>(method, row.transform).gameObject, slotView, method);
       return new Object[] { efficiency, recipe, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") }
         .Concat(TradeTabs());
     }
@@ -131,14 +133,21 @@ namespace Host {
     internal static DataBindingToggleLeaf Shown<T>(DataBinding binding, string member, GameObject target) {
       var leaf = binding.gameObject.AddComponent<DataBindingToggleLeaf>();
       leaf.dataBinding = binding;
-      leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(T).GetProperty(member));
+      leaf.targetField = Member(typeof(T), member);
       leaf.enableDisableTarget = target;
       return leaf;
     }
 
-    /// <summary>A button under the parent whose click calls the action, as the prefab wires it.</summary>
-    internal static void AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action) =>
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<UnityEngine.UI.Button>(name, parent).onClick, action);
+    /// <summary>
+    /// A button under the parent whose click calls the action: a method of an engine object as the prefab wires it (so a
+    /// copy calls its own), else as the scene's code adds it.
+    /// </summary>
+    internal static UnityEngine.UI.Button AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action) {
+      var button = HostIndustry.Child<UnityEngine.UI.Button>(name, parent);
+      if (action.Target is Object) UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, action);
+      else button.onClick.AddListener(action);
+      return button;
+    }
 
     /// <summary>
     /// The object's click (its button's) calls the method of what the target binding holds, with the member of what the
@@ -157,11 +166,6 @@ namespace Host {
       return go;
     }
 
-    /// <summary>A button under the parent for each method, named after it, whose click calls it on what the binding holds.</summary>
-    internal static void Buttons(Transform parent, DataBinding target, params string[] methods) {
-      foreach (string method in methods) Click(HostIndustry.Child<RectTransform>(method, parent).gameObject, target, method);
-    }
-
     /// <summary>The object's data binding root, bound to its own component T, as the leaves under it read it.</summary>
     internal static DataBinding Bind<T>(GameObject go) where T : Component {
       var root = go.AddComponent<DataBindingGameObjectRoot>();
@@ -170,6 +174,14 @@ namespace Host {
       binding.root = root;
       binding.componentType = SerializableType.Get(typeof(T));
       return binding;
+    }
+
+    /// <summary>A binding, on the parent binding's object, of a member of what the parent binding holds.</summary>
+    internal static DataBinding Node(DataBinding parent, string member) {
+      var node = parent.gameObject.AddComponent<DataBindingNode>();
+      node.parentBinding = parent;
+      node.bindingField = Member(parent.targetType.type, member);
+      return node;
     }
 
     /// <summary>A leaf that writes a member of what the binding holds (the bound object itself if none) into a member of the target.</summary>

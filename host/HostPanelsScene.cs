@@ -51,9 +51,9 @@ namespace Host {
       main.localizations = HostWorldRules.Localizations();
       main.easyDialog = Dialog(main.transform);
       main.bugreporterToggleUiElement = Add<UnityEngine.UI.Toggle>(Child("BugReporterToggle", main.transform, true)).gameObject;
-      var techTree = Add<UnityEngine.UI.Button>(Child("TechTreeButton", main.transform, true));
-      OpenFullscreenPanel opener = Add<OpenFullscreenPanel>(techTree.gameObject);
-      techTree.onClick.AddListener(() => opener.Open("Tech Tree"));
+      OpenFullscreenPanel opener = null;
+      UnityEngine.UI.Button techTree = HostPanels.AddButton(main.transform, "TechTreeButton", () => opener.Open("Tech Tree"));
+      opener = Add<OpenFullscreenPanel>(techTree.gameObject);
       DataBinding binding = HostPanels.Bind<MainUI>(main.gameObject);
       HostPanels.Shown<MainUI>(binding, "isMonetPanelVisible", hud.Find("MoneyOverview").gameObject);
       HostPanels.Shown<MainUI>(binding, "areTimeControlsVisible", hud.Find("SpeedControls").gameObject);
@@ -129,18 +129,11 @@ namespace Host {
       reporter.nameField = Add<TMP_InputField>(Child("Name", form.transform, true));
       reporter.emailField = Add<TMP_InputField>(Child("Email", form.transform, true));
       reporter.descriptionField = Add<TMP_InputField>(Child("Description", form.transform, true));
-      reporter.responseOkRect = Rect("Sent", form.transform);
-      reporter.responseErrorRect = Rect("Error", form.transform);
+      reporter.responseOkRect = (RectTransform)HostNewGame.Node("Sent", form.transform, false).transform;
+      reporter.responseErrorRect = (RectTransform)HostNewGame.Node("Error", form.transform, false).transform;
       reporter.responseErrorText = Add<TextMeshProUGUI>(reporter.responseErrorRect.gameObject);
       menu.mainNavigation.menu = menu.mainNavigation.menu
         .Concat(new[] { new NavigationMenuUI.MenuEntry { content = new[] { form }, onlyInGame = true } }).ToArray();
-    }
-
-    private static RectTransform Rect(string name, Transform parent) {
-      var go = new GameObject(name, typeof(RectTransform));
-      go.transform.SetParent(parent);
-      go.SetActive(false);
-      return (RectTransform)go.transform;
     }
   }
 }

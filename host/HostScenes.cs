@@ -140,7 +140,7 @@ namespace Host {
     /// <summary>A root object holding a T.</summary>
     private static T Add<T>(string name) where T : Component => Add<T>(new GameObject(name));
 
-    private static T Add<T>(GameObject go) where T : Component => go.AddComponent<T>();
+    internal static T Add<T>(GameObject go) where T : Component => go.AddComponent<T>();
 
     private static GameObject Child(string name, Transform parent, bool active) {
       var go = new GameObject(name);

@@ -3,6 +3,7 @@
 // shows each in a company view (a player's with its shares: a competitor's bundles to buy, the player's own to sell; or
 // the State's); and the popup that offers to sell the buildings of a company taken over.
 using ProjectAutomata;
+using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -16,25 +17,23 @@ namespace Host {
       players.sellCompanyBuildingPopup = sell;
       // The list of the companies: a view made from its element for each entry of the panel, which the element's list
       // binding hands to the view's model.
-      UI.DataBindings.DataBinding panel = HostPanels.Bind<PlayersInfoUIPanel>(players.gameObject);
+      DataBinding panel = HostPanels.Bind<PlayersInfoUIPanel>(players.gameObject);
       GameObject row = HostPanels.List(players.transform, "Companies", panel, "actorViewModels");
       ActorInfoElementViewModel element = Add<ActorInfoElementViewModel>(Child("Company", row.transform, true));
-      HostPanels.Leaf(row.GetComponent<UI.DataBindings.DataBindingListElement>(), null, element, "model");
+      HostPanels.Leaf(row.GetComponent<DataBindingListElement>(), null, element, "model");
       element.playerInfo = Add<PlayerInfoViewModel>(Child("Player", element.transform, false));
       element.stateInfo = Add<StateInfoViewModel>(Child("State", element.transform, false));
       // A player's view: its company's bundles, each with its buy and sell buttons; its buttons that move the camera to
       // its headquarters and switch a competitor's initiative.
-      UI.DataBindings.DataBinding company = HostPanels.Bind<PlayerInfoViewModel>(element.playerInfo.gameObject);
-      var shares = Add<UI.DataBindings.DataBindingNode>(element.playerInfo.gameObject);
-      shares.parentBinding = company;
-      shares.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(PlayerInfoViewModel).GetProperty("companySharesViewModel"));
-      GameObject bundle = HostPanels.List(element.playerInfo.transform, "Bundles", shares, "bundles");
-      HostPanels.Buttons(bundle.transform, bundle.GetComponent<UI.DataBindings.DataBindingListElement>(), "Purchase", "Sell");
-      HostPanels.Buttons(element.playerInfo.transform, company, "FocusOnHQ", "ToggleInitiative");
+      DataBinding company = HostPanels.Bind<PlayerInfoViewModel>(element.playerInfo.gameObject);
+      GameObject bundle = HostPanels.List(element.playerInfo.transform, "Bundles", HostPanels.Node(company, "companySharesViewModel"), "bundles");
+      foreach (string method in new[] { "Purchase", "Sell" })
+        HostPanels.Click(HostIndustry.Child<RectTransform>(method, bundle.transform).gameObject, bundle.GetComponent<DataBindingListElement>(), method);
+      foreach (string method in new[] { "FocusOnHQ", "ToggleInitiative" })
+        HostPanels.Click(HostIndustry.Child<RectTransform>(method, element.playerInfo.transform).gameObject, company, method);
       // The panel's button that adds a competitor (in the scenario editor, while the regions leave room), and the HUD's
       // button that opens and closes the panel.
-      HostPanels.AddButton(players.transform, "CreateAiPlayer", players.CreateAiPlayer);
-      HostPanels.Shown<PlayersInfoUIPanel>(panel, "canAddMoreAiPlayers", players.transform.Find("CreateAiPlayer").gameObject);
+      HostPanels.Shown<PlayersInfoUIPanel>(panel, "canAddMoreAiPlayers", HostPanels.AddButton(players.transform, "CreateAiPlayer", players.CreateAiPlayer).gameObject);
       HostPanels.AddButton(hud, "PlayersButton", players.TogglePanel);
     }
   }

@@ -84,13 +84,15 @@ namespace Host {
         HostPanels.Click(productionCategory, half, "SelectCategory", productionCategory.GetComponent<DataBindingListElement>(), "dataCategory");
         GameObject collection = HostPanels.List(production.transform, prefix + "s", half, "selectedCollections");
         var collectionBinding = collection.GetComponent<DataBindingListElement>();
-        HostPanels.Buttons(collection.transform, collectionBinding,
-          collectionBinding.targetType.type.GetMethods().Where(m => m.Name.StartsWith("OrderBy")).Select(m => m.Name).ToArray());
+        foreach (string method in collectionBinding.targetType.type.GetMethods().Where(m => m.Name.StartsWith("OrderBy")).Select(m => m.Name))
+          HostPanels.Click(HostIndustry.Child<RectTransform>(method, collection.transform).gameObject, collectionBinding, method);
         GameObject row = HostPanels.List(collection.transform, "Rows", collectionBinding, "views");
         if (prefix != "Building") continue;
         // The buildings' switches: all of a collection's, and a row's building.
-        HostPanels.Buttons(collection.transform, collectionBinding, "ToggleAll", "EnableAll", "DisableAll");
-        HostPanels.Buttons(row.transform, row.GetComponent<DataBindingListElement>(), "ToggleBuilding", "EnableBuilding", "DisableBuilding");
+        foreach (string method in new[] { "ToggleAll", "EnableAll", "DisableAll" })
+          HostPanels.Click(HostIndustry.Child<RectTransform>(method, collection.transform).gameObject, collectionBinding, method);
+        foreach (string method in new[] { "ToggleBuilding", "EnableBuilding", "DisableBuilding" })
+          HostPanels.Click(HostIndustry.Child<RectTransform>(method, row.transform).gameObject, row.GetComponent<DataBindingListElement>(), method);
       }
       // The switch between the halves, the products half's periods and its choice of all products or the player's.
       HostPanels.AddButton(production.transform, "ShowBuildings", panel.ShowBuildings);
@@ -105,8 +107,7 @@ namespace Host {
 
     /// <summary>The toolbar's button (the screen's name and "Button") that opens the screen, or closes it while it is open.</summary>
     private static MainUIToolButton ToolbarButton(GameObject screen, Transform toolbar, UnityAction open = null) {
-      Button button = Add<Button>(Child(screen.name + "Button", toolbar, true));
-      button.onClick.AddListener(() => {
+      Button button = HostPanels.AddButton(toolbar, screen.name + "Button", () => {
         if (screen.activeSelf) screen.SetActive(false);
         else if (open != null) open();
         else screen.SetActive(true);

@@ -70,22 +70,15 @@ namespace Host {
       foreach (string product in new[] { "ingredient1", "ingredient2", "ingredient3", "result1", "result2", "result3" })
         HostPanels.Leaf(recipe, product, ProductIcon(product, book.recipeUi.transform), "product");
 
-      Button build = Add<Button>(Child("Build", go.transform, true));
-      build.onClick.AddListener(book.StartBuildMode);
+      Button build = HostPanels.AddButton(go.transform, "Build", book.StartBuildMode);
       // Read once the book has started, which selects its first recipe: the building of none is no building.
       DataBindingToggleLeaf unlocked = HostPanels.Shown<RecipeBookUI>(binding, "isCurrentRecipeAndBuildingUnlocked", build.gameObject);
       unlocked.disableAwakeUpdate = unlocked.disableOnEnableUpdate = true;
-      Button techTree = Add<Button>(Child("TechTree", go.transform, true));
-      techTree.onClick.AddListener(book.OpenTechTree);
-      HostPanels.Shown<RecipeBookUI>(binding, "showTechTreeButton", techTree.gameObject);
-      Add<Button>(Child("Back", go.transform, true)).onClick.AddListener(book.GoBack);
-      Button previous = Add<Button>(Child("PreviousRecipe", go.transform, true));
-      previous.onClick.AddListener(book.SelectPrevRecipe);
-      Button next = Add<Button>(Child("NextRecipe", go.transform, true));
-      next.onClick.AddListener(book.SelectNextRecipe);
-      HostPanels.Shown<RecipeBookUI>(binding, "moreThanOneRecipe", previous.gameObject);
-      HostPanels.Shown<RecipeBookUI>(binding, "moreThanOneRecipe", next.gameObject);
-      Add<Button>(Child("Close", go.transform, true)).onClick.AddListener(() => go.SetActive(false));
+      HostPanels.Shown<RecipeBookUI>(binding, "showTechTreeButton", HostPanels.AddButton(go.transform, "TechTree", book.OpenTechTree).gameObject);
+      HostPanels.AddButton(go.transform, "Back", book.GoBack);
+      HostPanels.Shown<RecipeBookUI>(binding, "moreThanOneRecipe", HostPanels.AddButton(go.transform, "PreviousRecipe", book.SelectPrevRecipe).gameObject);
+      HostPanels.Shown<RecipeBookUI>(binding, "moreThanOneRecipe", HostPanels.AddButton(go.transform, "NextRecipe", book.SelectNextRecipe).gameObject);
+      HostPanels.AddButton(go.transform, "Close", () => go.SetActive(false));
 
       ToolbarButton(go, toolbar, () => WindowManager.instance.OpenStaticPanel(StaticPanelType.RecipeBook));
     }

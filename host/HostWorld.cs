@@ -76,10 +76,10 @@ namespace Host {
       resources.minDistanceToRegionCenter = 8;
       resources.regionTypes = new List<ResourcesWGOperation.RegionType> {
         new ResourcesWGOperation.RegionType {
-          settlementType = Content<SettlementType>("Town"), minCoverage = 1f,
+          settlementType = HostScenes.Asset<SettlementType>("Town"), minCoverage = 1f,
           resources = new List<ResourcesWGOperation.ResourceSpawnInfo> {
-            new ResourcesWGOperation.ResourceSpawnInfo { resource = Content<ResourceNode>("IronOreDeposit"), chance = 0.6f, minAmount = 0 },
-            new ResourcesWGOperation.ResourceSpawnInfo { resource = Content<ResourceNode>("CoalDeposit"), chance = 0.4f, minAmount = 0 }
+            new ResourcesWGOperation.ResourceSpawnInfo { resource = HostScenes.Asset<ResourceNode>("IronOreDeposit"), chance = 0.6f, minAmount = 0 },
+            new ResourcesWGOperation.ResourceSpawnInfo { resource = HostScenes.Asset<ResourceNode>("CoalDeposit"), chance = 0.4f, minAmount = 0 }
           }
         }
       };
@@ -96,8 +96,8 @@ namespace Host {
 
       // The State's roads between the regions and out to the map's edges, and the State's building.
       var connections = Op<ConnectionsWGOperation>(composition);
-      connections.statePrefab = Content<Building>("StateBuilding");
-      connections.sharedPathfinder = Pathfinder(Content<ConnectivityNetwork>("Road"));
+      connections.statePrefab = HostScenes.Asset<Building>("StateBuilding");
+      connections.sharedPathfinder = Pathfinder(HostScenes.Asset<ConnectivityNetwork>("Road"));
     }
 
     /// <summary>The pathfinder that plans roads for the State, settlements and AI players.</summary>
@@ -120,8 +120,6 @@ namespace Host {
       finder.evaluator = ScriptableObject.CreateInstance<PlacementEvaluator>();
       return finder;
     }
-
-    private static T Content<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
 
     private static BaseLandWGOperation.FeatureParameters Feature(float threshold, float amplitude, float frequency) =>
       new BaseLandWGOperation.FeatureParameters {
