@@ -104,6 +104,10 @@ namespace Host {
           building.gameObject.AddComponent<BuildingTransportManager>();
           building.gameObject.AddComponent<TransportPriorityResolver>();
         }
+        // A transport user's error for a destination with a road there but none back (while the way back is still
+        // searched for, one of the game's threads), which its model doesn't set: its error for no road there.
+        foreach (TransportManagerUser user in building.GetComponents<TransportManagerUser>())
+          user.cannotGoBackToOriginError = user.cannotReachDestinationError;
         Warehouse warehouse = building.GetComponent<Warehouse>();
         if (warehouse) {
           building.gameObject.AddComponent<BuildingDiscoverer>().baseRadius = WarehouseRadius;

@@ -34,7 +34,7 @@ namespace ProjectAutomata.Tests
         double money = TestPlayer.Money(ai);
 
         // Turn by turn it builds towards its goal until its goods have a way to the shop.
-        Assert.True(CompanyGame.Until(() => ShopDelivery(ai) != null, 60));
+        Assert.True(TestPlayer.Until(() => ShopDelivery(ai) != null));
 
         Region region = Assert.Single(ai.ownedRegions);
         var goal = Assert.IsType<AiShopDeliveryProductGoal>(Assert.Single(ai.GetState<BehaviourTreeAiPlayerBrainState>().productGoals));
@@ -84,7 +84,9 @@ namespace ProjectAutomata.Tests
         {
           TestPlayer.PlaceHq(TestPlayer.LargestRegion());
           ai = Competitor();
-          if (TestPlayer.Run(600, () => ai.ownedRegions.count == 1) && RegionManager.instance.regions.Any(r => PermitManager.instance.GetPermitOwner(r) == null && Lacking(ai, r).Any()))
+          // Its region is its once its headquarters stands (a search on the game's threads).
+          Assert.True(TestPlayer.Until(() => ai.ownedRegions.count == 1));
+          if (RegionManager.instance.regions.Any(r => PermitManager.instance.GetPermitOwner(r) == null && Lacking(ai, r).Any()))
             break;
         }
         ai = null;
@@ -120,7 +122,7 @@ namespace ProjectAutomata.Tests
         ReadOnlyList<AiPlayer> players = AiPlayerManager.instance.aiPlayers;
         Assert.Equal(2, players.count);
         // Their headquarters are placed first (a search on the game's threads), before the calendar runs.
-        Assert.True(TestPlayer.Run(600, () => players[0].hqBuilt && players[1].hqBuilt));
+        Assert.True(TestPlayer.Until(() => players[0].hqBuilt && players[1].hqBuilt));
         TestPlayer.TimeControls().SetLevel(2);
         int Goals(int player) => players[player].GetState<BehaviourTreeAiPlayerBrainState>().productGoals.count;
 
@@ -167,7 +169,7 @@ namespace ProjectAutomata.Tests
         Assert.NotNull(zones.ruralZone.lastWarehouse ?? zones.industrialZone.lastWarehouse);
         // Its next turns build on.
         TestPlayer.TimeControls().SetLevel(2);
-        Assert.True(CompanyGame.Until(() => ai.buildings.Count() > saved.Count, 15));
+        Assert.True(TestPlayer.Until(() => ai.buildings.Count() > saved.Count));
       }
       finally
       {
@@ -202,7 +204,7 @@ namespace ProjectAutomata.Tests
         AiPlayer ai = Competitor();
         Region playerRegion = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
         RegionZones zones = null;
-        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt && ai.zones.TryGetZonesIfReady(ai.ownedRegions[0], out zones)));
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt && ai.zones.TryGetZonesIfReady(ai.ownedRegions[0], out zones)));
         RegionZone zone = zones.industrialZone;
         AiPlayerBuildingQueue queue = ai.buildingQueue;
         var handled = new List<BuildingQueueRequestHandledDelegateArgs>();
@@ -218,7 +220,7 @@ namespace ProjectAutomata.Tests
         queue.RequestBuilding(park, parkContext);
         Assert.Equal(2, queue.pendingRequestCount);
         Assert.True(queue.HasRequestForBuilding(park));
-        Assert.True(TestPlayer.Run(600, () => handled.Count == 2));
+        Assert.True(TestPlayer.Until(() => handled.Count == 2));
 
         Assert.Equal(BuildingQueueRequestState.SUCCEEDED, handled[0].state);
         Building warehouse = handled[0].building;

@@ -45,15 +45,14 @@ namespace ProjectAutomata.Tests
         // The aircraft takes off from the airfield, flies above the land and lands at the other one.
         float runway = airfield.GetComponent<Airfield>().originPos.y, highest = runway;
         TestPlayer.TimeControls().SetLevel(2);
-        TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
+        Assert.True(TestPlayer.Until(() => VehicleManager.instance.activeVehicles > 0));
         Vehicle aircraft = VehicleManager.instance.vehicles.Single();
         Assert.IsType<AircraftMover>(aircraft.mover);
-        GameDate end = start.AddDays(8);
-        while (TimeManager.instance.today < end && to.storage.Count(wheat) == 0)
+        Assert.True(TestPlayer.Until(() =>
         {
-          Engine.Step();
           highest = Mathf.Max(highest, aircraft.transform.position.y);
-        }
+          return to.storage.Count(wheat) > 0;
+        }));
         Assert.Equal(20, to.storage.Count(wheat));
         Assert.Equal(0, from.storage.Count(wheat));
         Assert.True(highest >= runway + 4);
@@ -143,15 +142,15 @@ namespace ProjectAutomata.Tests
 
         // The ship sails from the harbour's dock to the other's, on the water all the way, and back.
         TestPlayer.TimeControls().SetLevel(2);
-        TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
+        Assert.True(TestPlayer.Until(() => VehicleManager.instance.activeVehicles > 0));
         Vehicle ship = VehicleManager.instance.vehicles.Single();
         Assert.IsType<BoatMover>(ship.mover);
         bool afloat = true;
-        while (VehicleManager.instance.activeVehicles > 0 && TimeManager.instance.today < start.AddDays(10))
+        Assert.True(TestPlayer.Until(() =>
         {
-          Engine.Step();
           afloat &= river.Contains(Tile.GetIndex(ship.transform.position));
-        }
+          return VehicleManager.instance.activeVehicles == 0;
+        }));
         Assert.True(afloat);
         Assert.Equal(20, to.storage.Count(wheat));
         Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
@@ -194,6 +193,7 @@ namespace ProjectAutomata.Tests
         ManualSlotDepotItemViewModel depot = row.sources.Single(s => s.sourceName == "Harbour");
         TestPlayer.ClickRow(row, depot);
         PlayedGame.RunDays(3);
+        Assert.True(PlayedGame.RunUntil(() => row.slot.hasError));
         Assert.Equal(PlayedGame.Asset<TransportErrorType>("NoRoute"), row.slot.validationError.type);
         Assert.Equal(0, VehicleManager.instance.activeVehicles);
         Assert.Equal(20, riverside.storage.Count(wheat));
@@ -203,7 +203,7 @@ namespace ProjectAutomata.Tests
         Assert.False(harbour);
         Assert.Null(row.slot.source);
         Assert.False(depot.isBuilt);
-        Assert.False(row.slot.hasError);
+        Assert.True(TestPlayer.Until(() => !row.slot.hasError));
       }
       finally
       {

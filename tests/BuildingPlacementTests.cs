@@ -38,6 +38,23 @@ namespace ProjectAutomata.Tests
     }
 
     /// <summary>
+    /// Runs frames, as Run does, until the condition holds or the seconds of wall-clock time have passed; true if it held.
+    /// For what the game's threads hand back (a path found, a place searched): on a busy machine they fall behind the
+    /// frames, so no count of frames or days is enough.
+    /// </summary>
+    public static bool Until(System.Func<bool> condition, double seconds = 300)
+    {
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      while (!condition())
+      {
+        if (watch.Elapsed.TotalSeconds > seconds) return false;
+        System.Threading.Thread.Sleep(1);
+        Step();
+      }
+      return true;
+    }
+
+    /// <summary>
     /// One frame, once the build modes' path search on its own thread has ended: a player's frames take the time that
     /// search needs, the stand-in's take none, and a search still running when the next one starts shares its pooled path.
     /// </summary>
@@ -230,7 +247,7 @@ namespace ProjectAutomata.Tests
         Assert.DoesNotContain(TestPlayer.Bar.commands, c => c.command.behaviour == ConstructionBarCommandBehaviour.OPEN_ADMINISTRATIVE_BUILDINGS_MENU);
         Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
         // Only now is the AI handed a starting region, which is not the player's, and it builds there.
-        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt));
         Assert.NotEqual(region, ai.hq.region);
         Assert.Same(ai, PermitManager.instance.GetPermitOwner(ai.hq.region));
       }

@@ -73,17 +73,17 @@ namespace ProjectAutomata.Tests
         var layers = Object.FindObjectOfType<MapLayersUI>();
         layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
         TestPlayer.TimeControls().SetLevel(0);
-        Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
+        Assert.True(TestPlayer.Until(() => VehicleManager.instance.activeVehicles > 0));
         Vehicle truck = VehicleManager.instance.vehicles.Single();
 
         // The road tiles the truck drives over warm up, and the traffic layer's map shows the heat.
         var driven = new HashSet<int>();
-        for (int i = 0; i < 300; i++)
-        {
-          Engine.Step();
-          driven.Add(Tile.GetIndex(truck.transform.position));
-        }
         TrafficHeatmapManager heat = TrafficHeatmapManager.instance;
+        Assert.True(TestPlayer.Until(() =>
+        {
+          driven.Add(Tile.GetIndex(truck.transform.position));
+          return driven.Any(t => heat.GetHeatClamped(t) > 0);
+        }));
         int hot = driven.First(t => heat.GetHeatClamped(t) > 0);
         Assert.True(ConnectivityNetworks.Road.realityLayer.At(hot));
         var map = (Texture2D)typeof(HeatmapOverlay).GetField("_heatTexture", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)

@@ -31,7 +31,8 @@ namespace ProjectAutomata.Tests
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
         IActor player = Player.humanPlayer;
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        // The competitor's headquarters stands and its region's zones are laid out (searches on the game's threads).
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt && ai.zones.TryGetZonesIfReady(ai.hq.region, out _)));
         Building aiHq = ai.hq;
         Building park = PlayedGame.Asset<Building>("Park");
         int spot = TestPlayer.FindSpot(park, aiHq.region, Direction.South, 0, PlayedGame.Asset<CanBuildAtRestriction>("CanBuildAt"));
@@ -95,7 +96,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(money, TestPlayer.Money(player));
 
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt));
         // The competitor's value: the permit of its region (its headquarters cost it nothing).
         int value = PermitManager.instance.GetPermitCost(ai.hq.region);
         Assert.Equal(Mathf.RoundToInt(0.1f * value), bundles[0].bundle.GetPrice());
@@ -149,7 +150,7 @@ namespace ProjectAutomata.Tests
         Assert.All(OpenCompany(player).companySharesViewModel.bundles, b => Assert.Same(player, b.bundle.owner));
         // The player's company, in the smallest region, is worth less than twice the competitor's.
         Building hq = TestPlayer.PlaceHq(RegionManager.instance.regions.OrderBy(r => r.tiles.count).First());
-        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt));
         var regions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == player).ToList();
         double money = TestPlayer.Money(player);
         CompanySharesAgent shares = player.Get<CompanySharesAgent>();

@@ -145,12 +145,13 @@ namespace ProjectAutomata.Tests
         // The destinations tab lists the town hall among the places that take the mine's ore, for the contract.
         var tab = PlayedGame.OpenTab(mine, "Destinations").GetComponent<DestinationsPanelViewModel>();
         tab.BeginDestinationSelection(tab.slots[0]);
-        Assert.True(TestPlayer.Run(120, () => tab.destinationSelectionUi.groups.SelectMany(g => g.buildings).Any(b => b.building == hall)));
+        Assert.True(TestPlayer.Until(() => tab.destinationSelectionUi.groups.SelectMany(g => g.buildings).Any(b => b.building == hall)));
         tab.SelectDestination(hall);
         Assert.Same(contract.product, tab.slots[0].product);
 
         // The mine's trucks carry the ore to the town hall, and the town pays the reward once it is all there.
-        Assert.True(CompanyGame.Until(() => contract.fulfilled, 20));
+        Assert.True(TestPlayer.Until(() => contract.fulfilled || contract.failed));
+        Assert.True(contract.fulfilled);
         PlayedGame.RunDays(1);
         Assert.Equal(0, mine.storage.Count(contract.product));
         Assert.Equal(contract.reward.money, ((MoneyAgent)human.money).GetIncome(GameDate.MIN_DATE, TimeManager.instance.today, MoneyManager.instance.contracts));

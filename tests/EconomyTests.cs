@@ -197,6 +197,7 @@ namespace ProjectAutomata.Tests
         Building farm = PlayedGame.Place("WheatFarm", warehouse.tile);
         farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
         PlayedGame.SendTo(farm, warehouse);
+        Assert.True(TestPlayer.Until(() => PlayedGame.Expenses("TransportRoutes", GameDate.MIN_DATE) > 0));
         Assert.True(CompanyGame.Until(() => contract.failed, contract.remainingDays + 2));
         TestPlayer.Demolish(farm.tile, 2);
 

@@ -70,13 +70,20 @@ namespace ProjectAutomata.Tests
         var shops = SettlementManager.instance.settlements.Select(s => s.buildings.shops.Single())
           .OrderBy(s => Tile.DistanceSq(s.building.tile, bakery.tile)).Take(3).ToList();
         foreach (Shop shop in shops) PlayedGame.SendTo(bakery, shop.building);
-        GameDate start = TimeManager.instance.today;
-        TestPlayer.TimeControls().SetLevel(2);
+        int Sold(GameDate day) => shops.Sum(s => s.GetSoldCount(Player.humanPlayer, bread, day - goal.checkPeriod, day));
+        GameDate reached = default;
 
-        // Within its first year the chain's bread, sold on the towns' shopping days, adds up to the goal.
-        Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 360));
-        GameDate today = TimeManager.instance.today;
-        Assert.True(shops.Sum(s => s.GetSoldCount(Player.humanPlayer, bread, start, today)) >= goal.amount);
+        // The chain's bread, sold on the towns' shopping days, adds up to the goal within a year before the day the game
+        // ends; it had not ended before the goal was reached, and ends at the next check (every second of the game's
+        // clock: two days at the fastest speed).
+        Assert.True(PlayedGame.RunUntil(() =>
+        {
+          if (reached == default && Sold(TimeManager.instance.today) >= goal.amount) reached = TimeManager.instance.today;
+          return EndGameManager.instance.gameEnded;
+        }, 900));
+        Assert.True(Sold(TimeManager.instance.today) >= goal.amount);
+        Assert.NotEqual(default(GameDate), reached);
+        Assert.InRange(TimeManager.instance.today.CountDays() - reached.CountDays(), 0, 2);
         Assert.False(Panel().isFailure);
         Assert.Equal("Bread empire", Panel().title);
         Assert.Equal("Sell 12 Bread in the towns' shops within a year.", Panel().description);

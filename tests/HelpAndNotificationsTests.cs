@@ -30,7 +30,7 @@ namespace ProjectAutomata.Tests
         using var errors = new LoggedErrors();
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt));
         var popup = Object.FindObjectOfType<HelpInfoViewModel>();
         HelpInfo aiHelp = HelpManager.instance.aiControlledBuilding;
 
@@ -110,13 +110,13 @@ namespace ProjectAutomata.Tests
         farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
         ManualDestinationSlot slot = PlayedGame.SendTo(farm, warehouse);
         TestPlayer.TimeControls().SetLevel(0);
-        Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
+        Assert.True(TestPlayer.Until(() => VehicleManager.instance.activeVehicles > 0));
         var lines = TransportVisualizationManager.instance;
 
         // The farm's panel toggles its lines: the line of its slot along the road, and the warehouse in colour.
         TestPlayer.ClickButton(PanelButton(farm, "TransportLines").parent, "TransportLines");
         Assert.Same(farm, lines.building);
-        Assert.True(TestPlayer.Run(120, () => Object.FindObjectsOfType<TransportLine>().Any(l => l.lineRenderer.positionCount > 0)));
+        Assert.True(TestPlayer.Until(() => Object.FindObjectsOfType<TransportLine>().Any(l => l.lineRenderer.positionCount > 0)));
         Assert.Equal(LayerMask.NameToLayer("TransportVisualisation"), warehouse.gameObject.layer);
         TestPlayer.ClickButton(PanelButton(farm, "TransportLines").parent, "TransportLines");
         Assert.False(lines.visible);

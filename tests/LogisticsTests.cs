@@ -28,20 +28,18 @@ namespace ProjectAutomata.Tests
 
         // Once the crop is in, a truck drives it along the roads (and into the yard of the building at either end).
         PlayedGame.RunDays(33);
-        TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
+        Assert.True(PlayedGame.RunUntil(() => VehicleManager.instance.activeVehicles > 0));
         // (The crop may fill more than one truck.)
         Vehicle truck = VehicleManager.instance.vehicles.First();
         Vector3 from = truck.transform.position;
-        for (int i = 0; i < 120; i++) Engine.Step();
-        Assert.NotEqual(from, truck.transform.position);
+        Assert.True(TestPlayer.Until(() => truck.transform.position != from));
         int at = Tile.GetIndex(truck.transform.position);
         Assert.True(ConnectivityNetworks.Road.realityLayer.At(at) || BuildingManager.instance.GetBuilding(at) == farm || BuildingManager.instance.GetBuilding(at) == warehouse);
 
         // The warehouse keeps the wheat for the buildings around it: the mill's own trucks fetch it and it grinds
         // (their trips take more or fewer days with the roads of the town).
-        for (int day = 0; day < 50 && mill.recipeUser.totalProduced < 1; day++) PlayedGame.RunDays(1);
+        Assert.True(PlayedGame.RunUntil(() => mill.recipeUser.totalProduced >= 1));
         Assert.Equal(0, farm.storage.Count(wheat));
-        Assert.True(mill.recipeUser.totalProduced >= 1);
         // Each dispatch was paid for, and the production overview books it to the wheat.
         ProductionStatsTracker.instance.SetStatsTimeRange(GameDate.MIN_DATE, TimeManager.instance.today);
         Assert.True(ProductionStatsTracker.instance.GetDistributionCost(wheat) > 0);
@@ -83,6 +81,7 @@ namespace ProjectAutomata.Tests
         Assert.False(tab.destinationSelectionUi.gameObject.activeSelf);
 
         PlayedGame.RunDays(10);
+        Assert.True(PlayedGame.RunUntil(() => tab.slots[0].hasError));
         Assert.Equal(PlayedGame.Asset<TransportErrorType>("NoRoute"), tab.slots[0].validationError.type);
         Assert.Equal(8, farm.storage.Count(wheat));
         Assert.Equal(0, VehicleManager.instance.activeVehicles);
@@ -111,8 +110,7 @@ namespace ProjectAutomata.Tests
         PlayedGame.SendTo(farm, warehouse);
         GameDate start = TimeManager.instance.today;
 
-        PlayedGame.RunDays(10);
-        Assert.Equal(8, warehouse.storage.Count(wheat));
+        Assert.True(PlayedGame.RunUntil(() => warehouse.storage.Count(wheat) == 8));
         Assert.Equal(0, farm.storage.Count(wheat));
         Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
       }

@@ -132,6 +132,16 @@ namespace ProjectAutomata.Tests
       if (pause) SpeedControls.instance.SetPause();
     }
 
+    /// <summary>
+    /// Plays (at the fastest speed, as RunDays, if the game is paused) until the condition holds, or the seconds of
+    /// wall-clock time have passed (TestPlayer.Until); true if it held.
+    /// </summary>
+    internal static bool RunUntil(Func<bool> condition, double seconds = 300)
+    {
+      if (SpeedControls.instance.isPaused) TestPlayer.TimeControls().SetLevel(2);
+      return TestPlayer.Until(condition, seconds);
+    }
+
     internal static double Expenses(string billCategory, GameDate from) =>
       ((MoneyAgent)Player.humanPlayer.money).GetExpenses(from, TimeManager.instance.today, Asset<MoneyBillCategory>(billCategory));
   }

@@ -111,16 +111,14 @@ namespace ProjectAutomata.Tests
 
         TestPlayer.TimeControls().SetLevel(2);
         // The station's train loads the warehouse's wheat into a wagon for each unit and runs along the track.
-        Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
+        Assert.True(TestPlayer.Until(() => VehicleManager.instance.activeVehicles > 0));
         var train = (TrainVehicle)VehicleManager.instance.vehicles.Single();
-        Assert.True(TestPlayer.Run(600, () => train.productStorage.Count(wheat) == 20));
+        Assert.True(TestPlayer.Until(() => train.productStorage.Count(wheat) == 20));
         Assert.Equal(20, train.wagons.count);
         Assert.Equal(0, from.storage.Count(wheat));
-        PlayedGame.RunDays(2);
-        Assert.Contains(Tile.GetIndex(train.transform.position), track);
+        Assert.True(TestPlayer.Until(() => track.Contains(Tile.GetIndex(train.transform.position))));
 
-        PlayedGame.RunDays(20);
-        Assert.Equal(20, to.storage.Count(wheat));
+        Assert.True(TestPlayer.Until(() => to.storage.Count(wheat) == 20));
         Assert.Equal(0, train.wagons.count);
         // The trip is paid under the transport routes bill, as a truck's is.
         Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);

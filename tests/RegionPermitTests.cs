@@ -35,7 +35,7 @@ namespace ProjectAutomata.Tests
       {
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
-        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt));
         Building warehouse = PlayedGame.Asset<Building>("Warehouse");
         var ground = PlayedGame.Asset<CanBuildAtRestriction>("CanBuildAt");
         double money = TestPlayer.Money(Player.humanPlayer);

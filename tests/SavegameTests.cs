@@ -62,6 +62,17 @@ namespace ProjectAutomata.Tests
       return MainMenu.instance;
     }
 
+    /// <summary>
+    /// What a save holds, taken once no building is being placed: the competitors' and the towns' searches for a place
+    /// run on the game's threads, and one still running would add its building to the game after the snapshot.
+    /// </summary>
+    static List<string> SnapshotToSave()
+    {
+      Assert.True(TestPlayer.Until(() => AiPlayerManager.instance.aiPlayers.All(ai => ai.hqBuilt && ai.buildingQueue.pendingRequestCount == 0)
+        && SettlementManager.instance.settlements.All(s => s.buildingQueue.pendingRequestCount == 0)));
+      return Snapshot();
+    }
+
     /// <summary>What the player sees of a game: the date, every company's money and events, the map, each building and town, the view.</summary>
     static List<string> Snapshot()
     {
@@ -107,7 +118,7 @@ namespace ProjectAutomata.Tests
       worldName.text = "Green valley";
       worldName.onEndEdit.Invoke(worldName.text);
       Engine.Step();
-      List<string> saved = Snapshot();
+      List<string> saved = SnapshotToSave();
       var errors = new LoggedErrors();
       MainMenu menu = MainMenu.instance;
       menu.Show();
@@ -184,7 +195,7 @@ namespace ProjectAutomata.Tests
       GameOptions.autosaveInterval = float.PositiveInfinity;
       GameOptions.autosaveSlots = 2;
       PlayedGame.RunDays(2, pause: true);
-      List<string> saved = Snapshot();
+      List<string> saved = SnapshotToSave();
 
       // Autosaving every second of real time: the saves take slots 2, 1, 2...
       GameOptions.autosaveInterval = 1f;
@@ -216,7 +227,7 @@ namespace ProjectAutomata.Tests
     {
       StartNewGame("11", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
       PlayedGame.RunDays(2, pause: true);
-      List<string> saved = Snapshot();
+      List<string> saved = SnapshotToSave();
       PressKey("QuickSave");
       SavegameStorage.WaitSavingCompleted();
       Assert.True(SavegameStorage.SavegameExists("Quicksave"));

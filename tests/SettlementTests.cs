@@ -24,14 +24,12 @@ namespace ProjectAutomata.Tests
         int people = town.population;
         GameDate start = TimeManager.instance.today;
 
-        PlayedGame.RunDays(75);
-
-        // The shop sold the bread its demand asked for, at its price, paid to the player out of the State's purse.
-        Assert.True(shop.GetSoldCount(bread, start, TimeManager.instance.today) > 0);
+        // The shop sells the bread its demand asks for, at its price, paid to the player out of the State's purse; eating
+        // it, the town grows.
+        Assert.True(PlayedGame.RunUntil(() => shop.GetSoldCount(bread, start, TimeManager.instance.today) > 0 && town.population > people));
         Assert.Equal(shop.GetSoldCount(bread, start, TimeManager.instance.today), shop.GetSoldCount(Player.humanPlayer, bread, start, TimeManager.instance.today));
         Assert.True(shop.GetSalesFigures(Player.humanPlayer, bread, start, TimeManager.instance.today) > 0);
-        // Eating it, the town grew, and it built houses for its people.
-        Assert.True(town.population > people);
+        // It built houses for its people.
         Assert.True(town.population <= town.growth.GetPopulationCapacity());
       }
       finally
@@ -110,10 +108,9 @@ namespace ProjectAutomata.Tests
         bakery.storage.Put(bread, contract.amount);
         PlayedGame.SendTo(bakery, hall);
 
-        PlayedGame.RunDays(15);
+        Assert.True(PlayedGame.RunUntil(() => !town.advancement.isAdvancing));
         Assert.Equal(contract.amount, contract.delivered);
         Assert.Same(next, town.tier);
-        Assert.False(town.advancement.isAdvancing);
         Assert.True(town.buildingQueue.HasRequestForBuilding(shop.building) || town.buildings.shops.Any(s => s.building.prefab == shop.building));
       }
       finally

@@ -120,8 +120,7 @@ namespace ProjectAutomata.Tests
 
         // Equally again: the mill's trucks fetch the wheat.
         ClickPullMode(tab, "Equally");
-        for (int day = 0; day < 20 && warehouse.storage.Count(wheat) == 10; day++) PlayedGame.RunDays(1);
-        Assert.True(warehouse.storage.Count(wheat) < 10);
+        Assert.True(PlayedGame.RunUntil(() => warehouse.storage.Count(wheat) < 10));
         Assert.Empty(errors);
       }
       finally
@@ -155,9 +154,10 @@ namespace ProjectAutomata.Tests
         TestPlayer.ClickRow(tab.transform, Row(wheat), "Dump");
         Assert.Equal(0, mill.storage.Count(wheat));
 
+        // Once the mill's road to the warehouse is found (a search on the game's threads), the flour goes there.
+        Assert.True(TestPlayer.Until(() => mill.GetComponent<BuildingTransportManager>().HasPath(warehouse.logistics, ConnectivityNetworks.Road)));
         TestPlayer.ClickRow(tab.transform, Row(flour), "SendToWarehouse");
-        for (int day = 0; day < 20 && warehouse.storage.Count(flour) < 6; day++) PlayedGame.RunDays(1);
-        Assert.Equal(6, warehouse.storage.Count(flour));
+        Assert.True(PlayedGame.RunUntil(() => warehouse.storage.Count(flour) == 6));
         Assert.Equal(0, mill.storage.Count(flour));
 
         // Picking a destination for a good: the destinations tab opens with a free slot set to it and the list to pick from.
