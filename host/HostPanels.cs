@@ -202,5 +202,20 @@ namespace Host {
       PropertyInfo property = type.GetProperty(name);
       return property != null ? SerializableFieldPropertyInfo.Get(property) : SerializableFieldPropertyInfo.Get(type.GetField(name));
     }
+
+    /// <summary>
+    /// A data binding invoker on the object, for an event other than a click (a hover, a drag): it calls the method of what
+    /// the target binding holds with an argument for each binding given, the member of what it holds (what it holds if no
+    /// member is named).
+    /// </summary>
+    internal static DataBindingInvoker Invoker(GameObject go, DataBinding target, string method, params (DataBinding binding, string member)[] arguments) {
+      var invoker = go.AddComponent<DataBindingInvoker>();
+      invoker.targetBinding = target;
+      invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
+      invoker.argumentLeaves = arguments.Select(a => new DataBindingInvoker.ArgumentLeaf {
+        binding = a.binding, isDirectBinding = a.member == null, fieldProperty = a.member == null ? null : Member(a.binding.targetType.type, a.member)
+      }).ToArray();
+      return invoker;
+    }
   }
 }

@@ -1,13 +1,17 @@
 // The research part of the scene "game": the tech tree screen, a fullscreen panel ("Tech Tree", the id under which the
-// notifications and the recipe book open it) whose view model lists the content's tech tree categories; its grid of
-// unlocks, which shows the tree the player selected (a data binding hands the selected tree to the grid), with the
-// lines between unlocks; the unlock's tooltip and the research queue beside the tree. The camera stops taking input
-// while the screen is open. The sounds of unlocks by tier are missing art: silence.
+// notifications and the recipe book open it) whose view model lists the content's tech tree categories (a click selects
+// one) with their trees (a click selects one), and its search field; its grid of unlocks, which shows the tree the
+// player selected (a data binding hands the selected tree to the grid), with the lines between unlocks, a cell for each
+// unlock with its ingredients (a click researches it; the pointer over it shows its tooltip); the research queue beside
+// the tree: the research under way and its cancel button, the queued ones (each cancelled with its button, or dragged
+// before another), and the buttons of the efficiency levels. The camera stops taking input while the screen is open.
+// The sounds of unlocks by tier are missing art: silence.
 using System.Linq;
 using ProjectAutomata;
 using UI;
 using UI.DataBindings;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host {
@@ -40,7 +44,9 @@ namespace Host {
       selectedTree.genericTargetField = SerializableFieldPropertyInfo.Get(typeof(TechTreeUnlockGrid).GetProperty("selectedTechTree"));
       SerializedData.Set(techTree, "_grid", grid);
       SerializedData.Set(techTree, "_unlockTooltip", Add<TechTreeUnlockTooltipViewModel>(Child("Tooltip", screen.transform, true)));
-      Add<ResearchUIViewModel>(Child("ResearchQueue", screen.transform, true));
+      HostPanels.Shown<TechTreeMainUIViewModel>(binding, "unlockTooltipVisible", screen.transform.Find("Tooltip").gameObject);
+      TechTreeLists(screen, binding, grid);
+      ResearchQueue(Add<ResearchUIViewModel>(Child("ResearchQueue", screen.transform, true)));
 
       var cameras = Object.FindObjectOfType<CameraManager>();
       Object.DestroyImmediate(cameras.transform.Find("TechTreeUI").gameObject);
@@ -54,6 +60,54 @@ namespace Host {
           openAudioClip = new ThemedAudioEvent(null), closeAudioClip = new ThemedAudioEvent(null)
         }
       };
+    }
+
+    /// <summary>
+    /// The screen's categories (those the search keeps; a click selects one) with their trees (a click selects one), its
+    /// search field, and the grid's cells: each unlock's ingredients; a click researches it, and the pointer over it
+    /// selects it, which shows its tooltip at the cell.
+    /// </summary>
+    private static void TechTreeLists(GameObject screen, DataBinding binding, TechTreeUnlockGrid grid) {
+      GameObject category = HostPanels.List(screen.transform, "Categories", binding, "filteredCategories");
+      var categoryBinding = category.GetComponent<DataBindingListElement>();
+      HostPanels.Click(category, binding, "SelectCategory", categoryBinding);
+      GameObject tree = HostPanels.List(category.transform, "Trees", categoryBinding, "filteredTrees");
+      HostPanels.Click(tree, categoryBinding, "SelectTree", tree.GetComponent<DataBindingListElement>());
+      var search = HostIndustry.Child<TMPro.TMP_InputField>("Search", screen.transform);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(search.onValueChanged, screen.GetComponent<TechTreeMainUIViewModel>().Filter);
+
+      GameObject cell = HostPanels.List(grid.transform, "Unlocks", HostPanels.Bind<TechTreeUnlockGrid>(grid.gameObject), "unlocks");
+      var cellBinding = cell.GetComponent<DataBindingListElement>();
+      HostPanels.List(cell.transform, "Ingredients", cellBinding, "ingredients");
+      HostPanels.Click(cell, cellBinding, "Research");
+      var anchor = Add<UI.DataBindings.Variables.DataBindingUnityObjectVariable>(cell);
+      anchor.value = cell.transform;
+      var hover = Add<MouseEnterExitEventTrigger>(cell);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.onEnter, HostPanels.Invoker(cell, binding, "SelectUnlock", (cellBinding, null), (anchor, "value")).Invoke);
+    }
+
+    /// <summary>
+    /// The research queue: the button that cancels the research under way, a row for each queued research with its cancel
+    /// button (a row dragged onto another moves its research before that one), and a button for each efficiency level.
+    /// </summary>
+    private static void ResearchQueue(ResearchUIViewModel queue) {
+      DataBinding binding = HostPanels.Bind<ResearchUIViewModel>(queue.gameObject);
+      HostPanels.Click(HostIndustry.Child<RectTransform>("CancelActive", queue.transform).gameObject, binding, "CancelResearch", binding, "activeUnlock");
+      GameObject row = HostPanels.List(queue.transform, "Queue", binding, "unlockQueue");
+      var rowBinding = row.GetComponent<DataBindingListElement>();
+      HostPanels.Click(HostIndustry.Child<RectTransform>("Cancel", row.transform).gameObject, binding, "CancelResearch", rowBinding, "unlock");
+      var drag = Add<EventTrigger>(row);
+      foreach ((EventTriggerType type, string method) in new[] { (EventTriggerType.BeginDrag, "StartDrag"), (EventTriggerType.Drop, "Drop"), (EventTriggerType.EndDrag, "EndDrag") }) {
+        var entry = new EventTrigger.Entry { eventID = type };
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(entry.callback, HostPanels.Invoker(row, binding, method, (rowBinding, "unlock")).Invoke);
+        drag.triggers.Add(entry);
+      }
+      for (int level = 0; level < Object.FindObjectOfType<TechTreeManager>().config.efficiencyValues.Length; level++) {
+        GameObject button = HostIndustry.Child<RectTransform>("Efficiency" + level, queue.transform).gameObject;
+        var index = Add<UI.DataBindings.Variables.DataBindingIntVariable>(button);
+        index.value = level;
+        HostPanels.Click(button, binding, "SetEfficiency", index, "value");
+      }
     }
   }
 }

@@ -68,9 +68,8 @@ namespace ProjectAutomata.Tests
         using var errors = new LoggedErrors();
         var unlock = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        FullscreenPanelManager.instance.OpenPanel("Tech Tree");
-        TestPlayer.Run(30);
-        Object.FindObjectOfType<TechTreeUnlockGrid>().unlocks.Single(c => c.unlock == unlock).Research();
+        TechTreeUnlockGrid grid = ResearchTests.OpenTechTree();
+        TestPlayer.ClickRow(grid, TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Single(c => c.unlock == unlock));
         FullscreenPanelManager.instance.ClosePanel();
         var panel = Object.FindObjectOfType<NotificationManagerViewModel>();
         Assert.Empty(panel.categories);

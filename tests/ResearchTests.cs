@@ -23,11 +23,9 @@ namespace ProjectAutomata.Tests
         EventDispatcher.instance.AddReceiver<LocalPlayerResearchStartEvent>(this, started.Add);
 
         // The HUD's button opens the tech tree screen on its first tree, laid out on the grid.
-        FullscreenPanelManager.instance.OpenPanel("Tech Tree");
-        TestPlayer.Run(30);
-        var grid = Object.FindObjectOfType<TechTreeUnlockGrid>();
-        Assert.Equal(9, grid.unlocks.Count(c => !c.empty));
-        TechTreeUnlockUIViewModel cell = grid.unlocks.Single(c => c.unlock == unlock);
+        TechTreeUnlockGrid grid = OpenTechTree();
+        Assert.Equal(9, TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Count(c => !c.empty));
+        TechTreeUnlockUIViewModel cell = TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Single(c => c.unlock == unlock);
         Assert.True(cell.locked);
         // A tier-2 research can't take the free unlock points: it is researched, 10 days at 2,000 a day.
         Assert.False(cell.canBeUnlockedWithPoints);
@@ -37,7 +35,7 @@ namespace ProjectAutomata.Tests
         // Every cell shows its time and cost: the unlocks the game starts with are tier 0, free and immediate.
         Assert.All(grid.unlocks.Where(c => !c.empty && c.unlock.unlockedByDefault), c => Assert.Equal((0, Currency.ToString(0f)), (c.researchTime, c.totalCost)));
 
-        cell.Research();
+        TestPlayer.ClickRow(grid, cell);
 
         var queue = Object.FindObjectOfType<ResearchUIViewModel>();
         Assert.Same(unlock, queue.activeUnlock);
@@ -75,21 +73,20 @@ namespace ProjectAutomata.Tests
         var grocery = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
         var general = PlayedGame.Asset<TechTreeUnlock>("UnlockGeneralStore");
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        FullscreenPanelManager.instance.OpenPanel("Tech Tree");
-        TestPlayer.Run(30);
-        var grid = Object.FindObjectOfType<TechTreeUnlockGrid>();
-        TechTreeUnlockUIViewModel first = grid.unlocks.Single(c => c.unlock == grocery);
-        TechTreeUnlockUIViewModel second = grid.unlocks.Single(c => c.unlock == general);
+        TechTreeUnlockGrid grid = OpenTechTree();
+        TechTreeUnlockUIViewModel first = TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Single(c => c.unlock == grocery);
+        TechTreeUnlockUIViewModel second = TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Single(c => c.unlock == general);
         // The general store requires the grocery store, a tier above it: 15 days at 3,000 a day.
         Assert.Equal((15, Currency.ToString(45000f)), (second.researchTime, second.totalCost));
 
-        first.Research();
-        second.Research();
+        TestPlayer.ClickRow(grid, first);
+        TestPlayer.ClickRow(grid, second);
 
         // The queue shows the grocery store under way and the general store waiting in its list.
         var queue = Object.FindObjectOfType<ResearchUIViewModel>();
         Assert.Same(grocery, queue.activeUnlock);
-        Assert.Same(general, Assert.Single(queue.unlockQueue).unlock);
+        Assert.True(TestPlayer.Run(60, () => TestPlayer.Rows<ResearchUIViewModel.TechTreeUnlockViewModel>(queue).Any()));
+        Assert.Same(general, Assert.Single(TestPlayer.Rows<ResearchUIViewModel.TechTreeUnlockViewModel>(queue)).unlock);
         Assert.True(second.researching);
         FullscreenPanelManager.instance.ClosePanel();
 
@@ -121,20 +118,26 @@ namespace ProjectAutomata.Tests
         var unlock = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
         TechTreeAgentResearchState research = Player.humanPlayer.techTree.research;
         GameDate start = TimeManager.instance.today;
-        research.ResearchUnlock(unlock);
-        // Stopped (the efficiency slider at 0), it takes forever and costs nothing.
-        research.SetEfficiency(0);
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TechTreeUnlockGrid grid = OpenTechTree();
+        // Stopped (the efficiency slider at 0), it takes forever and costs nothing.
+        var queue = Object.FindObjectOfType<ResearchUIViewModel>();
+        TestPlayer.ClickButton(queue, "Efficiency0");
+        TestPlayer.ClickRow(grid, TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Single(c => c.unlock == unlock));
+        FullscreenPanelManager.instance.ClosePanel();
         PlayedGame.RunDays(3);
         Assert.Equal(0, research.researchProgress);
         Assert.Equal(float.PositiveInfinity, research.remainingTime);
         Assert.Equal(0, PlayedGame.Expenses("Research", start));
 
-        research.SetEfficiency(1);
+        OpenTechTree();
+        TestPlayer.ClickButton(queue, "Efficiency1");
+        FullscreenPanelManager.instance.ClosePanel();
         PlayedGame.RunDays(2);
         float progress = research.researchProgress;
         Assert.InRange(progress, 0.1f, 0.3f);
-        research.CancelResearch(unlock);
+        OpenTechTree();
+        TestPlayer.ClickButton(queue, "CancelActive");
 
         Assert.Null(research.activeUnlock);
         Assert.True(research.CanResearchUnlock(unlock));
@@ -145,6 +148,15 @@ namespace ProjectAutomata.Tests
       {
         Engine.Reset();
       }
+    }
+
+    /// <summary>Clicks the HUD's tech tree button; the screen's grid once it shows the first tree's unlocks.</summary>
+    internal static TechTreeUnlockGrid OpenTechTree()
+    {
+      TestPlayer.ClickButton(Object.FindObjectOfType<MainUI>(), "TechTreeButton");
+      var grid = Object.FindObjectOfType<TechTreeUnlockGrid>();
+      Assert.True(TestPlayer.Run(60, () => TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Any()));
+      return grid;
     }
   }
 }

@@ -74,6 +74,49 @@ namespace UnityEngine.EventSystems {
     void OnDrag(PointerEventData eventData);
   }
 
+  public interface IEndDragHandler : IEventSystemHandler {
+    void OnEndDrag(PointerEventData eventData);
+  }
+
+  public interface IDropHandler : IEventSystemHandler {
+    void OnDrop(PointerEventData eventData);
+  }
+
+  public enum EventTriggerType {
+    BeginDrag,
+    Drop,
+    EndDrag
+  }
+
+  /// <summary>
+  /// Calls the events a scene or prefab wires to the drag handlers, each in the trigger of its type: a host (a scene
+  /// built in code) wires the drags of a list's rows with it.
+  /// </summary>
+  public class EventTrigger : MonoBehaviour, IBeginDragHandler, IDropHandler, IEndDragHandler {
+    [System.Serializable]
+    public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+
+    [System.Serializable]
+    public class Entry {
+      public EventTriggerType eventID;
+      public TriggerEvent callback = new TriggerEvent();
+    }
+
+    public List<Entry> triggers = new List<Entry>();
+
+    private void Execute(EventTriggerType id, BaseEventData eventData) {
+      foreach (Entry entry in triggers) {
+        if (entry.eventID == id) entry.callback.Invoke(eventData);
+      }
+    }
+
+    public void OnBeginDrag(PointerEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
+
+    public void OnDrop(PointerEventData eventData) => Execute(EventTriggerType.Drop, eventData);
+
+    public void OnEndDrag(PointerEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
+  }
+
   public class EventSystem : UIBehaviour {
     /// <summary>The last enabled event system.</summary>
     public static EventSystem current { get; set; }

@@ -1,6 +1,6 @@
 // Stand-in for the engine's UnityEvent: a list of listeners that Invoke calls in the order they were
 // added. Persistent (inspector-wired) listeners, a method of an engine object that the scene or prefab names, are wired
-// by a host with UnityEventTools.AddPersistentListener (events of none or one argument); Instantiate copies them with the event,
+// by a host with UnityEventTools.AddPersistentListener (events of none or one argument; a void listener takes none of the event's arguments); Instantiate copies them with the event,
 // their target remapped to the copy, and Invoke calls them before the runtime listeners.
 using System;
 using System.Collections.Generic;
@@ -24,6 +24,7 @@ namespace UnityEngine.Events {
     private class PersistentCall {
       public Object target;
       public string methodName;
+      public bool isVoid;
     }
 
     [SerializeField]
@@ -33,18 +34,22 @@ namespace UnityEngine.Events {
       return m_PersistentCalls.Count;
     }
 
-    internal void AddPersistentCall(Delegate call) {
+    internal void AddPersistentCall(Delegate call, bool isVoid = false) {
       if (!(call.Target is Object target)) throw new ArgumentException("A persistent listener is a method of an engine object.");
-      m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name });
+      m_PersistentCalls.Add(new PersistentCall { target = target, methodName = call.Method.Name, isVoid = isVoid });
     }
 
-    /// <summary>Calls each persistent listener whose target still stands, by its method's name and the arguments.</summary>
+    /// <summary>
+    /// Calls each persistent listener whose target still stands, by its method's name and the arguments (none for a
+    /// void listener).
+    /// </summary>
     protected void InvokePersistent(params object[] args) {
       foreach (PersistentCall call in m_PersistentCalls.ToArray()) {
         if (!call.target) continue;
+        object[] callArgs = call.isVoid ? new object[0] : args;
         foreach (var method in call.target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)) {
-          if (method.Name == call.methodName && method.GetParameters().Length == args.Length) {
-            method.Invoke(call.target, args);
+          if (method.Name == call.methodName && method.GetParameters().Length == callArgs.Length) {
+            method.Invoke(call.target, callArgs);
             break;
           }
         }
@@ -132,5 +137,9 @@ namespace UnityEditor.Events {
 
     public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) =>
       unityEvent.AddPersistentCall(call);
+
+    /// <summary>A listener that takes none of the event's arguments.</summary>
+    public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) =>
+      unityEvent.AddPersistentCall(call, true);
   }
 }
