@@ -1,6 +1,7 @@
 // The parts of the companies' economy that no content model expresses, made by the host as the base game's assets and
 // prefabs would hold them: the auctions (the contracts a town offers, the assets of a bankrupt company, a region's
-// permit) with their bid controllers, reward generators and info panels; the contract target of the town halls and
+// permit) with their bid controllers, reward generators and info panels (the permit's with its button that moves the
+// camera to the region); the contract target of the town halls and
 // the icon a town shows over an offered contract; the sounds of contracts and auctions (missing art: silence); the
 // stat that counts loans taken; the budget screen's categories; and the tuning of the AI player prefab's agents (when
 // it buys shares, how it lays out its zones, how it bids).
@@ -39,7 +40,10 @@ namespace Host {
       permitBids.billCategory = data.GetAsset<MoneyBillCategory>("PermitPurchase");
       var permitRewards = Create<AssetRewardGenerator>("PermitRewards");
       permitRewards.permitType = fullPermit;
-      Auction("PermitAuction", "Region permit", permitBids, permitRewards, Info<PermitAuctionInfoUI>("PermitAuctionInfo"), 100, 10);
+      // The permit auction's panel has the button that moves the camera to the region's town hall.
+      PermitAuctionInfoUI permitInfo = Info<PermitAuctionInfoUI>("PermitAuctionInfo");
+      HostPanels.AddButton(permitInfo.transform, "MoveCameraToSettlement", permitInfo.MoveCameraToSettlement);
+      Auction("PermitAuction", "Region permit", permitBids, permitRewards, permitInfo, 100, 10);
 
       // The budget screen's totals: what a company earned and spent in a period, by bill category, a row for each
       // category on each side that the game charges it to a company (a contract's reward and its penalty or pay-off, a

@@ -1,7 +1,12 @@
 // The companies' part of the scene "game": the contract spawner that offers towns' contracts for auction, the human
 // company's bankruptcy auction and loans stat, the auction of region permits, and the HUD panels through which the
-// player bids in auctions and takes loans from towns; the bankruptcy screen.
+// player bids in auctions (the auction's panel with its bid button, its bidders and the auctioneer's button, and the
+// button that reopens it) and takes loans from towns (the company's loans, each repaid with its button; the towns'
+// loans, opened with their button, a click on one opens the popup that takes it with the amount and duration picked
+// with its buttons); the window of a competitor's offer for a region, with its accept, reject and close buttons, and the
+// button that reopens it; the bankruptcy screen with its buttons: take the bankruptcy loan, give up, back to the menu.
 using ProjectAutomata;
+using UI.DataBindings;
 using UnityEngine;
 
 namespace Host {
@@ -16,6 +21,14 @@ namespace Host {
       var bankruptcyPanel = new GameObject("Panel", typeof(RectTransform));
       bankruptcyPanel.transform.SetParent(bankruptcy.transform);
       bankruptcyPanel.SetActive(false);
+      // Its buttons: the loan while the company may take it, giving up, and the menu once the game is over.
+      HostPanels.AddButton(bankruptcyPanel.transform, "TakeLoan", bankruptcy.TakeLoan);
+      HostPanels.AddButton(bankruptcyPanel.transform, "GiveUp", bankruptcy.GiveUp);
+      HostPanels.AddButton(bankruptcyPanel.transform, "ReturnToMainMenu", bankruptcy.ReturnToMainMenu);
+      var screen = Add<DataBindingStaticRoot>(bankruptcyPanel);
+      screen.boundObject = bankruptcy;
+      HostPanels.Shown<BankruptcyUI>(screen, "canTakeLoan", bankruptcyPanel.transform.Find("TakeLoan").gameObject);
+      HostPanels.Shown<BankruptcyUI>(screen, "gameOver", bankruptcyPanel.transform.Find("ReturnToMainMenu").gameObject);
       return new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {
           id = "Bankruptcy", panel = (RectTransform)bankruptcyPanel.transform, canCloseWithEscape = false, pauseGame = true,
@@ -42,6 +55,7 @@ namespace Host {
       auctions.auctionEndAiWinAudioEvent = auctions.auctionEndPlayerWinAudioEvent = Asset<AudioEvent>("CompanySilence");
       auctions.winAlertNotification = Asset<NotificationSpecification>("AuctionWon");
       auctions.loseAlertNotification = Asset<NotificationSpecification>("AuctionLost");
+      Auctions(auctions);
       var contractsAgent = human.GetComponent<HumanPlayerContractsAgent>();
       contractsAgent.contractCompletedSpec = Asset<NotificationSpecification>("ContractCompleted");
       contractsAgent.contractExpiredSpec = Asset<NotificationSpecification>("ContractExpired");
@@ -51,6 +65,73 @@ namespace Host {
       SerializedData.Set(loans, "_defaultDuration", 24);
       SerializedData.Set(loans, "_minimumAmount", 10000f);
       SerializedData.Set(loans, "_minimumDuration", 6);
+      Loans(loans);
+    }
+
+    /// <summary>
+    /// The buttons of the window that shows a competitor's offer for one of the player's regions: accept (the region is
+    /// sold), reject, close; and the HUD's button that opens it again while the offer stands.
+    /// </summary>
+    private static void PurchaseOffer(PermitPurchaseOfferWindowViewModel window, Transform hud) {
+      HostPanels.AddButton(window.transform, "AcceptOffer", window.AcceptOffer);
+      HostPanels.AddButton(window.transform, "RejectOffer", window.RejectOffer);
+      HostPanels.AddButton(window.transform, "Close", window.Close);
+      GameObject reopen = Child("PermitPurchaseOfferButton", hud, true);
+      var offer = Add<DataBindingStaticRoot>(reopen);
+      offer.boundObject = window;
+      HostPanels.AddButton(reopen.transform, "Open", window.Open);
+      HostPanels.Shown<PermitPurchaseOfferWindowViewModel>(offer, "hasOfferAndIsClosed", reopen.transform.Find("Open").gameObject);
+    }
+
+    /// <summary>
+    /// The auction's panel: its bid button, a row for each competitor with its bid, and the button that moves the camera
+    /// to the auctioning town; beside it, the button that reopens the panel while an auction runs.
+    /// </summary>
+    private static void Auctions(AuctionUIPanel auctions) {
+      HostPanels.AddButton(auctions.panel.transform, "MakeBid", auctions.MakeBid);
+      DataBinding panel = HostPanels.Bind<AuctionUIPanel>(auctions.gameObject);
+      var auction = Add<DataBindingNode>(auctions.panel);
+      auction.parentBinding = panel;
+      auction.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(AuctionUIPanel).GetField("currentAuction"));
+      HostPanels.List(auctions.panel.transform, "Bidders", auction, "bidders");
+      HostPanels.Click(HostIndustry.Child<RectTransform>("MoveToAuctioneer", auctions.panel.transform).gameObject, auction, "MoveToAuctioneer");
+      HostPanels.AddButton(auctions.transform, "Open", auctions.Open);
+      HostPanels.Shown<AuctionUIPanel>(panel, "isHiddenAndHasAuction", auctions.transform.Find("Open").gameObject);
+      HostPanels.FixedIntervals(auctions.gameObject);
+    }
+
+    /// <summary>
+    /// The loans panel: a row for each of the company's loans, with its repay button while the company can afford it; the
+    /// button that opens the towns' loans, a row each, whose click opens the popup that confirms the loan, with the
+    /// buttons that step its amount and its duration, and its confirm and cancel buttons.
+    /// </summary>
+    private static void Loans(LoansPanelUIViewModel loans) {
+      DataBinding panel = HostPanels.Bind<LoansPanelUIViewModel>(loans.gameObject);
+      GameObject loan = HostPanels.List(loans.transform, "Loans", panel, "loans");
+      var loanBinding = loan.GetComponent<DataBindingListElement>();
+      GameObject repay = HostPanels.Click(HostIndustry.Child<RectTransform>("Repay", loan.transform).gameObject, loanBinding, "Repay");
+      HostPanels.Shown<LoanUIVIewModel>(loanBinding, "canAffordRepaying", repay);
+      HostPanels.AddButton(loans.transform, "ToggleSettlementLoansPanel", loans.ToggleSettlementLoansPanel);
+      GameObject towns = Child("SettlementLoans", loans.transform, false);
+      HostPanels.Shown<LoansPanelUIViewModel>(panel, "settlementLoansPanelVisible", towns);
+      GameObject town = HostPanels.List(towns.transform, "Towns", panel, "availableSettlementLoans");
+      HostPanels.Click(town, panel, "BeginTakeLoan", town.GetComponent<DataBindingListElement>());
+      GameObject confirm = Child("ConfirmLoan", loans.transform, false);
+      HostPanels.Shown<LoansPanelUIViewModel>(panel, "confirmLoanPopupVisible", confirm);
+      var selected = Add<DataBindingNode>(confirm);
+      selected.parentBinding = panel;
+      selected.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(LoansPanelUIViewModel).GetProperty("selectedLoan"));
+      // The steppers: 10,000 more or less, six months longer or shorter, within the town's offer and the minimums.
+      foreach ((string button, string method, int step) in new[] {
+                 ("MoreAmount", "ChangeAmount", 10000), ("LessAmount", "ChangeAmount", -10000), ("LongerDuration", "ChangeDuration", 6), ("ShorterDuration", "ChangeDuration", -6) }) {
+        GameObject stepper = HostIndustry.Child<RectTransform>(button, confirm.transform).gameObject;
+        var value = Add<UI.DataBindings.Variables.DataBindingIntVariable>(stepper);
+        value.value = step;
+        HostPanels.Click(stepper, selected, method, value, "value");
+      }
+      HostPanels.AddButton(confirm.transform, "ConfirmTakeLoan", loans.ConfirmTakeLoan);
+      HostPanels.AddButton(confirm.transform, "CancelTakeLoan", loans.CancelTakeLoan);
+      HostPanels.FixedIntervals(loans.gameObject);
     }
   }
 }

@@ -215,7 +215,7 @@ namespace Host {
       Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
       WorldNameField(hud.transform);
       // The window that shows a competitor's offer for one of the player's regions, closed until one comes.
-      Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false));
+      PurchaseOffer(Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false)), hud.transform);
       // The hints of the build modes follow the pointer, a place on the screen.
       Add<RectTransformMouseTrack>(Add<RectTransform>(Child("PointerHints", hud.transform, true)).gameObject);
       Tooltips(hud.transform);

@@ -217,5 +217,13 @@ namespace Host {
       }).ToArray();
       return invoker;
     }
+
+    /// <summary>
+    /// The data binding leaves under the object update at a fixed interval: shown in a running game, a random offset would
+    /// draw from the game's random sequence at each update.
+    /// </summary>
+    internal static void FixedIntervals(GameObject root) {
+      foreach (DataBindingLeaf leaf in root.GetComponentsInChildren<DataBindingLeaf>(true)) leaf.randomUpdateOffset = false;
+    }
   }
 }

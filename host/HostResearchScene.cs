@@ -47,6 +47,7 @@ namespace Host {
       HostPanels.Shown<TechTreeMainUIViewModel>(binding, "unlockTooltipVisible", screen.transform.Find("Tooltip").gameObject);
       TechTreeLists(screen, binding, grid);
       ResearchQueue(Add<ResearchUIViewModel>(Child("ResearchQueue", screen.transform, true)));
+      HostPanels.FixedIntervals(screen);
 
       var cameras = Object.FindObjectOfType<CameraManager>();
       Object.DestroyImmediate(cameras.transform.Find("TechTreeUI").gameObject);

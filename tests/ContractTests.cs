@@ -18,7 +18,7 @@ namespace ProjectAutomata.Tests
     internal static void WinTheAuction()
     {
       Auction auction = AuctionsManager.instance.currentAuction;
-      AuctionUIPanel.instance.MakeBid();
+      TestPlayer.ClickButton(AuctionUIPanel.instance, "MakeBid");
       Assert.Same(Player.humanPlayer, auction.highestBid.bidder);
       TestPlayer.TimeControls().SetLevel(2);
       Assert.True(CompanyGame.Until(() => AuctionsManager.instance.currentAuction != auction, auction.duration + 2));

@@ -21,11 +21,10 @@ namespace ProjectAutomata.Tests
         Assert.Equal(2000000, CompanyGame.Balance(human), 0);
 
         // The player takes the largest loan a town offers, from the loans panel of the headquarters.
-        SettlementLoanViewModel offer = panel.availableSettlementLoans[0];
+        SettlementLoanViewModel offer = TakeATownsLoan(panel);
         float amount = offer.selectedAmount;
         Assert.True(amount > 0);
-        panel.BeginTakeLoan(offer);
-        panel.ConfirmTakeLoan();
+        TestPlayer.ClickButton(panel, "ConfirmTakeLoan");
         Assert.Equal(2000000 + amount, CompanyGame.Balance(human), 0);
         Assert.DoesNotContain(panel.availableSettlementLoans, l => l.settlement == offer.settlement);
         Loan townLoan = human.loans.loans.Single(l => l.grantingActor == offer.settlement);
@@ -89,7 +88,7 @@ namespace ProjectAutomata.Tests
         double before = CompanyGame.Balance(human);
         LoanUIVIewModel row = panel.loans.Single(l => l.loan == townLoan);
         Assert.True(row.canAffordRepaying);
-        row.Repay();
+        TestPlayer.ClickRow(panel, row, "Repay");
         Assert.Equal(before - amount * (townLoan.duration - 1) / townLoan.duration, CompanyGame.Balance(human), 0);
         Assert.DoesNotContain(townLoan, human.loans.loans);
       }
@@ -116,15 +115,15 @@ namespace ProjectAutomata.Tests
         Assert.True(bankruptcy.canTakeLoan);
         Assert.False(bankruptcy.gameOver);
 
-        bankruptcy.TakeLoan();
+        TestPlayer.ClickButton(bankruptcy, "TakeLoan");
         Assert.False(FullscreenPanelManager.instance.IsAnyPanelOpen());
         Assert.Equal(1000000 - 1000, CompanyGame.Balance(human), 0);
         Assert.Contains(human.loans.loans, l => l.type == LoanType.BANKRUPTCY && l.grantingActor == State.instance);
 
         // With the starter, bankruptcy and a town loan the company has all the loans it may have: no loan saves it.
         var loans = Object.FindObjectOfType<LoansPanelUIViewModel>();
-        loans.BeginTakeLoan(loans.availableSettlementLoans[0]);
-        loans.ConfirmTakeLoan();
+        TakeATownsLoan(loans);
+        TestPlayer.ClickButton(loans, "ConfirmTakeLoan");
         Assert.Equal(3, human.loans.loans.Count);
         Assert.False(loans.canTakeNewLoan);
         Assert.False(bankruptcy.canTakeLoan);
@@ -216,6 +215,20 @@ namespace ProjectAutomata.Tests
       {
         Engine.Reset();
       }
+    }
+
+    /// <summary>
+    /// The player opens the towns' loans on the loans panel and clicks the first town's row; the loan it offers, which the
+    /// popup then shows, ready to be confirmed.
+    /// </summary>
+    static SettlementLoanViewModel TakeATownsLoan(LoansPanelUIViewModel panel)
+    {
+      TestPlayer.ClickButton(panel, "ToggleSettlementLoansPanel");
+      Assert.True(TestPlayer.Run(60, () => TestPlayer.Rows<SettlementLoanViewModel>(panel).Any()));
+      SettlementLoanViewModel offer = TestPlayer.Rows<SettlementLoanViewModel>(panel)[0];
+      TestPlayer.ClickRow(panel, offer);
+      Assert.True(TestPlayer.Run(60, () => panel.transform.Find("ConfirmLoan").gameObject.activeSelf));
+      return offer;
     }
 
     /// <summary>

@@ -94,7 +94,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(value, Window.offeredAmount);
         double money = TestPlayer.Money(Player.humanPlayer), aiMoney = TestPlayer.Money(ai);
 
-        Window.AcceptOffer();
+        TestPlayer.ClickButton(Window, "AcceptOffer");
         TestPlayer.Run(2);
 
         Assert.False(Window.isOpen);
@@ -125,7 +125,7 @@ namespace ProjectAutomata.Tests
 
         offers.DebugForceRandomOffer();
         TestPlayer.Run(2);
-        Window.RejectOffer();
+        TestPlayer.ClickButton(Window, "RejectOffer");
         TestPlayer.Run(2);
         Assert.False(Window.isOpen);
         Assert.False(offers.HasOffer());

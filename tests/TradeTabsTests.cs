@@ -64,7 +64,7 @@ namespace ProjectAutomata.Tests
         // The town auctions an advertising campaign; the player's bid wins it, and the tab shows it.
         Assert.True(Console.ExecuteCommand("trigger_pr_event AdvertisingAuction"));
         Auction auction = AuctionsManager.instance.currentAuction;
-        AuctionUIPanel.instance.MakeBid();
+        TestPlayer.ClickButton(AuctionUIPanel.instance, "MakeBid");
         TestPlayer.TimeControls().SetLevel(2);
         for (int i = 0; i < 3000 && AuctionsManager.instance.currentAuction == auction; i++) Engine.Step();
         SettlementBase winner = (SettlementBase)auction.auctioner;
