@@ -90,9 +90,7 @@ namespace Host {
     private static void Auctions(AuctionUIPanel auctions) {
       HostPanels.AddButton(auctions.panel.transform, "MakeBid", auctions.MakeBid);
       DataBinding panel = HostPanels.Bind<AuctionUIPanel>(auctions.gameObject);
-      var auction = Add<DataBindingNode>(auctions.panel);
-      auction.parentBinding = panel;
-      auction.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(AuctionUIPanel).GetField("currentAuction"));
+      DataBinding auction = HostPanels.Node(panel, "currentAuction");
       HostPanels.List(auctions.panel.transform, "Bidders", auction, "bidders");
       HostPanels.Click(HostIndustry.Child<RectTransform>("MoveToAuctioneer", auctions.panel.transform).gameObject, auction, "MoveToAuctioneer");
       HostPanels.AddButton(auctions.transform, "Open", auctions.Open);
@@ -118,9 +116,7 @@ namespace Host {
       HostPanels.Click(town, panel, "BeginTakeLoan", town.GetComponent<DataBindingListElement>());
       GameObject confirm = Child("ConfirmLoan", loans.transform, false);
       HostPanels.Shown<LoansPanelUIViewModel>(panel, "confirmLoanPopupVisible", confirm);
-      var selected = Add<DataBindingNode>(confirm);
-      selected.parentBinding = panel;
-      selected.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(LoansPanelUIViewModel).GetProperty("selectedLoan"));
+      DataBinding selected = HostPanels.Node(panel, "selectedLoan");
       // The steppers: 10,000 more or less, six months longer or shorter, within the town's offer and the minimums.
       foreach ((string button, string method, int step) in new[] {
                  ("MoreAmount", "ChangeAmount", 10000), ("LessAmount", "ChangeAmount", -10000), ("LongerDuration", "ChangeDuration", 6), ("ShorterDuration", "ChangeDuration", -6) }) {

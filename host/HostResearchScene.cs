@@ -84,7 +84,7 @@ namespace Host {
       var anchor = Add<UI.DataBindings.Variables.DataBindingUnityObjectVariable>(cell);
       anchor.value = cell.transform;
       var hover = Add<MouseEnterExitEventTrigger>(cell);
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.onEnter, HostPanels.Invoker(cell, binding, "SelectUnlock", (cellBinding, null), (anchor, "value")).Invoke);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.onEnter, HostPanels.Invoker(cell, binding, "SelectUnlock", null, (cellBinding, null), (anchor, "value")).Invoke);
     }
 
     /// <summary>
@@ -100,7 +100,7 @@ namespace Host {
       var drag = Add<EventTrigger>(row);
       foreach ((EventTriggerType type, string method) in new[] { (EventTriggerType.BeginDrag, "StartDrag"), (EventTriggerType.Drop, "Drop"), (EventTriggerType.EndDrag, "EndDrag") }) {
         var entry = new EventTrigger.Entry { eventID = type };
-        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(entry.callback, HostPanels.Invoker(row, binding, method, (rowBinding, "unlock")).Invoke);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(entry.callback, HostPanels.Invoker(row, binding, method, null, (rowBinding, "unlock")).Invoke);
         drag.triggers.Add(entry);
       }
       for (int level = 0; level < Object.FindObjectOfType<TechTreeManager>().config.efficiencyValues.Length; level++) {
