@@ -254,7 +254,13 @@ namespace Host {
       var endGamePanel = new GameObject("EndGamePanel", typeof(RectTransform));
       endGamePanel.transform.SetParent(hud.transform);
       endGamePanel.SetActive(false);
-      Add<EndGameUI>(endGamePanel);
+      EndGameUI endGame = Add<EndGameUI>(endGamePanel);
+      // Its buttons: keep playing, back to the menu, and the links to share the score and to the players' forum (the
+      // build configures no address: they open nothing).
+      HostPanels.AddButton(endGamePanel.transform, "KeepPlaying", endGame.KeepPlaying);
+      HostPanels.AddButton(endGamePanel.transform, "ReturnToMainMenu", endGame.ReturnToMainMenu);
+      HostPanels.AddButton(endGamePanel.transform, "OpenTwitter", endGame.OpenTwitter);
+      HostPanels.AddButton(endGamePanel.transform, "OpenDiscord", endGame.OpenDiscord);
       SerializedData.Set(panels, "_entries", new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {
           id = "End Game", panel = (RectTransform)endGamePanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,
@@ -358,14 +364,15 @@ namespace Host {
     }
 
     /// <summary>
-    /// The campaign (the assistant's steps): its panel with the step's objectives, the help entries it points at, and
-    /// the help panel, closed until the player opens it.
+    /// The campaign (the assistant's steps): its panel with the step's objectives and its buttons, the help entries it
+    /// points at, and the help panel, closed until the player opens it.
     /// </summary>
     private static void CampaignPanels() {
       Campaign.CampaignController campaign = Add<Campaign.CampaignController>("CampaignController");
       campaign.campaignCanvas = Child("CampaignCanvas", campaign.transform, true);
       campaign.campaignPanel = Add<Campaign.CampaignPanel>(Child("CampaignPanel", campaign.campaignCanvas.transform, true));
       campaign.campaignPanel.closeConfirmationPopup = Child("CloseConfirmation", campaign.campaignPanel.transform, false);
+      CampaignPanelControls(campaign);
       var helpEntries = Add<Campaign.CampaignHelpEntriesPanel>(Child("HelpEntries", campaign.campaignCanvas.transform, true));
       helpEntries.nextEntryButton = Add<Button>(Child("Next", helpEntries.transform, true));
       helpEntries.previousEntryButton = Add<Button>(Child("Previous", helpEntries.transform, true));
@@ -373,6 +380,24 @@ namespace Host {
       campaign.helpPanelViewModel = Add<HelpPanelViewModel>(Child("HelpPanel", campaign.transform, false));
       campaign.stepCompletedAudioEvent = new ThemedAudioEvent(null);
       campaign.objectiveCompletedAudioEvent = new ThemedAudioEvent(null);
+    }
+
+    /// <summary>
+    /// The campaign panel's rows: the step's objectives (a click opens an objective's help entry) and its help entries; its
+    /// buttons: minimize, restore (while minimized) and close, which asks to end the assistant, and its confirmation's
+    /// button that ends it.
+    /// </summary>
+    private static void CampaignPanelControls(Campaign.CampaignController campaign) {
+      Campaign.CampaignPanel panel = campaign.campaignPanel;
+      UI.DataBindings.DataBinding binding = HostPanels.Bind<Campaign.CampaignPanel>(panel.gameObject);
+      GameObject objective = HostPanels.List(panel.transform, "Objectives", binding, "entries");
+      HostPanels.Click(objective, objective.GetComponent<UI.DataBindings.DataBindingListElement>(), "OpenHelpEntry");
+      HostPanels.List(panel.transform, "HelpPanelEntries", binding, "helpPanelEntries");
+      HostPanels.AddButton(panel.transform, "Minimize", panel.Minimize);
+      HostPanels.Shown<Campaign.CampaignPanel>(binding, "isMinimized", HostPanels.AddButton(panel.transform, "Restore", panel.Restore).gameObject);
+      HostPanels.AddButton(panel.transform, "Close", panel.Close);
+      HostPanels.AddButton(panel.closeConfirmationPopup.transform, "Yes", campaign.CompleteCampaign);
+      HostPanels.FixedIntervals(panel.gameObject);
     }
 
     /// <summary>

@@ -1,7 +1,9 @@
 // The panels of the scene "game" that a player opens beside the building panel: the tutorial's panel
-// (shown once a tutorial starts), the query tool's window (its rows, one
+// (shown once a tutorial starts: the step's objectives, its back and next buttons, at its end the next tutorial's and
+// the menu's), the query tool's window (its rows, one
 // for each of the query's parameters, filled by the query of what lies under the pointer), the world events' panel
-// and status, and the scenario's end screen, a fullscreen panel over the paused game. The camera: its tilted start, the flyby mode's raycaster, and the
+// and status, the main view's buttons of the scenario editor (export, regenerate the map), and the scenario's end screen,
+// a fullscreen panel over the paused game, with its results and buttons (keep playing, menu, share links). The camera: its tilted start, the flyby mode's raycaster, and the
 // screenshot manager among its image effects. On the pause menu
 // (the menu's root, kept in a game): the bug report form, whose send goes to the reporter's outside address.
 using System.Linq;
@@ -17,7 +19,8 @@ namespace Host {
   public static partial class HostScenes {
     private static void Panels(Transform hud) {
       GameObject tutorialPanel = Child("TutorialPanel", hud, false);
-      Add<TutorialViewModel>(tutorialPanel);
+      TutorialViewModel tutorial = Add<TutorialViewModel>(tutorialPanel);
+      TutorialButtons(tutorial);
       var activated = new UnityEvent();
       activated.AddListener(() => tutorialPanel.SetActive(true));
       SerializedData.Set(Object.FindObjectOfType<TutorialManager>(), "_onActivated", activated);
@@ -59,6 +62,26 @@ namespace Host {
       HostPanels.Shown<MainUI>(binding, "areTimeControlsVisible", hud.Find("SpeedControls").gameObject);
       HostPanels.Shown<MainUI>(binding, "techTreeButtonVisible", techTree.gameObject);
       HostPanels.Shown<MainUI>(binding, "localPlayerExists", hud.Find("Toolbar").gameObject);
+      // In the scenario editor, the buttons of its panel: export the scenario being made, regenerate its map.
+      GameObject editorButtons = Child("ScenarioEditor", main.transform, true);
+      ScenarioEditorViewModel editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
+      HostPanels.AddButton(editorButtons.transform, "ExportMap", editor.ExportMap);
+      HostPanels.AddButton(editorButtons.transform, "RegenerateMap", editor.RegenerateMap);
+      HostPanels.Shown<MainUI>(binding, "isScenarioEditorActive", editorButtons);
+    }
+
+    /// <summary>
+    /// The tutorial panel's buttons, each shown while the step offers it: back, next, and at the tutorial's end the next
+    /// tutorial and back to the menu; and the step's objectives.
+    /// </summary>
+    private static void TutorialButtons(TutorialViewModel tutorial) {
+      DataBinding binding = HostPanels.Bind<TutorialViewModel>(tutorial.gameObject);
+      foreach ((string button, UnityAction action, string shown) in new (string, UnityAction, string)[] {
+                 ("Back", tutorial.Back, "backButtonVisible"), ("Next", tutorial.Next, "nextButtonVisible"),
+                 ("NextTutorial", tutorial.NextTutorial, "nextTutorialButtonVisible"), ("EndTutorial", tutorial.EndTutorial, "tutorialCompleted") })
+        HostPanels.Shown<TutorialViewModel>(binding, shown, HostPanels.AddButton(tutorial.transform, button, action).gameObject);
+      HostPanels.List(tutorial.transform, "Objectives", binding, "objectives");
+      HostPanels.FixedIntervals(tutorial.gameObject);
     }
 
     /// <summary>
@@ -91,7 +114,7 @@ namespace Host {
       return char.ToUpperInvariant(name[0]) + name.Substring(1);
     }
 
-    /// <summary>The scenario's end screen: the results of its objectives, shown once it is completed or failed.</summary>
+    /// <summary>The scenario's end screen: the results of its objectives, shown once it is completed or failed, with its buttons.</summary>
     private static FullscreenPanelManager.FullscreenPanelConfigEntry[] ScenarioEndPanel(Transform hud) {
       ScenarioEndUIViewModel end = Add<ScenarioEndUIViewModel>(Child("ScenarioEnd", hud, true));
       end.scenarioPanel = new GameObject("Panel", typeof(RectTransform));
@@ -99,6 +122,16 @@ namespace Host {
       end.scenarioPanel.SetActive(false);
       end.localizations = new ScenarioEndUIViewModel.Localizations { doneIn = "Done in {0}", notCompleted = "Not completed" };
       end.generalLocalizations = HostWorldRules.Localizations();
+      // The results of the objectives by category, and the buttons: keep playing, back to the menu, and the links to share
+      // the result and to the players' forum (the build configures no address: they open nothing).
+      var results = Add<DataBindingStaticRoot>(end.scenarioPanel);
+      results.boundObject = end;
+      GameObject category = HostPanels.List(end.scenarioPanel.transform, "Results", results, "objectiveCategories");
+      HostPanels.List(category.transform, "Entries", category.GetComponent<DataBindingListElement>(), "elements");
+      HostPanels.AddButton(end.scenarioPanel.transform, "KeepPlaying", end.KeepPlaying);
+      HostPanels.AddButton(end.scenarioPanel.transform, "ReturnToMainMenu", end.ReturnToMainMenu);
+      HostPanels.AddButton(end.scenarioPanel.transform, "ToTwitter", end.ToTwitter);
+      HostPanels.AddButton(end.scenarioPanel.transform, "ToDiscord", end.ToDiscord);
       return new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {
           id = "ScenarioEnd", panel = (RectTransform)end.scenarioPanel.transform, pauseGame = true, lockQuickSaveLoad = true, canCloseWithEscape = false,

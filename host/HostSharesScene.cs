@@ -1,7 +1,9 @@
 // The company shares' part of the scene "game": the warning the player gets when a competitor buys shares of the
 // company; the HUD's players panel, closed until the player opens it with its button, which lists the companies and
-// shows each in a company view (a player's with its shares: a competitor's bundles to buy, the player's own to sell; or
-// the State's); and the popup that offers to sell the buildings of a company taken over.
+// shows each in a company view (a player's with its shares: a competitor's bundles to buy, the player's own to sell, and
+// its details once expanded, its products and its buildings of each kind; or the State's; in the scenario editor, the
+// buttons that play as a company and delete a competitor); and the popup that offers to sell the buildings of a company taken over.
+using System.Linq;
 using ProjectAutomata;
 using UI.DataBindings;
 using UnityEngine;
@@ -31,6 +33,23 @@ namespace Host {
         HostPanels.Click(HostIndustry.Child<RectTransform>(method, bundle.transform).gameObject, bundle.GetComponent<DataBindingListElement>(), method);
       foreach (string method in new[] { "FocusOnHQ", "ToggleInitiative" })
         HostPanels.Click(HostIndustry.Child<RectTransform>(method, element.playerInfo.transform).gameObject, company, method);
+      // Its button that expands it, showing the company's details: the products it makes and sells most, and how many
+      // buildings it has of each kind. In the scenario editor, a company's button that plays as it (the State's too) and a
+      // competitor's that deletes it.
+      HostPanels.Click(HostIndustry.Child<RectTransform>("ToggleExpandInfo", element.playerInfo.transform).gameObject, company, "ToggleExpandInfo");
+      GameObject details = Child("Details", element.playerInfo.transform, false);
+      HostPanels.Shown<PlayerInfoViewModel>(company, "expandInfo", details);
+      foreach (string list in new[] { "topProduction", "topSales", "ownedBuildingInfoViewModels" }) HostPanels.List(details.transform, list, company, list);
+      HostPanels.FixedIntervals(details);
+      element.playerInfo.ownedBuildingInfo = new[] { ("Farm", "Farms"), ("Gatherer", "Gatherers"), ("Factory", "Factories"), ("Logistics", "Logistics") }
+        .Select(kind => new PlayerOwnedBuildingInfo { tag = Asset<BuildingTag>(kind.Item1), name = kind.Item2 }).ToArray();
+      foreach ((ActorInfoViewModel view, DataBinding binding) in new (ActorInfoViewModel, DataBinding)[] { (element.playerInfo, company), (element.stateInfo, HostPanels.Bind<StateInfoViewModel>(element.stateInfo.gameObject)) }) {
+        GameObject editing = Child("ScenarioEditing", view.transform, false);
+        HostPanels.Shown<ActorInfoViewModel>(binding, "scenarioEditingControlsEnabled", editing);
+        HostPanels.Click(HostIndustry.Child<RectTransform>("Select", editing.transform).gameObject, binding, "Select");
+      }
+      GameObject delete = HostIndustry.Child<RectTransform>("Delete", element.playerInfo.transform.Find("ScenarioEditing")).gameObject;
+      HostPanels.Shown<PlayerInfoViewModel>(company, "canBeDeleted", HostPanels.Click(delete, company, "Delete"));
       // The panel's button that adds a competitor (in the scenario editor, while the regions leave room), and the HUD's
       // button that opens and closes the panel.
       HostPanels.Shown<PlayersInfoUIPanel>(panel, "canAddMoreAiPlayers", HostPanels.AddButton(players.transform, "CreateAiPlayer", players.CreateAiPlayer).gameObject);

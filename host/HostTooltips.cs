@@ -1,7 +1,7 @@
 // The tooltips and the recipe book of the scene "game". The hint tooltip at the pointer (SimpleTooltip, on an overlay
 // canvas of its own, which it keeps across scene loads): the build modes' costs and refusals, the terraforming tools'
 // size and cost, the hovers' texts. The product tooltip (TooltipManager with its ProductTooltip) that a product icon
-// opens on hover, with the recipes that use the product while its key is held. The recipe book (RecipeBookUI), the
+// opens on hover, with the towns that sell the product and the recipes that use it while its key is held. The recipe book (RecipeBookUI), the
 // window manager's static panel of its kind: the products of the gatherers', farms' and factories' buildings, a search
 // field and its results, the selected product's recipe with a product icon for each ingredient and result, and its
 // buttons (build, tech tree, back, previous and next recipe, close). The HUD's toolbar opens it, as a click on a product
@@ -40,6 +40,8 @@ namespace Host {
       DataBinding binding = HostPanels.Bind<ProductTooltip>(manager.productTooltip.gameObject);
       GameObject usedIn = HostPanels.List(manager.productTooltip.transform, "UsedIn", binding, "usedInRecipes").transform.parent.gameObject;
       HostPanels.Shown<ProductTooltip>(binding, "usedInVisibleAndHasUses", usedIn);
+      // The towns whose shops sell the product, dearest first.
+      HostPanels.List(manager.productTooltip.transform, "SellingTowns", binding, "sellingSettlements");
       products.SetActive(true);
     }
 

@@ -63,7 +63,7 @@ namespace ProjectAutomata.Tests
         Assert.True(panel.gameObject.activeInHierarchy);
         Assert.Equal("Welcome! Press Next to begin.", panel.stepDescription);
         Assert.True(panel.nextButtonVisible);
-        panel.Next();
+        TestPlayer.ClickButton(panel, "Next");
         CameraAndOverlaysTests.StepSeconds(0.1f);
         Assert.Equal("Watch the calendar for a moment.", panel.stepDescription);
         Assert.False(panel.canAdvance);
@@ -137,7 +137,8 @@ namespace ProjectAutomata.Tests
       HostStartTests.Start(600);
       StartScenarioEditor(id, objective, value, worldEvents);
       var editor = Object.FindObjectOfType<ScenarioEditorViewModel>();
-      editor.ExportMap();
+      Assert.True(TestPlayer.Run(60, () => Object.FindObjectOfType<MainUI>().transform.Find("ScenarioEditor").gameObject.activeSelf));
+      TestPlayer.ClickButton(Object.FindObjectOfType<MainUI>(), "ExportMap");
       exported?.Invoke(editor);
       return Restart();
     }
@@ -209,7 +210,7 @@ namespace ProjectAutomata.Tests
         Assert.False(end.failedScenario);
         Assert.True(end.objectiveCategories.Single().elements.Single().completed);
         Assert.True(SpeedControls.instance.isPaused);
-        end.KeepPlaying();
+        TestPlayer.ClickButton(end, "KeepPlaying");
         Assert.False(end.scenarioPanel.activeInHierarchy);
 
         // The player quick-saves the scenario with its objective met and quick-loads it: the scenario goes on, its

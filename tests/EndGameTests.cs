@@ -37,7 +37,7 @@ namespace ProjectAutomata.Tests
         Assert.True(SpeedControls.instance.isPaused);
         Assert.Equal(0f, Time.timeScale);
 
-        ui.ReturnToMainMenu();
+        TestPlayer.ClickButton(ui, "ReturnToMainMenu");
         for (int i = 0; i < 10; i++) Engine.Step();
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
       }

@@ -207,7 +207,8 @@ namespace ProjectAutomata.Tests
           Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
           TestPlayer.TimeControls().SetLevel(2);
           Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
-          Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>().KeepPlaying();
+          Engine.Step();
+          TestPlayer.ClickButton(Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>(), "KeepPlaying");
           TestPlayer.Run(30);
           MainMenu.instance.ReturnToMainMenu();
           MainMenu.instance.dialog.OnOption1Clicked();
