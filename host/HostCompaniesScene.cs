@@ -99,12 +99,12 @@ namespace Host {
     }
 
     /// <summary>
-    /// The loans panel, shown with the money panel: a row for each of the company's loans, with its repay button while the company can afford it; the
-    /// button that opens the towns' loans, a row each, whose click opens the popup that confirms the loan, with the
-    /// buttons that step its amount and its duration, and its confirm and cancel buttons.
+    /// The loans panel, shown with the money panel (once the headquarters stands, and not in the scenario editor): a row
+    /// for each of the company's loans, with its repay button while the company can afford it; the button that opens the
+    /// towns' loans, a row each, whose click opens the popup that confirms the loan, with the buttons that step its amount
+    /// and its duration, and its confirm and cancel buttons.
     /// </summary>
     private static void Loans(LoansPanelUIViewModel loans) {
-      // Shown with the money panel: once the headquarters stands, and not in the scenario editor.
       HostPanels.Shown<MainUI>(Object.FindObjectOfType<MainUI>().GetComponent<DataBindingGameObjectComponentRoot>(), "isMonetPanelVisible", loans.gameObject);
       DataBinding panel = HostPanels.Bind<LoansPanelUIViewModel>(loans.gameObject);
       GameObject loan = HostPanels.List(loans.transform, "Loans", panel, "loans");
