@@ -10,8 +10,8 @@
 //   --rivers 0..3, --coasts 0..4, --lakes None|Few|Normal|Many, --terrain Flat|Normal|Rough, --resources
 //   Low|Normal|High, --frequency Many|Normal|Few, --loan None|1M|2M|5M, ...), unpauses at the chosen speed and plays
 //   that many days. With --continue the player presses the menu's Continue instead (the latest save, MainMenu.LoadLatestSave);
-//   with --save, once the days are played, the player names an unnamed world NAME in the HUD's field, then types NAME
-//   into the pause menu's save dialog (which starts with the world's name) and presses Enter.
+//   with --save, once the days are played, the player types NAME into the pause menu's save dialog (which starts with
+//   the world's name) and presses Enter.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -104,12 +104,6 @@ namespace Host {
       }
       if (firstDay >= 0) HostReport.Screen();
       if (firstDay >= 0 && saveName != null) {
-        // A world without a name is named in the HUD's field (WorldNameInput); a named one keeps its name.
-        var worldName = Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>();
-        if (worldName.text == "") {
-          worldName.text = saveName;
-          worldName.onEndEdit.Invoke(saveName);
-        }
         // The pause menu's save dialog lists the saves (read in the background); its name field starts with the world's
         // name: the player types the name and presses Enter. A name already taken asks to overwrite.
         MainMenu.instance.Show();

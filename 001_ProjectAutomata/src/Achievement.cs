@@ -7,7 +7,7 @@ namespace ProjectAutomata
     /// An achievement, identified by its asset name. It is earned once every stat in stats has
     /// reached its goal, the entry with the same index in statGoals.
     /// </summary>
-    [CreateAssetMenu(fileName = "New Achievement", menuName = "Rise of Industry/Achievements/Achievement")]
+    [CreateAssetMenu(fileName = "New Achievement", menuName = "Project Automata/Achievements/Achievement")]
     public class Achievement : ScriptableObject
     {
         public List<Stat> stats = new List<Stat>();

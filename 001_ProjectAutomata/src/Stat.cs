@@ -10,7 +10,7 @@ namespace ProjectAutomata
     /// AchievementManager keeps them in its achievement service and checks the achievements that
     /// use the stat. Nothing is recorded while achievements are disabled.
     /// </summary>
-    [CreateAssetMenu(fileName = "New Stat", menuName = "Rise of Industry/Achievements/Stat")]
+    [CreateAssetMenu(fileName = "New Stat", menuName = "Project Automata/Achievements/Stat")]
     public class Stat : ScriptableObject
     {
         /// <summary>
