@@ -243,7 +243,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AnExportedProductScenarioLoadsAfterTheGamesDataAlsoOnceAnOrderIsSavedAndCountsEachDaysOutputOnce()
+    public void AnExportedProductScenarioLoadsAfterTheGamesDataAlsoOnceAnOrderIsSavedAndCountsEachDaysOutputOnceAlsoAcrossASaveAndALoad()
     {
       string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
       string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
@@ -261,16 +261,32 @@ namespace ProjectAutomata.Tests
         screen.LoadScenario(entry);
         SavegameTests.WaitForGame(null);
 
-        // A wheat farm's harvest counts once towards the objective.
+        // A wheat farm's harvest counts once towards the objective, also when the player quick-saves the day after a
+        // harvest and quick-loads.
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         PermitManager.instance.GrantAllPermitsToPlayer();
         Building farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.First().region.center);
         PlayedGame.Place("WheatField", farm.tile, farm);
         PlayedGame.Place("WheatField", farm.tile, farm);
+        int Made(GameDate from) => Player.humanPlayer.buildings.recipeUsers.Sum(r => r.GetProducedInRange(PlayedGame.Asset<ProductDefinition>("Wheat"), from, TimeManager.instance.today));
+        bool loaded = false;
         // (Played day by day: a completed scenario's end screen pauses the game.)
-        for (int day = 0; day < 45 && !ScenarioManager.instance.IsCompleted(0); day++) PlayedGame.RunDays(1);
-        int made = farm.GetComponent<RecipeUser>().GetProducedInRange(PlayedGame.Asset<ProductDefinition>("Wheat"), GameDate.MIN_DATE, TimeManager.instance.today);
+        for (int day = 0; day < 45 && !ScenarioManager.instance.IsCompleted(0); day++)
+        {
+          PlayedGame.RunDays(1);
+          if (loaded || Made(TimeManager.instance.today.AddDays(-1)) == Made(TimeManager.instance.today)) continue;
+          SavegameTests.PressKey("QuickSave");
+          SavegameStorage.WaitSavingCompleted();
+          World played = World.instance;
+          SavegameTests.PressKey("QuickLoad");
+          SavegameTests.WaitForGame(played);
+          loaded = true;
+        }
+        Assert.True(loaded);
+        int made = Made(GameDate.MIN_DATE);
         Assert.InRange(made, 1, 9);
+        // (A day counted twice may meet the objective, which ends the scenario.)
+        Assert.True(ScenarioManager.instance.isScenarioActive);
         Assert.Equal(made / 10f, ScenarioManager.instance.GetProgress(0));
         Assert.False(ScenarioManager.instance.IsCompleted(0));
       }
@@ -279,6 +295,7 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
         System.Environment.CurrentDirectory = workingDirectory;
         if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+        System.IO.File.Delete(SavegameStorage.GetSavegamePath("Quicksave"));
       }
     }
   }

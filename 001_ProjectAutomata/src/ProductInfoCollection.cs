@@ -114,8 +114,8 @@ public class ProductInfoCollection {
 				_data[product] = productData;
 			}
 			// Rebuilds each date by counting days from the minimum date, the reverse of CountDays
-			// when saving.
-			var date = GameDate.MIN_DATE.AddDays(days[i]);
+			// when saving, which counts the minimum date as day 1.
+			var date = GameDate.MIN_DATE.AddDays(days[i] - 1);
 			productData.Add(date, new SaleInfo {date = date, amount = amounts[i]});
 		}
 	}
