@@ -18,7 +18,8 @@ namespace ProjectAutomata.Tests
     static void WriteLanguageMod()
     {
       Write("desc.json", "{\"name\":\"Deutsch\",\"version\":1,\"dependencies\":[\"Base\"]}");
-      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\nmainmenudialogconfig.exittodesktop.title\tBeenden\nthebasics.step0.description\tWillkommen!\n");
+      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\nmainmenudialogconfig.exittodesktop.title\tBeenden\nthebasics.step0.description\tWillkommen!\n" +
+        "campaign.assistant.letslookatthemapspol\tSchmutz!\nproductcategory.raw.categoryname\tRoh\n");
       Write("assets/en.lang", "greeting\tHello\nfarewell\tGoodbye\n");
       Write("content/german.json", "{\"type\":\"ProjectAutomata.Language\",\"object\":{\"name\":\"German\",\"keycode\":\"de-DE\",\"displayName\":\"Deutsch\"}}");
       Write("content/strings_de.json", "{\"type\":\"ProjectAutomata.LanguageData\",\"object\":{\"name\":\"StringsDE\",\"language\":\"German\",\"data\":\"de\"}}");
@@ -80,6 +81,13 @@ namespace ProjectAutomata.Tests
         Assert.Equal("Goodbye", I18n.Get("farewell"));
         Assert.Equal("Not now", MainMenu.instance.dialogs.modsChanged.option2);
         Assert.Equal("?", I18n.Get("missing", "?"));
+        // The tutorial's, the campaign's and the game database's texts in the language, then in English again.
+        string[] Texts() => new[] { Host.HostContent.tutorial.steps[0].description, Host.HostAssets.baseModule.assistantCampaign.steps[0].description, GameData.instance.GetAsset<ProductCategory>("Raw").categoryName };
+        Assert.Equal(new[] { "Willkommen!", "Schmutz!", "Roh" }, Texts());
+        page = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Interface);
+        MenuScreens.Choose(page, "Language", "English");
+        page.GetComponent<GameOptionsUI>().SyncUIToLogic();
+        Assert.Equal(new[] { "Welcome! Press Next to begin.", "Let's look at the map's pollution.", "Raw" }, Texts());
       }
       finally
       {
