@@ -23,6 +23,7 @@ namespace UnityEngine {
     private static int s_NextInstanceId;
     private static readonly List<Object> s_Objects = new List<Object>();
     private static int s_DestroyedInList;
+    private static Object[] s_Live;
 
     private int m_InstanceID;
     private string m_Name = "";
@@ -38,7 +39,10 @@ namespace UnityEngine {
       m_InstanceID = ++s_NextInstanceId;
       m_Destroyed = false;
       m_IsAsset = false;
-      s_Objects.Add(this);
+      lock (s_Objects) {
+        s_Objects.Add(this);
+        s_Live = null;
+      }
     }
 
     /// <summary>Copy of an engine-side object (all its state) as a new live object.</summary>
@@ -78,19 +82,25 @@ namespace UnityEngine {
 
     // ---- registry ----
 
-    /// <summary>Live objects in creation order.</summary>
-    internal static List<Object> LiveObjects() {
-      if (s_DestroyedInList > 0) {
-        s_Objects.RemoveAll(o => o.m_Destroyed);
-        s_DestroyedInList = 0;
+    /// <summary>
+    /// Live objects in creation order: a copy taken under the list's lock, kept until an object is created or destroyed,
+    /// which the game's worker threads (the path finder, the placement search) read while the main thread changes the list.
+    /// </summary>
+    internal static Object[] LiveObjects() {
+      lock (s_Objects) {
+        if (s_DestroyedInList > 0) {
+          s_Objects.RemoveAll(o => o.m_Destroyed);
+          s_DestroyedInList = 0;
+          s_Live = null;
+        }
+        return s_Live ?? (s_Live = s_Objects.ToArray());
       }
-      return s_Objects;
     }
 
     internal void MarkDestroyed() {
       if (m_Destroyed) return;
       m_Destroyed = true;
-      s_DestroyedInList++;
+      lock (s_Objects) s_DestroyedInList++;
     }
 
     // ---- find ----
