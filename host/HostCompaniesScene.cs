@@ -66,17 +66,21 @@ namespace Host {
       SerializedData.Set(loans, "_minimumAmount", 10000f);
       SerializedData.Set(loans, "_minimumDuration", 6);
       Loans(loans);
+      // The loans panel and the offer's button show with the money panel: once the headquarters stands (the player's
+      // company is known), and not in the scenario editor (where the State, which has no loans, may be the active company).
+      DataBinding main = Object.FindObjectOfType<MainUI>().GetComponent<DataBindingGameObjectComponentRoot>();
+      foreach (GameObject shown in new[] { loans.gameObject, hud.Find("PermitPurchaseOfferButton").gameObject }) HostPanels.Shown<MainUI>(main, "isMonetPanelVisible", shown);
     }
 
     /// <summary>
     /// The buttons of the window that shows a competitor's offer for one of the player's regions: accept (the region is
-    /// sold), reject, close; and the HUD's button that opens it again while the offer stands.
+    /// sold), reject, close; and the HUD's button that opens it again while the offer stands (shown with the money panel).
     /// </summary>
     private static void PurchaseOffer(PermitPurchaseOfferWindowViewModel window, Transform hud) {
       HostPanels.AddButton(window.transform, "AcceptOffer", window.AcceptOffer);
       HostPanels.AddButton(window.transform, "RejectOffer", window.RejectOffer);
       HostPanels.AddButton(window.transform, "Close", window.Close);
-      GameObject reopen = Child("PermitPurchaseOfferButton", hud, true);
+      GameObject reopen = Child("PermitPurchaseOfferButton", hud, false);
       var offer = Add<DataBindingStaticRoot>(reopen);
       offer.boundObject = window;
       HostPanels.AddButton(reopen.transform, "Open", window.Open);
@@ -105,7 +109,6 @@ namespace Host {
     /// and its duration, and its confirm and cancel buttons.
     /// </summary>
     private static void Loans(LoansPanelUIViewModel loans) {
-      HostPanels.Shown<MainUI>(Object.FindObjectOfType<MainUI>().GetComponent<DataBindingGameObjectComponentRoot>(), "isMonetPanelVisible", loans.gameObject);
       DataBinding panel = HostPanels.Bind<LoansPanelUIViewModel>(loans.gameObject);
       GameObject loan = HostPanels.List(loans.transform, "Loans", panel, "loans");
       var loanBinding = loan.GetComponent<DataBindingListElement>();
