@@ -11,6 +11,7 @@ using Blueprints;
 using System.Linq;
 using ProjectAutomata;
 using UI.BlueprintsPanel;
+using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -85,8 +86,37 @@ namespace Host {
       toolHotkeys.flattenHotkeyButton = Asset<InputButton>("TerraformFlatten");
       toolHotkeys.raiseLowerHotkeyButton = Asset<InputButton>("TerraformRaiseLower");
       toolHotkeys.buildResourceeHotkeyButton = Asset<InputButton>("TerraformBuildResource");
+      ConstructionBarButtons(bar, behaviours, hud);
       BlueprintsPanel(hud);
       BuildingToTargetLine(hud);
+    }
+
+    /// <summary>
+    /// The bar's buttons: one for each of its commands (a click runs it: opens its menu or starts its tool) between the
+    /// bar's scroll buttons; and the menu a command opens, shown while it is open: its groups, each with its entries (a
+    /// click on one starts its build mode), its scroll buttons and its help button (shown while the menu has help). The
+    /// headquarters button shows while the bar's area before the headquarters does.
+    /// </summary>
+    private static void ConstructionBarButtons(ConstructionBarViewModel bar, ConstructionBarBuiltInBehaviours behaviours, Transform hud) {
+      DataBinding binding = HostPanels.Bind<ConstructionBarViewModel>(bar.gameObject);
+      HostPanels.Shown<ConstructionBarViewModel>(binding, "preHqAreaVisible", hud.Find("HQButton").gameObject);
+      HostPanels.AddButton(bar.transform, "ScrollLeft", bar.ScrollLeft);
+      GameObject command = HostPanels.List(bar.transform, "Commands", binding, "commands");
+      HostPanels.Click(command, command.GetComponent<DataBindingListElement>(), "Execute");
+      HostPanels.AddButton(bar.transform, "ScrollRight", bar.ScrollRight);
+      GameObject menuPanel = Child("Menu", bar.transform, false);
+      var menu = Add<DataBindingNode>(bar.gameObject);
+      menu.parentBinding = binding;
+      menu.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(ConstructionBarViewModel).GetProperty("menu"));
+      HostPanels.Shown<ConstructionBarMenuViewModel>(menu, "isOpen", menuPanel);
+      HostPanels.Click(HostIndustry.Child<RectTransform>("ScrollLeft", menuPanel.transform).gameObject, menu, "ScrollLeft");
+      GameObject group = HostPanels.List(menuPanel.transform, "Groups", menu, "groups");
+      GameObject entry = HostPanels.List(group.transform, "Entries", group.GetComponent<DataBindingListElement>(), "entries");
+      HostPanels.Click(entry, entry.GetComponent<DataBindingListElement>(), "Invoke");
+      HostPanels.Click(HostIndustry.Child<RectTransform>("ScrollRight", menuPanel.transform).gameObject, menu, "ScrollRight");
+      HostPanels.AddButton(menuPanel.transform, "ShowHelp", behaviours.ShowHelp);
+      HostPanels.Shown<ConstructionBarBuiltInBehaviours>(HostPanels.Bind<ConstructionBarBuiltInBehaviours>(bar.gameObject), "hasHelp",
+        menuPanel.transform.Find("ShowHelp").gameObject);
     }
 
     /// <summary>
@@ -127,6 +157,21 @@ namespace Host {
       panel.costPanel.totalCostNotEnoughColor = panel.costPanel.amountLimitRestrictedColor = Color.red;
       panel.uploadScreen = Child("UploadScreen", panel.transform, false);
       Add<Animator>(panel.uploadScreen);
+      // Its close button; the saved blueprints, a row each, whose click picks it to place, whose name field renames it at
+      // the end of an edit and whose delete button opens the delete popup; the cost panel's lines (all, the buildings',
+      // the networks' and what can't be placed).
+      HostPanels.AddButton(panel.transform, "Close", panel.OnCloseButtonPressed);
+      DataBinding blueprints = HostPanels.Bind<UI.BlueprintsPanel.BlueprintsPanel>(panel.gameObject);
+      GameObject entry = HostPanels.List(panel.transform, "Blueprints", blueprints, "entries");
+      DataBinding row = entry.GetComponent<DataBindingListElement>();
+      HostPanels.Click(entry, blueprints, "SelectForPlacing", row);
+      BlueprintNameInputField name = HostIndustry.Child<BlueprintNameInputField>("Name", entry.transform);
+      HostPanels.Leaf(row, null, name, "blueprintUiEntry");
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(Add<TMPro.TMP_InputField>(name.gameObject).onEndEdit, name.OnInputEndEdit);
+      HostPanels.Click(HostIndustry.Child<RectTransform>("Delete", entry.transform).gameObject, blueprints, "OpenDeleteConfirmationPopUp", row);
+      DataBinding costs = HostPanels.Bind<BlueprintCostPanel>(panel.costPanel.gameObject);
+      foreach (string lines in new[] { "entries", "buildingsEntries", "connectivityEntries", "invalidObjectEntries" })
+        HostPanels.List(panel.costPanel.transform, lines, costs, lines);
     }
 
     /// <summary>
@@ -171,11 +216,19 @@ namespace Host {
     }
 
     /// <summary>
-    /// The player's first placement, before the time controls show: a click on the headquarters button, then on the
-    /// first spot of the region where the headquarters may stand. Returns the region's town, or null when there is none.
+    /// The player's first placement, before the time controls show: a click on the headquarters button (with the
+    /// assistant, which hides it, on the headquarters in the menu a new game opens), then on the first spot of the region
+    /// where the headquarters may stand. Returns the region's town, or null when there is none.
     /// </summary>
     public static string PlaceHeadquarters(Region region) {
-      Object.FindObjectOfType<HQConstructionBarUIViewModel>().StartBuildMode();
+      Button button = null;
+      for (int i = 0; i < 120 && button == null; i++) {
+        Engine.Run(1);
+        button = Object.FindObjectOfType<HQConstructionBarUIViewModel>()?.GetComponentInChildren<Button>() ?? Object.FindObjectOfType<ConstructionBarViewModel>()
+          .GetComponentsInChildren<DataBindingListElement>().FirstOrDefault(e => (e.cachedObject as IConstructionBarMenuEntry)?.name == "Headquarters")?.GetComponent<Button>();
+      }
+      if (button == null) return null;
+      button.onClick.Invoke();
       Engine.Run(1);
       foreach (int tile in Spots(BuildBuildingMode.instance.currentPrefab, region, BuildBuildingMode.instance.rotation)) {
         MousePos.tileIndex = tile;

@@ -4,6 +4,7 @@
 // which is the order in which World.FinishInitialization tells them that the world is ready.
 using System.Linq;
 using ProjectAutomata;
+using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -208,11 +209,14 @@ namespace Host {
       windows.windowOpenedEvent = new ThemedAudioEvent(null);
       windows.windowCLosedEvent = new ThemedAudioEvent(null);
       windowCanvas.SetActive(true);
-      // The HUD parts a player reads and clicks: the speed buttons and the money overview.
+      // The HUD parts a player reads and clicks: the time controls (the pause button, which pauses or goes back to the
+      // speed before, and a button for each speed) and the money overview.
       var hud = Add<Canvas>("Hud");
       SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
-      speedButtons.pauseButton = Add<LoopAnimationController>(Child("Pause", speedButtons.transform, true));
-      Add<MoneyOverviewUI>(Child("MoneyOverview", hud.transform, true));
+      HostPanels.AddButton(speedButtons.transform, "Pause", speed.TogglePause);
+      speedButtons.pauseButton = Add<LoopAnimationController>(speedButtons.transform.Find("Pause").gameObject);
+      SpeedButtons(speedButtons, speed.speedLevels.Length);
+      MoneyOverview(hud.transform);
       WorldNameField(hud.transform);
       // The window that shows a competitor's offer for one of the player's regions, closed until one comes.
       Add<PermitPurchaseOfferWindowViewModel>(Child("PermitPurchaseOffer", hud.transform, false));
@@ -224,14 +228,21 @@ namespace Host {
       deposits.validNodes = GameData.instance.GetAssets<ResourceNode>().ToArray();
       deposits.unreservedTooltip = "%a left";
       deposits.reservedTooltip = "%a left, mined by %r";
-      // The construction bar's headquarters button: the player's first placement.
-      SerializedData.Set(Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true)), "_hqPrefab", Asset<Building>("Headquarters"));
-      // The headquarters' overview (its styles, listed as it wakes, and its relocate button), opened by its button on the
+      // The construction bar's headquarters button, the player's first placement: its click starts placing the
+      // headquarters (shown while the bar says so: before the headquarters stands, without the assistant).
+      HQConstructionBarUIViewModel hqButton = Add<HQConstructionBarUIViewModel>(Child("HQButton", hud.transform, true));
+      SerializedData.Set(hqButton, "_hqPrefab", Asset<Building>("Headquarters"));
+      HostPanels.AddButton(hqButton.transform, "Build", hqButton.StartBuildMode);
+      // The headquarters' overview (its relocate button, and its styles, listed as it wakes: a row each, whose click
+      // gives the headquarters that look and whose button gives back the default look), opened by its button on the
       // HUD's toolbar (shown by the main view while the game has its local player, so not while a save loads), whose
       // buttons show once the headquarters stands.
       GameObject hqOverview = Child("HQOverview", hud.transform, false);
       HQOverviewUIViewModel overview = Add<HQOverviewUIViewModel>(hqOverview);
       Add<Button>(Child("Relocate", hqOverview.transform, true)).onClick.AddListener(overview.RelocateHq);
+      GameObject style = HostPanels.List(hqOverview.transform, "Styles", HostPanels.Bind<HQOverviewUIViewModel>(hqOverview), "visualsEntries");
+      HostPanels.Click(style, style.GetComponent<DataBindingListElement>(), "Select");
+      HostPanels.Click(HostIndustry.Child<RectTransform>("RevertToDefault", style.transform).gameObject, style.GetComponent<DataBindingListElement>(), "RevertToDefault");
       GameObject toolbar = Child("Toolbar", hud.transform, false);
       ToolbarButton(hqOverview, toolbar.transform);
       ToolbarScreens(hud.transform, toolbar.transform);
@@ -239,7 +250,7 @@ namespace Host {
       BudgetPanel(hud.transform, toolbar.transform);
       Add<MainUIToolbar>(toolbar);
       ConstructionBar(hud.transform);
-      Add<MapLayersUI>(Child("MapLayers", hud.transform, true));
+      MapLayers(hud.transform);
       Panels(hud.transform);
       HelpNotificationsAndTransportLines(hud.transform, silence);
       // The developer console, with the commands that act on the world.
@@ -277,6 +288,9 @@ namespace Host {
     /// </summary>
     private static void BuildModes() {
       ConfirmationPopup popup = Add<ConfirmationPopup>(Child("ConfirmationPopup", Add<Canvas>("Popups").transform, true));
+      // Its OK, shown while it asks (leaving the mode cancels it).
+      HostPanels.AddButton(popup.transform, "Confirm", popup.Confirm);
+      HostPanels.Shown<ConfirmationPopup>(HostPanels.Bind<ConfirmationPopup>(popup.gameObject), "visible", popup.transform.Find("Confirm").gameObject);
       DemolishBuildMode demolish = Mode<DemolishBuildMode>();
       demolish.popup = popup;
       demolish.demolishMaterial = new Material(Shader.Find("Demolish")) { name = "Demolish" };
@@ -398,6 +412,47 @@ namespace Host {
       grid.postProcessLayer = Object.FindObjectOfType<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
       SerializedData.Set(grid, "material", terrain);
       SerializedData.Set(grid, "_fogFadingDuration", 0.5f);
+    }
+
+    /// <summary>
+    /// The map layers panel: a row for each overlay, whose click shows it or hides it, and a button for each kind of the
+    /// map's labels and icons, which shows or hides them; the HUD's button that shows or hides the panel.
+    /// </summary>
+    private static void MapLayers(Transform hud) {
+      MapLayersUI layers = Add<MapLayersUI>(Child("MapLayers", hud, true));
+      GameObject overlay = HostPanels.List(layers.transform, "Overlays", HostPanels.Bind<MapLayersUI>(layers.gameObject), "overlays");
+      HostPanels.Click(overlay, overlay.GetComponent<DataBindingListElement>(), "Toggle");
+      foreach (UnityEngine.Events.UnityAction toggle in new UnityEngine.Events.UnityAction[] {
+        layers.ToggleTownNames, layers.ToggleShopNames, layers.ToggleBuildingNames, layers.ToggleLogisticsNames, layers.ToggleReourceNames,
+        layers.ToggleHeadquarters, layers.ToggleProduction, layers.ToggleVehicles, layers.ToggleVehicleProducts, layers.ToggleEfficiency
+      }) HostPanels.AddButton(layers.transform, toggle.Method.Name, toggle);
+      HostPanels.AddButton(hud, "MapLayersButton", layers.ToggleUI);
+    }
+
+    /// <summary>The time controls' speed buttons, one for each level (a click sets it), lit by the view model up to the level set.</summary>
+    private static void SpeedButtons(SpeedControlsViewModel controls, int levels) {
+      DataBinding binding = HostPanels.Bind<SpeedControlsViewModel>(controls.gameObject);
+      for (int level = 0; level < levels; level++) {
+        GameObject button = Child("Speed" + (level + 1), controls.transform, true);
+        Add<SVGImporter.SVGImage>(button);
+        var value = Add<UI.DataBindings.Variables.DataBindingIntVariable>(button);
+        value.value = level;
+        HostPanels.Click(button, binding, "SetLevel", value, "value");
+      }
+    }
+
+    /// <summary>
+    /// The money overview: the balance and the month's flows, and its button that opens the breakdown, a row for each
+    /// category of one-time and of recurring money with this month's and last month's sums.
+    /// </summary>
+    private static void MoneyOverview(Transform hud) {
+      MoneyOverviewUI overview = Add<MoneyOverviewUI>(Child("MoneyOverview", hud, true));
+      HostPanels.AddButton(overview.transform, "ToggleOverviewPanel", overview.ToggleOverviewPanel);
+      DataBinding binding = HostPanels.Bind<MoneyOverviewUI>(overview.gameObject);
+      GameObject breakdown = Child("Breakdown", overview.transform, false);
+      HostPanels.Shown<MoneyOverviewUI>(binding, "panelOpen", breakdown);
+      HostPanels.List(breakdown.transform, "OneTime", binding, "oneTimeCategories");
+      HostPanels.List(breakdown.transform, "Recurring", binding, "reoccurringCategories");
     }
 
     private static T Overlay<T>(GameObject overlays, string id, string displayName) where T : MapOverlayBase {

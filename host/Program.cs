@@ -92,7 +92,7 @@ namespace Host {
         if (!speedSet) {
           var controls = Object.FindObjectOfType<SpeedControlsViewModel>();
           if (controls == null) continue;
-          controls.SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
+          controls.transform.Find("Speed" + Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
           speedSet = true;
         }
         int day = time.today.CountDays();

@@ -29,7 +29,7 @@ namespace ProjectAutomata.Tests
       {
         AiPlayer ai = Competitor();
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         GameDate start = TimeManager.instance.today;
         double money = TestPlayer.Money(ai);
 
@@ -95,7 +95,7 @@ namespace ProjectAutomata.Tests
         var offers = Player.humanPlayer.Get<LocalPlayerPurchaseOfferAgent>();
         Auction PermitAuction() => AuctionsManager.instance.auctionQueue.Append(AuctionsManager.instance.currentAuction)
           .FirstOrDefault(a => a?.reward is AssetsAuctionReward r && r.regions.count > 0);
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
 
         Assert.True(CompanyGame.Until(() => PermitAuction() != null || offers.HasOffer(), 365));
         // It opened the auction with its bid (or made the offer), for a region with the resource its own lack.
@@ -121,7 +121,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(2, players.count);
         // Their headquarters are placed first (a search on the game's threads), before the calendar runs.
         Assert.True(TestPlayer.Run(600, () => players[0].hqBuilt && players[1].hqBuilt));
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         int Goals(int player) => players[player].GetState<BehaviourTreeAiPlayerBrainState>().productGoals.count;
 
         // The first turn is the first competitor's; its goal is the first thing its turn sets.
@@ -166,7 +166,7 @@ namespace ProjectAutomata.Tests
         Assert.True(ai.zones.TryGetZonesIfReady(ai.ownedRegions[0], out RegionZones zones));
         Assert.NotNull(zones.ruralZone.lastWarehouse ?? zones.industrialZone.lastWarehouse);
         // Its next turns build on.
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         Assert.True(CompanyGame.Until(() => ai.buildings.Count() > saved.Count, 15));
       }
       finally

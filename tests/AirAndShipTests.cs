@@ -44,7 +44,7 @@ namespace ProjectAutomata.Tests
 
         // The aircraft takes off from the airfield, flies above the land and lands at the other one.
         float runway = airfield.GetComponent<Airfield>().originPos.y, highest = runway;
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
         Vehicle aircraft = VehicleManager.instance.vehicles.Single();
         Assert.IsType<AircraftMover>(aircraft.mover);
@@ -142,7 +142,7 @@ namespace ProjectAutomata.Tests
         Assert.Same(harbour.GetComponent<ManualDestinationSource>(), row.slot.source);
 
         // The ship sails from the harbour's dock to the other's, on the water all the way, and back.
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         TestPlayer.Run(600, () => VehicleManager.instance.activeVehicles > 0);
         Vehicle ship = VehicleManager.instance.vehicles.Single();
         Assert.IsType<BoatMover>(ship.mover);

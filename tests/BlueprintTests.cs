@@ -78,12 +78,25 @@ namespace ProjectAutomata.Tests
         Assert.Equal(money - cost, TestPlayer.Money(Player.humanPlayer), 3);
         Assert.False(BuildModes.BlueprintPlaceMode.instance.enabled);
 
-        // The entry's delete asks first; yes deletes the file and the entry. The bar's command closes the panel.
-        panel.OpenDeleteConfirmationPopUp(entry);
+        // The row's name field renames the blueprint and its file; a click on the row picks it to place again.
+        Assert.True(TestPlayer.Run(60, () => TestPlayer.Rows<UI.BlueprintsPanel.BlueprintUIEntry>(panel).Contains(entry)));
+        var name = panel.GetComponentInChildren<UI.BlueprintsPanel.BlueprintNameInputField>().GetComponent<TMPro.TMP_InputField>();
+        Assert.True(TestPlayer.Run(2, () => name.text == "New Layout"));
+        name.text = "Farm";
+        name.onEndEdit.Invoke(name.text);
+        TestPlayer.Run(1);
+        Assert.Equal("Farm", entry.blueprintName);
+        Assert.True(File.Exists(System.IO.Path.Combine(BlueprintsSaveLoad.saveFilesPath, "Farm.layout")));
+        Assert.False(File.Exists(System.IO.Path.Combine(BlueprintsSaveLoad.saveFilesPath, "New Layout.layout")));
+        TestPlayer.ClickRow(panel, entry);
+        Assert.True(BuildModes.BlueprintPlaceMode.instance.enabled);
+
+        // The row's delete asks first; yes deletes the file and the entry. The bar's command closes the panel.
+        TestPlayer.ClickRow(panel, entry, "Delete");
         Assert.True(panel.deleteLayoutPopUp.activeSelf);
         panel.deleteLayoutYesButton.onClick.Invoke();
         Assert.Empty(panel.entries);
-        Assert.False(File.Exists(System.IO.Path.Combine(BlueprintsSaveLoad.saveFilesPath, "New Layout.layout")));
+        Assert.False(File.Exists(System.IO.Path.Combine(BlueprintsSaveLoad.saveFilesPath, "Farm.layout")));
         TestPlayer.Command(ConstructionBarCommandBehaviour.TOGGLE_BLUEPRINTS_MENU);
         Assert.False(panel.gameObject.activeSelf);
       }

@@ -95,11 +95,19 @@ namespace ProjectAutomata.Tests
     /// <summary>The region with the most tiles, where the player puts the headquarters (as the host's player does).</summary>
     public static Region LargestRegion() => Host.HostScenes.LargestRegion();
 
-    /// <summary>Clicks the headquarters button and places the headquarters in the region.</summary>
+    /// <summary>
+    /// Clicks the headquarters button (with the assistant, which hides it, the headquarters in the menu a new game opens)
+    /// and places the headquarters in the region.
+    /// </summary>
     public static Building PlaceHq(Region region)
     {
       Point(Tile.GetIndex(World.Size / 2, World.Size / 2));
-      Object.FindObjectOfType<HQConstructionBarUIViewModel>().StartBuildMode();
+      if (GameParametersManager.instance.world.assistant) Entry("Headquarters");
+      else
+      {
+        Assert.True(Run(60, () => Object.FindObjectOfType<HQConstructionBarUIViewModel>()));
+        ClickButton(Object.FindObjectOfType<HQConstructionBarUIViewModel>(), "Build");
+      }
       Click(FindSpot(BuildBuildingMode.instance.currentPrefab, region, BuildBuildingMode.instance.rotation));
       return Player.humanPlayer.hq;
     }
@@ -115,15 +123,25 @@ namespace ProjectAutomata.Tests
       return Object.FindObjectOfType<SpeedControlsViewModel>();
     }
 
+    /// <summary>Clicks the speed button of the level (0, the slowest, to 2) on the HUD's time controls.</summary>
+    public static void Speed(int level) => ClickButton(TimeControls(), "Speed" + (level + 1));
+
     /// <summary>Demolishes what stands on the tile with the demolish mode, confirms the refund and lets the given frames run.</summary>
     public static void Demolish(int tile, int frames)
     {
-      var popup = Object.FindObjectOfType<ConfirmationPopup>();
       DemolishBuildMode.instance.StartMode();
       Drag(tile, tile, 2);
-      popup.Confirm();
+      Confirm();
       Run(frames);
       DemolishBuildMode.instance.StopMode();
+    }
+
+    /// <summary>Clicks the OK of the popup that asks to confirm (a demolition, costly terraforming) once it shows.</summary>
+    public static void Confirm()
+    {
+      var popup = Object.FindObjectOfType<ConfirmationPopup>();
+      Assert.True(Run(60, () => popup.GetComponentsInChildren<UnityEngine.UI.Button>().Any(b => b.name == "Confirm")));
+      ClickButton(popup, "Confirm");
     }
 
     /// <summary>The construction bar on the HUD.</summary>
@@ -132,18 +150,35 @@ namespace ProjectAutomata.Tests
     /// <summary>Clicks the construction bar's button of the command that does the given thing (a button shown and enabled).</summary>
     public static void Command(ConstructionBarCommandBehaviour behaviour)
     {
-      ConstructionBarCommandViewModel button = Bar.commands.Single(c => c.command.behaviour == behaviour);
+      ConstructionBarCommandViewModel button = null;
+      Assert.True(Run(60, () => (button = Rows<ConstructionBarCommandViewModel>(Bar).SingleOrDefault(c => c.command.behaviour == behaviour)) != null));
       Assert.True(button.isEnabled, button.commandName + " is disabled");
-      button.Execute();
+      ClickRow(Bar, button);
     }
 
     /// <summary>Clicks the construction bar's command, then the entry of the given name in the menu it opens.</summary>
     public static IConstructionBarMenuEntry Pick(ConstructionBarCommandBehaviour behaviour, string entry)
     {
       Command(behaviour);
-      IConstructionBarMenuEntry picked = Bar.menu.groups.SelectMany(g => g.entries).Single(e => e.name == entry);
-      picked.Invoke();
-      return picked;
+      return Entry(entry);
+    }
+
+    /// <summary>Clicks the entry of the given name in the construction bar's open menu, once it shows.</summary>
+    public static IConstructionBarMenuEntry Entry(string name)
+    {
+      IConstructionBarMenuEntry entry = null;
+      Assert.True(Run(60, () => (entry = Rows<IConstructionBarMenuEntry>(Bar).SingleOrDefault(e => e.name == name)) != null), name + " is not in the menu");
+      ClickRow(Bar, entry);
+      return entry;
+    }
+
+    /// <summary>Clicks the map layers panel's row of the overlay of the given id, which shows or hides it.</summary>
+    public static void Overlay(string id)
+    {
+      var layers = Object.FindObjectOfType<MapLayersUI>();
+      MapLayersUI.MapOverlay overlay = layers.overlays.Single(o => o.overlay.id == id);
+      Assert.True(Run(60, () => Rows<MapLayersUI.MapOverlay>(layers).Contains(overlay)));
+      ClickRow(layers, overlay);
     }
 
     /// <summary>
@@ -214,7 +249,7 @@ namespace ProjectAutomata.Tests
 
         // A new game opens the construction bar's headquarters menu, where the player picks the headquarters.
         Assert.True(TestPlayer.Bar.menu.isOpen);
-        TestPlayer.Bar.menu.groups.Single().entries.Single(e => e.name == "Headquarters").Invoke();
+        TestPlayer.Entry("Headquarters");
         TestPlayer.Click(TestPlayer.FindSpot(hqPrefab, region, BuildBuildingMode.instance.rotation));
         Building hq = Player.humanPlayer.hq;
 
@@ -269,7 +304,7 @@ namespace ProjectAutomata.Tests
         // Once the game runs, what was built can no longer be undone.
         TestPlayer.Place(park, region);
         Assert.True(BuildModeUndo.instance.canUndo);
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Speed(0);
         TestPlayer.Run(2);
         Assert.False(BuildModeUndo.instance.canUndo);
       }
@@ -287,7 +322,7 @@ namespace ProjectAutomata.Tests
       {
         Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         int spot = TestPlayer.Place(TestPlayer.Asset<Building>("Park"), hq.region);
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Speed(0);
         TestPlayer.Run(2);
         double money = TestPlayer.Money(Player.humanPlayer);
         var popup = Object.FindObjectOfType<ConfirmationPopup>();
@@ -304,7 +339,7 @@ namespace ProjectAutomata.Tests
         Assert.NotNull(BuildingManager.instance.GetBuilding(spot));
 
         TestPlayer.Drag(Tile.GetIndex(x, y), Tile.GetIndex(x + 1, y + 1), 2);
-        popup.Confirm();
+        TestPlayer.Confirm();
         TestPlayer.Run(2);
         Assert.Null(BuildingManager.instance.GetBuilding(spot));
         Assert.Equal(money + 7500, TestPlayer.Money(Player.humanPlayer));

@@ -29,13 +29,13 @@ namespace ProjectAutomata.Tests
         MapLayersUI.MapOverlay traffic = layers.overlays.Single(o => o.overlay.id == "traffic");
         PollutionHeatmap heatmap = ((PollutionOverlay)pollution.overlay).overlaysVolume.profile.GetSetting<PollutionHeatmap>();
 
-        // The pollution overlay fades the heatmap in; showing the traffic overlay fades it out.
-        pollution.Toggle();
+        // The pollution overlay's row fades the heatmap in; the traffic overlay's fades it out.
+        TestPlayer.Overlay("pollution");
         StepSeconds(0.5f);
         Assert.True(pollution.visible);
         Assert.True(heatmap.visible.value);
         Assert.Equal(1f, heatmap.effectOpacity.value, 3);
-        traffic.Toggle();
+        TestPlayer.Overlay("traffic");
         StepSeconds(0.5f);
         Assert.True(traffic.visible);
         Assert.False(pollution.visible);
@@ -46,7 +46,7 @@ namespace ProjectAutomata.Tests
         BuildBuildingMode.instance.PrepareAndStart(GameData.instance.GetAsset<Building>("Headquarters"));
         Engine.Step();
         Assert.Equal("grid", manager.currentOverlay.id);
-        pollution.Toggle();
+        TestPlayer.Overlay("pollution");
         Assert.Equal("grid", manager.currentOverlay.id);
         BuildBuildingMode.instance.StopMode();
         Engine.Step();
@@ -70,8 +70,8 @@ namespace ProjectAutomata.Tests
         farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
         PlayedGame.SendTo(farm, warehouse);
         var layers = Object.FindObjectOfType<MapLayersUI>();
-        layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Overlay("traffic");
+        TestPlayer.Speed(0);
         Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
         Vehicle truck = VehicleManager.instance.vehicles.Single();
 

@@ -23,22 +23,21 @@ namespace ProjectAutomata.Tests
       {
         CampaignController campaign = CampaignController.instance;
         CampaignPanel panel = campaign.campaignPanel;
-        var layers = Object.FindObjectOfType<MapLayersUI>();
         Assert.True(campaign.campaignIsActive);
         Assert.Equal("Let's look at the map's pollution.", panel.currentStepDescription);
 
         // Another overlay doesn't complete the step's objective; the one it asks for does, and the next step follows.
-        layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
+        TestPlayer.Overlay("traffic");
         StepSeconds(3f);
         Assert.Equal("Let's look at the map's pollution.", panel.currentStepDescription);
-        layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
+        TestPlayer.Overlay("pollution");
         StepSeconds(1f);
         Assert.True(panel.entries.Single().objective.isCompleted);
         StepSeconds(2f);
         Assert.Equal("Let's look at the map's traffic.", panel.currentStepDescription);
 
         // The last step's objective completes the campaign: its panel goes and the help is all open.
-        layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
+        TestPlayer.Overlay("traffic");
         StepSeconds(3f);
         Assert.False(campaign.campaignIsActive);
         Assert.False(campaign.campaignCanvas.activeSelf);
@@ -206,7 +205,7 @@ namespace ProjectAutomata.Tests
         // Money from the console lifts the company's value over the objective's: the scenario's end screen shows the
         // objective reached over the paused game; the player may keep playing.
         Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         var end = Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>();
         Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
         Engine.Step();

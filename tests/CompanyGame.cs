@@ -12,7 +12,7 @@ namespace ProjectAutomata.Tests
     internal static void Start(int aiPlayers, string seed = "42")
     {
       SavegameTests.StartNewGame(seed, new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", aiPlayers.ToString() } });
-      TestPlayer.TimeControls().SetLevel(2);
+      TestPlayer.Speed(2);
     }
 
     /// <summary>Runs frames until the calendar has moved on the days asked for, or until the game stays paused.</summary>

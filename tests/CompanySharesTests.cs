@@ -153,7 +153,7 @@ namespace ProjectAutomata.Tests
         var regions = RegionManager.instance.regions.Where(r => PermitManager.instance.GetPermitOwner(r) == player).ToList();
         double money = TestPlayer.Money(player);
         CompanySharesAgent shares = player.Get<CompanySharesAgent>();
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
 
         // One bundle a day; the player is warned each time, the last warning replacing the one before.
         Assert.True(CompanyGame.Until(() => shares.CountBundlesOwnedByCompetition() == 9, 30));

@@ -20,7 +20,7 @@ namespace ProjectAutomata.Tests
       Auction auction = AuctionsManager.instance.currentAuction;
       AuctionUIPanel.instance.MakeBid();
       Assert.Same(Player.humanPlayer, auction.highestBid.bidder);
-      TestPlayer.TimeControls().SetLevel(2);
+      TestPlayer.Speed(2);
       Assert.True(CompanyGame.Until(() => AuctionsManager.instance.currentAuction != auction, auction.duration + 2));
     }
 

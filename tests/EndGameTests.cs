@@ -15,7 +15,7 @@ namespace ProjectAutomata.Tests
       SavegameTests.StartNewGame("42");
       try
       {
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Speed(0);
         Engine.Step();
         FullscreenPanelManager panels = FullscreenPanelManager.instance;
         IActor competitor = AiPlayerManager.instance.aiPlayers.First();
@@ -71,7 +71,7 @@ namespace ProjectAutomata.Tests
           .OrderBy(s => Tile.DistanceSq(s.building.tile, bakery.tile)).Take(3).ToList();
         foreach (Shop shop in shops) PlayedGame.SendTo(bakery, shop.building);
         GameDate start = TimeManager.instance.today;
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
 
         // Within its first year the chain's bread, sold on the towns' shopping days, adds up to the goal.
         Assert.True(CompanyGame.Until(() => EndGameManager.instance.gameEnded, 360));

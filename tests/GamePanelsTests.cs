@@ -141,8 +141,8 @@ namespace ProjectAutomata.Tests
 
         // The product screen: all products, then the raw category's (no shop sells them), then the food category's
         // bread, then the town's shop, whose demand is the shop's alone.
-        // The player opens the budget panel from the toolbar, which shows once the headquarters stands.
-        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        // The player opens the budget panel from the toolbar, which shows once the headquarters stands (placed before
+        // the days ran, as the time controls show only then).
         var products = EconomyTests.Budget<BudgetProductInfoViewModel>("ProductBudgetTab");
         Assert.Equal(sold, Figure(products, "Sales"), 1);
         Assert.Equal(Demand(SettlementManager.instance.settlements.SelectMany(s => s.buildings.shops), bread), Figure(products, "Demand"));

@@ -109,7 +109,7 @@ namespace ProjectAutomata.Tests
         Building farm = PlayedGame.Place("WheatFarm", town);
         farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
         ManualDestinationSlot slot = PlayedGame.SendTo(farm, warehouse);
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Speed(0);
         Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
         var lines = TransportVisualizationManager.instance;
 

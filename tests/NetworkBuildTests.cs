@@ -49,7 +49,7 @@ namespace ProjectAutomata.Tests
         // The networks menu's key opens it, with the road in it.
         SavegameTests.PressKey("NetworksMenu");
         Assert.True(TestPlayer.Bar.menu.isOpen);
-        TestPlayer.Bar.menu.groups.SelectMany(g => g.entries).Single(e => e.name == "Road").Invoke();
+        TestPlayer.Entry("Road");
         Assert.True(BuildModeConnectivityNetwork.instance.enabled);
         TestPlayer.Drag(start, end);
 

@@ -40,7 +40,7 @@ namespace ProjectAutomata.Tests
 
         // Unpaused at the first speed, a day lasts the calendar's secondsPerDay of game time.
         GameDate start = TimeManager.instance.today;
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Speed(0);
         int frames = 0;
         while (TimeManager.instance.today == start && frames < 1000)
         {

@@ -124,7 +124,7 @@ namespace ProjectAutomata.Tests
     internal static void RunDays(int days)
     {
       GameDate end = TimeManager.instance.today.AddDays(days);
-      if (SpeedControls.instance.isPaused) TestPlayer.TimeControls().SetLevel(2);
+      if (SpeedControls.instance.isPaused) TestPlayer.Speed(2);
       for (int i = 0; i < 100000 && TimeManager.instance.today < end; i++) Engine.Step();
     }
 

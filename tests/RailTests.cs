@@ -118,7 +118,7 @@ namespace ProjectAutomata.Tests
         ManualDestinationSlot slot = SendByTrain(from, to, wheat);
         Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
 
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         // The station's train loads the warehouse's wheat into a wagon for each unit and runs along the track.
         Assert.True(TestPlayer.Run(3000, () => VehicleManager.instance.activeVehicles > 0));
         var train = (TrainVehicle)VehicleManager.instance.vehicles.Single();

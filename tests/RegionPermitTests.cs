@@ -136,7 +136,7 @@ namespace ProjectAutomata.Tests
         offers.DebugForceRandomOffer();
         TestPlayer.Run(2);
         Assert.True(Window.isOpen);
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         GameDate start = TimeManager.instance.today;
         Assert.True(TestPlayer.Run(20000, () => !Window.isOpen));
         Assert.Equal(offers.autoRejectAfterDays, TimeManager.instance.today.CountDays() - start.CountDays());

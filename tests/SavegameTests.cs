@@ -53,7 +53,7 @@ namespace ProjectAutomata.Tests
     internal static void PlayDays(int days)
     {
       int end = TimeManager.instance.today.CountDays() + days;
-      TestPlayer.TimeControls().SetLevel(2);
+      TestPlayer.Speed(2);
       for (int i = 0; i < 100000 && TimeManager.instance.today.CountDays() < end; i++) Engine.Step();
       SpeedControls.instance.SetPause();
     }
@@ -108,8 +108,7 @@ namespace ProjectAutomata.Tests
       // The player looks at a town from above (the top-down camera's key), with the pollution overlay shown.
       CameraManager.instance.ActivateMode(CameraModeType.TOPDOWN);
       CameraManager.instance.LookAt(SettlementManager.instance.settlements.Last().region.center);
-      var layers = Object.FindObjectOfType<MapLayersUI>();
-      layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
+      TestPlayer.Overlay("pollution");
       // The player names the world in the HUD's field.
       var worldName = Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>();
       worldName.text = "Green valley";
@@ -151,7 +150,7 @@ namespace ProjectAutomata.Tests
       Assert.Contains(saved, l => l.StartsWith("loan " + Player.humanPlayer.id));
       // The other overlays work as well: the traffic overlay fades in.
       MapLayersUI.MapOverlay traffic = Object.FindObjectOfType<MapLayersUI>().overlays.Single(o => o.overlay.id == "traffic");
-      traffic.Toggle();
+      TestPlayer.Overlay("traffic");
       for (int i = 0; i < 60; i++) Engine.Step();
       Assert.True(traffic.visible);
       Assert.False(((MapOverlayBase)traffic.overlay).isFading);

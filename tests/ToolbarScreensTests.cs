@@ -205,7 +205,7 @@ namespace ProjectAutomata.Tests
           // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
           // playing, then leaves for the main menu.
           Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
-          TestPlayer.TimeControls().SetLevel(2);
+          TestPlayer.Speed(2);
           Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
           Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>().KeepPlaying();
           TestPlayer.Run(30);

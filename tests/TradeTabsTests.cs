@@ -65,7 +65,7 @@ namespace ProjectAutomata.Tests
         Assert.True(Console.ExecuteCommand("trigger_pr_event AdvertisingAuction"));
         Auction auction = AuctionsManager.instance.currentAuction;
         AuctionUIPanel.instance.MakeBid();
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         for (int i = 0; i < 3000 && AuctionsManager.instance.currentAuction == auction; i++) Engine.Step();
         SettlementBase winner = (SettlementBase)auction.auctioner;
         tab = PlayedGame.OpenTab(winner.region.regionalBuilding, "Town").GetComponent<SettlementUiViewModel>();

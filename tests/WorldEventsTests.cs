@@ -56,7 +56,7 @@ namespace ProjectAutomata.Tests
       {
         // After its first quiet months, PR and marketing puts a town's campaign up for auction.
         AuctionsManager auctions = AuctionsManager.instance;
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         for (int i = 0; i < 20000 && !(auctions.currentAuction?.definition is PrAndMarketingAuctionDefinition); i++) Engine.Step();
         Auction auction = auctions.currentAuction;
         Assert.True(TimeManager.instance.today.CountDays() > 90);
@@ -191,7 +191,7 @@ namespace ProjectAutomata.Tests
 
         // Won, the race's reward is a bread craze too: a repeat of the one running, it is refused and adds nothing.
         player.techTree.research.ResearchUnlock(PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore"));
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         Assert.True(CompanyGame.Until(() => race.completed && events.GetActiveDynamicEvents().Count() == 0, 15));
         PlayedGame.RunDays(1);
         Assert.Single(events.GetActiveStaticEvents(), e => e.data.name == "BreadCraze");
