@@ -105,18 +105,15 @@ namespace Host {
       HostPanels.Click(command, command.GetComponent<DataBindingListElement>(), "Execute");
       HostPanels.AddButton(bar.transform, "ScrollRight", bar.ScrollRight);
       GameObject menuPanel = Child("Menu", bar.transform, false);
-      var menu = Add<DataBindingNode>(bar.gameObject);
-      menu.parentBinding = binding;
-      menu.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(ConstructionBarViewModel).GetProperty("menu"));
+      DataBinding menu = HostPanels.Node(binding, "menu");
       HostPanels.Shown<ConstructionBarMenuViewModel>(menu, "isOpen", menuPanel);
       HostPanels.Click(HostIndustry.Child<RectTransform>("ScrollLeft", menuPanel.transform).gameObject, menu, "ScrollLeft");
       GameObject group = HostPanels.List(menuPanel.transform, "Groups", menu, "groups");
       GameObject entry = HostPanels.List(group.transform, "Entries", group.GetComponent<DataBindingListElement>(), "entries");
       HostPanels.Click(entry, entry.GetComponent<DataBindingListElement>(), "Invoke");
       HostPanels.Click(HostIndustry.Child<RectTransform>("ScrollRight", menuPanel.transform).gameObject, menu, "ScrollRight");
-      HostPanels.AddButton(menuPanel.transform, "ShowHelp", behaviours.ShowHelp);
       HostPanels.Shown<ConstructionBarBuiltInBehaviours>(HostPanels.Bind<ConstructionBarBuiltInBehaviours>(bar.gameObject), "hasHelp",
-        menuPanel.transform.Find("ShowHelp").gameObject);
+        HostPanels.AddButton(menuPanel.transform, "ShowHelp", behaviours.ShowHelp).gameObject);
     }
 
     /// <summary>

@@ -213,8 +213,7 @@ namespace Host {
       // speed before, and a button for each speed) and the money overview.
       var hud = Add<Canvas>("Hud");
       SpeedControlsViewModel speedButtons = Add<SpeedControlsViewModel>(Child("SpeedControls", hud.transform, true));
-      HostPanels.AddButton(speedButtons.transform, "Pause", speed.TogglePause);
-      speedButtons.pauseButton = Add<LoopAnimationController>(speedButtons.transform.Find("Pause").gameObject);
+      speedButtons.pauseButton = Add<LoopAnimationController>(HostPanels.AddButton(speedButtons.transform, "Pause", speed.TogglePause).gameObject);
       SpeedButtons(speedButtons, speed.speedLevels.Length);
       MoneyOverview(hud.transform);
       WorldNameField(hud.transform);
@@ -239,7 +238,7 @@ namespace Host {
       // buttons show once the headquarters stands.
       GameObject hqOverview = Child("HQOverview", hud.transform, false);
       HQOverviewUIViewModel overview = Add<HQOverviewUIViewModel>(hqOverview);
-      Add<Button>(Child("Relocate", hqOverview.transform, true)).onClick.AddListener(overview.RelocateHq);
+      HostPanels.AddButton(hqOverview.transform, "Relocate", overview.RelocateHq);
       GameObject style = HostPanels.List(hqOverview.transform, "Styles", HostPanels.Bind<HQOverviewUIViewModel>(hqOverview), "visualsEntries");
       HostPanels.Click(style, style.GetComponent<DataBindingListElement>(), "Select");
       HostPanels.Click(HostIndustry.Child<RectTransform>("RevertToDefault", style.transform).gameObject, style.GetComponent<DataBindingListElement>(), "RevertToDefault");
@@ -289,8 +288,7 @@ namespace Host {
     private static void BuildModes() {
       ConfirmationPopup popup = Add<ConfirmationPopup>(Child("ConfirmationPopup", Add<Canvas>("Popups").transform, true));
       // Its OK, shown while it asks (leaving the mode cancels it).
-      HostPanels.AddButton(popup.transform, "Confirm", popup.Confirm);
-      HostPanels.Shown<ConfirmationPopup>(HostPanels.Bind<ConfirmationPopup>(popup.gameObject), "visible", popup.transform.Find("Confirm").gameObject);
+      HostPanels.Shown<ConfirmationPopup>(HostPanels.Bind<ConfirmationPopup>(popup.gameObject), "visible", HostPanels.AddButton(popup.transform, "Confirm", popup.Confirm).gameObject);
       DemolishBuildMode demolish = Mode<DemolishBuildMode>();
       demolish.popup = popup;
       demolish.demolishMaterial = new Material(Shader.Find("Demolish")) { name = "Demolish" };
@@ -431,13 +429,9 @@ namespace Host {
 
     /// <summary>The time controls' speed buttons, one for each level (a click sets it), lit by the view model up to the level set.</summary>
     private static void SpeedButtons(SpeedControlsViewModel controls, int levels) {
-      DataBinding binding = HostPanels.Bind<SpeedControlsViewModel>(controls.gameObject);
-      for (int level = 0; level < levels; level++) {
-        GameObject button = Child("Speed" + (level + 1), controls.transform, true);
-        Add<SVGImporter.SVGImage>(button);
-        var value = Add<UI.DataBindings.Variables.DataBindingIntVariable>(button);
-        value.value = level;
-        HostPanels.Click(button, binding, "SetLevel", value, "value");
+      for (int i = 0; i < levels; i++) {
+        int level = i;
+        Add<SVGImporter.SVGImage>(HostPanels.AddButton(controls.transform, "Speed" + (level + 1), () => controls.SetLevel(level)).gameObject);
       }
     }
 
@@ -482,7 +476,7 @@ namespace Host {
     }
 
     /// <summary>A content asset that the scene refers to, by name, from the game database.</summary>
-    private static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
+    internal static T Asset<T>(string name) where T : Object => GameData.instance.GetAsset<T>(name);
 
     /// <summary>The texts of the loading screen and of the build modes' hints, as the scene's table holds them.</summary>
     private static void Texts(LocalizedTextTable t) {
