@@ -114,6 +114,9 @@ namespace Host {
       HostPanels.Click(HostIndustry.Child<RectTransform>("ScrollRight", menuPanel.transform).gameObject, menu, "ScrollRight");
       HostPanels.Shown<ConstructionBarBuiltInBehaviours>(HostPanels.Bind<ConstructionBarBuiltInBehaviours>(bar.gameObject), "hasHelp",
         HostPanels.AddButton(menuPanel.transform, "ShowHelp", behaviours.ShowHelp).gameObject);
+      // Shown all game long (the menus most of it), the lists update at a fixed interval: a random offset would draw from
+      // the game's random sequence at each update.
+      foreach (GameObject row in new[] { command, group, entry }) row.transform.parent.GetComponent<DataBindingListLeaf>().randomUpdateOffset = false;
     }
 
     /// <summary>

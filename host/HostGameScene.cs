@@ -420,6 +420,8 @@ namespace Host {
       MapLayersUI layers = Add<MapLayersUI>(Child("MapLayers", hud, true));
       GameObject overlay = HostPanels.List(layers.transform, "Overlays", HostPanels.Bind<MapLayersUI>(layers.gameObject), "overlays");
       HostPanels.Click(overlay, overlay.GetComponent<DataBindingListElement>(), "Toggle");
+      // Shown all game long: a random offset would draw from the game's random sequence at each update.
+      overlay.transform.parent.GetComponent<DataBindingListLeaf>().randomUpdateOffset = false;
       foreach (UnityEngine.Events.UnityAction toggle in new UnityEngine.Events.UnityAction[] {
         layers.ToggleTownNames, layers.ToggleShopNames, layers.ToggleBuildingNames, layers.ToggleLogisticsNames, layers.ToggleReourceNames,
         layers.ToggleHeadquarters, layers.ToggleProduction, layers.ToggleVehicles, layers.ToggleVehicleProducts, layers.ToggleEfficiency

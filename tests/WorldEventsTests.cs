@@ -85,7 +85,7 @@ namespace ProjectAutomata.Tests
         Assert.False(effects.activeSelf);
         TestPlayer.ClickRow(panel, view);
         Assert.True(view.expanded);
-        Assert.True(effects.activeSelf);
+        Assert.True(TestPlayer.Run(30, () => effects.activeSelf));
         Vector3 hall = town.buildings.contractTarget.building.transform.position;
         CameraManager.instance.LookAt(SettlementManager.instance.settlements.First(s => s != town).region.center);
         Assert.True(Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) > 10f);
