@@ -56,15 +56,18 @@ namespace Host {
       objectives.viewModelPrefab = Expandable<ScenarioObjectivesListViewUI>("ObjectivesList");
       objectives.viewModelPrefab.moneyObjectiveCategory = GameData.instance.GetAsset<ScenarioCategory>("Money");
       objectives.viewModelPrefab.productCateogry = GameData.instance.GetAsset<ScenarioCategory>("Products");
+      ObjectiveRows(objectives.viewModelPrefab);
       SerializedData.Set(objectives, "_buttonText", "Choose");
       list.objectives = objectives;
       var events = HostNewGame.Option(HostAssets.Create<ScenarioOptionEvents>("Events"), "Events", scenario);
       events.viewModelPrefab = Expandable<ScenarioEventsListViewUI>("EventsList");
       events.viewModelPrefab.eventDifficultyOption = list.eventDifficulty;
+      EventRows(events.viewModelPrefab);
       SerializedData.Set(events, "_buttonText", "Choose");
       list.events = events;
       var buildings = HostNewGame.Option(HostAssets.Create<ScenarioOptionBuildings>("Buildings"), "Restricted buildings", scenario);
       buildings.viewModelPrefab = Expandable<ValueMaskListViewUIBuildings>("BuildingsList");
+      BuildingRows(buildings.viewModelPrefab);
       SerializedData.Set(buildings, "_buttonText", "Choose");
       list.buildings = buildings;
       list.techTree = OnOff("TechTree", "Tech tree", scenario, 1);
@@ -119,6 +122,7 @@ namespace Host {
       ScenarioEditorGenerationOptions editor = ScenarioEditor(shown, menu.dialog, general);
       GameObject mods = Child("ModManager", shown, false);
       Add<ModManagerViewModel>(mods)._mainNavigation = menu.mainNavigation;
+      ModManager(mods.GetComponent<ModManagerViewModel>());
       // The menu's buttons, in the order of MainMenu.ViewId.
       menu.mainNavigation.menu = new[] {
         Entry(newGame, true), Entry(scenarios, true), Entry(editor.gameObject, true), Entry(options, false),
@@ -189,6 +193,7 @@ namespace Host {
       editor.generalLocalizations = general;
       SerializedData.Set(editor, "_optionsUi", options);
       SerializedData.Set(editor, "_options", HostNewGame.options);
+      ScenarioEditorButtons(editor);
       return editor;
     }
 

@@ -94,6 +94,7 @@ namespace Host {
       scenarioScreen.loadSaveComposition = HostAssets.baseModule.standardComposition;
       SerializedData.Set(scenarioScreen, "scenarioLocalizations", ScenarioTexts());
       SerializedData.Set(scenarioScreen, "generalLocalizations", HostWorldRules.Localizations());
+      ScenariosScreen(scenarioScreen);
       // The tutorials the menu starts, on their own map.
       menu.tutorials = new List<Tutorial> { HostContent.tutorial };
       menu.tutorialComposition = HostContent.tutorialComposition;
@@ -116,6 +117,8 @@ namespace Host {
       music.musicPlaylist = new ThemedMusicPlaylist(playlist);
 
       Add<EventDispatcher>("EventDispatcher");
+      // The update of the menu's data bindings (its lists), kept into the game (whose own the manager drops).
+      Add<CustomUpdateManager>("CustomUpdateManager");
       SoundManager sound = Add<SoundManager>("SoundManager");
       sound.defaultSnapshot = new AudioMixerSnapshot();
       // One snapshot for the pause and one for each of the game's speed levels.

@@ -114,20 +114,23 @@ namespace ProjectAutomata.Tests
       MenuScreens.Row<ActionOptionUI>(screen, "Objectives").toggle.isOn = true;
       var objectives = screen.GetComponentInChildren<ScenarioObjectivesListViewUI>();
       for (int i = 0; i < 600 && !objectives.IsInitialized; i++) Engine.Step();
-      ScenarioObjectivesListViewUI.ObjectiveEntry picked = objectives.categories.SelectMany(c => c.objectiveEntries).Single(e => e.name == objective);
-      picked.ToggleSelected();
-      picked.SetAmountParsed(value);
-      while (picked.time > 1) picked.DecreaseTime(1);
+      // The objective's row, under its category unfolded: a click includes it; the amount typed, the deadline stepped down.
+      ScenarioObjectivesListViewUI.ObjectiveCat category = objectives.categories.Single(c => c.objectiveEntries.Any(e => e.name == objective));
+      if (category.minimized) MenuScreens.ClickRow(objectives, category);
+      ScenarioObjectivesListViewUI.ObjectiveEntry picked = category.objectiveEntries.Single(e => e.name == objective);
+      MenuScreens.ClickRow(objectives, picked);
+      MenuScreens.Type(objectives, picked, "Amount", value);
+      while (picked.time > 1) MenuScreens.ClickRow(objectives, picked, "DecreaseTime");
       if (worldEvents?.Length > 0)
       {
         MenuScreens.Row<ActionOptionUI>(screen, "Events").toggle.isOn = true;
         var events = screen.GetComponentInChildren<ScenarioEventsListViewUI>();
         for (int i = 0; i < 600 && !events.IsInitialized; i++) Engine.Step();
-        foreach (string worldEvent in worldEvents) events.events.Single(e => e.name == worldEvent).ToggleSelected();
+        foreach (string worldEvent in worldEvents) MenuScreens.ClickRow(events, events.events.Single(e => e.name == worldEvent));
       }
       screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
       MenuScreens.Choose(screen, "Map size", "128");
-      screen.GetComponent<ScenarioEditorGenerationOptions>().StartGeneration();
+      MenuScreens.Click(screen.transform, "Start");
       SavegameTests.WaitForGame(null);
     }
 
@@ -151,10 +154,9 @@ namespace ProjectAutomata.Tests
     static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) Restart()
     {
       HostStartTests.Start(600, keepSettings: true);
-      var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
-      screen.gameObject.SetActive(true);
+      var screen = MenuScreens.Open(1).GetComponent<ScenarioLoadUIViewModel>();
       ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
-      screen.SetSelectedScenario(entry);
+      MenuScreens.ClickRow(screen, entry);
       return (screen, entry);
     }
 
@@ -181,11 +183,14 @@ namespace ProjectAutomata.Tests
 
         Assert.Equal("Quick fortune", entry.name);
         Assert.True(entry.isValid);
-        // Selected, it shows its objective with its deadline.
+        // Selected, it shows its objective with its deadline on the objectives tab, and its properties on the other.
         ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
+        MenuScreens.ShownRow(screen, objective);
         Assert.Equal("Within 1 year", objective.constraintStatus);
+        MenuScreens.Click(screen, "PropertiesTab");
+        MenuScreens.ShownRow(screen, screen.selectedScenarioProperties.First());
         var errors = new LoggedErrors();
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
         errors.Dispose();
 
@@ -254,11 +259,11 @@ namespace ProjectAutomata.Tests
         // at the next start the game's data still loads first, and the scenario names a known product.
         ExportAndRestart("wheat-farm", "Wheat", "10");
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
-        manager.MoveModDown(manager.mods.Single(m => m.name == "Base"));
+        MenuScreens.ClickRow(manager, manager.mods.Single(m => m.name == "Base"), "Down");
         var (screen, entry) = Restart();
         Assert.True(entry.isValid, entry.description);
         Assert.Equal("Make 10 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
 
         // A wheat farm's harvest counts once towards the objective.

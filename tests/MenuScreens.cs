@@ -28,6 +28,45 @@ namespace ProjectAutomata.Tests
       screen.GetComponentsInChildren<T>().FirstOrDefault(r => r.label.text == label.ToUpper())
       ?? throw new ArgumentException($"{screen.name} shows no row {label}.");
 
+    /// <summary>The screen's row of the item, once its list shows it (a list fills on its own update), within 30 seconds.</summary>
+    internal static UI.DataBindings.DataBindingListElement ShownRow(Component screen, object item)
+    {
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      for (;; Engine.Step())
+      {
+        var row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().FirstOrDefault(r => r.cachedObject == item);
+        if (row) return row;
+        if (watch.Elapsed.TotalSeconds > 30) throw new TimeoutException($"{screen.name} shows no row {item}.");
+      }
+    }
+
+    /// <summary>Clicks the screen's row of the item (or the row's button of the given name) once the screen shows it.</summary>
+    internal static void ClickRow(Component screen, object item, string button = null)
+    {
+      ShownRow(screen, item);
+      TestPlayer.ClickRow(screen, item, button);
+    }
+
+    /// <summary>Clicks the screen's button of the given name once the screen shows it (as its data shows it, on its own update).</summary>
+    internal static void Click(Component screen, string button)
+    {
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      while (!screen.GetComponentsInChildren<UnityEngine.UI.Button>().Any(b => b.name == button))
+      {
+        if (watch.Elapsed.TotalSeconds > 30) throw new TimeoutException($"{screen.name} shows no button {button}.");
+        Engine.Step();
+      }
+      TestPlayer.ClickButton(screen, button);
+    }
+
+    /// <summary>Types the text in the field of the given name of the screen's row of the item, and ends the edit.</summary>
+    internal static void Type(Component screen, object item, string field, string text)
+    {
+      TMPro.TMP_InputField input = ShownRow(screen, item).GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == field);
+      input.text = text;
+      input.onEndEdit.Invoke(text);
+    }
+
     /// <summary>Steps a row's choice until it shows the value.</summary>
     internal static void Choose(GameObject screen, string label, string value)
     {

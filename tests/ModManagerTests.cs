@@ -33,18 +33,23 @@ namespace ProjectAutomata.Tests
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
         Assert.False(MainMenu.instance.mainNavigation.gameObject.activeSelf);
 
-        // Beta needs Alpha: it comes after every mod without needs and can't be moved. The game's own data (Base) is first.
+        // Beta needs Alpha: it comes after every mod without needs and can't be moved (its row has no Up or Down). The
+        // game's own data (Base) is first. A row's details button shows its mod's details, which hide again.
         ModViewModel beta = manager.mods.Last();
         Assert.Equal("Beta", beta.name);
-        Assert.False(beta.canMoveUp);
+        Assert.Empty(MenuScreens.ShownRow(manager, beta).GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.name == "Up" || b.name == "Down"));
+        MenuScreens.ClickRow(manager, beta, "Details");
+        Assert.Same(beta, manager.selectedMod);
+        MenuScreens.Click(manager, "Hide");
+        Assert.False(manager.hasSelectedMod);
         List<string> order = manager.mods.Select(m => m.name).ToList();
         Assert.Equal("Base", order[0]);
-        manager.MoveModDown(manager.mods[1]);
+        MenuScreens.ClickRow(manager, manager.mods[1], "Down");
         order = new List<string> { order[0], order[2], order[1], "Beta" };
         Assert.Equal(order, manager.mods.Select(m => m.name));
-        manager.mods.First(m => m.name == "Gamma").SetEnabledState(false);
+        MenuScreens.ClickRow(manager, manager.mods.First(m => m.name == "Gamma"), "Enabled");
         // Leaving asks to restart for the changes; "not now" goes back to the game modes.
-        manager.GoBack();
+        MenuScreens.Click(manager, "Back");
         EasyDialog dialog = MainMenu.instance.dialog;
         Assert.Equal("Mods changed", dialog.headlineText.text);
         Assert.Equal("Not now", dialog.option2Text.text);
@@ -60,7 +65,7 @@ namespace ProjectAutomata.Tests
         // The manager lists the order chosen; Gamma, switched on again there, is loaded by the start after.
         manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
         Assert.Equal(order, manager.mods.Select(m => m.name));
-        manager.mods.First(m => m.name == "Gamma").ToggleEnabledState();
+        MenuScreens.ClickRow(manager, manager.mods.First(m => m.name == "Gamma"), "Enabled");
         HostStartTests.Start(600, keepSettings: true);
         Assert.Contains("Gamma", Names(ModLoader.instance.loadedMods));
       }

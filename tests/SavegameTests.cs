@@ -133,17 +133,14 @@ namespace ProjectAutomata.Tests
 
       menu = ReturnToMainMenu();
       Assert.True(menu.canContinueLastGame);
-      // The save dialog lists the saves; a double click on one loads it.
-      menu.saveGameDialog.SetActive(true);
-      // The list is read in the background; the screen shows it once read.
-      var watch = System.Diagnostics.Stopwatch.StartNew();
-      while (menu.savegameUi.loadingTask != null && watch.Elapsed.TotalSeconds < 20) Engine.Step();
-      SavegameUI.SavegameUIEntry entry = Assert.Single(menu.savegameUi.savegames);
+      // The save dialog lists the saves; a double click on one's row loads it.
+      MenuScreens.Open(4);
+      SavegameUI.SavegameUIEntry entry = Assert.Single(Listed(menu.savegameUi));
       // The menu's save dialog only loads: it has no name field.
       Assert.Null(menu.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>());
       Assert.Equal("My game", entry.header.name);
-      menu.savegameUi.SetSavegameEntryAndLoadGameWhenAlreadySet(entry);
-      menu.savegameUi.SetSavegameEntryAndLoadGameWhenAlreadySet(entry);
+      MenuScreens.ClickRow(menu.savegameUi, entry);
+      MenuScreens.ClickRow(menu.savegameUi, entry);
       WaitForGame(null);
 
       Assert.True(World.instance.isLoadedFromSavegame);
@@ -165,8 +162,28 @@ namespace ProjectAutomata.Tests
       MainMenu.instance.saveGameDialog.SetActive(true);
       Engine.Step();
       Assert.Equal("Green valley", MainMenu.instance.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>().text);
+      // In a game, the dialog's Load loads the save picked once the player confirms; Delete all, confirmed, deletes the saves.
+      SavegameUI list = MainMenu.instance.savegameUi;
+      MenuScreens.ClickRow(list, Assert.Single(Listed(list)));
+      MenuScreens.Click(list, "Load");
+      MainMenu.instance.dialog.OnOption1Clicked();
+      WaitForGame(World.instance);
+      Assert.Equal(saved, Snapshot());
+      MainMenu.instance.Show();
+      MainMenu.instance.saveGameDialog.SetActive(true);
+      MenuScreens.Click(list, "DeleteAll");
+      MainMenu.instance.dialog.OnOption1Clicked();
+      Assert.Empty(SavegameStorage.GetAllSavegamePaths());
       errors.Dispose();
       Assert.Empty(errors);
+    }
+
+    /// <summary>The save dialog's savegames, once it has read them (in the background, within 20 seconds).</summary>
+    static SavegameUI.SavegameUIEntry[] Listed(SavegameUI list)
+    {
+      var watch = System.Diagnostics.Stopwatch.StartNew();
+      while (list.loadingTask != null && watch.Elapsed.TotalSeconds < 20) Engine.Step();
+      return list.savegames;
     }
 
     [Fact]
@@ -203,6 +220,10 @@ namespace ProjectAutomata.Tests
 
       MainMenu menu = ReturnToMainMenu();
       Assert.True(menu.canContinueLastGame);
+      // The player deletes the older autosave with its row's button in the save dialog.
+      MenuScreens.Open(4);
+      MenuScreens.ClickRow(menu.savegameUi, Listed(menu.savegameUi).Single(e => System.IO.Path.GetFileName(e.path) == "Autosave 1.sav"), "Delete");
+      Assert.Equal("Autosave 2.sav", System.IO.Path.GetFileName(Assert.Single(Listed(menu.savegameUi)).path));
       menu.LoadLatestSave();
       WaitForGame(null);
       Assert.Equal(saved, Snapshot());

@@ -176,7 +176,7 @@ namespace ProjectAutomata.Tests
         // The scenarios screen names the scenario's properties in the content's language.
         Assert.Equal(new[] { "Game", "Demolishing", "Bankruptcy", "Loans", "Starting money", "Prices", "Upkeep", "Terraforming" },
           screen.selectedScenarioProperties.Select(p => p.name));
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         TestPlayer.Run(30);
