@@ -39,9 +39,8 @@ namespace Host {
     /// <summary>The setup screen's Start, and its button that opens the heightmaps' folder, shown on the world page.</summary>
     private static void ScenarioEditorButtons(ScenarioEditorGenerationOptions editor) {
       HostPanels.AddButton(editor.transform, "Start", editor.StartGeneration);
-      HostPanels.AddButton(editor.transform, "HeightmapsFolder", editor.OpenHeightmapsFolder);
       HostPanels.Shown<ScenarioEditorGenerationOptions>(HostPanels.Bind<ScenarioEditorGenerationOptions>(editor.gameObject), "canOpenHeightmapsFolder",
-        editor.transform.Find("HeightmapsFolder").gameObject);
+        HostPanels.AddButton(editor.transform, "HeightmapsFolder", editor.OpenHeightmapsFolder).gameObject);
     }
 
     /// <summary>

@@ -47,8 +47,7 @@ namespace Host {
       HostPanels.Click(row, binding, "SetSavegameEntryAndLoadGameWhenAlreadySet", entry);
       HostPanels.Click(HostIndustry.Child<RectTransform>("Delete", row.transform).gameObject, binding, "DeleteSavegame", entry);
       HostPanels.AddButton(dialog.transform, "DeleteAll", dialog.PurgeSavegames);
-      HostPanels.AddButton(inGame, "Load", dialog.InGameLoadSavegame);
-      HostPanels.Shown<SavegameUI>(binding, "hasSelected", inGame.Find("Load").gameObject);
+      HostPanels.Shown<SavegameUI>(binding, "hasSelected", HostPanels.AddButton(inGame, "Load", dialog.InGameLoadSavegame).gameObject);
     }
 
     /// <summary>The world's name field on the HUD: it shows the name once the world is ready; the end of an edit names the world.</summary>

@@ -103,7 +103,8 @@ namespace ProjectAutomata.Tests
     /// <summary>
     /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
     /// a product) with its amount to reach within a year on a small map and starts the editor
-    /// (ScenarioEditorGenerationOptions.StartGeneration); with world events, picks them among the scenario's events too.
+    /// (ScenarioEditorGenerationOptions.StartGeneration); with world events, picks them among the scenario's events too
+    /// (and the product of an event whose target is one at random).
     /// </summary>
     internal static void StartScenarioEditor(string id, string objective, string value, params string[] worldEvents)
     {
@@ -126,7 +127,19 @@ namespace ProjectAutomata.Tests
         MenuScreens.Row<ActionOptionUI>(screen, "Events").toggle.isOn = true;
         var events = screen.GetComponentInChildren<ScenarioEventsListViewUI>();
         for (int i = 0; i < 600 && !events.IsInitialized; i++) Engine.Step();
-        foreach (string worldEvent in worldEvents) MenuScreens.ClickRow(events, events.events.Single(e => e.name == worldEvent));
+        foreach (string worldEvent in worldEvents)
+        {
+          // "Name: Product" also picks the product that the event's effect targets (else one at random) in its row's pick.
+          string[] named = worldEvent.Split(':');
+          ScenarioEventsListViewUI.ScenarioEventEntry entry = events.events.Single(e => e.name == named[0]);
+          MenuScreens.ClickRow(events, entry);
+          if (named.Length == 1) continue;
+          MenuScreens.ClickRow(events, entry, "Targets");
+          GenericSelectionTooltip pick = events.selectionTooltip;
+          var product = GameData.instance.GetAsset<ProductDefinition>(named[1].Trim());
+          MenuScreens.ClickRow(pick, pick.currentCategories.Single(c => c.category == product.category.TopLevelCategory()));
+          MenuScreens.ClickRow(pick, pick.currentProducts.Single(p => p.obj == product));
+        }
       }
       screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
       MenuScreens.Choose(screen, "Map size", "128");
@@ -257,7 +270,7 @@ namespace ProjectAutomata.Tests
       {
         // The player saves a load order in the mod manager that puts the exported scenarios ahead of the game's data:
         // at the next start the game's data still loads first, and the scenario names a known product.
-        ExportAndRestart("wheat-farm", "Wheat", "10");
+        ExportAndRestart("wheat-farm", "Wheat", "10", new[] { "Market boom: Flour" });
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
         MenuScreens.ClickRow(manager, manager.mods.Single(m => m.name == "Base"), "Down");
         var (screen, entry) = Restart();
@@ -265,6 +278,9 @@ namespace ProjectAutomata.Tests
         Assert.Equal("Make 10 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
         MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
+        // The scenario's market boom raises the price of the product picked for it.
+        StaticWorldEvent boom = Player.humanPlayer.worldEvents.GetActiveStaticEvents().Single(e => e.data.name == "MarketBoom");
+        Assert.Equal("Flour", boom.effects.Single().products.Single().name);
 
         // A wheat farm's harvest counts once towards the objective.
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
