@@ -18,6 +18,9 @@ namespace Host {
       // The script execution order: vehicles move first in a frame, so a move that starts later in the frame (a truck
       // just dispatched, whose Start runs next frame) is first driven in the next frame.
       Add<VehicleMovementManager>("VehicleMovementManager");
+      // The custom updates (the dispatchers' among them) come after the vehicles': the menu's manager, kept across scenes,
+      // gives way to the scene's.
+      if (CustomUpdateManager.instance) Object.DestroyImmediate(CustomUpdateManager.instance.gameObject);
       Add<CustomUpdateManager>("CustomUpdateManager");
       ThemeManager themes = Add<ThemeManager>("ThemeManager");
       themes.colorRemapManager = Add<UIColorRemapManager>(themes.gameObject);

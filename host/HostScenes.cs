@@ -117,7 +117,7 @@ namespace Host {
       music.musicPlaylist = new ThemedMusicPlaylist(playlist);
 
       Add<EventDispatcher>("EventDispatcher");
-      // The update of the menu's data bindings (its lists), kept into the game (whose own the manager drops).
+      // The update of the menu's data bindings (its lists), kept across scenes (the scene "game" puts its own in its place).
       Add<CustomUpdateManager>("CustomUpdateManager");
       SoundManager sound = Add<SoundManager>("SoundManager");
       sound.defaultSnapshot = new AudioMixerSnapshot();
