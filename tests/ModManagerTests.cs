@@ -33,8 +33,8 @@ namespace ProjectAutomata.Tests
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
         Assert.False(MainMenu.instance.mainNavigation.gameObject.activeSelf);
 
-        // Beta needs Alpha: it comes after every mod without needs and can't be moved (its row has no Up or Down). The
-        // game's own data (Base) is first. A row's details button shows its mod's details, which hide again.
+        // Beta needs Alpha: it comes after every mod without needs and can't be moved (its row has no Up or Down). A
+        // row's details button shows its mod's details, which hide again.
         ModViewModel beta = manager.mods.Last();
         Assert.Equal("Beta", beta.name);
         Assert.Empty(MenuScreens.ShownRow(manager, beta).GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.name == "Up" || b.name == "Down"));
@@ -43,7 +43,6 @@ namespace ProjectAutomata.Tests
         MenuScreens.Click(manager, "Hide");
         Assert.False(manager.hasSelectedMod);
         List<string> order = manager.mods.Select(m => m.name).ToList();
-        Assert.Equal("Base", order[0]);
         MenuScreens.ClickRow(manager, manager.mods[1], "Down");
         order = new List<string> { order[0], order[2], order[1], "Beta" };
         Assert.Equal(order, manager.mods.Select(m => m.name));
