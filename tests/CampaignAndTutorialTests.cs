@@ -18,22 +18,21 @@ namespace ProjectAutomata.Tests
       {
         CampaignController campaign = CampaignController.instance;
         CampaignPanel panel = campaign.campaignPanel;
-        var layers = Object.FindObjectOfType<MapLayersUI>();
         Assert.True(campaign.campaignIsActive);
         Assert.Equal("Let's look at the map's pollution.", panel.currentStepDescription);
 
         // Another overlay doesn't complete the step's objective; the one it asks for does, and the next step follows.
-        layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
+        TestPlayer.Overlay("traffic");
         CameraAndOverlaysTests.StepSeconds(3f);
         Assert.Equal("Let's look at the map's pollution.", panel.currentStepDescription);
-        layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
+        TestPlayer.Overlay("pollution");
         CameraAndOverlaysTests.StepSeconds(1f);
         Assert.True(panel.entries.Single().objective.isCompleted);
         CameraAndOverlaysTests.StepSeconds(2f);
         Assert.Equal("Let's look at the map's traffic.", panel.currentStepDescription);
 
         // The last step's objective completes the campaign: its panel goes and the help is all open.
-        layers.overlays.Single(o => o.overlay.id == "traffic").Toggle();
+        TestPlayer.Overlay("traffic");
         CameraAndOverlaysTests.StepSeconds(3f);
         Assert.False(campaign.campaignIsActive);
         Assert.False(campaign.campaignCanvas.activeSelf);
@@ -98,7 +97,8 @@ namespace ProjectAutomata.Tests
     /// <summary>
     /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
     /// a product) with its amount to reach within a year on a small map and starts the editor
-    /// (ScenarioEditorGenerationOptions.StartGeneration); with world events, picks them among the scenario's events too.
+    /// (ScenarioEditorGenerationOptions.StartGeneration); with world events, picks them among the scenario's events too
+    /// (and the product of an event whose target is one at random).
     /// </summary>
     internal static void StartScenarioEditor(string id, string objective, string value, params string[] worldEvents)
     {
@@ -109,20 +109,35 @@ namespace ProjectAutomata.Tests
       MenuScreens.Row<ActionOptionUI>(screen, "Objectives").toggle.isOn = true;
       var objectives = screen.GetComponentInChildren<ScenarioObjectivesListViewUI>();
       for (int i = 0; i < 600 && !objectives.IsInitialized; i++) Engine.Step();
-      ScenarioObjectivesListViewUI.ObjectiveEntry picked = objectives.categories.SelectMany(c => c.objectiveEntries).Single(e => e.name == objective);
-      picked.ToggleSelected();
-      picked.SetAmountParsed(value);
-      while (picked.time > 1) picked.DecreaseTime(1);
+      // The objective's row, under its category unfolded: a click includes it; the amount typed, the deadline stepped down.
+      ScenarioObjectivesListViewUI.ObjectiveCat category = objectives.categories.Single(c => c.objectiveEntries.Any(e => e.name == objective));
+      if (category.minimized) MenuScreens.ClickRow(objectives, category);
+      ScenarioObjectivesListViewUI.ObjectiveEntry picked = category.objectiveEntries.Single(e => e.name == objective);
+      MenuScreens.ClickRow(objectives, picked);
+      MenuScreens.Type(objectives, picked, "Amount", value);
+      while (picked.time > 1) MenuScreens.ClickRow(objectives, picked, "DecreaseTime");
       if (worldEvents?.Length > 0)
       {
         MenuScreens.Row<ActionOptionUI>(screen, "Events").toggle.isOn = true;
         var events = screen.GetComponentInChildren<ScenarioEventsListViewUI>();
         for (int i = 0; i < 600 && !events.IsInitialized; i++) Engine.Step();
-        foreach (string worldEvent in worldEvents) events.events.Single(e => e.name == worldEvent).ToggleSelected();
+        foreach (string worldEvent in worldEvents)
+        {
+          // "Name: Product" also picks the product that the event's effect targets (else one at random) in its row's pick.
+          string[] named = worldEvent.Split(':');
+          ScenarioEventsListViewUI.ScenarioEventEntry entry = events.events.Single(e => e.name == named[0]);
+          MenuScreens.ClickRow(events, entry);
+          if (named.Length == 1) continue;
+          MenuScreens.ClickRow(events, entry, "Targets");
+          GenericSelectionTooltip pick = events.selectionTooltip;
+          var product = GameData.instance.GetAsset<ProductDefinition>(named[1].Trim());
+          MenuScreens.ClickRow(pick, pick.currentCategories.Single(c => c.category == product.category.TopLevelCategory()));
+          MenuScreens.ClickRow(pick, pick.currentProducts.Single(p => p.obj == product));
+        }
       }
       screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
       MenuScreens.Choose(screen, "Map size", "128");
-      screen.GetComponent<ScenarioEditorGenerationOptions>().StartGeneration();
+      MenuScreens.Click(screen.transform, "Start");
       SavegameTests.WaitForGame(null);
     }
 
@@ -147,10 +162,9 @@ namespace ProjectAutomata.Tests
     static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) Restart()
     {
       HostStartTests.Start(600, keepSettings: true);
-      var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
-      screen.gameObject.SetActive(true);
+      var screen = MenuScreens.Open(1).GetComponent<ScenarioLoadUIViewModel>();
       ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
-      screen.SetSelectedScenario(entry);
+      MenuScreens.ClickRow(screen, entry);
       return (screen, entry);
     }
 
@@ -177,11 +191,14 @@ namespace ProjectAutomata.Tests
 
         Assert.Equal("Quick fortune", entry.name);
         Assert.True(entry.isValid);
-        // Selected, it shows its objective with its deadline.
+        // Selected, it shows its objective with its deadline on the objectives tab, and its properties on the other.
         ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
+        MenuScreens.ShownRow(screen, objective);
         Assert.Equal("Within 1 year", objective.constraintStatus);
+        MenuScreens.Click(screen, "PropertiesTab");
+        MenuScreens.ShownRow(screen, screen.selectedScenarioProperties.First());
         var errors = new LoggedErrors();
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
         errors.Dispose();
 
@@ -202,7 +219,7 @@ namespace ProjectAutomata.Tests
         // Money from the console lifts the company's value over the objective's: the scenario's end screen shows the
         // objective reached over the paused game; the player may keep playing.
         Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         var end = Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>();
         Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
         Engine.Step();
@@ -248,14 +265,17 @@ namespace ProjectAutomata.Tests
       {
         // The player saves a load order in the mod manager that puts the exported scenarios ahead of the game's data:
         // at the next start the game's data still loads first, and the scenario names a known product.
-        ExportAndRestart("wheat-farm", "Wheat", "10");
+        ExportAndRestart("wheat-farm", "Wheat", "10", new[] { "Market boom: Flour" });
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
-        manager.MoveModDown(manager.mods.Single(m => m.name == "Base"));
+        MenuScreens.ClickRow(manager, manager.mods.Single(m => m.name == "Base"), "Down");
         var (screen, entry) = Restart();
         Assert.True(entry.isValid, entry.description);
         Assert.Equal("Make 10 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
+        // The scenario's market boom raises the price of the product picked for it.
+        StaticWorldEvent boom = Player.humanPlayer.worldEvents.GetActiveStaticEvents().Single(e => e.data.name == "MarketBoom");
+        Assert.Equal("Flour", boom.effects.Single().products.Single().name);
 
         // A wheat farm's harvest counts once towards the objective, also when the player quick-saves the day after a
         // harvest and quick-loads.

@@ -122,14 +122,14 @@ namespace ProjectAutomata.Tests
 
     /// <summary>
     /// Plays (at the fastest speed, set on the HUD's time controls, if the game is paused) until the calendar has moved on
-    /// by the given days; then pauses the game if asked, as the player does before saving.
+    /// by the given days; then pauses the game if asked (the time controls' pause button), as the player does before saving.
     /// </summary>
     internal static void RunDays(int days, bool pause = false)
     {
       GameDate end = TimeManager.instance.today.AddDays(days);
-      if (SpeedControls.instance.isPaused) TestPlayer.TimeControls().SetLevel(2);
+      if (SpeedControls.instance.isPaused) TestPlayer.Speed(2);
       for (int i = 0; i < 100000 && TimeManager.instance.today < end; i++) Engine.Step();
-      if (pause) SpeedControls.instance.SetPause();
+      if (pause && !SpeedControls.instance.isPaused) TestPlayer.ClickButton(TestPlayer.TimeControls(), "Pause");
     }
 
     internal static double Expenses(string billCategory, GameDate from) =>

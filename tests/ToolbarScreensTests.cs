@@ -176,7 +176,7 @@ namespace ProjectAutomata.Tests
         // The scenarios screen names the scenario's properties in the content's language.
         Assert.Equal(new[] { "Game", "Demolishing", "Bankruptcy", "Loans", "Starting money", "Prices", "Upkeep", "Terraforming" },
           screen.selectedScenarioProperties.Select(p => p.name));
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         TestPlayer.Run(30);
@@ -205,7 +205,7 @@ namespace ProjectAutomata.Tests
           // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
           // playing, then leaves for the main menu.
           Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
-          TestPlayer.TimeControls().SetLevel(2);
+          TestPlayer.Speed(2);
           Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
           Engine.Step();
           TestPlayer.ClickButton(Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>(), "KeepPlaying");
