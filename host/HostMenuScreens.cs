@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
 using TMPro;
+using UI.DataBindings;
+using UI.DataBindings.Variables;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -108,13 +110,19 @@ namespace Host {
         ui.generalLocalizations = general;
         ui.prefabs = rows;
         ui.optionParent = page.transform;
+        // The page's Apply stores and applies its values; its Default resets them.
+        HostPanels.AddButton(page.transform, "Apply", ui.SyncUIToLogic);
+        HostPanels.AddButton(page.transform, "Default", ui.SetDefault);
         pages.Add(page);
       }
+      // Ctrl+D on the options screen resets the graphics page.
+      Add<MainMenuHoykeys>(options).gameOptionsUi = pages[(int)GameOptionsUI.OptionCategory.Graphics].GetComponent<GameOptionsUI>();
       pages.Add(Keybindings(options.transform, menu.dialog, general, keybindingTexts));
       // The options' own tabs, one page at a time, the first when the screen opens.
       NavigationMenuUI tabs = Add<NavigationMenuUI>(Child("Tabs", options.transform, true));
       tabs.selectedOnEnable = 0;
       tabs.menu = pages.Select(p => new NavigationMenuUI.MenuEntry { content = new[] { p } }).ToArray();
+      EntryButtons(tabs);
 
       ScenarioEditorGenerationOptions editor = ScenarioEditor(shown, menu.dialog, general);
       GameObject mods = Child("ModManager", shown, false);
@@ -134,6 +142,60 @@ namespace Host {
     private static NavigationMenuUI.MenuEntry Entry(GameObject screen, bool onlyInMainMenu) =>
       new NavigationMenuUI.MenuEntry { content = new[] { screen }, onlyInMainMenu = onlyInMainMenu };
 
+    /// <summary>
+    /// The menu's own buttons: Continue (shown while there is a save to continue), a button per tutorial and, in a game
+    /// (the pause menu), Resume and Main menu; Quit, which asks first. The buttons of the navigation's entries; the
+    /// menu's Escape, which closes the dialog, then goes back to the new-game screen and its career tab, then asks to quit.
+    /// </summary>
+    private static void MenuButtons(MainMenu menu, NavigationMenuUI newGameTabs) {
+      // The data bindings' updates, in the menu and on into the game.
+      Add<CustomUpdateManager>("CustomUpdateManager");
+      Transform shown = menu.mainMenuWrappedObject.transform;
+      DataBinding binding = HostPanels.Bind<MainMenu>(menu.gameObject);
+      HostPanels.AddButton(shown, "Continue", menu.LoadLatestSave);
+      HostPanels.Shown<MainMenu>(binding, "canContinueLastGame", shown.Find("Continue").gameObject);
+      GameObject tutorials = Child("Tutorials", shown, true);
+      for (int i = 0; i < menu.tutorials.Count; i++) {
+        GameObject tutorial = Child(menu.tutorials[i].name, tutorials.transform, true);
+        HostPanels.Click(tutorial, binding, "StartTutorial", Index(tutorial, i), "value");
+      }
+      HostPanels.Shown<MainMenu>(binding, "isIngame", tutorials).switchEnableDisable = true;
+      GameObject paused = Child("PauseMenu", shown, true);
+      HostPanels.AddButton(paused.transform, "Resume", menu.Hide);
+      HostPanels.AddButton(paused.transform, "MainMenu", menu.ReturnToMainMenu);
+      HostPanels.Shown<MainMenu>(binding, "isIngame", paused);
+      HostPanels.AddButton(shown, "Quit", menu.Exit);
+
+      // The menu opens on the new-game screen, where the mod manager's Back returns.
+      menu.mainNavigation.selectedOnEnable = (int)MainMenu.ViewId.GAME_MODES;
+      EntryButtons(menu.mainNavigation);
+      MainMenuEscHandler escape = Add<MainMenuEscHandler>(menu.gameObject);
+      SerializedData.Set(escape, "mainMenuNavigator", menu.mainNavigation);
+      SerializedData.Set(escape, "gameScreenNavigator", newGameTabs);
+    }
+
+    /// <summary>
+    /// The buttons of a navigation's entries, under it and named after the entry's screen: the one shown while the entry
+    /// is not selected (inactive) and the one shown while it is (active, "Selected"); a click on either selects it.
+    /// </summary>
+    internal static void EntryButtons(NavigationMenuUI navigation) {
+      DataBinding binding = HostPanels.Bind<NavigationMenuUI>(navigation.gameObject);
+      for (int i = 0; i < navigation.menu.Length; i++) {
+        NavigationMenuUI.MenuEntry entry = navigation.menu[i];
+        entry.inactive = Child(entry.content[0].name, navigation.transform, true);
+        entry.active = Child(entry.content[0].name + "Selected", navigation.transform, false);
+        foreach (GameObject button in new[] { entry.inactive, entry.active })
+          HostPanels.Click(button, binding, "Select", Index(button, i), "value");
+      }
+    }
+
+    /// <summary>The index that a button passes to the method it calls (a variable of the scene).</summary>
+    private static DataBindingIntVariable Index(GameObject button, int index) {
+      DataBindingIntVariable variable = Add<DataBindingIntVariable>(button);
+      variable.value = index;
+      return variable;
+    }
+
     /// <summary>The key bindings: a header per button category and a row per button with its two keys.</summary>
     private static GameObject Keybindings(Transform options, EasyDialog dialog, GeneralLocalizations general, KeybindingsLocalizations texts) {
       GameObject page = Child("Keybindings", options, false);
@@ -144,8 +206,17 @@ namespace Host {
       ui.localizations = texts;
       ui.optionParent = ui.categoriesParent = page.transform;
       ui.keyBindingPopup = Child("PressAKey", page.transform, false);
+      // The popup's Cancel gives up the key awaited; the page's Apply asks, then saves the bindings; Default asks, then
+      // restores the default keys.
+      HostPanels.AddButton(ui.keyBindingPopup.transform, "Cancel", ui.Cancel);
+      HostPanels.AddButton(page.transform, "Apply", ui.Apply);
+      HostPanels.AddButton(page.transform, "Default", ui.SetDefault);
+      // A row: its label and its two key buttons, each showing its key; a click awaits the key to bind there.
       var row = HostNewGame.Prefab<KeybindingOptionUI>("KeybindingOption", "Label");
       row.buttonTexts = new TMP_Text[] { HostNewGame.Text("Key1", row.transform), HostNewGame.Text("Key2", row.transform) };
+      DataBinding rowBinding = HostPanels.Bind<KeybindingOptionUI>(row.gameObject);
+      for (int key = 0; key < 2; key++)
+        HostPanels.Click(row.buttonTexts[key].gameObject, rowBinding, "StartRebind", Index(row.buttonTexts[key].gameObject, key), "value");
       ui.prefabs = new[] { Row(OptionsUI.OptionType.Keybinding, row.gameObject) };
       ui.categoryPrefab = HostNewGame.Prefab<KeyBindingCategoryView>("KeybindingCategory", null);
       ui.categoryPrefab.name = HostNewGame.Text("Name", ui.categoryPrefab.transform);
@@ -164,6 +235,9 @@ namespace Host {
       options.optionParent = Child("Options", screen.transform, true).transform;
       options.expandablesParent = Child("Expandables", screen.transform, true).transform;
       options.activeActionsToggleGroup = Add<ToggleGroup>(screen);
+      // Its option pages' buttons: Scenario, then World, then Difficulty.
+      HostPanels.AddButton(screen.transform, "PreviousCategory", options.PreviousCategory);
+      HostPanels.AddButton(screen.transform, "NextCategory", options.NextCategory);
       var description = Add<ScenarioOptionDescription>(Child("Description", screen.transform, true));
       description.headline = HostNewGame.Text("Headline", description.transform);
       description.description = HostNewGame.Text("Text", description.transform);
@@ -208,12 +282,16 @@ namespace Host {
       var languages = Add<LanguageSelectionViewModel>(controller.popup);
       languages.languagePopup = controller;
       languages.defaultLanguage = GameData.instance.GetAssets<Language>().FirstOrDefault(l => l.keycode == I18n.DEFAULT_LANGUAGE_KEYCODE);
+      // OK applies the language picked and closes the popup.
+      HostPanels.AddButton(controller.popup.transform, "OK", languages.ConfirmSelection);
     }
 
     /// <summary>The popup of the scene "Bootstrap" that shows the error of a mod that failed to load.</summary>
     private static void ErrorPopup(ModLoader modLoader) {
       var popup = Add<ErrorPopupViewModel>(Child("ErrorPopup", null, false));
       popup.modLoader = modLoader;
+      // Its one button quits.
+      HostPanels.AddButton(popup.transform, "Exit", popup.Exit);
       popup.gameObject.SetActive(true);
     }
 

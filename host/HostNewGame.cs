@@ -66,6 +66,15 @@ namespace Host {
       heightmap.viewModelPrefab.gameObject.SetActive(false);
       heightmap.viewModelPrefab.mapSizeOption = (WorldOptionInt)list.mapSize;
       heightmap.viewModelPrefab.localizations = HostWorldRules.Localizations();
+      // Its buttons that step through the heightmaps folder's files and its water level slider (the heights are a gray
+      // level, 0 to 255).
+      HostPanels.AddButton(heightmap.viewModelPrefab.transform, "PrevHeightmap", heightmap.viewModelPrefab.PrevHeightmap);
+      HostPanels.AddButton(heightmap.viewModelPrefab.transform, "NextHeightmap", heightmap.viewModelPrefab.NextHeightmap);
+      var water = Node("WaterLevel", heightmap.viewModelPrefab.transform, true).AddComponent<FloatSlider>();
+      water.max = 255;
+      water.stepSize = 1;
+      water.value = 64;
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(water.OnValueChanged, heightmap.viewModelPrefab.SetWaterLevel);
       SerializedData.Set(heightmap, "_buttonText", "Choose");
       list.heightmap = heightmap;
       Indexable<WorldOptionInt, int>("preset", "Preset", s_World, 0, new[] { 0 }, "Custom");
@@ -112,6 +121,7 @@ namespace Host {
       var tabs = Node("Tabs", modes.transform, true).AddComponent<NavigationMenuUI>();
       tabs.selectedOnEnable = 0;
       tabs.menu = new[] { career, freePlay }.Select(screen => new NavigationMenuUI.MenuEntry { content = new[] { screen.gameObject } }).ToArray();
+      HostScenes.EntryButtons(tabs);
       return modes;
     }
 
@@ -139,33 +149,51 @@ namespace Host {
       screen.localizations = HostWorldRules.Localizations();
       SerializedData.Set(screen, "_optionsUi", options);
       SerializedData.Set(screen, "_options", s_List);
+      // Its buttons: the option pages (World, then Difficulty) and Play.
+      HostPanels.AddButton(go.transform, "PreviousCategory", options.PreviousCategory);
+      HostPanels.AddButton(go.transform, "NextCategory", options.NextCategory);
+      HostPanels.AddButton(go.transform, "Play", screen.Play);
       return screen;
     }
 
     /// <summary>
-    /// The player's new game: presses the menu's new-game button, picks the tab of the game mode (career or free play),
-    /// makes each choice (an option id and the value as the screen shows it, or the seed) and presses Play.
+    /// The player's new game: presses the menu's new-game button and the tab of the game mode (career or free play), makes
+    /// each choice on its page (an option id and the value as the screen shows it, stepped with the row's Next; or the
+    /// seed), turning the pages with Next, and presses Play.
     /// </summary>
     public static void Play(string seed, bool freePlay, IEnumerable<KeyValuePair<string, string>> choices) {
       NavigationMenuUI navigation = MainMenu.instance.mainNavigation;
-      navigation.Select((int)MainMenu.ViewId.GAME_MODES);
-      var modes = navigation.menu[(int)MainMenu.ViewId.GAME_MODES].content.Single().GetComponentInChildren<NavigationMenuUI>();
-      modes.Select(freePlay ? 1 : 0);
-      var screen = modes.menu[modes.currentlySelected].content.Single().GetComponent<DifficultyScreenViewModel>();
+      GameObject modes = Press(navigation, (int)MainMenu.ViewId.GAME_MODES);
+      GameObject screen = Press(modes.GetComponentInChildren<NavigationMenuUI>(), freePlay ? 1 : 0);
       var options = screen.GetComponent<WorldOptionsUI>();
-      OptionUI[] rows = options.optionParent.GetComponentsInChildren<OptionUI>(true);
-      foreach (var choice in choices) {
-        NewGameOption option = GameData.instance.GetAsset<NewGameOption>(choice.Key);
-        var row = rows.OfType<EnumOptionUI>().FirstOrDefault(r => r.label.text == option.displayName.ToUpper())
-          ?? throw new ArgumentException($"The new-game screen has no option {option.displayName}.");
-        EnumSelectionControl control = row.selectionControl;
-        for (int i = 0; i < control.enumValues.Length && control.valueText.text != choice.Value; i++) control.Next();
-        if (control.valueText.text != choice.Value)
-          throw new ArgumentException($"{option.displayName} has no value {choice.Value} (it has {string.Join(", ", control.enumValues)}).");
+      var left = choices.ToDictionary(c => GameData.instance.GetAsset<NewGameOption>(c.Key).displayName.ToUpper(), c => c.Value);
+      while (true) {
+        foreach (EnumOptionUI row in options.optionParent.GetComponentsInChildren<EnumOptionUI>().Where(r => left.ContainsKey(r.label.text))) {
+          EnumSelectionControl control = row.selectionControl;
+          for (int i = 0; i < control.enumValues.Length && control.valueText.text != left[row.label.text]; i++) Press(control.transform, "Next");
+          if (control.valueText.text != left[row.label.text])
+            throw new ArgumentException($"{row.label.text} has no value {left[row.label.text]} (it has {string.Join(", ", control.enumValues)}).");
+          left.Remove(row.label.text);
+        }
+        StringOptionUI seedRow = options.optionParent.GetComponentsInChildren<StringOptionUI>().SingleOrDefault();
+        if (seed != null && seedRow != null) seedRow.field.text = seed;
+        if (!options.hasNextCategory) break;
+        Press(screen.transform, "NextCategory");
       }
-      if (seed != null) rows.OfType<StringOptionUI>().Single().field.text = seed;
-      screen.Play();
+      if (left.Count > 0) throw new ArgumentException($"The new-game screen has no option {left.Keys.First()}.");
+      Press(screen.transform, "Play");
     }
+
+    /// <summary>Clicks the shown button of a navigation's entry (its button once selected) and gives the entry's screen.</summary>
+    private static GameObject Press(NavigationMenuUI navigation, int entry) {
+      NavigationMenuUI.MenuEntry pressed = navigation.menu[entry];
+      Press(navigation.transform, (pressed.inactive.activeSelf ? pressed.inactive : pressed.active).name);
+      return pressed.content.Single();
+    }
+
+    /// <summary>Clicks the shown button of that name under the object.</summary>
+    internal static void Press(Transform under, string name) =>
+      under.GetComponentsInChildren<Button>().Single(b => b.name == name).onClick.Invoke();
 
     internal static T Option<T>(T option, string displayName, NewGameOptionTag tag) where T : NewGameOption {
       option.displayName = displayName;
@@ -216,6 +244,8 @@ namespace Host {
       row.selectionControl.valueText = Text("Value", row.selectionControl.transform);
       row.dotsTransform = Node("Dots", go.transform, true).transform;
       row.selectionControl.dotsParent = row.dotsTransform;
+      HostPanels.AddButton(row.selectionControl.transform, "Previous", row.selectionControl.Previous);
+      HostPanels.AddButton(row.selectionControl.transform, "Next", row.selectionControl.Next);
       Resources.Add("HostPrefabs/" + name, go);
       return row;
     }

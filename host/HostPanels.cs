@@ -131,7 +131,7 @@ namespace Host {
     internal static DataBindingToggleLeaf Shown<T>(DataBinding binding, string member, GameObject target) {
       var leaf = binding.gameObject.AddComponent<DataBindingToggleLeaf>();
       leaf.dataBinding = binding;
-      leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(T).GetProperty(member));
+      leaf.targetField = Member(typeof(T), member);
       leaf.enableDisableTarget = target;
       return leaf;
     }

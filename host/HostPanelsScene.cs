@@ -132,6 +132,11 @@ namespace Host {
       reporter.responseOkRect = Rect("Sent", form.transform);
       reporter.responseErrorRect = Rect("Error", form.transform);
       reporter.responseErrorText = Add<TextMeshProUGUI>(reporter.responseErrorRect.gameObject);
+      // Its buttons: Send, Clear (the title and the text), and the toggle that attaches a screenshot.
+      HostPanels.AddButton(form.transform, "Send", reporter.Send);
+      HostPanels.AddButton(form.transform, "Clear", reporter.Clear);
+      var screenshot = Add<UnityEngine.UI.Toggle>(Child("Screenshot", form.transform, true));
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(screenshot.onValueChanged, reporter.SetSendScreenshot);
       menu.mainNavigation.menu = menu.mainNavigation.menu
         .Concat(new[] { new NavigationMenuUI.MenuEntry { content = new[] { form }, onlyInGame = true } }).ToArray();
     }

@@ -124,15 +124,19 @@ namespace Host {
       Add<GameModuleRepositoryLoader>("GameModuleRepositoryLoader");
       MenuScreens(menu, newGame, scenarios);
       BugReportForm(menu, shown.transform);
+      MenuButtons(menu, newGame.GetComponentInChildren<NavigationMenuUI>(true));
     }
 
     private static EasyDialog Dialog(Transform parent) {
       EasyDialog dialog = Add<EasyDialog>(Child("Dialog", parent, false));
       dialog.headlineText = Add<TextMeshProUGUI>(Child("Headline", dialog.transform, true));
       dialog.messageText = Add<TextMeshProUGUI>(Child("Message", dialog.transform, true));
-      dialog.option1GameObject = Child("Option1", dialog.transform, true);
+      // Its two buttons, each showing its text (the first: confirm; the second: cancel).
+      HostPanels.AddButton(dialog.transform, "Option1", dialog.OnOption1Clicked);
+      dialog.option1GameObject = dialog.transform.Find("Option1").gameObject;
       dialog.option1Text = Add<TextMeshProUGUI>(dialog.option1GameObject);
-      dialog.option2GameObject = Child("Option2", dialog.transform, true);
+      HostPanels.AddButton(dialog.transform, "Option2", dialog.OnOption2Clicked);
+      dialog.option2GameObject = dialog.transform.Find("Option2").gameObject;
       dialog.option2Text = Add<TextMeshProUGUI>(dialog.option2GameObject);
       return dialog;
     }

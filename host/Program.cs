@@ -69,7 +69,7 @@ namespace Host {
         // The player opens the new-game screen once the menu has its module, makes the choices and presses Play.
         if (!started && scene == "MainMenu" && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null) {
           started = true;
-          if (continueGame) MainMenu.instance.LoadLatestSave();
+          if (continueGame) HostNewGame.Press(MainMenu.instance.mainMenuWrappedObject.transform, "Continue");
           else HostNewGame.Play(seed, freePlay, choices);
         }
         // The world is ready and the calendar set when the game has started paused: the player clicks a speed.
@@ -122,7 +122,7 @@ namespace Host {
         Input.PressKey(KeyCode.Return, true);
         Engine.Run(1);
         Input.PressKey(KeyCode.Return, false);
-        if (MainMenu.instance.dialog.gameObject.activeSelf) MainMenu.instance.dialog.OnOption1Clicked();
+        if (MainMenu.instance.dialog.gameObject.activeSelf) HostNewGame.Press(MainMenu.instance.dialog.transform, "Option1");
         // The dialog reads the list again with the new save: the player sees it before quitting.
         while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
         Console.WriteLine($"[screen] saved as {saveName}");

@@ -53,7 +53,7 @@ namespace ProjectAutomata.Tests
     public void ATutorialStartedFromTheMenuRunsItsStepsAndObjectivesToItsEnd()
     {
       HostStartTests.Start(600);
-      MainMenu.instance.StartTutorial(0);
+      MenuScreens.Click(MainMenu.instance.tutorials[0].name);
       SavegameTests.WaitForGame(null);
       try
       {

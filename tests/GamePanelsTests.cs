@@ -224,14 +224,13 @@ namespace ProjectAutomata.Tests
         MainMenu.instance.Show();
         NavigationMenuUI navigation = MainMenu.instance.mainNavigation;
         int entry = System.Array.FindIndex(navigation.menu, e => e.content.Any(c => c.GetComponent<BugReporterUI>()));
-        navigation.Select(entry);
-        BugReporterUI form = navigation.menu[entry].content.Single().GetComponent<BugReporterUI>();
+        BugReporterUI form = MenuScreens.Select(navigation, entry).GetComponent<BugReporterUI>();
         Assert.True(form.gameObject.activeInHierarchy);
 
         form.titleField.text = "Crash";
         form.nameField.text = "A patient tester";
         form.descriptionField.text = "The game stopped while I was placing a road.";
-        form.Send();
+        TestPlayer.ClickButton(form, "Send");
         Engine.Step();
 
         Assert.True(form.responseErrorRect.gameObject.activeSelf);

@@ -80,6 +80,9 @@ namespace ProjectAutomata.Tests
         Assert.True(popup.visible);
         Assert.Equal("Broken", popup.modName);
         Assert.False(string.IsNullOrEmpty(popup.error));
+        // Its Exit quits.
+        TestPlayer.ClickButton(popup, "Exit");
+        Assert.Equal(1, Engine.Run(5));
       }
       finally
       {

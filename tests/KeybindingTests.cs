@@ -37,19 +37,19 @@ namespace ProjectAutomata.Tests
         Assert.Equal("Space", row.buttonTexts[0].text);
 
         // The player clicks the row's first key and presses P, which the pollution overlay uses: the screen asks first.
-        row.StartRebind(0);
+        TestPlayer.ClickButton(row, "Key1");
         Assert.True(bindings.keyBindingPopup.activeSelf);
         TypeKey(KeyCode.P);
         Assert.False(bindings.keyBindingPopup.activeSelf);
         EasyDialog dialog = MainMenu.instance.dialog;
         Assert.Equal($"Already used by <b>{overlay.displayName}</b>. Bind it here as well?", dialog.messageText.text);
         Assert.Equal("Space", row.buttonTexts[0].text);
-        dialog.OnOption1Clicked();
+        MenuScreens.Answer(1);
         Assert.Equal("P", row.buttonTexts[0].text);
         Assert.Equal(KeyCode.Space, InputManager.instance.GetKey(pause, 0).keyCode);
         // Applied, the binding takes effect and is saved.
-        bindings.Apply();
-        dialog.OnOption1Clicked();
+        TestPlayer.ClickButton(screen.transform, "Apply");
+        MenuScreens.Answer(1);
         Assert.Equal(KeyCode.P, InputManager.instance.GetKey(pause, 0).keyCode);
         // The camera's zoom axis (the wheel, no key code) keeps its binding.
         var zoom = GameData.instance.GetAsset<InputButton>("ZoomAxis");

@@ -77,8 +77,7 @@ namespace ProjectAutomata.Tests
         HostStartTests.Start(600);
         // The menu's new game, its free play tab.
         NavigationMenuUI modes = MenuScreens.Open((int)MainMenu.ViewId.GAME_MODES).GetComponentInChildren<NavigationMenuUI>();
-        modes.Select(1);
-        GameObject screen = modes.menu[1].content.Single();
+        GameObject screen = MenuScreens.Select(modes, 1);
         Assert.Equal(DifficultyScreenViewModel.GameMode.FREEPLAY, screen.GetComponent<DifficultyScreenViewModel>().gameMode);
 
         // A click on the heightmap row's button ("Choose") opens its panel, which lists the folder's files; the player
@@ -87,21 +86,21 @@ namespace ProjectAutomata.Tests
         var heightmaps = screen.GetComponentInChildren<HeightmapSelectionViewModel>();
         Assert.True(heightmaps.gameObject.activeInHierarchy);
         for (int i = 0; i < 60 && heightmaps.heightmaps.Count < 3; i++) Engine.Step();
-        while (heightmaps.selectedHeightmapName != "Broken") heightmaps.NextHeightmap();
+        while (heightmaps.selectedHeightmapName != "Broken") TestPlayer.ClickButton(heightmaps, "NextHeightmap");
         for (int i = 0; i < 10; i++) Engine.Step();
 
         // Play: the screen's error dialog, in the content's language, and no game.
-        screen.GetComponent<DifficultyScreenViewModel>().Play();
+        TestPlayer.ClickButton(screen.transform, "Play");
         Engine.Step();
         EasyDialog dialog = MainMenu.instance.dialog;
         Assert.Equal("The game could not be started.", dialog.headlineText.text);
         Assert.Equal("The heightmap could not be read.", dialog.messageText.text);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-        dialog.OnOption1Clicked();
+        MenuScreens.Answer(1);
 
         // On the slope, free play starts: infinite money, no competitors; the land rises eastwards.
-        while (heightmaps.selectedHeightmapName != "Slope") heightmaps.NextHeightmap();
-        screen.GetComponent<DifficultyScreenViewModel>().Play();
+        while (heightmaps.selectedHeightmapName != "Slope") TestPlayer.ClickButton(heightmaps, "NextHeightmap");
+        TestPlayer.ClickButton(screen.transform, "Play");
         SavegameTests.WaitForGame(null);
         Assert.True(float.IsInfinity((float)MoneyManager.instance.GetBalance(Player.humanPlayer.money)));
         Assert.Equal(0, AiPlayerManager.instance.aiPlayers.count);

@@ -33,9 +33,9 @@ namespace ProjectAutomata.Tests
 
     static string ExitDialogTitle()
     {
-      MainMenu.instance.Exit();
+      MenuScreens.Click("Quit");
       string title = MainMenu.instance.dialog.headlineText.text;
-      MainMenu.instance.dialog.OnOption2Clicked();
+      MenuScreens.Answer(2);
       return title;
     }
 
@@ -65,7 +65,7 @@ namespace ProjectAutomata.Tests
         GameObject page = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Interface);
         MenuScreens.Choose(page, "Language", "Deutsch");
         Assert.Equal("en-US", I18n.instance.currentLanguage.keycode);
-        page.GetComponent<GameOptionsUI>().SyncUIToLogic();
+        TestPlayer.ClickButton(page.transform, "Apply");
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
         Assert.Equal("Beenden", ExitDialogTitle());
 
@@ -104,7 +104,7 @@ namespace ProjectAutomata.Tests
         // The player picks Deutsch and confirms: the language is loaded at once and the popup closes.
         buttons[1].GetComponent<Button>().onClick.Invoke();
         Assert.True(buttons[1].isSelected && !buttons[0].isSelected);
-        popup.popup.GetComponent<LanguageSelectionViewModel>().ConfirmSelection();
+        TestPlayer.ClickButton(popup.popup.transform, "OK");
         Assert.False(popup.popup.activeSelf);
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
 
@@ -112,7 +112,7 @@ namespace ProjectAutomata.Tests
         Assert.False(Object.FindObjectOfType<LanguageSelectionPopup>().popup.activeSelf);
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
         // The tutorial started from the menu shows the language's text for its first step.
-        MainMenu.instance.StartTutorial(0);
+        MenuScreens.Click(MainMenu.instance.tutorials[0].name);
         SavegameTests.WaitForGame(null);
         Assert.Equal("Willkommen!", Resources.FindObjectsOfTypeAll<TutorialViewModel>().Single().stepDescription);
       }

@@ -61,9 +61,7 @@ namespace ProjectAutomata.Tests
     /// <summary>The player goes back to the main menu from the pause menu and confirms.</summary>
     static MainMenu ReturnToMainMenu()
     {
-      MainMenu.instance.Show();
-      MainMenu.instance.ReturnToMainMenu();
-      MainMenu.instance.dialog.OnOption1Clicked();
+      MenuScreens.LeaveGame();
       for (int i = 0; i < 600 && !(SceneManager.GetActiveScene().name == "MainMenu" && MainMenu.instance && !MainMenu.instance.isIngame); i++)
         Engine.Step();
       Engine.Step();

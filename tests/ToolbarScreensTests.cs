@@ -117,8 +117,7 @@ namespace ProjectAutomata.Tests
           Assert.Equal(farm.GetComponent<RecipeUser>().GetProducedInRange(wheat.definition, GameDate.MIN_DATE, TimeManager.instance.today), wheat.producedAmount);
 
           // The player leaves for the main menu with the screen open.
-          MainMenu.instance.ReturnToMainMenu();
-          MainMenu.instance.dialog.OnOption1Clicked();
+          MenuScreens.LeaveGame();
           Assert.True(TestPlayer.Run(600, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
           Assert.Empty(errors);
         }
@@ -209,8 +208,7 @@ namespace ProjectAutomata.Tests
           Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
           Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>().KeepPlaying();
           TestPlayer.Run(30);
-          MainMenu.instance.ReturnToMainMenu();
-          MainMenu.instance.dialog.OnOption1Clicked();
+          MenuScreens.LeaveGame();
           Assert.True(TestPlayer.Run(600, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
           Assert.Empty(errors);
         }
