@@ -152,8 +152,7 @@ namespace Host {
       Add<CustomUpdateManager>("CustomUpdateManager");
       Transform shown = menu.mainMenuWrappedObject.transform;
       DataBinding binding = HostPanels.Bind<MainMenu>(menu.gameObject);
-      HostPanels.AddButton(shown, "Continue", menu.LoadLatestSave);
-      HostPanels.Shown<MainMenu>(binding, "canContinueLastGame", shown.Find("Continue").gameObject);
+      HostPanels.Shown<MainMenu>(binding, "canContinueLastGame", HostPanels.AddButton(shown, "Continue", menu.LoadLatestSave).gameObject);
       GameObject tutorials = Child("Tutorials", shown, true);
       for (int i = 0; i < menu.tutorials.Count; i++) {
         GameObject tutorial = Child(menu.tutorials[i].name, tutorials.transform, true);

@@ -132,11 +132,9 @@ namespace Host {
       dialog.headlineText = Add<TextMeshProUGUI>(Child("Headline", dialog.transform, true));
       dialog.messageText = Add<TextMeshProUGUI>(Child("Message", dialog.transform, true));
       // Its two buttons, each showing its text (the first: confirm; the second: cancel).
-      HostPanels.AddButton(dialog.transform, "Option1", dialog.OnOption1Clicked);
-      dialog.option1GameObject = dialog.transform.Find("Option1").gameObject;
+      dialog.option1GameObject = HostPanels.AddButton(dialog.transform, "Option1", dialog.OnOption1Clicked).gameObject;
       dialog.option1Text = Add<TextMeshProUGUI>(dialog.option1GameObject);
-      HostPanels.AddButton(dialog.transform, "Option2", dialog.OnOption2Clicked);
-      dialog.option2GameObject = dialog.transform.Find("Option2").gameObject;
+      dialog.option2GameObject = HostPanels.AddButton(dialog.transform, "Option2", dialog.OnOption2Clicked).gameObject;
       dialog.option2Text = Add<TextMeshProUGUI>(dialog.option2GameObject);
       return dialog;
     }
