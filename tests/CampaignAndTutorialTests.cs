@@ -125,7 +125,7 @@ namespace ProjectAutomata.Tests
         for (int i = 0; i < 600 && !events.IsInitialized; i++) Engine.Step();
         foreach (string worldEvent in worldEvents) events.events.Single(e => e.name == worldEvent).ToggleSelected();
       }
-      screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
+      TestPlayer.ClickButton(screen.transform, "NextCategory");
       MenuScreens.Choose(screen, "Map size", "128");
       screen.GetComponent<ScenarioEditorGenerationOptions>().StartGeneration();
       SavegameTests.WaitForGame(null);

@@ -201,7 +201,7 @@ namespace ProjectAutomata.Tests
 
       MainMenu menu = ReturnToMainMenu();
       Assert.True(menu.canContinueLastGame);
-      menu.LoadLatestSave();
+      MenuScreens.Click("Continue");
       WaitForGame(null);
       Assert.Equal(saved, Snapshot());
     }
