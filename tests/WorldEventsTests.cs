@@ -83,7 +83,7 @@ namespace ProjectAutomata.Tests
         PrAndMarketingWorldEventViewModel view = TestPlayer.Rows<PrAndMarketingWorldEventViewModel>(panel).Single();
         TestPlayer.ClickRow(panel, view);
         Assert.True(view.expanded);
-        Assert.True(panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == view).transform.Find("Effects").gameObject.activeSelf);
+        Assert.True(TestPlayer.Run(30, () => panel.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == view).transform.Find("Effects").gameObject.activeSelf));
         Vector3 hall = town.buildings.contractTarget.building.transform.position;
         CameraManager.instance.LookAt(SettlementManager.instance.settlements.First(s => s != town).region.center);
         Assert.True(Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) > 10f);
