@@ -168,7 +168,7 @@ namespace ProjectAutomata.Tests
           // The game offers to restart, in the content's language; the player closes it and starts it again.
           Assert.Equal("Scenario exported", editor.dialog.headlineText.text);
           Assert.Equal("Restart", editor.dialog.option1Text.text);
-          editor.dialog.OnOption2Clicked();
+          TestPlayer.ClickButton(editor.dialog, "Option2");
         });
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "desc.json")));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.json")));

@@ -86,7 +86,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(new[] { "Willkommen!", "Schmutz!", "Roh" }, Texts());
         page = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Interface);
         MenuScreens.Choose(page, "Language", "English");
-        page.GetComponent<GameOptionsUI>().SyncUIToLogic();
+        TestPlayer.ClickButton(page.transform, "Apply");
         Assert.Equal(new[] { "Welcome! Press Next to begin.", "Let's look at the map's pollution.", "Raw" }, Texts());
       }
       finally
