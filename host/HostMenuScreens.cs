@@ -58,15 +58,18 @@ namespace Host {
       objectives.viewModelPrefab = Expandable<ScenarioObjectivesListViewUI>("ObjectivesList");
       objectives.viewModelPrefab.moneyObjectiveCategory = GameData.instance.GetAsset<ScenarioCategory>("Money");
       objectives.viewModelPrefab.productCateogry = GameData.instance.GetAsset<ScenarioCategory>("Products");
+      ObjectiveRows(objectives.viewModelPrefab);
       SerializedData.Set(objectives, "_buttonText", "Choose");
       list.objectives = objectives;
       var events = HostNewGame.Option(HostAssets.Create<ScenarioOptionEvents>("Events"), "Events", scenario);
       events.viewModelPrefab = Expandable<ScenarioEventsListViewUI>("EventsList");
       events.viewModelPrefab.eventDifficultyOption = list.eventDifficulty;
+      EventRows(events.viewModelPrefab);
       SerializedData.Set(events, "_buttonText", "Choose");
       list.events = events;
       var buildings = HostNewGame.Option(HostAssets.Create<ScenarioOptionBuildings>("Buildings"), "Restricted buildings", scenario);
       buildings.viewModelPrefab = Expandable<ValueMaskListViewUIBuildings>("BuildingsList");
+      BuildingRows(buildings.viewModelPrefab);
       SerializedData.Set(buildings, "_buttonText", "Choose");
       list.buildings = buildings;
       list.techTree = OnOff("TechTree", "Tech tree", scenario, 1);
@@ -127,6 +130,7 @@ namespace Host {
       ScenarioEditorGenerationOptions editor = ScenarioEditor(shown, menu.dialog, general);
       GameObject mods = Child("ModManager", shown, false);
       Add<ModManagerViewModel>(mods)._mainNavigation = menu.mainNavigation;
+      ModManager(mods.GetComponent<ModManagerViewModel>());
       // The menu's buttons, in the order of MainMenu.ViewId.
       menu.mainNavigation.menu = new[] {
         Entry(newGame, true), Entry(scenarios, true), Entry(editor.gameObject, true), Entry(options, false),
@@ -148,10 +152,11 @@ namespace Host {
     /// menu's Escape, which closes the dialog, then goes back to the new-game screen and its career tab, then asks to quit.
     /// </summary>
     private static void MenuButtons(MainMenu menu, NavigationMenuUI newGameTabs) {
-      // The data bindings' updates, in the menu and on into the game.
-      Add<CustomUpdateManager>("CustomUpdateManager");
+      // The menu's state, which the buttons read while the menu is shown (in a game, once it is shown again, through the
+      // scene's CustomUpdateManager).
       Transform shown = menu.mainMenuWrappedObject.transform;
-      DataBinding binding = HostPanels.Bind<MainMenu>(menu.gameObject);
+      DataBinding binding = HostPanels.Bind<MainMenu>(shown.gameObject);
+      shown.GetComponent<DataBindingGameObjectRoot>().context = menu.gameObject;
       HostPanels.Shown<MainMenu>(binding, "canContinueLastGame", HostPanels.AddButton(shown, "Continue", menu.LoadLatestSave).gameObject);
       GameObject tutorials = Child("Tutorials", shown, true);
       for (int i = 0; i < menu.tutorials.Count; i++) {
@@ -262,6 +267,7 @@ namespace Host {
       editor.generalLocalizations = general;
       SerializedData.Set(editor, "_optionsUi", options);
       SerializedData.Set(editor, "_options", HostNewGame.options);
+      ScenarioEditorButtons(editor);
       return editor;
     }
 
