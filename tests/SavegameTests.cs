@@ -98,8 +98,7 @@ namespace ProjectAutomata.Tests
       // The player looks at a town from above (the top-down camera's key), with the pollution overlay shown.
       CameraManager.instance.ActivateMode(CameraModeType.TOPDOWN);
       CameraManager.instance.LookAt(SettlementManager.instance.settlements.Last().region.center);
-      var layers = Object.FindObjectOfType<MapLayersUI>();
-      layers.overlays.Single(o => o.overlay.id == "pollution").Toggle();
+      TestPlayer.Overlay("pollution");
       // The player names the world in the HUD's field.
       var worldName = Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>();
       worldName.text = "Green valley";
@@ -138,7 +137,7 @@ namespace ProjectAutomata.Tests
       Assert.Contains(saved, l => l.StartsWith("loan " + Player.humanPlayer.id));
       // The other overlays work as well: the traffic overlay fades in.
       MapLayersUI.MapOverlay traffic = Object.FindObjectOfType<MapLayersUI>().overlays.Single(o => o.overlay.id == "traffic");
-      traffic.Toggle();
+      TestPlayer.Overlay("traffic");
       for (int i = 0; i < 60; i++) Engine.Step();
       Assert.True(traffic.visible);
       Assert.False(((MapOverlayBase)traffic.overlay).isFading);
