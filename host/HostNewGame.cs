@@ -105,7 +105,7 @@ namespace Host {
     }
 
     /// <summary>
-    /// The new game's view (MainMenu.ViewId.GAME_MODES), under the menu and closed until the player opens it: a tab per
+    /// The new game's view (MainMenu.ViewId.GAME_MODES), under the menu and shown as it opens (the main navigation's first screen): a tab per
     /// game mode, career (the first) and free play, each the screen of its mode.
     /// </summary>
     public static GameObject Screens(Transform menu, EasyDialog dialog) {
