@@ -49,7 +49,11 @@ namespace Host {
         screen.isVisible = true;
         BudgetEntriesViewModel entries = Add<BudgetEntriesViewModel>(Child("Entries", screen.transform, true));
         GameObject collection = HostPanels.List(entries.transform, "Collections", HostPanels.Bind<BudgetEntriesViewModel>(entries.gameObject), "entries");
-        Clicked(HostPanels.List(collection.transform, "Entries", collection.GetComponent<DataBindingListElement>(), "entries"));
+        GameObject entry = HostPanels.List(collection.transform, "Entries", collection.GetComponent<DataBindingListElement>(), "entries");
+        Clicked(entry);
+        // Hovered, a row marks its line on the graph.
+        HostPanels.Hover(entry, entry.GetComponent<DataBindingListElement>(), "ToggleHover");
+        HostPanels.AddButton(screen.transform, "Hide", screen.Hide);
 
         var area = GraphRect("Graph", screen.transform);
         BudgetGraphViewModel graph = Add<BudgetGraphViewModel>(area);

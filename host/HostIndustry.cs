@@ -66,6 +66,35 @@ namespace Host {
       // Each list shows while the panel says its popup is visible, and then runs its own refresh.
       HostPanels.Shown<DestinationsPanelViewModel>(panel, "destinationSelectionPopupVisible", viewModel.destinationSelectionUi.gameObject);
       HostPanels.Shown<DestinationsPanelViewModel>(panel, "warehouseSelectionPopupVisible", viewModel.warehouseSelectionUI.gameObject);
+      // The lists' rows: a group each, whose click selects it, with its buildings, a row each whose click picks it (the
+      // slot's destination, or the warehouse) and whose button looks at it; hovered, a row shows the line to it. Each list
+      // sorts by the distance from the tab's building, which it leaves out.
+      foreach (BuildingOverviewUI list in new[] { viewModel.destinationSelectionUi, viewModel.warehouseSelectionUI }) {
+        UI.DataBindings.DataBinding picker = HostPanels.Bind<BuildingOverviewUI>(list.gameObject);
+        HostPanels.Leaf(panel, "building", list, "contextBuilding");
+        GameObject group = HostPanels.List(list.transform, "Groups", picker, "groups");
+        var groupRow = group.GetComponent<UI.DataBindings.DataBindingListElement>();
+        HostPanels.Click(group, picker, "SelectGroup", groupRow);
+        GameObject building = HostPanels.List(group.transform, "Buildings", groupRow, "buildings");
+        var buildingRow = building.GetComponent<UI.DataBindings.DataBindingListElement>();
+        HostPanels.Click(building, panel, list == viewModel.destinationSelectionUi ? "SelectDestination" : "SelectWarehouse", buildingRow, "building");
+        HostPanels.Click(Child<RectTransform>("LookAtBuilding", building.transform).gameObject, picker, "LookAtBuilding", buildingRow, "building");
+        HostPanels.Leaf(buildingRow, "building", building.AddComponent<UI.ShowDestinationLineOnHover>(), "building");
+      }
+      // The tab's buttons, each shown while it applies: manual destinations or automatic delivery to a warehouse, the
+      // nearest warehouse or one picked from the warehouses list, the pulls' cycles, the cancel of a pick; and the
+      // automatic deliveries that the building's production predicts, a row each with a button that looks at the warehouse.
+      (UnityEngine.Events.UnityAction action, string shown)[] buttons = {
+        (viewModel.ToggleAutoWarehouseMode, "canUseAutoWarehouseMode"), (viewModel.ToggleAutoPushTargetMode, "canUseAutoPushTargetMode"),
+        (viewModel.BeginWarehouseSelection, "canUseAutoPushTargetMode"), (viewModel.IncrementAwhCycles, "hasCycles"),
+        (viewModel.DecrementAwhCycles, "hasCycles"), (viewModel.CancelSelection, "anyPopupVisible")
+      };
+      foreach ((UnityEngine.Events.UnityAction action, string shown) in buttons) {
+        HostPanels.AddButton(destinations.transform, action.Method.Name, action);
+        HostPanels.Shown<DestinationsPanelViewModel>(panel, shown, destinations.transform.Find(action.Method.Name).gameObject);
+      }
+      GameObject delivery = HostPanels.List(destinations.transform, "AutoDeliveries", panel, "autoWhDispatches");
+      HostPanels.Click(Child<RectTransform>("LookAtDestination", delivery.transform).gameObject, delivery.GetComponent<UI.DataBindings.DataBindingListElement>(), "LookAtDestination");
       Resources.Add("HostPrefabs/DestinationsPanel", destinations);
       return new Object[] { destinations };
     }
@@ -83,9 +112,27 @@ namespace Host {
       panel.content = (RectTransform)Child<RectTransform>("Content", go.transform).transform;
       panel.contentAnimation = go.AddComponent<AnimationSet>();
       HostScenes.BuildingPanelButtons(panel);
+      TitleBar(panel);
       Resources.Add("HostPrefabs/BuildingPanel", go);
       go.SetActive(true);
       return window;
+    }
+
+    /// <summary>
+    /// The window's title bar (a prefab's, so each copy calls its own panel): the tab strip, a tab for each module that
+    /// fits the building, whose click shows it; and the window's buttons: turn the building on or off and mute its
+    /// notifications (each shown while the player may), pin, minimize, the selected tab's help, look at the building, close.
+    /// </summary>
+    private static void TitleBar(BuildingPanelViewModel panel) {
+      Transform bar = Child<RectTransform>("TitleBar", panel.transform).transform;
+      UI.DataBindings.DataBinding binding = HostPanels.Bind<BuildingPanelViewModel>(bar.gameObject);
+      bar.GetComponent<UI.DataBindings.DataBindingGameObjectRoot>().context = panel.gameObject;
+      GameObject tab = HostPanels.List(bar, "Tabs", binding, "tabs");
+      HostPanels.Click(tab, binding, "SelectTab", tab.GetComponent<UI.DataBindings.DataBindingListElement>(), null, typeof(BuildingPanelTabViewModel));
+      UnityEngine.Events.UnityAction[] buttons = { panel.ToggleBuilding, panel.ToggleNotifications, panel.TogglePin, panel.ToggleMinimized, panel.ShowTabHelp, panel.LookAtBuilding, panel.Close };
+      foreach (UnityEngine.Events.UnityAction button in buttons) HostPanels.AddButton(bar, button.Method.Name, button);
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleBuilding", bar.Find("ToggleBuilding").gameObject);
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleNotifications", bar.Find("ToggleNotifications").gameObject);
     }
 
     /// <summary>Completes the buildings of the content folder with what their component models don't set.</summary>

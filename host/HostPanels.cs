@@ -28,6 +28,11 @@ namespace Host {
       GameObject efficiency = Content("EfficiencyPanel");
       efficiency.AddComponent<BuildingPanelModuleViewModel>();
       Leaf(Bind<BuildingPanelModuleViewModel>(efficiency), "building", efficiency.AddComponent<BuildingEfficiencyViewModel>(), "building");
+      // Its levels, a row each whose click sets the building's efficiency, and its help.
+      DataBinding levels = Bind<BuildingEfficiencyViewModel>(efficiency);
+      GameObject level = List(efficiency.transform, "Values", levels, "values");
+      Click(level, level.GetComponent<DataBindingListElement>(), "Select");
+      AddButton(efficiency.transform, "ShowHelp", efficiency.GetComponent<BuildingEfficiencyViewModel>().ShowHelp);
 
       // The recipe tab: what the building makes, and its button that adds a module (a farm's field), wired as the
       // prefab wires it.
@@ -35,6 +40,7 @@ namespace Host {
       var recipeView = recipe.AddComponent<RecipeUserUIView>();
       AddButton(recipe.transform, "AddModule", recipeView.AddModule);
       HostScenes.RecipeTabProduct(recipe);
+      RecipeList(recipe);
 
       // The depots tab: a button for each depot, whose click starts building it.
       GameObject depots = Content("DepotsPanel");
@@ -42,8 +48,21 @@ namespace Host {
       GameObject depot = List(depots.transform, "Buttons", Bind<MultiModuleOwnerButtonsViewModel>(depots), "modulePrefabs");
       Click(depot, depot.GetComponent<DataBindingListElement>(), "Build");
 
+      // The region tab: the region's deposits (a click looks at the next site of one), its permit's auction (the auction
+      // panel while one runs), the offer for a competitor's region (not while the region's cooldown runs) and the
+      // scenario editor's grant, each button shown while the tab offers it.
       GameObject region = Content("RegionPanel");
-      region.AddComponent<RegionTabViewModel>();
+      RegionTabViewModel regionTab = region.AddComponent<RegionTabViewModel>();
+      DataBinding regionBinding = Bind<RegionTabViewModel>(region);
+      GameObject resource = List(region.transform, "Resources", regionBinding, "availableResources");
+      Click(resource, regionBinding, "LookAtResource", resource.GetComponent<DataBindingListElement>());
+      Shown<RegionTabViewModel>(regionBinding, "startAuctionUiVisible", Button(region.transform, "AuctionPermit", regionTab.AuctionPermit));
+      Shown<RegionTabViewModel>(regionBinding, "permitAlreadyAuctionedUiVisible", Button(region.transform, "OpenAuction", regionTab.OpenAuction));
+      GameObject purchase = HostIndustry.Child<RectTransform>("Purchase", region.transform).gameObject;
+      Shown<RegionTabViewModel>(regionBinding, "purchasePermitUiVisible", purchase);
+      Shown<RegionTabViewModel>(regionBinding, "purchasePermitCooldownUiVisible", Button(purchase.transform, "MakePermitPurchaseOffer", regionTab.MakePermitPurchaseOffer))
+        .switchEnableDisable = true;
+      Shown<RegionTabViewModel>(regionBinding, "scenarioEditCanAcquirePermit", Button(region.transform, "GivePermitToActivePlayer", regionTab.GivePermitToActivePlayer));
 
       // The advancement tab: its contracts (a click shows one; each paid off with its button), the shops the town may
       // build next (a click picks one), and its buttons that hide the contract shown and cancel the advancement.
@@ -61,13 +80,20 @@ namespace Host {
       // with their contracts) and a town hall's (the town's contract on offer).
       GameObject contracts = Content("ContractsPanel");
       contracts.AddComponent<PlayerContractsUIView>();
-      List(contracts.transform, "Contracts", Bind<PlayerContractsUIView>(contracts), "contracts");
+      GameObject delivery = List(contracts.transform, "Contracts", Bind<PlayerContractsUIView>(contracts), "contracts");
+      Click(delivery, delivery.GetComponent<DataBindingListElement>(), "OpenBuildingPanelOnClick");
       GameObject advancements = HostIndustry.Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
       GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
       Buttons(town.transform, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
       GameObject townContract = List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
       Buttons(townContract.transform, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
-      Content("TownContractsPanel").AddComponent<SettlementContractsUIView>();
+      // A town hall's: the town's contract on offer, accepted or rejected with its buttons while no contract runs.
+      GameObject offer = Content("TownContractsPanel");
+      SettlementContractsUIView townContracts = offer.AddComponent<SettlementContractsUIView>();
+      GameObject answer = HostIndustry.Child<RectTransform>("Offer", offer.transform).gameObject;
+      Shown<SettlementContractsUIView>(Bind<SettlementContractsUIView>(offer), "hasContract", answer).switchEnableDisable = true;
+      AddButton(answer.transform, "AcceptContract", townContracts.AcceptContract);
+      AddButton(answer.transform, "RejectContract", townContracts.RejectContract);
 
       // The destinations tab's slots, a row each: the product picked for it and the depots it may be sent from (a click
       // picks one), with its buttons.
@@ -83,8 +109,42 @@ namespace Host {
       GameObject source = List(row.transform, "Sources", slotView, "sources");
       Click(source, slotView, "SetSourcePrefab", source.GetComponent<DataBindingListElement>(), "sourcePrefab");
       Buttons(row.transform, slotView, "Clear", "LookAtDestination", "ToggleTemplatePause", "ToggleFillVehicles", "ToggleAutoMaxAmount");
+      // Its button that pops up the list to pick its destination from, its product picked from those the building sends
+      // (a click each), the most the destination takes and the least kept at the building, stepped by one with their
+      // buttons or typed in their fields.
+      Click(HostIndustry.Child<RectTransform>("BeginDestinationSelection", row.transform).gameObject, tab, "BeginDestinationSelection", row.GetComponent<DataBindingListElement>());
+      GameObject outgoing = List(row.transform, "Products", slotView, "outgoingProducts");
+      Click(outgoing, slotView, "SetProduct", outgoing.GetComponent<DataBindingListElement>());
+      var one = row.AddComponent<UI.DataBindings.Variables.DataBindingIntVariable>();
+      one.value = 1;
+      foreach (string step in new[] { "IncrementMaxAmount", "DecrementMaxAmount", "IncrementMinAmount", "DecrementMinAmount" })
+        Click(HostIndustry.Child<RectTransform>(step, row.transform).gameObject, slotView, step, one, "value");
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<TMPro.TMP_InputField>("MaxAmount", row.transform).onEndEdit, slot.SetMaxAmount);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<TMPro.TMP_InputField>("MinAmount", row.transform).onEndEdit, slot.SetMinAmount);
       return new Object[] { efficiency, recipe, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") }
         .Concat(TradeTabs());
+    }
+
+    /// <summary>
+    /// The recipe tab's recipes (UIRecipeListBinding, which a data binding hands the tab's building): a row each, whose
+    /// click sets the building's recipe, asking first in its popup while the building stores goods; and the recipe set,
+    /// with a button for each ingredient that opens it in the recipe book.
+    /// </summary>
+    private static void RecipeList(GameObject tab) {
+      DataBinding building = Bind<RecipeUserUIView>(tab);
+      UIRecipeListBinding recipes = HostIndustry.Child<UIRecipeListBinding>("Recipes", tab.transform);
+      Leaf(building, "building", recipes, "building");
+      recipes.recipeViewHelper = HostIndustry.Child<RecipeUIViewHelper>("Recipe", recipes.transform);
+      Leaf(building, "building", recipes.recipeViewHelper, "building");
+      DataBinding recipe = Bind<RecipeUIViewHelper>(recipes.recipeViewHelper.gameObject);
+      foreach (string ingredient in new[] { "ingredient1", "ingredient2", "ingredient3" })
+        Click(HostIndustry.Child<RectTransform>(ingredient, recipe.transform).gameObject, recipe, "OpenRecipeBook", recipe, ingredient);
+      recipes.setRecipePopup = HostIndustry.Child<RectTransform>("SetRecipePopup", recipes.transform).gameObject;
+      recipes.setRecipePopup.SetActive(false);
+      AddButton(recipes.setRecipePopup.transform, "SetRecipeFromPopup", recipes.SetRecipeFromPopup);
+      DataBinding list = Bind<UIRecipeListBinding>(recipes.gameObject);
+      GameObject entry = List(recipes.transform, "Entries", list, "recipes");
+      Click(entry, list, "SetRecipe", entry.GetComponent<DataBindingListElement>(), "recipe");
     }
 
     /// <summary>Completes the content folder's objects that the tabs and budget screens need with what their models don't set.</summary>
@@ -131,7 +191,7 @@ namespace Host {
     internal static DataBindingToggleLeaf Shown<T>(DataBinding binding, string member, GameObject target) {
       var leaf = binding.gameObject.AddComponent<DataBindingToggleLeaf>();
       leaf.dataBinding = binding;
-      leaf.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(T).GetProperty(member));
+      leaf.targetField = Member(typeof(T), member);
       leaf.enableDisableTarget = target;
       return leaf;
     }
@@ -139,6 +199,23 @@ namespace Host {
     /// <summary>A button under the parent whose click calls the action, as the prefab wires it.</summary>
     internal static void AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action) =>
       UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<UnityEngine.UI.Button>(name, parent).onClick, action);
+
+    /// <summary>A button under the parent whose click calls the action (AddButton's); returns its object.</summary>
+    private static GameObject Button(Transform parent, string name, UnityEngine.Events.UnityAction action) {
+      AddButton(parent, name, action);
+      return parent.Find(name).gameObject;
+    }
+
+    /// <summary>The pointer's entering and leaving the object each call the method of what the binding holds (a hover's toggle).</summary>
+    internal static void Hover(GameObject go, DataBinding target, string method) {
+      var invoker = go.AddComponent<DataBindingInvoker>();
+      invoker.targetBinding = target;
+      invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
+      invoker.argumentLeaves = new DataBindingInvoker.ArgumentLeaf[0];
+      var hover = go.AddComponent<MouseEnterExitEventTrigger>();
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.onEnter, invoker.Invoke);
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.onExit, invoker.Invoke);
+    }
 
     /// <summary>
     /// The object's click (its button's) calls the method of what the target binding holds, with the member of what the

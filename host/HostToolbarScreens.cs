@@ -87,6 +87,8 @@ namespace Host {
         HostPanels.Buttons(collection.transform, collectionBinding,
           collectionBinding.targetType.type.GetMethods().Where(m => m.Name.StartsWith("OrderBy")).Select(m => m.Name).ToArray());
         GameObject row = HostPanels.List(collection.transform, "Rows", collectionBinding, "views");
+        // A product's row opens the product in the recipe book.
+        if (prefix == "Product") HostPanels.Click(row, row.GetComponent<DataBindingListElement>(), "OpenRecipeBook");
         if (prefix != "Building") continue;
         // The buildings' switches: all of a collection's, and a row's building.
         HostPanels.Buttons(collection.transform, collectionBinding, "ToggleAll", "EnableAll", "DisableAll");

@@ -62,6 +62,9 @@ namespace Host {
       foreach (GameObject row in new[] { category, building }) HostPanels.Click(row, binding, "ToggleCategory", row.GetComponent<DataBindingListElement>());
       GameObject products = HostPanels.List(building.transform, "Products", building.GetComponent<DataBindingListElement>(), "products");
       HostPanels.Click(products, binding, "SelectProduct", products.GetComponent<DataBindingListElement>(), null, typeof(RecipeBookUI.Product));
+      // Under a product, the recipes that use it: a click shows them in the book.
+      GameObject usedIn = HostPanels.List(products.transform, "UsedIn", products.GetComponent<DataBindingListElement>(), "usedInRecipes");
+      HostPanels.Click(usedIn, binding, "SelectProductReverse", products.GetComponent<DataBindingListElement>());
       GameObject result = HostPanels.List(go.transform, "SearchResults", binding, "searchResults");
       HostPanels.Click(result, binding, "SelectProduct", result.GetComponent<DataBindingListElement>(), "product", typeof(RecipeBookUI.Product));
 

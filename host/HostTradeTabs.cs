@@ -43,6 +43,15 @@ namespace Host {
       DataBinding settlement = Bind<SettlementUiViewModel>(town);
       List(town.transform, "WantedGoods", settlement, "seekedProduct");
       Shown<SettlementUiViewModel>(settlement, "isPrAndMarketingEventActive", HostIndustry.Child<RectTransform>("Event", town.transform).gameObject);
+      // Its shops (a click looks at one), the goods it plans to make, and the scenario editor's types of town, shown
+      // while the town may be edited (a click respawns it as one).
+      GameObject townShop = List(town.transform, "Shops", settlement, "shops");
+      Click(townShop, settlement, "CameraLookAt", townShop.GetComponent<DataBindingListElement>());
+      List(town.transform, "PlannedProduction", settlement, "plannedProduction");
+      GameObject types = HostIndustry.Child<RectTransform>("Types", town.transform).gameObject;
+      GameObject type = List(types.transform, "Types", settlement, "settlementTypes");
+      Click(type, type.GetComponent<DataBindingListElement>(), "Select");
+      Shown<SettlementUiViewModel>(settlement, "canEdit", types);
 
       // The dispatch tab: the clients that bring goods to the warehouse and those that take them, by category, a row
       // each whose click turns its dispatch on or off (hovered, it shows the transport's line on the map); the takers'
@@ -59,6 +68,10 @@ namespace Host {
         GameObject row = List(category.transform, "Dispatches", category.GetComponent<DataBindingListElement>(), "dispatches");
         var dispatchRow = row.GetComponent<DataBindingListElement>();
         Click(row, dispatchRow, "ToggleDispatch");
+        // A category's button folds its rows away or shows them; a row's button looks at the client.
+        Click(HostIndustry.Child<RectTransform>("ToggleExpanded", category.transform).gameObject, category.GetComponent<DataBindingListElement>(), "ToggleExpanded");
+        Shown<WarehouseDispatchCategoryViewModel>(category.GetComponent<DataBindingListElement>(), "expanded", row.transform.parent.gameObject);
+        Click(HostIndustry.Child<RectTransform>("LookAtDestination", row.transform).gameObject, dispatchRow, "LookAtDestination");
         Leaf(dispatchRow, null, row.AddComponent<ShowTransportLineOnHover>(), "warehouseDispatchViewModel");
         AddButton(clients.transform, "EnableAll", clients.EnableAll);
         AddButton(clients.transform, "DisableAll", clients.DisableAll);

@@ -14,9 +14,7 @@ namespace ProjectAutomata.Tests
     /// </summary>
     private static ManualDestinationSlotViewModel SlotRow(Building origin, Building destination, ProductDefinition product)
     {
-      ManualDestinationSlotViewModel row = PlayedGame.SlotRow(origin, PlayedGame.SendTo(origin, destination));
-      row.SetProduct(product);
-      return row;
+      return PlayedGame.SlotRow(origin, PlayedGame.SendTo(origin, destination, product));
     }
 
     [Fact]

@@ -143,11 +143,7 @@ namespace ProjectAutomata.Tests
         mine.storage.Put(contract.product, contract.amount);
 
         // The destinations tab lists the town hall among the places that take the mine's ore, for the contract.
-        var tab = PlayedGame.OpenTab(mine, "Destinations").GetComponent<DestinationsPanelViewModel>();
-        tab.BeginDestinationSelection(tab.slots[0]);
-        Assert.True(TestPlayer.Run(120, () => tab.destinationSelectionUi.groups.SelectMany(g => g.buildings).Any(b => b.building == hall)));
-        tab.SelectDestination(hall);
-        Assert.Same(contract.product, tab.slots[0].product);
+        Assert.Same(contract.product, PlayedGame.SendTo(mine, hall).product);
 
         // The mine's trucks carry the ore to the town hall, and the town pays the reward once it is all there.
         Assert.True(CompanyGame.Until(() => contract.fulfilled, 20));

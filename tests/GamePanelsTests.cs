@@ -26,7 +26,7 @@ namespace ProjectAutomata.Tests
         Assert.Same(region, tab.region);
         Assert.Equal(Currency.ToString(PermitManager.instance.GetPermitCost(region, permit)), tab.regionWorth);
         Assert.True(tab.startAuctionUiVisible);
-        tab.AuctionPermit();
+        TestPlayer.ClickButton(tab, "AuctionPermit");
 
         Assert.True(AuctionsManager.instance.HasPermitAuction(region, permit));
         Assert.True(tab.permitAlreadyAuctionedUiVisible);

@@ -65,19 +65,19 @@ namespace ProjectAutomata.Tests
         farm.storage.Put(wheat, 8);
         double money = MoneyManager.instance.GetBalance(Player.humanPlayer.money);
 
-        // A town's house takes no goods: picking it leaves the slot as it was.
-        var tab = PlayedGame.OpenTab(farm, "Destinations").GetComponent<DestinationsPanelViewModel>();
+        GameObject content = PlayedGame.OpenTab(farm, "Destinations");
+        var tab = content.GetComponent<DestinationsPanelViewModel>();
         // The farm, a warehouse client in the warehouse's range, starts in auto mode: the player switches to manual.
         Assert.True(tab.isAutoWarehouseModeActive);
-        tab.ToggleAutoWarehouseMode();
-        tab.BeginDestinationSelection(tab.slots[0]);
-        // The destinations list pops up, its own refresh listing what takes wheat.
-        TestPlayer.Run(20);
-        Assert.True(tab.destinationSelectionUi.gameObject.activeInHierarchy);
-        Assert.Contains(tab.destinationSelectionUi.groups.SelectMany(g => g.buildings), b => b.building == remote);
-        tab.SelectDestination(BuildingManager.instance.buildingsList.First(b => !b.logistics));
-        Assert.Null(tab.slots[0].destination);
-        tab.SelectDestination(remote);
+        TestPlayer.ClickButton(content.transform, "ToggleAutoWarehouseMode");
+        Assert.True(tab.isManualModeActive);
+        TestPlayer.ClickRow(content.transform, tab.slots[0], "BeginDestinationSelection");
+        // The destinations list pops up, its own refresh listing what takes wheat; a town's house, which takes no
+        // goods, is not in it.
+        BuildingOverviewUI.BuildingViewModel[] Rows() => TestPlayer.Rows<BuildingOverviewUI.BuildingViewModel>(tab.destinationSelectionUi);
+        Assert.True(TestPlayer.Run(100, () => Rows().Any(b => b.building == remote)));
+        Assert.DoesNotContain(Rows(), b => !b.building.logistics);
+        TestPlayer.ClickRow(tab.destinationSelectionUi, Rows().First(b => b.building == remote));
         Assert.Same(remote.logistics, tab.slots[0].destination);
         TestPlayer.Run(20);
         Assert.False(tab.destinationSelectionUi.gameObject.activeSelf);
@@ -115,6 +115,81 @@ namespace ProjectAutomata.Tests
         Assert.Equal(8, warehouse.storage.Count(wheat));
         Assert.Equal(0, farm.storage.Count(wheat));
         Assert.True(PlayedGame.Expenses("TransportRoutes", start) > 0);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void AMillInAutomaticWarehouseDeliverySendsItsFlourToTheWarehousePickedInItsPanelNotTheNearest()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var flour = PlayedGame.Asset<ProductDefinition>("Flour");
+        Building mill = PlayedGame.Place("Mill", SettlementManager.instance.settlements.First().region.center);
+        GameObject content = PlayedGame.OpenTab(mill, "Destinations");
+        var tab = content.GetComponent<DestinationsPanelViewModel>();
+        Building[] warehouses = { PlayedGame.Place("Warehouse", mill.tile), PlayedGame.Place("Warehouse", mill.tile) };
+        // The mill, a warehouse client, delivers to a warehouse by itself, the nearest unless the player picks one.
+        Assert.True(tab.isAutoWarehouseModeActive);
+
+        // The warehouses list pops up with the warehouses in the mill's range; the player picks the farther one.
+        Building picked = warehouses.Single(w => w.GetComponent<Warehouse>() != tab.client.closestWarehouse);
+        Assert.True(TestPlayer.Run(100, () => content.transform.Find("BeginWarehouseSelection").gameObject.activeSelf));
+        TestPlayer.ClickButton(content.transform, "BeginWarehouseSelection");
+        BuildingOverviewUI.BuildingViewModel[] Rows() => TestPlayer.Rows<BuildingOverviewUI.BuildingViewModel>(tab.warehouseSelectionUI);
+        Assert.True(TestPlayer.Run(100, () => Rows().Length == 2));
+        TestPlayer.ClickRow(tab.warehouseSelectionUI, Rows().Single(r => r.building == picked));
+        Assert.Same(picked.GetComponent<Warehouse>(), tab.client.warehouse);
+
+        mill.storage.Put(flour, 6, Player.humanPlayer);
+        for (int day = 0; day < 20 && picked.storage.Count(flour) < 6; day++) PlayedGame.RunDays(1);
+        Assert.Equal(6, picked.storage.Count(flour));
+        Assert.Equal(0, warehouses.Single(w => w != picked).storage.Count(flour));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ASlotKeepsTheLeastTypedForItAtTheBuildingAndSendsNoMoreThanTheMostTypedForTheDestination()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        int town = SettlementManager.instance.settlements.First().region.center;
+        Building farm = PlayedGame.Place("WheatFarm", town);
+        Building warehouse = PlayedGame.Place("Warehouse", farm.tile);
+        farm.storage.Put(wheat, 8);
+        // Only the slot sends the farm's wheat: the player switches the farm from automatic warehouse delivery.
+        GameObject content = PlayedGame.OpenTab(farm, "Destinations");
+        TestPlayer.ClickButton(content.transform, "ToggleAutoWarehouseMode");
+        Assert.True(content.GetComponent<DestinationsPanelViewModel>().isManualModeActive);
+        ManualDestinationSlot slot = PlayedGame.SendTo(farm, warehouse);
+        ManualDestinationSlotViewModel row = PlayedGame.SlotRow(farm, slot);
+        void Type(string field, string text) => row.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == field).onEndEdit.Invoke(text);
+        void Until(int amount) { for (int day = 0; day < 20 && warehouse.storage.Count(wheat) < amount; day++) PlayedGame.RunDays(1); }
+
+        // Five of the eight stay at the farm.
+        Type("MinAmount", "5");
+        Until(3);
+        PlayedGame.RunDays(3);
+        Assert.Equal(3, warehouse.storage.Count(wheat));
+        Assert.Equal(5, farm.storage.Count(wheat));
+
+        // The warehouse takes four at most, and the farm keeps none.
+        Type("MaxAmount", "4");
+        Type("MinAmount", "0");
+        Until(4);
+        PlayedGame.RunDays(3);
+        Assert.Equal(4, warehouse.storage.Count(wheat));
+        Assert.Equal(4, farm.storage.Count(wheat));
       }
       finally
       {

@@ -82,23 +82,39 @@ namespace ProjectAutomata.Tests
       return building;
     }
 
-    /// <summary>Clicks a building and returns the window that opens, its tab of the given name selected.</summary>
+    /// <summary>Clicks a building, then the tab of the given name on the tab strip of the window that opens; returns the tab's content.</summary>
     internal static GameObject OpenTab(Building building, string tabName)
     {
       var opener = building.GetComponent<OpenContextBasedUIOnClick>();
       opener.Open();
       var panel = opener.alreadyExistingUI.GetComponent<BuildingPanelViewModel>();
-      return panel.SelectModule(panel.tabs.Single(t => t.name == tabName).module);
+      BuildingPanelTabViewModel Tab() => TestPlayer.Rows<BuildingPanelTabViewModel>(panel).SingleOrDefault(t => t.name == tabName);
+      Xunit.Assert.True(TestPlayer.Run(100, () => Tab() != null));
+      TestPlayer.ClickRow(panel, Tab());
+      return panel.content.GetComponentsInChildren<BuildingPanelModule>().Single().gameObject;
     }
 
-    /// <summary>In the building's destinations tab, picks the destination of its first free slot from the list.</summary>
-    internal static ManualDestinationSlot SendTo(Building origin, Building destination)
+    /// <summary>
+    /// In the building's destinations tab, the button of its first free slot pops up the list of destinations, and the
+    /// destination's row there is clicked (first the slot's product, if one is given, among its row's products).
+    /// </summary>
+    internal static ManualDestinationSlot SendTo(Building origin, Building destination, ProductDefinition product = null)
     {
-      var tab = OpenTab(origin, "Destinations").GetComponent<DestinationsPanelViewModel>();
-      ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
-      tab.BeginDestinationSelection(slot);
-      Engine.Step();
-      tab.SelectDestination(destination);
+      GameObject tab = OpenTab(origin, "Destinations");
+      var panel = tab.GetComponent<DestinationsPanelViewModel>();
+      ManualDestinationSlot slot = panel.slots.First(s => !s.destination);
+      Xunit.Assert.True(TestPlayer.Run(100, () => TestPlayer.Rows<ManualDestinationSlot>(tab.transform).Contains(slot)));
+      if (product != null)
+      {
+        var row = tab.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().Single(r => r.cachedObject == slot);
+        Xunit.Assert.True(TestPlayer.Run(100, () => TestPlayer.Rows<ProductDefinition>(row).Contains(product)));
+        TestPlayer.ClickRow(row, product);
+      }
+      TestPlayer.ClickRow(tab.transform, slot, "BeginDestinationSelection");
+      BuildingOverviewUI list = panel.destinationSelectionUi;
+      BuildingOverviewUI.BuildingViewModel Row() => TestPlayer.Rows<BuildingOverviewUI.BuildingViewModel>(list).FirstOrDefault(b => b.building == destination);
+      Xunit.Assert.True(TestPlayer.Run(600, () => Row() != null));
+      TestPlayer.ClickRow(list, Row());
       return slot;
     }
 

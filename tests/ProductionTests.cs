@@ -121,6 +121,40 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void APlacedFactorysRecipePickedInItsRecipeTabAfterTheStoredGoodsWarningIsTheOneItMakes()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        var wheat = PlayedGame.Asset<ProductDefinition>("Wheat");
+        var flour = PlayedGame.Asset<ProductDefinition>("Flour");
+        Building mill = PlayedGame.Place("Mill", SettlementManager.instance.settlements.First().region.center);
+        mill.storage.Put(wheat, 4);
+        GameObject tab = PlayedGame.OpenTab(mill, "Recipe");
+        UIRecipeListBinding.RecipeListEntry Row(string recipe) =>
+          TestPlayer.Rows<UIRecipeListBinding.RecipeListEntry>(tab.transform).SingleOrDefault(r => r.recipe.name == recipe);
+        Assert.True(TestPlayer.Run(100, () => Row("FlourLargeBatch") != null));
+        Assert.True(Row("Flour").isCurrentRecipe);
+
+        // The mill stores goods: the pick waits for the popup's confirmation.
+        TestPlayer.ClickRow(tab.transform, Row("FlourLargeBatch"));
+        Assert.Equal("Flour", mill.recipeUser.currentRecipe.name);
+        TestPlayer.ClickButton(tab.transform, "SetRecipeFromPopup");
+        Assert.Equal("FlourLargeBatch", mill.recipeUser.currentRecipe.name);
+        Assert.True(TestPlayer.Run(100, () => Row("FlourLargeBatch").isCurrentRecipe));
+
+        // Its batch: four wheat ground into three flour in 30 days.
+        PlayedGame.RunDays(32);
+        Assert.Equal(0, mill.storage.Count(wheat));
+        Assert.Equal(3, mill.storage.Count(flour));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void ABuildingsEfficiencySetInItsPanelScalesItsProductionTimeAndUpkeep()
     {
       PlayedGame.NewGame();
@@ -135,7 +169,7 @@ namespace ProjectAutomata.Tests
         Assert.Same(mill, efficiencyPanel.building);
 
         // Half efficiency: a 10-day batch takes 20 days, for 40% of the upkeep at full efficiency.
-        efficiencyPanel.values[1].Select();
+        TestPlayer.ClickRow(efficiencyPanel, efficiencyPanel.values[1]);
         Assert.True(efficiencyPanel.values[1].isSelected);
         Assert.Equal(20f, mill.recipeUser.GetFinalProductionTime(), 3);
         Assert.Equal(fullUpkeep / 0.8f * 0.4f, upkeep.totalMonthlyUpkeep, 1);

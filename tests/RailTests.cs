@@ -76,14 +76,9 @@ namespace ProjectAutomata.Tests
     /// <summary>In the warehouse's destinations tab, a slot that sends the product to another warehouse by its station's trains.</summary>
     static ManualDestinationSlot SendByTrain(Building from, Building to, ProductDefinition product)
     {
-      var tab = PlayedGame.OpenTab(from, "Destinations").GetComponent<DestinationsPanelViewModel>();
-      ManualDestinationSlot slot = tab.slots.First(s => !s.destination);
       // The slot's row: the product, then the destination picked from the list, with the train station as the source.
+      ManualDestinationSlot slot = PlayedGame.SendTo(from, to, product);
       ManualDestinationSlotViewModel row = PlayedGame.SlotRow(from, slot);
-      row.SetProduct(product);
-      tab.BeginDestinationSelection(slot);
-      Engine.Step();
-      tab.SelectDestination(to);
       TestPlayer.ClickRow(row, row.sources.Single(s => s.sourceName == "Train Station"));
       return slot;
     }

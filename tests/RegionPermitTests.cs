@@ -147,5 +147,35 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void AnOfferMadeFromTheRegionTabForACompetitorsRegionBuysItWhenTheCompetitorAccepts()
+    {
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        Assert.True(TestPlayer.Run(600, () => ai.hqBuilt));
+        // A region of the competitor's besides its headquarters', as a won permit auction gives it.
+        Region region = RegionManager.instance.regions.First(r => r.regionalBuilding && PermitManager.instance.GetPermitOwner(r) == null);
+        PermitManager.instance.GrantPermitToActor(region, null, ai);
+        double money = TestPlayer.Money(Player.humanPlayer), aiMoney = TestPlayer.Money(ai);
+
+        GameObject tab = PlayedGame.OpenTab(region.regionalBuilding, "Region");
+        int value = (int)tab.GetComponent<RegionTabViewModel>().permitPurchaseCost;
+        Assert.True(value > 0);
+        Assert.True(TestPlayer.Run(100, () => tab.transform.Find("Purchase").gameObject.activeSelf));
+        TestPlayer.ClickButton(tab.transform, "MakePermitPurchaseOffer");
+
+        Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
+        Assert.Equal(money - value, TestPlayer.Money(Player.humanPlayer));
+        Assert.Equal(aiMoney + value, TestPlayer.Money(ai));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }

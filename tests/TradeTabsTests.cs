@@ -143,7 +143,7 @@ namespace ProjectAutomata.Tests
         Building warehouse = PlayedGame.Place("Warehouse", town);
         Building mill = PlayedGame.Place("Mill", town);
         // The mill's goods go where the player sends them, not to the warehouse by itself.
-        PlayedGame.OpenTab(mill, "Destinations").GetComponent<DestinationsPanelViewModel>().ToggleAutoWarehouseMode();
+        TestPlayer.ClickButton(PlayedGame.OpenTab(mill, "Destinations").transform, "ToggleAutoWarehouseMode");
         mill.storage.Put(wheat, 4, Player.humanPlayer);
         mill.storage.Put(flour, 6, Player.humanPlayer);
 
