@@ -55,9 +55,7 @@ namespace Host {
       // The destinations list offers what takes the product of the slot being set, and the places of the player's
       // contracts for it: a data binding hands the slot's product to the list's filter (which no code sets).
       UI.DataBindings.DataBinding panel = HostPanels.Bind<DestinationsPanelViewModel>(destinations);
-      var slot = destinations.AddComponent<UI.DataBindings.DataBindingNode>();
-      slot.parentBinding = panel;
-      slot.bindingField = UI.SerializableFieldPropertyInfo.Get(typeof(DestinationsPanelViewModel).GetProperty("selectedSlot"));
+      UI.DataBindings.DataBinding slot = HostPanels.Node(panel, "selectedSlot");
       var product = destinations.AddComponent<UI.DataBindings.DataBindingGenericLeaf>();
       product.dataBinding = slot;
       product.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(ManualDestinationSlot).GetProperty("product"));
@@ -89,10 +87,8 @@ namespace Host {
         (viewModel.BeginWarehouseSelection, "canUseAutoPushTargetMode"), (viewModel.IncrementAwhCycles, "hasCycles"),
         (viewModel.DecrementAwhCycles, "hasCycles"), (viewModel.CancelSelection, "anyPopupVisible")
       };
-      foreach ((UnityEngine.Events.UnityAction action, string shown) in buttons) {
-        HostPanels.AddButton(destinations.transform, action.Method.Name, action);
-        HostPanels.Shown<DestinationsPanelViewModel>(panel, shown, destinations.transform.Find(action.Method.Name).gameObject);
-      }
+      foreach ((UnityEngine.Events.UnityAction action, string shown) in buttons)
+        HostPanels.Shown<DestinationsPanelViewModel>(panel, shown, HostPanels.AddButton(destinations.transform, action.Method.Name, action).gameObject);
       GameObject delivery = HostPanels.List(destinations.transform, "AutoDeliveries", panel, "autoWhDispatches");
       HostPanels.Click(Child<RectTransform>("LookAtDestination", delivery.transform).gameObject, delivery.GetComponent<UI.DataBindings.DataBindingListElement>(), "LookAtDestination");
       Resources.Add("HostPrefabs/DestinationsPanel", destinations);
@@ -129,10 +125,10 @@ namespace Host {
       bar.GetComponent<UI.DataBindings.DataBindingGameObjectRoot>().context = panel.gameObject;
       GameObject tab = HostPanels.List(bar, "Tabs", binding, "tabs");
       HostPanels.Click(tab, binding, "SelectTab", tab.GetComponent<UI.DataBindings.DataBindingListElement>(), null, typeof(BuildingPanelTabViewModel));
-      UnityEngine.Events.UnityAction[] buttons = { panel.ToggleBuilding, panel.ToggleNotifications, panel.TogglePin, panel.ToggleMinimized, panel.ShowTabHelp, panel.LookAtBuilding, panel.Close };
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleBuilding", HostPanels.AddButton(bar, "ToggleBuilding", panel.ToggleBuilding).gameObject);
+      HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleNotifications", HostPanels.AddButton(bar, "ToggleNotifications", panel.ToggleNotifications).gameObject);
+      UnityEngine.Events.UnityAction[] buttons = { panel.TogglePin, panel.ToggleMinimized, panel.ShowTabHelp, panel.LookAtBuilding, panel.Close };
       foreach (UnityEngine.Events.UnityAction button in buttons) HostPanels.AddButton(bar, button.Method.Name, button);
-      HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleBuilding", bar.Find("ToggleBuilding").gameObject);
-      HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleNotifications", bar.Find("ToggleNotifications").gameObject);
     }
 
     /// <summary>Completes the buildings of the content folder with what their component models don't set.</summary>

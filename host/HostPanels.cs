@@ -56,13 +56,13 @@ namespace Host {
       DataBinding regionBinding = Bind<RegionTabViewModel>(region);
       GameObject resource = List(region.transform, "Resources", regionBinding, "availableResources");
       Click(resource, regionBinding, "LookAtResource", resource.GetComponent<DataBindingListElement>());
-      Shown<RegionTabViewModel>(regionBinding, "startAuctionUiVisible", Button(region.transform, "AuctionPermit", regionTab.AuctionPermit));
-      Shown<RegionTabViewModel>(regionBinding, "permitAlreadyAuctionedUiVisible", Button(region.transform, "OpenAuction", regionTab.OpenAuction));
+      Shown<RegionTabViewModel>(regionBinding, "startAuctionUiVisible", AddButton(region.transform, "AuctionPermit", regionTab.AuctionPermit).gameObject);
+      Shown<RegionTabViewModel>(regionBinding, "permitAlreadyAuctionedUiVisible", AddButton(region.transform, "OpenAuction", regionTab.OpenAuction).gameObject);
       GameObject purchase = HostIndustry.Child<RectTransform>("Purchase", region.transform).gameObject;
       Shown<RegionTabViewModel>(regionBinding, "purchasePermitUiVisible", purchase);
-      Shown<RegionTabViewModel>(regionBinding, "purchasePermitCooldownUiVisible", Button(purchase.transform, "MakePermitPurchaseOffer", regionTab.MakePermitPurchaseOffer))
+      Shown<RegionTabViewModel>(regionBinding, "purchasePermitCooldownUiVisible", AddButton(purchase.transform, "MakePermitPurchaseOffer", regionTab.MakePermitPurchaseOffer).gameObject)
         .switchEnableDisable = true;
-      Shown<RegionTabViewModel>(regionBinding, "scenarioEditCanAcquirePermit", Button(region.transform, "GivePermitToActivePlayer", regionTab.GivePermitToActivePlayer));
+      Shown<RegionTabViewModel>(regionBinding, "scenarioEditCanAcquirePermit", AddButton(region.transform, "GivePermitToActivePlayer", regionTab.GivePermitToActivePlayer).gameObject);
 
       // The advancement tab: its contracts (a click shows one; each paid off with its button), the shops the town may
       // build next (a click picks one), and its buttons that hide the contract shown and cancel the advancement.
@@ -71,10 +71,11 @@ namespace Host {
       DataBinding advancing = Bind<SettlementAdvancementUIView>(advancement);
       GameObject contract = List(advancement.transform, "Contracts", advancing, "contracts");
       Click(contract, advancing, "ShowContract", contract.GetComponent<DataBindingListElement>());
-      Buttons(contract.transform, contract.GetComponent<DataBindingListElement>(), "PayOutContract");
+      Click(HostIndustry.Child<RectTransform>("PayOutContract", contract.transform).gameObject, contract.GetComponent<DataBindingListElement>(), "PayOutContract");
       GameObject shop = List(advancement.transform, "Shops", advancing, "possibleShops");
       Click(shop, shop.GetComponent<DataBindingListElement>(), "SelectShop");
-      Buttons(advancement.transform, advancing, "HideContract", "CancelAdvancement");
+      foreach (string method in new[] { "HideContract", "CancelAdvancement" })
+        Click(HostIndustry.Child<RectTransform>(method, advancement.transform).gameObject, advancing, method);
 
       // The contracts tabs: the headquarters' (the player's delivery contracts, and the advancements of the player's towns
       // with their contracts) and a town hall's (the town's contract on offer).
@@ -84,9 +85,9 @@ namespace Host {
       Click(delivery, delivery.GetComponent<DataBindingListElement>(), "OpenBuildingPanelOnClick");
       GameObject advancements = HostIndustry.Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
       GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
-      Buttons(town.transform, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
+      Click(HostIndustry.Child<RectTransform>("ToggleMaximized", town.transform).gameObject, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
       GameObject townContract = List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
-      Buttons(townContract.transform, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
+      Click(HostIndustry.Child<RectTransform>("PayOutContract", townContract.transform).gameObject, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
       // A town hall's: the town's contract on offer, accepted or rejected with its buttons while no contract runs.
       GameObject offer = Content("TownContractsPanel");
       SettlementContractsUIView townContracts = offer.AddComponent<SettlementContractsUIView>();
@@ -108,7 +109,8 @@ namespace Host {
       DataBinding slotView = Bind<ManualDestinationSlotViewModel>(row);
       GameObject source = List(row.transform, "Sources", slotView, "sources");
       Click(source, slotView, "SetSourcePrefab", source.GetComponent<DataBindingListElement>(), "sourcePrefab");
-      Buttons(row.transform, slotView, "Clear", "LookAtDestination", "ToggleTemplatePause", "ToggleFillVehicles", "ToggleAutoMaxAmount");
+      foreach (string method in new[] { "Clear", "LookAtDestination", "ToggleTemplatePause", "ToggleFillVehicles", "ToggleAutoMaxAmount" })
+        Click(HostIndustry.Child<RectTransform>(method, row.transform).gameObject, slotView, method);
       // Its button that pops up the list to pick its destination from, its product picked from those the building sends
       // (a click each), the most the destination takes and the least kept at the building, stepped by one with their
       // buttons or typed in their fields.
@@ -196,14 +198,15 @@ namespace Host {
       return leaf;
     }
 
-    /// <summary>A button under the parent whose click calls the action, as the prefab wires it.</summary>
-    internal static void AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action) =>
-      UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<UnityEngine.UI.Button>(name, parent).onClick, action);
-
-    /// <summary>A button under the parent whose click calls the action (AddButton's); returns its object.</summary>
-    private static GameObject Button(Transform parent, string name, UnityEngine.Events.UnityAction action) {
-      AddButton(parent, name, action);
-      return parent.Find(name).gameObject;
+    /// <summary>
+    /// A button under the parent whose click calls the action: a method of an engine object as the prefab wires it (so a
+    /// copy calls its own), else as the scene's code adds it.
+    /// </summary>
+    internal static UnityEngine.UI.Button AddButton(Transform parent, string name, UnityEngine.Events.UnityAction action) {
+      var button = HostIndustry.Child<UnityEngine.UI.Button>(name, parent);
+      if (action.Target is Object) UnityEditor.Events.UnityEventTools.AddPersistentListener(button.onClick, action);
+      else button.onClick.AddListener(action);
+      return button;
     }
 
     /// <summary>The pointer's entering and leaving the object each call the method of what the binding holds (a hover's toggle).</summary>
@@ -234,11 +237,6 @@ namespace Host {
       return go;
     }
 
-    /// <summary>A button under the parent for each method, named after it, whose click calls it on what the binding holds.</summary>
-    internal static void Buttons(Transform parent, DataBinding target, params string[] methods) {
-      foreach (string method in methods) Click(HostIndustry.Child<RectTransform>(method, parent).gameObject, target, method);
-    }
-
     /// <summary>The object's data binding root, bound to its own component T, as the leaves under it read it.</summary>
     internal static DataBinding Bind<T>(GameObject go) where T : Component {
       var root = go.AddComponent<DataBindingGameObjectRoot>();
@@ -247,6 +245,14 @@ namespace Host {
       binding.root = root;
       binding.componentType = SerializableType.Get(typeof(T));
       return binding;
+    }
+
+    /// <summary>A binding, on the parent binding's object, of a member of what the parent binding holds.</summary>
+    internal static DataBinding Node(DataBinding parent, string member) {
+      var node = parent.gameObject.AddComponent<DataBindingNode>();
+      node.parentBinding = parent;
+      node.bindingField = Member(parent.targetType.type, member);
+      return node;
     }
 
     /// <summary>A leaf that writes a member of what the binding holds (the bound object itself if none) into a member of the target.</summary>
