@@ -88,11 +88,20 @@ namespace Host {
       Click(HostIndustry.Child<RectTransform>("ToggleMaximized", town.transform).gameObject, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
       GameObject townContract = List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
       Click(HostIndustry.Child<RectTransform>("PayOutContract", townContract.transform).gameObject, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
-      // A town hall's: the town's contract on offer, accepted or rejected with its buttons while no contract runs.
+      // A town hall's: the town's contract, and its buttons that accept or reject it while it is on offer (not yet active).
       GameObject offer = Content("TownContractsPanel");
       SettlementContractsUIView townContracts = offer.AddComponent<SettlementContractsUIView>();
       GameObject answer = HostIndustry.Child<RectTransform>("Offer", offer.transform).gameObject;
-      Shown<SettlementContractsUIView>(Bind<SettlementContractsUIView>(offer), "hasContract", answer).switchEnableDisable = true;
+      // (The town's contract manager, a component of the town's object, which a leaf hands a root of its own: the town's
+      // member "contracts" shares its name with its actor base's.)
+      var townObject = HostIndustry.Child<DataBindingGameObjectRoot>("Town", offer.transform);
+      Leaf(Node(Bind<SettlementContractsUIView>(offer), "settlement"), "gameObject", townObject, "context");
+      var manager = townObject.gameObject.AddComponent<DataBindingGameObjectComponentRoot>();
+      manager.root = townObject;
+      manager.componentType = SerializableType.Get(typeof(SettlementContractManager));
+      DataBinding offered = Node(manager, "currentContract");
+      DataBindingToggleLeaf onOffer = Shown<DeliveryContract>(offered, "active", answer);
+      onOffer.switchEnableDisable = onOffer.valueOnNull = true;
       AddButton(answer.transform, "AcceptContract", townContracts.AcceptContract);
       AddButton(answer.transform, "RejectContract", townContracts.RejectContract);
 
