@@ -98,7 +98,8 @@ namespace ProjectAutomata.Tests
     /// <summary>
     /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
     /// a product) with its amount to reach within a year on a small map and starts the editor
-    /// (ScenarioEditorGenerationOptions.StartGeneration); with world events, picks them among the scenario's events too.
+    /// (ScenarioEditorGenerationOptions.StartGeneration); with world events, picks them among the scenario's events too
+    /// (and the product of an event whose target is one at random).
     /// </summary>
     internal static void StartScenarioEditor(string id, string objective, string value, params string[] worldEvents)
     {
@@ -109,20 +110,35 @@ namespace ProjectAutomata.Tests
       MenuScreens.Row<ActionOptionUI>(screen, "Objectives").toggle.isOn = true;
       var objectives = screen.GetComponentInChildren<ScenarioObjectivesListViewUI>();
       for (int i = 0; i < 600 && !objectives.IsInitialized; i++) Engine.Step();
-      ScenarioObjectivesListViewUI.ObjectiveEntry picked = objectives.categories.SelectMany(c => c.objectiveEntries).Single(e => e.name == objective);
-      picked.ToggleSelected();
-      picked.SetAmountParsed(value);
-      while (picked.time > 1) picked.DecreaseTime(1);
+      // The objective's row, under its category unfolded: a click includes it; the amount typed, the deadline stepped down.
+      ScenarioObjectivesListViewUI.ObjectiveCat category = objectives.categories.Single(c => c.objectiveEntries.Any(e => e.name == objective));
+      if (category.minimized) MenuScreens.ClickRow(objectives, category);
+      ScenarioObjectivesListViewUI.ObjectiveEntry picked = category.objectiveEntries.Single(e => e.name == objective);
+      MenuScreens.ClickRow(objectives, picked);
+      MenuScreens.Type(objectives, picked, "Amount", value);
+      while (picked.time > 1) MenuScreens.ClickRow(objectives, picked, "DecreaseTime");
       if (worldEvents?.Length > 0)
       {
         MenuScreens.Row<ActionOptionUI>(screen, "Events").toggle.isOn = true;
         var events = screen.GetComponentInChildren<ScenarioEventsListViewUI>();
         for (int i = 0; i < 600 && !events.IsInitialized; i++) Engine.Step();
-        foreach (string worldEvent in worldEvents) events.events.Single(e => e.name == worldEvent).ToggleSelected();
+        foreach (string worldEvent in worldEvents)
+        {
+          // "Name: Product" also picks the product that the event's effect targets (else one at random) in its row's pick.
+          string[] named = worldEvent.Split(':');
+          ScenarioEventsListViewUI.ScenarioEventEntry entry = events.events.Single(e => e.name == named[0]);
+          MenuScreens.ClickRow(events, entry);
+          if (named.Length == 1) continue;
+          MenuScreens.ClickRow(events, entry, "Targets");
+          GenericSelectionTooltip pick = events.selectionTooltip;
+          var product = GameData.instance.GetAsset<ProductDefinition>(named[1].Trim());
+          MenuScreens.ClickRow(pick, pick.currentCategories.Single(c => c.category == product.category.TopLevelCategory()));
+          MenuScreens.ClickRow(pick, pick.currentProducts.Single(p => p.obj == product));
+        }
       }
       screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
       MenuScreens.Choose(screen, "Map size", "128");
-      screen.GetComponent<ScenarioEditorGenerationOptions>().StartGeneration();
+      MenuScreens.Click(screen.transform, "Start");
       SavegameTests.WaitForGame(null);
     }
 
@@ -146,10 +162,9 @@ namespace ProjectAutomata.Tests
     static (ScenarioLoadUIViewModel screen, ScenarioLoadUIViewModel.ScenarionUIEntry entry) Restart()
     {
       HostStartTests.Start(600, keepSettings: true);
-      var screen = Resources.FindObjectsOfTypeAll<ScenarioLoadUIViewModel>().Single();
-      screen.gameObject.SetActive(true);
+      var screen = MenuScreens.Open(1).GetComponent<ScenarioLoadUIViewModel>();
       ScenarioLoadUIViewModel.ScenarionUIEntry entry = screen.categories.SelectMany(c => c.scenarios).Single();
-      screen.SetSelectedScenario(entry);
+      MenuScreens.ClickRow(screen, entry);
       return (screen, entry);
     }
 
@@ -176,11 +191,14 @@ namespace ProjectAutomata.Tests
 
         Assert.Equal("Quick fortune", entry.name);
         Assert.True(entry.isValid);
-        // Selected, it shows its objective with its deadline.
+        // Selected, it shows its objective with its deadline on the objectives tab, and its properties on the other.
         ScenarioComponentEntryUIView objective = screen.selectedObjectiveCategories.Single().elements.Single();
+        MenuScreens.ShownRow(screen, objective);
         Assert.Equal("Within 1 year", objective.constraintStatus);
+        MenuScreens.Click(screen, "PropertiesTab");
+        MenuScreens.ShownRow(screen, screen.selectedScenarioProperties.First());
         var errors = new LoggedErrors();
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
         errors.Dispose();
 
@@ -238,7 +256,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AnExportedProductScenarioLoadsAfterTheGamesDataAlsoOnceAnOrderIsSavedAndCountsEachDaysOutputOnce()
+    public void AnExportedProductScenarioLoadsAfterTheGamesDataAlsoOnceAnOrderIsSavedAndCountsEachDaysOutputOnceAlsoAcrossASaveAndALoad()
     {
       string folder = System.IO.Path.GetDirectoryName(Application.dataPath), workingDirectory = System.Environment.CurrentDirectory;
       string mod = System.IO.Path.Combine(folder, "Mods", "ExportedScenarios");
@@ -247,25 +265,44 @@ namespace ProjectAutomata.Tests
       {
         // The player saves a load order in the mod manager that puts the exported scenarios ahead of the game's data:
         // at the next start the game's data still loads first, and the scenario names a known product.
-        ExportAndRestart("wheat-farm", "Wheat", "10");
+        ExportAndRestart("wheat-farm", "Wheat", "10", new[] { "Market boom: Flour" });
         var manager = MenuScreens.Open((int)MainMenu.ViewId.MOD_MANAGER).GetComponent<ModManagerViewModel>();
-        manager.MoveModDown(manager.mods.Single(m => m.name == "Base"));
+        MenuScreens.ClickRow(manager, manager.mods.Single(m => m.name == "Base"), "Down");
         var (screen, entry) = Restart();
         Assert.True(entry.isValid, entry.description);
         Assert.Equal("Make 10 Wheat", screen.selectedObjectiveCategories.Single().elements.Single().description);
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
+        // The scenario's market boom raises the price of the product picked for it.
+        StaticWorldEvent boom = Player.humanPlayer.worldEvents.GetActiveStaticEvents().Single(e => e.data.name == "MarketBoom");
+        Assert.Equal("Flour", boom.effects.Single().products.Single().name);
 
-        // A wheat farm's harvest counts once towards the objective.
+        // A wheat farm's harvest counts once towards the objective, also when the player quick-saves the day after a
+        // harvest and quick-loads.
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         PermitManager.instance.GrantAllPermitsToPlayer();
         Building farm = PlayedGame.Place("WheatFarm", SettlementManager.instance.settlements.First().region.center);
         PlayedGame.Place("WheatField", farm.tile, farm);
         PlayedGame.Place("WheatField", farm.tile, farm);
+        int Made(GameDate from) => Player.humanPlayer.buildings.recipeUsers.Sum(r => r.GetProducedInRange(PlayedGame.Asset<ProductDefinition>("Wheat"), from, TimeManager.instance.today));
+        bool loaded = false;
         // (Played day by day: a completed scenario's end screen pauses the game.)
-        for (int day = 0; day < 45 && !ScenarioManager.instance.IsCompleted(0); day++) PlayedGame.RunDays(1);
-        int made = farm.GetComponent<RecipeUser>().GetProducedInRange(PlayedGame.Asset<ProductDefinition>("Wheat"), GameDate.MIN_DATE, TimeManager.instance.today);
+        for (int day = 0; day < 45 && !ScenarioManager.instance.IsCompleted(0); day++)
+        {
+          PlayedGame.RunDays(1);
+          if (loaded || Made(TimeManager.instance.today.AddDays(-1)) == Made(TimeManager.instance.today)) continue;
+          SavegameTests.PressKey("QuickSave");
+          SavegameStorage.WaitSavingCompleted();
+          World played = World.instance;
+          SavegameTests.PressKey("QuickLoad");
+          SavegameTests.WaitForGame(played);
+          loaded = true;
+        }
+        Assert.True(loaded);
+        int made = Made(GameDate.MIN_DATE);
         Assert.InRange(made, 1, 9);
+        // (A day counted twice may meet the objective, which ends the scenario.)
+        Assert.True(ScenarioManager.instance.isScenarioActive);
         Assert.Equal(made / 10f, ScenarioManager.instance.GetProgress(0));
         Assert.False(ScenarioManager.instance.IsCompleted(0));
       }
@@ -274,6 +311,7 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
         System.Environment.CurrentDirectory = workingDirectory;
         if (System.IO.Directory.Exists(mod)) System.IO.Directory.Delete(mod, true);
+        System.IO.File.Delete(SavegameStorage.GetSavegamePath("Quicksave"));
       }
     }
   }
