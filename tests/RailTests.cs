@@ -103,9 +103,8 @@ namespace ProjectAutomata.Tests
         GameDate start = TimeManager.instance.today;
         // In the warehouse's destinations tab, a slot to the other warehouse; its row: the product, and the train station
         // as the source.
-        ManualDestinationSlot slot = PlayedGame.SendTo(from, to);
+        ManualDestinationSlot slot = PlayedGame.SendTo(from, to, wheat);
         ManualDestinationSlotViewModel row = PlayedGame.SlotRow(from, slot);
-        row.SetProduct(wheat);
         TestPlayer.ClickRow(row, row.sources.Single(s => s.sourceName == "Train Station"));
         Assert.Same(stationFrom.GetComponent<ManualDestinationSource>(), slot.source);
 
