@@ -87,6 +87,8 @@ namespace Host {
         foreach (string method in collectionBinding.targetType.type.GetMethods().Where(m => m.Name.StartsWith("OrderBy")).Select(m => m.Name))
           HostPanels.Click(HostIndustry.Child<RectTransform>(method, collection.transform).gameObject, collectionBinding, method);
         GameObject row = HostPanels.List(collection.transform, "Rows", collectionBinding, "views");
+        // A product's row opens the product in the recipe book.
+        if (prefix == "Product") HostPanels.Click(row, row.GetComponent<DataBindingListElement>(), "OpenRecipeBook");
         if (prefix != "Building") continue;
         // The buildings' switches: all of a collection's, and a row's building.
         foreach (string method in new[] { "ToggleAll", "EnableAll", "DisableAll" })

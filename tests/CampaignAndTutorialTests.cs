@@ -47,7 +47,7 @@ namespace ProjectAutomata.Tests
     public void ATutorialStartedFromTheMenuRunsItsStepsAndObjectivesToItsEnd()
     {
       HostStartTests.Start(600);
-      MainMenu.instance.StartTutorial(0);
+      MenuScreens.Click(MainMenu.instance.tutorials[0].name);
       SavegameTests.WaitForGame(null);
       try
       {
@@ -135,7 +135,7 @@ namespace ProjectAutomata.Tests
           MenuScreens.ClickRow(pick, pick.currentProducts.Single(p => p.obj == product));
         }
       }
-      screen.GetComponent<ConfigurableOptionsUI>().NextCategory();
+      TestPlayer.ClickButton(screen.transform, "NextCategory");
       MenuScreens.Choose(screen, "Map size", "128");
       MenuScreens.Click(screen.transform, "Start");
       SavegameTests.WaitForGame(null);
@@ -183,7 +183,7 @@ namespace ProjectAutomata.Tests
           // The game offers to restart, in the content's language; the player closes it and starts it again.
           Assert.Equal("Scenario exported", editor.dialog.headlineText.text);
           Assert.Equal("Restart", editor.dialog.option1Text.text);
-          editor.dialog.OnOption2Clicked();
+          TestPlayer.ClickButton(editor.dialog, "Option2");
         });
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "desc.json")));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(mod, "content", "Quick_fortune-quick-fortune.json")));

@@ -53,9 +53,7 @@ namespace ProjectAutomata.Tests
     /// <summary>The player goes back to the main menu from the pause menu and confirms.</summary>
     static MainMenu ReturnToMainMenu()
     {
-      MainMenu.instance.Show();
-      MainMenu.instance.ReturnToMainMenu();
-      MainMenu.instance.dialog.OnOption1Clicked();
+      MenuScreens.LeaveGame();
       for (int i = 0; i < 600 && !(SceneManager.GetActiveScene().name == "MainMenu" && MainMenu.instance && !MainMenu.instance.isIngame); i++)
         Engine.Step();
       Engine.Step();
@@ -215,7 +213,7 @@ namespace ProjectAutomata.Tests
       MenuScreens.Open(4);
       MenuScreens.ClickRow(menu.savegameUi, Listed(menu.savegameUi).Single(e => System.IO.Path.GetFileName(e.path) == "Autosave 1.sav"), "Delete");
       Assert.Equal("Autosave 2.sav", System.IO.Path.GetFileName(Assert.Single(Listed(menu.savegameUi)).path));
-      menu.LoadLatestSave();
+      MenuScreens.Click("Continue");
       WaitForGame(null);
       Assert.Equal(saved, Snapshot());
     }
