@@ -94,6 +94,7 @@ namespace Host {
       scenarioScreen.loadSaveComposition = HostAssets.baseModule.standardComposition;
       SerializedData.Set(scenarioScreen, "scenarioLocalizations", ScenarioTexts());
       SerializedData.Set(scenarioScreen, "generalLocalizations", HostWorldRules.Localizations());
+      ScenariosScreen(scenarioScreen);
       // The tutorials the menu starts, on their own map.
       menu.tutorials = new List<Tutorial> { HostContent.tutorial };
       menu.tutorialComposition = HostContent.tutorialComposition;
@@ -116,6 +117,8 @@ namespace Host {
       music.musicPlaylist = new ThemedMusicPlaylist(playlist);
 
       Add<EventDispatcher>("EventDispatcher");
+      // The update of the menu's data bindings (its lists), kept across scenes (the scene "game" puts its own in its place).
+      Add<CustomUpdateManager>("CustomUpdateManager");
       SoundManager sound = Add<SoundManager>("SoundManager");
       sound.defaultSnapshot = new AudioMixerSnapshot();
       // One snapshot for the pause and one for each of the game's speed levels.
@@ -124,15 +127,17 @@ namespace Host {
       Add<GameModuleRepositoryLoader>("GameModuleRepositoryLoader");
       MenuScreens(menu, newGame, scenarios);
       BugReportForm(menu, shown.transform);
+      MenuButtons(menu, newGame.GetComponentInChildren<NavigationMenuUI>(true));
     }
 
     private static EasyDialog Dialog(Transform parent) {
       EasyDialog dialog = Add<EasyDialog>(Child("Dialog", parent, false));
       dialog.headlineText = Add<TextMeshProUGUI>(Child("Headline", dialog.transform, true));
       dialog.messageText = Add<TextMeshProUGUI>(Child("Message", dialog.transform, true));
-      dialog.option1GameObject = Child("Option1", dialog.transform, true);
+      // Its two buttons, each showing its text (the first: confirm; the second: cancel).
+      dialog.option1GameObject = HostPanels.AddButton(dialog.transform, "Option1", dialog.OnOption1Clicked).gameObject;
       dialog.option1Text = Add<TextMeshProUGUI>(dialog.option1GameObject);
-      dialog.option2GameObject = Child("Option2", dialog.transform, true);
+      dialog.option2GameObject = HostPanels.AddButton(dialog.transform, "Option2", dialog.OnOption2Clicked).gameObject;
       dialog.option2Text = Add<TextMeshProUGUI>(dialog.option2GameObject);
       return dialog;
     }

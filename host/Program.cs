@@ -10,8 +10,8 @@
 //   --rivers 0..3, --coasts 0..4, --lakes None|Few|Normal|Many, --terrain Flat|Normal|Rough, --resources
 //   Low|Normal|High, --frequency Many|Normal|Few, --loan None|1M|2M|5M, ...), unpauses at the chosen speed and plays
 //   that many days. With --continue the player presses the menu's Continue instead (the latest save, MainMenu.LoadLatestSave);
-//   with --save, once the days are played, the player names an unnamed world NAME in the HUD's field, then types NAME
-//   into the pause menu's save dialog (which starts with the world's name) and presses Enter.
+//   with --save, once the days are played, the player types NAME into the pause menu's save dialog (which starts with
+//   the world's name) and presses Enter.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -69,7 +69,7 @@ namespace Host {
         // The player opens the new-game screen once the menu has its module, makes the choices and presses Play.
         if (!started && scene == "MainMenu" && GameModuleRepository.instance != null && GameModuleRepository.instance.currentModule != null) {
           started = true;
-          if (continueGame) MainMenu.instance.LoadLatestSave();
+          if (continueGame) HostNewGame.Press(MainMenu.instance.mainMenuWrappedObject.transform, "Continue");
           else HostNewGame.Play(seed, freePlay, choices);
         }
         // The world is ready and the calendar set when the game has started paused: the player clicks a speed.
@@ -92,7 +92,7 @@ namespace Host {
         if (!speedSet) {
           var controls = Object.FindObjectOfType<SpeedControlsViewModel>();
           if (controls == null) continue;
-          controls.SetLevel(Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount) - 1);
+          controls.transform.Find("Speed" + Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
           speedSet = true;
         }
         int day = time.today.CountDays();
@@ -104,12 +104,6 @@ namespace Host {
       }
       if (firstDay >= 0) HostReport.Screen();
       if (firstDay >= 0 && saveName != null) {
-        // A world without a name is named in the HUD's field (WorldNameInput); a named one keeps its name.
-        var worldName = Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>();
-        if (worldName.text == "") {
-          worldName.text = saveName;
-          worldName.onEndEdit.Invoke(saveName);
-        }
         // The pause menu's save dialog lists the saves (read in the background); its name field starts with the world's
         // name: the player types the name and presses Enter. A name already taken asks to overwrite.
         MainMenu.instance.Show();
@@ -122,7 +116,7 @@ namespace Host {
         Input.PressKey(KeyCode.Return, true);
         Engine.Run(1);
         Input.PressKey(KeyCode.Return, false);
-        if (MainMenu.instance.dialog.gameObject.activeSelf) MainMenu.instance.dialog.OnOption1Clicked();
+        if (MainMenu.instance.dialog.gameObject.activeSelf) HostNewGame.Press(MainMenu.instance.dialog.transform, "Option1");
         // The dialog reads the list again with the new save: the player sees it before quitting.
         while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);
         Console.WriteLine($"[screen] saved as {saveName}");

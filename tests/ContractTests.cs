@@ -18,9 +18,9 @@ namespace ProjectAutomata.Tests
     internal static void WinTheAuction()
     {
       Auction auction = AuctionsManager.instance.currentAuction;
-      AuctionUIPanel.instance.MakeBid();
+      TestPlayer.ClickButton(AuctionUIPanel.instance, "MakeBid");
       Assert.Same(Player.humanPlayer, auction.highestBid.bidder);
-      TestPlayer.TimeControls().SetLevel(2);
+      TestPlayer.Speed(2);
       Assert.True(CompanyGame.Until(() => AuctionsManager.instance.currentAuction != auction, auction.duration + 2));
     }
 
@@ -143,11 +143,7 @@ namespace ProjectAutomata.Tests
         mine.storage.Put(contract.product, contract.amount);
 
         // The destinations tab lists the town hall among the places that take the mine's ore, for the contract.
-        var tab = PlayedGame.OpenTab(mine, "Destinations").GetComponent<DestinationsPanelViewModel>();
-        tab.BeginDestinationSelection(tab.slots[0]);
-        Assert.True(TestPlayer.Until(() => tab.destinationSelectionUi.groups.SelectMany(g => g.buildings).Any(b => b.building == hall)));
-        tab.SelectDestination(hall);
-        Assert.Same(contract.product, tab.slots[0].product);
+        Assert.Same(contract.product, PlayedGame.SendTo(mine, hall).product);
 
         // The mine's trucks carry the ore to the town hall, and the town pays the reward once it is all there.
         Assert.True(TestPlayer.Until(() => contract.fulfilled || contract.failed));

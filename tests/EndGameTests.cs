@@ -15,7 +15,7 @@ namespace ProjectAutomata.Tests
       SavegameTests.StartNewGame("42");
       try
       {
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Speed(0);
         Engine.Step();
         FullscreenPanelManager panels = FullscreenPanelManager.instance;
         IActor competitor = AiPlayerManager.instance.aiPlayers.First();
@@ -37,7 +37,7 @@ namespace ProjectAutomata.Tests
         Assert.True(SpeedControls.instance.isPaused);
         Assert.Equal(0f, Time.timeScale);
 
-        ui.ReturnToMainMenu();
+        TestPlayer.ClickButton(ui, "ReturnToMainMenu");
         for (int i = 0; i < 10; i++) Engine.Step();
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
       }

@@ -26,7 +26,7 @@ namespace ProjectAutomata.Tests
         Assert.Same(region, tab.region);
         Assert.Equal(Currency.ToString(PermitManager.instance.GetPermitCost(region, permit)), tab.regionWorth);
         Assert.True(tab.startAuctionUiVisible);
-        tab.AuctionPermit();
+        TestPlayer.ClickButton(tab, "AuctionPermit");
 
         Assert.True(AuctionsManager.instance.HasPermitAuction(region, permit));
         Assert.True(tab.permitAlreadyAuctionedUiVisible);
@@ -140,8 +140,8 @@ namespace ProjectAutomata.Tests
 
         // The product screen: all products, then the raw category's (no shop sells them), then the food category's
         // bread, then the town's shop, whose demand is the shop's alone.
-        // The player opens the budget panel from the toolbar, which shows once the headquarters stands.
-        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        // The player opens the budget panel from the toolbar, which shows once the headquarters stands (placed before
+        // the days ran, as the time controls show only then).
         var products = EconomyTests.Budget<BudgetProductInfoViewModel>("ProductBudgetTab");
         Assert.Equal(sold, Figure(products, "Sales"), 1);
         Assert.Equal(Demand(SettlementManager.instance.settlements.SelectMany(s => s.buildings.shops), bread), Figure(products, "Demand"));
@@ -223,14 +223,13 @@ namespace ProjectAutomata.Tests
         MainMenu.instance.Show();
         NavigationMenuUI navigation = MainMenu.instance.mainNavigation;
         int entry = System.Array.FindIndex(navigation.menu, e => e.content.Any(c => c.GetComponent<BugReporterUI>()));
-        navigation.Select(entry);
-        BugReporterUI form = navigation.menu[entry].content.Single().GetComponent<BugReporterUI>();
+        BugReporterUI form = MenuScreens.Select(navigation, entry).GetComponent<BugReporterUI>();
         Assert.True(form.gameObject.activeInHierarchy);
 
         form.titleField.text = "Crash";
         form.nameField.text = "A patient tester";
         form.descriptionField.text = "The game stopped while I was placing a road.";
-        form.Send();
+        TestPlayer.ClickButton(form, "Send");
         Engine.Step();
 
         Assert.True(form.responseErrorRect.gameObject.activeSelf);

@@ -68,9 +68,8 @@ namespace ProjectAutomata.Tests
         using var errors = new LoggedErrors();
         var unlock = PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore");
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
-        FullscreenPanelManager.instance.OpenPanel("Tech Tree");
-        TestPlayer.Run(30);
-        Object.FindObjectOfType<TechTreeUnlockGrid>().unlocks.Single(c => c.unlock == unlock).Research();
+        TechTreeUnlockGrid grid = ResearchTests.OpenTechTree();
+        TestPlayer.ClickRow(grid, TestPlayer.Rows<TechTreeUnlockUIViewModel>(grid).Single(c => c.unlock == unlock));
         FullscreenPanelManager.instance.ClosePanel();
         var panel = Object.FindObjectOfType<NotificationManagerViewModel>();
         Assert.Empty(panel.categories);
@@ -109,7 +108,7 @@ namespace ProjectAutomata.Tests
         Building farm = PlayedGame.Place("WheatFarm", town);
         farm.storage.Put(PlayedGame.Asset<ProductDefinition>("Wheat"), 8);
         ManualDestinationSlot slot = PlayedGame.SendTo(farm, warehouse);
-        TestPlayer.TimeControls().SetLevel(0);
+        TestPlayer.Speed(0);
         Assert.True(TestPlayer.Until(() => VehicleManager.instance.activeVehicles > 0));
         var lines = TransportVisualizationManager.instance;
 

@@ -18,7 +18,8 @@ namespace ProjectAutomata.Tests
     static void WriteLanguageMod()
     {
       Write("desc.json", "{\"name\":\"Deutsch\",\"version\":1,\"dependencies\":[\"Base\"]}");
-      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\nmainmenudialogconfig.exittodesktop.title\tBeenden\nthebasics.step0.description\tWillkommen!\n");
+      Write("assets/de.lang", "greeting\tHallo\nnewline\tA\\nB\nmainmenudialogconfig.exittodesktop.title\tBeenden\nthebasics.step0.description\tWillkommen!\n" +
+        "campaign.assistant.letslookatthemapspol\tSchmutz!\nproductcategory.raw.categoryname\tRoh\n");
       Write("assets/en.lang", "greeting\tHello\nfarewell\tGoodbye\n");
       Write("content/german.json", "{\"type\":\"ProjectAutomata.Language\",\"object\":{\"name\":\"German\",\"keycode\":\"de-DE\",\"displayName\":\"Deutsch\"}}");
       Write("content/strings_de.json", "{\"type\":\"ProjectAutomata.LanguageData\",\"object\":{\"name\":\"StringsDE\",\"language\":\"German\",\"data\":\"de\"}}");
@@ -33,9 +34,9 @@ namespace ProjectAutomata.Tests
 
     static string ExitDialogTitle()
     {
-      MainMenu.instance.Exit();
+      MenuScreens.Click("Quit");
       string title = MainMenu.instance.dialog.headlineText.text;
-      MainMenu.instance.dialog.OnOption2Clicked();
+      MenuScreens.Answer(2);
       return title;
     }
 
@@ -65,7 +66,7 @@ namespace ProjectAutomata.Tests
         GameObject page = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Interface);
         MenuScreens.Choose(page, "Language", "Deutsch");
         Assert.Equal("en-US", I18n.instance.currentLanguage.keycode);
-        page.GetComponent<GameOptionsUI>().SyncUIToLogic();
+        TestPlayer.ClickButton(page.transform, "Apply");
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
         Assert.Equal("Beenden", ExitDialogTitle());
 
@@ -80,6 +81,13 @@ namespace ProjectAutomata.Tests
         Assert.Equal("Goodbye", I18n.Get("farewell"));
         Assert.Equal("Not now", MainMenu.instance.dialogs.modsChanged.option2);
         Assert.Equal("?", I18n.Get("missing", "?"));
+        // The tutorial's, the campaign's and the game database's texts in the language, then in English again.
+        string[] Texts() => new[] { Host.HostContent.tutorial.steps[0].description, Host.HostAssets.baseModule.assistantCampaign.steps[0].description, GameData.instance.GetAsset<ProductCategory>("Raw").categoryName };
+        Assert.Equal(new[] { "Willkommen!", "Schmutz!", "Roh" }, Texts());
+        page = MenuScreens.OpenOptions((int)GameOptionsUI.OptionCategory.Interface);
+        MenuScreens.Choose(page, "Language", "English");
+        TestPlayer.ClickButton(page.transform, "Apply");
+        Assert.Equal(new[] { "Welcome! Press Next to begin.", "Let's look at the map's pollution.", "Raw" }, Texts());
       }
       finally
       {
@@ -104,7 +112,7 @@ namespace ProjectAutomata.Tests
         // The player picks Deutsch and confirms: the language is loaded at once and the popup closes.
         buttons[1].GetComponent<Button>().onClick.Invoke();
         Assert.True(buttons[1].isSelected && !buttons[0].isSelected);
-        popup.popup.GetComponent<LanguageSelectionViewModel>().ConfirmSelection();
+        TestPlayer.ClickButton(popup.popup.transform, "OK");
         Assert.False(popup.popup.activeSelf);
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
 
@@ -112,7 +120,7 @@ namespace ProjectAutomata.Tests
         Assert.False(Object.FindObjectOfType<LanguageSelectionPopup>().popup.activeSelf);
         Assert.Equal("de-DE", I18n.instance.currentLanguage.keycode);
         // The tutorial started from the menu shows the language's text for its first step.
-        MainMenu.instance.StartTutorial(0);
+        MenuScreens.Click(MainMenu.instance.tutorials[0].name);
         SavegameTests.WaitForGame(null);
         Assert.Equal("Willkommen!", Resources.FindObjectsOfTypeAll<TutorialViewModel>().Single().stepDescription);
       }

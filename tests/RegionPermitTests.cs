@@ -94,7 +94,7 @@ namespace ProjectAutomata.Tests
         Assert.Equal(value, Window.offeredAmount);
         double money = TestPlayer.Money(Player.humanPlayer), aiMoney = TestPlayer.Money(ai);
 
-        Window.AcceptOffer();
+        TestPlayer.ClickButton(Window, "AcceptOffer");
         TestPlayer.Run(2);
 
         Assert.False(Window.isOpen);
@@ -125,7 +125,7 @@ namespace ProjectAutomata.Tests
 
         offers.DebugForceRandomOffer();
         TestPlayer.Run(2);
-        Window.RejectOffer();
+        TestPlayer.ClickButton(Window, "RejectOffer");
         TestPlayer.Run(2);
         Assert.False(Window.isOpen);
         Assert.False(offers.HasOffer());
@@ -136,11 +136,41 @@ namespace ProjectAutomata.Tests
         offers.DebugForceRandomOffer();
         TestPlayer.Run(2);
         Assert.True(Window.isOpen);
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         GameDate start = TimeManager.instance.today;
         Assert.True(TestPlayer.Run(20000, () => !Window.isOpen));
         Assert.Equal(offers.autoRejectAfterDays, TimeManager.instance.today.CountDays() - start.CountDays());
         Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void AnOfferMadeFromTheRegionTabForACompetitorsRegionBuysItWhenTheCompetitorAccepts()
+    {
+      TestPlayer.StartGame(ai: 1);
+      try
+      {
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        AiPlayer ai = AiPlayerManager.instance.aiPlayers[0];
+        Assert.True(TestPlayer.Until(() => ai.hqBuilt));
+        // A region of the competitor's besides its headquarters', as a won permit auction gives it.
+        Region region = RegionManager.instance.regions.First(r => r.regionalBuilding && PermitManager.instance.GetPermitOwner(r) == null);
+        PermitManager.instance.GrantPermitToActor(region, null, ai);
+        double money = TestPlayer.Money(Player.humanPlayer), aiMoney = TestPlayer.Money(ai);
+
+        GameObject tab = PlayedGame.OpenTab(region.regionalBuilding, "Region");
+        int value = (int)tab.GetComponent<RegionTabViewModel>().permitPurchaseCost;
+        Assert.True(value > 0);
+        Assert.True(TestPlayer.Run(100, () => tab.transform.Find("Purchase").gameObject.activeSelf));
+        TestPlayer.ClickButton(tab.transform, "MakePermitPurchaseOffer");
+
+        Assert.Same(Player.humanPlayer, PermitManager.instance.GetPermitOwner(region));
+        Assert.Equal(money - value, TestPlayer.Money(Player.humanPlayer));
+        Assert.Equal(aiMoney + value, TestPlayer.Money(ai));
       }
       finally
       {

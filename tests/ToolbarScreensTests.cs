@@ -117,8 +117,7 @@ namespace ProjectAutomata.Tests
           Assert.Equal(farm.GetComponent<RecipeUser>().GetProducedInRange(wheat.definition, GameDate.MIN_DATE, TimeManager.instance.today), wheat.producedAmount);
 
           // The player leaves for the main menu with the screen open.
-          MainMenu.instance.ReturnToMainMenu();
-          MainMenu.instance.dialog.OnOption1Clicked();
+          MenuScreens.LeaveGame();
           Assert.True(TestPlayer.Run(600, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
           Assert.Empty(errors);
         }
@@ -176,7 +175,7 @@ namespace ProjectAutomata.Tests
         // The scenarios screen names the scenario's properties in the content's language.
         Assert.Equal(new[] { "Game", "Demolishing", "Bankruptcy", "Loans", "Starting money", "Prices", "Upkeep", "Terraforming" },
           screen.selectedScenarioProperties.Select(p => p.name));
-        screen.LoadScenario(entry);
+        MenuScreens.Click(screen, "Play");
         SavegameTests.WaitForGame(null);
         TestPlayer.PlaceHq(TestPlayer.LargestRegion());
         TestPlayer.Run(30);
@@ -205,12 +204,12 @@ namespace ProjectAutomata.Tests
           // Money from the console meets the objective: the scenario ends with the panel open, and the player keeps
           // playing, then leaves for the main menu.
           Assert.True(DevConsole.Console.ExecuteCommand("smallloan 5000000"));
-          TestPlayer.TimeControls().SetLevel(2);
+          TestPlayer.Speed(2);
           Assert.True(TestPlayer.Run(3 * 200, () => FullscreenPanelManager.instance.IsPanelOpen("ScenarioEnd")));
-          Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>().KeepPlaying();
+          Engine.Step();
+          TestPlayer.ClickButton(Object.FindObjectOfType<ProjectAutomata.ScenarioEndPanel.ScenarioEndUIViewModel>(), "KeepPlaying");
           TestPlayer.Run(30);
-          MainMenu.instance.ReturnToMainMenu();
-          MainMenu.instance.dialog.OnOption1Clicked();
+          MenuScreens.LeaveGame();
           Assert.True(TestPlayer.Run(600, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
           Assert.Empty(errors);
         }

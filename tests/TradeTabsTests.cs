@@ -64,8 +64,8 @@ namespace ProjectAutomata.Tests
         // The town auctions an advertising campaign; the player's bid wins it, and the tab shows it.
         Assert.True(Console.ExecuteCommand("trigger_pr_event AdvertisingAuction"));
         Auction auction = AuctionsManager.instance.currentAuction;
-        AuctionUIPanel.instance.MakeBid();
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.ClickButton(AuctionUIPanel.instance, "MakeBid");
+        TestPlayer.Speed(2);
         for (int i = 0; i < 3000 && AuctionsManager.instance.currentAuction == auction; i++) Engine.Step();
         SettlementBase winner = (SettlementBase)auction.auctioner;
         tab = PlayedGame.OpenTab(winner.region.regionalBuilding, "Town").GetComponent<SettlementUiViewModel>();
@@ -142,7 +142,7 @@ namespace ProjectAutomata.Tests
         Building warehouse = PlayedGame.Place("Warehouse", town);
         Building mill = PlayedGame.Place("Mill", town);
         // The mill's goods go where the player sends them, not to the warehouse by itself.
-        PlayedGame.OpenTab(mill, "Destinations").GetComponent<DestinationsPanelViewModel>().ToggleAutoWarehouseMode();
+        TestPlayer.ClickButton(PlayedGame.OpenTab(mill, "Destinations").transform, "ToggleAutoWarehouseMode");
         mill.storage.Put(wheat, 4, Player.humanPlayer);
         mill.storage.Put(flour, 6, Player.humanPlayer);
 

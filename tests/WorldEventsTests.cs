@@ -56,7 +56,7 @@ namespace ProjectAutomata.Tests
       {
         // After its first quiet months, PR and marketing puts a town's campaign up for auction.
         AuctionsManager auctions = AuctionsManager.instance;
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         for (int i = 0; i < 20000 && !(auctions.currentAuction?.definition is PrAndMarketingAuctionDefinition); i++) Engine.Step();
         Auction auction = auctions.currentAuction;
         Assert.True(TimeManager.instance.today.CountDays() > 90);
@@ -69,7 +69,7 @@ namespace ProjectAutomata.Tests
         IActor player = Player.humanPlayer;
         double money = MoneyManager.instance.GetBalance(player.money);
         Assert.NotNull(AuctionUIPanel.instance.customAuctionInfo.GetComponentInChildren<PrAndMarketingAuctionInfoUI>());
-        AuctionUIPanel.instance.MakeBid();
+        TestPlayer.ClickButton(AuctionUIPanel.instance, "MakeBid");
         for (int i = 0; i < 2000 && auctions.currentAuction == auction; i++) Engine.Step();
         var source = town.GetComponent<PrAndMarketingEventSource>();
         Assert.Equal(player, source.targetedActor);
@@ -85,7 +85,7 @@ namespace ProjectAutomata.Tests
         Assert.False(effects.activeSelf);
         TestPlayer.ClickRow(panel, view);
         Assert.True(view.expanded);
-        Assert.True(effects.activeSelf);
+        Assert.True(TestPlayer.Run(30, () => effects.activeSelf));
         Vector3 hall = town.buildings.contractTarget.building.transform.position;
         CameraManager.instance.LookAt(SettlementManager.instance.settlements.First(s => s != town).region.center);
         Assert.True(Vector3.Distance(CameraManager.instance.activeMode.GetLookAtPosition(), hall) > 10f);
@@ -192,7 +192,7 @@ namespace ProjectAutomata.Tests
 
         // Won, the race's reward is a bread craze too: a repeat of the one running, it is refused and adds nothing.
         player.techTree.research.ResearchUnlock(PlayedGame.Asset<TechTreeUnlock>("UnlockGroceryStore"));
-        TestPlayer.TimeControls().SetLevel(2);
+        TestPlayer.Speed(2);
         Assert.True(CompanyGame.Until(() => race.completed && events.GetActiveDynamicEvents().Count() == 0, 15));
         PlayedGame.RunDays(1);
         Assert.Single(events.GetActiveStaticEvents(), e => e.data.name == "BreadCraze");
