@@ -160,6 +160,8 @@ namespace ProjectAutomata.Tests
         // A region of the competitor's besides its headquarters', as a won permit auction gives it.
         Region region = RegionManager.instance.regions.First(r => r.regionalBuilding && PermitManager.instance.GetPermitOwner(r) == null);
         PermitManager.instance.GrantPermitToActor(region, null, ai);
+        // The competitor lays the region out in its zones (a search on the game's threads) before it is offered for it.
+        Assert.True(TestPlayer.Until(() => ai.zones.TryGetZonesIfReady(region, out _)));
         double money = TestPlayer.Money(Player.humanPlayer), aiMoney = TestPlayer.Money(ai);
 
         GameObject tab = PlayedGame.OpenTab(region.regionalBuilding, "Region");
