@@ -107,7 +107,7 @@ namespace Host {
         // The pause menu's save dialog lists the saves (read in the background); its name field starts with the world's
         // name: the player types the name and presses Enter. A name already taken asks to overwrite.
         MainMenu.instance.Show();
-        MainMenu.instance.saveGameDialog.SetActive(true);
+        HostNewGame.Press(MainMenu.instance.mainNavigation.transform, MainMenu.instance.saveGameDialog.name);
         var field = MainMenu.instance.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>();
         Engine.Run(2);
         while (MainMenu.instance.savegameUi.loadingTask != null) Engine.Run(1);

@@ -153,12 +153,11 @@ namespace ProjectAutomata.Tests
         AiPlayer ai = Competitor();
         var saved = ai.buildings.Select(b => b.tile).OrderBy(t => t).ToList();
         var goal = ai.GetState<BehaviourTreeAiPlayerBrainState>().productGoals[0];
-        MainMenu.instance.Show();
-        MainMenu.instance.saveGameDialog.SetActive(true);
-        MainMenu.instance.savegameUi.CreateSavegame("Competitor");
+        SavegameTests.PressKey("QuickSave");
+        SavegameStorage.WaitSavingCompleted();
 
         World previous = World.instance;
-        MainMenu.instance.LoadLatestSave();
+        SavegameTests.PressKey("QuickLoad");
         SavegameTests.WaitForGame(previous);
 
         ai = Competitor();

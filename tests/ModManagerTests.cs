@@ -52,7 +52,7 @@ namespace ProjectAutomata.Tests
         EasyDialog dialog = MainMenu.instance.dialog;
         Assert.Equal("Mods changed", dialog.headlineText.text);
         Assert.Equal("Not now", dialog.option2Text.text);
-        dialog.OnOption2Clicked();
+        MenuScreens.Answer(2);
         Assert.False(manager.gameObject.activeSelf);
         Assert.True(MainMenu.instance.mainNavigation.gameObject.activeSelf);
         Assert.Equal((int)MainMenu.ViewId.GAME_MODES, MainMenu.instance.mainNavigation.currentlySelected);

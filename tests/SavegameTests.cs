@@ -119,7 +119,7 @@ namespace ProjectAutomata.Tests
       var errors = new LoggedErrors();
       MainMenu menu = MainMenu.instance;
       menu.Show();
-      menu.saveGameDialog.SetActive(true);
+      MenuScreens.Open(4);
       // The dialog's name field starts with the world's name (a frame after it opens): the player types the save's name
       // and presses Enter.
       var field = menu.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>();
@@ -159,20 +159,20 @@ namespace ProjectAutomata.Tests
       // The loaded world keeps its name: the HUD's field and the save dialog's start with it.
       Assert.Equal("Green valley", Object.FindObjectOfType<WorldNameInput>().GetComponent<TMPro.TMP_InputField>().text);
       MainMenu.instance.Show();
-      MainMenu.instance.saveGameDialog.SetActive(true);
+      MenuScreens.Open(4);
       Engine.Step();
       Assert.Equal("Green valley", MainMenu.instance.saveGameDialog.GetComponentInChildren<TMPro.TMP_InputField>().text);
       // In a game, the dialog's Load loads the save picked once the player confirms; Delete all, confirmed, deletes the saves.
       SavegameUI list = MainMenu.instance.savegameUi;
       MenuScreens.ClickRow(list, Assert.Single(Listed(list)));
       MenuScreens.Click(list, "Load");
-      MainMenu.instance.dialog.OnOption1Clicked();
+      MenuScreens.Answer(1);
       WaitForGame(World.instance);
       Assert.Equal(saved, Snapshot());
       MainMenu.instance.Show();
-      MainMenu.instance.saveGameDialog.SetActive(true);
+      MenuScreens.Open(4);
       MenuScreens.Click(list, "DeleteAll");
-      MainMenu.instance.dialog.OnOption1Clicked();
+      MenuScreens.Answer(1);
       Assert.Empty(SavegameStorage.GetAllSavegamePaths());
       errors.Dispose();
       Assert.Empty(errors);
@@ -269,11 +269,12 @@ namespace ProjectAutomata.Tests
         mods = mods.Select(m => new SavegameHeader.ModEntryInfo { name = m, version = 1 }).ToArray()
       };
       bool Asked() => menu.dialog.gameObject.activeSelf;
+      MenuScreens.Open(4);
 
       // A save of a module whose DLC the player doesn't own is refused: the dialog's answer loads nothing.
       list.LoadGame(Header(HostAssets.DlcModuleId, 2000), "dlc.sav");
       Assert.True(Asked());
-      menu.dialog.OnOption1Clicked();
+      MenuScreens.Answer(1);
       Assert.False(WorldStartupParameters.IsStaged());
 
       // Formats before the module system (below 200) and between 300 and 1999 are outdated; saves of mods that
@@ -283,17 +284,17 @@ namespace ProjectAutomata.Tests
       {
         list.LoadGame(header, "old.sav");
         Assert.True(Asked());
-        menu.dialog.OnOption2Clicked();
+        MenuScreens.Answer(2);
         Assert.False(WorldStartupParameters.IsStaged());
       }
 
-      // Formats 200 to 299 and from 2000 load at once; an outdated one loads when the player says "Yes".
+      // An outdated format loads when the player says "Yes"; formats 200 to 299 and from 2000 load at once.
+      list.LoadGame(Header(null, 150), "old.sav");
+      MenuScreens.Answer(1);
+      Assert.Equal("old.sav", ((WorldStartupParameters.WorldSourceLoad)WorldStartupParameters.Retrieve().worldSource).fileName);
       list.LoadGame(Header(null, 299, "Base"), "current.sav");
       Assert.False(Asked());
       Assert.Equal("current.sav", ((WorldStartupParameters.WorldSourceLoad)WorldStartupParameters.Retrieve().worldSource).fileName);
-      list.LoadGame(Header(null, 150), "old.sav");
-      menu.dialog.OnOption1Clicked();
-      Assert.Equal("old.sav", ((WorldStartupParameters.WorldSourceLoad)WorldStartupParameters.Retrieve().worldSource).fileName);
     }
   }
 }
