@@ -15,6 +15,8 @@ namespace ProjectAutomata
 		[SerializeField]
 		private float _emptyRegionCostModifier = 0.75f;
 
+        // The AI's placement search reads (and through GetSafe fills) these on a pool thread while the main thread
+        // grants and revokes permits, so each use takes their lock.
         private readonly Dictionary<Region, Dictionary<PermitType, Permit>> _permits = new Dictionary<Region, Dictionary<PermitType, Permit>>();
 
         [GameDataObjectProperty(typeof(PermitType))]
@@ -197,10 +199,13 @@ namespace ProjectAutomata
 
 			// GetSafe hands back an existing or new inner dictionary, so the lookup below never
 			// sees null.
-			var regionPermits = _permits.GetSafe(region);
-			if (!regionPermits.TryGetValue(permitType, out permit))
+			lock (_permits)
 			{
-				return false;
+				var regionPermits = _permits.GetSafe(region);
+				if (!regionPermits.TryGetValue(permitType, out permit))
+				{
+					return false;
+				}
 			}
 
 			return true;
@@ -227,7 +232,10 @@ namespace ProjectAutomata
 	        }
 
 	        // Result unused here, but GetSafe may still create an empty entry for the region.
-	        var regionPermits = _permits.GetSafe(region);
+	        lock (_permits)
+	        {
+	            var regionPermits = _permits.GetSafe(region);
+	        }
 
 	        var tilesCount = region.tiles.count;
 	        // Price scales with region area using the root type's per-tile rate, e.g. 200 tiles at
@@ -245,6 +253,7 @@ namespace ProjectAutomata
 
         public bool HasAnyPermits(IActor actor, PermitType permitType)
 		{
+			lock (_permits)
 			foreach (var kv in _permits)
 			{
 				Permit permit;
@@ -285,6 +294,7 @@ namespace ProjectAutomata
 		{
             // Saved permits are flattened into a list because Region and PermitType keys can't be
             // saved directly; owner id 0 means no owner.
+            lock (_permits)
             _savegamePermits = _permits.Values.SelectMany(v => v.Values).Select(x => new SavegamePermit(x)).ToList();
 		}
 
@@ -312,6 +322,7 @@ namespace ProjectAutomata
 
 		public void RevokeAllPermits(IActor actor)
 		{
+			lock (_permits)
 			foreach (var kv in _permits)
 			{
 				var region = kv.Key;
@@ -329,6 +340,7 @@ namespace ProjectAutomata
 		public void RevokePermit(Region region, PermitType permitType)
 		{
 			// Throws KeyNotFoundException if the region has never had a permits entry.
+			lock (_permits)
 			_permits[region].Remove(permitType);
 
 			onRegionPermitChangeEvent?.Invoke(region);
@@ -340,16 +352,19 @@ namespace ProjectAutomata
 			// already existed.
 			ResetAuctionedRegion(region);
 
-			Permit permit;
-			var regionPermits = _permits.GetSafe(region);
-			if (!regionPermits.TryGetValue(permitType, out permit))
+			lock (_permits)
 			{
-				permit = new Permit(region, permitType);
-				regionPermits.Add(permitType, permit);
-			}
+				Permit permit;
+				var regionPermits = _permits.GetSafe(region);
+				if (!regionPermits.TryGetValue(permitType, out permit))
+				{
+					permit = new Permit(region, permitType);
+					regionPermits.Add(permitType, permit);
+				}
 
-			permit.owner = actor;
-			permit.amountPaid = amountPaid;
+				permit.owner = actor;
+				permit.amountPaid = amountPaid;
+			}
 
 			onRegionPermitChangeEvent?.Invoke(region);
 		}
@@ -368,12 +383,15 @@ namespace ProjectAutomata
 				return true;
 			}
 
-			var regionPermits = _permits.GetSafe(region);
-			foreach (var kvp in regionPermits)
+			lock (_permits)
 			{
-				if (kvp.Value.owner == actor && validator(kvp.Value))
+				var regionPermits = _permits.GetSafe(region);
+				foreach (var kvp in regionPermits)
 				{
-					return true;
+					if (kvp.Value.owner == actor && validator(kvp.Value))
+					{
+						return true;
+					}
 				}
 			}
 
