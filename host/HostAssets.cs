@@ -152,7 +152,7 @@ namespace Host {
       // The prototypes that content files for buildings and settlements are cloned from.
       // Buildings are kept inactive until Building.Create has placed them.
       Resources.Add("Prototypes/BuildingPrototype", Prefab("BuildingPrototype", false, typeof(Building), typeof(BuildingConnectionManager),
-        typeof(BuildingTopology), typeof(OpenContextBasedUIOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator),
+        typeof(BuildingTopology), typeof(OpenBuildingPanelOnClick), typeof(BuildingPlacementValidator), typeof(BuildingNameGenerator),
         typeof(StandardDemolishableRenderer)));
       Resources.Add("Prototypes/SettlementPrototype", Prefab("SettlementPrototype", true, typeof(Settlement), typeof(SettlementContractManager),
         typeof(ActorBuildingQueue), typeof(ActorPlacementFinder), typeof(UrbanAreaInitialBuilder), typeof(SettlementAdvancement), typeof(DummyActorModifiers),

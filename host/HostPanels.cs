@@ -78,7 +78,8 @@ namespace Host {
         Click(HostIndustry.Child<RectTransform>(method, advancement.transform).gameObject, advancing, method);
 
       // The contracts tabs: the headquarters' (the player's delivery contracts, and the advancements of the player's towns
-      // with their contracts) and a town hall's (the town's contract on offer).
+      // with their contracts; a contract's click opens its building's panel on the contract's tab) and a town hall's (the
+      // town's contract on offer).
       GameObject contracts = Content("ContractsPanel");
       contracts.AddComponent<PlayerContractsUIView>();
       GameObject delivery = List(contracts.transform, "Contracts", Bind<PlayerContractsUIView>(contracts), "contracts");
@@ -87,6 +88,7 @@ namespace Host {
       GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
       Click(HostIndustry.Child<RectTransform>("ToggleMaximized", town.transform).gameObject, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
       GameObject townContract = List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
+      Click(townContract, townContract.GetComponent<DataBindingListElement>(), "OpenBuildingPanelOnClick");
       Click(HostIndustry.Child<RectTransform>("PayOutContract", townContract.transform).gameObject, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
       // A town hall's: the town's contract, and its buttons that accept or reject it while it is on offer (not yet active).
       GameObject offer = Content("TownContractsPanel");

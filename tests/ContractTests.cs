@@ -71,6 +71,33 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void AContractsRowOnTheHeadquartersContractsTabBringsTheHeadquartersPanelToTheFrontOnThatTab()
+    {
+      CompanyGame.Start(1);
+      try
+      {
+        DeliveryContract contract = UntilAContractIsAuctioned();
+        WinTheAuction();
+        Building hq = Player.humanPlayer.hq;
+        GameObject tab = PlayedGame.OpenTab(hq, "Contracts");
+        ContractUIView Row() => TestPlayer.Rows<ContractUIView>(tab.transform).SingleOrDefault(r => r.baseContract == contract);
+        Assert.True(TestPlayer.Run(100, () => Row() != null));
+        // The town hall's panel, opened after it, stands in front of it until the row's click.
+        PlayedGame.OpenTab(contract.target.building, "Region");
+        Transform panel = hq.GetComponent<OpenContextBasedUIOnClick>().alreadyExistingUI.transform;
+        Assert.NotEqual(panel.parent.childCount - 1, panel.GetSiblingIndex());
+
+        TestPlayer.ClickRow(tab.transform, Row());
+        Assert.Equal(panel.parent.childCount - 1, panel.GetSiblingIndex());
+        Assert.Equal("Contracts", panel.GetComponent<BuildingPanelViewModel>().selectedModule.moduleName);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void AContractNotDeliveredInTimeCostsThePenaltyAndOthersDeliveriesDoNotCount()
     {
       CompanyGame.Start(1);

@@ -96,7 +96,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void TheHeadquartersContractsTabListsTheAdvancingTownsContractsAndAPaidOneLeavesItsView()
+    public void TheHeadquartersContractsTabListsTheAdvancingTownsContractsWhoseRowOpensTheTownHallAndAPaidOneLeavesItsView()
     {
       TestPlayer.StartGame();
       try
@@ -110,6 +110,10 @@ namespace ProjectAutomata.Tests
         ContractUIView row = Rows().Single();
         var contract = (AdvancementContract)row.baseContract;
         Assert.Equal($"{contract.amount} Bread", row.descriptionString);
+        // The row's click opens the town hall's panel on its advancement tab.
+        TestPlayer.ClickRow(tab.transform, row);
+        var hall = town.region.regionalBuilding.GetComponent<OpenContextBasedUIOnClick>().alreadyExistingUI.GetComponent<BuildingPanelViewModel>();
+        Assert.Equal("Advancement", hall.selectedModule.moduleName);
         double money = TestPlayer.Money(Player.humanPlayer);
         float payOff = contract.payOutSum;
         TestPlayer.ClickRow(tab.transform, row, "PayOutContract");
