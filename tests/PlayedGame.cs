@@ -86,6 +86,8 @@ namespace ProjectAutomata.Tests
     internal static GameObject OpenTab(Building building, string tabName)
     {
       var opener = building.GetComponent<OpenContextBasedUIOnClick>();
+      // A building's click opens nothing during a destination's pick and for a tenth of a second after it, the pick's own click.
+      Xunit.Assert.True(TestPlayer.Run(100, () => WindowManager.instance.buildingPanelOpeningAllowed));
       opener.Open();
       var panel = opener.alreadyExistingUI.GetComponent<BuildingPanelViewModel>();
       BuildingPanelTabViewModel Tab() => TestPlayer.Rows<BuildingPanelTabViewModel>(panel).SingleOrDefault(t => t.name == tabName);
