@@ -300,6 +300,7 @@ namespace ProjectAutomata
 
         public void AfterSavegameLoad()
 		{
+			lock (_permits)
 			foreach (var savegamePermit in _savegamePermits)
 			{
 				var region = ManagerBehaviour<RegionManager>.instance.GetRegionById(savegamePermit.regionId);
