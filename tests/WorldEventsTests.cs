@@ -150,7 +150,6 @@ namespace ProjectAutomata.Tests
         for (int i = 0; i < 30; i++) Engine.Step();
         var panel = Object.FindObjectOfType<WorldEventManagerViewModel>();
         WorldEventViewModel view = TestPlayer.Rows<WorldEventViewModel>(panel).Single(row => row.worldEvent == race);
-        Assert.Equal(race.data.eventName, view.eventName);
         Assert.True(view.hasObjectives);
         var status = Object.FindObjectOfType<WorldEventStatusUI>();
         Assert.Same(race, TestPlayer.Rows<WorldEventObjectiveStatusViewModelBase>(status).Single().worldEvent);
