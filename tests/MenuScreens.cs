@@ -43,13 +43,10 @@ namespace ProjectAutomata.Tests
     /// <summary>The screen's row of the item, once its list shows it (a list fills on its own update), within 30 seconds.</summary>
     internal static UI.DataBindings.DataBindingListElement ShownRow(Component screen, object item)
     {
-      var watch = System.Diagnostics.Stopwatch.StartNew();
-      for (;; Engine.Step())
-      {
-        var row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().FirstOrDefault(r => r.cachedObject == item);
-        if (row) return row;
-        if (watch.Elapsed.TotalSeconds > 30) throw new TimeoutException($"{screen.name} shows no row {item}.");
-      }
+      UI.DataBindings.DataBindingListElement row = null;
+      if (!TestPlayer.Until(() => row = screen.GetComponentsInChildren<UI.DataBindings.DataBindingListElement>().FirstOrDefault(r => r.cachedObject == item), 30))
+        throw new TimeoutException($"{screen.name} shows no row {item}.");
+      return row;
     }
 
     /// <summary>Clicks the screen's row of the item (or the row's button of the given name) once the screen shows it.</summary>
@@ -62,12 +59,8 @@ namespace ProjectAutomata.Tests
     /// <summary>Clicks the screen's button of the given name once the screen shows it (as its data shows it, on its own update).</summary>
     internal static void Click(Component screen, string button)
     {
-      var watch = System.Diagnostics.Stopwatch.StartNew();
-      while (!screen.GetComponentsInChildren<UnityEngine.UI.Button>().Any(b => b.name == button))
-      {
-        if (watch.Elapsed.TotalSeconds > 30) throw new TimeoutException($"{screen.name} shows no button {button}.");
-        Engine.Step();
-      }
+      if (!TestPlayer.Until(() => screen.GetComponentsInChildren<UnityEngine.UI.Button>().Any(b => b.name == button), 30))
+        throw new TimeoutException($"{screen.name} shows no button {button}.");
       TestPlayer.ClickButton(screen, button);
     }
 

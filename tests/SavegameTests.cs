@@ -178,11 +178,10 @@ namespace ProjectAutomata.Tests
       Assert.Empty(errors);
     }
 
-    /// <summary>The save dialog's savegames, once it has read them (in the background, within 20 seconds).</summary>
+    /// <summary>The save dialog's savegames, once it has read them (in the background).</summary>
     static SavegameUI.SavegameUIEntry[] Listed(SavegameUI list)
     {
-      var watch = System.Diagnostics.Stopwatch.StartNew();
-      while (list.loadingTask != null && watch.Elapsed.TotalSeconds < 20) Engine.Step();
+      Assert.True(TestPlayer.Until(() => list.loadingTask == null));
       return list.savegames;
     }
 
