@@ -170,19 +170,18 @@ namespace ProjectAutomata.Tests
         Assert.True(content.GetComponent<DestinationsPanelViewModel>().isManualModeActive);
         ManualDestinationSlot slot = PlayedGame.SendTo(farm, warehouse);
         ManualDestinationSlotViewModel row = PlayedGame.SlotRow(farm, slot);
-        void Type(string field, string text) => row.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == field).onEndEdit.Invoke(text);
         void Until(int amount) => Assert.True(PlayedGame.RunUntil(() => warehouse.storage.Count(wheat) >= amount));
 
         // Five of the eight stay at the farm.
-        Type("MinAmount", "5");
+        MenuScreens.Type(row, slot, "MinAmount", "5");
         Until(3);
         PlayedGame.RunDays(3);
         Assert.Equal(3, warehouse.storage.Count(wheat));
         Assert.Equal(5, farm.storage.Count(wheat));
 
         // The warehouse takes four at most, and the farm keeps none.
-        Type("MaxAmount", "4");
-        Type("MinAmount", "0");
+        MenuScreens.Type(row, slot, "MaxAmount", "4");
+        MenuScreens.Type(row, slot, "MinAmount", "0");
         Until(4);
         PlayedGame.RunDays(3);
         Assert.Equal(4, warehouse.storage.Count(wheat));
