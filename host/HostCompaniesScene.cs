@@ -22,13 +22,13 @@ namespace Host {
       bankruptcyPanel.transform.SetParent(bankruptcy.transform);
       bankruptcyPanel.SetActive(false);
       // Its buttons: the loan while the company may take it, giving up, and the menu once the game is over.
-      HostPanels.AddButton(bankruptcyPanel.transform, "TakeLoan", bankruptcy.TakeLoan);
+      UnityEngine.UI.Button takeLoan = HostPanels.AddButton(bankruptcyPanel.transform, "TakeLoan", bankruptcy.TakeLoan);
       HostPanels.AddButton(bankruptcyPanel.transform, "GiveUp", bankruptcy.GiveUp);
-      HostPanels.AddButton(bankruptcyPanel.transform, "ReturnToMainMenu", bankruptcy.ReturnToMainMenu);
+      UnityEngine.UI.Button toMenu = HostPanels.AddButton(bankruptcyPanel.transform, "ReturnToMainMenu", bankruptcy.ReturnToMainMenu);
       var screen = Add<DataBindingStaticRoot>(bankruptcyPanel);
       screen.boundObject = bankruptcy;
-      HostPanels.Shown<BankruptcyUI>(screen, "canTakeLoan", bankruptcyPanel.transform.Find("TakeLoan").gameObject);
-      HostPanels.Shown<BankruptcyUI>(screen, "gameOver", bankruptcyPanel.transform.Find("ReturnToMainMenu").gameObject);
+      HostPanels.Shown<BankruptcyUI>(screen, "canTakeLoan", takeLoan.gameObject);
+      HostPanels.Shown<BankruptcyUI>(screen, "gameOver", toMenu.gameObject);
       return new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {
           id = "Bankruptcy", panel = (RectTransform)bankruptcyPanel.transform, canCloseWithEscape = false, pauseGame = true,
@@ -83,8 +83,7 @@ namespace Host {
       GameObject reopen = Child("PermitPurchaseOfferButton", hud, false);
       var offer = Add<DataBindingStaticRoot>(reopen);
       offer.boundObject = window;
-      HostPanels.AddButton(reopen.transform, "Open", window.Open);
-      HostPanels.Shown<PermitPurchaseOfferWindowViewModel>(offer, "hasOfferAndIsClosed", reopen.transform.Find("Open").gameObject);
+      HostPanels.Shown<PermitPurchaseOfferWindowViewModel>(offer, "hasOfferAndIsClosed", HostPanels.AddButton(reopen.transform, "Open", window.Open).gameObject);
     }
 
     /// <summary>
@@ -96,9 +95,8 @@ namespace Host {
       DataBinding panel = HostPanels.Bind<AuctionUIPanel>(auctions.gameObject);
       DataBinding auction = HostPanels.Node(panel, "currentAuction");
       HostPanels.List(auctions.panel.transform, "Bidders", auction, "bidders");
-      HostPanels.Click(HostIndustry.Child<RectTransform>("MoveToAuctioneer", auctions.panel.transform).gameObject, auction, "MoveToAuctioneer");
-      HostPanels.AddButton(auctions.transform, "Open", auctions.Open);
-      HostPanels.Shown<AuctionUIPanel>(panel, "isHiddenAndHasAuction", auctions.transform.Find("Open").gameObject);
+      HostPanels.ClickChild(auctions.panel.transform, "MoveToAuctioneer", auction, "MoveToAuctioneer");
+      HostPanels.Shown<AuctionUIPanel>(panel, "isHiddenAndHasAuction", HostPanels.AddButton(auctions.transform, "Open", auctions.Open).gameObject);
       HostPanels.FixedIntervals(auctions.gameObject);
     }
 
@@ -112,7 +110,7 @@ namespace Host {
       DataBinding panel = HostPanels.Bind<LoansPanelUIViewModel>(loans.gameObject);
       GameObject loan = HostPanels.List(loans.transform, "Loans", panel, "loans");
       var loanBinding = loan.GetComponent<DataBindingListElement>();
-      GameObject repay = HostPanels.Click(HostIndustry.Child<RectTransform>("Repay", loan.transform).gameObject, loanBinding, "Repay");
+      GameObject repay = HostPanels.ClickChild(loan.transform, "Repay", loanBinding, "Repay");
       HostPanels.Shown<LoanUIVIewModel>(loanBinding, "canAffordRepaying", repay);
       HostPanels.AddButton(loans.transform, "ToggleSettlementLoansPanel", loans.ToggleSettlementLoansPanel);
       GameObject towns = Child("SettlementLoans", loans.transform, false);

@@ -107,11 +107,11 @@ namespace Host {
       GameObject menuPanel = Child("Menu", bar.transform, false);
       DataBinding menu = HostPanels.Node(binding, "menu");
       HostPanels.Shown<ConstructionBarMenuViewModel>(menu, "isOpen", menuPanel);
-      HostPanels.Click(HostIndustry.Child<RectTransform>("ScrollLeft", menuPanel.transform).gameObject, menu, "ScrollLeft");
+      HostPanels.ClickChild(menuPanel.transform, "ScrollLeft", menu, "ScrollLeft");
       GameObject group = HostPanels.List(menuPanel.transform, "Groups", menu, "groups");
       GameObject entry = HostPanels.List(group.transform, "Entries", group.GetComponent<DataBindingListElement>(), "entries");
       HostPanels.Click(entry, entry.GetComponent<DataBindingListElement>(), "Invoke");
-      HostPanels.Click(HostIndustry.Child<RectTransform>("ScrollRight", menuPanel.transform).gameObject, menu, "ScrollRight");
+      HostPanels.ClickChild(menuPanel.transform, "ScrollRight", menu, "ScrollRight");
       HostPanels.Shown<ConstructionBarBuiltInBehaviours>(HostPanels.Bind<ConstructionBarBuiltInBehaviours>(bar.gameObject), "hasHelp",
         HostPanels.AddButton(menuPanel.transform, "ShowHelp", behaviours.ShowHelp).gameObject);
       // Shown all game long (the menus most of it), the lists update at a fixed interval: a random offset would draw from
@@ -168,7 +168,7 @@ namespace Host {
       BlueprintNameInputField name = HostIndustry.Child<BlueprintNameInputField>("Name", entry.transform);
       HostPanels.Leaf(row, null, name, "blueprintUiEntry");
       UnityEditor.Events.UnityEventTools.AddPersistentListener(Add<TMPro.TMP_InputField>(name.gameObject).onEndEdit, name.OnInputEndEdit);
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Delete", entry.transform).gameObject, blueprints, "OpenDeleteConfirmationPopUp", row);
+      HostPanels.ClickChild(entry.transform, "Delete", blueprints, "OpenDeleteConfirmationPopUp", row);
       DataBinding costs = HostPanels.Bind<BlueprintCostPanel>(panel.costPanel.gameObject);
       foreach (string lines in new[] { "entries", "buildingsEntries", "connectivityEntries", "invalidObjectEntries" })
         HostPanels.List(panel.costPanel.transform, lines, costs, lines);

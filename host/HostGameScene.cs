@@ -244,7 +244,7 @@ namespace Host {
       HostPanels.AddButton(hqOverview.transform, "Relocate", overview.RelocateHq);
       GameObject style = HostPanels.List(hqOverview.transform, "Styles", HostPanels.Bind<HQOverviewUIViewModel>(hqOverview), "visualsEntries");
       HostPanels.Click(style, style.GetComponent<DataBindingListElement>(), "Select");
-      HostPanels.Click(HostIndustry.Child<RectTransform>("RevertToDefault", style.transform).gameObject, style.GetComponent<DataBindingListElement>(), "RevertToDefault");
+      HostPanels.ClickChild(style.transform, "RevertToDefault", style.GetComponent<DataBindingListElement>(), "RevertToDefault");
       GameObject toolbar = Child("Toolbar", hud.transform, false);
       ToolbarButton(hqOverview, toolbar.transform);
       ToolbarScreens(hud.transform, toolbar.transform);
@@ -404,9 +404,9 @@ namespace Host {
     /// </summary>
     private static void CampaignPanelControls(Campaign.CampaignController campaign) {
       Campaign.CampaignPanel panel = campaign.campaignPanel;
-      UI.DataBindings.DataBinding binding = HostPanels.Bind<Campaign.CampaignPanel>(panel.gameObject);
+      DataBinding binding = HostPanels.Bind<Campaign.CampaignPanel>(panel.gameObject);
       GameObject objective = HostPanels.List(panel.transform, "Objectives", binding, "entries");
-      HostPanels.Click(objective, objective.GetComponent<UI.DataBindings.DataBindingListElement>(), "OpenHelpEntry");
+      HostPanels.Click(objective, objective.GetComponent<DataBindingListElement>(), "OpenHelpEntry");
       HostPanels.List(panel.transform, "HelpPanelEntries", binding, "helpPanelEntries");
       HostPanels.AddButton(panel.transform, "Minimize", panel.Minimize);
       HostPanels.Shown<Campaign.CampaignPanel>(binding, "isMinimized", HostPanels.AddButton(panel.transform, "Restore", panel.Restore).gameObject);

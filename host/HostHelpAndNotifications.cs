@@ -51,13 +51,13 @@ namespace Host {
       DataBinding binding = HostPanels.Bind<NotificationManagerViewModel>(notifications);
       GameObject category = HostPanels.List(notifications.transform, "Categories", binding, "categories");
       var categoryBinding = category.GetComponent<DataBindingListElement>();
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Toggle", category.transform).gameObject, binding, "ToggleCategory", categoryBinding);
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Clear", category.transform).gameObject, binding, "ClearCategory", categoryBinding);
+      HostPanels.ClickChild(category.transform, "Toggle", binding, "ToggleCategory", categoryBinding);
+      HostPanels.ClickChild(category.transform, "Clear", binding, "ClearCategory", categoryBinding);
       GameObject row = HostPanels.List(category.transform, "Notifications", categoryBinding, "notifications");
       HostPanels.Shown<NotificationCategoryViewModel>(categoryBinding, "displayExpanded", row.transform.parent.gameObject);
       var rowBinding = row.GetComponent<DataBindingListElement>();
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Open", row.transform).gameObject, rowBinding, "HandleClick");
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Dismiss", row.transform).gameObject, rowBinding, "DismissNotification");
+      HostPanels.ClickChild(row.transform, "Open", rowBinding, "HandleClick");
+      HostPanels.ClickChild(row.transform, "Dismiss", rowBinding, "DismissNotification");
       // Shown all game long: a random offset would draw from the game's random sequence at each update.
       foreach (GameObject element in new[] { category, row }) element.transform.parent.GetComponent<DataBindingListLeaf>().randomUpdateOffset = false;
 

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ProjectAutomata;
 using TMPro;
+using UI.DataBindings;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -54,9 +55,9 @@ namespace Host {
       viewModel.warehouseSelectionUI.gameObject.SetActive(false);
       // The destinations list offers what takes the product of the slot being set, and the places of the player's
       // contracts for it: a data binding hands the slot's product to the list's filter (which no code sets).
-      UI.DataBindings.DataBinding panel = HostPanels.Bind<DestinationsPanelViewModel>(destinations);
-      UI.DataBindings.DataBinding slot = HostPanels.Node(panel, "selectedSlot");
-      var product = destinations.AddComponent<UI.DataBindings.DataBindingGenericLeaf>();
+      DataBinding panel = HostPanels.Bind<DestinationsPanelViewModel>(destinations);
+      DataBinding slot = HostPanels.Node(panel, "selectedSlot");
+      var product = destinations.AddComponent<DataBindingGenericLeaf>();
       product.dataBinding = slot;
       product.targetField = UI.SerializableFieldPropertyInfo.Get(typeof(ManualDestinationSlot).GetProperty("product"));
       product.genericTargetObject = viewModel.destinationSelectionUi;
@@ -68,15 +69,15 @@ namespace Host {
       // slot's destination, or the warehouse) and whose button looks at it; hovered, a row shows the line to it. Each list
       // sorts by the distance from the tab's building, which it leaves out.
       foreach (BuildingOverviewUI list in new[] { viewModel.destinationSelectionUi, viewModel.warehouseSelectionUI }) {
-        UI.DataBindings.DataBinding picker = HostPanels.Bind<BuildingOverviewUI>(list.gameObject);
+        DataBinding picker = HostPanels.Bind<BuildingOverviewUI>(list.gameObject);
         HostPanels.Leaf(panel, "building", list, "contextBuilding");
         GameObject group = HostPanels.List(list.transform, "Groups", picker, "groups");
-        var groupRow = group.GetComponent<UI.DataBindings.DataBindingListElement>();
+        var groupRow = group.GetComponent<DataBindingListElement>();
         HostPanels.Click(group, picker, "SelectGroup", groupRow);
         GameObject building = HostPanels.List(group.transform, "Buildings", groupRow, "buildings");
-        var buildingRow = building.GetComponent<UI.DataBindings.DataBindingListElement>();
+        var buildingRow = building.GetComponent<DataBindingListElement>();
         HostPanels.Click(building, panel, list == viewModel.destinationSelectionUi ? "SelectDestination" : "SelectWarehouse", buildingRow, "building");
-        HostPanels.Click(Child<RectTransform>("LookAtBuilding", building.transform).gameObject, picker, "LookAtBuilding", buildingRow, "building");
+        HostPanels.ClickChild(building.transform, "LookAtBuilding", picker, "LookAtBuilding", buildingRow, "building");
         HostPanels.Leaf(buildingRow, "building", building.AddComponent<UI.ShowDestinationLineOnHover>(), "building");
       }
       // The tab's buttons, each shown while it applies: manual destinations or automatic delivery to a warehouse, the
@@ -90,7 +91,7 @@ namespace Host {
       foreach ((UnityEngine.Events.UnityAction action, string shown) in buttons)
         HostPanels.Shown<DestinationsPanelViewModel>(panel, shown, HostPanels.AddButton(destinations.transform, action.Method.Name, action).gameObject);
       GameObject delivery = HostPanels.List(destinations.transform, "AutoDeliveries", panel, "autoWhDispatches");
-      HostPanels.Click(Child<RectTransform>("LookAtDestination", delivery.transform).gameObject, delivery.GetComponent<UI.DataBindings.DataBindingListElement>(), "LookAtDestination");
+      HostPanels.ClickChild(delivery.transform, "LookAtDestination", delivery.GetComponent<DataBindingListElement>(), "LookAtDestination");
       Resources.Add("HostPrefabs/DestinationsPanel", destinations);
       return new Object[] { destinations };
     }
@@ -102,7 +103,7 @@ namespace Host {
     private static ContextBasedUI BuildingPanel() {
       var go = new GameObject("BuildingPanel", typeof(RectTransform));
       go.SetActive(false);
-      go.AddComponent<UI.DataBindings.DataBindingGameObjectRoot>();
+      go.AddComponent<DataBindingGameObjectRoot>();
       ContextBasedUI window = go.AddComponent<ContextBasedUI>();
       BuildingPanelViewModel panel = go.AddComponent<BuildingPanelViewModel>();
       panel.content = (RectTransform)Child<RectTransform>("Content", go.transform).transform;
@@ -121,10 +122,10 @@ namespace Host {
     /// </summary>
     private static void TitleBar(BuildingPanelViewModel panel) {
       Transform bar = Child<RectTransform>("TitleBar", panel.transform).transform;
-      UI.DataBindings.DataBinding binding = HostPanels.Bind<BuildingPanelViewModel>(bar.gameObject);
-      bar.GetComponent<UI.DataBindings.DataBindingGameObjectRoot>().context = panel.gameObject;
+      DataBinding binding = HostPanels.Bind<BuildingPanelViewModel>(bar.gameObject);
+      bar.GetComponent<DataBindingGameObjectRoot>().context = panel.gameObject;
       GameObject tab = HostPanels.List(bar, "Tabs", binding, "tabs");
-      HostPanels.Click(tab, binding, "SelectTab", tab.GetComponent<UI.DataBindings.DataBindingListElement>(), null, typeof(BuildingPanelTabViewModel));
+      HostPanels.Click(tab, binding, "SelectTab", tab.GetComponent<DataBindingListElement>(), null, typeof(BuildingPanelTabViewModel));
       HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleBuilding", HostPanels.AddButton(bar, "ToggleBuilding", panel.ToggleBuilding).gameObject);
       HostPanels.Shown<BuildingPanelViewModel>(binding, "canToggleNotifications", HostPanels.AddButton(bar, "ToggleNotifications", panel.ToggleNotifications).gameObject);
       UnityEngine.Events.UnityAction[] buttons = { panel.TogglePin, panel.ToggleMinimized, panel.ShowTabHelp, panel.LookAtBuilding, panel.Close };

@@ -58,11 +58,11 @@ namespace Host {
       HostPanels.Shown<ScenarioObjectivesListViewUI.ObjectiveCat>(categoryRow, "minimized", objective.transform.parent.gameObject).switchEnableDisable = true;
       var row = objective.GetComponent<DataBindingListElement>();
       HostPanels.Click(objective, row, "ToggleSelected");
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Optional", objective.transform).gameObject, row, "ToggleOptional");
+      HostPanels.ClickChild(objective.transform, "Optional", row, "ToggleOptional");
       var year = objective.AddComponent<DataBindingIntVariable>();
       year.value = 1;
       foreach (string step in new[] { "IncreaseTime", "DecreaseTime" })
-        HostPanels.Click(HostIndustry.Child<RectTransform>(step, objective.transform).gameObject, row, step, year, "value");
+        HostPanels.ClickChild(objective.transform, step, row, step, year, "value");
       EndEdit(HostIndustry.Child<TMP_InputField>("Amount", objective.transform), row, "SetAmountParsed");
       EndEdit(HostIndustry.Child<TMP_InputField>("Years", objective.transform), row, "SetTimeParsed");
     }
@@ -78,9 +78,8 @@ namespace Host {
       var row = worldEvent.GetComponent<DataBindingListElement>();
       HostPanels.Click(worldEvent, row, "ToggleSelected");
       GameObject targets = HostIndustry.Child<RectTransform>("Targets", worldEvent.transform).gameObject;
-      HostPanels.Click(targets, binding, "OpenProductSelection", row);
-      var invoker = targets.GetComponent<DataBindingInvoker>();
-      invoker.argumentLeaves = new[] { invoker.argumentLeaves[0], new DataBindingInvoker.ArgumentLeaf { binding = HostPanels.Bind<RectTransform>(targets), isDirectBinding = true } };
+      DataBindingInvoker open = HostPanels.Invoker(targets, binding, "OpenProductSelection", null, (row, null), (HostPanels.Bind<RectTransform>(targets), null));
+      UnityEditor.Events.UnityEventTools.AddPersistentListener(targets.AddComponent<UnityEngine.UI.Button>().onClick, open.Invoke);
       HostPanels.Shown<ScenarioEventsListViewUI.ScenarioEventEntry>(row, "hasSettings", targets);
       panel.effectTypeCategories = new System.Collections.Generic.List<ScenarioEventsListViewUI.WorldEventEffectCat>();
       foreach (WorldEventEffectType type in Enum.GetValues(typeof(WorldEventEffectType))) {
@@ -117,12 +116,7 @@ namespace Host {
     /// <summary>The field's end of edit calls the method of what the target binding holds with the text typed (through the game's input field helper).</summary>
     private static void EndEdit(TMP_InputField field, DataBinding target, string method) {
       var typed = field.gameObject.AddComponent<DataBindingInputFieldHelper>();
-      typed.invoker = field.gameObject.AddComponent<DataBindingInvoker>();
-      typed.invoker.targetBinding = target;
-      typed.invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
-      typed.invoker.argumentLeaves = new[] {
-        new DataBindingInvoker.ArgumentLeaf { binding = typed, fieldProperty = SerializableFieldPropertyInfo.Get(typeof(DataBindingVariable<string>).GetField("value")) }
-      };
+      typed.invoker = HostPanels.Invoker(field.gameObject, target, method, null, (typed, "value"));
       UnityEditor.Events.UnityEventTools.AddPersistentListener(field.onEndEdit, typed.OnInputFieldEndEdit);
     }
 
@@ -131,12 +125,12 @@ namespace Host {
       DataBinding binding = HostPanels.Bind<ModManagerViewModel>(manager.gameObject);
       GameObject mod = HostPanels.List(manager.transform, "Mods", binding, "mods");
       var row = mod.GetComponent<DataBindingListElement>();
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Enabled", mod.transform).gameObject, row, "ToggleEnabledState");
+      HostPanels.ClickChild(mod.transform, "Enabled", row, "ToggleEnabledState");
       foreach (string move in new[] { "Up", "Down" }) {
-        GameObject button = HostPanels.Click(HostIndustry.Child<RectTransform>(move, mod.transform).gameObject, binding, "MoveMod" + move, row);
+        GameObject button = HostPanels.ClickChild(mod.transform, move, binding, "MoveMod" + move, row);
         HostPanels.Shown<ModViewModel>(row, "canMove" + move, button);
       }
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Details", mod.transform).gameObject, binding, "ShowDetailsForMod", row);
+      HostPanels.ClickChild(mod.transform, "Details", binding, "ShowDetailsForMod", row);
       HostPanels.List(mod.transform, "Dependencies", row, "dependencies");
       GameObject details = Child("Details", manager.transform, false);
       HostPanels.Shown<ModManagerViewModel>(binding, "hasSelectedMod", details);

@@ -71,11 +71,11 @@ namespace Host {
       DataBinding advancing = Bind<SettlementAdvancementUIView>(advancement);
       GameObject contract = List(advancement.transform, "Contracts", advancing, "contracts");
       Click(contract, advancing, "ShowContract", contract.GetComponent<DataBindingListElement>());
-      Click(HostIndustry.Child<RectTransform>("PayOutContract", contract.transform).gameObject, contract.GetComponent<DataBindingListElement>(), "PayOutContract");
+      ClickChild(contract.transform, "PayOutContract", contract.GetComponent<DataBindingListElement>(), "PayOutContract");
       GameObject shop = List(advancement.transform, "Shops", advancing, "possibleShops");
       Click(shop, shop.GetComponent<DataBindingListElement>(), "SelectShop");
       foreach (string method in new[] { "HideContract", "CancelAdvancement" })
-        Click(HostIndustry.Child<RectTransform>(method, advancement.transform).gameObject, advancing, method);
+        ClickChild(advancement.transform, method, advancing, method);
 
       // The contracts tabs: the headquarters' (the player's delivery contracts, and the advancements of the player's towns
       // with their contracts) and a town hall's (the town's contract on offer).
@@ -85,9 +85,9 @@ namespace Host {
       Click(delivery, delivery.GetComponent<DataBindingListElement>(), "OpenBuildingPanelOnClick");
       GameObject advancements = HostIndustry.Child<HQAdvancementUIView>("Advancements", contracts.transform).gameObject;
       GameObject town = List(advancements.transform, "Towns", Bind<HQAdvancementUIView>(advancements), "advancementViews");
-      Click(HostIndustry.Child<RectTransform>("ToggleMaximized", town.transform).gameObject, town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
+      ClickChild(town.transform, "ToggleMaximized", town.GetComponent<DataBindingListElement>(), "ToggleMaximized");
       GameObject townContract = List(town.transform, "Contracts", town.GetComponent<DataBindingListElement>(), "contractViews");
-      Click(HostIndustry.Child<RectTransform>("PayOutContract", townContract.transform).gameObject, townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
+      ClickChild(townContract.transform, "PayOutContract", townContract.GetComponent<DataBindingListElement>(), "PayOutContract");
       // A town hall's: the town's contract, and its buttons that accept or reject it while it is on offer (not yet active).
       GameObject offer = Content("TownContractsPanel");
       SettlementContractsUIView townContracts = offer.AddComponent<SettlementContractsUIView>();
@@ -119,17 +119,17 @@ namespace Host {
       GameObject source = List(row.transform, "Sources", slotView, "sources");
       Click(source, slotView, "SetSourcePrefab", source.GetComponent<DataBindingListElement>(), "sourcePrefab");
       foreach (string method in new[] { "Clear", "LookAtDestination", "ToggleTemplatePause", "ToggleFillVehicles", "ToggleAutoMaxAmount" })
-        Click(HostIndustry.Child<RectTransform>(method, row.transform).gameObject, slotView, method);
+        ClickChild(row.transform, method, slotView, method);
       // Its button that pops up the list to pick its destination from, its product picked from those the building sends
       // (a click each), the most the destination takes and the least kept at the building, stepped by one with their
       // buttons or typed in their fields.
-      Click(HostIndustry.Child<RectTransform>("BeginDestinationSelection", row.transform).gameObject, tab, "BeginDestinationSelection", row.GetComponent<DataBindingListElement>());
+      ClickChild(row.transform, "BeginDestinationSelection", tab, "BeginDestinationSelection", row.GetComponent<DataBindingListElement>());
       GameObject outgoing = List(row.transform, "Products", slotView, "outgoingProducts");
       Click(outgoing, slotView, "SetProduct", outgoing.GetComponent<DataBindingListElement>());
       var one = row.AddComponent<UI.DataBindings.Variables.DataBindingIntVariable>();
       one.value = 1;
       foreach (string step in new[] { "IncrementMaxAmount", "DecrementMaxAmount", "IncrementMinAmount", "DecrementMinAmount" })
-        Click(HostIndustry.Child<RectTransform>(step, row.transform).gameObject, slotView, step, one, "value");
+        ClickChild(row.transform, step, slotView, step, one, "value");
       UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<TMPro.TMP_InputField>("MaxAmount", row.transform).onEndEdit, slot.SetMaxAmount);
       UnityEditor.Events.UnityEventTools.AddPersistentListener(HostIndustry.Child<TMPro.TMP_InputField>("MinAmount", row.transform).onEndEdit, slot.SetMinAmount);
       return new Object[] { efficiency, recipe, depots, region, advancement, contracts, Resources.Load<GameObject>("HostPrefabs/TownContractsPanel") }
@@ -149,7 +149,7 @@ namespace Host {
       Leaf(building, "building", recipes.recipeViewHelper, "building");
       DataBinding recipe = Bind<RecipeUIViewHelper>(recipes.recipeViewHelper.gameObject);
       foreach (string ingredient in new[] { "ingredient1", "ingredient2", "ingredient3" })
-        Click(HostIndustry.Child<RectTransform>(ingredient, recipe.transform).gameObject, recipe, "OpenRecipeBook", recipe, ingredient);
+        ClickChild(recipe.transform, ingredient, recipe, "OpenRecipeBook", recipe, ingredient);
       recipes.setRecipePopup = HostIndustry.Child<RectTransform>("SetRecipePopup", recipes.transform).gameObject;
       recipes.setRecipePopup.SetActive(false);
       AddButton(recipes.setRecipePopup.transform, "SetRecipeFromPopup", recipes.SetRecipeFromPopup);
@@ -218,12 +218,13 @@ namespace Host {
       return button;
     }
 
+    /// <summary>A button under the parent whose click calls the method of what the target binding holds, as Click binds it.</summary>
+    internal static GameObject ClickChild(Transform parent, string name, DataBinding target, string method, DataBinding argument = null, string member = null, System.Type parameter = null) =>
+      Click(HostIndustry.Child<RectTransform>(name, parent).gameObject, target, method, argument, member, parameter);
+
     /// <summary>The pointer's entering and leaving the object each call the method of what the binding holds (a hover's toggle).</summary>
     internal static void Hover(GameObject go, DataBinding target, string method) {
-      var invoker = go.AddComponent<DataBindingInvoker>();
-      invoker.targetBinding = target;
-      invoker.targetMethod = SerializableMethodInfo.Get(target.targetType.type.GetMethod(method));
-      invoker.argumentLeaves = new DataBindingInvoker.ArgumentLeaf[0];
+      DataBindingInvoker invoker = Invoker(go, target, method, null);
       var hover = go.AddComponent<MouseEnterExitEventTrigger>();
       UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.onEnter, invoker.Invoke);
       UnityEditor.Events.UnityEventTools.AddPersistentListener(hover.onExit, invoker.Invoke);

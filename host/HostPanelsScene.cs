@@ -98,7 +98,7 @@ namespace Host {
       GameObject view = HostPanels.List(events.transform, "Events", binding, "worldEvents");
       var viewBinding = view.GetComponent<DataBindingListElement>();
       HostPanels.Click(view, binding, "Expand", viewBinding);
-      HostPanels.Click(HostIndustry.Child<RectTransform>("MoveCamera", view.transform).gameObject, viewBinding, "MoveCamera");
+      HostPanels.ClickChild(view.transform, "MoveCamera", viewBinding, "MoveCamera");
       GameObject effect = HostPanels.List(view.transform, "Effects", viewBinding, "effects");
       HostPanels.Shown<WorldEventViewModel>(viewBinding, "expanded", effect.transform.parent.gameObject);
       // Shown all game long, the lists update at a fixed interval: a random offset would draw from the game's random

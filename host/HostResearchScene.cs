@@ -93,10 +93,10 @@ namespace Host {
     /// </summary>
     private static void ResearchQueue(ResearchUIViewModel queue) {
       DataBinding binding = HostPanels.Bind<ResearchUIViewModel>(queue.gameObject);
-      HostPanels.Click(HostIndustry.Child<RectTransform>("CancelActive", queue.transform).gameObject, binding, "CancelResearch", binding, "activeUnlock");
+      HostPanels.ClickChild(queue.transform, "CancelActive", binding, "CancelResearch", binding, "activeUnlock");
       GameObject row = HostPanels.List(queue.transform, "Queue", binding, "unlockQueue");
       var rowBinding = row.GetComponent<DataBindingListElement>();
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Cancel", row.transform).gameObject, binding, "CancelResearch", rowBinding, "unlock");
+      HostPanels.ClickChild(row.transform, "Cancel", binding, "CancelResearch", rowBinding, "unlock");
       var drag = Add<EventTrigger>(row);
       foreach ((EventTriggerType type, string method) in new[] { (EventTriggerType.BeginDrag, "StartDrag"), (EventTriggerType.Drop, "Drop"), (EventTriggerType.EndDrag, "EndDrag") }) {
         var entry = new EventTrigger.Entry { eventID = type };

@@ -45,7 +45,7 @@ namespace Host {
       GameObject row = HostPanels.List(dialog.transform, "Savegames", binding, "savegames");
       var entry = row.GetComponent<DataBindingListElement>();
       HostPanels.Click(row, binding, "SetSavegameEntryAndLoadGameWhenAlreadySet", entry);
-      HostPanels.Click(HostIndustry.Child<RectTransform>("Delete", row.transform).gameObject, binding, "DeleteSavegame", entry);
+      HostPanels.ClickChild(row.transform, "Delete", binding, "DeleteSavegame", entry);
       HostPanels.AddButton(dialog.transform, "DeleteAll", dialog.PurgeSavegames);
       HostPanels.Shown<SavegameUI>(binding, "hasSelected", HostPanels.AddButton(inGame, "Load", dialog.InGameLoadSavegame).gameObject);
     }

@@ -30,13 +30,13 @@ namespace Host {
       DataBinding company = HostPanels.Bind<PlayerInfoViewModel>(element.playerInfo.gameObject);
       GameObject bundle = HostPanels.List(element.playerInfo.transform, "Bundles", HostPanels.Node(company, "companySharesViewModel"), "bundles");
       foreach (string method in new[] { "Purchase", "Sell" })
-        HostPanels.Click(HostIndustry.Child<RectTransform>(method, bundle.transform).gameObject, bundle.GetComponent<DataBindingListElement>(), method);
+        HostPanels.ClickChild(bundle.transform, method, bundle.GetComponent<DataBindingListElement>(), method);
       foreach (string method in new[] { "FocusOnHQ", "ToggleInitiative" })
-        HostPanels.Click(HostIndustry.Child<RectTransform>(method, element.playerInfo.transform).gameObject, company, method);
+        HostPanels.ClickChild(element.playerInfo.transform, method, company, method);
       // Its button that expands it, showing the company's details: the products it makes and sells most, and how many
       // buildings it has of each kind. In the scenario editor, a company's button that plays as it (the State's too) and a
       // competitor's that deletes it.
-      HostPanels.Click(HostIndustry.Child<RectTransform>("ToggleExpandInfo", element.playerInfo.transform).gameObject, company, "ToggleExpandInfo");
+      HostPanels.ClickChild(element.playerInfo.transform, "ToggleExpandInfo", company, "ToggleExpandInfo");
       GameObject details = Child("Details", element.playerInfo.transform, false);
       HostPanels.Shown<PlayerInfoViewModel>(company, "expandInfo", details);
       foreach (string list in new[] { "topProduction", "topSales", "ownedBuildingInfoViewModels" }) HostPanels.List(details.transform, list, company, list);
@@ -46,7 +46,7 @@ namespace Host {
       foreach ((ActorInfoViewModel view, DataBinding binding) in new (ActorInfoViewModel, DataBinding)[] { (element.playerInfo, company), (element.stateInfo, HostPanels.Bind<StateInfoViewModel>(element.stateInfo.gameObject)) }) {
         GameObject editing = Child("ScenarioEditing", view.transform, false);
         HostPanels.Shown<ActorInfoViewModel>(binding, "scenarioEditingControlsEnabled", editing);
-        HostPanels.Click(HostIndustry.Child<RectTransform>("Select", editing.transform).gameObject, binding, "Select");
+        HostPanels.ClickChild(editing.transform, "Select", binding, "Select");
       }
       GameObject delete = HostIndustry.Child<RectTransform>("Delete", element.playerInfo.transform.Find("ScenarioEditing")).gameObject;
       HostPanels.Shown<PlayerInfoViewModel>(company, "canBeDeleted", HostPanels.Click(delete, company, "Delete"));

@@ -85,16 +85,16 @@ namespace Host {
         GameObject collection = HostPanels.List(production.transform, prefix + "s", half, "selectedCollections");
         var collectionBinding = collection.GetComponent<DataBindingListElement>();
         foreach (string method in collectionBinding.targetType.type.GetMethods().Where(m => m.Name.StartsWith("OrderBy")).Select(m => m.Name))
-          HostPanels.Click(HostIndustry.Child<RectTransform>(method, collection.transform).gameObject, collectionBinding, method);
+          HostPanels.ClickChild(collection.transform, method, collectionBinding, method);
         GameObject row = HostPanels.List(collection.transform, "Rows", collectionBinding, "views");
         // A product's row opens the product in the recipe book.
         if (prefix == "Product") HostPanels.Click(row, row.GetComponent<DataBindingListElement>(), "OpenRecipeBook");
         if (prefix != "Building") continue;
         // The buildings' switches: all of a collection's, and a row's building.
         foreach (string method in new[] { "ToggleAll", "EnableAll", "DisableAll" })
-          HostPanels.Click(HostIndustry.Child<RectTransform>(method, collection.transform).gameObject, collectionBinding, method);
+          HostPanels.ClickChild(collection.transform, method, collectionBinding, method);
         foreach (string method in new[] { "ToggleBuilding", "EnableBuilding", "DisableBuilding" })
-          HostPanels.Click(HostIndustry.Child<RectTransform>(method, row.transform).gameObject, row.GetComponent<DataBindingListElement>(), method);
+          HostPanels.ClickChild(row.transform, method, row.GetComponent<DataBindingListElement>(), method);
       }
       // The switch between the halves, the products half's periods and its choice of all products or the player's.
       HostPanels.AddButton(production.transform, "ShowBuildings", panel.ShowBuildings);

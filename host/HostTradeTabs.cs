@@ -69,9 +69,9 @@ namespace Host {
         var dispatchRow = row.GetComponent<DataBindingListElement>();
         Click(row, dispatchRow, "ToggleDispatch");
         // A category's button folds its rows away or shows them; a row's button looks at the client.
-        Click(HostIndustry.Child<RectTransform>("ToggleExpanded", category.transform).gameObject, category.GetComponent<DataBindingListElement>(), "ToggleExpanded");
+        ClickChild(category.transform, "ToggleExpanded", category.GetComponent<DataBindingListElement>(), "ToggleExpanded");
         Shown<WarehouseDispatchCategoryViewModel>(category.GetComponent<DataBindingListElement>(), "expanded", row.transform.parent.gameObject);
-        Click(HostIndustry.Child<RectTransform>("LookAtDestination", row.transform).gameObject, dispatchRow, "LookAtDestination");
+        ClickChild(row.transform, "LookAtDestination", dispatchRow, "LookAtDestination");
         Leaf(dispatchRow, null, row.AddComponent<ShowTransportLineOnHover>(), "warehouseDispatchViewModel");
         AddButton(clients.transform, "EnableAll", clients.EnableAll);
         AddButton(clients.transform, "DisableAll", clients.DisableAll);
@@ -87,12 +87,11 @@ namespace Host {
       DataBinding stored = Bind<ProductStorageUIView>(storage);
       GameObject good = List(storage.transform, "Products", stored, "products");
       var goodBinding = good.GetComponent<DataBindingListElement>();
-      GameObject Child(string name) => HostIndustry.Child<RectTransform>(name, good.transform).gameObject;
       Leaf(goodBinding, "product", HostScenes.ProductIcon("Icon", good.transform), "product");
-      Click(Child("Dump"), stored, "Dump", goodBinding, "product");
+      ClickChild(good.transform, "Dump", stored, "Dump", goodBinding, "product");
       Shown<ProductStorageUIView.ProductUIViewModel>(goodBinding, "canSendToWarehouse",
-        Click(Child("SendToWarehouse"), stored, "SendToWarehouse", goodBinding, "product"));
-      Click(Child("PickDestination"), goodBinding, "BeginSelectingDestinationForProduct");
+        ClickChild(good.transform, "SendToWarehouse", stored, "SendToWarehouse", goodBinding, "product"));
+      ClickChild(good.transform, "PickDestination", goodBinding, "BeginSelectingDestinationForProduct");
       AddButton(storage.transform, "DumpAll", storageView.DumpAll);
       return new[] { shop, town, dispatch, storage };
     }

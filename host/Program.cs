@@ -92,7 +92,7 @@ namespace Host {
         if (!speedSet) {
           var controls = Object.FindObjectOfType<SpeedControlsViewModel>();
           if (controls == null) continue;
-          controls.transform.Find("Speed" + Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+          HostNewGame.Press(controls.transform, "Speed" + Mathf.Clamp(speed, 1, SpeedControls.instance.levelCount));
           speedSet = true;
         }
         int day = time.today.CountDays();

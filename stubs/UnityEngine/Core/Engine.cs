@@ -106,9 +106,9 @@ namespace UnityEngine {
 
     /// <summary>Destroys every object, forgets queued work and restarts the clock (between tests).</summary>
     public static void Reset() {
-      foreach (Object o in Object.LiveObjects().ToArray())
+      foreach (Object o in Object.LiveObjects())
         if (o is GameObject go && go.transform.parent == null) Object.DestroyImmediate(go);
-      foreach (Object o in Object.LiveObjects().ToArray()) {
+      foreach (Object o in Object.LiveObjects()) {
         if (o is Component) o.MarkDestroyed();
         else Object.DestroyImmediate(o);
       }
@@ -134,7 +134,7 @@ namespace UnityEngine {
         if (!mb.m_Destroyed && mb.m_GameObject != null && mb.m_GameObject.activeInHierarchy) Lifecycle.Call(mb, "OnApplicationQuit");
       PlayerPrefs.Save();
       foreach (GameObject root in Scenes.Roots()) Object.DestroyImmediate(root);
-      foreach (Object o in Object.LiveObjects().ToArray())
+      foreach (Object o in Object.LiveObjects())
         if (o is ScriptableObject) Object.DestroyImmediate(o);
     }
 
