@@ -1,5 +1,6 @@
 // The budget panel of the scene "game", closed until the player clicks its button on the HUD's toolbar (which shows
-// once the headquarters stands; a second click closes it): the total, product and sales budget screens, a tab each.
+// once the headquarters stands; a second click closes it): the total, product and sales budget screens, a tab each,
+// each shown while it is visible (its Hide, and its Show meanwhile).
 // Each screen shows the entries it selects (BudgetEntriesViewModel: a row for each, whose click takes its line off the
 // graph or puts it back), their graph (BudgetGraphViewModel: a line graph of money and one of amounts, blank art, and
 // the hover that marks the line under the pointer and shows its figure in the hint tooltip) and the period toggles
@@ -45,17 +46,26 @@ namespace Host {
       var grid = ScriptableObject.CreateInstance<UIGraphFixedGridLinesGenerator>();
       grid.maxGridLines = 5;
       BaseBudgetPanelScreen[] screens = { total, products, sales };
+      HostPanels.Bind<TotalBudgetViewModel>(total.gameObject);
       foreach (BaseBudgetPanelScreen screen in screens) {
         screen.isVisible = true;
-        BudgetEntriesViewModel entries = Add<BudgetEntriesViewModel>(Child("Entries", screen.transform, true));
+        // Its parts (its pickers above, the rest below), shown while the screen is visible: its Hide hides them, and its
+        // Show, shown meanwhile, shows them again.
+        Transform content = Child("Content", screen.transform, true).transform;
+        foreach (Transform part in screen.transform.Cast<Transform>().Where(part => part != content)) part.SetParent(content, false);
+        DataBinding visible = screen.GetComponent<DataBindingGameObjectComponentRoot>();
+        HostPanels.Shown<BaseBudgetPanelScreen>(visible, "isVisible", content.gameObject);
+        HostPanels.Shown<BaseBudgetPanelScreen>(visible, "isVisible", HostPanels.AddButton(screen.transform, "Show", screen.Show).gameObject)
+          .switchEnableDisable = true;
+        BudgetEntriesViewModel entries = Add<BudgetEntriesViewModel>(Child("Entries", content, true));
         GameObject collection = HostPanels.List(entries.transform, "Collections", HostPanels.Bind<BudgetEntriesViewModel>(entries.gameObject), "entries");
         GameObject entry = HostPanels.List(collection.transform, "Entries", collection.GetComponent<DataBindingListElement>(), "entries");
         Clicked(entry);
         // Hovered, a row marks its line on the graph.
         HostPanels.Hover(entry, entry.GetComponent<DataBindingListElement>(), "ToggleHover");
-        HostPanels.AddButton(screen.transform, "Hide", screen.Hide);
+        HostPanels.AddButton(content, "Hide", screen.Hide);
 
-        var area = GraphRect("Graph", screen.transform);
+        var area = GraphRect("Graph", content);
         BudgetGraphViewModel graph = Add<BudgetGraphViewModel>(area);
         graph._tooltipParent = Add<RectTransform>(Child("Tooltip", area.transform, true));
         graph.graphInfo = new[] { BudgetViewModelEntry.EntryType.Currency, BudgetViewModelEntry.EntryType.Amount }
@@ -69,7 +79,7 @@ namespace Host {
         screen.OnModelSelected.AddListener(entries.SetBudgetEntries);
         screen.OnModelSelected.AddListener(graph.SetBudgetEntries);
 
-        BudgetTimelineViewModel timeline = Add<BudgetTimelineViewModel>(Child("Period", screen.transform, true));
+        BudgetTimelineViewModel timeline = Add<BudgetTimelineViewModel>(Child("Period", content, true));
         timeline.timeSizeElements = new[] {
           new BudgetTimelineViewModel.TimelineSizeElement { months = 3, title = "3 months", enabled = true },
           new BudgetTimelineViewModel.TimelineSizeElement { months = 6, title = "6 months" },

@@ -6,6 +6,7 @@
 // with its buttons); the window of a competitor's offer for a region, with its accept, reject and close buttons, and the
 // button that reopens it; the bankruptcy screen with its buttons: take the bankruptcy loan, give up, back to the menu.
 using ProjectAutomata;
+using UI;
 using UI.DataBindings;
 using UnityEngine;
 
@@ -105,8 +106,8 @@ namespace Host {
     /// <summary>
     /// The loans panel, shown with the money panel (once the headquarters stands, and not in the scenario editor): a row
     /// for each of the company's loans, with its repay button while the company can afford it; the button that opens the
-    /// towns' loans, a row each, whose click opens the popup that confirms the loan, with the buttons that step its amount
-    /// and its duration, and its confirm and cancel buttons.
+    /// towns' loans, a row each while the company may take another loan, whose click opens the popup that confirms the
+    /// loan, with the buttons that step its amount and its duration, and its confirm and cancel buttons.
     /// </summary>
     private static void Loans(LoansPanelUIViewModel loans) {
       DataBinding panel = HostPanels.Bind<LoansPanelUIViewModel>(loans.gameObject);
@@ -119,6 +120,13 @@ namespace Host {
       HostPanels.Shown<LoansPanelUIViewModel>(panel, "settlementLoansPanelVisible", towns);
       GameObject town = HostPanels.List(towns.transform, "Towns", panel, "availableSettlementLoans");
       HostPanels.Click(town, panel, "BeginTakeLoan", town.GetComponent<DataBindingListElement>());
+      // Its rows while the company may take another loan, read while the towns' panel shows (the company is known then).
+      var company = Add<DataBindingGameObjectRoot>(towns);
+      company.context = loans.gameObject;
+      var limit = Add<DataBindingGameObjectComponentRoot>(towns);
+      limit.root = company;
+      limit.componentType = SerializableType.Get(typeof(LoansPanelUIViewModel));
+      HostPanels.Shown<LoansPanelUIViewModel>(limit, "canTakeNewLoan", town.transform.parent.gameObject);
       GameObject confirm = Child("ConfirmLoan", loans.transform, false);
       HostPanels.Shown<LoansPanelUIViewModel>(panel, "confirmLoanPopupVisible", confirm);
       DataBinding selected = HostPanels.Node(panel, "selectedLoan");

@@ -296,8 +296,10 @@ namespace Host {
     /// </summary>
     private static void BuildModes() {
       ConfirmationPopup popup = Add<ConfirmationPopup>(Child("ConfirmationPopup", Add<Canvas>("Popups").transform, true));
-      // Its OK, shown while it asks (leaving the mode cancels it).
-      HostPanels.Shown<ConfirmationPopup>(HostPanels.Bind<ConfirmationPopup>(popup.gameObject), "visible", HostPanels.AddButton(popup.transform, "Confirm", popup.Confirm).gameObject);
+      // Its OK and Cancel, shown while it asks (leaving the mode cancels it too).
+      DataBinding asking = HostPanels.Bind<ConfirmationPopup>(popup.gameObject);
+      HostPanels.Shown<ConfirmationPopup>(asking, "visible", HostPanels.AddButton(popup.transform, "Confirm", popup.Confirm).gameObject);
+      HostPanels.Shown<ConfirmationPopup>(asking, "visible", HostPanels.AddButton(popup.transform, "Cancel", popup.Cancel).gameObject);
       DemolishBuildMode demolish = Mode<DemolishBuildMode>();
       demolish.popup = popup;
       demolish.demolishMaterial = new Material(Shader.Find("Demolish")) { name = "Demolish" };
@@ -400,7 +402,7 @@ namespace Host {
     /// <summary>
     /// The campaign panel's rows: the step's objectives (a click opens an objective's help entry) and its help entries; its
     /// buttons: minimize, restore (while minimized) and close, which asks to end the assistant, and its confirmation's
-    /// button that ends it.
+    /// buttons: Yes ends it, No hides the question.
     /// </summary>
     private static void CampaignPanelControls(Campaign.CampaignController campaign) {
       Campaign.CampaignPanel panel = campaign.campaignPanel;
@@ -412,6 +414,7 @@ namespace Host {
       HostPanels.Shown<Campaign.CampaignPanel>(binding, "isMinimized", HostPanels.AddButton(panel.transform, "Restore", panel.Restore).gameObject);
       HostPanels.AddButton(panel.transform, "Close", panel.Close);
       HostPanels.AddButton(panel.closeConfirmationPopup.transform, "Yes", campaign.CompleteCampaign);
+      HostPanels.AddButton(panel.closeConfirmationPopup.transform, "No", () => panel.closeConfirmationPopup.SetActive(false));
       HostPanels.FixedIntervals(panel.gameObject);
     }
 

@@ -2,7 +2,8 @@
 // company; the HUD's players panel, closed until the player opens it with its button, which lists the companies and
 // shows each in a company view (a player's with its shares: a competitor's bundles to buy, the player's own to sell, and
 // its details once expanded, its products and its buildings of each kind; or the State's; in the scenario editor, the
-// buttons that play as a company and delete a competitor); and the popup that offers to sell the buildings of a company taken over.
+// buttons that play as a company and delete a competitor); and the popup that offers to sell the buildings of a company taken over
+// (Yes sells them, No hides it).
 using System.Linq;
 using ProjectAutomata;
 using UI.DataBindings;
@@ -16,6 +17,7 @@ namespace Host {
       PlayersInfoUIPanel players = Add<PlayersInfoUIPanel>(Child("Players", hud, false));
       SellCompanyBuildingsConfirmation sell = Add<SellCompanyBuildingsConfirmation>(Child("SellCompanyBuildings", players.transform, false));
       sell.yesButton = Add<Button>(Child("Yes", sell.transform, true));
+      HostPanels.AddButton(sell.transform, "No", () => sell.gameObject.SetActive(false));
       players.sellCompanyBuildingPopup = sell;
       // The list of the companies: a view made from its element for each entry of the panel, which the element's list
       // binding hands to the view's model.

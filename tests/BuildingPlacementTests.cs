@@ -153,12 +153,15 @@ namespace ProjectAutomata.Tests
       DemolishBuildMode.instance.StopMode();
     }
 
-    /// <summary>Clicks the OK of the popup that asks to confirm (a demolition, costly terraforming) once it shows.</summary>
-    public static void Confirm()
+    /// <summary>
+    /// Clicks the OK (or the given button, its Cancel) of the popup that asks to confirm (a demolition, costly terraforming)
+    /// once it shows.
+    /// </summary>
+    public static void Confirm(string button = "Confirm")
     {
       var popup = Object.FindObjectOfType<ConfirmationPopup>();
-      Assert.True(Run(60, () => popup.GetComponentsInChildren<UnityEngine.UI.Button>().Any(b => b.name == "Confirm")));
-      ClickButton(popup, "Confirm");
+      Assert.True(Run(60, () => popup.GetComponentsInChildren<UnityEngine.UI.Button>().Any(b => b.name == button)));
+      ClickButton(popup, button);
     }
 
     /// <summary>The construction bar on the HUD.</summary>
@@ -353,7 +356,7 @@ namespace ProjectAutomata.Tests
 
         Assert.True(popup.visible);
         Assert.Equal(7500, popup.refundedAmount);
-        popup.Cancel();
+        TestPlayer.Confirm("Cancel");
         TestPlayer.Run(2);
         Assert.NotNull(BuildingManager.instance.GetBuilding(spot));
 

@@ -20,6 +20,11 @@ namespace ProjectAutomata.Tests
         CampaignPanel panel = campaign.campaignPanel;
         Assert.True(campaign.campaignIsActive);
         Assert.Equal("Let's look at the map's pollution.", panel.currentStepDescription);
+        // The panel's Close asks first; the question's No hides it, and the assistant goes on.
+        TestPlayer.ClickButton(panel, "Close");
+        Assert.True(panel.closeConfirmationPopup.activeSelf);
+        TestPlayer.ClickButton(panel, "No");
+        Assert.False(panel.closeConfirmationPopup.activeSelf);
 
         // Another overlay doesn't complete the step's objective; the one it asks for does, and the next step follows.
         TestPlayer.Overlay("traffic");

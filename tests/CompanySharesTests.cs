@@ -71,7 +71,12 @@ namespace ProjectAutomata.Tests
         Assert.Null(BuildingManager.instance.GetBuilding(aiHq.tile));
         Assert.All(aiRegions, r => Assert.Same(player, PermitManager.instance.GetPermitOwner(r)));
         Assert.Same(player, aiPark.buildingOwner);
-        Assert.True(Resources.FindObjectsOfTypeAll<SellCompanyBuildingsConfirmation>().Single().gameObject.activeInHierarchy);
+        var sell = Resources.FindObjectsOfTypeAll<SellCompanyBuildingsConfirmation>().Single();
+        Assert.True(sell.gameObject.activeInHierarchy);
+        // Its No hides the offer, and the buildings stay the player's.
+        TestPlayer.ClickButton(sell, "No");
+        Assert.False(sell.gameObject.activeSelf);
+        Assert.Same(aiPark, BuildingManager.instance.GetBuilding(spot));
       }
       finally
       {

@@ -126,6 +126,12 @@ namespace ProjectAutomata.Tests
         TestPlayer.ClickButton(loans, "ConfirmTakeLoan");
         Assert.Equal(3, human.loans.loans.Count);
         Assert.False(loans.canTakeNewLoan);
+        // The loans panel offers no town's loan then (the confirmed loan closed the towns' panel; its button opens it).
+        GameObject towns = loans.transform.Find("SettlementLoans").gameObject;
+        Assert.True(TestPlayer.Run(60, () => !towns.activeSelf));
+        TestPlayer.ClickButton(loans, "ToggleSettlementLoansPanel");
+        Assert.True(TestPlayer.Run(60, () => towns.activeSelf));
+        Assert.False(TestPlayer.Run(60, () => TestPlayer.Rows<SettlementLoanViewModel>(loans).Any()));
         Assert.False(bankruptcy.canTakeLoan);
         Assert.True(bankruptcy.gameOver);
       }
@@ -136,7 +142,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void TheBudgetScreenShowsTheEntriesAndTheGraphOfThePeriodThePlayerPicks()
+    public void TheBudgetScreenShowsTheEntriesAndTheGraphOfThePeriodThePlayerPicksUntilItIsHidden()
     {
       CompanyGame.Start(0);
       try
@@ -173,6 +179,12 @@ namespace ProjectAutomata.Tests
         TestPlayer.ClickRow(budget, loan);
         Assert.False(Drawn(graph, loan));
         Assert.True(Drawn(graph, payments));
+
+        // Its Hide hides the screen's rows and shows its Show, which brings them back.
+        TestPlayer.ClickButton(budget, "Hide");
+        Assert.True(TestPlayer.Run(60, () => !TestPlayer.Rows<BudgetViewModelEntry>(budget).Any() && budget.transform.Find("Show").gameObject.activeSelf));
+        TestPlayer.ClickButton(budget, "Show");
+        Assert.True(TestPlayer.Run(60, () => TestPlayer.Rows<BudgetViewModelEntry>(budget).Contains(payments)));
         Assert.Empty(errors);
       }
       finally
