@@ -6,6 +6,7 @@
 // with its buttons); the window of a competitor's offer for a region, with its accept, reject and close buttons, and the
 // button that reopens it; the bankruptcy screen with its buttons: take the bankruptcy loan, give up, back to the menu.
 using ProjectAutomata;
+using UI;
 using UI.DataBindings;
 using UnityEngine;
 
@@ -22,13 +23,13 @@ namespace Host {
       bankruptcyPanel.transform.SetParent(bankruptcy.transform);
       bankruptcyPanel.SetActive(false);
       // Its buttons: the loan while the company may take it, giving up, and the menu once the game is over.
-      HostPanels.AddButton(bankruptcyPanel.transform, "TakeLoan", bankruptcy.TakeLoan);
+      UnityEngine.UI.Button takeLoan = HostPanels.AddButton(bankruptcyPanel.transform, "TakeLoan", bankruptcy.TakeLoan);
       HostPanels.AddButton(bankruptcyPanel.transform, "GiveUp", bankruptcy.GiveUp);
-      HostPanels.AddButton(bankruptcyPanel.transform, "ReturnToMainMenu", bankruptcy.ReturnToMainMenu);
+      UnityEngine.UI.Button toMenu = HostPanels.AddButton(bankruptcyPanel.transform, "ReturnToMainMenu", bankruptcy.ReturnToMainMenu);
       var screen = Add<DataBindingStaticRoot>(bankruptcyPanel);
       screen.boundObject = bankruptcy;
-      HostPanels.Shown<BankruptcyUI>(screen, "canTakeLoan", bankruptcyPanel.transform.Find("TakeLoan").gameObject);
-      HostPanels.Shown<BankruptcyUI>(screen, "gameOver", bankruptcyPanel.transform.Find("ReturnToMainMenu").gameObject);
+      HostPanels.Shown<BankruptcyUI>(screen, "canTakeLoan", takeLoan.gameObject);
+      HostPanels.Shown<BankruptcyUI>(screen, "gameOver", toMenu.gameObject);
       return new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {
           id = "Bankruptcy", panel = (RectTransform)bankruptcyPanel.transform, canCloseWithEscape = false, pauseGame = true,
@@ -83,8 +84,7 @@ namespace Host {
       GameObject reopen = Child("PermitPurchaseOfferButton", hud, false);
       var offer = Add<DataBindingStaticRoot>(reopen);
       offer.boundObject = window;
-      HostPanels.AddButton(reopen.transform, "Open", window.Open);
-      HostPanels.Shown<PermitPurchaseOfferWindowViewModel>(offer, "hasOfferAndIsClosed", reopen.transform.Find("Open").gameObject);
+      HostPanels.Shown<PermitPurchaseOfferWindowViewModel>(offer, "hasOfferAndIsClosed", HostPanels.AddButton(reopen.transform, "Open", window.Open).gameObject);
     }
 
     /// <summary>
@@ -96,29 +96,35 @@ namespace Host {
       DataBinding panel = HostPanels.Bind<AuctionUIPanel>(auctions.gameObject);
       DataBinding auction = HostPanels.Node(panel, "currentAuction");
       HostPanels.List(auctions.panel.transform, "Bidders", auction, "bidders");
-      HostPanels.Click(HostIndustry.Child<RectTransform>("MoveToAuctioneer", auctions.panel.transform).gameObject, auction, "MoveToAuctioneer");
-      HostPanels.AddButton(auctions.transform, "Open", auctions.Open);
-      HostPanels.Shown<AuctionUIPanel>(panel, "isHiddenAndHasAuction", auctions.transform.Find("Open").gameObject);
+      HostPanels.ClickChild(auctions.panel.transform, "MoveToAuctioneer", auction, "MoveToAuctioneer");
+      HostPanels.Shown<AuctionUIPanel>(panel, "isHiddenAndHasAuction", HostPanels.AddButton(auctions.transform, "Open", auctions.Open).gameObject);
       HostPanels.FixedIntervals(auctions.gameObject);
     }
 
     /// <summary>
     /// The loans panel, shown with the money panel (once the headquarters stands, and not in the scenario editor): a row
     /// for each of the company's loans, with its repay button while the company can afford it; the button that opens the
-    /// towns' loans, a row each, whose click opens the popup that confirms the loan, with the buttons that step its amount
-    /// and its duration, and its confirm and cancel buttons.
+    /// towns' loans, a row each while the company may take another loan, whose click opens the popup that confirms the
+    /// loan, with the buttons that step its amount and its duration, and its confirm and cancel buttons.
     /// </summary>
     private static void Loans(LoansPanelUIViewModel loans) {
       DataBinding panel = HostPanels.Bind<LoansPanelUIViewModel>(loans.gameObject);
       GameObject loan = HostPanels.List(loans.transform, "Loans", panel, "loans");
       var loanBinding = loan.GetComponent<DataBindingListElement>();
-      GameObject repay = HostPanels.Click(HostIndustry.Child<RectTransform>("Repay", loan.transform).gameObject, loanBinding, "Repay");
+      GameObject repay = HostPanels.ClickChild(loan.transform, "Repay", loanBinding, "Repay");
       HostPanels.Shown<LoanUIVIewModel>(loanBinding, "canAffordRepaying", repay);
       HostPanels.AddButton(loans.transform, "ToggleSettlementLoansPanel", loans.ToggleSettlementLoansPanel);
       GameObject towns = Child("SettlementLoans", loans.transform, false);
       HostPanels.Shown<LoansPanelUIViewModel>(panel, "settlementLoansPanelVisible", towns);
       GameObject town = HostPanels.List(towns.transform, "Towns", panel, "availableSettlementLoans");
       HostPanels.Click(town, panel, "BeginTakeLoan", town.GetComponent<DataBindingListElement>());
+      // Its rows while the company may take another loan, read while the towns' panel shows (the company is known then).
+      var company = Add<DataBindingGameObjectRoot>(towns);
+      company.context = loans.gameObject;
+      var limit = Add<DataBindingGameObjectComponentRoot>(towns);
+      limit.root = company;
+      limit.componentType = SerializableType.Get(typeof(LoansPanelUIViewModel));
+      HostPanels.Shown<LoansPanelUIViewModel>(limit, "canTakeNewLoan", town.transform.parent.gameObject);
       GameObject confirm = Child("ConfirmLoan", loans.transform, false);
       HostPanels.Shown<LoansPanelUIViewModel>(panel, "confirmLoanPopupVisible", confirm);
       DataBinding selected = HostPanels.Node(panel, "selectedLoan");

@@ -2,7 +2,8 @@
 // company; the HUD's players panel, closed until the player opens it with its button, which lists the companies and
 // shows each in a company view (a player's with its shares: a competitor's bundles to buy, the player's own to sell, and
 // its details once expanded, its products and its buildings of each kind; or the State's; in the scenario editor, the
-// buttons that play as a company and delete a competitor); and the popup that offers to sell the buildings of a company taken over.
+// buttons that play as a company and delete a competitor); and the popup that offers to sell the buildings of a company taken over
+// (Yes sells them, No hides it).
 using System.Linq;
 using ProjectAutomata;
 using UI.DataBindings;
@@ -16,6 +17,7 @@ namespace Host {
       PlayersInfoUIPanel players = Add<PlayersInfoUIPanel>(Child("Players", hud, false));
       SellCompanyBuildingsConfirmation sell = Add<SellCompanyBuildingsConfirmation>(Child("SellCompanyBuildings", players.transform, false));
       sell.yesButton = Add<Button>(Child("Yes", sell.transform, true));
+      HostPanels.AddButton(sell.transform, "No", () => sell.gameObject.SetActive(false));
       players.sellCompanyBuildingPopup = sell;
       // The list of the companies: a view made from its element for each entry of the panel, which the element's list
       // binding hands to the view's model.
@@ -30,13 +32,13 @@ namespace Host {
       DataBinding company = HostPanels.Bind<PlayerInfoViewModel>(element.playerInfo.gameObject);
       GameObject bundle = HostPanels.List(element.playerInfo.transform, "Bundles", HostPanels.Node(company, "companySharesViewModel"), "bundles");
       foreach (string method in new[] { "Purchase", "Sell" })
-        HostPanels.Click(HostIndustry.Child<RectTransform>(method, bundle.transform).gameObject, bundle.GetComponent<DataBindingListElement>(), method);
+        HostPanels.ClickChild(bundle.transform, method, bundle.GetComponent<DataBindingListElement>(), method);
       foreach (string method in new[] { "FocusOnHQ", "ToggleInitiative" })
-        HostPanels.Click(HostIndustry.Child<RectTransform>(method, element.playerInfo.transform).gameObject, company, method);
+        HostPanels.ClickChild(element.playerInfo.transform, method, company, method);
       // Its button that expands it, showing the company's details: the products it makes and sells most, and how many
       // buildings it has of each kind. In the scenario editor, a company's button that plays as it (the State's too) and a
       // competitor's that deletes it.
-      HostPanels.Click(HostIndustry.Child<RectTransform>("ToggleExpandInfo", element.playerInfo.transform).gameObject, company, "ToggleExpandInfo");
+      HostPanels.ClickChild(element.playerInfo.transform, "ToggleExpandInfo", company, "ToggleExpandInfo");
       GameObject details = Child("Details", element.playerInfo.transform, false);
       HostPanels.Shown<PlayerInfoViewModel>(company, "expandInfo", details);
       foreach (string list in new[] { "topProduction", "topSales", "ownedBuildingInfoViewModels" }) HostPanels.List(details.transform, list, company, list);
@@ -46,7 +48,7 @@ namespace Host {
       foreach ((ActorInfoViewModel view, DataBinding binding) in new (ActorInfoViewModel, DataBinding)[] { (element.playerInfo, company), (element.stateInfo, HostPanels.Bind<StateInfoViewModel>(element.stateInfo.gameObject)) }) {
         GameObject editing = Child("ScenarioEditing", view.transform, false);
         HostPanels.Shown<ActorInfoViewModel>(binding, "scenarioEditingControlsEnabled", editing);
-        HostPanels.Click(HostIndustry.Child<RectTransform>("Select", editing.transform).gameObject, binding, "Select");
+        HostPanels.ClickChild(editing.transform, "Select", binding, "Select");
       }
       GameObject delete = HostIndustry.Child<RectTransform>("Delete", element.playerInfo.transform.Find("ScenarioEditing")).gameObject;
       HostPanels.Shown<PlayerInfoViewModel>(company, "canBeDeleted", HostPanels.Click(delete, company, "Delete"));
