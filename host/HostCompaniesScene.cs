@@ -6,7 +6,6 @@
 // with its buttons); the window of a competitor's offer for a region, with its accept, reject and close buttons, and the
 // button that reopens it; the bankruptcy screen with its buttons: take the bankruptcy loan, give up, back to the menu.
 using ProjectAutomata;
-using UI;
 using UI.DataBindings;
 using UnityEngine;
 
@@ -119,11 +118,8 @@ namespace Host {
       GameObject town = HostPanels.List(towns.transform, "Towns", panel, "availableSettlementLoans");
       HostPanels.Click(town, panel, "BeginTakeLoan", town.GetComponent<DataBindingListElement>());
       // Its rows while the company may take another loan, read while the towns' panel shows (the company is known then).
-      var company = Add<DataBindingGameObjectRoot>(towns);
-      company.context = loans.gameObject;
-      var limit = Add<DataBindingGameObjectComponentRoot>(towns);
-      limit.root = company;
-      limit.componentType = SerializableType.Get(typeof(LoansPanelUIViewModel));
+      DataBinding limit = HostPanels.Bind<LoansPanelUIViewModel>(towns);
+      towns.GetComponent<DataBindingGameObjectRoot>().context = loans.gameObject;
       HostPanels.Shown<LoansPanelUIViewModel>(limit, "canTakeNewLoan", town.transform.parent.gameObject);
       GameObject confirm = Child("ConfirmLoan", loans.transform, false);
       HostPanels.Shown<LoansPanelUIViewModel>(panel, "confirmLoanPopupVisible", confirm);
