@@ -8,7 +8,6 @@
 using System;
 using ProjectAutomata;
 using TMPro;
-using UI;
 using UI.DataBindings;
 using UI.DataBindings.Variables;
 using UnityEngine;
