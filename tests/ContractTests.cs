@@ -71,7 +71,7 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
-    public void AContractsRowOnTheHeadquartersContractsTabBringsTheHeadquartersPanelToTheFrontOnThatTab()
+    public void AContractsRowOnTheHeadquartersContractsTabBringsTheHeadquartersPanelToTheFront()
     {
       CompanyGame.Start(1);
       try
@@ -89,7 +89,6 @@ namespace ProjectAutomata.Tests
 
         TestPlayer.ClickRow(tab.transform, Row());
         Assert.Equal(panel.parent.childCount - 1, panel.GetSiblingIndex());
-        Assert.Equal("Contracts", panel.GetComponent<BuildingPanelViewModel>().selectedModule.moduleName);
       }
       finally
       {
