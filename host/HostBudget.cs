@@ -52,7 +52,7 @@ namespace Host {
         // Its parts (its pickers above, the rest below), shown while the screen is visible: its Hide hides them, and its
         // Show, shown meanwhile, shows them again.
         Transform content = Child("Content", screen.transform, true).transform;
-        foreach (Transform part in screen.transform.Cast<Transform>().Where(part => part != content)) part.SetParent(content, false);
+        foreach (Transform part in screen.transform.Cast<Transform>().Where(part => part != content).ToList()) part.SetParent(content, false);
         DataBinding visible = screen.GetComponent<DataBindingGameObjectComponentRoot>();
         HostPanels.Shown<BaseBudgetPanelScreen>(visible, "isVisible", content.gameObject);
         HostPanels.Shown<BaseBudgetPanelScreen>(visible, "isVisible", HostPanels.AddButton(screen.transform, "Show", screen.Show).gameObject)
