@@ -21,13 +21,14 @@ namespace Host {
       var bankruptcyPanel = new GameObject("Panel", typeof(RectTransform));
       bankruptcyPanel.transform.SetParent(bankruptcy.transform);
       bankruptcyPanel.SetActive(false);
-      // Its buttons: the loan while the company may take it, giving up, and the menu once the game is over.
+      // Its buttons: the loan and giving up while the game is not over, and the menu once it is.
       UnityEngine.UI.Button takeLoan = HostPanels.AddButton(bankruptcyPanel.transform, "TakeLoan", bankruptcy.TakeLoan);
-      HostPanels.AddButton(bankruptcyPanel.transform, "GiveUp", bankruptcy.GiveUp);
+      UnityEngine.UI.Button giveUp = HostPanels.AddButton(bankruptcyPanel.transform, "GiveUp", bankruptcy.GiveUp);
       UnityEngine.UI.Button toMenu = HostPanels.AddButton(bankruptcyPanel.transform, "ReturnToMainMenu", bankruptcy.ReturnToMainMenu);
       var screen = Add<DataBindingStaticRoot>(bankruptcyPanel);
       screen.boundObject = bankruptcy;
-      HostPanels.Shown<BankruptcyUI>(screen, "canTakeLoan", takeLoan.gameObject);
+      foreach (UnityEngine.UI.Button playing in new[] { takeLoan, giveUp })
+        HostPanels.Shown<BankruptcyUI>(screen, "gameOver", playing.gameObject).switchEnableDisable = true;
       HostPanels.Shown<BankruptcyUI>(screen, "gameOver", toMenu.gameObject);
       return new[] {
         new FullscreenPanelManager.FullscreenPanelConfigEntry {

@@ -142,6 +142,30 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void APlayerWhoGivesUpOnTheBankruptcyScreenIsOfferedOnlyTheWayBackToTheMenu()
+    {
+      CompanyGame.Start(0);
+      try
+      {
+        var bankruptcy = Object.FindObjectOfType<BankruptcyUI>();
+        GameObject Button(string name) => bankruptcy.transform.Find("Panel/" + name).gameObject;
+        MoneyManager.instance.SetRawBalance(Player.humanPlayer.money, -1000);
+        Assert.True(CompanyGame.Until(() => FullscreenPanelManager.instance.IsPanelOpen("Bankruptcy"), 35));
+        Assert.True(TestPlayer.Run(60, () => Button("TakeLoan").activeSelf && Button("GiveUp").activeSelf && !Button("ReturnToMainMenu").activeSelf));
+
+        // Once the player gives up, the game is over: no loan saves the company, the screen leads only back to the menu.
+        TestPlayer.ClickButton(bankruptcy, "GiveUp");
+        Assert.True(TestPlayer.Run(60, () => !Button("TakeLoan").activeSelf && !Button("GiveUp").activeSelf && Button("ReturnToMainMenu").activeSelf));
+        TestPlayer.ClickButton(bankruptcy, "ReturnToMainMenu");
+        Assert.True(TestPlayer.Run(60, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu"));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void TheBudgetScreenShowsTheEntriesAndTheGraphOfThePeriodThePlayerPicksUntilItIsHidden()
     {
       CompanyGame.Start(0);
