@@ -8,7 +8,8 @@ namespace ProjectAutomata.Tests
 {
   /// <summary>
   /// The windows of a running game that the player opens: a town hall's region and advancement tabs, the budget screens,
-  /// the query tool, screenshots, the pause menu's bug report form and a panel whose building is demolished.
+  /// the query tool, screenshots, the pause menu's bug report form, a panel whose building is demolished, and the panels
+  /// of a house and a depot.
   /// </summary>
   public class GamePanelsTests
   {
@@ -269,6 +270,31 @@ namespace ProjectAutomata.Tests
       finally
       {
         errors?.Dispose();
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void ClickingATownsHouseOrAWarehousesAirfieldOpensItsBuildingPanel()
+    {
+      PlayedGame.NewGame();
+      var errors = new LoggedErrors();
+      try
+      {
+        Building house = BuildingManager.instance.buildingsList.First(b => b.prefab.name == "House");
+        Building warehouse = PlayedGame.Place("Warehouse", SettlementManager.instance.settlements[0].region.center);
+        Building airfield = PlayedGame.Place("Airfield", warehouse.tile, warehouse);
+        foreach (Building building in new[] { house, airfield })
+        {
+          var opener = building.GetComponent<OpenContextBasedUIOnClick>();
+          opener.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+          Assert.Same(building, opener.alreadyExistingUI.GetComponent<BuildingPanelViewModel>().building);
+        }
+        Assert.Empty(errors);
+      }
+      finally
+      {
+        errors.Dispose();
         Engine.Reset();
       }
     }
