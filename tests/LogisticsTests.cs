@@ -94,6 +94,31 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void APanelClosedTheFrameAfterItsPickLetsAnotherBuildingsPanelOpen()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        int town = SettlementManager.instance.settlements.First().region.center;
+        Building warehouse = PlayedGame.Place("Warehouse", town);
+        Building farm = PlayedGame.Place("WheatFarm", town);
+        PlayedGame.SendTo(farm, warehouse);
+        // The frame after the pick's click, before the pick's deferred end of its block on building panels.
+        TestPlayer.ClickButton(farm.GetComponent<OpenContextBasedUIOnClick>().alreadyExistingUI, "Close");
+        float closed = Time.unscaledTime;
+        Assert.True(TestPlayer.Until(() => Time.unscaledTime >= closed + 0.2f));
+
+        var opener = warehouse.GetComponent<OpenContextBasedUIOnClick>();
+        opener.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        Assert.True(opener.alreadyExistingUI != null);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void GoodsSentBetweenTwoBuildingsThatShareOneRoadTileArriveAndTheTripIsPaid()
     {
       PlayedGame.NewGame();

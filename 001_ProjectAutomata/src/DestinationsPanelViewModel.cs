@@ -379,5 +379,17 @@ namespace ProjectAutomata
 				ManagerBehaviour<EscapeControl>.instance.UnRegisterHandler(EscapeCancelDestinationSelection);
 			}
 		}
+		/// <summary>
+		/// Sends the event still deferred by a finished selection (the panel closed or its tab
+		/// left), since no later Update would.
+		/// </summary>
+		private void OnDisable()
+		{
+			if (_allowBuildingPanelOpenDelay > 0f)
+			{
+				_allowBuildingPanelOpenDelay = 0f;
+				ManagerBehaviour<EventDispatcher>.instance.DispatchEvent(default(AllowBuildingPanelOpeningEvent));
+			}
+		}
 	}
 }
