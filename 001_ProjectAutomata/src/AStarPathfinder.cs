@@ -296,10 +296,9 @@ namespace ProjectAutomata
                     int adjacentTileX = 0, adjacentTileY = 0;
                     graph.GetCoordinates(adjacentTileIndex, out adjacentTileX, out adjacentTileY);
 
-                    // The key is packed with the tile this node was entered from, not with
-                    // originNode. With approach indexing, each neighbour is keyed by the
-                    // grandparent.
-                    ulong adjacentTileNodeIndex = PackNodeIndex(adjacentTileIndex, approachedFromIndex, arguments.indexingMethod);
+                    // The key is packed with the tile the neighbour is entered from, which is
+                    // originNode's tile.
+                    ulong adjacentTileNodeIndex = PackNodeIndex(adjacentTileIndex, originNode.tileIndex, arguments.indexingMethod);
 
                     if(arguments.prohibitNon45DegreeTurns)
                     {
@@ -377,9 +376,9 @@ namespace ProjectAutomata
                         AStarOpenListNode node = openListNodePool.Get();
                         node.tileIndex = adjacentTileIndex;
                         node.indexingMethod = arguments.indexingMethod;
-                        // This records the grandparent tile. owner, set below, is what holds the
+                        // This records the parent tile. owner, set below, is what holds the
                         // parent node.
-                        node.approachedFrom = approachedFromIndex;
+                        node.approachedFrom = originNode.tileIndex;
                         node.RecalcNodeIndex();
                         node.costPath = costPath;
                         // The arguments are passed target first, which is harmless for the
