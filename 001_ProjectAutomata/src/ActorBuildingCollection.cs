@@ -217,9 +217,9 @@ namespace ProjectAutomata {
 
         protected virtual void UpdateBuildingComponents<T>(Building building, ICollection<T> collection, bool isRemoving = false) where T : MonoBehaviour {
             T behavior = building.GetComponent<T>();
-            // ReferenceEquals is used deliberately: it checks for a true null, unlike Unity's
-            // overloaded equality.
-            if (ReferenceEquals(behavior, null)) {
+            // Unity's overloaded equality is used deliberately: it also treats a missing
+            // component placeholder as null.
+            if (behavior == null) {
                 return;
             }
 
