@@ -168,6 +168,7 @@ namespace ProjectAutomata {
             if (!ReferenceEquals(hub, null) && !hub) {
                 //If the context has a hub, and the hub has been destroyed, cancel building this building
                 OnRequestFailed(request);
+                _currentRequestNullable = null;
                 return;
             }
 
