@@ -51,9 +51,11 @@ namespace ProjectAutomata
                 // IPlayer is tested before State, so an actor matching both gets the player panel.
                 case IPlayer _:
                     _viewModel = playerInfo;
+                    stateInfo.gameObject.SetActive(false);
                     break;
                 case State _:
                     _viewModel = stateInfo;
+                    playerInfo.gameObject.SetActive(false);
                     break;
                 default:
                     return;
