@@ -34,8 +34,8 @@ namespace ProjectAutomata
                 return float.NegativeInfinity;
             }
 
-            // Reserved amounts are added here, not subtracted.
-            var productsRequired = contract.amount - contract.delivered + contract.reserved;
+            // Reserved amounts are subtracted here, not added.
+            var productsRequired = contract.amount - contract.delivered - contract.reserved;
             var numberOfDays = GetContractRemainingTime(contract);
             // When remainingDays is 0, the float division gives infinity rather than an exception.
             return (float)productsRequired / numberOfDays;
