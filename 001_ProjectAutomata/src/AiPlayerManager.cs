@@ -272,6 +272,11 @@ namespace ProjectAutomata
         {
             // Names come from the world's deterministic random. The name and suffix lists must not
             // be empty, or Next(0) gives an index that fails.
+            if (_aiPlayerNames.Count == 0)
+            {
+                InitializePlayerNames();
+            }
+
             var r = ManagerBehaviour<World>.instance.deterministicRandom;
             var name = _aiPlayerNames[r.Next(_aiPlayerNames.Count)];
             var suffix = _aiPlayerNameSuffixes[r.Next(_aiPlayerNameSuffixes.Count)];
