@@ -217,7 +217,7 @@ namespace ProjectAutomata
                     tiles.Add(tile);
 
                     // With the default 100, a region of 250 tiles is queried twice per pass; the
-                    // last 50 tiles are carried into the next pass or left unqueried.
+                    // last 50 tiles are queried at the end of the pass.
                     if (tiles.Count >= scannedTilesPerFrame)
                     {
                         ManagerBehaviour<DemolishManager>.instance.GetDemolishables(actor, tiles, demolishables);
@@ -236,7 +236,7 @@ namespace ProjectAutomata
                         while (ManagerBehaviour<SpeedControls>.instance.isPaused) yield return null;
 
                         // Batches smaller than the limit stay queued and are added to by later
-                        // queries.
+                        // queries, or demolished at the end of the pass.
                         if (demolishables.Count >= maxDemolishablesPerFrame)
                         {
                             Demolish.All(demolishables, actor);
@@ -246,6 +246,32 @@ namespace ProjectAutomata
                         yield return null;
                     }
                 }
+
+                if (tiles.Count > 0)
+                {
+                    ManagerBehaviour<DemolishManager>.instance.GetDemolishables(actor, tiles, demolishables);
+                    tiles.Clear();
+                }
+
+                //Skip resource nodes - demolishing them is irreversible
+                for (var i = demolishables.Count - 1; i >= 0; i--)
+                {
+                    if ((demolishables[i] as ResourceNodeDemolishable) != null)
+                    {
+                        demolishables.RemoveAt(i);
+                    }
+                }
+
+                if (demolishables.Count > 0)
+                {
+                    //The demolish request gets cancelled on speed changes
+                    while (ManagerBehaviour<SpeedControls>.instance.isPaused) yield return null;
+
+                    Demolish.All(demolishables, actor);
+                    demolishables.Clear();
+                }
+
+                yield return null;
             }
             
             ListPool<IDemolishable>.Return(demolishables);
