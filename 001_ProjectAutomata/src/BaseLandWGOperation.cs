@@ -135,7 +135,8 @@ namespace ProjectAutomata
 
                         // A zero height stays zero after the exponent and terracing, so the
                         // feature is skipped and the next one is tried.
-                        height = Mathf.RoundToInt(Mathf.Pow(height, feature.featureParameters.exponent));
+                        height = Mathf.RoundToInt(Mathf.Sign(height) *
+                                                  Mathf.Pow(Mathf.Abs(height), feature.featureParameters.exponent));
                         // Terracing snaps heights to steps; with terrace 2, a height of 5 becomes
                         // 4 or 6 rather than 5.
                         height = Mathf.RoundToInt(Mathf.RoundToInt(height / feature.featureParameters.terrace) *
