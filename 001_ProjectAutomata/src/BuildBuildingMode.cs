@@ -75,6 +75,7 @@ namespace ProjectAutomata
             // A running mode stops before the new prefab is set: StartMode's restart would clear it.
             StopModeIfRunning();
             Prepare(prefab, builtCallback, context);
+            if (currentPrefab != prefab) return;
             StartMode();
         }
 
@@ -216,10 +217,10 @@ namespace ProjectAutomata
                         StopMode();
                         hub.StartBuildNode();
                     } else if (canContinueAfterBuild) {
-                        StopMode();
                         // Continuing from a hub restarts with the hub's own prefab, not the one
                         // just placed.
                         var p = context.hub ? context.hub.GetComponent<Building>().prefab : null;
+                        StopMode();
                         if (p) {
                             PrepareAndStart(p);
                         }
@@ -315,7 +316,7 @@ namespace ProjectAutomata
         {
             var dict = DictionaryPool<ConnectivityNetwork, ICollection<Tuple<List<int>, byte[], int[]>>>.Get();
             var connectionManager = currentPrefab.connectionManager;
-            for (var i = 0; i < connectionManager.connections.Length; i++)
+            for (var i = 0; connectionManager != null && i < connectionManager.connections.Length; i++)
             {
                 var connection = connectionManager.connections[i];
                 if (connection.invisible) continue;
@@ -580,7 +581,7 @@ namespace ProjectAutomata
                 var hubButton = context.hub?.GetComponent<OpenContextBasedUIOnClick>();
                 var buildingOutline = context.hub.GetComponent<BuildingOutline>();
                 // The hub outline is cleared only when its panel is not already open.
-                if (buildingOutline && hubButton.alreadyExistingUI == null)
+                if (buildingOutline && (hubButton == null || hubButton.alreadyExistingUI == null))
                 {
                     buildingOutline.ToggleHighlight(false, false);
                 }
@@ -603,7 +604,7 @@ namespace ProjectAutomata
             }
             
             // Hide the connection tiles
-            if (currentPrefab != null)
+            if (currentPrefab != null && currentPrefab.connectionManager != null)
             {
                 foreach (var connection in currentPrefab.connectionManager.connections)
                 {
