@@ -304,7 +304,9 @@ namespace Host {
       demolish.popup = popup;
       demolish.demolishMaterial = new Material(Shader.Find("Demolish")) { name = "Demolish" };
       demolish.overdrawDemolishMaterial = demolish.demolishMaterial;
-      Mode<BuildEyedropperMode>().replaceMaterial = new Material(Shader.Find("Hologram")) { name = "Eyedropper" };
+      BuildEyedropperMode eyedropper = Mode<BuildEyedropperMode>();
+      eyedropper.replaceMaterial = new Material(Shader.Find("Hologram")) { name = "Eyedropper" };
+      SerializedData.Set(eyedropper, "materialReplaceMask", (LayerMask)LayerMask.GetMask("Default"));
       TerraformingEditMode terraforming = Mode<TerraformingEditMode>();
       terraforming.requiresTerraforming = true;
       terraforming.confirmationPopup = popup;

@@ -181,9 +181,9 @@ namespace ProjectAutomata
 			MeshRenderer[] rs = go.GetComponentsInChildren<MeshRenderer>();
 			foreach (MeshRenderer r in rs)
 			{
-				// Replaces only renderers whose layer value passes this bitwise test against the
+				// Replaces only renderers whose layer is included in the
 				// mask. The renderer named "Tilehighlight" keeps its own material.
-				if ((materialReplaceMask & r.gameObject.layer) == r.gameObject.layer)
+				if ((materialReplaceMask.value & (1 << r.gameObject.layer)) != 0)
 				{
 					if(!(r.gameObject.name.Equals("Tilehighlight")))
 					{
