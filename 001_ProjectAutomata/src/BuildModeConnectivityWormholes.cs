@@ -110,6 +110,10 @@ namespace ProjectAutomata
             // rejects this path.
             if (ManagerBehaviour<TutorialManager>.instance && !ManagerBehaviour<TutorialManager>.instance.CanPlacePath(path))
             {
+                network.previewLayer.viz.SetColorOverride(errorColor);
+            }
+            else
+            {
                 if (valid) network.previewLayer.viz.ResetColorOverride();
                 else network.previewLayer.viz.SetColorOverride(errorColor);
             }
