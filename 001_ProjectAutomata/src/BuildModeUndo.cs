@@ -57,6 +57,8 @@ namespace ProjectAutomata
                 // Keeps the building's position in the stack when it is swapped for another
                 // object.
                 _buildingStack[_buildingStack.IndexOf(oldEntry)] = newEntry;
+                oldEntry.onDemolish -= OnBuildingDemolished;
+                newEntry.onDemolish += OnBuildingDemolished;
             }
         }
 
