@@ -123,6 +123,10 @@ namespace BuildModes
 
             //clear old blueprint creation data
             _blueprintCreationData.Clear();
+            _tilesSelected.Clear();
+            _buildingsSelected.Clear();
+            _connectivityTilesSelected.Clear();
+            _bridgesSelected.Clear();
 
             _buildingsSoundWasPlayedFor.Clear();
 
