@@ -136,7 +136,7 @@ namespace ProjectAutomata
 			{
 				hashSet.Add(lst[i]);
 			}
-			BuildingNetworkConnections[] array = GetConnectionIndices(x, y, rotation, includeInvisible).ToArray();
+			BuildingNetworkConnections[] array = GetConnectionIndices(x, y, rotation, includeInvisible, onlyAdditional).ToArray();
 			foreach (BuildingNetworkConnections buildingNetworkConnections in array)
 			{
 				if (connectivity == null || connectivity == buildingNetworkConnections.network)
