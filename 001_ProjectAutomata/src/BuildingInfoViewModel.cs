@@ -134,7 +134,7 @@ namespace ProjectAutomata
 				// A building can match several side-panel categories, as IsInCategory is tested
 				// per category, and so be listed under each.
 				List<Building> list = (from b in this._playerBuildings
-				where b.category.IsInCategory(cat.category)
+				where b.category != null && b.category.IsInCategory(cat.category)
 				select b).ToList<Building>();
 				this.sidePanelList.Add(new BuildingInfoViewModel.BuildingTypeVMCollection(list, cat.icon, cat.category));
 			}
