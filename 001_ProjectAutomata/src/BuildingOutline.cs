@@ -31,10 +31,11 @@ namespace ProjectAutomata
                 }
             }
 
-            // Loops over the whole list, not only the new entries, so earlier highlights get the
-            // initialized handler once more on every load.
+            // Loops over the whole list, not only the new entries; the handler is removed before
+            // it is added so each highlight holds it once.
             foreach (var tileHighlight in this._tileHighlights)
             {
+                tileHighlight.initialized -= OnTileHighlightInitialized;
                 tileHighlight.initialized += OnTileHighlightInitialized;
                 tileHighlight.ChangeVisibility(_showingTilesHighlight);
             }
