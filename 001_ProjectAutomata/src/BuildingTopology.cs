@@ -330,6 +330,12 @@ namespace ProjectAutomata
         public int GetAnyConnectionTile(string network = null, bool includeInvisible = false)
         {
             var building = this.building;
+            if (string.IsNullOrEmpty(network))
+            {
+                var tiles = new List<int>();
+                GetConnectionTiles(tiles, building.tile, building.rotation, network, includeInvisible);
+                return tiles.Count > 0 ? tiles[0] : -1;
+            }
             return GetAnyConnectionTile(building.tile, building.rotation, network, includeInvisible);
         }
 
