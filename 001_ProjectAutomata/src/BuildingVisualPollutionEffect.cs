@@ -21,7 +21,10 @@ namespace ProjectAutomata
         bool ICustomUpdateble.isActiveAndEnabled => isActiveAndEnabled;
         private void OnEnable()
         {
-            ManagerBehaviour<CustomUpdateManager>.instance.Register(this);
+            if (_killable != null && visualModifier)
+            {
+                ManagerBehaviour<CustomUpdateManager>.instance.Register(this);
+            }
         }
 
         private void UpdatePollutionEffect()
