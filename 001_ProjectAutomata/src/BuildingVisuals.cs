@@ -100,10 +100,10 @@ namespace ProjectAutomata {
         }
 
         public Sprite GetIcon() {
-            // Without an instance it asks for the look directly; this passes the building, not its
-            // prefab.
-            var visualization = this.visualization ? this.visualization : GetReplacementVisualization(building, GetVariationSeed());
-            return visualization.GetComponent<IBuildingConstructionBarIconImageProvider>()?.GetIcon() ?? building.constructionBarIcon;
+            // Without an instance it asks for the look directly, using the building's prefab when
+            // it has one.
+            var visualization = this.visualization ? this.visualization : GetReplacementVisualization(building.prefab ? building.prefab : building, GetVariationSeed());
+            return (visualization ? visualization.GetComponent<IBuildingConstructionBarIconImageProvider>()?.GetIcon() : null) ?? building.constructionBarIcon;
         }
 
         public Sprite GetHeaderImage() {
