@@ -56,6 +56,7 @@ namespace ProjectAutomata
 			{
 				lock (_pathLock)
 				{
+					_path.WaitForReady(-1);
 					Pathfinding.pathPool.Return(_path);
 					_path = null;
 				}
