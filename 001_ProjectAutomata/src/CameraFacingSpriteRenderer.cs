@@ -22,7 +22,7 @@ namespace ProjectAutomata
             }
             else
             {
-                transform.LookAt(m_Camera.transform.position, m_Camera.transform.up);
+                transform.LookAt(transform.position * 2f - m_Camera.transform.position, m_Camera.transform.up);
             }
         }
 
