@@ -185,6 +185,7 @@ namespace ProjectAutomata
             }
             // Lands exactly on the target, since t can pass 1 on the last step.
             _targetPosition = position;
+            animationCoroutine = null;
         }
 
         private void CancelMoveAnimation()
@@ -256,7 +257,9 @@ namespace ProjectAutomata
                 
             // Only one glide runs at a time; a new one starts from the current position.
             CancelMoveAnimation();
-            animationCoroutine = StartCoroutine(LookAtAsync(position, speed));
+            var coroutine = StartCoroutine(LookAtAsync(position, speed));
+            // A snap finishes inside StartCoroutine, so only a glide still under way is kept.
+            animationCoroutine = _targetPosition != position ? coroutine : null;
         }
 
         public void LookAt(Building building, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1f)
