@@ -30,7 +30,7 @@ namespace Campaign
 
         public static string GetDisplayNameForType(Type objectiveType)
         {
-            var attribute = (CampaignObjectiveNameAttribute) ReflectionHelper.GetAttribute(objectiveType, typeof(TutorialObjectiveNameAttribute), true);
+            var attribute = (CampaignObjectiveNameAttribute) ReflectionHelper.GetAttribute(objectiveType, typeof(CampaignObjectiveNameAttribute), true);
             // Without the attribute, the plain type name is shown.
             if (attribute == null)
             {
