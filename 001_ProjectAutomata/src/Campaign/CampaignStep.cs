@@ -66,9 +66,9 @@ namespace Campaign
                     if (!ManagerBehaviour<WorldEventManager>.instance.TriggerStaticEvent("State Buy In", Player.activeActor.worldEvents))
                         throw new Exception("Could not trigger 'State Buy In' static event.");
                     break;
-                // This lifts the dynamic-event restriction, yet it triggers a static event.
+                // This lifts the static-event restriction, then triggers a static event.
                 case CampaignStepBehaviour.SpawnGlobalShortage:
-                    ManagerBehaviour<CampaignController>.instance.dynamicEventsRestricted = false;
+                    ManagerBehaviour<CampaignController>.instance.staticEventsRestricted = false;
                     if (!ManagerBehaviour<WorldEventManager>.instance.TriggerStaticEvent("Global Shortage", Player.activeActor.worldEvents))
                         throw new Exception("Could not trigger 'Global Shortage' static event.");
                     break;
