@@ -41,9 +41,9 @@ namespace ProjectAutomata
                 }
             }
 
-            // A placement with no path tiles gives 0/0; Clamp01 turns NaN into 0. With 10 tiles
+            // A placement with no path tiles would give 0/0, so it scores 0. With 10 tiles
             // and 2 blocked at penalty 1 the score is 0.8.
-            evaluation.score = Mathf.Clamp01((count - totalPenalty) / count);
+            evaluation.score = count == 0 ? 0f : Mathf.Clamp01((count - totalPenalty) / count);
         }
     }
 }
