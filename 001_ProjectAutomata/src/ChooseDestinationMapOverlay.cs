@@ -77,7 +77,9 @@ namespace ProjectAutomata {
             if (_origin != null && _origin.gameObject != null) {
                 Utils.SetLayer(_origin.gameObject, _defaultLayer);
                 foreach (Building b in _targetBuildings) {
-                    Utils.SetLayer(b.gameObject, _defaultLayer);
+                    if (b != null) {
+                        Utils.SetLayer(b.gameObject, _defaultLayer);
+                    }
                 }
             }
 
