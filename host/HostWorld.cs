@@ -30,7 +30,7 @@ namespace Host {
       coasts.coastAmount = CoastlinesWGOperation.CoastAmount.None;
       coasts.coastlines = new[] {
         new CoastlinesWGOperation.CoastlineParameters {
-          minWorldSize = 1024, shoreLength = 2, minSegmentIterations = 5, coastLength = 10,
+          minWorldSize = 128, shoreLength = 2, minSegmentIterations = 5, coastLength = 10,
           noiseParameters = new NoiseParameters { octaves = 2, amplitude = 4f, frequency = 0.05f, lacunarity = 2f, persistence = 0.5f, exponent = 1f }
         }
       };

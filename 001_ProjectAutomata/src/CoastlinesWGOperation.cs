@@ -134,11 +134,11 @@ namespace ProjectAutomata
                 return WGResult.Success();
             }
             
-            // The last entry whose minWorldSize is at least the world size wins; when none match,
+            // The last entry whose minWorldSize is at most the world size wins; when none match,
             // _coastline keeps its previous value.
             foreach (var t in coastlines)
             {
-                if (t.minWorldSize >= World.Size)
+                if (World.Size >= t.minWorldSize)
                 {
                     _coastline = t;
                 }
