@@ -54,11 +54,12 @@ namespace ProjectAutomata
 
         private void Close(bool confirmed)
         {
-            // The state is cleared before the event fires, so handlers see the popup as closed
-            // with no context.
+            // The popup is marked closed before the event fires, and the context is cleared
+            // afterwards so handlers can still read it.
             visible = false;
-            context = null;
             popupClosed?.Invoke(confirmed);
+            if (!visible)
+                context = null;
         }
 
         private void LateUpdate()
