@@ -390,6 +390,9 @@ namespace ProjectAutomata {
 
         public bool IsIntersection(int x, int y) {
             var connectivity = GetConnectivity(x, y);
+            if(connectivity > 15) {
+                return CountConnectedTiles(x, y) >= 3;
+            }
             return _intersections[(int) connectivity];
         }
 
