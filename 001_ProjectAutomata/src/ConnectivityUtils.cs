@@ -93,10 +93,7 @@ public static class ConnectivityUtils
                 if (tierModule && layer.At(tile, false))
                 {
                     //owner different?
-                    if (owner != layer.GetOwner(tile))
-                        replaceOnlyIfBetterTier = true;
-
-                    if (replaceOnlyIfBetterTier) 
+                    if (replaceOnlyIfBetterTier || owner != layer.GetOwner(tile)) 
                         finalTier = (byte)Mathf.Min(finalTier, tierModule.GetTier(tile));
                 }
 
@@ -198,10 +195,10 @@ public static class ConnectivityUtils
                     // the second tile, so the path end stays open.
                     c = Tile.ConnectivitySetDir(c, Tile.InvertDirection(Tile.GetDirection(path[0], path[1])));
                 }
-                // The last tile already has this bit from the previous-tile step, so this OR
-                // changes nothing.
+                // This adds an outward link on the last tile, pointing away from the previous
+                // tile.
                 if(i == path.Count-1 && path.Count > 1)
-                    c |= Tile.GetConnectivity(path[i], path[i-1]);
+                    c = Tile.ConnectivitySetDir(c, Tile.InvertDirection(Tile.GetDirection(path[i], path[i-1])));
             }
 
             connectivity[i] = c;
@@ -238,7 +235,7 @@ public static class ConnectivityUtils
                     c = Tile.ConnectivitySetDir(c, Tile.InvertDirection(Tile.GetDirection(path[0], path[1])));
                 }
                 if(i == path.Length-1 && path.Length > 1)
-                    c |= Tile.GetConnectivity(path[i], path[i-1]);
+                    c = Tile.ConnectivitySetDir(c, Tile.InvertDirection(Tile.GetDirection(path[i], path[i-1])));
             }
             
             connectivity[i] = c;
