@@ -81,6 +81,7 @@ namespace ProjectAutomata
             foreach (ConstructionBarMenuEntryGroup group in _allGroups)
                 group.entryAdded -= OnEntryAdded;
             _allGroups.Clear();
+            _groupIndex = 0;
             UpdateVisibleGroups();
         }
 
@@ -103,9 +104,9 @@ namespace ProjectAutomata
 
         public void ScrollRight()
         {
-            // With fewer groups than slots, the upper bound is negative and the index goes below
+            // With fewer groups than slots, the upper bound is negative, so the index is held at
             // 0.
-            _groupIndex = Mathf.Min(_groupIndex + scrollAmount, _allGroups.Count - maxGroupCount);
+            _groupIndex = Mathf.Max(Mathf.Min(_groupIndex + scrollAmount, _allGroups.Count - maxGroupCount), 0);
             UpdateVisibleGroups();
         }
 
@@ -135,9 +136,8 @@ namespace ProjectAutomata
                 existing.index = allGroupsIndex;
             }
 
-            // Surplus slots are trimmed against the total group count, not against the window
-            // size.
-            for (var i = groups.Count - 1; i >= _allGroups.Count; i--)
+            // Surplus slots past the last group in the window are trimmed.
+            for (var i = groups.Count - 1; i >= 0 && i >= _allGroups.Count - _groupIndex; i--)
                 groups.RemoveAt(i);
 
             UpdateLayout();
@@ -167,8 +167,8 @@ namespace ProjectAutomata
             float uiEntryWidth = entryWidth * GameOptions.uiScale;
             int maxVisibleColumns = Mathf.FloorToInt(Screen.width / uiEntryWidth);
 
-            // If the screen fits fewer columns than there are groups, this keeps cutting a group
-            // that is already at 1 column, down to 0 and below.
+            // If the screen fits fewer columns than there are groups, this stops once every group
+            // is at 1 column.
             while (totalEntryCount > maxVisibleColumns)
             {
                 ConstructionBarMenuEntryGroupViewModel maxColumns = null;
@@ -181,6 +181,8 @@ namespace ProjectAutomata
                     if (maxColumns == null || group.layoutMaxColumnCount > maxColumns.layoutMaxColumnCount)
                         maxColumns = group;
                 }
+
+                if (maxColumns.layoutMaxColumnCount <= 1) break;
 
                 maxColumns.layoutMaxColumnCount--;
                 totalEntryCount--;
