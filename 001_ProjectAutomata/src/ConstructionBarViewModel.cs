@@ -127,7 +127,7 @@ namespace ProjectAutomata
             commands.Clear();
 
             var count = 0;
-            foreach (ConstructionBarCommandViewModel commandViewModel in _allCommandModels)
+            foreach (ConstructionBarCommandViewModel commandViewModel in _allCommandModels.Skip(_commandIndex))
             {
                 // Hidden executable commands are skipped. Non-executable entries are always added
                 // and never count toward the limit.
