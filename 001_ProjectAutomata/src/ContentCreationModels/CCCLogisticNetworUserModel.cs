@@ -18,7 +18,7 @@ namespace ProjectAutomata.ContentCreationModels
 			// Fleets are chosen by their index in GetComponents, and an index outside that range
 			// throws.
 			component.logisticFleet = component.GetComponents<JITVehicleFleet>()[this.logisticFleet];
-			component.logisticFleet = component.GetComponents<JITVehicleFleet>()[this.endpointFleet];
+			component.endpointFleet = component.GetComponents<JITVehicleFleet>()[this.endpointFleet];
 			component.graphIcon = ContentCreationUtil.ResolveAsset<SVGImporter.SVGAsset>(this.graphIcon);
 		}
 	}
