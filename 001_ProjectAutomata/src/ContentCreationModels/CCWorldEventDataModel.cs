@@ -155,8 +155,8 @@ namespace ProjectAutomata.ContentCreationModels
             public WorldEventNetworkFilter networkFilter;
 
             /// <summary>
-            /// All four filters are converted every time, so each filter object has to be present
-            /// even when the effect type ignores it.
+            /// All four filters are converted every time; a filter left out of the JSON becomes an
+            /// empty filter.
             /// </summary>
             public ProjectAutomata.WorldEventEffectData Get()
             {
@@ -165,10 +165,10 @@ namespace ProjectAutomata.ContentCreationModels
                     type = type,
                     modifier = modifier,
                     whereFilter = whereFilter,
-                    productFilter = productFilter.Get(),
-                    buildingFilter = buildingFilter.Get(),
-                    networkFilter = networkFilter.Get(),
-                    recipeFilter = recipeFilter.Get()
+                    productFilter = (productFilter ?? new WorldEventProductFilter()).Get(),
+                    buildingFilter = (buildingFilter ?? new WorldEventBuildingFilter()).Get(),
+                    networkFilter = networkFilter?.Get() ?? new ProjectAutomata.WorldEventNetworkFilter(),
+                    recipeFilter = (recipeFilter ?? new WorldEventRecipeFilter()).Get()
                 };
             }
         }
