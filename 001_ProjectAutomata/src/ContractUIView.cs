@@ -25,11 +25,10 @@ namespace ProjectAutomata
 		public int priceChange { get; private set; }
 		public string cumulativeRewardString { get; private set; }
 		/// <summary>
-		/// A direct cast, so a baseContract that is not an AdvancementContract throws instead of
-		/// yielding false.
+		/// A safe cast, so a baseContract that is not an AdvancementContract yields false.
 		/// </summary>
-		public bool canPayOut => ((AdvancementContract)baseContract)?.CanPayOut(Player.activeActor) ?? false;
-		public string payoutSum => Currency.ToString(((AdvancementContract)baseContract)?.payOutSum ?? 0f);
+		public bool canPayOut => (baseContract as AdvancementContract)?.CanPayOut(Player.activeActor) ?? false;
+		public string payoutSum => Currency.ToString((baseContract as AdvancementContract)?.payOutSum ?? 0f);
 		public float timeProgress
 		{
 			get
