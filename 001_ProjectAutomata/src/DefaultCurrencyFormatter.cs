@@ -80,7 +80,7 @@ namespace ProjectAutomata {
         }
 
         public override string FormatText(string text, CurrencyFormat format = CurrencyFormat.AUTO) {
-            if(_formatTextRegexEvaluator == null)
+            if(_formatTextRegexEvaluator == null || !ReferenceEquals(_formatTextRegexEvaluator.Target, this))
                 _formatTextRegexEvaluator = FormatTextRegexEvaluator;
 
             _regexEvaluatorFormat = format;
