@@ -74,11 +74,13 @@ namespace ProjectAutomata
 							{
 								if (region != recipeUser.building.region)
 								{
-									player.zones.TryGetZones(region, out zones);
-									zones.FindBuildingZone(recipeUser.building, out zone);
-									if (zone != null)
+									if (player.zones.TryGetZones(region, out zones))
 									{
-										break;
+										zones.FindBuildingZone(recipeUser.building, out zone);
+										if (zone != null)
+										{
+											break;
+										}
 									}
 								}
 							}
