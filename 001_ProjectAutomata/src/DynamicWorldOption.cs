@@ -51,7 +51,7 @@ namespace ProjectAutomata
                 // The ordering field is read from the first asset's runtime type and cast to int,
                 // so every asset must have an int field of that name.
                 var orderingFieldInfo = _assets[0].GetType().GetField( uiOrderField );
-                var orderingPropertyInfo = _assets[0].GetType().GetField( uiOrderField );
+                var orderingPropertyInfo = _assets[0].GetType().GetProperty( uiOrderField );
                 if( orderingFieldInfo != null )
                 {
                     _assets.Sort(
