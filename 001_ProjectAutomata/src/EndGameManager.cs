@@ -90,6 +90,7 @@ namespace ProjectAutomata
 		{
 			foreach (var condition in _eventConditionInstances)
 			{
+				if (_isFailure) return;
 				if (!(!_gameEnded && ManagerBehaviour<GameParametersManager>.instance.world.endGame ||
 				      condition.type != EndgameType.SUCCESS)) continue;
 				if (!condition.isMet) continue;
@@ -103,6 +104,7 @@ namespace ProjectAutomata
 			OpenUi(condition);
 			LogEndGame(condition);
 			_gameEnded = true;
+			_isFailure = condition.type != EndgameType.SUCCESS;
 		}
 
 		private void OpenUi(EndGameCondition condition)
