@@ -171,12 +171,12 @@ namespace ProjectAutomata
         {
             var animalData = _animalData[index];
 
-            // Time runs from 1 to 0 across one leg. At 0 the next target is picked, which can be
-            // the same point again.
+            // Time runs from 1 to 0 across one leg. At 0 the next target is picked, which is
+            // always a different point.
             if (animalData.time <= 0)
             {
                 animalData.from = animalData.to;
-                animalData.to = (byte)((animalData.to + Random.Range(0, _availablePoints.Length)) % _availablePoints.Length);
+                animalData.to = (byte)((animalData.to + Random.Range(1, _availablePoints.Length)) % _availablePoints.Length);
 
                 animalData.distanceToTarget = Vector3.Distance(_availablePoints[animalData.from], _availablePoints[animalData.to]);
 
