@@ -238,7 +238,7 @@ namespace ProjectAutomata
             ManagerBehaviour<UIManager>.instance.disableInput = uiInputDisabled;
         }
         
-        public GameObject followingObject => targetObject?.gameObject;
+        public GameObject followingObject => targetObject ? targetObject.gameObject : null;
 
         public void LookAt(int tile, LookAtMovementType movementType = LookAtMovementType.IMMEDIATE, float speed = 1)
         {

@@ -241,9 +241,9 @@ namespace ProjectAutomata
             // where the camera is and does not jump back.
             _targetPosition = targetCamera.transform.position;
             targetCamera.transform.forward = _lockedVehicle.transform.forward;
-            // Tilts the view 15 degrees down around the world X axis after matching the vehicle
-            // heading.
-            targetCamera.transform.Rotate(Vector3.right, 15f, Space.World);
+            // Tilts the view 15 degrees down around the camera's own X axis after matching the
+            // vehicle heading.
+            targetCamera.transform.Rotate(Vector3.right, 15f, Space.Self);
             _targetAngles = targetCamera.transform.eulerAngles;
         }
 
@@ -337,7 +337,7 @@ namespace ProjectAutomata
         #endregion
 
         #region Following
-        public override GameObject followingObject => _lockedVehicle?.gameObject;
+        public override GameObject followingObject => _lockedVehicle ? _lockedVehicle.gameObject : null;
         #endregion
 
         #region CameraMode implementation
@@ -377,6 +377,7 @@ namespace ProjectAutomata
         {
             // Show buildings
             SetBuildingsVisibility(_clippedBuildings, true);
+            _clippedBuildings.Clear();
             SetCursorLockState(false);
             DispatchTutorialEvent(CameraManipulationType.ModeToggle);
             InputManager.instance.RemoveBlockHandler(this, new InputButton[]

@@ -281,7 +281,7 @@ namespace ProjectAutomata
 		{
 			get
 			{
-				return movementController.targetObject?.gameObject;
+				return movementController.targetObject ? movementController.targetObject.gameObject : null;
 			}
 		}
 
