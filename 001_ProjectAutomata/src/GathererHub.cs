@@ -175,7 +175,7 @@ namespace ProjectAutomata
         /// </summary>
         protected virtual void UpdateModuleOwner()
         {
-            if (currentRecipe.requiredModules != null && currentRecipe.requiredModules.Length != 0)
+            if (currentRecipe && currentRecipe.requiredModules != null && currentRecipe.requiredModules.Length != 0)
             {
                 moduleOwner.modulePrefab = currentRecipe.requiredModules[0];
             }
