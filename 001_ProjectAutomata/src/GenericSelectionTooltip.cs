@@ -150,8 +150,8 @@ public class GenericSelectionTooltip : MonoBehaviour
 		selectedCategory = null;
 		UpdateCurrentCategories();
 		// LoadCategories may leave currentCategories null when the loader returns null.
-		// FirstOrDefault would then throw.
-		CategoryViewModel categoryViewModel = currentCategories.FirstOrDefault();
+		// That case is treated like an empty list.
+		CategoryViewModel categoryViewModel = currentCategories?.FirstOrDefault();
 		if (categoryViewModel != null)
 		{
 			SelectCategory(categoryViewModel);
