@@ -59,6 +59,8 @@ namespace ProjectAutomata
         private readonly IDictionary<ProductDefinition, Formula> _formulasByProduct =
             new Dictionary<ProductDefinition, Formula>();
 
+        private readonly HashSet<Recipe> _recipesInProgress = new HashSet<Recipe>();
+
         // Serialized
         [SavegameSerialized]
         private IList<SerializedPricingInfo> _serializedPricingInfo =
@@ -155,8 +157,8 @@ namespace ProjectAutomata
             {
                 try
                 {
-                    // A cycle of ingredients would recurse without end; the recursion only stops
-                    // once a product's entry is stored.
+                    // A cycle of ingredients is logged and left unpriced instead of recursing
+                    // without end.
                     InizializeRecipePricingInfo(recipe);
                 }
                 catch (StackOverflowException)
@@ -172,6 +174,12 @@ namespace ProjectAutomata
         /// </summary>
         private void InizializeRecipePricingInfo(Recipe recipe)
         {
+            if (!_recipesInProgress.Add(recipe))
+            {
+                Debug.LogError($"Detected infinite ingredients cycle in recipe '{recipe.name}'!");
+                return;
+            }
+
             float upkeepComponent = GetUpkeepPriceComponent(recipe);
 
             // Compute the ingredients value.
@@ -188,6 +196,8 @@ namespace ProjectAutomata
                 ComputeProductPrice(product.definition, upkeepComponent, ingredientsValue,
                                     product.amount, recipeOutput, recipe.gameDaysForPriceCalculation);
             }
+
+            _recipesInProgress.Remove(recipe);
         }
 
         private float GetUpkeepPriceComponent(Recipe recipe)
