@@ -329,7 +329,7 @@ namespace ProjectAutomata
 
 			foreach (ConnectivityNetwork network in ConnectivityNetworkManager.instance.networkEntities)
 			{
-				if (network.At(tile))
+				if (network.At(tile) && network.realityLayer.GetOwner(tile) != null)
 				{
 					commaSeparatedNetworkList.Add(network.realityLayer.GetOwner(tile).actorName);
 				}
