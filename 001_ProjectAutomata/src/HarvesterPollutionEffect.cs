@@ -34,14 +34,14 @@ namespace ProjectAutomata
                 // When the effect is reversed, clean tiles count as polluted. This assumes
                 // pollution is in 0..1.
                 if (reversedEffect) pollution = 1f - pollution;
-                if (pollution > pollutionThreshold) efficiency -= pollutionEfficiencyReduction;
-                // The loop stops at zero, but one subtraction can take efficiency below zero, and
-                // that value is assigned unchanged.
+                if (pollution > pollutionThreshold) efficiency = Mathf.Max(efficiency - pollutionEfficiencyReduction, 0f);
+                // The loop stops at zero; a subtraction that would go below zero is clamped
+                // to zero.
                 if (efficiency <= 0f) break;
             }
 
-            // Polluted means efficiency is about zero. A negative value, for example with a
-            // reduction of 0.3 over four tiles, does not count.
+            // Polluted means efficiency is about zero. An overshoot, for example with a
+            // reduction of 0.3 over four tiles, has already been clamped to zero.
             isPolluted = Mathf.Approximately(efficiency, 0f);
             harvester.efficiency = efficiency;
 
