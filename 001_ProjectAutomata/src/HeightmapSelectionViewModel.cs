@@ -132,8 +132,8 @@ namespace ProjectAutomata
 		{
 			try
 			{
-				// Selection resets only when the file count changes; a rename that keeps the count
-				// keeps the index.
+				// Selection is looked up by name only when the file count changes; a rename that
+				// keeps the count keeps the index.
 				int count = heightmaps.Count;
 				heightmaps.Clear();
 				heightmaps.Add(null);
@@ -148,7 +148,8 @@ namespace ProjectAutomata
 				}
 				if (count != heightmaps.Count)
 				{
-					selectedHeightmap = 0;
+					selectedHeightmap = Mathf.Max(0, heightmaps.IndexOf(heightmap));
+					heightmap = ((selectedHeightmap == 0) ? null : selectedHeightmapName);
 					LoadHeightmap();
 				}
 			}
@@ -205,6 +206,7 @@ namespace ProjectAutomata
 			}
 			else
 			{
+				_cancellationTokenSource?.Cancel();
 				LoadDefaultHeightmapTexture();
 				LoadDefaultResourcesTexture();
 			}
