@@ -39,7 +39,7 @@ namespace ProjectAutomata {
 		
 		private void ParseBody() {
 			for (var i = 0; i < this.body.Length; ) {
-				if (body[i] == '{') {
+				if (body[i] == '{' && ValidateContentTag(i)) {
 					// ParseContentTag moves i past the closing brace.
 					_content.Add(ParseContentTag(ref i));
 				} else {
