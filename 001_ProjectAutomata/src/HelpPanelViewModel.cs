@@ -81,9 +81,9 @@ namespace ProjectAutomata {
 		
 		public void OpenEntry(HelpPanelEntry entry) {
 			Initialize();
-			// Only categories that are already visible are searched, so an entry inside a fully
-			// disabled category is not found.
-			foreach (var category in categoriesViewModels) {
+			// Every category is searched, so an entry inside a fully disabled category is found
+			// and enabled, which makes its category visible.
+			foreach (var category in _allCategoriesViewModels) {
 				foreach (var entryViewModel in category.entriesViewModels) {
 					if (entryViewModel.entry == entry) {
 						entryViewModel.isEnabled = true;
