@@ -118,10 +118,10 @@ namespace ProjectAutomata
         public void OnBuildingRemoved(Building building, IActor actor, IActor owner)
         {
             // Unsubscribes before the actor check, so a demolition by any actor detaches the
-            // handler. Only a demolition by the active player releases the zone, though.
+            // handler. Only a building owned by the active player has a zone to release.
             building.onDemolish -= _onBuildingRemovedDelegate;
             
-            if (actor != Player.activeActor)
+            if (owner != Player.activeActor)
                 return;
 
             if (!_affected.TryGetValue(building, out var affectedTiles))
