@@ -222,7 +222,7 @@ namespace ProjectAutomata {
                     if (exportedBuilding.prefab.GetComponent<TownCenter>())
                         settlement.region.regionalBuilding = building;
 
-                    var residentialBuilding = exportedBuilding.prefab.GetComponent<ResidentialBuilding>();
+                    var residentialBuilding = building.GetComponent<ResidentialBuilding>();
 
                     if (residentialBuilding != null) residentialBuilding.SetTier(settlement.tier);
                 } else {
