@@ -75,7 +75,7 @@ namespace ProjectAutomata
             // The builder is shared and reused, so this is not reentrant.
             _numericalString.Clear();
 
-            foreach (char c in str)
+            foreach (char c in str ?? string.Empty)
             {
                 if (c >= '0' && c <= '9')
                 {
