@@ -525,9 +525,9 @@ namespace ProjectAutomata
         }
 
         /// <summary>
-        /// Checks the asset keys, not the rebound keys held in inputMap.
+        /// Checks the rebound keys held in inputMap, not the asset keys.
         /// </summary>
-        public IEnumerable<InputButton> IsAssigned(Key key) => inputMap.Keys.Where(k => k.keys.Contains(key));
+        public IEnumerable<InputButton> IsAssigned(Key key) => inputMap.Where(kv => kv.Value.keys.Contains(key)).Select(kv => kv.Key);
 
         public int Compare(InputButton x, InputButton y)
         {
