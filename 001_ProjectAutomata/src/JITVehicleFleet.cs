@@ -86,7 +86,7 @@ namespace ProjectAutomata {
 
         public virtual Vehicle PullVehicle() {
             // Returns null when the fleet is exhausted, and callers must handle that.
-            if (inactiveVehicleCount == 0) {
+            if (inactiveVehicleCount <= 0) {
                 return null;
             }
 
