@@ -58,6 +58,15 @@ namespace ProjectAutomata {
             resolver = Instantiate(resolver);
             resolver.Initialize(_pathCache);
             
+            if (isLoadedFromSavegame)
+            {
+                foreach (LogisticRequest request in _requests)
+                {
+                    request.onProductChanged -= RequestProductChanged;
+                    request.onProductChanged += RequestProductChanged;
+                }
+            }
+            
             UpdateProductRequests();
         }
 
