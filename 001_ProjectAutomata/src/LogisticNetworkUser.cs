@@ -19,6 +19,9 @@ namespace ProjectAutomata
 
         private LazyComponentRef<BuildingOutline> _outline;
 
+        private bool _initialized;
+        private bool _registered;
+
         /// <summary>
         /// Each network comes from its fleet's vehicle prefab, so both fleets must be assigned.
         /// </summary>
@@ -45,14 +48,18 @@ namespace ProjectAutomata
         /// </summary>
         public void OnLateWorldBecameReady(bool isLoadedFromSavegame)
         {
-            // Called on build and on late world-ready; each call adds another set of event
-            // subscriptions.
+            // Called on build and on late world-ready; only the first call initializes, and a user
+            // whose network was not ready on build is registered here.
             Initialize();
         }
 
         private void Initialize()
         {
-            RegisterUser();
+            if (!_registered)
+                _registered = RegisterUser();
+            if (_initialized)
+                return;
+            _initialized = true;
 
             building.onDemolish += OnDemolished;
             building.onOwnerChanged += OnOwnerChanged;
@@ -80,9 +87,10 @@ namespace ProjectAutomata
 
         private void OnOwnerChanged(IActorOwned building, IActor oldOwner, IActor newOwner)
         {
-            // Both owners are dereferenced without a null check, so neither may be null here.
+            // The old owner is dereferenced without a null check; the new owner may be null.
             oldOwner.logisticNetwork.DeregisterUser(this);
-            newOwner.logisticNetwork.RegisterUser(this);
+            if (newOwner != null)
+                newOwner.logisticNetwork.RegisterUser(this);
         }
 
         private void OnDestroy()
@@ -154,13 +162,14 @@ namespace ProjectAutomata
             return ValidateRequestCommon(request);
         }
 
-        private void RegisterUser()
+        private bool RegisterUser()
         {
             var agent = building.GetOwner().logisticNetwork;
             // Skipped while the network is missing or not ready, so the user stays unregistered
             // until something registers it later.
             if (agent != null && agent.isReady)
                 agent.RegisterUser(this);
+            return agent != null && agent.isReady;
         }
     }
 }
