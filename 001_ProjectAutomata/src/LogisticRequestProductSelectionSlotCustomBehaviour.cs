@@ -29,6 +29,7 @@ namespace ProjectAutomata
 
 		public int GetStoredAmount(ProductDefinition product)
 		{
+			if (!endpoint) return 0;
 			return endpoint.storage.Count(product);
 		}
 	}
