@@ -177,7 +177,9 @@ namespace ProjectAutomata {
 			var senders = ListPool<LogisticNetworkUser>.Get();
 
 			foreach (var graphPrefab in allowedGraphs) {
-				Player.activeActor.logisticNetwork.TryGetGraphForPrefab(graphPrefab, out var graph);
+				if (!Player.activeActor.logisticNetwork.TryGetGraphForPrefab(graphPrefab, out var graph) || graph == null) {
+					continue;
+				}
 				graph.GetSenders(endpoint, product, senders);
 				foreach (var sender in senders) {
 					if (!checkedEndpoints.Add(sender.moduleOwnerEndpoint)) {
