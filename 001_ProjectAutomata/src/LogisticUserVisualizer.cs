@@ -16,7 +16,7 @@ namespace ProjectAutomata
         }
 
         protected override IEnumerable<LogisticNetworkUser> connectedUsers {
-            get { return (IEnumerable<LogisticNetworkUser>)_graph.users; }
+            get { return _graph != null ? (IEnumerable<LogisticNetworkUser>)_graph.users : new LogisticNetworkUser[0]; }
         }
 
         protected override bool IsConnected(LogisticNetworkUser otherUser)
