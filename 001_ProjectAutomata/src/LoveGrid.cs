@@ -143,8 +143,14 @@ namespace ProjectAutomata
 					for (int y = 0; y < MinTileDistanceFromBorder; y++)
 					{
 						_loveGrid[x][y] = -15f;
-						_loveGrid[y][x] = -15f;
 						_loveGrid[x][sizeY - 1 - y] = -15f;
+					}
+				}
+				for (int x = 0; x < sizeY; x++)
+				{
+					for (int y = 0; y < MinTileDistanceFromBorder; y++)
+					{
+						_loveGrid[y][x] = -15f;
 						_loveGrid[sizeX - 1 - y][x] = -15f;
 					}
 				}
