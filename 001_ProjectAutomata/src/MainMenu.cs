@@ -465,12 +465,14 @@ namespace ProjectAutomata {
 		}
 
 		void OnApplicationQuit() {
-			ForceQuit();
+			if (!Application.isEditor) {
+				ForceQuit();
+			}
 		}
 
 		void ForceQuit() {
 			// Kills the process outright, skipping Unity's normal shutdown; OnApplicationQuit ends
-			// here too.
+			// here too outside the editor.
 			Process.GetCurrentProcess().Kill();
 		}
 
