@@ -473,6 +473,7 @@ namespace ProjectAutomata {
 		void ForceQuit() {
 			// Kills the process outright, skipping Unity's normal shutdown; OnApplicationQuit ends
 			// here too outside the editor.
+			PlayerPrefs.Save();
 			Process.GetCurrentProcess().Kill();
 		}
 

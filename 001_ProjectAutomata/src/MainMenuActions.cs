@@ -87,6 +87,7 @@ public class MainMenuActions : MonoBehaviour
     {
         if (!Application.isEditor)
         {
+            PlayerPrefs.Save();
             Process.GetCurrentProcess().Kill();
         }
     }
