@@ -31,6 +31,9 @@ public class MainMenuAnimationController : MonoBehaviour
     [Header("Debug")]
     public ContentViewEntry currentContentView;
 
+    private RectTransform movingContent;
+    private Vector3 movingContentRestPos;
+
     private void DisableAllContentViews()
     {
         foreach (var view in contentViews)
@@ -49,11 +52,16 @@ public class MainMenuAnimationController : MonoBehaviour
 
     /// <summary>
     /// Stopping every coroutine cancels a half-finished transition. Any view left mid-way is then
-    /// reset by DisableAllContentViews and by the fixed target positions.
+    /// reset by DisableAllContentViews and by restoring its saved position.
     /// </summary>
     public void ShowContentView(int index)
     {
         StopAllCoroutines();
+        if (movingContent != null)
+        {
+            movingContent.position = movingContentRestPos;
+            movingContent = null;
+        }
         StartCoroutine(ChangeViewCoroutine(index));
     }
 
@@ -122,6 +130,8 @@ public class MainMenuAnimationController : MonoBehaviour
             // The position is saved because the fade-out moves the old content up by
             // contentMoveUpFadeOut. It is restored so the view opens in place next time.
             Vector3 posBk = currentContentView.contentTransform.position;
+            movingContent = currentContentView.contentTransform;
+            movingContentRestPos = posBk;
 
             StartCoroutine(BlendCanvasGroup(currentContentView.canvasGroup, -contentFadeOutTime));
             yield return StartCoroutine(
@@ -133,6 +143,7 @@ public class MainMenuAnimationController : MonoBehaviour
                 );
 
             currentContentView.contentTransform.transform.position = posBk;
+            movingContent = null;
         }
 
         DisableAllContentViews();
@@ -142,6 +153,8 @@ public class MainMenuAnimationController : MonoBehaviour
 
         StartCoroutine(BlendCanvasGroup(currentContentView.canvasGroup, contentFadeInTime));
         // The new view rises from contentMoveUpFadeIn units below into its laid-out position.
+        movingContent = currentContentView.contentTransform;
+        movingContentRestPos = currentContentView.contentTransform.position;
         yield return StartCoroutine(
             PositionLerp(
                 currentContentView.contentTransform,
@@ -149,6 +162,7 @@ public class MainMenuAnimationController : MonoBehaviour
                 currentContentView.contentTransform.position,
                 contentFadeInTime)
             );
+        movingContent = null;
 
         if (startAfter != null)
         {
