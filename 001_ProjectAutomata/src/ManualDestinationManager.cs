@@ -133,7 +133,10 @@ namespace ProjectAutomata
 				{
 					// Saved indices refer to positions in _savegameSlots. This remap has to run
 					// before the infinite-mode pruning below changes the indices.
-					_requestToSlot[item.Key] = _slots[item.Value];
+					if (item.Value >= 0)
+					{
+						_requestToSlot[item.Key] = _slots[item.Value];
+					}
 				}
 				_savegameRequestToSlot = null;
 			}
