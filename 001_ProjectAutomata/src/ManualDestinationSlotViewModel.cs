@@ -90,7 +90,7 @@ namespace ProjectAutomata {
 		public bool canSetMaxAccepted { get {
 			// Also false while auto max is on, since the amount is then driven by the slot rather
 			// than the player.
-			return !autoMaxAmount && slot != null && slot.destination.storage is not InfiniteStorage;
+			return !autoMaxAmount && slot != null && slot.destination && slot.destination.storage is not InfiniteStorage;
 		} }
 		
 		// Logistics
