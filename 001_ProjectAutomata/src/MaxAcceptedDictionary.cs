@@ -12,7 +12,7 @@ namespace ProjectAutomata
         {
             GameData.instance.TryGetAsset(reader, out ProductDefinition product);
 
-            kvp = new KeyValuePair<int, int>(product.AssetId, reader.ReadInt32());
+            kvp = new KeyValuePair<int, int>(product ? product.AssetId : 0, reader.ReadInt32());
 
             // The result tells whether the named product was found.
             return product;
