@@ -22,11 +22,11 @@ namespace ProjectAutomata
 			_ownerProductStorage = building.module.moduleOwner.storage;
 
 			// These lines subscribe this object's event delegates as they are at this moment.
-			// Handlers added to this object later are not included.
-			_ownerProductStorage.onPull += onPull;
-			_ownerProductStorage.onPut += onPut;
-			_ownerProductStorage.onReserved += onReserved;
-			_ownerProductStorage.onReservationReleased += onReservationReleased;
+			// Handlers added to this object later are passed on by the event accessors.
+			_ownerProductStorage.onPull += _onPull;
+			_ownerProductStorage.onPut += _onPut;
+			_ownerProductStorage.onReserved += _onReserved;
+			_ownerProductStorage.onReservationReleased += _onReservationReleased;
 		}
 
 		void OnDestroy()
@@ -34,10 +34,10 @@ namespace ProjectAutomata
 			// Unsubscribes from the owner so it does not keep references to this destroyed module.
 			if (_ownerProductStorage != null)
 			{
-				_ownerProductStorage.onPull -= onPull;
-				_ownerProductStorage.onPut -= onPut;
-				_ownerProductStorage.onReserved -= onReserved;
-				_ownerProductStorage.onReservationReleased -= onReservationReleased;
+				if (_onPull != null) foreach (StorageEvent d in _onPull.GetInvocationList()) _ownerProductStorage.onPull -= d;
+				if (_onPut != null) foreach (StorageEvent d in _onPut.GetInvocationList()) _ownerProductStorage.onPut -= d;
+				if (_onReserved != null) foreach (ReservationEvent d in _onReserved.GetInvocationList()) _ownerProductStorage.onReserved -= d;
+				if (_onReservationReleased != null) foreach (ReservationEvent d in _onReservationReleased.GetInvocationList()) _ownerProductStorage.onReservationReleased -= d;
 			}
 		}
 
@@ -66,10 +66,31 @@ namespace ProjectAutomata
 
 	    public bool isEmpty => _ownerProductStorage?.isEmpty ?? false;
 
-		public event StorageEvent onPull;
-		public event StorageEvent onPut;
-		public event ReservationEvent onReserved;
-		public event ReservationEvent onReservationReleased;
+		private StorageEvent _onPull;
+		private StorageEvent _onPut;
+		private ReservationEvent _onReserved;
+		private ReservationEvent _onReservationReleased;
+
+		public event StorageEvent onPull
+		{
+			add { _onPull += value; if (_ownerProductStorage != null) _ownerProductStorage.onPull += value; }
+			remove { _onPull -= value; if (_ownerProductStorage != null) _ownerProductStorage.onPull -= value; }
+		}
+		public event StorageEvent onPut
+		{
+			add { _onPut += value; if (_ownerProductStorage != null) _ownerProductStorage.onPut += value; }
+			remove { _onPut -= value; if (_ownerProductStorage != null) _ownerProductStorage.onPut -= value; }
+		}
+		public event ReservationEvent onReserved
+		{
+			add { _onReserved += value; if (_ownerProductStorage != null) _ownerProductStorage.onReserved += value; }
+			remove { _onReserved -= value; if (_ownerProductStorage != null) _ownerProductStorage.onReserved -= value; }
+		}
+		public event ReservationEvent onReservationReleased
+		{
+			add { _onReservationReleased += value; if (_ownerProductStorage != null) _ownerProductStorage.onReservationReleased += value; }
+			remove { _onReservationReleased -= value; if (_ownerProductStorage != null) _ownerProductStorage.onReservationReleased -= value; }
+		}
 		
 		/// <summary>
 		/// Modules never override default max-accepted values; only the owner's storage holds them.
