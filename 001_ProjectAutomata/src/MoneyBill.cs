@@ -109,8 +109,8 @@ namespace ProjectAutomata
             IActor recipientActor = GuidMapper.instance.GetObjectByGuid<IActor>(recipientGuid);
             IActor originatorActor = GuidMapper.instance.GetObjectByGuid<IActor>(originatorGuid);
 
-            recipient = recipientActor.Get<IMoneyAgent>();
-            originator = originatorActor.Get<IMoneyAgent>();
+            recipient = recipientActor != null ? recipientActor.Get<IMoneyAgent>() : null;
+            originator = originatorActor != null ? originatorActor.Get<IMoneyAgent>() : null;
         }
     }
 }
