@@ -24,6 +24,8 @@ namespace ProjectAutomata
         public float clipTime;
         public List<AudioClip> playlist;
 
+        readonly HashSet<AudioClip> _removedClips = new HashSet<AudioClip>();
+
         /// <summary>
         /// Builds a shuffled copy of the playlist, plays the optional intro once, then loops the
         /// shuffled clips forever until the coroutine is stopped.
@@ -33,7 +35,8 @@ namespace ProjectAutomata
             playlist.Clear();
             foreach (var c in musicPlaylist.value.musicClips)
             {
-                playlist.Add(c);
+                if (!_removedClips.Contains(c))
+                    playlist.Add(c);
             }
             playlist.Shuffle(false);
 
@@ -166,6 +169,7 @@ namespace ProjectAutomata
         public void RemoveMusicClip(AudioClip clip)
         {
             playlist.Remove(clip);
+            _removedClips.Add(clip);
             if (currentClip == clip)
             {
                 RestartFrom(introClip);
