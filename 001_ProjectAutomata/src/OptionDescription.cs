@@ -42,6 +42,7 @@ namespace ProjectAutomata
 			if (model == null && defaults.FirstOrDefault() != null)
 			{
 				ShowDescription(defaults.FirstOrDefault());
+				currentModel = null;
 			}
 			else if (model == null)
 			{
