@@ -132,7 +132,7 @@ namespace ProjectAutomata
 					_isEnabled = value;
 					// Raising the event with the current visibility makes listeners such as
 					// IconContainer redo the layout when Enabled changes.
-					ToggleVisibility(_isVisible, false);
+					OnVisibilityChanged.Invoke(_isVisible);
 				}
 			}
 		}
