@@ -95,9 +95,8 @@ namespace ProjectAutomata
 
         public bool AddPath(BuildingLogistics origin, BuildingLogistics destination, NetworkManager network)
         {
-            // The reverse direction is added only when the forward add succeeds; a false result
-            // can leave a one-way entry behind.
-            return AddPathOneWay(origin, destination, network) && AddPathOneWay(destination, origin, network);
+            // Both directions are always tried; a false result can leave a one-way entry behind.
+            return AddPathOneWay(origin, destination, network) & AddPathOneWay(destination, origin, network);
         }
 
         public bool AddPathOneWay(BuildingLogistics origin, BuildingLogistics destination, NetworkManager network)
