@@ -332,7 +332,10 @@ namespace ProjectAutomata
 				// pTile3 was already added, so skip it as the next middle tile.
 				i++;
 			}
-			preAlloc.Add(path[path.Count - 1]);
+			if (preAlloc[preAlloc.Count - 1] != path[path.Count - 1])
+			{
+				preAlloc.Add(path[path.Count - 1]);
+			}
 			return preAlloc;
 		}
 
