@@ -64,7 +64,11 @@ namespace ProjectAutomata
                 // cleared right after.
                 RenderTexture.active = renderTexture;
                 scaledTexture.ReadPixels(new Rect(0f, 0f, width * scale, height * scale), 0, 0);
+                scaledTexture.Apply();
                 RenderTexture.active = null;
+                renderTexture.Release();
+                UnityEngine.Object.DestroyImmediate(renderTexture);
+                UnityEngine.Object.DestroyImmediate(gridTexture);
 
                 images[frameIdx] = scaledTexture;
             }
