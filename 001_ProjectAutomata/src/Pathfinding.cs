@@ -59,9 +59,8 @@ namespace ProjectAutomata
 
         public static int EuclidHeuristic(int posX, int posY, int targetX, int targetY)
         {
-            // Only the x term is multiplied by 10 and no square root is taken, so the result is
-            // not a true distance.
-            return Mathf.FloorToInt(10f * Mathf.Pow(targetX - posX, 2f) + Mathf.Pow(targetY - posY, 2f));
+            // Scaled by 10 to match the graph's integer costs.
+            return Mathf.FloorToInt(10f * Mathf.Sqrt(Mathf.Pow(targetX - posX, 2f) + Mathf.Pow(targetY - posY, 2f)));
         }
     }
 }
