@@ -137,7 +137,10 @@ namespace ProjectAutomata
 			_auctionedRegions.Add(region);
 
 			var auction = permitAuction.GenerateAuction(State.instance, generator.GenerateReward());
-			auction.SetDescription(region.settlement.settlementName);
+			if (region.settlement)
+			{
+				auction.SetDescription(region.settlement.settlementName);
+			}
 			// The requesting actor opens the auction with the starting bid, so the affordability
 			// check above must stay in place.
 			auction.MakeBid(new Bid(actor, auction.startBid));
