@@ -166,8 +166,8 @@ namespace ProjectAutomata
 					return null;
 				}
 				CompanySharesViewModel result;
-				// Created once and cached; it stays bound to the actor it was made for even if
-				// actor changes later.
+				// Created once and cached; the cache is cleared when actor changes so it is
+				// rebuilt for the new actor.
 				if ((result = this._companySharesViewModel) == null)
 				{
 					result = (this._companySharesViewModel = new CompanySharesViewModel(this.actor));
@@ -188,6 +188,7 @@ namespace ProjectAutomata
 		{
 			// Rebuilt per actor; an actor without statistics ends with an empty building list.
 			this._stats = ((actor != null) ? actor.Get<IStatisticsAgent>() : null);
+			this._companySharesViewModel = null;
 			this.ownedBuildingInfoViewModels.Clear();
 			if (this._stats == null)
 			{
