@@ -47,7 +47,9 @@ namespace ProjectAutomata {
 		private void StopTrackingTime() {
 			// The total has to be saved before _startTime is cleared, because GetSessionTime
 			// throws once it is null.
-			UpdateCurrentModuleTotalPlayTime();
+			if (_startTime != null) {
+				UpdateCurrentModuleTotalPlayTime();
+			}
 			_startTime = null;
 		}
 
