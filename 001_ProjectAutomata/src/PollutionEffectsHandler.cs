@@ -44,7 +44,10 @@ namespace ProjectAutomata
             {
                 affectedList[_updateIndex].ApplyPollutionEffect();
                 if (--c == 0)
+                {
+                    _updateIndex++;
                     break;
+                }
             }
 
             _updating = _updateIndex < affectedList.count;
