@@ -115,15 +115,17 @@ namespace ProjectAutomata
             }
 
             var efficiencyComponent = _efficiency.Get(this);
+            // A missing efficiency component counts as full efficiency, 1.
+            var efficiency = efficiencyComponent?.efficiency ?? 1f;
             // The cleaner was registered with amounts scaled by the old efficiency. Unregistering
             // here lets the next call re-register with the new amounts, so the manager never
             // removes a different amount than it added.
-            if (lastEfficiency != efficiencyComponent.efficiency)
+            if (lastEfficiency != efficiency)
             {
                 // Must run before lastEfficiency is updated, because RemoveCleaner has to pass the
                 // amount that was originally registered.
                 UpdatePollutionRegistration(false);
-                lastEfficiency = efficiencyComponent.efficiency;
+                lastEfficiency = efficiency;
             }
 
             var working = building.IsStateFlagSet(BuildingStateFlags.CanWork);
