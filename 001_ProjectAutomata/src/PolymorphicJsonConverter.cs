@@ -24,7 +24,7 @@ namespace ProjectAutomata
 				JArray jarray = new JArray();
 				foreach(var v in (Array)value)
 				{
-					jarray.Add(GetJObject(v));
+					jarray.Add(v == null ? (JToken)JValue.CreateNull() : GetJObject(v));
 				}
 				t = jarray;
 			}
@@ -72,6 +72,8 @@ namespace ProjectAutomata
 
 		private object ReadObject(JToken jToken, JsonSerializer serializer)
 		{
+			if(jToken.Type == JTokenType.Null)
+				return null;
 			// ReadJson depends on the "type" key; an element without it throws, because
 			// jToken["type"] returns null.
 			var t = ReflectionHelper.GetTypeFast(jToken["type"].ToString());
