@@ -250,6 +250,7 @@ namespace ProjectAutomata
         private void DistributeProduct(ProductDefinition product)
         {
             int num = storage.Count(product);
+            int num5 = _lastTargetIndex;
             for (int i = 0; i < _targets.Count; i++)
             {
                 if (num == 0)
@@ -259,7 +260,7 @@ namespace ProjectAutomata
 
                 // Starts one past the last target served and wraps, so deliveries rotate: with 4
                 // targets and last index 2, the order is 3, 0, 1, 2.
-                int num2 = (_lastTargetIndex + 1 + i) % _targets.Count;
+                int num2 = (num5 + 1 + i) % _targets.Count;
                 RecipeUser recipeUser = _targets[num2];
                 // Targets whose need is zero or negative (already stocked beyond one batch) are
                 // skipped.
