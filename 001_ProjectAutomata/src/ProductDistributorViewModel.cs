@@ -45,9 +45,11 @@ namespace ProjectAutomata
                 }
             }
             
+            var slot = -1;
             for (var i = 0; i < sources.Count; i++)
             {
                 var source = sources[i];
+                var counted = false;
                 foreach (var product in contentType == ContentType.SOURCES ? source.currentRecipe.result : source.currentRecipe.ingredients)
                 {
                     if (!distributor.distributedProducts.Contains(product.definition))
@@ -56,11 +58,16 @@ namespace ProjectAutomata
                     }
                     
                     DispatchViewModel dispatch;
-                    // Reuses the slot at the source index i, so several distributed products of
-                    // one source write into the same view model and the last one wins.
-                    if (i < _dispatches.Count)
+                    if (!counted)
                     {
-                        dispatch = _dispatches[i];
+                        slot++;
+                        counted = true;
+                    }
+                    // Reuses the slot of this source, so several distributed products of
+                    // one source write into the same view model and the last one wins.
+                    if (slot < _dispatches.Count)
+                    {
+                        dispatch = _dispatches[slot];
                     }
                     else
                     {
