@@ -356,7 +356,10 @@ namespace ProjectAutomata
 
         public bool CanReserve(ProductDefinition product, int amount, StorageReservationType type, IActor reserver = null)
         {
-            StorageData safe = _storage.GetSafe(product.AssetId);
+            if (!_storage.TryGetValue(product.AssetId, out StorageData safe))
+            {
+                safe = new StorageData();
+            }
             switch (type)
             {
                 case StorageReservationType.PULL:
