@@ -270,15 +270,15 @@ namespace ProjectAutomata
                 // Product cost attribution is done proportionally to the number of units of each result
                 // produced from one cycle of the recipe.
                 float totalUnits = 0;
-                // Example: results with amounts 1 and 2 give totalUnits 1 + 0.5 = 1.5, so the
-                // weights are 0.667 and 0.333.
+                // Example: results with amounts 1 and 2 give totalUnits 1 + 2 = 3, so the
+                // weights are 0.333 and 0.667.
                 foreach (Product p in recipe.result.entries)
-                    totalUnits += 1.0f / p.amount;
+                    totalUnits += p.amount;
                 foreach (Product p in recipe.result.entries)
                 {
                     if (p._definition == product)
                     {
-                        _productCostWeights[product] = 1.0f / p.amount / totalUnits;
+                        _productCostWeights[product] = p.amount / totalUnits;
                         break;
                     }
                 }
