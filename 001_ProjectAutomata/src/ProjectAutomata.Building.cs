@@ -792,10 +792,11 @@ namespace ProjectAutomata
                                 int index2 = connectionTiles[j];
                                 Tile.GetCoordinates(index2, out x, out y);
                                 Tile.Move(ref x, ref y, (int)connectionDirection);
+                                index2 = Tile.GetIndex(x, y);
                                 // Tier rule: keep the tile's own tier, take the other tier when
                                 // the tile had none, and use the connection's tier when the two
-                                // differ or neither exists. This lookup uses index2, which is the
-                                // same tile as index; the moved coordinates x and y are not read.
+                                // differ or neither exists. This lookup uses index2, the
+                                // neighbouring tile in the connection's direction.
                                 if (network.realityLayer.At(index2))
                                 {
                                     int tier = component.GetTier(index2);
