@@ -193,7 +193,7 @@ namespace ProjectAutomata
 		public void UpdatePriority(TValue element)
 		{
 			_elements[element.index] = element;
-			TValue right = _elements[element.index >> 1];
+			TValue right = _elements[Math.Max(element.index - 1, 0) >> 1];
 			if (ComparePriority(element, right) < 0)
 			{
 				BubbleUp(ref element);
