@@ -28,11 +28,13 @@ namespace ProjectAutomata
 		{
 			System.Threading.ReaderWriterLockSlim lockObject = GetLockObject();
 			// Taking the write lock only when it is not already held lets BuildGraph-style callers
-			// hold it across many updates. The finally block still releases it after one tile,
-			// whoever acquired it.
+			// hold it across many updates. The finally block releases it only when this call
+			// acquired it.
+			bool acquiredHere = false;
 			if (!lockObject.IsWriteLockHeld)
 			{
 				lockObject.EnterWriteLock();
+				acquiredHere = true;
 			}
 			try
 			{
@@ -45,7 +47,7 @@ namespace ProjectAutomata
 			}
 			finally
 			{
-				if (lockObject.IsWriteLockHeld)
+				if (acquiredHere)
 				{
 					lockObject.ExitWriteLock();
 				}
