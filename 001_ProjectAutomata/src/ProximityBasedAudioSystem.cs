@@ -305,7 +305,7 @@ namespace ProjectAutomata
 						UpdateSourceEntry(
 							entry,
 							screenSpacePosition,
-							entry.fadeTime * GetZoomAudioFading(entry.proximitySource)
+							entry.fadeTime * (entry.isValid || isLockedCamera ? GetZoomAudioFading(entry.proximitySource) : 0)
 						);
 
 						if (!entry.isFadingOut)
@@ -339,7 +339,7 @@ namespace ProjectAutomata
 
 			if (entry.audioSource != null)
 			{
-				entry.audioSource.volume = newVolume * entry.lastVolume * volumeMultiplier *
+				entry.audioSource.volume = newVolume * volumeMultiplier *
 					GameOptions.soundAmbianceVolume;
 				// Maps viewport x from 0..1 onto stereo pan -1..1. For example, x = 0.25 gives a
 				// pan of -0.5.
