@@ -15,8 +15,8 @@ namespace ProjectAutomata
 		public float uiAnimationDisableDelay;
 
 		/// <summary>
-		/// Lock and Unlock must be paired; ForceUnlock resets the count. The shown Update never
-		/// reads isLocked.
+		/// Lock and Unlock must be paired; ForceUnlock resets the count. Quick save and load are
+		/// refused while isLocked.
 		/// </summary>
 		private int lockCounter;
 
@@ -84,7 +84,7 @@ namespace ProjectAutomata
 
 		private bool CanQuickSaveOrLoad()
 		{
-			return !ManagerBehaviour<TutorialManager>.instance.isTutorialActive && !GameVersion.Get().demo;
+			return !isLocked && !ManagerBehaviour<TutorialManager>.instance.isTutorialActive && !GameVersion.Get().demo;
 		}
 
 		private void Quickload()
