@@ -8,6 +8,7 @@ namespace ProjectAutomata {
     /// </summary>
     public struct ReadOnlyList<T> : IEnumerable<T> {
         private List<T> _list;
+        private static readonly List<T> s_empty = new List<T>();
 
         public ReadOnlyList(List<T> list) {
             _list = list;
@@ -23,7 +24,7 @@ namespace ProjectAutomata {
         public int count => _list?.Count ?? 0;
         public T this[int index] => _list == null? default : _list[index];
         public bool Contains(T item) => _list.Contains(item);
-        public List<T>.Enumerator GetEnumerator() => _list?.GetEnumerator() ??  default;
+        public List<T>.Enumerator GetEnumerator() => (_list ?? s_empty).GetEnumerator();
 
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
