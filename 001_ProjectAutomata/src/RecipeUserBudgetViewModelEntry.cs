@@ -18,7 +18,7 @@ namespace ProjectAutomata
 			this.products = new List<ProductDefinition>();
 
 			// Explicit products win. Otherwise every product sold by the shops is used, and
-			// duplicates are kept, so a product sold by two shops is counted twice.
+			// a product sold by several shops is listed once.
 			if (products != null)
 			{
 				foreach (ProductDefinition product in products)
@@ -32,7 +32,10 @@ namespace ProjectAutomata
 				{
 					foreach (ProductDefinition product in shop.sold)
 					{
-						this.products.Add(product);
+						if (!this.products.Contains(product))
+						{
+							this.products.Add(product);
+						}
 					}
 				}
 			}
