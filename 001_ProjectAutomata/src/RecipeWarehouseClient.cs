@@ -66,6 +66,10 @@ public class RecipeWarehouseClient : WarehouseClientBase, IWarehousePushPredicto
             return preAlloc;
         }
         var recipe = user.currentRecipe;
+        if (!recipe)
+        {
+            return preAlloc;
+        }
         foreach (var item in recipe.result)
         {
             if (warehouse)
@@ -95,6 +99,10 @@ public class RecipeWarehouseClient : WarehouseClientBase, IWarehousePushPredicto
             return preAlloc;
         }
         var recipe = user.currentRecipe;
+        if (!recipe)
+        {
+            return preAlloc;
+        }
         foreach (var item in recipe.ingredients)
         {
             preAlloc.Add(new PredictedRecurringTransport
