@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -42,6 +43,7 @@ namespace ProjectAutomata
 			if (serializedClassData == null || serializedClassData.Length == 0)
 			{return default(T);}
 			var formatter = new BinaryFormatter();
+			formatter.Binder = new RestrictedBinder();
 			using (MemoryStream stream = new MemoryStream (serializedClassData))
 			{
 			    return (T) formatter.Deserialize(stream);
@@ -57,6 +59,39 @@ namespace ProjectAutomata
 		    {
 		        formatter.Serialize(stream, obj);
 			    return stream.ToArray();
+			}
+		}
+
+		private sealed class RestrictedBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type == null || !IsAllowed(type))
+				{throw new SerializationException("Type not allowed: " + typeName);}
+				return type;
+			}
+
+			private static bool IsAllowed(Type type)
+			{
+				if (type.IsArray)
+				{return IsAllowed(type.GetElementType());}
+				if (typeof(Delegate).IsAssignableFrom(type))
+				{return false;}
+				if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+					|| type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid))
+				{return true;}
+				if (type.IsGenericType)
+				{
+					foreach (Type arg in type.GetGenericArguments())
+					{
+						if (!IsAllowed(arg))
+						{return false;}
+					}
+					if (type.Namespace == "System.Collections.Generic" || type.GetGenericTypeDefinition() == typeof(Nullable<>))
+					{return true;}
+				}
+				return type.Assembly == typeof(IReflectableClass).Assembly || type.Assembly == typeof(T).Assembly;
 			}
 		}
 
