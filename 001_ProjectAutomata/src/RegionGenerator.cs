@@ -132,7 +132,7 @@ namespace ProjectAutomata
             int i = tileEvaluationParameters.samplingStep;
             for (v.y = i; v.y < World.Size; v.y += i)
             {
-                for (v.x = i; v.x <= World.Size; v.x += i)
+                for (v.x = i; v.x < World.Size; v.x += i)
                 {
                     int tile = Tile.GetIndex(v);
                     RegionGroup currGroup = null;
