@@ -111,9 +111,10 @@ namespace ProjectAutomata
             if ((updateMask & WorldUpdateMask.VISUALS) == 0)
                 return;
 
-            // For a tile outside any region this is null, and MarkRegionBorderDirty then throws on
-            // region.id.
+            // For a tile outside any region this is null, and there is no border to redraw.
             var region = GetRegionByTile(tile);
+            if (region == null)
+                return;
 
             MarkRegionBorderDirty(region);
         }
