@@ -8,9 +8,10 @@ namespace ProjectAutomata
         [SavegameSerialized]
         public IActor offeringActor;
         /// <summary>
-        /// Unlike the other fields this is not marked for saving, so it comes back as zero after a
+        /// Like the other fields this is marked for saving, so it is restored after a
         /// load.
         /// </summary>
+        [SavegameSerialized]
         public int offeredAmount;
         [SavegameSerialized]
         public int remainingDays;
