@@ -76,7 +76,7 @@ namespace ProjectAutomata
 					GuidMapper.instance.Read<ModuleOwner>( reader )
 				);
 
-				return true;
+				return key.prefab != null;
 			}
 		}
 		
@@ -302,8 +302,11 @@ namespace ProjectAutomata
 			{
 				if ( gatherer.building.prefab == moduleOwnerPrefab )
 				{
-					// Gatherer module owners are added without a null check, unlike producers.
-					moduleOwners.Add( gatherer.building.moduleOwner );
+					var gathererOwnerComp = gatherer.building.moduleOwner;
+					if ( gathererOwnerComp != null )
+					{
+						moduleOwners.Add( gathererOwnerComp );
+					}
 				}
 			}
 
@@ -393,9 +396,9 @@ namespace ProjectAutomata
 		{
 			foreach (var building in _buildings)
 			{
-				// Only demolish handlers are re-subscribed after loading; owner-change handlers
-				// are not re-attached here.
+				// Demolish and owner-change handlers are re-subscribed after loading.
 				building.onDemolish += OnBuildingDemolished;
+				building.onOwnerChanged += OnBuildingOwnerChanged;
 			}
 
 			productionTracker.RestoreAfterSavegameLoad(this);
