@@ -106,7 +106,7 @@ public class RegionZones : IProductionTracker
 		{
 			Debug.LogWarning("Setup of region '" + region.settlement.settlementName + "' was completed already!");
 		}
-		else
+		else if (!isWorking)
 		{
 			// Reset before queuing so isWorking reads true as soon as Setup returns, not only once
 			// the worker starts.
