@@ -113,10 +113,16 @@ public class RepurposingAgent : ActorComponent
 	private void RepurposeOwnedRegions()
 	{
 		Stopwatch stopwatch = Stopwatch.StartNew();
+		bool initialSetupDone = false;
 		foreach (Region ownedRegion in aiPlayer.ownedRegions)
 		{
 			if (ShouldRepurposeRegion(ownedRegion))
 			{
+				if (!initialSetupDone && aiPlayer.hasInitiative)
+				{
+					InitialSetup();
+					initialSetupDone = true;
+				}
 				RepurposeRegion(ownedRegion);
 				_repurposedRegions.Add(ownedRegion);
 			}
@@ -148,7 +154,6 @@ public class RepurposingAgent : ActorComponent
 	{
 		if (aiPlayer.hasInitiative)
 		{
-			InitialSetup();
 			SetupProduction(region);
 		}
 	}
