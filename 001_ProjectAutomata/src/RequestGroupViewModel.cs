@@ -142,9 +142,11 @@ namespace ProjectAutomata
                 return;
             }
 
-            // The try result is ignored; if there is no predecessor, the default key makes the
-            // dictionary lookup throw.
-            Player.activeActor.logisticNetwork.TryGetRequestPredecessor(viewModel.request, out var order);
+            // Without a predecessor there is no neighbour row to swap with, so nothing happens.
+            if (!Player.activeActor.logisticNetwork.TryGetRequestPredecessor(viewModel.request, out var order))
+            {
+                return;
+            }
             var other = _modelToViewModel[order];
             AnimateViewModel(viewModel, other, x =>
             {
@@ -162,7 +164,10 @@ namespace ProjectAutomata
                 return;
             }
 
-            Player.activeActor.logisticNetwork.TryGetRequestSuccessor(viewModel.request, out var order);
+            if (!Player.activeActor.logisticNetwork.TryGetRequestSuccessor(viewModel.request, out var order))
+            {
+                return;
+            }
             var other = _modelToViewModel[order];
             AnimateViewModel(viewModel, other, x =>
             {
