@@ -47,9 +47,9 @@ namespace ProjectAutomata
 
         public override bool CanTake(ProductDefinition definition, int amount)
         {
-            // The comparison is strict, so exactly the unreserved amount is refused, e.g. 5 stored
-            // with 0 reserved cannot take 5.
-            return ProductIsCorrect(definition) && _occupied - _reservedPull > amount;
+            // Exactly the unreserved amount may be taken, e.g. 5 stored with 0 reserved can
+            // take 5.
+            return ProductIsCorrect(definition) && _occupied - _reservedPull >= amount;
         }
 
         public override int Pull(StorageReservationHandle reservation)
