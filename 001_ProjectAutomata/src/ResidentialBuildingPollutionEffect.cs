@@ -18,14 +18,16 @@ namespace ProjectAutomata
                 if (!res.isDead && pollution > pollutionThreshold)
                 {
                     res.Kill();
-                    break;
+                    return;
                 }
-                else if (res.isDead && pollution <= pollutionThreshold)
+                else if (res.isDead && pollution > pollutionThreshold)
                 {
-                    res.Resurrect();
-                    break;
+                    return;
                 }
             }
+
+            if (res.isDead)
+                res.Resurrect();
         }
     }
 }
