@@ -259,15 +259,16 @@ namespace ProjectAutomata
             
             // Amounts are clamped to the range from 0 to the initial amount. For example, 30 left
             // with 50 mined gives 0.
+            bool hadEnough = resourceAmount >= amount;
             _resourceAmount = Mathf.Clamp(resourceAmount - amount, 0, _initialAmount);
             if (_resourceAmount <= 0)
             {
                 OnDepleted();
             }
             OnResourceAmountChanged();
-            // This check runs after subtraction, so with 100 left and 50 mined it compares 50
-            // against 50 and returns true.
-            return canBeHarvestedIfDepleted || _resourceAmount >= amount;
+            // This check uses the amount held before subtraction, so with 100 left and 50 mined it
+            // compares 100 against 50 and returns true.
+            return canBeHarvestedIfDepleted || hadEnough;
         }
 
         private void OnResourceAmountChanged()
