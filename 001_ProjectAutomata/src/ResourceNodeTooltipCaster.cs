@@ -31,9 +31,11 @@ namespace ProjectAutomata
             _currentTile = MousePos.tileIndex;
 
             // The tile is still recorded, so hovering over UI does not re-trigger until the mouse
-            // moves to another tile. The tooltip is not closed here.
+            // moves to another tile. Any open node tooltip is closed here.
             if (EventSystem.current.IsPointerOverGameObject())
             {
+                if (_currentNode)
+                    SimpleTooltip.CloseTooltip();
                 _currentNode = null;
                 return;
             }
