@@ -158,6 +158,12 @@ namespace ProjectAutomata
             if(useECSVisualization) {
                 ECSEntityManager.SetEntityActive(_visualizationEntity, !hideWhenBuiltOnTop);
             }
+            else if (_visualizationInstance == null && useStaticBatching &&
+                ManagerBehaviour<StaticBatching>.instance)
+            {
+                if (hideWhenBuiltOnTop)
+                    ManagerBehaviour<StaticBatching>.instance.DeleteObject(this.gameObject);
+            }
             else {
                 _visualizationInstance.SetActive(!hideWhenBuiltOnTop);
             }
@@ -167,6 +173,12 @@ namespace ProjectAutomata
         {
             if(useECSVisualization) {
                 ECSEntityManager.SetEntityActive(_visualizationEntity, true);
+            }
+            else if (_visualizationInstance == null && useStaticBatching &&
+                ManagerBehaviour<StaticBatching>.instance)
+            {
+                if (hideWhenBuiltOnTop)
+                    ManagerBehaviour<StaticBatching>.instance.RegisterObject(this.gameObject, visualization, GetWorldMatrix());
             }
             else {
                 _visualizationInstance.SetActive(true);
