@@ -87,7 +87,12 @@ namespace ProjectAutomata
 
         void RespawnResource(ResourceNode prefab, ResourceSite site, int originalTile, RangedInt distanceRange)
         {
-            var node = ResourceNode.Create(prefab, GetRespawnIndex(prefab, site, originalTile, distanceRange));
+            int index = GetRespawnIndex(prefab, site, originalTile, distanceRange);
+            if (index < 0)
+            {
+                return;
+            }
+            var node = ResourceNode.Create(prefab, index);
             if (site != null)
             {
                 site.AddNode(node);
@@ -164,8 +169,8 @@ namespace ProjectAutomata
                     }
                 }
             }
-            // RandomItem is called even when no tile qualified.
-            int result = tiles.RandomItem();
+            // RandomItem is called only when a tile qualified; -1 means none did.
+            int result = tiles.Count > 0 ? tiles.RandomItem() : -1;
             ListPool<int>.Return(tiles);
             return result;
         }
