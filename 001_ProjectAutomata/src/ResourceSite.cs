@@ -126,6 +126,7 @@ namespace ProjectAutomata
 
             // The amount is clamped to [0, initial]. For example, 5 left and 8 mined gives 0,
             // which fires depletion.
+            int availableAmount = _resourceAmount;
             _resourceAmount = Mathf.Clamp(_resourceAmount - amount, 0, _initialAmount);
 
             if (_resourceAmount == 0)
@@ -149,9 +150,9 @@ namespace ProjectAutomata
             if (resource.canBeHarvestedIfDepleted)
                 return true;
 
-            // This compares the amount left after mining against the request. For example, 20 left
-            // after mining 8 returns true; 5 left after mining 8 returns false.
-            return !(_resourceAmount < amount);
+            // This compares the amount available before mining against the request. For example, 10
+            // available when mining 8 returns true; 5 available when mining 8 returns false.
+            return !(availableAmount < amount);
         }
 
         public void OnSavegameSerialize()
