@@ -198,9 +198,9 @@ namespace ProjectAutomata {
                 }
             }
             
-            // Random.Next excludes its upper bound, so the last region type is never chosen here.
-            // With a single type, Next(0, 0) returns 0.
-            int index = world.deterministicRandom.Next(0, regionTypes.Count - 1);
+            // Random.Next excludes its upper bound, so passing Count lets every region type be
+            // chosen here.
+            int index = world.deterministicRandom.Next(0, regionTypes.Count);
             return regionTypes[index];
         }
 
