@@ -235,7 +235,7 @@ namespace ProjectAutomata
 					break;
 				}
 				var worldBlock = ManagerBehaviour< World >.instance.block;
-				// Each blocked jittered position shrinks the jitter by one; at wiggle -1 the
+				// Each blocked or off-map jittered position shrinks the jitter by one; at wiggle -1 the
 				// popped tile is kept as it is.
 				while ( wiggle >= 0 )
 				{
@@ -243,7 +243,7 @@ namespace ProjectAutomata
 					x += world.deterministicRandom.Next( -1 * wiggle, wiggle + 1 );
 					y += world.deterministicRandom.Next( -1 * wiggle, wiggle + 1 );
 					int newCenter = Tile.GetIndex( x, y );
-					if ( worldBlock.IsBlocked( newCenter, BlockReason.CantBuild ) )
+					if ( !Tile.IsValid( x, y ) || worldBlock.IsBlocked( newCenter, BlockReason.CantBuild ) )
 					{
 						wiggle--;
 						continue;
