@@ -40,8 +40,9 @@ namespace ProjectAutomata
                 }
 
                 //Adjust transform so that the GameObject is centered at global pivot
-                var bounds = new Bounds();
-                foreach (var ren in _drawnGo.GetComponentsInChildren<Renderer>())
+                var renderers = _drawnGo.GetComponentsInChildren<Renderer>();
+                var bounds = renderers.Length > 0 ? renderers[0].bounds : new Bounds();
+                foreach (var ren in renderers)
                 {
                     bounds.Encapsulate(ren.bounds);
                 }
