@@ -177,18 +177,10 @@ namespace ProjectAutomata
 			Array.Sort(exported.buildings, (x, y) =>
 			{
 				// Player buildings with a context go after those without, and non-player buildings
-				// come first. The comparer is not a strict ordering (two context buildings each
-				// compare as greater), so the sort only approximates this.
+				// come first.
 				if (x.playerOwned && y.playerOwned)
 				{
-					if (!string.IsNullOrEmpty(x.context))
-					{
-						return 1;
-					}
-					if (!string.IsNullOrEmpty(y.context))
-					{
-						return -1;
-					}
+					return (!string.IsNullOrEmpty(x.context)).CompareTo(!string.IsNullOrEmpty(y.context));
 				}
 
 				if (x.playerOwned)
