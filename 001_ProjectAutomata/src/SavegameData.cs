@@ -247,8 +247,20 @@ namespace ProjectAutomata
             byte[] sizeBytes = new byte[4];
             stream.Read(sizeBytes, 0, 4);
             BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new HeaderBinder();
 
             return (SavegameHeader)formatter.Deserialize(stream);
+        }
+
+        private sealed class HeaderBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if(typeName == typeof(SavegameHeader).FullName) return typeof(SavegameHeader);
+                if(typeName == typeof(ModEntryInfo).FullName) return typeof(ModEntryInfo);
+                if(typeName == typeof(ModEntryInfo[]).FullName) return typeof(ModEntryInfo[]);
+                throw new SerializationException("Unexpected type in savegame header: " + typeName);
+            }
         }
     }
 
