@@ -121,11 +121,21 @@ namespace ProjectAutomata
 			// on disk.
 			SavegameStorage.WaitSavingCompleted();
 			SavegameStorage._waitFileWrite.Reset();
-			SavegameStorage.Initialize();
-			// Serialization happens on the calling thread, so the savegame object is not read from
-			// the worker thread.
-			byte[] bytes = Savegame.Serialize(savegame, header);
-			string savePath = SavegameStorage.GetSavegamePath(name);
+			byte[] bytes;
+			string savePath;
+			try
+			{
+				SavegameStorage.Initialize();
+				// Serialization happens on the calling thread, so the savegame object is not read from
+				// the worker thread.
+				bytes = Savegame.Serialize(savegame, header);
+				savePath = SavegameStorage.GetSavegamePath(name);
+			}
+			catch
+			{
+				SavegameStorage._waitFileWrite.Set();
+				throw;
+			}
 			if (!ThreadPool.QueueUserWorkItem(delegate(object state)
 			{
 				try
