@@ -31,8 +31,8 @@ namespace ProjectAutomata
             // must not touch Unity objects.
             loadingTask = SavegameStorage.GetAllSavegames().ContinueWith(task => task.Result.Select(s =>
             {
-                // The header timestamp is seconds since 1970-01-01 UTC. For example, 86400 gives
-                // 1970-01-02 00:00.
+                // The header timestamp counts seconds from the base Utils.GetTimestamp writes it
+                // with (DateTime.MinValue plus 1970 years), so it is read back from the same base.
                 System.DateTime utcTime = System.DateTime.MinValue.AddYears(1970).AddSeconds(s.obj2.timestamp);
                 System.DateTime localTime;
                 try
@@ -112,8 +112,11 @@ namespace ProjectAutomata
             // Blocks for up to 10 seconds. If the wait times out, reading Result below keeps
             // blocking until the scan finishes.
             allSavegames.Wait(System.TimeSpan.FromSeconds(10d));
-            // If there are no saves, FirstOrDefault returns the default element, and LoadGame then
-            // receives its default header and path.
+            // If there are no saves, nothing is loaded.
+            if (!allSavegames.Result.Any())
+            {
+                return;
+            }
             var latest = allSavegames.Result.OrderByDescending(t => t.obj2.timestamp).FirstOrDefault();
             LoadGame(latest.obj2, latest.obj1);
         }
