@@ -65,6 +65,7 @@ namespace ProjectAutomata
 
             var updaters = new Dictionary<int, List<ISavegameUpdater>>();
             _locator.GetUpdaters(updaters);
+            bool succeeded = true;
 
             // Each version from the current one up to, but not including, the target runs its
             // updaters. Versions with no updaters are skipped.
@@ -79,23 +80,29 @@ namespace ProjectAutomata
                 }
 
                 Debug.LogFormat("Updating from version {0}.", currentVersion);
-                InvokeUpdaters(savegame, updatersToInvoke);
+                succeeded &= InvokeUpdaters(savegame, updatersToInvoke);
+            }
+
+            if (!succeeded)
+            {
+                return false;
             }
 
             Debug.LogFormat("Updating to version {0} completed successfully.", targetVersion);
             return true;
         }
 
-        private void InvokeUpdaters(Savegame savegame, List<ISavegameUpdater> updaters)
+        private bool InvokeUpdaters(Savegame savegame, List<ISavegameUpdater> updaters)
         {
+            bool succeeded = true;
             Stopwatch sw = new Stopwatch();
             foreach (var updater in updaters)
             {
                 var updaterName = updater.GetType().FullName;
                 Debug.LogFormat("Invoking {0}.", updaterName);
 
-                // A failing updater is logged and skipped, and the migration goes on and still
-                // returns true. Whatever it had already changed stays in place.
+                // A failing updater is logged and skipped; the migration goes on with the others
+                // and then returns false. Whatever it had already changed stays in place.
                 try
                 {
                     sw.Start();
@@ -108,6 +115,7 @@ namespace ProjectAutomata
                 {
                     Debug.LogErrorFormat("Exception thrown by {0}.", updaterName);
                     Debug.LogException(e);
+                    succeeded = false;
                 }
                 finally
                 {
@@ -119,6 +127,7 @@ namespace ProjectAutomata
                 Debug.LogFormat("{0} completed in {1} seconds.", updaterName, sw.ElapsedMilliseconds * 0.001f);
                 sw.Reset();
             }
+            return succeeded;
         }
 
         /// <summary>
