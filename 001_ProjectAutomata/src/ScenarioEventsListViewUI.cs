@@ -274,6 +274,8 @@ namespace ProjectAutomata
         bool GetObjEnabled(ScenarioEventEntry entry, int tab, object obj)
         {
             int choosenDifficulty = valueRepository.GetOptionValue<WorldEventDifficultyValue>(eventDifficultyOption.id).effect;
+            if (entry.settings[choosenDifficulty] == null || tab >= entry.settings[choosenDifficulty].Length)
+                return false;
             
             if (obj is ProductDefinition p)
                 return entry.settings[choosenDifficulty]?[tab].products?.Contains(p) ?? false;
