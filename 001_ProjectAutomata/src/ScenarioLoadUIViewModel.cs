@@ -121,6 +121,12 @@ namespace ProjectAutomata
                 RegisterEvents(entry.scenarioDefinition);
                 scenarioPropertiesViewFactory.RegisterProperties(entry.scenarioDefinition);
             }
+            else
+            {
+                scenarioPropertiesViewFactory.Clear();
+                selectedEventCategories.Clear();
+                selectedObjectiveCategories.Clear();
+            }
         }
 
         public void SelectObjectivesTab() => objectivesTabSelected = true;
