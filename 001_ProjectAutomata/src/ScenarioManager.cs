@@ -390,7 +390,8 @@ namespace ProjectAutomata
             int constraintsLength = scenarioParameters.constraints.Length;
 
             // Only cloned when nothing was loaded from a savegame, which keeps saved progress.
-            if (scenarioData == null)
+            bool isNewData = scenarioData == null;
+            if (isNewData)
             {
                 scenarioData = scenario.scenarioData.Clone();
             }
@@ -411,9 +412,9 @@ namespace ProjectAutomata
             {
                 Utils.DestroyAll(globalConstraintInstances);
             }
-            // Completion is reset here on every world-ready, including loads; the saved
-            // completedObjectives array is replaced.
-            completedObjectives = new CompletedObjective[objectivesLength];
+            // Saved completion is kept and only resized to the current objective count; it is
+            // reset only when the scenario data is fresh.
+            Array.Resize(ref completedObjectives, objectivesLength);
             objectiveInstances = new ScenarioObjective[objectivesLength];
             constraintInstances = new ScenarioConstraint[objectivesLength];
             globalConstraintInstances = new ScenarioConstraint[constraintsLength];
@@ -421,7 +422,10 @@ namespace ProjectAutomata
             ValidateScenarioData();
             InstantiateElements();
 
-            Array.Clear(completedObjectives, 0, completedObjectives.Length);
+            if (isNewData)
+            {
+                Array.Clear(completedObjectives, 0, completedObjectives.Length);
+            }
         }
 
         private void ValidateScenarioData()
