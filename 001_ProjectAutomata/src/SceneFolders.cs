@@ -11,8 +11,7 @@ namespace ProjectAutomata
         public static Transform GetFolder(string name, Transform parent = null)
         {
             Transform result = null;
-            // The parent-specific cache is chosen here, but lookups below always use the global
-            // name cache.
+            // The parent-specific cache is chosen here and used for the lookups below.
             var folderCache = SceneFolders.folderCache;
 
             if (parent != null)
@@ -24,30 +23,32 @@ namespace ProjectAutomata
                 }
             }
 
-            if (!SceneFolders.folderCache.TryGetValue(name, out result))
+            if (!folderCache.TryGetValue(name, out result))
             {
                 // An existing object with this name is reused before a new one is created.
-                GameObject folderObject = GameObject.Find(name);
+                Transform existing = parent != null ? parent.Find(name) : null;
+                GameObject folderObject = parent != null ? (existing != null ? existing.gameObject : null) : GameObject.Find(name);
                 if (folderObject == null)
                 {
                     folderObject = new GameObject(name);
                     result = folderObject.transform;
                     result.position = Vector3.zero;
                     result.rotation = Quaternion.identity;
+                    result.SetParent(parent);
                 }
                 else
                 {
                     result = folderObject.transform;
                 }
-                SceneFolders.folderCache.Add(name, result);
+                folderCache.Add(name, result);
             }
 
             // A cached folder that was destroyed compares equal to null, so it is evicted and
             // looked up again.
             if (result == null)
             {
-                SceneFolders.folderCache.Remove(name);
-                result = GetFolder(name);
+                folderCache.Remove(name);
+                result = GetFolder(name, parent);
             }
             
             return result;
