@@ -68,11 +68,11 @@ namespace ProjectAutomata
                 // Ceiling so partial 8x8 groups still cover edge pixels.
                 cmd.DispatchCompute(cs, 0, Mathf.CeilToInt(res.x / 8.0f), Mathf.CeilToInt(res.y / 8.0f), 1);
 
-                cmd.SetGlobalTexture("_MainTex", lastTextureId);
+                cmd.SetGlobalTexture("_MainTex", tempId);
                 cmd.SetRenderTarget(screenBlurTex, i);
                 cmd.DrawMesh(RuntimeUtilities.fullscreenTriangle, Matrix4x4.identity, RuntimeUtilities.copyMaterial, 0, 0);
 
-                // The previous temporary is released only after the copy reading it has been
+                // The previous temporary is released only after the downsample reading it has been
                 // recorded.
                 if (i > 1)
                     cmd.ReleaseTemporaryRT(lastTextureId);
