@@ -91,9 +91,9 @@ namespace ProjectAutomata
         public bool ValidateRequest(TransportRequestHandle request)
         {
             // A queued request stays valid only while a road path to the current nearest warehouse
-            // exists and its reservations can still be made. With no warehouse registered this
-            // throws.
-            return transport.HasPath(targetWarehouse.logistics, ConnectivityNetworks.Road) && request.CanReserve(out _, out _);
+            // exists and its reservations can still be made. With no warehouse registered it is
+            // invalid.
+            return canSend && transport.HasPath(targetWarehouse.logistics, ConnectivityNetworks.Road) && request.CanReserve(out _, out _);
         }
     }
 }
