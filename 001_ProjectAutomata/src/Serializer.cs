@@ -93,8 +93,8 @@ namespace ProjectAutomata {
 				}
 			}
 
-			SetupSerializers<ManagerSaveData>(SerializeObjectSaveData, DeserializeObjectSaveData);
-			SetupSerializers<EntitySaveData>(SerializeObjectSaveData, DeserializeObjectSaveData);
+			SetupSerializers<ManagerSaveData>(SerializeObjectSaveData, reader => { var data = new ManagerSaveData(); data.Deserialize(reader); return data; });
+			SetupSerializers<EntitySaveData>(SerializeObjectSaveData, reader => { var data = new EntitySaveData(); data.Deserialize(reader); return data; });
 
 			SetupSerializers<BlockReason>((writer, bl) => { writer.Write((UInt32) bl); }, reader => (BlockReason) reader.ReadUInt32());
 
