@@ -617,6 +617,8 @@ namespace ProjectAutomata
             public override void Cancel(SettlementAdvancement context)
             {
                 Cleanup(context);
+                context._selectedShopRef.Clear();
+                context._selectedShop = null;
                 context.ChangeState(State.GROW);
             }
         }
