@@ -18,8 +18,8 @@ public class SettlementContractsUIView : BuildingPanelModuleViewModel
 	public bool canAcceptContract => Player.activeActor.Get<IContractsAgent>().canAcceptContracts;
 
 	/// <summary>
-	/// One view object is reused; a contract is bound only when the view has none, so a later
-	/// contract is not bound automatically.
+	/// One view object is reused; the settlement's current contract is bound whenever it differs
+	/// from the one the view shows.
 	/// </summary>
 	public ContractUIView currentContractView
 	{
@@ -33,7 +33,7 @@ public class SettlementContractsUIView : BuildingPanelModuleViewModel
 			{
 				_currentContractView = new ContractUIView(null);
 			}
-			if (hasContract && _currentContractView.contract == null)
+			if (hasContract && _currentContractView.contract != contracts.currentContract)
 			{
 				_currentContractView.SetContract(contracts.currentContract);
 			}
