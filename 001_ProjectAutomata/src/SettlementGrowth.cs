@@ -280,11 +280,14 @@ namespace ProjectAutomata
                 settlement.advancement.StartAdvancement(ManagerBehaviour<PermitManager>.instance.GetPermitOwner(settlement.region));
             }
 
+            if (!CanGrow(_consumedProducts))
+            {
+                return false;
+            }
+
             // Process products after advancing. Advancement doesnt restart until next day, allowing us to properly gauge how many products are missing.
             foreach (KeyValuePair<ProductDefinition, int> unique in consumedProducts)
             {
-                // Products are still processed after an advancement starts, so the missing amount
-                // is measured against this day's consumption.
                 GrowPopulation(unique.Value, unique.Key);
             }
             return true;
