@@ -28,8 +28,12 @@ namespace ProjectAutomata
 				return;
 
 			// Pooled; OnUpdate returns every inner dictionary after all zones are processed.
-			var products = DictionaryPool<ProductDefinition, int>.Get();
-			productMap[warehouse] = products;
+			bool isNewMap = !productMap.TryGetValue(warehouse, out var products);
+			if (isNewMap)
+			{
+				products = DictionaryPool<ProductDefinition, int>.Get();
+				productMap[warehouse] = products;
+			}
 
 			// A set, so an ingredient shared by several producers is counted once against the
 			// zone's consumption.
@@ -42,9 +46,14 @@ namespace ProjectAutomata
 			foreach (var product in producedProducts)
 			{
 				var rate = zone.GetDailyConsumption(product);
-				products[product] = Mathf.CeilToInt(rate * KEEP_ENOUGH_PRODUCT_FOR_DAYS);
+				products.TryGetValue(product, out var existingAmount);
+				products[product] = existingAmount + Mathf.CeilToInt(rate * KEEP_ENOUGH_PRODUCT_FOR_DAYS);
 			}
 			HashSetPool<ProductDefinition>.Return(producedProducts);
+
+			// Goals depend on the warehouse, not the zone, so they are added once per warehouse.
+			if (!isNewMap)
+				return;
 
 			var manualDestinations = warehouse.building.manualDestinations;
 			foreach (var goal in goals)
@@ -124,7 +133,7 @@ namespace ProjectAutomata
 			for (int i = manualDestinations.slots.Count - 1; i >= 0; i--)
 			{
 				var slot = manualDestinations.slots[i];
-				if (slot.destination != destination)
+				if (slot.destination != destination.logistics)
 					continue;
 				
 				bool clearSlot = !products.Contains(slot.product);
