@@ -296,10 +296,16 @@ namespace ProjectAutomata
     #region Internal
     private void InitializeTimeManagerCallbacks()
     {
-      // The lambdas are added on every call and never removed. This method runs from both OnBuilt
+      // The handlers are removed before being added, since this method runs from both OnBuilt
       // and OnWorldBecameReady.
-      ManagerBehaviour<TimeManager>.instance.onYearEnd += gameDate =>
-      {
+      ManagerBehaviour<TimeManager>.instance.onYearEnd -= OnYearEnd;
+      ManagerBehaviour<TimeManager>.instance.onYearEnd += OnYearEnd;
+      ManagerBehaviour<TimeManager>.instance.onDayEnd -= OnDayEnd;
+      ManagerBehaviour<TimeManager>.instance.onDayEnd += OnDayEnd;
+    }
+
+    private void OnYearEnd(GameDate gameDate)
+    {
         GameDate fromDate = ManagerBehaviour<TimeManager>.instance.today - GamePeriod.year;
         // toDate is earlier than fromDate, so the removed range is the period between two and one
         // years before today.
@@ -321,15 +327,15 @@ namespace ProjectAutomata
         {
           kvp.Value.Remove(toDate, fromDate);
         }
-      };
-      ManagerBehaviour<TimeManager>.instance.onDayEnd += gameDate =>
-      {
+    }
+
+    private void OnDayEnd(GameDate gameDate)
+    {
         // The countdown only decrements while updatePriceModifiers is set.
         if (updatePriceModifiers && --_daysToNextPricesUpdate <= 0)
         {
           UpdatePriceModifiers();
         }
-      };
     }
 
     private void OnActorDeregistered(IActor actor)
@@ -473,6 +479,11 @@ namespace ProjectAutomata
     private void OnDestroy()
     {
       storage.onPut -= OnPut;
+      if (ManagerBehaviour<TimeManager>.instance != null)
+      {
+        ManagerBehaviour<TimeManager>.instance.onYearEnd -= OnYearEnd;
+        ManagerBehaviour<TimeManager>.instance.onDayEnd -= OnDayEnd;
+      }
       if (ManagerBehaviour<ActorManager>.instance != null)
       {
         ManagerBehaviour<ActorManager>.instance.actorDeregistered -= OnActorDeregistered;
