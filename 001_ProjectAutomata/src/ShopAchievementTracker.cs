@@ -33,6 +33,12 @@ namespace ProjectAutomata {
             ManagerBehaviour<TimeManager>.instance.onMonthEnd += OnMonthEnd;
         }
 
+        private void OnDestroy() {
+            if (ManagerBehaviour<TimeManager>.instance != null) {
+                ManagerBehaviour<TimeManager>.instance.onMonthEnd -= OnMonthEnd;
+            }
+        }
+
         private void OnMonthEnd(GameDate gd) {
             foreach (ProductDefinition soldProduct in _shop.sold) {
                 //Figure out if we track this product category
