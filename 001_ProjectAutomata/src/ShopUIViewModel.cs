@@ -37,8 +37,8 @@ namespace ProjectAutomata
 				var pricingInfo = ManagerBehaviour<GlobalMarket>.instance.GetPricingInfo( product );
 
 				ShopProductViewModel productViewModel;
-				// View models beyond products.Count are never removed, so a shop that sells fewer
-				// products keeps the extra entries.
+				// View models beyond products.Count are removed after this loop, so a shop that sells
+				// fewer products drops the extra entries.
 				if ( i < this.products.Count )
 				{
 					productViewModel = this.products[ i ];
@@ -49,12 +49,18 @@ namespace ProjectAutomata
 					this.products.Add( productViewModel );
 				}
 
+				productViewModel.shop = shop;
 				productViewModel.product = product;
 				productViewModel.price = shop.GetPrice( product, Player.activeActor );
 				// The shown modifier is the global market modifier plus this shop's own modifier
 				// for the active player.
 				productViewModel.priceModifier = pricingInfo.modifier + shop.GetShopModifier( product, Player.activeActor );
 				productViewModel.trend = pricingInfo.trend;
+			}
+
+			while ( this.products.Count > products.Count )
+			{
+				this.products.RemoveAt( this.products.Count - 1 );
 			}
 
 			ListPool<ProductDefinition>.Return( products );
