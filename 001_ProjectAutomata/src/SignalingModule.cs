@@ -164,7 +164,7 @@ namespace ProjectAutomata
                     && ConnectivityUtils.IsTurn45DegreeOrStraight(invertedComingFromDir,d)).ToArray();
 
                 //deadend
-                if (exits.Length == 0)
+                if (exits.Length == 0 && candidates.Length <= 2)
                 {
                     break;
                 }
