@@ -177,6 +177,7 @@ namespace ProjectAutomata
         public override void AfterSavegameLoad()
         {
 	        _sales.AfterSavegameLoad();
+	        _salesFigures.AfterSavegameLoad();
         }
 
         protected override void OnDestroy()
