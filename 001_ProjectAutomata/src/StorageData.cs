@@ -58,7 +58,7 @@ namespace ProjectAutomata
             storageData.puts = reader.ReadInt32();
             storageData.storage = reader.ReadInt32();
 
-            kvp = new KeyValuePair<int, StorageData>(product.AssetId, storageData);
+            kvp = new KeyValuePair<int, StorageData>(product != null ? product.AssetId : 0, storageData);
 
             return product;
         }
