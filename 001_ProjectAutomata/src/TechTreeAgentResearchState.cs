@@ -86,7 +86,7 @@ namespace ProjectAutomata {
         public float currentResearchCost => _expenses.currentResearchCost;
 
         /// <summary> The remaining cost required to finish researching the currently active unlock. <see cref="Currency" />. </summary>
-        public float remainingCost => activeUnlock ? GetResearchDailyCost(activeUnlock) * remainingTime : 0f;
+        public float remainingCost => activeUnlock && !Mathf.Approximately(efficiency, 0f) ? GetResearchDailyCost(activeUnlock) * remainingTime : 0f;
 
         /// <summary> The current unlock points of the agent. </summary>
         public int unlockPoints => _unlockPoints;
@@ -379,7 +379,7 @@ namespace ProjectAutomata {
             // come after it.
             for (var i = 0; i <= targetIndex; i++) if (queue[i].requiredUnlocks.ArrayContains(toMove)) return; //successor
             queue.Remove(toMove);
-            queue.Insert(targetIndex, toMove);
+            queue.Insert(queue.IndexOf(target), toMove);
             onQueueChangeEvent?.Invoke();
         }
 
