@@ -136,7 +136,8 @@ namespace ProjectAutomata
                 foreach (var tierUnlock in networkSpeedUnlocks)
                 {
                     if (String.Equals(network.networkName, tierUnlock.network, StringComparison.OrdinalIgnoreCase) &&
-                        (tierUnlock.tier < 0 || tierUnlock.tier == tierModule.GetTier(tile)))
+                        (tierUnlock.tier < 0 || tierUnlock.tier == tierModule.GetTier(tile)) &&
+                        techTree.IsUnlocked(tierUnlock.unlock))
                     {
                         coefficient = tierUnlock.speedMultiplicator;
                         break;
@@ -199,7 +200,7 @@ namespace ProjectAutomata
             {
                 var vehicleCapacityUnlock = vehicleCapacityUnlocks[i];
                 if (vehicleCapacityUnlock.unlock == unlock)
-                    _vehicleCapacityOverrides.Add(vehicleCapacityUnlock.vehicle, vehicleCapacityUnlock.capacityOverride);
+                    _vehicleCapacityOverrides[vehicleCapacityUnlock.vehicle] = vehicleCapacityUnlock.capacityOverride;
             }
         }
     }
