@@ -265,8 +265,8 @@ namespace ProjectAutomata
             Dictionary<int, byte> modifiedEdges = DictionaryPool<int, byte>.Get();
             List<int> modifiedRegions = ListPool<int>.Get();
             int heightLevel = GetHeightLevel();
-            // Clamps to the heights last known to fail, so dragging past a limit keeps the last
-            // valid height instead of flickering.
+            // Clamps to the heights just short of those last known to fail, so dragging past a
+            // limit keeps the last valid height instead of flickering.
             heightLevel = Mathf.Clamp(heightLevel, _minValidHeight, _maxValidHeight);
             if (!World.Terraforming.PrepareTerraformingOperation(selectedEdges, heightLevel, mode, modifiedEdges, modifiedRegions))
             {
@@ -480,18 +480,18 @@ namespace ProjectAutomata
             }
 
             // Record the max or min height.
-            if (!success)
+            if (!success && mode == TerraformingMode.OFFSET)
             {
-                // A failing height becomes the new limit: positive heights cap the maximum, others
-                // raise the minimum, and the clamp in UpdateTerrformingOperationAndPreviews then
-                // avoids it.
+                // The height just short of a failing offset becomes the new limit: positive heights
+                // cap the maximum, negative ones raise the minimum, and the clamp in
+                // UpdateTerrformingOperationAndPreviews then avoids the failing offset.
                 if (height > 0)
                 {
-                    _maxValidHeight = height;
+                    _maxValidHeight = height - 1;
                 }
-                else
+                else if (height < 0)
                 {
-                    _minValidHeight = height;
+                    _minValidHeight = height + 1;
                 }
             }
 
