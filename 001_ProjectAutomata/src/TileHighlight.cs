@@ -383,7 +383,7 @@ namespace ProjectAutomata
 
         public void CustomLateUpdate()
         {
-            if (_preview)
+            if (_preview && _tileHighlightGameObject)
             {
                 // The preview's child is kept unrotated because the mesh vertices are computed in
                 // world-aligned tile space.
