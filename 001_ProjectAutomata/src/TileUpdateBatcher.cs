@@ -33,8 +33,9 @@ namespace ProjectAutomata
 		
 		public void Flush()
 		{
-			// Tiles are not cleared after a flush, so later flushes resend earlier tiles too.
-			updateHandler(tiles);
+			// Tiles are cleared after a flush, so later flushes send only newly queued tiles.
+			updateHandler(tiles.ToArray());
+			tiles.Clear();
 		}
 	}
 }
