@@ -62,8 +62,8 @@ namespace ProjectAutomata
             var cocRadius = CalculateMaxCoCRadius(context.screenHeight);
 
             sheet.properties.SetFloat(coC, cocRadius);
-            // Width divided by height, so 1920x1080 gives about 1.78.
-            sheet.properties.SetFloat(rcpAspect, (float)context.screenWidth / context.screenHeight);
+            // Height divided by width, so 1920x1080 gives about 0.56.
+            sheet.properties.SetFloat(rcpAspect, (float)context.screenHeight / context.screenWidth);
             sheet.properties.SetFloat(unscaledTime, Time.unscaledTime);
             sheet.properties.SetFloat(noiseAmount, settings.noiseAmount);
             var textures = context.resources.blueNoise256;
