@@ -133,6 +133,14 @@ namespace ProjectAutomata
 			_vehicleArray = new NativeArray<byte>(World.SizeIndex, Allocator.Persistent);
 			_transformAccessArray = new TransformAccessArray(VehicleManager.instance.activeVehicles);
 
+			for(var i = 0; i < _transformAccessArray.length; i++)
+			{
+				var t = _transformAccessArray[i];
+				_indexMapping[t] = i;
+				_transformLookup.Add(t);
+				_addedTransforms.Remove(t);
+			}
+
 			_coolDownJob = new UpdateHeatmapJob
 			{
 				vehicles = _vehicleArray,
@@ -181,9 +189,14 @@ namespace ProjectAutomata
 			if(index >= front.Length)
 				return;
 
+			_jobHandle.Complete();
+
 			var data = front;
 			// Clamping to 1 removes the idle part of the heat but keeps the tile hot.
 			data[index] = Mathf.Clamp01(data[index]);
+
+			var next = back;
+			next[index] = Mathf.Clamp01(next[index]);
 		}
 
 		/// <summary>
