@@ -135,6 +135,30 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void AfterTheCompaniesPanelGlidesToTheHeadquartersTheRotateKeyStillTurnsTheCamera()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Building hq = TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        var movement = Object.FindObjectOfType<CameraMovementController>();
+        Transform camera = CameraManager.instance.targetCamera.transform;
+        TestPlayer.ClickButton(CompanySharesTests.OpenCompany(Player.humanPlayer), "FocusOnHQ");
+        TestPlayer.ClickButton(Object.FindObjectOfType<PlayersInfoUIPanel>().transform.parent, "PlayersButton");
+        Assert.True(TestPlayer.Until(() => movement.targetPosition == hq.transform.position && !movement.cameraMoved, 60));
+
+        // Once the glide has ended, the rotate key turns the camera a quarter round.
+        float yaw = camera.eulerAngles.y;
+        SavegameTests.PressKey("RotateCameraLeft");
+        Assert.True(TestPlayer.Until(() => Mathf.Abs(Mathf.DeltaAngle(camera.eulerAngles.y, yaw)) > 80f, 30));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void ConsoleCommandsActOnTheRunningGameAndMarkItAsCheated()
     {
       SavegameTests.StartNewGame("42");

@@ -12,7 +12,7 @@ namespace ProjectAutomata.Tests
     /// <summary>
     /// Opens the HUD's players panel and picks a company in its list, which shows each company in a view of its own.
     /// </summary>
-    static PlayerInfoViewModel OpenCompany(IActor company)
+    internal static PlayerInfoViewModel OpenCompany(IActor company)
     {
       PlayersInfoUIPanel panel = Resources.FindObjectsOfTypeAll<PlayersInfoUIPanel>().Single();
       if (!panel.gameObject.activeSelf) TestPlayer.ClickButton(panel.transform.parent, "PlayersButton");
