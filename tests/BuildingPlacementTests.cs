@@ -412,6 +412,25 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void AMenuScrolledRightWithNoGroupsBeyondItsSlotsLeavesTheNextMenuShowingItsOwnEntries()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Command(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU);
+        Assert.True(TestPlayer.Run(60, () => TestPlayer.Bar.menu.isOpen && !TestPlayer.Bar.menu.canScrollInAnyDirection));
+        TestPlayer.ClickButton(TestPlayer.Bar.transform.Find("Menu"), "ScrollRight");
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, "Park");
+        Assert.True(BuildBuildingMode.instance.enabled);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void TheEyedropperPicksAHoveredBuildingToPlaceAnotherLikeIt()
     {
       TestPlayer.StartGame();
