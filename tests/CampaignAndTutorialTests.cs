@@ -99,6 +99,26 @@ namespace ProjectAutomata.Tests
       }
     }
 
+    [Fact]
+    public void TheScenarioEditorShowsTheObjectivesDescriptionWhileTheirListIsOpenAndNoneOnceItIsClosed()
+    {
+      try
+      {
+        HostStartTests.Start(600);
+        GameObject screen = MenuScreens.Open(2);
+        var description = screen.GetComponentInChildren<ScenarioOptionDescription>(true);
+        ActionOptionUI objectives = MenuScreens.Row<ActionOptionUI>(screen, "Objectives");
+        objectives.toggle.isOn = true;
+        Assert.True(description.headline.gameObject.activeSelf);
+        objectives.toggle.isOn = false;
+        Assert.False(description.headline.gameObject.activeSelf);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
     /// <summary>
     /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
     /// a product) with its amount to reach within a year on a small map and starts the editor
