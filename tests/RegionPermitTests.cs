@@ -115,6 +115,40 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void AnOfferStillOpenAfterAQuickSaveAndLoadIsPaidForItsValueWhenAccepted()
+    {
+      StartWithASecondRegion();
+      try
+      {
+        Player.humanPlayer.Get<LocalPlayerPurchaseOfferAgent>().DebugForceRandomOffer();
+        TestPlayer.Run(2);
+        int value = Window.offeredAmount;
+        Assert.True(value > 0);
+        // The player closes the window, quick-saves and quick-loads, and opens the offer again from the HUD's button.
+        TestPlayer.ClickButton(Window, "Close");
+        SavegameTests.PressKey("QuickSave");
+        SavegameStorage.WaitSavingCompleted();
+        World played = World.instance;
+        SavegameTests.PressKey("QuickLoad");
+        SavegameTests.WaitForGame(played);
+        Transform reopen = Window.transform.parent.Find("PermitPurchaseOfferButton");
+        Assert.True(TestPlayer.Run(60, () => reopen.GetComponentsInChildren<UnityEngine.UI.Button>().Any()));
+        TestPlayer.ClickButton(reopen, "Open");
+        Assert.Equal(value, Window.offeredAmount);
+        double money = TestPlayer.Money(Player.humanPlayer);
+
+        TestPlayer.ClickButton(Window, "AcceptOffer");
+        TestPlayer.Run(2);
+        Assert.Equal(money + value, TestPlayer.Money(Player.humanPlayer));
+      }
+      finally
+      {
+        Engine.Reset();
+        System.IO.File.Delete(SavegameStorage.GetSavegamePath("Quicksave"));
+      }
+    }
+
+    [Fact]
     public void ARejectedOfferChangesNothingAndAnUnansweredOneIsRejectedAfterItsDays()
     {
       Region region = StartWithASecondRegion();
