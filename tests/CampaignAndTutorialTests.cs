@@ -252,6 +252,10 @@ namespace ProjectAutomata.Tests
         Assert.False(end.failedScenario);
         Assert.True(end.objectiveCategories.Single().elements.Single().completed);
         Assert.True(SpeedControls.instance.isPaused);
+        // While the end screen shows, the quick-save key saves nothing.
+        SavegameTests.PressKey("QuickSave");
+        SavegameStorage.WaitSavingCompleted();
+        Assert.False(SavegameStorage.SavegameExists("Quicksave"));
         TestPlayer.ClickButton(end, "KeepPlaying");
         Assert.False(end.scenarioPanel.activeInHierarchy);
 
