@@ -262,11 +262,15 @@ namespace ProjectAutomata.Tests
         // The player quick-saves the scenario with its objective met and quick-loads it: the scenario goes on, its
         // objective and deadline read again (the game tells completion anew once the world is ready).
         errors = new LoggedErrors();
+        GameDate completedOn = scenario.GetCompletionTime(0);
         SavegameTests.PressKey("QuickSave");
         SavegameStorage.WaitSavingCompleted();
         World played = World.instance;
         SavegameTests.PressKey("QuickLoad");
         SavegameTests.WaitForGame(played);
+        // The objective met before the save is still met, on its day, once loaded.
+        Assert.True(ScenarioManager.instance.IsCompleted(0));
+        Assert.Equal(completedOn, ScenarioManager.instance.GetCompletionTime(0));
         TestPlayer.Run(120);
         errors.Dispose();
         Assert.Empty(errors);
