@@ -213,5 +213,32 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void TrackThatMeetsTwoJunctionsFromTheSideIsOneSignalBlock()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        bool Free(int t, int height) => t >= 0 && BuildingManager.instance.CanBuild(t) && !Road.At(t) && World.Height.GetEdgeMaxHeight(t) == height;
+        int west = Enumerable.Range(0, World.SizeIndex).First(t =>
+          Free(t, World.Height.GetEdgeMaxHeight(t)) && Enumerable.Range(0, 7).All(dx => Enumerable.Range(-3, 4).All(dy => Free(At(t, dx, dy), World.Height.GetEdgeMaxHeight(t)))));
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_NETWORKS_MENU, "Rail");
+        // Two lines and a track between them that joins each from its side: no train turns from it onto a line squarely.
+        TestPlayer.Drag(west, At(west, 6, 0));
+        TestPlayer.Drag(At(west, 0, -3), At(west, 6, -3));
+        TestPlayer.Drag(At(west, 3, 0), At(west, 3, -3));
+
+        SignalBlock block = Rail.realityLayer.GetComponent<SignalingModule>().GetSignalBlockAt(At(west, 3, -1));
+        Assert.NotNull(block);
+        Assert.Equal(new[] { At(west, 3, -3), At(west, 3, 0) }, block.intersections.OrderBy(t => t));
+        Assert.Equal(new[] { At(west, 3, -2), At(west, 3, -1) }, block.tiles.OrderBy(t => t));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
   }
 }
