@@ -611,6 +611,39 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void RaisingADraggedAreaHigherThanThePlayerCanPayForRaisesItAsHighAsTheMoneyReaches()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        int area = FreeArea(region, false);
+        Tile.GetCoordinates(area, out int x, out int y);
+        var before = Corners(x - 6, y - 6, x + 9, y + 9);
+        // Money for a level of the dragged corners, not for two (with their neighbours).
+        MoneyManager.instance.SetRawBalance(Player.humanPlayer.money, 20 * TerraformingEditMode.instance.terraformCostPerHeightUnit);
+
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU, "RaiseLower");
+        TestPlayer.Drag(area, Tile.GetIndex(x + 3, y + 3), 3);
+        Input.MovePointer(Input.mousePosition + new Vector3(0, 400));
+        TestPlayer.Run(10);
+        Input.PressMouseButton(0, true);
+        TestPlayer.Run(1);
+        Input.PressMouseButton(0, false);
+        TestPlayer.Until(() => before.Keys.Any(c => Corners(x - 6, y - 6, x + 9, y + 9)[c] > before[c]), 10);
+
+        var after = Corners(x - 6, y - 6, x + 9, y + 9);
+        Assert.All(before.Keys, c => Assert.InRange(after[c] - before[c], 0, 1));
+        Assert.Contains(before.Keys, c => after[c] > before[c]);
+        Assert.InRange(TestPlayer.Money(Player.humanPlayer), 0, 20 * TerraformingEditMode.instance.terraformCostPerHeightUnit);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void FlatteningADraggedAreaLevelsItAndChargesEveryHeightLevelMoved()
     {
       TestPlayer.StartGame();
