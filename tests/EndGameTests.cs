@@ -47,6 +47,30 @@ namespace ProjectAutomata.Tests
       }
     }
 
+    [Fact]
+    public void AfterACompanyTakenOverThePlayerKeepsPlayingAndTheEndGamePanelStaysClosed()
+    {
+      SavegameTests.StartNewGame("42");
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        Engine.Step();
+        EventDispatcher.instance.DispatchEvent(new HostileTakeoverEvent(Player.humanPlayer, AiPlayerManager.instance.aiPlayers.First()));
+        Assert.True(TestPlayer.Until(() => FullscreenPanelManager.instance.IsPanelOpen("End Game"), 30));
+        int day = TimeManager.instance.today.CountDays();
+
+        // Keep playing closes the panel; the game's days run on with it closed.
+        TestPlayer.ClickButton(Panel(), "KeepPlaying");
+        Assert.True(PlayedGame.RunUntil(() => TimeManager.instance.today.CountDays() > day, 60));
+        Assert.False(FullscreenPanelManager.instance.IsAnyPanelOpen());
+        Assert.True(EndGameManager.instance.gameEnded);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
     static EndGameUI Panel() => FullscreenPanelManager.instance.GetPanelGameObject("End Game").GetComponent<EndGameUI>();
 
     [Fact]

@@ -100,6 +100,10 @@ namespace ProjectAutomata.Tests
 
         // On the slope, free play starts: infinite money, no competitors; the land rises eastwards.
         while (heightmaps.selectedHeightmapName != "Slope") TestPlayer.ClickButton(heightmaps, "NextHeightmap");
+        // The broken file leaves the folder: the list shrinks, and the slope stays chosen.
+        System.IO.File.Delete(broken);
+        Assert.True(TestPlayer.Until(() => heightmaps.heightmaps.Count == 2, 30));
+        Assert.Equal("Slope", heightmaps.selectedHeightmapName);
         TestPlayer.ClickButton(screen.transform, "Play");
         SavegameTests.WaitForGame(null);
         Assert.True(float.IsInfinity((float)MoneyManager.instance.GetBalance(Player.humanPlayer.money)));
