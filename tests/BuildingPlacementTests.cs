@@ -412,6 +412,25 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void AMenuScrolledRightWithNoGroupsBeyondItsSlotsLeavesTheNextMenuShowingItsOwnEntries()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        TestPlayer.PlaceHq(TestPlayer.LargestRegion());
+        TestPlayer.Command(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU);
+        Assert.True(TestPlayer.Run(60, () => TestPlayer.Bar.menu.isOpen && !TestPlayer.Bar.menu.canScrollInAnyDirection));
+        TestPlayer.ClickButton(TestPlayer.Bar.transform.Find("Menu"), "ScrollRight");
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_POLLUTION_MENU, "Park");
+        Assert.True(BuildBuildingMode.instance.enabled);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void TheEyedropperPicksAHoveredBuildingToPlaceAnotherLikeIt()
     {
       TestPlayer.StartGame();
@@ -584,6 +603,39 @@ namespace ProjectAutomata.Tests
         int moved = before.Keys.Sum(c => after[c] - before[c]);
         Assert.True(moved > 0);
         Assert.Equal(money - moved * TerraformingEditMode.instance.terraformCostPerHeightUnit, TestPlayer.Money(Player.humanPlayer));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
+    public void RaisingADraggedAreaHigherThanThePlayerCanPayForRaisesItAsHighAsTheMoneyReaches()
+    {
+      TestPlayer.StartGame();
+      try
+      {
+        Region region = TestPlayer.PlaceHq(TestPlayer.LargestRegion()).region;
+        int area = FreeArea(region, false);
+        Tile.GetCoordinates(area, out int x, out int y);
+        var before = Corners(x - 6, y - 6, x + 9, y + 9);
+        // Money for a level of the dragged corners, not for two (with their neighbours).
+        MoneyManager.instance.SetRawBalance(Player.humanPlayer.money, 20 * TerraformingEditMode.instance.terraformCostPerHeightUnit);
+
+        TestPlayer.Pick(ConstructionBarCommandBehaviour.OPEN_TERRAFORMING_MENU, "RaiseLower");
+        TestPlayer.Drag(area, Tile.GetIndex(x + 3, y + 3), 3);
+        Input.MovePointer(Input.mousePosition + new Vector3(0, 400));
+        TestPlayer.Run(10);
+        Input.PressMouseButton(0, true);
+        TestPlayer.Run(1);
+        Input.PressMouseButton(0, false);
+        TestPlayer.Until(() => before.Keys.Any(c => Corners(x - 6, y - 6, x + 9, y + 9)[c] > before[c]), 10);
+
+        var after = Corners(x - 6, y - 6, x + 9, y + 9);
+        Assert.All(before.Keys, c => Assert.InRange(after[c] - before[c], 0, 1));
+        Assert.Contains(before.Keys, c => after[c] > before[c]);
+        Assert.InRange(TestPlayer.Money(Player.humanPlayer), 0, 20 * TerraformingEditMode.instance.terraformCostPerHeightUnit);
       }
       finally
       {

@@ -99,6 +99,26 @@ namespace ProjectAutomata.Tests
       }
     }
 
+    [Fact]
+    public void TheScenarioEditorShowsTheObjectivesDescriptionWhileTheirListIsOpenAndNoneOnceItIsClosed()
+    {
+      try
+      {
+        HostStartTests.Start(600);
+        GameObject screen = MenuScreens.Open(2);
+        var description = screen.GetComponentInChildren<ScenarioOptionDescription>(true);
+        ActionOptionUI objectives = MenuScreens.Row<ActionOptionUI>(screen, "Objectives");
+        objectives.toggle.isOn = true;
+        Assert.True(description.headline.gameObject.activeSelf);
+        objectives.toggle.isOn = false;
+        Assert.False(description.headline.gameObject.activeSelf);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
     /// <summary>
     /// The player opens the menu's scenario editor, names the scenario, picks an objective (the company value, "Money", or
     /// a product) with its amount to reach within a year on a small map and starts the editor
@@ -232,17 +252,25 @@ namespace ProjectAutomata.Tests
         Assert.False(end.failedScenario);
         Assert.True(end.objectiveCategories.Single().elements.Single().completed);
         Assert.True(SpeedControls.instance.isPaused);
+        // While the end screen shows, the quick-save key saves nothing.
+        SavegameTests.PressKey("QuickSave");
+        SavegameStorage.WaitSavingCompleted();
+        Assert.False(SavegameStorage.SavegameExists("Quicksave"));
         TestPlayer.ClickButton(end, "KeepPlaying");
         Assert.False(end.scenarioPanel.activeInHierarchy);
 
         // The player quick-saves the scenario with its objective met and quick-loads it: the scenario goes on, its
         // objective and deadline read again (the game tells completion anew once the world is ready).
         errors = new LoggedErrors();
+        GameDate completedOn = scenario.GetCompletionTime(0);
         SavegameTests.PressKey("QuickSave");
         SavegameStorage.WaitSavingCompleted();
         World played = World.instance;
         SavegameTests.PressKey("QuickLoad");
         SavegameTests.WaitForGame(played);
+        // The objective met before the save is still met, on its day, once loaded.
+        Assert.True(ScenarioManager.instance.IsCompleted(0));
+        Assert.Equal(completedOn, ScenarioManager.instance.GetCompletionTime(0));
         TestPlayer.Run(120);
         errors.Dispose();
         Assert.Empty(errors);
