@@ -212,13 +212,15 @@ namespace ProjectAutomata
 
             for (var iter = 0; iter < 2; iter++) //The region tiles can change, so we scan it twice to make sure it's completely empty
             {
+                var scanned = 0;
                 foreach (var tile in region.tiles)
                 {
                     tiles.Add(tile);
+                    var isLastTile = ++scanned == region.tiles.count;
 
                     // With the default 100, a region of 250 tiles is queried twice per pass; the
                     // last 50 tiles are queried at the end of the pass.
-                    if (tiles.Count >= scannedTilesPerFrame)
+                    if (tiles.Count >= scannedTilesPerFrame || isLastTile)
                     {
                         ManagerBehaviour<DemolishManager>.instance.GetDemolishables(actor, tiles, demolishables);
                         tiles.Clear();
@@ -237,7 +239,7 @@ namespace ProjectAutomata
 
                         // Batches smaller than the limit stay queued and are added to by later
                         // queries, or demolished at the end of the pass.
-                        if (demolishables.Count >= maxDemolishablesPerFrame)
+                        if (demolishables.Count >= maxDemolishablesPerFrame || isLastTile && demolishables.Count > 0)
                         {
                             Demolish.All(demolishables, actor);
                             demolishables.Clear();
@@ -246,32 +248,6 @@ namespace ProjectAutomata
                         yield return null;
                     }
                 }
-
-                if (tiles.Count > 0)
-                {
-                    ManagerBehaviour<DemolishManager>.instance.GetDemolishables(actor, tiles, demolishables);
-                    tiles.Clear();
-                }
-
-                //Skip resource nodes - demolishing them is irreversible
-                for (var i = demolishables.Count - 1; i >= 0; i--)
-                {
-                    if ((demolishables[i] as ResourceNodeDemolishable) != null)
-                    {
-                        demolishables.RemoveAt(i);
-                    }
-                }
-
-                if (demolishables.Count > 0)
-                {
-                    //The demolish request gets cancelled on speed changes
-                    while (ManagerBehaviour<SpeedControls>.instance.isPaused) yield return null;
-
-                    Demolish.All(demolishables, actor);
-                    demolishables.Clear();
-                }
-
-                yield return null;
             }
             
             ListPool<IDemolishable>.Return(demolishables);
