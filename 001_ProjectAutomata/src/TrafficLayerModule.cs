@@ -32,9 +32,9 @@ namespace ProjectAutomata
                 new Vector3( -.5f, 0, -.5f)
             };
 
-            // Indexed by the connectivity byte in IsIntersection; the table has 255 entries, so
-            // indices 0..254 are covered.
-            isIntersectionLookup = new bool[255];
+            // Indexed by the connectivity byte in IsIntersection; the table has 256 entries, so
+            // every byte value 0..255 is covered.
+            isIntersectionLookup = new bool[256];
             for (int i = 0; i < isIntersectionLookup.Length; i++)
             {
                 var junctionState = ConnectivityUtils.GetJunctionState((byte) i);
@@ -170,6 +170,7 @@ namespace ProjectAutomata
                 if (locker.vehicle == null)
                 {
                     Debug.LogError("Traffic deadlock detected! Trying to resolve the issue...");
+                    toRemove.Add(key);
                 }
             }
 
