@@ -24,7 +24,7 @@ namespace ProjectAutomata
         public override int GetHashCode()
         {
             // Combines the type's instance ID with the context hash, matching Equals.
-            int hash = type.GetInstanceID();
+            int hash = type != null ? type.GetInstanceID() : 0;
             if (context != null)
             {
                 hash = hash ^ context.GetHashCode();
