@@ -58,7 +58,7 @@ namespace UI.DataBindings
 
         protected override void DestroyRepresentation(object representation)
         {
-            var option = (Dropdown.OptionData) representation;
+            var option = new Dropdown.OptionData((string) representation);
             // Lookup is by label text, so two elements with the same ToString remove the first
             // match; remove the object before the label, while the index is still valid.
             objects.RemoveAt(options.IndexOf(option.text));
