@@ -83,7 +83,7 @@ namespace UI.DataBindings
 
         protected override void DestroyRepresentation(object representation)
         {
-            var option = (Dropdown.OptionData) representation;
+            var option = new Dropdown.OptionData((string) representation);
             // Labels are matched by text, so a duplicate label removes the first matching entry;
             // the object goes first, while the index is still valid.
             objects.RemoveAt(options.IndexOf(option.text));
