@@ -66,6 +66,9 @@ namespace UI.DataBindings
             while (idx < idxs.Count)
             {
                 string value = null;
+                // A name found in no dictionary is written out as its original placeholder text.
+                parameterValues[idx] = "{" + idxs[idx] + "}";
+                str = str.Replace("{" + idxs[idx] + "}", "{" + idx + "}");
                 // Dictionaries are searched in order; the first containing the lowercased key
                 // wins.
                 foreach (var pset in parameters)
@@ -73,9 +76,6 @@ namespace UI.DataBindings
                     var key = idxs[idx].ToLower();
                     if (pset.TryGetValue(key, out value))
                     {
-                        // A name found in no dictionary stays in the text, and string.Format then
-                        // throws on it.
-                        str = str.Replace("{" + idxs[idx] + "}", "{" + idx + "}");
                         parameterValues[idx] = value;
                         break;
                     }
