@@ -405,6 +405,10 @@ namespace UI
                     for (int i = 0; i < parameterTypesFqtn.Length; i++)
                     {
                         paramTypes[i] = ReflectionHelper.GetTypeFast(parameterTypesFqtn[i]);
+                        if (paramTypes[i] == null)
+                        {
+                            return null;
+                        }
                     }
                     // Looks the method up by parameter types so that overloads with the same name
                     // pick the same one that was saved.
