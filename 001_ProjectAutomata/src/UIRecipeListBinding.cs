@@ -121,14 +121,15 @@ namespace ProjectAutomata
         {
             // This uses the recipe stored by SetRecipe, so SetRecipe must run first.
             building.GetComponent<RecipeUser>().currentRecipe = selectedRecipe;
+            currentBuildingRecipe = selectedRecipe;
             setRecipePopup.SetActive(false);
             SetCurrentRecipeToView();
         }
 
         public void SetCurrentRecipeToView()
         {
-          // This shows currentBuildingRecipe, which is refreshed only in Update, so a change just
-          // applied may appear one frame later.
+          // This shows currentBuildingRecipe, which is refreshed in Update and set directly when
+          // a recipe is applied from SetRecipeFromPopup.
           recipeViewHelper.recipe = currentBuildingRecipe;
         }
     }
