@@ -17,6 +17,7 @@ namespace ProjectAutomata
 
         public static void RemoveCursorModeOverride()
         {
+            lockStateOverride = null;
             Cursor.lockState = GetDefaultCursorMode();
         }
 
