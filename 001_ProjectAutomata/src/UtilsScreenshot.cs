@@ -38,6 +38,7 @@ namespace ProjectAutomata
 				var tex = new Texture2D(src.width, src.height, TextureFormat.ARGB32, false);
 				RenderTexture.active = src;
 				tex.ReadPixels(new Rect(0, 0, src.width, src.height), 0, 0);
+				tex.Apply();
 				RenderTexture.active = null;
 				handle.tex = tex;
 				handle.isDone = true;
