@@ -30,6 +30,8 @@ namespace ProjectAutomata {
 
         private float noTileUnderVehicleSince = 0;
 
+        private bool isDead = false;
+
         private LazyComponentRef<Vehicle> _vehicle;
         public Vehicle vehicle {
             get { return _vehicle.Get(this); }
@@ -74,6 +76,10 @@ namespace ProjectAutomata {
         /// recurse into their own children.
         /// </summary>
         public void Die(bool callChilds = true) {
+            if (isDead) {
+                return;
+            }
+            isDead = true;
            Debug.Log("Dying! " + CanDie() + " - " + transform.position + " - " + Tile.GetIndex(transform.position));
             if (callChilds) {
                 VehicleDeath[] childs = GetComponentsInChildren<VehicleDeath>()
