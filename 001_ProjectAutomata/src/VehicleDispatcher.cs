@@ -203,8 +203,7 @@ namespace ProjectAutomata
                 }
 
                 ticket.state = VehicleDispatchTicketState.DOING;
-                var job = ticket.DequeueJob();
-                if (job == null)
+                if (ticket.jobsQueued == 0)
                 {
                     // No more jobs on this ticket. Continue with the next ticket.
                     _dispatchQueue.RemoveAt(0);
@@ -215,11 +214,12 @@ namespace ProjectAutomata
                 if (!vehicle)
                 {
                     Debug.LogError("No vehicle available for next job.");
-                    // The ticket stays at the head with the job already taken off, so that job is
-                    // not retried.
+                    // The ticket stays at the head with its job still queued, so that job is
+                    // retried on a later dispatch.
                     return;
                 }
 
+                var job = ticket.DequeueJob();
                 vehicle.ExecuteJob(job);
                 ticket.RegisterVehicle(vehicle);
                 _dispatchedVehicleCountThisMonth++;
