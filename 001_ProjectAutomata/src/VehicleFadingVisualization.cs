@@ -99,18 +99,20 @@ namespace ProjectAutomata
 
 		private void OnFadeEnded()
 		{
+			// Reset first so a handler that starts a new fade keeps its type; handlers get the
+			// type that ended as the event argument.
+			FadingType endedType = _fadingType;
+			_fadingType = FadingType.None;
 			// The callback is cleared before the event so a handler that starts a new fade keeps
 			// its own callback.
 			_onVehicleFadedAction?.Invoke(vehicle);
 			_onVehicleFadedAction = null;
-			onVehicleFinishedFadeEvent?.Invoke(_fadingType);
+			onVehicleFinishedFadeEvent?.Invoke(endedType);
 
 			if (_resetOnFade)
 			{
 				TriggerVisualsChange();
 			}
-			// Reset last so finished-event handlers still see the type that ended.
-			_fadingType = FadingType.None;
 		}
 
 		public void StartFadeIn()
