@@ -75,9 +75,9 @@ namespace ProjectAutomata
 				if (closestDist > distToSegment)
 				{
 					closestDist = distToSegment;
-					// Adds segment length minus distance from pos1 to the projected point, so with
-					// a segment of length 10 and pos 3 from pos1 the result is dist+7.
-					closestPoint = dist + ((pos2 - pos1).magnitude - (pos1 - pos).magnitude);
+					// Adds the distance from pos1 to the projected point, so with
+					// a segment of length 10 and pos 3 from pos1 the result is dist+3.
+					closestPoint = dist + (pos - pos1).magnitude;
 				}
 
 				dist += (pos2 - pos1).magnitude;
