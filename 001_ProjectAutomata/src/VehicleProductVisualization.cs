@@ -62,6 +62,7 @@ namespace ProjectAutomata
 		public override void OnVisualizationChanged(GameObject visualization)
 		{
 			_productAnchor = FindProductAnchor(visualization);
+			visualizedProduct = null;
 			// Re-applies the product on the new anchor.
 			OnStorageChanged();
 		}
