@@ -139,6 +139,7 @@ namespace ProjectAutomata {
 
         public event Action onVehicleMoveStarted;
         private object initializationLock = new object();
+        private bool _initializeQueued;
 
         public int tilesMovedCount {
           get { return _tilesMovedCount; }
@@ -233,6 +234,13 @@ namespace ProjectAutomata {
             }
 
             lock (_updateLock) {
+                // A previously queued initializer must finish before the state is reset again.
+                lock (initializationLock) {
+                    while (_initializeQueued) {
+                        Monitor.Wait(initializationLock);
+                    }
+                }
+
                 if (_isMoving) {
                     // Stop also runs OnMovementStop before resetting, which a vehicle that is not
                     // moving does not need.
@@ -261,6 +269,7 @@ namespace ProjectAutomata {
                 // only after this block releases it.
                 lock(initializationLock) {
                     Utils.ThreadPoolQueue(_initializeDelegate);
+                    _initializeQueued = true;
                 }
             }
         }
@@ -295,6 +304,9 @@ namespace ProjectAutomata {
                       "FATAL ERROR: Vehicle path init failed! Setting waypoint mover as broken"
                   );
                   Debug.LogException(exc);
+              } finally {
+                  _initializeQueued = false;
+                  Monitor.PulseAll(initializationLock);
               }
             }
         }
