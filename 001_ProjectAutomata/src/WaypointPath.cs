@@ -71,9 +71,10 @@ namespace ProjectAutomata {
             for (int i = 0; i < pathEnd; i++) {
 
                 if (onlyDefaultQuaternions) {
-                    // With onlyDefaultQuaternions set, a waypoint is skipped when its angle to the
+                    // With onlyDefaultQuaternions set, a waypoint is skipped unless its angle to the
                     // all-zero quaternion is under 1 degree.
-                    if (Quaternion.Angle(waypoints[i].orientation, new Quaternion()) < 1) {
+                    if (Quaternion.Angle(waypoints[i].orientation, new Quaternion()) >= 1) {
+                        last = waypoints[i + 1];
                         continue;
                     }
                 }
