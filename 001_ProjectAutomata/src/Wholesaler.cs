@@ -48,10 +48,10 @@ namespace ProjectAutomata {
 		}
 
 		private void OnStoragePut(ProductDefinition product, int amount, IActor deliverer) {
-			// The owner pays the deliverer GetProductPrice, the price of one unit, whatever amount
-			// was put.
+			// The owner pays the deliverer GetProductPrice, the price of one unit, for each unit
+			// that was put.
 			ManagerBehaviour<MoneyManager>.instance.EasyMoneySend(building.GetOwner().money, deliverer.money,
-				GetProductPrice(product), buyBillCategory, transform.position);
+				GetProductPrice(product) * amount, buyBillCategory, transform.position);
 		}
 
 		public float GetMarkup() {
@@ -66,7 +66,7 @@ namespace ProjectAutomata {
 		public float GetRequestedAmount(ProductDefinition productDefinition) {
 			// All requests for the product are summed, inactive ones included, and an infinite
 			// request makes the sum reach int.MaxValue or beyond.
-			return requests.Where(r => r.product == productDefinition).Sum(r => r.amount);
+			return requests.Where(r => r.product == productDefinition).Sum(r => (long)r.amount);
 		}
 
 		public bool HasRequestForProduct(ProductDefinition productDefinition) {
