@@ -173,8 +173,11 @@ namespace ProjectAutomata
 		{
 			foreach (ExportedRoadList list in roads)
 			{
-				// The tiers array is left as it is, so after a removal it can be longer than roads
-				// and out of step with it.
+				// The tiers and connectivity arrays drop the same entries as roads, so all three stay
+				// in step.
+				int[] oldRoads = list.roads;
+				list.tiers = list.tiers.Where((t, i) => i >= oldRoads.Length || oldRoads[i] != removeNetworkTile).ToArray();
+				list.connectivity = list.connectivity.Where((c, i) => i >= oldRoads.Length || oldRoads[i] != removeNetworkTile).ToArray();
 				list.roads = list.roads.Where(x => x != removeNetworkTile).ToArray();
 			}
 		}
