@@ -125,6 +125,8 @@ namespace ProjectAutomata
                     _effectPool.Recycle(effect);
                 }
 
+                worldEvent.effects.Clear();
+
                 // RecycleEvent also recycles the effects.
                 RecycleEvent(worldEvent);
                 return null;
@@ -331,10 +333,13 @@ namespace ProjectAutomata
 
                 case WorldEventEffectFilterAmount.OneRandomElement:
                 {
-                    // Falls back to unvalidated objects when none pass. An empty filter list makes
-                    // Range return 0, so the index throws.
+                    // Falls back to unvalidated objects when none pass. An empty filter list adds
+                    // nothing.
                     List<object> list = validFilteredObjects.Count > 0 ? validFilteredObjects : filteredObjects;
-                    filtered.Add((T)list[UnityEngine.Random.Range(0, list.Count)]);
+                    if (list.Count > 0)
+                    {
+                        filtered.Add((T)list[UnityEngine.Random.Range(0, list.Count)]);
+                    }
                     break;
                 }
 
