@@ -98,12 +98,15 @@ namespace ProjectAutomata
             duplicateCheck.Add((object) fromProduct);
           }
         }
-        // Filter-matched products are not added to the duplicate set, so the building-recipe step
-        // below can add them a second time.
+        // Filter-matched products are added to the duplicate set, so the building-recipe step
+        // below does not add them a second time.
         foreach (ProductDefinition assetsRo in GameData.instance.GetAssetsRO(typeof (ProductDefinition)))
         {
           if (!duplicateCheck.Contains((object) assetsRo) && effect.productFilter.FilterProduct(assetsRo))
+          {
             cache.Add((object) assetsRo);
+            duplicateCheck.Add((object) assetsRo);
+          }
         }
         List<object> objectList = ListPool<object>.Get();
         // The building step shares the duplicate set, so explicit buildings are recorded there
