@@ -130,8 +130,8 @@ namespace ProjectAutomata
 
         public int GetDeliveries(DynamicWorldEvent dynamicWorldEvent, ObjectiveProductTarget productTarget)
         {
-            // Only the first entry for this actor and settlement is used, whatever its product.
-            var deliveryData = GetDeliveryData(dynamicWorldEvent.actor, dynamicWorldEvent.region.settlement);
+            // The entry associated with this event is used, whatever its product.
+            var deliveryData = _deliveryData.Find(data => data.IsEventAssociated(dynamicWorldEvent));
             if (deliveryData != null)
             {
                 for (int targetIdx = 0; targetIdx < deliveryData.objective.productTargets.Length; ++targetIdx)
