@@ -46,7 +46,7 @@ public class WorldEventResultViewModel {
     /// </summary>
     public string description {
         get {
-            if (_result.noEffect) {
+            if (_result.noEffect || !_result.eventData) {
                 return "";
             }
 
