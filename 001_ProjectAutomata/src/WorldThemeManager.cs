@@ -34,7 +34,10 @@ namespace ProjectAutomata {
 		}
 
 		private void InstantiateEffects(Theme theme) {
-			// Old effect objects are only dropped from the list, not destroyed.
+			// Old effect objects are destroyed and dropped from the list.
+			foreach (var oldEffect in _effects) {
+				Destroy(oldEffect);
+			}
 			_effects.Clear();
 			foreach (var prefab in theme.effectPrefabs) {
 				var effect = Instantiate(prefab, transform);
