@@ -28,6 +28,7 @@ namespace ProjectAutomata {
         public GameObject waterDrapePrefab;
 
         private readonly HashSet<int> modifiedRegions = new HashSet<int>();
+        private readonly List<int> pendingBuckets = new List<int>();
 
         public float bottomHeight = -100;
 
@@ -115,7 +116,7 @@ namespace ProjectAutomata {
 
         [System.Obsolete("Use Regenerate(rx, ry)")]
         private void RecreateBucketAt(List<int> affected) {
-            var buckets = new List<int>();
+            var buckets = pendingBuckets;
 
             for (int i = 0; i < affected.Count; i++) {
                 // Region index from a tile index, with regions 32 tiles wide: for World.Size 256
@@ -140,8 +141,9 @@ namespace ProjectAutomata {
                 var rx = affectedBuckets[i] % World.RegionCount;
                 var ry = affectedBuckets[i] / World.RegionCount;
 
-                CreateBucket(rx, ry, regionMeshPrefab);
+                Regenerate(rx, ry);
             }
+            affectedBuckets.Clear();
         }
 
         private void CreateDrape(int rx, int ry, GameObject prefab, float heightClamp = float.NaN, System.Func<int, int, bool> tileValidator = null) {
