@@ -135,6 +135,24 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void LeavingTheFlybyViewUnlocksTheCursor()
+    {
+      SavegameTests.StartNewGame("42");
+      try
+      {
+        SavegameTests.PressKey("ToggleFlyby");
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        SavegameTests.PressKey("ToggleFlyby");
+        Assert.Equal(CameraModeType.LOCKED, CameraManager.instance.activeMode.type);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void AfterTheCompaniesPanelGlidesToTheHeadquartersTheRotateKeyStillTurnsTheCamera()
     {
       TestPlayer.StartGame();
