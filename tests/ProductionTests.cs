@@ -155,6 +155,31 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void ARecipePickedInAnEmptyFactorysRecipeTabIsSetAtOnceAndShownAsItsRecipe()
+    {
+      PlayedGame.NewGame();
+      try
+      {
+        Building mill = PlayedGame.Place("Mill", SettlementManager.instance.settlements.First().region.center);
+        GameObject tab = PlayedGame.OpenTab(mill, "Recipe");
+        var recipes = tab.GetComponentInChildren<UIRecipeListBinding>();
+        UIRecipeListBinding.RecipeListEntry Row(string recipe) =>
+          TestPlayer.Rows<UIRecipeListBinding.RecipeListEntry>(tab.transform).SingleOrDefault(r => r.recipe.name == recipe);
+        Assert.True(TestPlayer.Until(() => Row("FlourLargeBatch") != null));
+
+        // Nothing is stored: the pick needs no confirmation, and the tab's recipe shows the one picked.
+        TestPlayer.ClickRow(tab.transform, Row("FlourLargeBatch"));
+        Assert.False(recipes.setRecipePopup.activeSelf);
+        Assert.Equal("FlourLargeBatch", mill.recipeUser.currentRecipe.name);
+        Assert.True(TestPlayer.Until(() => recipes.recipeViewHelper.recipe?.name == "FlourLargeBatch"));
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void ABuildingsEfficiencySetInItsPanelScalesItsProductionTimeAndUpkeep()
     {
       PlayedGame.NewGame();
