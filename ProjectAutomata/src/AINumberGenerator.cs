@@ -28,12 +28,11 @@ namespace ProjectAutomata
 		/// </summary>
 		public int GetAICount(int mapSize)
 		{
-			AINumberSizeMapping[] array = sizeMappings;
-			foreach (AINumberSizeMapping aINumberSizeMapping in array)
+			foreach (AINumberSizeMapping mapping in sizeMappings)
 			{
-				if (aINumberSizeMapping.mapSize == mapSize)
+				if (mapping.mapSize == mapSize)
 				{
-					return aINumberSizeMapping.aiCount;
+					return mapping.aiCount;
 				}
 			}
 			Debug.LogError("Could not find AI mapping for map size: " + mapSize);

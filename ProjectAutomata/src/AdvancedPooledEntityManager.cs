@@ -42,11 +42,11 @@ namespace ProjectAutomata
 
 		public THandle GetHandle()
 		{
-			TEntity val = pool.Get();
+			TEntity entity = pool.Get();
 			// Dictionary.Add throws if CreateId returns an id already in use, so ids must be
 			// unique among live entities.
-			ulong num = RegisterEntity(val);
-			return CreateHandle(val, num);
+			ulong id = RegisterEntity(entity);
+			return CreateHandle(entity, id);
 		}
 
 		public THandle GetHandle(TEntity entity)
@@ -92,10 +92,10 @@ namespace ProjectAutomata
 
 		protected ulong RegisterEntity(TEntity entity)
 		{
-			ulong num = CreateId(entity);
-			_entities.Add(num, entity);
-			_inverseLookup.Add(entity, num);
-			return num;
+			ulong id = CreateId(entity);
+			_entities.Add(id, entity);
+			_inverseLookup.Add(entity, id);
+			return id;
 		}
 
 		protected virtual void Awake()
@@ -120,8 +120,8 @@ namespace ProjectAutomata
 				Debug.LogError("Savegame entities and ids have different lengths, something has gone wrong with saving/loading");
 			}
 			// On length mismatch only the shorter count of pairs is restored; the rest is dropped.
-			int num = Mathf.Min(_savegameIds.Count, _savegameEntities.Count);
-			for (int i = 0; i < num; i++)
+			int pairCount = Mathf.Min(_savegameIds.Count, _savegameEntities.Count);
+			for (int i = 0; i < pairCount; i++)
 			{
 				_entities.Add(_savegameIds[i], _savegameEntities[i]);
 				_inverseLookup.Add(_savegameEntities[i], _savegameIds[i]);

@@ -73,18 +73,18 @@ namespace ProjectAutomata
 				return;
 			}
 			this._diff = this.OpenedSize - this.ClosedSize;
-			int num = (this._targetValue < this._currentValue) ? -1 : 1;
+			int direction = (this._targetValue < this._currentValue) ? -1 : 1;
 			// Divides out timeScale so speed is independent of game speed; at timeScale 0 a fixed
 			// 1/60 step is used instead of dividing by zero.
-			float num2 = Time.deltaTime / this.TweenSpeed / Time.timeScale;
+			float step = Time.deltaTime / this.TweenSpeed / Time.timeScale;
 			if (Math.Abs(Time.timeScale) < float.Epsilon)
 			{
-				num2 = 1f / 60f;
+				step = 1f / 60f;
 			}
-			num2 *= (float)num;
+			step *= (float)direction;
 			// Size is ClosedSize plus the curve value at the clamped progress times the size
 			// difference.
-			this._currentValue = Mathf.Clamp(this._currentValue + num2, 0f, 1f);
+			this._currentValue = Mathf.Clamp(this._currentValue + step, 0f, 1f);
 			this._change.x = this.Curve.Evaluate(this._currentValue) * this._diff.x;
 			this._change.y = this.Curve.Evaluate(this._currentValue) * this._diff.y;
 			this.Target.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, this.ClosedSize.x + this._change.x);

@@ -61,14 +61,14 @@ namespace ProjectAutomata
 				return;
 			}
 			// A zero duration gives infinite speed, and the clamp ends the animation in one frame.
-			float num = Mathf.Clamp01(this.normalizedTime + (this.useScaledTime ? Time.deltaTime : Time.unscaledDeltaTime) * this.speed);
-			this.Animate(EasingHelper.Ease(this.easeType, 0f, 1f, num));
+			float progress = Mathf.Clamp01(this.normalizedTime + (this.useScaledTime ? Time.deltaTime : Time.unscaledDeltaTime) * this.speed);
+			this.Animate(EasingHelper.Ease(this.easeType, 0f, 1f, progress));
 			// The stop action runs before normalizedTime is set to 1.
-			if (num >= 1f)
+			if (progress >= 1f)
 			{
 				this.OnStopInternal();
 			}
-			this.normalizedTime = num;
+			this.normalizedTime = progress;
 		}
 
 		private void OnStartInternal()
