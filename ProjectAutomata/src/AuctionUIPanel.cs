@@ -131,8 +131,7 @@ namespace ProjectAutomata
 			if (ManagerBehaviour<AuctionsManager>.instance.currentAuction != null)
 			{
 				Bid highestBid = ManagerBehaviour<AuctionsManager>.instance.currentAuction.highestBid;
-				bool? flag = ((highestBid != null) ? highestBid.bidder : null)?.Equals(Player.activeActor);
-				if (flag.HasValue && flag.GetValueOrDefault())
+				if (highestBid?.bidder?.Equals(Player.activeActor) == true)
 				{
 					return;
 				}

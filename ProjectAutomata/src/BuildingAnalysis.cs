@@ -128,18 +128,18 @@ namespace ProjectAutomata
 
 		private double AccumulateValue(IEnumerable<TimeValue> values, AnalysisItemOverallProcessingType processingType)
 		{
-			double num = 0.0;
-			int num2 = 0;
+			double total = 0.0;
+			int count = 0;
 			foreach (TimeValue value in values)
 			{
-				num += value.value;
-				num2++;
+				total += value.value;
+				count++;
 			}
-			if (processingType == AnalysisItemOverallProcessingType.AVERAGED && num2 > 0)
+			if (processingType == AnalysisItemOverallProcessingType.AVERAGED && count > 0)
 			{
-				num /= (double)num2;
+				total /= (double)count;
 			}
-			return num;
+			return total;
 		}
 
 		/// <summary>
@@ -176,8 +176,8 @@ namespace ProjectAutomata
 				// lets the caller drop the entry.
 				GameData.instance.TryGetAsset(reader, out AnalysisItemDefinition value);
 				TimeTree<TimeValue> timeTree = new TimeTree<TimeValue>();
-				int num = reader.ReadInt32();
-				for (int i = 0; i < num; i++)
+				int entryCount = reader.ReadInt32();
+				for (int i = 0; i < entryCount; i++)
 				{
 					GameDate dateTime = new GameDate(GameDate.MIN_DATE);
 					// The day count is turned back into a date by adding it to MIN_DATE minus one

@@ -74,25 +74,25 @@ namespace ProjectAutomata
 		// Token: 0x0600299D RID: 10653 RVA: 0x000FA9B0 File Offset: 0x000F8BB0
 		private void UpdateEffects(bool forceUpdate = false)
 		{
-			bool flag = this.EffectsEnabled();
+			bool effectsEnabled = this.EffectsEnabled();
 			// Behaviours are toggled only when the result changes, unless the caller forces it.
-			if (!forceUpdate && flag == this._effectsEnabledLastFrame)
+			if (!forceUpdate && effectsEnabled == this._effectsEnabledLastFrame)
 			{
 				return;
 			}
 			foreach (Behaviour behaviour in this._animationBehaviours)
 			{
-				behaviour.enabled = flag;
+				behaviour.enabled = effectsEnabled;
 			}
 			foreach (ProximityBasedAudioSource proximityBasedAudioSource in this._audioSources)
 			{
 				// Destroyed sources are skipped; the list is never pruned.
 				if (proximityBasedAudioSource)
 				{
-					proximityBasedAudioSource.enabled = flag;
+					proximityBasedAudioSource.enabled = effectsEnabled;
 				}
 			}
-			this._effectsEnabledLastFrame = flag;
+			this._effectsEnabledLastFrame = effectsEnabled;
 		}
 
 		// Token: 0x0600299E RID: 10654 RVA: 0x000FAA48 File Offset: 0x000F8C48
@@ -101,9 +101,9 @@ namespace ProjectAutomata
 			// The list is rebuilt from the new visualization, so the old visualization's
 			// animations are no longer toggled.
 			this._animationBehaviours.Clear();
-			List<Animation> list = ListPool<Animation>.Get();
-			visualization.GetComponentsInChildren<Animation>(list);
-			foreach (Animation anim in list)
+			List<Animation> animations = ListPool<Animation>.Get();
+			visualization.GetComponentsInChildren<Animation>(animations);
+			foreach (Animation anim in animations)
 			{
 				this._animationBehaviours.Add(anim);
 				if (this.offsetAnimations && anim.clip)
@@ -117,10 +117,10 @@ namespace ProjectAutomata
 					}
 				}
 			}
-			ListPool<Animation>.Return(list);
-			List<Animator> list2 = ListPool<Animator>.Get();
-			visualization.GetComponentsInChildren<Animator>(list2);
-			foreach (Animator animator in list2)
+			ListPool<Animation>.Return(animations);
+			List<Animator> animators = ListPool<Animator>.Get();
+			visualization.GetComponentsInChildren<Animator>(animators);
+			foreach (Animator animator in animators)
 			{
 				this._animationBehaviours.Add(animator);
 				if (this.offsetAnimations)
@@ -128,7 +128,7 @@ namespace ProjectAutomata
 					animator.Play(animator.GetCurrentAnimatorStateInfo(0).shortNameHash, 0, UnityEngine.Random.value);
 				}
 			}
-			ListPool<Animator>.Return(list2);
+			ListPool<Animator>.Return(animators);
 			// Forced, because the new behaviours have not been toggled yet whatever the last state
 			// was.
 			this.UpdateEffects(true);

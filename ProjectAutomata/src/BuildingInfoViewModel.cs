@@ -48,15 +48,15 @@ namespace ProjectAutomata
 			this._collections.Clear();
 			if (this._selectedType == null)
 			{
-				List<Building> list = (from b in this._selectedCategory.buildingCollections.SelectMany((BuildingInfoViewModel.BuildingVMCollection bc) => bc.data)
+				List<Building> buildings = (from b in this._selectedCategory.buildingCollections.SelectMany((BuildingInfoViewModel.BuildingVMCollection bc) => bc.data)
 				select b.model).ToList<Building>();
-				this.AddBuildingEntries(list, this._selectedCategory.name);
+				this.AddBuildingEntries(buildings, this._selectedCategory.name);
 			}
 			else
 			{
-				List<Building> list2 = (from b in this._selectedType.buildings
+				List<Building> buildings = (from b in this._selectedType.buildings
 				select b.model).ToList<Building>();
-				this.AddBuildingEntries(list2, type.name);
+				this.AddBuildingEntries(buildings, type.name);
 			}
 			this.UpdateEntries();
 			this.OnModelSelected.Invoke(this._collections);
