@@ -190,64 +190,63 @@ namespace ProjectAutomata
             // Builds a bare copy of the prefab for placement previews: it has no Building
             // component, is not registered and has no owner.
             GameObject preview = new GameObject();
-            List<BuildingBehaviour> list = ListPool<BuildingBehaviour>.Get();
-            List<BuildingBehaviour> list2 = ListPool<BuildingBehaviour>.Get();
-            prefab.GetComponents(list2);
-            List<BuildingBehaviour> list3 = list2;
+            List<BuildingBehaviour> copiedBehaviours = ListPool<BuildingBehaviour>.Get();
+            List<BuildingBehaviour> prefabBehaviours = ListPool<BuildingBehaviour>.Get();
+            prefab.GetComponents(prefabBehaviours);
             
-            foreach (BuildingBehaviour buildingBehaviour in list3)
+            foreach (BuildingBehaviour buildingBehaviour in prefabBehaviours)
             {
                 // Behaviours that mark themselves removeOnPreview are not copied. The base class
                 // default is true, so a subclass must override it to appear in previews.
                 if (!buildingBehaviour.removeOnPreview)
                 {
-                    list.Add(Utils.CopyComponent(buildingBehaviour, preview));
+                    copiedBehaviours.Add(Utils.CopyComponent(buildingBehaviour, preview));
                 }
             }
             // The source list is returned here because every copy has already been made.
-            ListPool<BuildingBehaviour>.Return(list2);
-            foreach (BuildingBehaviour buildingBehaviour2 in list)
+            ListPool<BuildingBehaviour>.Return(prefabBehaviours);
+            foreach (BuildingBehaviour copiedBehaviour in copiedBehaviours)
             {
                 // Runs only after every behaviour has been copied, so each InitializeAsPreview can
                 // find its sibling components on the preview.
-                buildingBehaviour2.InitializeAsPreview(prefab.gameObject, replaceMaterial);
+                copiedBehaviour.InitializeAsPreview(prefab.gameObject, replaceMaterial);
             }
-            ListPool<BuildingBehaviour>.Return(list);
-            GameObject gameObject = prefab.GetComponent<BuildingVisuals>()?.visualization;
-            GameObject gameObject2 = preview.GetComponent<BuildingVisuals>()?.visualization;
-            List<NestedPrefab> list4 = ListPool<NestedPrefab>.Get();
+            ListPool<BuildingBehaviour>.Return(copiedBehaviours);
+            GameObject prefabVisualization = prefab.GetComponent<BuildingVisuals>()?.visualization;
+            GameObject previewVisualization = preview.GetComponent<BuildingVisuals>()?.visualization;
+            List<NestedPrefab> nestedPrefabs = ListPool<NestedPrefab>.Get();
             for (int i = 0; i < prefab.transform.childCount; i++)
             {
                 Transform child = prefab.transform.GetChild(i);
                 // When the preview's own BuildingVisuals already has a visualization, the prefab's
                 // visualization child is skipped so it is not created a second time.
-                if (!(bool)gameObject2 || !(child.gameObject == gameObject))
+                if (!(bool)previewVisualization || !(child.gameObject == prefabVisualization))
                 {
-                    list4.Clear();
-                    child.GetComponentsInChildren<NestedPrefab>(list4);
+                    nestedPrefabs.Clear();
+                    child.GetComponentsInChildren<NestedPrefab>(nestedPrefabs);
                     // Children holding a NestedPrefab anywhere below them are left out of the
                     // preview completely.
-                    if (list4.Count <= 0)
+                    if (nestedPrefabs.Count <= 0)
                     {
-                        GameObject gameObject3 = Instantiate(child.gameObject, preview.transform);
-                        gameObject3.transform.localPosition = child.localPosition;
-                        gameObject3.transform.localRotation = child.localRotation;
-                        gameObject3.transform.localScale = child.localScale;
+                        GameObject childCopy = Instantiate(child.gameObject, preview.transform);
+                        childCopy.transform.localPosition = child.localPosition;
+                        childCopy.transform.localRotation = child.localRotation;
+                        childCopy.transform.localScale = child.localScale;
                     }
                 }
             }
-            ListPool<NestedPrefab>.Return(list4);
+            ListPool<NestedPrefab>.Return(nestedPrefabs);
             // When a replacement material is given, it goes on every renderer, including the
             // copied children.
             if (replaceMaterial)
             {
-                List<Renderer> list5 = ListPool<Renderer>.Get();
-                preview.GetComponentsInChildren(list5);
-                foreach (Renderer renderer in list5)
+                List<Renderer> renderers = ListPool<Renderer>.Get();
+                preview.GetComponentsInChildren(renderers);
+                foreach (Renderer renderer in renderers)
                 {
                     renderer.sharedMaterial = replaceMaterial;
                 }
-                ListPool<Renderer>.Return(list5);
+                ListPool<Renderer>.Return(renderers);
             }
             // Unlock effects are taken from the local player's tech tree, whoever ends up placing
             // the building.
@@ -640,12 +639,12 @@ namespace ProjectAutomata
             {
                 return baseCost;
             }
-            float num = baseCost;
+            float cost = baseCost;
             
             ITechTreeAgent techTreeAgent = actor.techTree;
             if (techTreeAgent != null)
             {
-                num = (float)techTreeAgent.GetBuildingCost(this);
+                cost = (float)techTreeAgent.GetBuildingCost(this);
             }
             
             Region region = null;
@@ -655,7 +654,7 @@ namespace ProjectAutomata
                 region = ManagerBehaviour<RegionManager>.instance.GetRegionByTile(tile);
             }
             // For example, a tech tree cost of 1000 with a modifier of 1.2 gives 1200.
-            return num * actor.modifiers.GetBuildingCostModifier(this, region);
+            return cost * actor.modifiers.GetBuildingCostModifier(this, region);
         }
 
         // Token: 0x06002951 RID: 10577 RVA: 0x000F9637 File Offset: 0x000F7837
@@ -672,37 +671,37 @@ namespace ProjectAutomata
         public void UpdateBuilding()
         {
             // The building counts as running only when both IsWorking and CanWork are set.
-            bool flag = IsStateFlagSet(BuildingStateFlags.IsWorking) && IsStateFlagSet(BuildingStateFlags.CanWork);
+            bool isRunning = IsStateFlagSet(BuildingStateFlags.IsWorking) && IsStateFlagSet(BuildingStateFlags.CanWork);
             // Runs only when the running state changes, so calling this every frame does no extra
             // work.
-            if (_workingStateLastFrame == flag)
+            if (_workingStateLastFrame == isRunning)
             {
                 return;
             }
 
-            _workingStateLastFrame = flag;
-            List<ParticleSystem> list = ListPool<ParticleSystem>.Get();
+            _workingStateLastFrame = isRunning;
+            List<ParticleSystem> particleSystems = ListPool<ParticleSystem>.Get();
             foreach (GameObject gameObject in onlyEnabledOnBuildingRunning)
             {
-                list.Clear();
-                gameObject.GetComponentsInChildren(list);
+                particleSystems.Clear();
+                gameObject.GetComponentsInChildren(particleSystems);
                 // Objects with no particle systems are simply switched on or off. Objects with
                 // particles are activated when the building starts, but when it stops they stay
                 // active so the particles already emitted can fade out.
-                if (list.Count == 0 | flag)
+                if (particleSystems.Count == 0 | isRunning)
                 {
-                    gameObject.SetActive(flag);
-                    if (list.Count == 0)
+                    gameObject.SetActive(isRunning);
+                    if (particleSystems.Count == 0)
                     {
                         continue;
                     }
                 }
                 
-                foreach (ParticleSystem particleSystem in list)
+                foreach (ParticleSystem particleSystem in particleSystems)
                 {
-                    if (particleSystem.isEmitting != flag)
+                    if (particleSystem.isEmitting != isRunning)
                     {
-                        if (flag)
+                        if (isRunning)
                         {
                             particleSystem.Play();
                         }
@@ -714,7 +713,7 @@ namespace ProjectAutomata
                     }
                 }
             }
-            ListPool<ParticleSystem>.Return(list);
+            ListPool<ParticleSystem>.Return(particleSystems);
         }
 
         private void UpdateDiscoverersAfterOwnerChanged()
@@ -727,9 +726,9 @@ namespace ProjectAutomata
             // Checks the local player and every AI player, so each actor's discoverers within
             // range see the new owner.
             UpdateDiscoverersAfterOwnerChanged(Player.activeActor);
-            foreach (AiPlayer activeActor in ManagerBehaviour<AiPlayerManager>.instance.aiPlayers)
+            foreach (AiPlayer aiPlayer in ManagerBehaviour<AiPlayerManager>.instance.aiPlayers)
             {
-                UpdateDiscoverersAfterOwnerChanged(activeActor);
+                UpdateDiscoverersAfterOwnerChanged(aiPlayer);
             }
         }
 
@@ -737,10 +736,10 @@ namespace ProjectAutomata
         {
             foreach (Building building in actor.buildings)
             {
-                BuildingDiscoverer component = building.GetComponent<BuildingDiscoverer>();
-                if (!(component == null) && component.IsWithinRange(tile))
+                BuildingDiscoverer discoverer = building.GetComponent<BuildingDiscoverer>();
+                if (!(discoverer == null) && discoverer.IsWithinRange(tile))
                 {
-                    component.UpdateDiscoverables(this);
+                    discoverer.UpdateDiscoverables(this);
                 }
             }
         }
@@ -776,11 +775,11 @@ namespace ProjectAutomata
                         byte[] connectivities = connection.GetConnectivities(rotation);
                         // When the network's layer has a TierModule, a tier is picked for each
                         // connection tile.
-                        TierModule component = network.realityLayer.GetComponent<TierModule>();
+                        TierModule tierModule = network.realityLayer.GetComponent<TierModule>();
                         Direction connectionDirection = connection.GetConnectionDirection(rotation);
                         for (int j = 0; j < connectionTiles.Count; j++)
                         {
-                            if (component == null)
+                            if (tierModule == null)
                             {
                                 network.realityLayer.Place(connectionTiles[j], buildingOwner, connectivities[j]);
                             }
@@ -788,36 +787,36 @@ namespace ProjectAutomata
                             {
                                 int index = connectionTiles[j];
                                 // -1 marks that the tile has no existing piece on the network.
-                                int num = (!network.realityLayer.At(index)) ? -1 : component.GetTier(index);
-                                int index2 = connectionTiles[j];
-                                Tile.GetCoordinates(index2, out x, out y);
+                                int tileTier = (!network.realityLayer.At(index)) ? -1 : tierModule.GetTier(index);
+                                int neighbourIndex = connectionTiles[j];
+                                Tile.GetCoordinates(neighbourIndex, out x, out y);
                                 Tile.Move(ref x, ref y, (int)connectionDirection);
-                                index2 = Tile.GetIndex(x, y);
+                                neighbourIndex = Tile.GetIndex(x, y);
                                 // Tier rule: keep the tile's own tier, take the other tier when
                                 // the tile had none, and use the connection's tier when the two
-                                // differ or neither exists. This lookup uses index2, the
+                                // differ or neither exists. This lookup uses neighbourIndex, the
                                 // neighbouring tile in the connection's direction.
-                                if (network.realityLayer.At(index2))
+                                if (network.realityLayer.At(neighbourIndex))
                                 {
-                                    int tier = component.GetTier(index2);
-                                    if (num < 0 && tier >= 0)
+                                    int tier = tierModule.GetTier(neighbourIndex);
+                                    if (tileTier < 0 && tier >= 0)
                                     {
-                                        num = tier;
+                                        tileTier = tier;
                                     }
-                                    else if (num != tier)
+                                    else if (tileTier != tier)
                                     {
-                                        num = connection.tier;
+                                        tileTier = connection.tier;
                                     }
                                 }
-                                else if (num < 0)
+                                else if (tileTier < 0)
                                 {
-                                    num = connection.tier;
+                                    tileTier = connection.tier;
                                 }
                                 ManagerBehaviour<ConnectivityNetworkManager>.instance.OnBuiltOnTop(index);
                                 network.realityLayer.Place(connectionTiles[j], buildingOwner, connectivities[j], ConnectivityNetworkLayer.PlaceOptions.NONE);
-                                // Cast to byte; num is at least 0 at this point because both -1
+                                // Cast to byte; tileTier is at least 0 at this point because both -1
                                 // cases are replaced by a tier.
-                                component.SetTier(connectionTiles[j], (byte)num);
+                                tierModule.SetTier(connectionTiles[j], (byte)tileTier);
                             }
                         }
                     }
