@@ -36,8 +36,7 @@ namespace ProjectAutomata
 		/// </summary>
 		public void Awake()
 		{
-			Connection[] array = connections;
-			foreach (Connection connection in array)
+			foreach (Connection connection in connections)
 			{
 				connection.connectionManager = this;
 			}
@@ -58,16 +57,15 @@ namespace ProjectAutomata
 			{
 				searchMask |= ConnectionFlags.OUTPUT;
 			}
-			int num = 0;
-			while (num < connections.Length)
+			int index = 0;
+			while (index < connections.Length)
 			{
-				Connection connection = connections[num];
+				Connection connection = connections[index];
 				if (connection.network == networkname && (tier == -1 || tier == connection.tier) && (connection.connectionType & searchMask) != 0)
 				{
 					yield return connection;
 				}
-				int num2 = num;
-				num = num2 + 1;
+				index++;
 			}
 		}
 
@@ -80,46 +78,45 @@ namespace ProjectAutomata
 			ValidateXYDir(ref x, ref y, ref rotation);
 			Tile.GetPosition(x, y);
 			Tile.GetRotation((byte)rotation);
-			int num = 0;
-			while (num < connections.Length)
+			int index = 0;
+			while (index < connections.Length)
 			{
-				Connection connection = connections[num];
+				Connection connection = connections[index];
 				if (includeInvisibleTiles || !connection.invisible)
 				{
-					List<int> list = new List<int>(0);
+					List<int> connectionTiles = new List<int>(0);
 					HashSet<int> hashSet = new HashSet<int>();
 					int connectionTile = connection.GetConnectionTile(x, y, rotation);
-					int x2 = 0;
-					int y2 = 0;
-					Tile.GetCoordinates(connectionTile, out x2, out y2);
+					int tileX = 0;
+					int tileY = 0;
+					Tile.GetCoordinates(connectionTile, out tileX, out tileY);
 					// With onlyAdditional, the first tile is left out and only the tiles stepped
 					// along the connection's direction are listed.
-					if (!onlyAdditional && !list.Contains(connectionTile))
+					if (!onlyAdditional && !connectionTiles.Contains(connectionTile))
 					{
-						list.Add(connectionTile);
+						connectionTiles.Add(connectionTile);
 					}
 					int direction = (byte)connection.GetConnectionDirection(rotation);
 					// Walks tilesAmt - 1 steps from the connection tile; with tilesAmt of 3, the
 					// first tile plus two further ones.
 					for (int i = 1; i < connection.tilesAmt; i++)
 					{
-						int num2 = Tile.Move(x2, y2, direction);
-						Tile.GetCoordinates(num2, out x2, out y2);
-						if (!hashSet.Contains(num2))
+						int nextTile = Tile.Move(tileX, tileY, direction);
+						Tile.GetCoordinates(nextTile, out tileX, out tileY);
+						if (!hashSet.Contains(nextTile))
 						{
-							list.Add(num2);
-							hashSet.Add(num2);
+							connectionTiles.Add(nextTile);
+							hashSet.Add(nextTile);
 						}
 					}
 					yield return new BuildingNetworkConnections
 					{
 						network = connection.network,
 						preventDemolish = connection.preventDemolish,
-						tiles = list
+						tiles = connectionTiles
 					};
 				}
-				int num3 = num + 1;
-				num = num3;
+				index++;
 			}
 		}
 
@@ -136,8 +133,7 @@ namespace ProjectAutomata
 			{
 				hashSet.Add(lst[i]);
 			}
-			BuildingNetworkConnections[] array = GetConnectionIndices(x, y, rotation, includeInvisible, onlyAdditional).ToArray();
-			foreach (BuildingNetworkConnections buildingNetworkConnections in array)
+			foreach (BuildingNetworkConnections buildingNetworkConnections in GetConnectionIndices(x, y, rotation, includeInvisible, onlyAdditional).ToArray())
 			{
 				if (connectivity == null || connectivity == buildingNetworkConnections.network)
 				{
@@ -163,22 +159,22 @@ namespace ProjectAutomata
 			{
 				return default(ReadOnlyList<Vector3>);
 			}
-			Transform[] array = ((pathType != AdditionalPathType.PARKING) ? leavingPath : parkingPath);
-			List<Vector3> list = ((pathType != AdditionalPathType.PARKING) ? _cachedLeavingPath : _cachedParkingPath);
+			Transform[] pathTransforms = ((pathType != AdditionalPathType.PARKING) ? leavingPath : parkingPath);
+			List<Vector3> cachedPath = ((pathType != AdditionalPathType.PARKING) ? _cachedLeavingPath : _cachedParkingPath);
 			// The cache is rebuilt only when its length differs from the transform array, so
 			// moving those transforms without changing their count leaves stale points.
-			if (list.Count != array.Length)
+			if (cachedPath.Count != pathTransforms.Length)
 			{
-				list.Clear();
-				for (int i = 0; i < array.Length; i++)
+				cachedPath.Clear();
+				for (int i = 0; i < pathTransforms.Length; i++)
 				{
 					// Points shift 0.25 sideways, to opposite sides for leaving and parking,
 					// mirrored for left-hand traffic.
-					int num = ((ManagerBehaviour<GameParametersManager>.instance.world.lane == DriveLaneSide.RIGHT_HANDED) ? ((pathType == AdditionalPathType.LEAVING) ? 1 : (-1)) : ((pathType == AdditionalPathType.LEAVING) ? (-1) : 1));
-					list.Add(array[i].TransformPoint(new Vector3(0.25f * (float)num, 0f, 0f)));
+					int side = ((ManagerBehaviour<GameParametersManager>.instance.world.lane == DriveLaneSide.RIGHT_HANDED) ? ((pathType == AdditionalPathType.LEAVING) ? 1 : (-1)) : ((pathType == AdditionalPathType.LEAVING) ? (-1) : 1));
+					cachedPath.Add(pathTransforms[i].TransformPoint(new Vector3(0.25f * (float)side, 0f, 0f)));
 				}
 			}
-			return new ReadOnlyList<Vector3>(list);
+			return new ReadOnlyList<Vector3>(cachedPath);
 		}
 
 		public int GetAnyNodeInNetwork(string networkName)
@@ -206,8 +202,7 @@ namespace ProjectAutomata
 		[ContextMenu("Initialize Additiona Paths")]
 		public void InitializeAdditionaPaths()
 		{
-			Connection[] array = connections;
-			foreach (Connection connection in array)
+			foreach (Connection connection in connections)
 			{
 				if ((connection.connectionType & ConnectionFlags.INPUT) != 0)
 				{
@@ -226,22 +221,22 @@ namespace ProjectAutomata
 			// the building.
 			int x = connection.x + Tile.dir4I[(int)(byte)connection.direction].x;
 			int y = connection.y + Tile.dir4I[(int)(byte)connection.direction].y;
-			GameObject gameObject = new GameObject((type != ConnectionFlags.INPUT) ? "LeavingPath" : "ParkingPath");
-			gameObject.transform.SetParent(base.transform, false);
-			gameObject.transform.localPosition = new Vector3(x, 0f, y);
-			gameObject.transform.rotation = Tile.GetRotation(Tile.InvertDirection(connection.direction));
+			GameObject pathObject = new GameObject((type != ConnectionFlags.INPUT) ? "LeavingPath" : "ParkingPath");
+			pathObject.transform.SetParent(base.transform, false);
+			pathObject.transform.localPosition = new Vector3(x, 0f, y);
+			pathObject.transform.rotation = Tile.GetRotation(Tile.InvertDirection(connection.direction));
 			if (type == ConnectionFlags.INPUT)
 			{
 				parkingPath = new Transform[1]
 				{
-					gameObject.transform
+					pathObject.transform
 				};
 			}
 			else
 			{
 				leavingPath = new Transform[1]
 				{
-					gameObject.transform
+					pathObject.transform
 				};
 			}
 		}
@@ -250,21 +245,20 @@ namespace ProjectAutomata
 		{
 			Quaternion rotation = base.transform.rotation;
 			byte direction = Tile.GetDirection(base.transform.rotation);
-			Connection[] array = connections;
-			foreach (Connection connection in array)
+			foreach (Connection connection in connections)
 			{
 				// Adds the building's facing to the connection's direction modulo 4, the four tile
 				// directions.
-				Quaternion rotation2 = Tile.GetRotation((Direction)(((byte)connection.direction + direction) % 4));
-				Vector3 vector = base.transform.position;
-				vector += (rotation * Vector3.forward).normalized * connection.y;
-				vector += (rotation * Vector3.right).normalized * connection.x;
-				Vector3 normalized = (rotation2 * Vector3.forward).normalized;
+				Quaternion connectionRotation = Tile.GetRotation((Direction)(((byte)connection.direction + direction) % 4));
+				Vector3 connectionPosition = base.transform.position;
+				connectionPosition += (rotation * Vector3.forward).normalized * connection.y;
+				connectionPosition += (rotation * Vector3.right).normalized * connection.x;
+				Vector3 forward = (connectionRotation * Vector3.forward).normalized;
 				for (int j = 0; j < connection.tilesAmt; j++)
 				{
-					Vector3 vector2 = vector + normalized * j;
-					GizmosEx.Arrow(vector2 + Vector3.up * 0.5f, normalized, 0.25f, 20f);
-					Gizmos.DrawCube(vector2, new Vector3(1f, 0.1f, 1f));
+					Vector3 tilePosition = connectionPosition + forward * j;
+					GizmosEx.Arrow(tilePosition + Vector3.up * 0.5f, forward, 0.25f, 20f);
+					Gizmos.DrawCube(tilePosition, new Vector3(1f, 0.1f, 1f));
 				}
 			}
 		}
