@@ -49,18 +49,18 @@ public class CanBuildAtExRestriction : BuildingPlacementRestriction
         // would be tested again.
         this._tilesToValidate.Clear();
         topology.GetConnectionTiles(this._tilesToValidate, tile, rotation);
-        World instance = ManagerBehaviour<World>.instance;
+        World world = ManagerBehaviour<World>.instance;
         List<ConnectivityNetwork> networkEntities = ManagerBehaviour<ConnectivityNetworkManager>.instance.networkEntities;
-        foreach (int num in this._tilesToValidate) {
-            if (instance.block.IsBlocked(num, BlockReason.CantBuildNetwork)) {
+        foreach (int connectionTile in this._tilesToValidate) {
+            if (world.block.IsBlocked(connectionTile, BlockReason.CantBuildNetwork)) {
                 return false;
             }
             foreach (ConnectivityNetwork network in ManagerBehaviour<ConnectivityNetworkManager>.instance.networks.Values) {
-                if (network.At(num) && !network.canBeDemolished) {
+                if (network.At(connectionTile) && !network.canBeDemolished) {
                     return false;
                 }
                 TunnelBridgeModule module = network.realityLayer.GetModule<TunnelBridgeModule>();
-                if (module && module.HasBridgeOrTunnelEntrance(num)) {
+                if (module && module.HasBridgeOrTunnelEntrance(connectionTile)) {
                     return false;
                 }
             }
@@ -74,19 +74,19 @@ public class CanBuildAtExRestriction : BuildingPlacementRestriction
         WorldBlock block = World.Block;
         this._tilesToValidate.Clear();
         topology.GetAffectedTilesWithTag(tile, rotation, this.waterTag, this._tilesToValidate);
-        foreach (int num in this._tilesToValidate) {
+        foreach (int affectedTile in this._tilesToValidate) {
             // A water-tagged tile fails if it is land, is shallower than the minimum depth (depth
             // 2 against a minimum of 3 fails), or is blocked for resources on water.
-            if ((!water.IsWater(num) || (water.GetWaterDepth(num) < this.minimumWaterDepth)) || block.IsBlocked(num, BlockReason.CantBuildResourceOnWater)) {
+            if ((!water.IsWater(affectedTile) || (water.GetWaterDepth(affectedTile) < this.minimumWaterDepth)) || block.IsBlocked(affectedTile, BlockReason.CantBuildResourceOnWater)) {
                 return false;
             }
         }
         this._tilesToValidate.Clear();
         topology.GetAffectedTilesWithTag(tile, rotation, this.partialWaterTag, this._tilesToValidate);
-        foreach (int num2 in this._tilesToValidate) {
+        foreach (int affectedTile in this._tilesToValidate) {
             // A partial-water tile fails only when it is blocked and not partly water, so blocked
             // shoreline tiles are still allowed.
-            if (block.IsBlocked(num2, BlockReason.CantBuild) && !water.IsPartiallyWater(num2)) {
+            if (block.IsBlocked(affectedTile, BlockReason.CantBuild) && !water.IsPartiallyWater(affectedTile)) {
                 return false;
             }
         }
@@ -94,8 +94,8 @@ public class CanBuildAtExRestriction : BuildingPlacementRestriction
         if (this.validateAffectedTilesWithNoTag) {
             this._tilesToValidate.Clear();
             topology.GetAffectedTilesWithNoTag(tile, rotation, this._tilesToValidate);
-            foreach (int num3 in this._tilesToValidate) {
-                if (block.IsBlocked(num3, BlockReason.CantBuild)) {
+            foreach (int affectedTile in this._tilesToValidate) {
+                if (block.IsBlocked(affectedTile, BlockReason.CantBuild)) {
                     return false;
                 }
             }

@@ -30,8 +30,8 @@ public class CanBuildAtRestriction : BuildingPlacementRestriction
 
     private bool ValidateAffectedTiles(IEnumerable<int> affectedTiles)
     {
-        foreach (int num in affectedTiles) {
-            if (ManagerBehaviour<World>.instance.block.IsBlocked(num, BlockReason.CantBuild)) {
+        foreach (int affectedTile in affectedTiles) {
+            if (ManagerBehaviour<World>.instance.block.IsBlocked(affectedTile, BlockReason.CantBuild)) {
                 return false;
             }
         }
@@ -51,16 +51,16 @@ public class CanBuildAtRestriction : BuildingPlacementRestriction
         topology.GetConnectionTiles(this._connectionTiles, tile, rotation);
         WorldBlock block = ManagerBehaviour<World>.instance.block;
         List<ConnectivityNetwork> networkEntities = ManagerBehaviour<ConnectivityNetworkManager>.instance.networkEntities;
-        foreach (int num in this._connectionTiles) {
-            if (block.IsBlocked(num, BlockReason.CantBuildNetwork)) {
+        foreach (int connectionTile in this._connectionTiles) {
+            if (block.IsBlocked(connectionTile, BlockReason.CantBuildNetwork)) {
                 return false;
             }
             foreach (ConnectivityNetwork network in networkEntities) {
-                if (network.At(num) && !network.canBeDemolished) {
+                if (network.At(connectionTile) && !network.canBeDemolished) {
                     return false;
                 }
                 TunnelBridgeModule module = network.realityLayer.GetModule<TunnelBridgeModule>();
-                if (module && module.HasBridgeOrTunnelEntrance(num)) {
+                if (module && module.HasBridgeOrTunnelEntrance(connectionTile)) {
                     return false;
                 }
             }

@@ -33,8 +33,8 @@ public class ConnectedToNetworkRestriction : BuildingPlacementRestriction
         // Only connection tiles belonging to the named network are gathered, so links to other
         // networks are not checked.
         topology.GetConnectionTiles(this._connectionTiles, tile, rotation, network: this.networkName);
-        foreach (int num in this._connectionTiles) {
-            if (!network.At(num)) {
+        foreach (int connectionTile in this._connectionTiles) {
+            if (!network.At(connectionTile)) {
                 return BuildingValidationResponse.CANNOT_PLACE;
             }
         }
