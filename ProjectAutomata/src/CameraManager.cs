@@ -131,7 +131,7 @@ namespace ProjectAutomata
 			T setting = profile.GetSetting<T>();
 			if ((Object)setting != (Object)null)
 			{
-				((ParameterOverride<bool>)(object)((PostProcessEffectSettings)setting).enabled).Override(enabled);
+				setting.enabled.Override(enabled);
 			}
 		}
 
@@ -161,15 +161,15 @@ namespace ProjectAutomata
 			DepthOfField setting = postProcessingProfile.GetSetting<DepthOfField>();
 			if ((Object)setting != (Object)null)
 			{
-				((ParameterOverride<float>)(object)setting.aperture).Override(outSettings.depthOfFieldAperture);
-				((ParameterOverride<float>)(object)setting.focusDistance).Override(outSettings.depthOfFieldDistance);
+				setting.aperture.Override(outSettings.depthOfFieldAperture);
+				setting.focusDistance.Override(outSettings.depthOfFieldDistance);
 			}
 			SetEffectEnabled<DepthOfField>(postProcessingProfile, GameOptions.depthOfField);
 			// Option settings override the profile's own enabled flags each frame, since the
 			// profile is shared across frames.
 			SetEffectEnabled<Bloom>(postProcessingProfile, GameOptions.bloomSetting == OnOffSetting.ON);
 			SetEffectEnabled<Vignette>(postProcessingProfile, GameOptions.vignetteSetting == OnOffSetting.ON);
-			((Behaviour)_hbao).enabled = GameOptions.ambientOcclusionSetting == OnOffSetting.ON;
+			_hbao.enabled = GameOptions.ambientOcclusionSetting == OnOffSetting.ON;
 			switch (GameOptions.aaSetting)
 			{
 			case AntiAliasingSetting.FXAA:
@@ -184,25 +184,25 @@ namespace ProjectAutomata
 			}
 			if (postProcessingProfile.HasSettings<Sharpen>())
 			{
-				Sharpen setting2 = postProcessingProfile.GetSetting<Sharpen>();
-				if ((bool)setting2)
+				Sharpen sharpen = postProcessingProfile.GetSetting<Sharpen>();
+				if ((bool)sharpen)
 				{
 					if (GameOptions.sharpenAmount == SharpenAmount.None)
 					{
-						((ParameterOverride<bool>)(object)setting2.enabled).Override(false);
+						sharpen.enabled.Override(false);
 					}
 					else
 					{
-						((ParameterOverride<bool>)(object)setting2.enabled).Override(true);
-						((ParameterOverride<float>)(object)setting2.intensity).Override(_sharpnessIntensity[(int)(GameOptions.sharpenAmount - 1)]);
+						sharpen.enabled.Override(true);
+						sharpen.intensity.Override(_sharpnessIntensity[(int)(GameOptions.sharpenAmount - 1)]);
 					}
 				}
 			}
 			if (postProcessingProfile.HasSettings<TiltShift>())
 			{
-				TiltShift setting3 = postProcessingProfile.GetSetting<TiltShift>();
-				((ParameterOverride<float>)(object)setting3.kernelSize).Override(tiltShiftDistanceValues[(int)GameOptions.tiltShiftDistance]);
-				((ParameterOverride<float>)(object)setting3.blurDistanceMultiplier).Override(tiltShiftStrengthValues[(int)GameOptions.tiltShiftStrength]);
+				TiltShift tiltShift = postProcessingProfile.GetSetting<TiltShift>();
+				tiltShift.kernelSize.Override(tiltShiftDistanceValues[(int)GameOptions.tiltShiftDistance]);
+				tiltShift.blurDistanceMultiplier.Override(tiltShiftStrengthValues[(int)GameOptions.tiltShiftStrength]);
 			}
 			_postProcessingVolume.profile = postProcessingProfile;
 		}
@@ -215,8 +215,8 @@ namespace ProjectAutomata
 			DepthOfField setting = activeMode.GetPostProcessingProfile().GetSetting<DepthOfField>();
 			if ((Object)setting != (Object)null)
 			{
-				depthOfFieldAperture = ((ParameterOverride)(object)setting.aperture).GetValue<float>();
-				depthOfFieldDistance = ((ParameterOverride)(object)setting.focusDistance).GetValue<float>();
+				depthOfFieldAperture = setting.aperture.GetValue<float>();
+				depthOfFieldDistance = setting.focusDistance.GetValue<float>();
 			}
 			// Fields left unset, such as near, far and fov, start at zero until the mode fills
 			// them.
@@ -329,21 +329,21 @@ namespace ProjectAutomata
 		{
 			if (!isLoadedFromSavegame)
 			{
-				SettlementBase settlementBase = null;
+				SettlementBase mostPopulous = null;
 				// Starting at int.MinValue so any settlement, even with zero population, is
 				// chosen.
-				int num = int.MinValue;
+				int highestPopulation = int.MinValue;
 				foreach (SettlementBase settlement in ManagerBehaviour<SettlementManager>.instance.settlements)
 				{
-					if (settlement.population > num)
+					if (settlement.population > highestPopulation)
 					{
-						settlementBase = settlement;
-						num = settlement.population;
+						mostPopulous = settlement;
+						highestPopulation = settlement.population;
 					}
 				}
-				if ((bool)settlementBase)
+				if ((bool)mostPopulous)
 				{
-					LookAt(settlementBase.region.center, LookAtMovementType.IMMEDIATE);
+					LookAt(mostPopulous.region.center, LookAtMovementType.IMMEDIATE);
 				}
 				else
 				{
