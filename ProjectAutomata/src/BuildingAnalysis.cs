@@ -58,12 +58,12 @@ namespace ProjectAutomata
 				date = ManagerBehaviour<TimeManager>.instance.today,
 				value = analysisValue
 			});
-			if (!overallCache.TryGetValue(itemDef, out OverallValue value2))
+			if (!overallCache.TryGetValue(itemDef, out OverallValue overallValue))
 			{
-				value2 = new OverallValue();
-				overallCache.Add(itemDef, value2);
+				overallValue = new OverallValue();
+				overallCache.Add(itemDef, overallValue);
 			}
-			value2.AddValue(analysisValue);
+			overallValue.AddValue(analysisValue);
 		}
 
 		public IEnumerable<TimeValue> GetValues(AnalysisItemDefinition itemDef, GameDate from, GameDate to)

@@ -23,20 +23,20 @@ namespace ProjectAutomata
 			{
 				return false;
 			}
-			float axisRaw = InputManager.GetAxisRaw(leftButton);
-			float axisRaw2 = InputManager.GetAxisRaw(rightButton);
-			float axisRaw3 = InputManager.GetAxisRaw(upButton);
-			float axisRaw4 = InputManager.GetAxisRaw(downButton);
+			float left = InputManager.GetAxisRaw(leftButton);
+			float right = InputManager.GetAxisRaw(rightButton);
+			float up = InputManager.GetAxisRaw(upButton);
+			float down = InputManager.GetAxisRaw(downButton);
 			// Opposite keys cancel: left and right both held give zero.
-			float num = axisRaw2 - axisRaw;
-			float num2 = axisRaw3 - axisRaw4;
-			if (Mathf.Approximately(num, 0f) && Mathf.Approximately(num2, 0f))
+			float side = right - left;
+			float forward = up - down;
+			if (Mathf.Approximately(side, 0f) && Mathf.Approximately(forward, 0f))
 			{
 				return false;
 			}
 			// Normalizing keeps diagonal movement at the same speed as straight movement.
-			Vector3 vector = (num * GetSideDirection(targetCamera) + num2 * GetForwardDirection(targetCamera)).normalized;
-			delta = base.GetSpeed(zoom, speedMultiplier) * vector * Time.unscaledDeltaTime;
+			Vector3 direction = (side * GetSideDirection(targetCamera) + forward * GetForwardDirection(targetCamera)).normalized;
+			delta = base.GetSpeed(zoom, speedMultiplier) * direction * Time.unscaledDeltaTime;
 			return true;
 		}
 	}

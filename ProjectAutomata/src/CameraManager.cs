@@ -69,8 +69,8 @@ namespace ProjectAutomata
 
 		public void ActivateMode(CameraModeType mode)
 		{
-			CameraModeType type = mode;
-			GameObject gameObject = null;
+			CameraModeType previousType = mode;
+			GameObject followedObject = null;
 			// Switching to the already active mode does nothing, so the previous mode is never
 			// deactivated and reactivated.
 			if ((bool)activeMode)
@@ -81,19 +81,19 @@ namespace ProjectAutomata
 				}
 				// The followed object is captured before deactivation so the new mode keeps
 				// following it.
-				gameObject = activeMode.GetFollowedGameObject();
+				followedObject = activeMode.GetFollowedGameObject();
 				activeMode.OnModeDeactivated(_targetCamera);
 				// The new mode is told which mode it replaced; on first activation that is the
 				// requested mode itself.
-				type = activeMode.type;
+				previousType = activeMode.type;
 			}
 			activeMode = GetCameraMode(mode);
 			if ((bool)activeMode)
 			{
-				activeMode.OnModeActivated(_targetCamera, type);
-				if ((bool)gameObject)
+				activeMode.OnModeActivated(_targetCamera, previousType);
+				if ((bool)followedObject)
 				{
-					activeMode.Follow(gameObject);
+					activeMode.Follow(followedObject);
 				}
 			}
 		}

@@ -531,25 +531,25 @@ namespace ProjectAutomata
 
 			var sortedCategories = categories.OrderBy(c => c.uiOrder).ToList();
 
-			foreach (DataCategory buildingCategory2 in sortedCategories)
+			foreach (DataCategory category in sortedCategories)
 			{
 
 				// Check if some categories should be excluded from the menu.
-				if (excludedCategories != null && excludedCategories.Contains(buildingCategory2))
+				if (excludedCategories != null && excludedCategories.Contains(category))
 					continue;
 
 				bool includeChildren = (options & BuildingMenuOptions.INCLUDE_CHILDREN) != 0;
 
 				// Keeps the chosen category itself and, when INCLUDE_CHILDREN is set, its
 				// descendants, taken in uiOrder.
-				if (buildingCategory2 != buildingCategory
-				    && (!includeChildren || !buildingCategory2.IsInCategory(buildingCategory)))
+				if (category != buildingCategory
+				    && (!includeChildren || !category.IsInCategory(buildingCategory)))
 					continue;
 
 				bool createChildCategories = (options & BuildingMenuOptions.CREATE_CHILD_CATEGORIES) != 0;
 
 				// In some cases, the child categories should not be shown in the game menu.
-				if (buildingCategory2 != buildingCategory && !createChildCategories)
+				if (category != buildingCategory && !createChildCategories)
 					continue;
 
 				// With CREATE_CHILD_CATEGORIES, each category lists only its own assets. Without
@@ -558,14 +558,14 @@ namespace ProjectAutomata
 				List<Building> buildingsInMenu = ListPool<Building>.Get();
 				if (createChildCategories)
 				{
-					buildingsInMenu = GameData.instance.GetAssets(buildingCategory2, buildingsInMenu);
+					buildingsInMenu = GameData.instance.GetAssets(category, buildingsInMenu);
 				}
 				else
 				{
 					ReadOnlyList<UnityEngine.Object> allBuildings = GameData.instance.GetAssetsRO(typeof(Building));
 					foreach (Building building in allBuildings)
 					{
-						if (building.category && building.category.IsInCategory(buildingCategory2))
+						if (building.category && building.category.IsInCategory(category))
 							buildingsInMenu.Add(building);
 					}
 				}
@@ -576,7 +576,7 @@ namespace ProjectAutomata
 				if (buildingsInMenu.Count == 0)
 					continue;
 
-				 var constructionBarMenuEntryGroup = constructionBar.menu.AddGroup(buildingCategory2.categoryName);
+				 var constructionBarMenuEntryGroup = constructionBar.menu.AddGroup(category.categoryName);
 
 				 foreach (Building building in buildingsInMenu)
 				 {
