@@ -12,72 +12,54 @@ using UnityEngine.UI;
 
 namespace ProjectAutomata
 {
-    // Token: 0x02000195 RID: 405
     [SavegameEntityObject]
     [SavegameGameDataObject(gameDataType = "buildings")]
     public class Building : MonoBehaviour, IGameDataObject, IActorOwned, ICopyableSettings, IDemolishable, IGameDataLoadedListener, ICacheDependencyObject
     {
-        // Token: 0x04000860 RID: 2144
         [SerializeField]
         private string _buildingPanelName;
 
-        // Token: 0x04000861 RID: 2145
         [SerializeField]
         private string _constructionBarLabel;
 
-        // Token: 0x04000862 RID: 2146
         [GameDataObjectProperty(typeof(PermitType))]
         [SerializeField]
         private PermitType _buyPermit;
 
-        // Token: 0x04000863 RID: 2147
         [Header("Configuration")]
         [SavegameSerialized]
         public string buildingName;
 
-        // Token: 0x04000864 RID: 2148
         [TextArea]
         public string description;
 
-        // Token: 0x04000865 RID: 2149
         [FormerlySerializedAs("BaseCost")]
         public float baseCost;
 
-        // Token: 0x04000866 RID: 2150
         public ParticleSystem spawnDust;
 
-        // Token: 0x04000867 RID: 2151
         public int uiOrder;
 
-        // Token: 0x04000869 RID: 2153
         public ThemedSVGAsset svgIcon;
         
-        // Token: 0x0400086C RID: 2156
 
         public ThemedSprite constructionBarIcon;
 
-        // Token: 0x0400086D RID: 2157
         public ThemedSprite buildingPanelHeaderImage;
 
-        // Token: 0x0400086E RID: 2158
         public ThemedAudioEvent placementAudioEvent;
 
-        // Token: 0x0400086F RID: 2159
         [GameDataObjectProperty(typeof(BuildingTag))]
         public BuildingTag[] tags;
 
-        // Token: 0x04000870 RID: 2160
         [GameDataObjectProperty(typeof(DataCategory), "buildingCategories")]
         public DataCategory category;
 
-        // Token: 0x04000871 RID: 2161
         public GameObject[] onlyEnabledOnBuildingRunning;
 
-        // Token: 0x04000872 RID: 2162
         [GameDataObjectProperty(typeof(PermitType))]
         public PermitType buildPermit;
 
-        // Token: 0x04000873 RID: 2163
         [Header("Runtime Assigned")]
         public Building prefab;
 
@@ -123,10 +105,8 @@ namespace ProjectAutomata
         [SavegameConstructorParams]
         public object[] constructorParams;
 
-        // Token: 0x04000881 RID: 2177
         private bool _workingStateLastFrame;
 
-        // Token: 0x04000882 RID: 2178
         private Tagsonomy<BuildingTag> _tagsonomy;
 
         /// <summary>
@@ -163,7 +143,6 @@ namespace ProjectAutomata
         /// </summary>
         public event Action<Building, IActor, IActor> onDemolish;
 
-        // Token: 0x0600292F RID: 10543
         [SavegameEntityConstructor]
         public static Building Create(Building prefab, int x, int y, Direction rotation, IActor owner, GameObject context = null)
         {
@@ -255,7 +234,6 @@ namespace ProjectAutomata
             return preview;
         }
 
-        // Token: 0x06002931 RID: 10545 RVA: 0x000F9205 File Offset: 0x000F7405
         private static Building CreateBuildingInstance(Building prefab, int x, int y, Direction rotation, IActor owner)
         {
             // Instantiated inactive state is not forced here; the object is explicitly activated
@@ -297,8 +275,6 @@ namespace ProjectAutomata
             return building;
         }
 
-        // Token: 0x17000417 RID: 1047
-        // (get) Token: 0x06002932 RID: 10546 RVA: 0x000F92F9 File Offset: 0x000F74F9
         public PermitType buyPermit
         {
             get
@@ -312,9 +288,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000418 RID: 1048
-        // (get) Token: 0x06002933 RID: 10547 RVA: 0x000F9316 File Offset: 0x000F7516
-        // (set) Token: 0x06002934 RID: 10548 RVA: 0x000F9328 File Offset: 0x000F7528
         public string buildingPanelName
         {
             get
@@ -332,8 +305,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000419 RID: 1049
-        // (get) Token: 0x06002935 RID: 10549 RVA: 0x000F9331 File Offset: 0x000F7531
         public BuildingTopology topology
         {
             get
@@ -342,8 +313,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700041A RID: 1050
-        // (get) Token: 0x06002936 RID: 10550 RVA: 0x000F933E File Offset: 0x000F753E
         public BuildingPlacementValidator validator
         {
             get
@@ -352,8 +321,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700041B RID: 1051
-        // (get) Token: 0x06002937 RID: 10551 RVA: 0x000F934B File Offset: 0x000F754B
         public BuildingConnectionManager connectionManager
         {
             get
@@ -362,8 +329,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700041C RID: 1052
-        // (get) Token: 0x06002938 RID: 10552 RVA: 0x000F9358 File Offset: 0x000F7558
         public BuildingAnalysis analysis
         {
             get
@@ -372,8 +337,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700041D RID: 1053
-        // (get) Token: 0x06002939 RID: 10553 RVA: 0x000F9365 File Offset: 0x000F7565
         public IProductStorage storage
         {
             get
@@ -382,8 +345,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700041E RID: 1054
-        // (get) Token: 0x0600293A RID: 10554 RVA: 0x000F9372 File Offset: 0x000F7572
         public BuildingLogistics logistics
         {
             get
@@ -392,8 +353,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700041F RID: 1055
-        // (get) Token: 0x0600293B RID: 10555 RVA: 0x000F937F File Offset: 0x000F757F
         public Module module
         {
             get
@@ -402,8 +361,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000420 RID: 1056
-        // (get) Token: 0x0600293C RID: 10556 RVA: 0x000F938C File Offset: 0x000F758C
         public bool isModule
         {
             get
@@ -412,8 +369,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000421 RID: 1057
-        // (get) Token: 0x0600293D RID: 10557 RVA: 0x000F9399 File Offset: 0x000F7599
         public ModuleOwner moduleOwner
         {
             get
@@ -422,8 +377,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000422 RID: 1058
-        // (get) Token: 0x0600293E RID: 10558 RVA: 0x000F93A6 File Offset: 0x000F75A6
         public bool isModuleOwner
         {
             get
@@ -432,8 +385,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000423 RID: 1059
-        // (get) Token: 0x0600293F RID: 10559 RVA: 0x000F93B3 File Offset: 0x000F75B3
         public RecipeUser recipeUser
         {
             get
@@ -442,8 +393,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000424 RID: 1060
-        // (get) Token: 0x06002940 RID: 10560 RVA: 0x000F93C0 File Offset: 0x000F75C0
         public Harvester harvester
         {
             get
@@ -452,8 +401,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000425 RID: 1061
-        // (get) Token: 0x06002941 RID: 10561 RVA: 0x000F93CD File Offset: 0x000F75CD
         public ResidentialBuilding house
         {
             get
@@ -462,8 +409,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000426 RID: 1062
-        // (get) Token: 0x06002942 RID: 10562 RVA: 0x000F93DA File Offset: 0x000F75DA
         public AiBuildingPlacementEvaluator placementEvaluator
         {
             get
@@ -472,8 +417,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000427 RID: 1063
-        // (get) Token: 0x06002943 RID: 10563 RVA: 0x000F93E7 File Offset: 0x000F75E7
         public ManualDestinationManager manualDestinations
         {
             get
@@ -482,8 +425,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000428 RID: 1064
-        // (get) Token: 0x06002944 RID: 10564 RVA: 0x000F93F4 File Offset: 0x000F75F4
         public BuildingOutline outline
         {
             get
@@ -522,13 +463,11 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x06002945 RID: 10565 RVA: 0x000F9401 File Offset: 0x000F7601
         public bool HasTag(BuildingTag tag)
         {
             return tagsonomy.HasTag(tag);
         }
 
-        // Token: 0x06002946 RID: 10566 RVA: 0x000F9410 File Offset: 0x000F7610
         public bool HasAllTags(params BuildingTag[] tagsToCheck)
         {
             // An empty argument list returns true.
@@ -542,7 +481,6 @@ namespace ProjectAutomata
             return true;
         }
 
-        // Token: 0x06002947 RID: 10567 RVA: 0x000F9444 File Offset: 0x000F7644
         public bool HasAnyTag(BuildingTag[] tags)
         {
             // An empty array returns false.
@@ -556,7 +494,6 @@ namespace ProjectAutomata
             return false;
         }
 
-        // Token: 0x06002948 RID: 10568 RVA: 0x000F9478 File Offset: 0x000F7678
         public bool HasAnyTag(List<BuildingTag> tags)
         {
             foreach (BuildingTag buildingTag in tags)
@@ -569,13 +506,11 @@ namespace ProjectAutomata
             return false;
         }
 
-        // Token: 0x06002949 RID: 10569 RVA: 0x000F94AC File Offset: 0x000F76AC
         public List<BuildingTag> GetTags(List<BuildingTag> preAlloc = null)
         {
             return tagsonomy.GetTags(preAlloc);
         }
 
-        // Token: 0x0600294A RID: 10570 RVA: 0x000F94BA File Offset: 0x000F76BA
         public bool IsStateFlagSet(BuildingStateFlags flag)
         {
             // Every bit of a combined flag must be set. For example, (UserEnabled | IsWorking) is
@@ -583,7 +518,6 @@ namespace ProjectAutomata
             return (buildingStateFlags & flag) == flag;
         }
 
-        // Token: 0x0600294B RID: 10571 RVA: 0x000F94C7 File Offset: 0x000F76C7
         public void SetStateFlag(BuildingStateFlags flag, bool value)
         {
             if (value)
@@ -594,7 +528,6 @@ namespace ProjectAutomata
             buildingStateFlags &= ~flag;
         }
 
-        // Token: 0x0600294C RID: 10572 RVA: 0x000F94EC File Offset: 0x000F76EC
         public void SetBuildingName(string newName)
         {
             // Names are stored trimmed and in upper case. An empty result lets the name generator
@@ -609,13 +542,11 @@ namespace ProjectAutomata
         }
 
 
-        // Token: 0x0600294E RID: 10574 RVA: 0x000F9568 File Offset: 0x000F7768
         public void OrientCameraOnMe()
         {
             ManagerBehaviour<CameraManager>.instance.LookAt(this, LookAtMovementType.ANIMATED);
         }
 
-        // Token: 0x0600294F RID: 10575 RVA: 0x000F957C File Offset: 0x000F777C
         public void FakeClick()
         {
             // Sends a left-click to each click handler in the hierarchy, each with its own event
@@ -630,7 +561,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x06002950 RID: 10576 RVA: 0x000F95BC File Offset: 0x000F77BC
         public double GetCostForActor(IActor actor, int tile = -1)
         {
             // With no actor, the raw base cost is returned without tech tree or modifier
@@ -657,7 +587,6 @@ namespace ProjectAutomata
             return cost * actor.modifiers.GetBuildingCostModifier(this, region);
         }
 
-        // Token: 0x06002951 RID: 10577 RVA: 0x000F9637 File Offset: 0x000F7837
         public double GetLocalPlayerCost(int tile = -1)
         {
             return GetCostForActor(Player.activeActor, tile);
@@ -824,13 +753,11 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x06002959 RID: 10585 RVA: 0x000F9BBE File Offset: 0x000F7DBE
         private void CacheDependency<T>(ref LazyComponentRef<T> lazyRef)
         {
             (lazyRef.Get(this) as ICacheDependencyObject)?.CacheDependencies();
         }
 
-        // Token: 0x0600295A RID: 10586 RVA: 0x000F9BDB File Offset: 0x000F7DDB
         private void Awake()
         {
             // Assigned rather than OR-ed, so every other flag starts cleared on a new instance.
@@ -841,14 +768,12 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x0600295D RID: 10589 RVA: 0x000F9C18 File Offset: 0x000F7E18
         private double GetDemolishRefundedAmount()
         {
             // The refund is 75% of what was paid. For example, 2000 paid gives 1500 back.
             return paidToBuild * 0.75;
         }
 
-        // Token: 0x0600295E RID: 10590 RVA: 0x000F9C24 File Offset: 0x000F7E24
         private void DemolishConnections(List<int> affectedTiles)
         {
             List<Direction> list = ListPool<Direction>.Get();
@@ -890,10 +815,8 @@ namespace ProjectAutomata
             ListPool<Direction>.Return(list);
         }
 
-        // Token: 0x0600295F RID: 10591
         public event Action<IActorOwned, IActor, IActor> onOwnerChanged;
 
-        // Token: 0x06002960 RID: 10592 RVA: 0x000F9D9C File Offset: 0x000F7F9C
         public void ChangeOwner(IActor newOwner)
         {
             IActor arg = buildingOwner;
@@ -917,14 +840,12 @@ namespace ProjectAutomata
             onOwnerChanged?.Invoke(this, arg, buildingOwner);
         }
 
-        // Token: 0x06002961 RID: 10593 RVA: 0x000F9E58 File Offset: 0x000F8058
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public IActor GetOwner()
         {
             return buildingOwner;
         }
 
-        // Token: 0x06002962 RID: 10594 RVA: 0x000F9E60 File Offset: 0x000F8060
         public void CacheDependencies()
         {
             // Only these components are pre-resolved; the others are looked up lazily the first
@@ -939,7 +860,6 @@ namespace ProjectAutomata
             CacheDependency(ref _placementEvaluator);
         }
 
-        // Token: 0x06002963 RID: 10595 RVA: 0x000F9EBC File Offset: 0x000F80BC
         public void WriteMySettingsTo(object other)
         {
             Building building = other as Building;
@@ -961,8 +881,6 @@ namespace ProjectAutomata
             building.SetBuildingName(Utils.IncreaseIndex(buildingName, false));
         }
 
-        // Token: 0x1700042A RID: 1066
-        // (get) Token: 0x06002968 RID: 10600 RVA: 0x000F9F8F File Offset: 0x000F818F
         public double refundAmount
         {
             get
@@ -971,8 +889,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700042B RID: 1067
-        // (get) Token: 0x06002969 RID: 10601 RVA: 0x000F9F97 File Offset: 0x000F8197
         [CanBeNull]
         public GameObject visualization
         {
@@ -982,8 +898,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700042C RID: 1068
-        // (get) Token: 0x0600296A RID: 10602 RVA: 0x000F9F97 File Offset: 0x000F8197
         Transform IDemolishable.transform
         {
             get
@@ -992,8 +906,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700042D RID: 1069
-        // (get) Token: 0x0600296B RID: 10603 RVA: 0x000F9F9F File Offset: 0x000F819F
         public bool requiresPopup
         {
             get
@@ -1002,8 +914,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700042E RID: 1070
-        // (get) Token: 0x0600296C RID: 10604 RVA: 0x000F9FA2 File Offset: 0x000F81A2
         public string demolishSound
         {
             get
@@ -1012,8 +922,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x1700042F RID: 1071
-        // (get) Token: 0x0600296D RID: 10605 RVA: 0x000F9FA9 File Offset: 0x000F81A9
         public IDemolishableRenderer demolishableRenderer
         {
             get
@@ -1022,7 +930,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x0600296E RID: 10606 RVA: 0x000F9FB8 File Offset: 0x000F81B8
         public void OnDemolish(IActor demolisher)
         {
             List<int> list = ListPool<int>.Get();
@@ -1053,14 +960,11 @@ namespace ProjectAutomata
             DestroyImmediate(gameObject);
         }
 
-        // Token: 0x0600296F RID: 10607 RVA: 0x000FA082 File Offset: 0x000F8282
         public void DestroyDemolishable()
         {
             demolishableRenderer.OnDisableHighlight();
         }
 
-        // Token: 0x17000430 RID: 1072
-        // (get) Token: 0x06002970 RID: 10608 RVA: 0x00002073 File Offset: 0x00000273
         [CanBeNull]
         public string groupName
         {
@@ -1070,8 +974,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x17000431 RID: 1073
-        // (get) Token: 0x06002971 RID: 10609 RVA: 0x000FA08F File Offset: 0x000F828F
         DataCategory IGameDataObject.category
         {
             get
@@ -1080,7 +982,6 @@ namespace ProjectAutomata
             }
         }
 
-        // Token: 0x06002972 RID: 10610 RVA: 0x000FA098 File Offset: 0x000F8298
         public void OnGameDataLoaded()
         {
             CacheDependencies();
