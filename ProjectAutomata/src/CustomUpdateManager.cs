@@ -52,17 +52,17 @@ namespace ProjectAutomata
 		{
 			// Copies the keys first, so a callback that registers a new type does not change the
 			// dictionary during enumeration.
-			List<Type> list = ListPool<Type>.Get();
+			List<Type> types = ListPool<Type>.Get();
 			foreach (Type key in _updatables.Keys)
 			{
-				list.Add(key);
+				types.Add(key);
 			}
-			foreach (Type item in list)
+			foreach (Type type in types)
 			{
-				List<ICustomUpdateble> list2 = _updatables[item];
-				for (int i = 0; i < list2.Count; i++)
+				List<ICustomUpdateble> updatables = _updatables[type];
+				for (int i = 0; i < updatables.Count; i++)
 				{
-					ICustomUpdateble customUpdateble = list2[i];
+					ICustomUpdateble customUpdateble = updatables[i];
 					try
 					{
 						// Destroyed or inactive entries are removed, not skipped; an object must
@@ -74,7 +74,7 @@ namespace ProjectAutomata
 							continue;
 						}
 						_updatableLookup.Remove(customUpdateble);
-						list2.RemoveAtUnsorted(i--);
+						updatables.RemoveAtUnsorted(i--);
 					}
 					catch (Exception exception)
 					{
@@ -82,22 +82,22 @@ namespace ProjectAutomata
 					}
 				}
 			}
-			ListPool<Type>.Return(list);
+			ListPool<Type>.Return(types);
 		}
 
 		private void LateUpdate()
 		{
-			List<Type> list = ListPool<Type>.Get();
+			List<Type> types = ListPool<Type>.Get();
 			foreach (Type key in _lateUpdatables.Keys)
 			{
-				list.Add(key);
+				types.Add(key);
 			}
-			foreach (Type item in list)
+			foreach (Type type in types)
 			{
-				List<ICustomLateUpdatable> list2 = _lateUpdatables[item];
-				for (int i = 0; i < list2.Count; i++)
+				List<ICustomLateUpdatable> lateUpdatables = _lateUpdatables[type];
+				for (int i = 0; i < lateUpdatables.Count; i++)
 				{
-					ICustomLateUpdatable customLateUpdatable = list2[i];
+					ICustomLateUpdatable customLateUpdatable = lateUpdatables[i];
 					try
 					{
 						if ((UnityEngine.Object)(object)customLateUpdatable != null && customLateUpdatable.isActiveAndEnabled)
@@ -106,7 +106,7 @@ namespace ProjectAutomata
 							continue;
 						}
 						_lateUpdatableLookup.Remove(customLateUpdatable);
-						list2.RemoveAtUnsorted(i--);
+						lateUpdatables.RemoveAtUnsorted(i--);
 					}
 					catch (Exception exception)
 					{
@@ -114,7 +114,7 @@ namespace ProjectAutomata
 					}
 				}
 			}
-			ListPool<Type>.Return(list);
+			ListPool<Type>.Return(types);
 		}
 	}
 }

@@ -57,9 +57,9 @@ namespace ProjectAutomata
 			}
 			// Reasons are appended in time order, so scanning backwards can stop at the first one
 			// older than the path.
-			for (int num = _updateReasons.Count - 1; num >= 0; num--)
+			for (int i = _updateReasons.Count - 1; i >= 0; i--)
 			{
-				UpdateReason updateReason = _updateReasons[num];
+				UpdateReason updateReason = _updateReasons[i];
 				if (updateReason.time < cachedPath.pathUpdateTime)
 				{
 					break;
@@ -71,12 +71,12 @@ namespace ProjectAutomata
 				}
 				foreach (int tile in updateReason.tiles)
 				{
-					int num2 = Tile.ManhattanDistance(tile, cachedPath.origin);
-					int num3 = Tile.ManhattanDistance(tile, cachedPath.destination);
+					int distanceFromOrigin = Tile.ManhattanDistance(tile, cachedPath.origin);
+					int distanceToDestination = Tile.ManhattanDistance(tile, cachedPath.destination);
 					// A tile counts when going origin to tile to destination, scaled by the road
 					// coefficient, is shorter than the current route. Example: distances 10 + 12
 					// with coefficient 1 gives 22, which is under 30 route tiles, so rebuild.
-					if ((float)(num2 + num3) * _roadCoefficient < (float)cachedPath.tiles.Count)
+					if ((float)(distanceFromOrigin + distanceToDestination) * _roadCoefficient < (float)cachedPath.tiles.Count)
 					{
 						return true;
 					}

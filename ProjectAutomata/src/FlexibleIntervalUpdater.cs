@@ -31,22 +31,22 @@ namespace ProjectAutomata
 
 		public bool UpdateElements()
 		{
-			float num = (Time.time - _currentUpdateStart) / _updateInterval;
+			float progress = (Time.time - _currentUpdateStart) / _updateInterval;
 			// With interval 2 s, 100 items and 0.5 s elapsed, items up to index 25 are done.
-			int num2 = Mathf.Clamp(Mathf.FloorToInt(num * (float)_updatables.Count), 0, _updatables.Count);
-			for (int i = _startIndex; i < num2; i++)
+			int endIndex = Mathf.Clamp(Mathf.FloorToInt(progress * (float)_updatables.Count), 0, _updatables.Count);
+			for (int i = _startIndex; i < endIndex; i++)
 			{
 				_updateAction(_updatables[i]);
 			}
 			// Once the interval has passed, a new cycle starts. Overshoot is carried over but
 			// capped at one interval, so a long stall does not queue extra passes.
-			if (num > 1f)
+			if (progress > 1f)
 			{
-				_currentUpdateStart = Time.time - Mathf.Min(1f, num - 1f) * _updateInterval;
+				_currentUpdateStart = Time.time - Mathf.Min(1f, progress - 1f) * _updateInterval;
 				_startIndex = 0;
 				return false;
 			}
-			_startIndex = num2;
+			_startIndex = endIndex;
 			return true;
 		}
 	}
