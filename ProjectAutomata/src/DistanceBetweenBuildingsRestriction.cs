@@ -12,11 +12,11 @@ public class DistanceBetweenBuildingsRestriction : BuildingPlacementRestriction
     {
         // Squared distances are compared so no square root is needed; a minDistance of 4 gives 16,
         // and a building at squared distance 9 blocks placement.
-        int num = this.minDistance * this.minDistance;
+        int minDistanceSq = this.minDistance * this.minDistance;
         foreach (Building building in ManagerBehaviour<BuildingManager>.instance.buildingsList) {
             // Buildings with no category count against every rule; the others count only when they
             // fall in one of the listed categories.
-            if (((building.category == null) || building.category.IsInAnyCategory(this.categories)) && (Tile.DistanceSq(tile, building.tile) < num)) {
+            if (((building.category == null) || building.category.IsInAnyCategory(this.categories)) && (Tile.DistanceSq(tile, building.tile) < minDistanceSq)) {
                 return BuildingValidationResponse.CANNOT_PLACE;
             }
         }

@@ -32,14 +32,14 @@ public class DistanceToSettlementBuildingsRestriction : BuildingPlacementRestric
 
     private BuildingValidationResponse EnforceDistance(int tile, SettlementBase settlement, List<BuildingTag> tags)
     {
-        Tile.GetCoordinates(tile, out int num, out int num2);
+        Tile.GetCoordinates(tile, out int x, out int y);
         // The settlement's building list is read under a read lock, and the finally block releases
         // the lock even when the method returns early.
         settlement.buildings.EnterReadLock();
         try {
-            foreach (BuildingTag current in tags) {
-                foreach (Building current2 in settlement.buildings.Filter(current)) {
-                    if (!this.EnforceDistance(num, num2, current2)) {
+            foreach (BuildingTag tag in tags) {
+                foreach (Building building in settlement.buildings.Filter(tag)) {
+                    if (!this.EnforceDistance(x, y, building)) {
                         return BuildingValidationResponse.CANNOT_PLACE;
                     }
                 }
@@ -52,8 +52,8 @@ public class DistanceToSettlementBuildingsRestriction : BuildingPlacementRestric
 
     private bool EnforceDistance(int x, int y, Building building)
     {
-        Tile.GetCoordinates(building.tile, out int num, out int num2);
-        SettlementDistanceRestrictionArguments arguments = new SettlementDistanceRestrictionArguments(x, y, num, num2);
+        Tile.GetCoordinates(building.tile, out int buildingX, out int buildingY);
+        SettlementDistanceRestrictionArguments arguments = new SettlementDistanceRestrictionArguments(x, y, buildingX, buildingY);
         // The formula result is rounded to a whole number before comparing, so 2.5 becomes 2 under
         // Unity rounding and fails a distance of 3.
         return (Mathf.RoundToInt((float) this.distanceFormula.Evaluate(arguments)) >= this.distance);
