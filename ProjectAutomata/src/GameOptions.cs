@@ -844,7 +844,7 @@ public static class GameOptions
 		PlayerPrefs.Save();
 		ShadowQuality shadowQuality = shadowSettingMapping[(int)shadowSetting];
 		AnisotropicFiltering anisotropicFiltering = anisoSettingMapping[(int)anisoSetting];
-		int num = vSyncSettingMapping[(int)vSyncSetting];
+		int vSyncCount = vSyncSettingMapping[(int)vSyncSetting];
 		ShadowResolution shadowResolution = shadowResolutionSettingMapping[(int)shadowResolutionSetting];
 		// Engine fog is always turned off here whatever fogQuality holds.
 		RenderSettings.fog = false;
@@ -857,9 +857,9 @@ public static class GameOptions
 		{
 			QualitySettings.anisotropicFiltering = anisotropicFiltering;
 		}
-		if (QualitySettings.vSyncCount != num)
+		if (QualitySettings.vSyncCount != vSyncCount)
 		{
-			QualitySettings.vSyncCount = num;
+			QualitySettings.vSyncCount = vSyncCount;
 		}
 		if (QualitySettings.shadowResolution != shadowResolution)
 		{
@@ -874,21 +874,21 @@ public static class GameOptions
 	public static void ApplyResolution()
 	{
 		FullScreenMode fullScreenMode = fullScreenMapping[(int)fullScreen];
-		int num = screenResolutionHeight;
-		int num2 = screenResolutionWidth;
+		int height = screenResolutionHeight;
+		int width = screenResolutionWidth;
 		// A stored size taller than it is wide is swapped into landscape and forced windowed, e.g.
 		// 1080x1920 becomes 1920x1080 windowed.
-		if (num > num2)
+		if (height > width)
 		{
 			fullScreenMode = FullScreenMode.Windowed;
-			num = screenResolutionWidth;
-			num2 = screenResolutionHeight;
+			height = screenResolutionWidth;
+			width = screenResolutionHeight;
 		}
 		// SetResolution is skipped when size and mode already match, so repeated Apply calls don't
 		// reset the display.
-		if (Screen.width != num2 || Screen.height != num || Screen.fullScreenMode != fullScreenMode)
+		if (Screen.width != width || Screen.height != height || Screen.fullScreenMode != fullScreenMode)
 		{
-			Screen.SetResolution(num2, num, fullScreenMode);
+			Screen.SetResolution(width, height, fullScreenMode);
 		}
 	}
 

@@ -137,14 +137,12 @@ public class GameOptionsUI : OptionsUI {
             // the end of the case. The list order comes from those options.Add calls, not from the
             // order of creation.
             sAutosaveInterval.Initialize(() => Array.IndexOf(autosaveIntervalValues, GameOptions.autosaveInterval), val => GameOptions.autosaveInterval = autosaveIntervalValues[(int)val], config.autosaveIntervalOption.name);
-            var autosaveIntervalValues2 = config.autosaveIntervalOption.values;
-            sAutosaveInterval.SetEnumValues(autosaveIntervalValues2);
+            sAutosaveInterval.SetEnumValues(config.autosaveIntervalOption.values);
             RegisterDescription(sAutosaveInterval, new GameOptionDescriptionModel(config.autosaveIntervalOption.name, config.autosaveIntervalOption.description));
 
             var sAutosaveSlots = Create<EnumOptionUI>(OptionType.Enum);
             sAutosaveSlots.Initialize(() => Array.IndexOf(autosaveSlotsValues, GameOptions.autosaveSlots), val => GameOptions.autosaveSlots = autosaveSlotsValues[(int)val], config.autosaveSlotsOption.name);
-            var autosaveSlotsValues2 = config.autosaveSlotsOption.values;
-            sAutosaveSlots.SetEnumValues(autosaveSlotsValues2);
+            sAutosaveSlots.SetEnumValues(config.autosaveSlotsOption.values);
             RegisterDescription(sAutosaveSlots, new GameOptionDescriptionModel(config.autosaveSlotsOption.name, config.autosaveSlotsOption.description));
 
             var sAutoWh = Create<EnumOptionUI>(OptionType.Enum);

@@ -167,9 +167,9 @@ public class GenericSelectionTooltip : MonoBehaviour
 		selectedCategory = null;
 		foreach (CategoryViewModel currentCategory in currentCategories)
 		{
-			bool flag = currentCategory == categoryToSelect;
-			currentCategory.isSelected = flag;
-			if (flag)
+			bool selected = currentCategory == categoryToSelect;
+			currentCategory.isSelected = selected;
+			if (selected)
 			{
 				selectedCategory = currentCategory;
 			}

@@ -137,12 +137,12 @@ namespace ProjectAutomata
 				int count = heightmaps.Count;
 				heightmaps.Clear();
 				heightmaps.Add(null);
-				string text = TextureMapImporter.heightmapsPath;
-				if (Directory.Exists(text))
+				string heightmapsPath = TextureMapImporter.heightmapsPath;
+				if (Directory.Exists(heightmapsPath))
 				{
 					// Files whose path contains "Resources" are resource maps paired with a
 					// heightmap, so they are not listed as choices.
-					heightmaps.AddRange((from f in Directory.GetFiles(text).Where((string f) => f.EndsWith(".jpg") || f.EndsWith(".png")).Where((string f) => !f.Contains("Resources"))
+					heightmaps.AddRange((from f in Directory.GetFiles(heightmapsPath).Where((string f) => f.EndsWith(".jpg") || f.EndsWith(".png")).Where((string f) => !f.Contains("Resources"))
 						select System.IO.Path.GetFileNameWithoutExtension(f) into h
 						select h).Distinct().OrderBy((string h) => h));
 				}
@@ -214,10 +214,10 @@ namespace ProjectAutomata
 
 		private void LoadHeightmapTexture(Task<byte[][]> obj)
 		{
-			byte[] array = obj.Result.FirstOrDefault((byte[] d) => d != null);
-			if (array != null)
+			byte[] imageBytes = obj.Result.FirstOrDefault((byte[] d) => d != null);
+			if (imageBytes != null)
 			{
-				selectedHeightmapTexture.LoadImage(array);
+				selectedHeightmapTexture.LoadImage(imageBytes);
 				idealMapSize = null;
 				// Picks the first size not wider than the image, e.g. values 1024, 512 and a 600
 				// px image give 512.
@@ -249,10 +249,10 @@ namespace ProjectAutomata
 
 		private Texture2D LoadResourceMap(Task<byte[][]> obj)
 		{
-			byte[] array = obj.Result.FirstOrDefault((byte[] d) => d != null);
-			if (array != null)
+			byte[] imageBytes = obj.Result.FirstOrDefault((byte[] d) => d != null);
+			if (imageBytes != null)
 			{
-				selectedResourcesTexture.LoadImage(array);
+				selectedResourcesTexture.LoadImage(imageBytes);
 				selectedResourcesTexture.Apply();
 				for (int i = 0; i < selectedResourcesTexture.width; i++)
 				{
