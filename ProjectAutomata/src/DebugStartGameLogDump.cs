@@ -34,27 +34,27 @@ namespace ProjectAutomata
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			stringBuilder.AppendLine("------- Start " + name + " --------");
-			BindingFlags bindingAttr = BindingFlags.CreateInstance | BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public;
-			foreach (FieldInfo fieldInfo in obj.GetType().GetFields(bindingAttr))
+			BindingFlags bindingFlags = BindingFlags.CreateInstance | BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public;
+			foreach (FieldInfo fieldInfo in obj.GetType().GetFields(bindingFlags))
 			{
 				object value = fieldInfo.GetValue(obj);
 				UnityEngine.Object unityObject = value as UnityEngine.Object;
-				string text;
+				string valueText;
 				// The cast to object skips Unity's overloaded null check, so a destroyed Unity
 				// object still takes this branch and logs its name.
 				if ((object)unityObject != null)
 				{
-					text = unityObject.name;
+					valueText = unityObject.name;
 				}
 				else if (value != null)
 				{
-					text = value.ToString();
+					valueText = value.ToString();
 				}
 				else
 				{
-					text = null;
+					valueText = null;
 				}
-				stringBuilder.AppendLine(fieldInfo.Name + " : " + text);
+				stringBuilder.AppendLine(fieldInfo.Name + " : " + valueText);
 			}
 			stringBuilder.AppendLine("------- End " + name + " --------");
 			Debug.Log(stringBuilder);

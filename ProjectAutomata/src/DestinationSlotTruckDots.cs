@@ -67,11 +67,11 @@ namespace ProjectAutomata
 				}
 				if (requestList != null)
 				{
-					foreach (TransportRequestHandle item in requestList)
+					foreach (TransportRequestHandle request in requestList)
 					{
-						if (item.status == TransportRequestStatus.STARTED && !(item.product != dispatchViewModel.product))
+						if (request.status == TransportRequestStatus.STARTED && !(request.product != dispatchViewModel.product))
 						{
-							VehicleDispatchTicketHandle ticket = targetTransportManager.GetDispatchTicketHandleForRequest(item);
+							VehicleDispatchTicketHandle ticket = targetTransportManager.GetDispatchTicketHandleForRequest(request);
 							AddDotsForTicket(ticket, reversedColor);
 						}
 					}

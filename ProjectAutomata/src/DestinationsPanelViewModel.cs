@@ -197,20 +197,20 @@ namespace ProjectAutomata
 		}
 		private void ToggleHighlightBuildingsToSnapTo(bool value)
 		{
-			foreach (Building item in _buildingsToSnapTo)
+			foreach (Building buildingToSnapTo in _buildingsToSnapTo)
 			{
-				if (!(item == null) && !(item.outline == null))
+				if (!(buildingToSnapTo == null) && !(buildingToSnapTo.outline == null))
 				{
 					if (value)
 					{
-						item.outline.SetObjectHighlightStrength(_selectionModeBuildingsHighlightStrength);
+						buildingToSnapTo.outline.SetObjectHighlightStrength(_selectionModeBuildingsHighlightStrength);
 					}
 					else
 					{
-						item.outline.SetObjectHighlightColorToDefault();
-						item.outline.SetObjectHighlightStrength(1);
+						buildingToSnapTo.outline.SetObjectHighlightColorToDefault();
+						buildingToSnapTo.outline.SetObjectHighlightStrength(1);
 					}
-					item.outline.ToggleHighlight(value);
+					buildingToSnapTo.outline.ToggleHighlight(value);
 				}
 			}
 		}
