@@ -19,7 +19,7 @@ namespace ProjectAutomata
         /// </summary>
         public static ContextBasedUI Open(ContextBasedUI prefab, GameObject context)
         {
-            GameObject go = (GameObject)Instantiate(prefab.gameObject);
+            GameObject go = Instantiate(prefab.gameObject);
             go.transform.SetParent(ManagerBehaviour<WindowManager>.instance.canvas.transform, false);
 
             var ui = go.GetComponent<ContextBasedUI>();

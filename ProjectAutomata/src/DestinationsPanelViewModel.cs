@@ -69,7 +69,7 @@ namespace ProjectAutomata
 					}
 					else
 					{
-						warehouseDispatchViewModel.distance = Mathf.RoundToInt((float)Tile.Distance(client.building.transform.position, predictedRecurringTransport.warehouse.transform.position));
+						warehouseDispatchViewModel.distance = Mathf.RoundToInt(Tile.Distance(client.building.transform.position, predictedRecurringTransport.warehouse.transform.position));
 						warehouseDispatchViewModel.dispatchCost = 0f;
 					}
 					_visibleAutoWhDispatches.Add(warehouseDispatchViewModel);
@@ -352,10 +352,10 @@ namespace ProjectAutomata
 			_autoWhDispatches.Add(new WarehouseDispatchViewModel());
 			_autoWhDispatches.Add(new WarehouseDispatchViewModel());
 			_autoWhDispatches.Add(new WarehouseDispatchViewModel());
-			List<BuildingSelectionCategoryGroup> list = new List<BuildingSelectionCategoryGroup>();
-			GameData.instance.GetAssets(list);
-			list.RemoveAll((BuildingSelectionCategoryGroup group) => !group.isManualDestinationGroup);
-			destinationSelectionUi.SetModels(list);
+			List<BuildingSelectionCategoryGroup> destinationGroups = new List<BuildingSelectionCategoryGroup>();
+			GameData.instance.GetAssets(destinationGroups);
+			destinationGroups.RemoveAll((BuildingSelectionCategoryGroup group) => !group.isManualDestinationGroup);
+			destinationSelectionUi.SetModels(destinationGroups);
 			warehouseSelectionUI.SetModels(new List<BuildingSelectionCategoryGroup> { warehousesGroup });
 			// Warehouse choices are limited to warehouses in the client's range.
 			warehouseSelectionUI.customFilters.Add((Building building) => building.GetComponent<Warehouse>() && client.warehousesInRange.Contains(building.GetComponent<Warehouse>()));

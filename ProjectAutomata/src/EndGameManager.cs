@@ -42,7 +42,7 @@ namespace ProjectAutomata
 			// headquarters assets.
 			return 0f 
 			       + (float)ManagerBehaviour<MoneyManager>.instance.GetBalance(Player.activeActor.Get<IMoneyAgent>()) 
-			       + ((Component)Player.humanPlayer.hq).GetComponent<Headquarters>().totalAssets;
+			       + Player.humanPlayer.hq.GetComponent<Headquarters>().totalAssets;
 		}
 
 		public int GetFinalScore()

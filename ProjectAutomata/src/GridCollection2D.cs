@@ -85,7 +85,7 @@ namespace ProjectAutomata
 					if (x < 0 || x >= bucketCount || y < 0 || y >= bucketCount)
 						continue;	// Out of bounds.
 
-					int index = x + y * (int)bucketCount;
+					int index = x + y * bucketCount;
 					buckets.Add(index);
 				}
 			}
