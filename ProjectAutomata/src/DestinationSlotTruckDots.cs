@@ -41,8 +41,7 @@ namespace ProjectAutomata
 				}
 				foreach (TransportRequestHandle activeRequest in destinationSlot.activeRequests)
 				{
-					VehicleDispatchTicketHandle dispatchTicketHandleForRequest = buildingTransportManager.GetDispatchTicketHandleForRequest(activeRequest);
-					AddDotsForTicket(dispatchTicketHandleForRequest);
+					AddDotsForTicket(buildingTransportManager.GetDispatchTicketHandleForRequest(activeRequest));
 				}
 			}
 			else

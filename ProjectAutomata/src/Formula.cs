@@ -41,8 +41,7 @@ namespace ProjectAutomata
         /// </summary>
         public double EvaluateWithArguments(IDictionary<string, double> arguments)
         {
-            var result = _evaluateFunction(arguments);
-            return result;
+            return _evaluateFunction(arguments);
         }
 
         /// <summary>
