@@ -49,7 +49,7 @@ namespace ProjectAutomata
 		{
 			// The third argument is elapsed days divided by 30 with integer division, so 95 days
 			// gives 3.
-			var endGameParams = new EndGameScoreFormulaArguments(GetFinalScoreTotalAssets(), ManagerBehaviour<GameParametersManager>.instance.difficulty.scoreModifier, ManagerBehaviour<TimeManager>.instance.today.CountDays() / 30);
+			var endGameParams = new EndGameScoreFormulaArguments(GetFinalScoreTotalAssets(), ManagerBehaviour<GameParametersManager>.instance.difficulty.scoreModifier, ManagerBehaviour<TimeManager>.instance.today.CountDays() / GameDate.DAYS_IN_A_MONTH);
 			return Mathf.RoundToInt((float)scoreFormula.Evaluate(endGameParams));
 		}
 
