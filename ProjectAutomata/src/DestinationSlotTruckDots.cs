@@ -41,8 +41,7 @@ namespace ProjectAutomata
 				}
 				foreach (TransportRequestHandle activeRequest in destinationSlot.activeRequests)
 				{
-					VehicleDispatchTicketHandle dispatchTicketHandleForRequest = buildingTransportManager.GetDispatchTicketHandleForRequest(activeRequest);
-					AddDotsForTicket(dispatchTicketHandleForRequest);
+					AddDotsForTicket(buildingTransportManager.GetDispatchTicketHandleForRequest(activeRequest));
 				}
 			}
 			else
@@ -67,11 +66,11 @@ namespace ProjectAutomata
 				}
 				if (requestList != null)
 				{
-					foreach (TransportRequestHandle item in requestList)
+					foreach (TransportRequestHandle request in requestList)
 					{
-						if (item.status == TransportRequestStatus.STARTED && !(item.product != dispatchViewModel.product))
+						if (request.status == TransportRequestStatus.STARTED && !(request.product != dispatchViewModel.product))
 						{
-							VehicleDispatchTicketHandle ticket = targetTransportManager.GetDispatchTicketHandleForRequest(item);
+							VehicleDispatchTicketHandle ticket = targetTransportManager.GetDispatchTicketHandleForRequest(request);
 							AddDotsForTicket(ticket, reversedColor);
 						}
 					}

@@ -69,7 +69,7 @@ namespace ProjectAutomata
 					}
 					else
 					{
-						warehouseDispatchViewModel.distance = Mathf.RoundToInt((float)Tile.Distance(client.building.transform.position, predictedRecurringTransport.warehouse.transform.position));
+						warehouseDispatchViewModel.distance = Mathf.RoundToInt(Tile.Distance(client.building.transform.position, predictedRecurringTransport.warehouse.transform.position));
 						warehouseDispatchViewModel.dispatchCost = 0f;
 					}
 					_visibleAutoWhDispatches.Add(warehouseDispatchViewModel);
@@ -197,20 +197,20 @@ namespace ProjectAutomata
 		}
 		private void ToggleHighlightBuildingsToSnapTo(bool value)
 		{
-			foreach (Building item in _buildingsToSnapTo)
+			foreach (Building buildingToSnapTo in _buildingsToSnapTo)
 			{
-				if (!(item == null) && !(item.outline == null))
+				if (!(buildingToSnapTo == null) && !(buildingToSnapTo.outline == null))
 				{
 					if (value)
 					{
-						item.outline.SetObjectHighlightStrength(_selectionModeBuildingsHighlightStrength);
+						buildingToSnapTo.outline.SetObjectHighlightStrength(_selectionModeBuildingsHighlightStrength);
 					}
 					else
 					{
-						item.outline.SetObjectHighlightColorToDefault();
-						item.outline.SetObjectHighlightStrength(1);
+						buildingToSnapTo.outline.SetObjectHighlightColorToDefault();
+						buildingToSnapTo.outline.SetObjectHighlightStrength(1);
 					}
-					item.outline.ToggleHighlight(value);
+					buildingToSnapTo.outline.ToggleHighlight(value);
 				}
 			}
 		}
@@ -352,10 +352,10 @@ namespace ProjectAutomata
 			_autoWhDispatches.Add(new WarehouseDispatchViewModel());
 			_autoWhDispatches.Add(new WarehouseDispatchViewModel());
 			_autoWhDispatches.Add(new WarehouseDispatchViewModel());
-			List<BuildingSelectionCategoryGroup> list = new List<BuildingSelectionCategoryGroup>();
-			GameData.instance.GetAssets(list);
-			list.RemoveAll((BuildingSelectionCategoryGroup group) => !group.isManualDestinationGroup);
-			destinationSelectionUi.SetModels(list);
+			List<BuildingSelectionCategoryGroup> destinationGroups = new List<BuildingSelectionCategoryGroup>();
+			GameData.instance.GetAssets(destinationGroups);
+			destinationGroups.RemoveAll((BuildingSelectionCategoryGroup group) => !group.isManualDestinationGroup);
+			destinationSelectionUi.SetModels(destinationGroups);
 			warehouseSelectionUI.SetModels(new List<BuildingSelectionCategoryGroup> { warehousesGroup });
 			// Warehouse choices are limited to warehouses in the client's range.
 			warehouseSelectionUI.customFilters.Add((Building building) => building.GetComponent<Warehouse>() && client.warehousesInRange.Contains(building.GetComponent<Warehouse>()));

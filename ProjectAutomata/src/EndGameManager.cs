@@ -42,14 +42,14 @@ namespace ProjectAutomata
 			// headquarters assets.
 			return 0f 
 			       + (float)ManagerBehaviour<MoneyManager>.instance.GetBalance(Player.activeActor.Get<IMoneyAgent>()) 
-			       + ((Component)Player.humanPlayer.hq).GetComponent<Headquarters>().totalAssets;
+			       + Player.humanPlayer.hq.GetComponent<Headquarters>().totalAssets;
 		}
 
 		public int GetFinalScore()
 		{
 			// The third argument is elapsed days divided by 30 with integer division, so 95 days
 			// gives 3.
-			var endGameParams = new EndGameScoreFormulaArguments(GetFinalScoreTotalAssets(), ManagerBehaviour<GameParametersManager>.instance.difficulty.scoreModifier, ManagerBehaviour<TimeManager>.instance.today.CountDays() / 30);
+			var endGameParams = new EndGameScoreFormulaArguments(GetFinalScoreTotalAssets(), ManagerBehaviour<GameParametersManager>.instance.difficulty.scoreModifier, ManagerBehaviour<TimeManager>.instance.today.CountDays() / GameDate.DAYS_IN_A_MONTH);
 			return Mathf.RoundToInt((float)scoreFormula.Evaluate(endGameParams));
 		}
 
