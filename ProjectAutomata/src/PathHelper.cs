@@ -69,13 +69,13 @@ namespace ProjectAutomata
 			}
 			for (int i = 0; i < path.Count - 1; i++)
 			{
-				Vector3 vector = path[i];
+				Vector3 current = path[i];
 				Vector3 p = path[i + 1];
-				int pIndex = Tile.GetIndex(vector);
-				int pIndex2 = Tile.GetIndex(p);
-				if (pIndex != pIndex2 && tunnelBridgeModule.HasTunnelEntrance(pIndex) && tunnelBridgeModule.HasTunnelEntrance(pIndex2))
+				int currentIndex = Tile.GetIndex(current);
+				int nextIndex = Tile.GetIndex(p);
+				if (currentIndex != nextIndex && tunnelBridgeModule.HasTunnelEntrance(currentIndex) && tunnelBridgeModule.HasTunnelEntrance(nextIndex))
 				{
-					path.Insert(i + 1, Vector3.Lerp(vector, p, 0.5f) + Vector3.up * yOffset);
+					path.Insert(i + 1, Vector3.Lerp(current, p, 0.5f) + Vector3.up * yOffset);
 					i++;
 				}
 			}
@@ -109,11 +109,11 @@ namespace ProjectAutomata
 			{
 				for (int l = 0; l < pFrom.Count - 1; l += 2)
 				{
-					Vector3 vector = pFrom[l];
-					Vector3 vector2 = pFrom[l + 1];
-					pTo.Add(vector);
-					pTo.Add(Vector3.Lerp(vector, vector2, 0.5f));
-					pTo.Add(vector2);
+					Vector3 start = pFrom[l];
+					Vector3 end = pFrom[l + 1];
+					pTo.Add(start);
+					pTo.Add(Vector3.Lerp(start, end, 0.5f));
+					pTo.Add(end);
 				}
 				// Swap the two pooled buffers so the next pass reads what this one wrote, without
 				// allocating.
@@ -149,17 +149,16 @@ namespace ProjectAutomata
 			preAlloc.Add(path[0]);
 			// First segment direction is left unnormalized; Vector3.Angle does not depend on
 			// length.
-			Vector3 vector = path[1] - path[0];
+			Vector3 heading = path[1] - path[0];
 			for (int j = 1; j < path.Count - 1; j++)
 			{
 				Vector3 item = path[j];
 				Vector3 normalized = (path[j + 1] - item).normalized;
-				bool flag = Mathf.Abs(Vector3.Angle(vector, normalized)) > angleThreshold;
-				if (flag)
+				if (Mathf.Abs(Vector3.Angle(heading, normalized)) > angleThreshold)
 				{
 					preAlloc.Add(item);
 				}
-				vector = normalized;
+				heading = normalized;
 			}
 			preAlloc.Add(path[path.Count - 1]);
 			return preAlloc;
@@ -172,24 +171,24 @@ namespace ProjectAutomata
 		public static List<int> Rasterize(List<Vector3> positions, List<int> preAlloc = null, int startIndex = 0)
 		{
 			ListPool<int>.GetIfNull(ref preAlloc);
-			int num = positions.Count - startIndex;
-			int num2 = 0;
-			if (num > 0)
+			int positionCount = positions.Count - startIndex;
+			int tile = 0;
+			if (positionCount > 0)
 			{
-				if (num == 1)
+				if (positionCount == 1)
 				{
 					preAlloc.Add(Tile.GetIndex(positions[startIndex]));
 				}
 				else
 				{
 					HashSet<int> hashSet = HashSetPool<int>.Get();
-					int num3 = positions.Count - 1;
-					for (int i = startIndex; i < num3; i++)
+					int lastIndex = positions.Count - 1;
+					for (int i = startIndex; i < lastIndex; i++)
 					{
-						Vector3 vector = positions[i];
-						Vector3 vector2 = positions[i + 1];
-						int index = Tile.GetIndex(vector);
-						float magnitude = (vector - vector2).magnitude;
+						Vector3 start = positions[i];
+						Vector3 end = positions[i + 1];
+						int index = Tile.GetIndex(start);
+						float magnitude = (start - end).magnitude;
 						if (!hashSet.Contains(index))
 						{
 							preAlloc.Add(index);
@@ -197,21 +196,21 @@ namespace ProjectAutomata
 						}
 						// Samples step back from the far end in 1-unit steps. Example: a 3.5 long
 						// segment samples at t = 2.5/3.5, 1.5/3.5, 0.5/3.5.
-						for (float num4 = magnitude - 1f; num4 > 0f; num4 -= 1f)
+						for (float distance = magnitude - 1f; distance > 0f; distance -= 1f)
 						{
-							num2 = Tile.GetIndex(Vector3.Lerp(vector2, vector, num4 / magnitude));
-							if (!hashSet.Contains(num2))
+							tile = Tile.GetIndex(Vector3.Lerp(end, start, distance / magnitude));
+							if (!hashSet.Contains(tile))
 							{
-								hashSet.Add(num2);
-								preAlloc.Add(num2);
+								hashSet.Add(tile);
+								preAlloc.Add(tile);
 							}
 						}
 					}
 					// The last position is never a segment start, so its tile is added here.
-					num2 = Tile.GetIndex(positions[positions.Count - 1]);
-					if (!hashSet.Contains(num2))
+					tile = Tile.GetIndex(positions[positions.Count - 1]);
+					if (!hashSet.Contains(tile))
 					{
-						preAlloc.Add(num2);
+						preAlloc.Add(tile);
 					}
 					HashSetPool<int>.Return(hashSet);
 				}
@@ -227,12 +226,12 @@ namespace ProjectAutomata
 		{
 			ListPool<int>.GetIfNull(ref preAlloc);
 			byte directionNonAdjacent = Tile.GetDirectionNonAdjacent(t1, t2);
-			int num = (!includeExits) ? Tile.Move(t1, directionNonAdjacent) : t1;
+			int tile = (!includeExits) ? Tile.Move(t1, directionNonAdjacent) : t1;
 			// Stops on an invalid tile so a misaligned pair cannot walk off the map forever.
-			while (Tile.IsValid(num) && num != t2)
+			while (Tile.IsValid(tile) && tile != t2)
 			{
-				preAlloc.Add(num);
-				num = Tile.Move(num, directionNonAdjacent);
+				preAlloc.Add(tile);
+				tile = Tile.Move(tile, directionNonAdjacent);
 			}
 			if (includeExits)
 			{
@@ -246,12 +245,12 @@ namespace ProjectAutomata
 			DictionaryPool<int, int>.GetIfNull(ref preAlloc);
 			for (int i = 0; i < path.Count - 1; i++)
 			{
-				int num = path[i];
-				int num2 = path[i + 1];
-				if (!Tile.IsAdjacent(num, num2))
+				int start = path[i];
+				int end = path[i + 1];
+				if (!Tile.IsAdjacent(start, end))
 				{
 					// Dictionary.Add throws if the same start tile opens two gaps in one path.
-					preAlloc.Add(num, num2);
+					preAlloc.Add(start, end);
 				}
 			}
 			return preAlloc;
@@ -270,28 +269,28 @@ namespace ProjectAutomata
 				preAlloc.Add(path[0]);
 				return preAlloc;
 			}
-			bool flag = tbModule != null;
+			bool hasModule = tbModule != null;
 			for (int i = 0; i < path.Count - 1; i++)
 			{
 				int item = path[i];
-				int num = path[i + 1];
+				int next = path[i + 1];
 				preAlloc.Add(item);
-				if (Tile.IsAdjacent(item, num))
+				if (Tile.IsAdjacent(item, next))
 				{
 					continue;
 				}
 				// Gaps starting at a bridge or tunnel entrance are left open when that kind is not
 				// to be filled.
-				if (flag && ((!fillBridges && tbModule.HasBridgeEntrance(item)) || (!fillTunnels && tbModule.HasTunnelEntrance(item))))
+				if (hasModule && ((!fillBridges && tbModule.HasBridgeEntrance(item)) || (!fillTunnels && tbModule.HasTunnelEntrance(item))))
 				{
 					continue;
 				}
-				byte directionNonAdjacent = Tile.GetDirectionNonAdjacent(item, num);
-				int num2 = item + Tile.dir8[directionNonAdjacent];
-				while (num2 != num && Tile.IsValid(num2))
+				byte directionNonAdjacent = Tile.GetDirectionNonAdjacent(item, next);
+				int tile = item + Tile.dir8[directionNonAdjacent];
+				while (tile != next && Tile.IsValid(tile))
 				{
-					preAlloc.Add(num2);
-					num2 += Tile.dir8[directionNonAdjacent];
+					preAlloc.Add(tile);
+					tile += Tile.dir8[directionNonAdjacent];
 				}
 			}
 			preAlloc.Add(path[path.Count - 1]);
@@ -313,23 +312,23 @@ namespace ProjectAutomata
 			preAlloc.Add(path[0]);
 			for (int i = 1; i < path.Count - 1; i++)
 			{
-				int pTile = path[i - 1];
-				int pTile2 = path[i];
-				int pTile3 = path[i + 1];
-				byte direction = Tile.GetDirection(pTile, pTile2);
-				byte direction2 = Tile.GetDirection(pTile2, pTile3);
-				if (direction == direction2)
+				int previous = path[i - 1];
+				int middle = path[i];
+				int next = path[i + 1];
+				byte toMiddle = Tile.GetDirection(previous, middle);
+				byte fromMiddle = Tile.GetDirection(middle, next);
+				if (toMiddle == fromMiddle)
 				{
 					continue;
 				}
 				// Avoid duplicating the previous turn's end tile when two turns are back to back.
-				if (preAlloc[preAlloc.Count - 1] != pTile)
+				if (preAlloc[preAlloc.Count - 1] != previous)
 				{
-					preAlloc.Add(pTile);
+					preAlloc.Add(previous);
 				}
-				preAlloc.Add(pTile2);
-				preAlloc.Add(pTile3);
-				// pTile3 was already added, so skip it as the next middle tile.
+				preAlloc.Add(middle);
+				preAlloc.Add(next);
+				// next was already added, so skip it as the next middle tile.
 				i++;
 			}
 			if (preAlloc[preAlloc.Count - 1] != path[path.Count - 1])
@@ -348,51 +347,51 @@ namespace ProjectAutomata
 			List<Vector3> list = ListPool<Vector3>.Get();
 			for (int i = 1; i < waypoints.Count - 1; i++)
 			{
-				Vector3 vector = waypoints[i - 1];
-				Vector3 vector2 = waypoints[i];
-				Vector3 vector3 = waypoints[i + 1];
-				Vector3 v = vector2 - vector;
-				Vector3 v2 = vector3 - vector2;
-				Vector3 v3 = v;
-				Vector3 v4 = v2;
-				v3.y = 0f;
-				v4.y = 0f;
-				v3.Normalize();
-				v4.Normalize();
-				float magnitude = v.magnitude;
-				float magnitude2 = v2.magnitude;
+				Vector3 previous = waypoints[i - 1];
+				Vector3 corner = waypoints[i];
+				Vector3 next = waypoints[i + 1];
+				Vector3 inDir = corner - previous;
+				Vector3 outDir = next - corner;
+				Vector3 flatIn = inDir;
+				Vector3 flatOut = outDir;
+				flatIn.y = 0f;
+				flatOut.y = 0f;
+				flatIn.Normalize();
+				flatOut.Normalize();
+				float inLength = inDir.magnitude;
+				float outLength = outDir.magnitude;
 				// Full 3D directions include slope, so a change of gradient alone also counts as a
 				// corner.
-				v /= magnitude;
-				v2 /= magnitude2;
-				float sqrMagnitude = (v - v2).sqrMagnitude;
-				float sqrMagnitude2 = (v3 - v4).sqrMagnitude;
+				inDir /= inLength;
+				outDir /= outLength;
+				float turn = (inDir - outDir).sqrMagnitude;
+				float flatTurn = (flatIn - flatOut).sqrMagnitude;
 				// Under 0.01 squared difference the direction is treated as unchanged and no turn
 				// points are added.
-				if (!(sqrMagnitude > 0.01f))
+				if (!(turn > 0.01f))
 				{
 					continue;
 				}
 				if (normalizedCornerTurnDistance)
 				{
-					list.Add(Vector3.Lerp(vector, vector2, 1f - cornerTurnDistance));
-					list.Add(vector2);
-					list.Add(Vector3.Lerp(vector2, vector3, cornerTurnDistance));
+					list.Add(Vector3.Lerp(previous, corner, 1f - cornerTurnDistance));
+					list.Add(corner);
+					list.Add(Vector3.Lerp(corner, next, cornerTurnDistance));
 				}
 				else
 				{
-					list.Add(Vector3.Lerp(vector, vector2, (magnitude - cornerTurnDistance) / magnitude));
-					list.Add(vector2);
-					list.Add(Vector3.Lerp(vector2, vector3, 1f - (magnitude2 - cornerTurnDistance) / magnitude2));
+					list.Add(Vector3.Lerp(previous, corner, (inLength - cornerTurnDistance) / inLength));
+					list.Add(corner);
+					list.Add(Vector3.Lerp(corner, next, 1f - (outLength - cornerTurnDistance) / outLength));
 				}
 				// Only corners that also turn in the horizontal plane are curved; pure slope
 				// changes keep the three sharp points.
-				if (sqrMagnitude2 > 0.01f && smoothness > 0f)
+				if (flatTurn > 0.01f && smoothness > 0f)
 				{
-					List<Vector3> list2 = ListPool<Vector3>.Get();
-					MakeSmoothCurve(list, 3f, list2);
+					List<Vector3> curve = ListPool<Vector3>.Get();
+					MakeSmoothCurve(list, 3f, curve);
 					ListPool<Vector3>.Return(list);
-					list = list2;
+					list = curve;
 				}
 				waypoints.RemoveAt(i);
 				waypoints.InsertRange(i, list);
@@ -424,16 +423,16 @@ namespace ProjectAutomata
 		public static void MergeClumps(List<Vector3> waypoints, List<Quaternion> waypointOrientations = null, float threshold = 0.01f, float yWeight = 1f)
 		{
 			List<int> list = ListPool<int>.Get();
-			bool flag = true;
-			bool flag2 = waypointOrientations != null;
-			while (flag)
+			bool removedAny = true;
+			bool hasOrientations = waypointOrientations != null;
+			while (removedAny)
 			{
 				for (int i = 0; i < waypoints.Count - 1; i++)
 				{
-					Vector3 b = waypoints[i + 1];
-					Vector3 vector = waypoints[i] - b;
-					vector.y *= yWeight;
-					if (vector.magnitude < threshold)
+					Vector3 next = waypoints[i + 1];
+					Vector3 delta = waypoints[i] - next;
+					delta.y *= yWeight;
+					if (delta.magnitude < threshold)
 					{
 						list.Add(i);
 					}
@@ -443,12 +442,12 @@ namespace ProjectAutomata
 					// Indices were recorded ascending, so each earlier removal shifts later ones
 					// down by one.
 					waypoints.RemoveAt(list[j] - j);
-					if (flag2)
+					if (hasOrientations)
 					{
 						waypointOrientations.RemoveAt(list[j] - j);
 					}
 				}
-				flag = (list.Count > 0);
+				removedAny = (list.Count > 0);
 				list.Clear();
 			}
 			ListPool<int>.Return(list);
@@ -464,22 +463,22 @@ namespace ProjectAutomata
 			{
 				preAlloc = ListPool<Vector3>.Get();
 			}
-			int num = 0;
-			int num2 = 0;
+			int pointCount = 0;
+			int lastSample = 0;
 			if (smoothness < 1f)
 			{
 				smoothness = 1f;
 			}
-			num = sourcePath.Count;
-			num2 = num * Mathf.RoundToInt(smoothness) - 1;
-			for (int i = 0; i < num2 + 1; i++)
+			pointCount = sourcePath.Count;
+			lastSample = pointCount * Mathf.RoundToInt(smoothness) - 1;
+			for (int i = 0; i < lastSample + 1; i++)
 			{
-				float t = Mathf.InverseLerp(0f, num2, i);
+				float t = Mathf.InverseLerp(0f, lastSample, i);
 				// Copy per sample because the reduction overwrites the working list.
 				List<Vector3> list = new List<Vector3>(sourcePath);
-				for (int num3 = num - 1; num3 > 0; num3--)
+				for (int level = pointCount - 1; level > 0; level--)
 				{
-					for (int j = 0; j < num3; j++)
+					for (int j = 0; j < level; j++)
 					{
 						list[j] = (1f - t) * list[j] + t * list[j + 1];
 					}
@@ -506,9 +505,9 @@ namespace ProjectAutomata
 		/// </summary>
 		public static void MakePath(int minX, int minY, int maxX, int maxY, ICollection<int> path, MakePathOptions options = MakePathOptions.INCLUDE_CORNERS)
 		{
-			int num = minX + ((options != MakePathOptions.INCLUDE_CORNERS) ? 1 : 0);
-			int num2 = maxX - ((options != MakePathOptions.INCLUDE_CORNERS) ? 1 : 0);
-			for (int i = num; i <= num2; i++)
+			int startX = minX + ((options != MakePathOptions.INCLUDE_CORNERS) ? 1 : 0);
+			int endX = maxX - ((options != MakePathOptions.INCLUDE_CORNERS) ? 1 : 0);
+			for (int i = startX; i <= endX; i++)
 			{
 				path.Add(Tile.GetIndex(i, minY));
 			}
@@ -516,13 +515,13 @@ namespace ProjectAutomata
 			{
 				path.Add(Tile.GetIndex(maxX, j));
 			}
-			for (int num3 = num2; num3 >= num; num3--)
+			for (int x = endX; x >= startX; x--)
 			{
-				path.Add(Tile.GetIndex(num3, maxY));
+				path.Add(Tile.GetIndex(x, maxY));
 			}
-			for (int num4 = maxY - 1; num4 > minY; num4--)
+			for (int y = maxY - 1; y > minY; y--)
 			{
-				path.Add(Tile.GetIndex(minX, num4));
+				path.Add(Tile.GetIndex(minX, y));
 			}
 			if (options == MakePathOptions.INCLUDE_CORNERS)
 			{
@@ -547,29 +546,29 @@ namespace ProjectAutomata
 			{
 				if (i < tiles.Count - 1 && !Tile.IsAdjacent(tiles[i], tiles[i + 1]))
 				{
-					float num = World.Pos(tiles[i]).y;
-					bool flag = tunnelBridgeModule.HasTunnelEntrance(tiles[i]);
+					float entranceHeight = World.Pos(tiles[i]).y;
+					bool isTunnel = tunnelBridgeModule.HasTunnelEntrance(tiles[i]);
 					List<int> tilesInbetweenWormhole = GetTilesInbetweenWormhole(tiles[i], tiles[i + 1], true);
 					for (int j = 0; j < tilesInbetweenWormhole.Count; j++)
 					{
-						float num2 = float.PositiveInfinity;
-						if (flag && j != 0 && j != tilesInbetweenWormhole.Count - 1)
+						float heightCap = float.PositiveInfinity;
+						if (isTunnel && j != 0 && j != tilesInbetweenWormhole.Count - 1)
 						{
 							// Distance to the nearer entrance. Example: 7 tiles, depth 2, slope
 							// 0.5 gives caps at 0, 0.5, 1, 1, 1, 0.5, 0 below the start height.
-							int num3 = Mathf.Min(j, tilesInbetweenWormhole.Count - j - 1);
-							num3 = Mathf.Min(num3, tunnelDepth);
-							num2 = num - tunnelSlope * (float)num3;
+							int stepsFromEntrance = Mathf.Min(j, tilesInbetweenWormhole.Count - j - 1);
+							stepsFromEntrance = Mathf.Min(stepsFromEntrance, tunnelDepth);
+							heightCap = entranceHeight - tunnelSlope * stepsFromEntrance;
 						}
 						// Non-water tiles are raised to the entrance height; water tiles keep a
 						// zero offset.
-						float num4 = (!World.Water.IsWater(tilesInbetweenWormhole[j])) ? (num - World.Pos(tilesInbetweenWormhole[j]).y) : 0f;
+						float heightOffset = (!World.Water.IsWater(tilesInbetweenWormhole[j])) ? (entranceHeight - World.Pos(tilesInbetweenWormhole[j]).y) : 0f;
 						preAlloc.Add(new WaypointTileData
 						{
 							index = tilesInbetweenWormhole[j],
 							plane = GetHeightPlane(tilesInbetweenWormhole[j], true, network),
-							offset = Vector3.up * num4,
-							maxHeight = num2,
+							offset = Vector3.up * heightOffset,
+							maxHeight = heightCap,
 							isOneWay = (oneWayModule?.IsOneWayTile(tiles[i]) ?? false)
 						});
 					}
@@ -613,20 +612,20 @@ namespace ProjectAutomata
 		public static List<Vector3> GeneratePositions(List<WaypointTileData> data, List<Vector3> prealloc)
 		{
 			ListPool<Vector3>.GetIfNull(ref prealloc);
-			Vector3 b = Vector3.up * 1000f;
+			Vector3 rayOffset = Vector3.up * 1000f;
 			for (int i = 0; i < data.Count; i++)
 			{
 				WaypointTileData value = data[i];
 				Vector3 v = World.Pos(value.index) + value.offset;
-				Ray ray = new Ray(v + b, Vector3.down);
+				Ray ray = new Ray(v + rayOffset, Vector3.down);
 				float distance = 0f;
 				if (value.plane.Raycast(ray, out distance))
 				{
 					// The vertical offset is applied again after the ray hit, lifting the point
 					// above the plane.
-					Vector3 vector = ray.GetPoint(distance) + value.offset.y * Vector3.up;
-					vector.y = Mathf.Min(vector.y, value.maxHeight);
-					value.position = vector;
+					Vector3 position = ray.GetPoint(distance) + value.offset.y * Vector3.up;
+					position.y = Mathf.Min(position.y, value.maxHeight);
+					value.position = position;
 					prealloc.Add(value.position);
 				}
 				data[i] = value;
@@ -640,49 +639,49 @@ namespace ProjectAutomata
 		/// </summary>
 		public static void ChooseLanes(List<WaypointTileData> data, ConnectivityNetwork network, DriveLaneSide defaultSide, int parkingPathLength = 1)
 		{
-			DriveLaneSide driveLaneSide = defaultSide;
-			DriveLaneSide driveLaneSide2 = defaultSide;
+			DriveLaneSide turnSide = defaultSide;
+			DriveLaneSide previousSide = defaultSide;
 			if (CanChooseBothLanesOnParkingPath(data, parkingPathLength))
 			{
-				driveLaneSide = ChooseParkingLane(data, network, defaultSide);
+				turnSide = ChooseParkingLane(data, network, defaultSide);
 			}
-			for (int num = data.Count - 1; num >= 0; num--)
+			for (int i = data.Count - 1; i >= 0; i--)
 			{
-				WaypointTileData value = data[num];
+				WaypointTileData value = data[i];
 				// The first and last tiles reuse their only neighbour for both directions.
-				byte direction = (num <= 0) ? Tile.GetDirection(data[num + 1].index, data[num].index) : Tile.GetDirection(data[num].index, data[num - 1].index);
-				byte direction2 = (num >= data.Count - 1) ? Tile.GetDirection(data[num].index, data[num - 1].index) : Tile.GetDirection(data[num + 1].index, data[num].index);
-				bool flag = IsIntersection(value.index, network);
-				if (flag && direction2 != direction)
+				byte towardPrevious = (i <= 0) ? Tile.GetDirection(data[i + 1].index, data[i].index) : Tile.GetDirection(data[i].index, data[i - 1].index);
+				byte fromNext = (i >= data.Count - 1) ? Tile.GetDirection(data[i].index, data[i - 1].index) : Tile.GetDirection(data[i + 1].index, data[i].index);
+				bool isIntersection = IsIntersection(value.index, network);
+				if (isIntersection && fromNext != towardPrevious)
 				{
-					Vector3 from = Tile.GetRotation(direction2) * Vector3.forward;
-					Vector3 to = Tile.GetRotation(direction) * Vector3.forward;
-					driveLaneSide = ((!(Vector3.SignedAngle(from, to, Vector3.up) < 0f)) ? DriveLaneSide.RIGHT_HANDED : DriveLaneSide.LEFT_HANDED);
+					Vector3 from = Tile.GetRotation(fromNext) * Vector3.forward;
+					Vector3 to = Tile.GetRotation(towardPrevious) * Vector3.forward;
+					turnSide = ((!(Vector3.SignedAngle(from, to, Vector3.up) < 0f)) ? DriveLaneSide.RIGHT_HANDED : DriveLaneSide.LEFT_HANDED);
 				}
 				DriveLaneSide pLastSide = defaultSide;
-				if (num <= 0 || (data[num - 1].isOneWay && !IsIntersection(data[num - 1].index, network)))
+				if (i <= 0 || (data[i - 1].isOneWay && !IsIntersection(data[i - 1].index, network)))
 				{
-					pLastSide = driveLaneSide;
+					pLastSide = turnSide;
 				}
-				bool flag2 = value.isOneWay || (flag && ((num > 0 && data[num - 1].isOneWay) || (num < data.Count - 1 && data[num + 1].isOneWay)));
+				bool isOneWayStretch = value.isOneWay || (isIntersection && ((i > 0 && data[i - 1].isOneWay) || (i < data.Count - 1 && data[i + 1].isOneWay)));
 				// Intersections use the side carried from the previous tile; one-way tiles use the
 				// turn-derived side; all others use the default.
-				DriveLaneSide driveLaneSide3 = flag ? pLastSide : ((!flag2) ? defaultSide : driveLaneSide);
-				if (driveLaneSide3 == DriveLaneSide.RIGHT_HANDED)
+				DriveLaneSide side = isIntersection ? pLastSide : ((!isOneWayStretch) ? defaultSide : turnSide);
+				if (side == DriveLaneSide.RIGHT_HANDED)
 				{
-					direction = Tile.InvertDirection(direction);
+					towardPrevious = Tile.InvertDirection(towardPrevious);
 				}
 				else
 				{
-					direction2 = Tile.InvertDirection(direction2);
+					fromNext = Tile.InvertDirection(fromNext);
 				}
-				value.offset += deltaLanes[Mathf.Clamp((direction << 2) + direction2, 0, deltaLanes.Length - 1)];
-				if (flag && pLastSide != driveLaneSide2)
+				value.offset += deltaLanes[Mathf.Clamp((towardPrevious << 2) + fromNext, 0, deltaLanes.Length - 1)];
+				if (isIntersection && pLastSide != previousSide)
 				{
-					value.offset -= 2f * deltaLanes[Mathf.Clamp((direction2 << 2) + direction2, 0, deltaLanes.Length - 1)];
+					value.offset -= 2f * deltaLanes[Mathf.Clamp((fromNext << 2) + fromNext, 0, deltaLanes.Length - 1)];
 				}
-				data[num] = value;
-				driveLaneSide2 = driveLaneSide3;
+				data[i] = value;
+				previousSide = side;
 			}
 		}
 
@@ -710,9 +709,9 @@ namespace ProjectAutomata
 		{
 			// Checks the last parkingPathLength + 1 tiles; a parkingPathLength not below
 			// data.Count makes the index negative.
-			for (int num = data.Count - 1; num >= data.Count - 1 - parkingPathLength; num--)
+			for (int i = data.Count - 1; i >= data.Count - 1 - parkingPathLength; i--)
 			{
-				if (!data[num].isOneWay)
+				if (!data[i].isOneWay)
 				{
 					return false;
 				}
@@ -727,19 +726,19 @@ namespace ProjectAutomata
 		private static DriveLaneSide ChooseParkingLane(List<WaypointTileData> data, ConnectivityNetwork network, DriveLaneSide defaultSide)
 		{
 			DriveLaneSide result = defaultSide;
-			for (int num = data.Count - 1; num >= 0; num--)
+			for (int i = data.Count - 1; i >= 0; i--)
 			{
-				WaypointTileData waypointTileData = data[num];
-				if (network.realityLayer.IsIntersection(waypointTileData.index) && num > 0 && num < data.Count - 1)
+				WaypointTileData waypointTileData = data[i];
+				if (network.realityLayer.IsIntersection(waypointTileData.index) && i > 0 && i < data.Count - 1)
 				{
-					int index = data[num + 1].index;
-					int index2 = data[num - 1].index;
-					byte direction = Tile.GetDirection(index, waypointTileData.index);
-					byte direction2 = Tile.GetDirection(waypointTileData.index, index2);
-					if (direction != direction2)
+					int nextTile = data[i + 1].index;
+					int previousTile = data[i - 1].index;
+					byte fromNext = Tile.GetDirection(nextTile, waypointTileData.index);
+					byte towardPrevious = Tile.GetDirection(waypointTileData.index, previousTile);
+					if (fromNext != towardPrevious)
 					{
-						Vector3 from = Tile.GetRotation(direction) * Vector3.forward;
-						Vector3 to = Tile.GetRotation(direction2) * Vector3.forward;
+						Vector3 from = Tile.GetRotation(fromNext) * Vector3.forward;
+						Vector3 to = Tile.GetRotation(towardPrevious) * Vector3.forward;
 						result = ((!(Vector3.SignedAngle(from, to, Vector3.up) < 0f)) ? DriveLaneSide.RIGHT_HANDED : DriveLaneSide.LEFT_HANDED);
 						break;
 					}
