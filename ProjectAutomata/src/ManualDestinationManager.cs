@@ -90,15 +90,15 @@ namespace ProjectAutomata
 			{
 				return;
 			}
-			IProductStorage productStorage = slot.origin.productStorage;
-			IProductStorage productStorage2 = slot.destination.productStorage;
-			if ((bool)slot.origin && productStorage != null && productStorage.TryGetDefaultMaxAcceptedFrom(slot.product, out var count))
+			IProductStorage originStorage = slot.origin.productStorage;
+			IProductStorage destinationStorage = slot.destination.productStorage;
+			if ((bool)slot.origin && originStorage != null && originStorage.TryGetDefaultMaxAcceptedFrom(slot.product, out var count))
 			{
-				productStorage2.SetMaxAccepted(slot.product, count);
+				destinationStorage.SetMaxAccepted(slot.product, count);
 			}
-			else if (productStorage2 != null && productStorage2.TryGetDefaultMaxAcceptedTo(slot.product, out count))
+			else if (destinationStorage != null && destinationStorage.TryGetDefaultMaxAcceptedTo(slot.product, out count))
 			{
-				productStorage2.SetMaxAccepted(slot.product, count);
+				destinationStorage.SetMaxAccepted(slot.product, count);
 			}
 		}
 
@@ -114,9 +114,9 @@ namespace ProjectAutomata
 		/// </summary>
 		public virtual void AfterSavegameLoad()
 		{
-			for (int num = _slots.Count - 1; num >= 0; num--)
+			for (int i = _slots.Count - 1; i >= 0; i--)
 			{
-				RemoveSlot(num);
+				RemoveSlot(i);
 			}
 			foreach (ManualDestinationSlot savegameSlot in _savegameSlots)
 			{
@@ -144,11 +144,11 @@ namespace ProjectAutomata
 			// 0 for new input.
 			if (infiniteSlots)
 			{
-				for (int num2 = _slots.Count - 1; num2 >= 0; num2--)
+				for (int i = _slots.Count - 1; i >= 0; i--)
 				{
-					if (!_slots[num2].destination)
+					if (!_slots[i].destination)
 					{
-						RemoveSlot(num2);
+						RemoveSlot(i);
 					}
 				}
 				InsertNewSlot();
@@ -157,13 +157,13 @@ namespace ProjectAutomata
 			{
 				// Handles that are invalid, or whose origin is neither this building nor one of
 				// its sources, are removed so later cleanup does not hit broken mappings.
-				for (int num3 = slot.activeRequests.Count - 1; num3 >= 0; num3--)
+				for (int i = slot.activeRequests.Count - 1; i >= 0; i--)
 				{
-					TransportRequestHandle transportRequestHandle = slot.activeRequests[num3];
+					TransportRequestHandle transportRequestHandle = slot.activeRequests[i];
 					if (!transportRequestHandle.IsValidHandle || !IsRequestFromHere(transportRequestHandle))
 					{
-						Debug.LogError($"Slot {num3} of '{buildingName}' had null or invalid active request!");
-						slot.activeRequests.RemoveAt(num3);
+						Debug.LogError($"Slot {i} of '{buildingName}' had null or invalid active request!");
+						slot.activeRequests.RemoveAt(i);
 						if (transportRequestHandle.IsValidHandle)
 						{
 							Debug.LogError($"Request had invalid state. Removed from request to slot dictionary: {_requestToSlot.Remove(transportRequestHandle)}.");
@@ -193,11 +193,11 @@ namespace ProjectAutomata
 		{
 			if (infiniteSlots)
 			{
-				for (int num = _slots.Count - 1; num >= 0; num--)
+				for (int i = _slots.Count - 1; i >= 0; i--)
 				{
-					if (!_slots[num].destination)
+					if (!_slots[i].destination)
 					{
-						RemoveSlot(num);
+						RemoveSlot(i);
 					}
 				}
 				InsertNewSlot();
@@ -205,9 +205,9 @@ namespace ProjectAutomata
 			}
 			UpdateSlotsNewOnly();
 			// Removes from the end, so only the highest-index slots are discarded.
-			for (int num2 = _slots.Count - 1; num2 >= _slotCount; num2--)
+			for (int i = _slots.Count - 1; i >= _slotCount; i--)
 			{
-				RemoveSlot(num2);
+				RemoveSlot(i);
 			}
 		}
 
@@ -235,9 +235,9 @@ namespace ProjectAutomata
 
 		public void ClearAllSlots()
 		{
-			for (int num = _slots.Count - 1; num >= 0; num--)
+			for (int i = _slots.Count - 1; i >= 0; i--)
 			{
-				ManualDestinationSlot slot = _slots[num];
+				ManualDestinationSlot slot = _slots[i];
 				ClearSlot(slot);
 			}
 		}
@@ -258,9 +258,9 @@ namespace ProjectAutomata
 		public void CancelSlotRequests(ManualDestinationSlot slot, BuildingTransportManager transportManager)
 		{
 			// Iterates backwards because CancelRequest removes entries from activeRequests.
-			for (int num = slot.activeRequests.Count - 1; num >= 0; num--)
+			for (int i = slot.activeRequests.Count - 1; i >= 0; i--)
 			{
-				CancelRequest(slot.activeRequests[num], slot, transportManager);
+				CancelRequest(slot.activeRequests[i], slot, transportManager);
 			}
 		}
 
@@ -520,10 +520,10 @@ namespace ProjectAutomata
 
 		private void RemoveSlot(ManualDestinationSlot slot)
 		{
-			int num = _slots.IndexOf(slot);
-			if (num >= 0)
+			int slotIndex = _slots.IndexOf(slot);
+			if (slotIndex >= 0)
 			{
-				RemoveSlot(num);
+				RemoveSlot(slotIndex);
 			}
 		}
 
@@ -650,57 +650,57 @@ namespace ProjectAutomata
 			int vehicleCapacityForNetwork = GetTransportForSlot(slot).GetVehicleCapacityForNetwork(GetNetworkForSlot(slot), slot.product);
 			// Stock at the origin that may be shipped while keeping minStoredAtSource behind,
 			// clamped to zero so a low stock never gives a negative amount.
-			int b = Mathf.Max(slot.origin.productStorage.Count(slot.product) - slot.minStoredAtSource, 0);
+			int availableAtOrigin = Mathf.Max(slot.origin.productStorage.Count(slot.product) - slot.minStoredAtSource, 0);
 			IProductStorage productStorage = slot.destination.storage;
-			int num = productStorage.FreeSpace(slot.product, false, true, building.GetOwner());
-			int num2 = slot.maxAcceptedAtDestination;
-			if (num2 > 0)
+			int acceptedAmount = productStorage.FreeSpace(slot.product, false, true, building.GetOwner());
+			int capLeft = slot.maxAcceptedAtDestination;
+			if (capLeft > 0)
 			{
 				// Occupied units are total slots minus unreserved free space. Example: cap 50, 80
 				// slots, 60 free, so 20 occupied and at most 30 more may be requested.
-				int b2 = productStorage.GetSlots(slot.product) - num;
-				num2 = Mathf.Max(num2 - b2, 0);
-				num = Math.Min(num, num2);
+				int occupied = productStorage.GetSlots(slot.product) - acceptedAmount;
+				capLeft = Mathf.Max(capLeft - occupied, 0);
+				acceptedAmount = Math.Min(acceptedAmount, capLeft);
 			}
-			Contract worldEvent = null;
-			if (TryGetContractForSlot(slot, out worldEvent))
+			Contract contract = null;
+			if (TryGetContractForSlot(slot, out contract))
 			{
 				// A contract caps the request at what is still outstanding, amount minus delivered
 				// and reserved, never below zero. The vehicle capacity is capped too, so a
 				// wait-till-full slot can still send the final partial load.
-				num = Mathf.Min(num, Mathf.Max(0, worldEvent.amount - (worldEvent.delivered + worldEvent.reserved)));
-				vehicleCapacityForNetwork = Mathf.Min(vehicleCapacityForNetwork, num);
+				acceptedAmount = Mathf.Min(acceptedAmount, Mathf.Max(0, contract.amount - (contract.delivered + contract.reserved)));
+				vehicleCapacityForNetwork = Mathf.Min(vehicleCapacityForNetwork, acceptedAmount);
 			}
-			if (TryGetEventForSlot(slot, out var worldEvent2))
+			if (TryGetEventForSlot(slot, out var dynamicEvent))
 			{
-				num = Mathf.Min(num, worldEvent2.NeededProductAmount(slot.product));
+				acceptedAmount = Mathf.Min(acceptedAmount, dynamicEvent.NeededProductAmount(slot.product));
 			}
-			int num3 = Mathf.Min(vehicleCapacityForNetwork, b);
-			num3 = Mathf.Min(num3, num);
+			int requestedAmount = Mathf.Min(vehicleCapacityForNetwork, availableAtOrigin);
+			requestedAmount = Mathf.Min(requestedAmount, acceptedAmount);
 			// With wait-till-full set, nothing is requested until one vehicle load can be filled.
 			// For example, capacity 20 with only 15 available returns 0, not 15.
-			if (slot.waitTillVehicleFull && num3 < vehicleCapacityForNetwork)
+			if (slot.waitTillVehicleFull && requestedAmount < vehicleCapacityForNetwork)
 			{
 				return 0;
 			}
-			return num3;
+			return requestedAmount;
 		}
 
 		private bool TryGetEventForSlot(ManualDestinationSlot slot, out DynamicWorldEvent worldEvent)
 		{
 			foreach (DynamicWorldEvent activeDynamicEvent in building.buildingOwner.worldEvents.GetActiveDynamicEvents())
 			{
-				bool flag = false;
+				bool matchesProduct = false;
 				if (!activeDynamicEvent.completed)
 				{
 					ProductTargetDynamicEventObjective objective = activeDynamicEvent.GetObjective<ProductTargetDynamicEventObjective>();
 					if (objective != null)
 					{
 						ObjectiveProductTarget target = null;
-						flag = objective.FilterProduct(slot.product, out target);
+						matchesProduct = objective.FilterProduct(slot.product, out target);
 					}
 				}
-				if (flag && activeDynamicEvent.targetBuilding?.logistics == slot.destination)
+				if (matchesProduct && activeDynamicEvent.targetBuilding?.logistics == slot.destination)
 				{
 					worldEvent = activeDynamicEvent;
 					return true;
@@ -747,8 +747,8 @@ namespace ProjectAutomata
 
 		private void LogisticsOptionsChanged(ILogisticsUser sender, LogisticsUserOptions options)
 		{
-			bool flag = (options & LogisticsUserOptions.AUTO_WH) == 0;
-			if (flag)
+			bool autoWarehouseOff = (options & LogisticsUserOptions.AUTO_WH) == 0;
+			if (autoWarehouseOff)
 			{
 				foreach (ManualDestinationSlot slot in slots)
 				{
@@ -766,7 +766,7 @@ namespace ProjectAutomata
 			{
 				errors.Clear();
 			}
-			base.enabled = flag;
+			base.enabled = autoWarehouseOff;
 		}
 
 		private void OnOwnershipChanged(IActorOwned sender, IActor oldOwner, IActor newOwner)
@@ -819,16 +819,16 @@ namespace ProjectAutomata
 
 		private void OnBuildingDestroyed(Building building)
 		{
-			for (int num = _slots.Count - 1; num >= 0; num--)
+			for (int i = _slots.Count - 1; i >= 0; i--)
 			{
-				ManualDestinationSlot manualDestinationSlot = _slots[num];
+				ManualDestinationSlot manualDestinationSlot = _slots[i];
 				if (manualDestinationSlot.destination == building.logistics)
 				{
 					// The destination is gone, so its requests are dropped locally without asking
 					// the transport manager to cancel them.
-					for (int num2 = manualDestinationSlot.activeRequests.Count - 1; num2 >= 0; num2--)
+					for (int j = manualDestinationSlot.activeRequests.Count - 1; j >= 0; j--)
 					{
-						CleanUpRequest(manualDestinationSlot.activeRequests[num2], manualDestinationSlot);
+						CleanUpRequest(manualDestinationSlot.activeRequests[j], manualDestinationSlot);
 					}
 					manualDestinationSlot.destination = null;
 				}
@@ -940,17 +940,17 @@ namespace ProjectAutomata
 			manualDestinationManager._slotCount = _slotCount;
 			manualDestinationManager.UpdateSlots();
 			// Finite copy first resizes the target to match, which keeps indices aligned.
-			for (int num = slots.Count - 1; num >= 0; num--)
+			for (int i = slots.Count - 1; i >= 0; i--)
 			{
-				ManualDestinationSlot manualDestinationSlot2 = slots[num];
-				ManualDestinationSlot slot2 = manualDestinationManager.slots[num];
-				if (manualDestinationSlot2.destination == manualDestinationManager.logistics)
+				ManualDestinationSlot manualDestinationSlot = slots[i];
+				ManualDestinationSlot slot = manualDestinationManager.slots[i];
+				if (manualDestinationSlot.destination == manualDestinationManager.logistics)
 				{
-					slot2.Clear();
+					slot.Clear();
 				}
 				else
 				{
-					manualDestinationSlot2.WriteMySettingsTo(slot2);
+					manualDestinationSlot.WriteMySettingsTo(slot);
 				}
 			}
 		}
