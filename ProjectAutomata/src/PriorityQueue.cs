@@ -150,11 +150,11 @@ namespace ProjectAutomata
 				int newSize = ((_count > 0) ? (_count << 1) : 4);
 				Array.Resize(ref _elements, newSize);
 			}
-			int num = _count++;
-			value.index = num;
+			int index = _count++;
+			value.index = index;
 			// A monotonically increasing stamp gives the FIFO tie-break; it resets only in Clear.
 			value.enqueueIndex = _numberOfValuesEverEnqueued++;
-			_elements[num] = value;
+			_elements[index] = value;
 			BubbleUp(ref value);
 			_version++;
 		}
@@ -230,40 +230,40 @@ namespace ProjectAutomata
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private void BubbleUp(ref TValue element)
 		{
-			int num = element.index;
-			while (num != 0)
+			int index = element.index;
+			while (index != 0)
 			{
 				// Zero-based heap: the parent of i is (i-1)/2 and its children are 2i+1 and 2i+2.
-				int num2 = (num - 1) >> 1;
-				if (Compare(num, num2) >= 0)
+				int parent = (index - 1) >> 1;
+				if (Compare(index, parent) >= 0)
 				{
 					break;
 				}
-				Exchange(num, num2);
-				num = num2;
+				Exchange(index, parent);
+				index = parent;
 			}
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private void BubbleDown(ref TValue element)
 		{
-			int num = element.index;
+			int index = element.index;
 			while (true)
 			{
-				int num2 = (num << 1) + 1;
-				if (num2 >= _count)
+				int left = (index << 1) + 1;
+				if (left >= _count)
 				{
 					break;
 				}
-				int num3 = num2 + 1;
+				int right = left + 1;
 				// Picks the smaller child, preferring the left one when they are equal.
-				int num4 = ((num3 >= _count || Compare(num3, num2) >= 0) ? num2 : num3);
-				if (Compare(num4, num) >= 0)
+				int smaller = ((right >= _count || Compare(right, left) >= 0) ? left : right);
+				if (Compare(smaller, index) >= 0)
 				{
 					break;
 				}
-				Exchange(num, num4);
-				num = num4;
+				Exchange(index, smaller);
+				index = smaller;
 			}
 		}
 
@@ -271,11 +271,11 @@ namespace ProjectAutomata
 		private void Exchange(int index, int otherIndex)
 		{
 			TValue value = _elements[index];
-			TValue value2 = _elements[otherIndex];
+			TValue other = _elements[otherIndex];
 			// Each swapped value's index field is updated so UpdatePriority can find it later.
 			value.index = otherIndex;
-			value2.index = index;
-			_elements[index] = value2;
+			other.index = index;
+			_elements[index] = other;
 			_elements[otherIndex] = value;
 		}
 
@@ -296,10 +296,10 @@ namespace ProjectAutomata
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		private int ComparePriority(TValue left, TValue right)
 		{
-			int num = Compare(left.priority, right.priority);
-			if (num != 0)
+			int comparison = Compare(left.priority, right.priority);
+			if (comparison != 0)
 			{
-				return num;
+				return comparison;
 			}
 			return left.enqueueIndex.CompareTo(right.enqueueIndex);
 		}

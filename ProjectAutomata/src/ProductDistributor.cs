@@ -179,13 +179,13 @@ namespace ProjectAutomata
         {
             // The interval is in game days, converted to seconds each frame so a change of day
             // length applies at once.
-            float num = updateIntervalInDays * ManagerBehaviour<TimeManager>.instance.secondsPerDay;
+            float interval = updateIntervalInDays * ManagerBehaviour<TimeManager>.instance.secondsPerDay;
             _timeSinceLastDistribution += Time.deltaTime;
-            if (_timeSinceLastDistribution > num)
+            if (_timeSinceLastDistribution > interval)
             {
                 // Subtracting rather than zeroing keeps the overshoot, so the average period stays
                 // one interval; a long frame still yields only one run.
-                _timeSinceLastDistribution -= num;
+                _timeSinceLastDistribution -= interval;
                 return true;
             }
 
@@ -214,9 +214,9 @@ namespace ProjectAutomata
             List<IManualProductProvider> list = ListPool<IManualProductProvider>.Get();
             foreach (RecipeUser source in _sources)
             {
-                int num = storage.FreeSpace(product);
+                int freeSpace = storage.FreeSpace(product);
                 // Stops scanning sources once this product's own capacity is full.
-                if (num == 0)
+                if (freeSpace == 0)
                 {
                     break;
                 }
@@ -233,14 +233,14 @@ namespace ProjectAutomata
                     }
                 }
 
-                int num2 = source.storage.Count(product);
-                if (num2 > 0)
+                int available = source.storage.Count(product);
+                if (available > 0)
                 {
                     // Takes at most maxAcquiredProduct per source per run, capped by free space:
                     // with 150 in the source, limit 99 and 40 free, 40 move.
-                    int num3 = Mathf.Min(num2, maxAcquiredProduct);
-                    num3 = Mathf.Min(num3, num);
-                    storage.Put(product, source.storage.Pull(product, num3));
+                    int amount = Mathf.Min(available, maxAcquiredProduct);
+                    amount = Mathf.Min(amount, freeSpace);
+                    storage.Put(product, source.storage.Pull(product, amount));
                 }
             }
             ListPool<IManualProductProvider>.Return(list);
@@ -249,36 +249,36 @@ namespace ProjectAutomata
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private void DistributeProduct(ProductDefinition product)
         {
-            int num = storage.Count(product);
-            int num5 = _lastTargetIndex;
+            int remaining = storage.Count(product);
+            int lastTargetIndex = _lastTargetIndex;
             for (int i = 0; i < _targets.Count; i++)
             {
-                if (num == 0)
+                if (remaining == 0)
                 {
                     break;
                 }
 
                 // Starts one past the last target served and wraps, so deliveries rotate: with 4
                 // targets and last index 2, the order is 3, 0, 1, 2.
-                int num2 = (num5 + 1 + i) % _targets.Count;
-                RecipeUser recipeUser = _targets[num2];
+                int targetIndex = (lastTargetIndex + 1 + i) % _targets.Count;
+                RecipeUser recipeUser = _targets[targetIndex];
                 // Targets whose need is zero or negative (already stocked beyond one batch) are
                 // skipped.
-                int num3 = CountNeeded(product, recipeUser);
-                if (num3 <= 0)
+                int needed = CountNeeded(product, recipeUser);
+                if (needed <= 0)
                 {
                     continue;
                 }
 
-                int num4 = Mathf.Min(num3, num);
-                num4 = Mathf.Min(num4, recipeUser.storage.FreeSpace(product));
-                if (num4 > 0)
+                int amount = Mathf.Min(needed, remaining);
+                amount = Mathf.Min(amount, recipeUser.storage.FreeSpace(product));
+                if (amount > 0)
                 {
-                    recipeUser.storage.Put(product, storage.Pull(product, num4));
-                    num -= num4;
-                    _distributed += num4;
+                    recipeUser.storage.Put(product, storage.Pull(product, amount));
+                    remaining -= amount;
+                    _distributed += amount;
                     // Only a target that actually received goods moves the rotation point.
-                    _lastTargetIndex = num2;
+                    _lastTargetIndex = targetIndex;
                 }
             }
         }
@@ -293,15 +293,15 @@ namespace ProjectAutomata
 
             // Need is one batch of the recipe's ingredient, scaled by module count, minus what the
             // target holds: 2 per batch, 3 modules and 4 stored gives 2.
-            int num = target.currentRecipe.ingredients.Count(product);
+            int needed = target.currentRecipe.ingredients.Count(product);
             ModuleOwner moduleOwner = target.building.moduleOwner;
             if ((bool)moduleOwner)
             {
-                num *= moduleOwner.moduleCount;
+                needed *= moduleOwner.moduleCount;
             }
 
-            num -= target.storage.Count(product);
-            return num;
+            needed -= target.storage.Count(product);
+            return needed;
         }
 
         public void OnCreated(Building building)

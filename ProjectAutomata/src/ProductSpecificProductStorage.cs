@@ -98,17 +98,16 @@ namespace ProjectAutomata
             {
                 // With no product given, the result is the smallest free space over stored
                 // products, capped at slots; an empty storage reports slots.
-                int num = int.MaxValue;
+                int smallest = int.MaxValue;
                 foreach (KeyValuePair<int, StorageData> item in _storage)
                 {
-                    int num2 = FreeSpaceHelper(item.Key, ignorePutReservations, ignorePullReservations);
-                    num = Mathf.Min(num, num2);
-                    if (num == 0)
+                    smallest = Mathf.Min(smallest, FreeSpaceHelper(item.Key, ignorePutReservations, ignorePullReservations));
+                    if (smallest == 0)
                     {
                         return 0;
                     }
                 }
-                return Mathf.Min(num, slots);
+                return Mathf.Min(smallest, slots);
             }
             return FreeSpaceHelper(definition.AssetId, ignorePutReservations, ignorePullReservations);
         }
@@ -118,8 +117,7 @@ namespace ProjectAutomata
         {
             // By default pending puts count as occupied and pending pulls do not free space, so
             // free space is not promised twice.
-            int val = CountHelper(productInstanceId, ignorePutReservations, ignorePullReservations);
-            return Mathf.Max(0, slots - val);
+            return Mathf.Max(0, slots - CountHelper(productInstanceId, ignorePutReservations, ignorePullReservations));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -137,12 +135,12 @@ namespace ProjectAutomata
         {
             if (definition == null)
             {
-                int num = 0;
+                int total = 0;
                 foreach (KeyValuePair<int, StorageData> item in _storage)
                 {
-                    num += CountHelper(item.Key, ignorePutReservations, ignorePullReservations);
+                    total += CountHelper(item.Key, ignorePutReservations, ignorePullReservations);
                 }
-                return num;
+                return total;
             }
             return CountHelper(definition.AssetId, ignorePutReservations, ignorePullReservations);
         }
@@ -168,16 +166,16 @@ namespace ProjectAutomata
         {
             if (_storage.TryGetValue(productInstanceId, out var value))
             {
-                int num = value.storage;
+                int count = value.storage;
                 if (!ignorePutReservations)
                 {
-                    num += value.puts;
+                    count += value.puts;
                 }
                 if (!ignorePullReservations)
                 {
-                    num -= value.pulls;
+                    count -= value.pulls;
                 }
-                return num;
+                return count;
             }
             return 0;
         }
@@ -187,15 +185,15 @@ namespace ProjectAutomata
             StorageData safe = _storage.GetSafe(definition.AssetId);
             // Accepts only up to the remaining capacity and returns the amount taken, which can be
             // less than asked.
-            int num = Mathf.Min(slots - safe.storage, amount);
-            safe.storage += num;
+            int stored = Mathf.Min(slots - safe.storage, amount);
+            safe.storage += stored;
             if (safe.storage > slots)
             {
                 Debug.LogError($"Storage overflow found in {this}");
             }
             // The event reports the amount asked, not the amount stored.
             this.onPut?.Invoke(definition, amount, putter);
-            return num;
+            return stored;
         }
 
         public virtual int Put(StorageReservationHandle reservation)
@@ -209,8 +207,8 @@ namespace ProjectAutomata
                     value = new StorageData();
                     _storage.Add(reservation.definition.AssetId, value);
                 }
-                int num = Mathf.Min(slots - value.storage, reservation.amount);
-                value.storage += num;
+                int stored = Mathf.Min(slots - value.storage, reservation.amount);
+                value.storage += stored;
                 if (value.storage > slots)
                 {
                     Debug.LogError($"Storage overflow found in {this}");
@@ -229,7 +227,7 @@ namespace ProjectAutomata
                 reservation.onReleased -= ReleaseReservation;
                 ManagerBehaviour<AdvancedPooledEntityManager<StorageReservationHandle, StorageReservation>>.instance.ReturnEntity(reservation);
                 this.onReservationReleased?.Invoke(reservation);
-                return num;
+                return stored;
             }
             return 0;
         }
@@ -238,10 +236,10 @@ namespace ProjectAutomata
         {
             if (_storage.TryGetValue(definition.AssetId, out var value))
             {
-                int val = Mathf.Min(value.storage, amount);
+                int capped = Mathf.Min(value.storage, amount);
                 // Never removes more than stored; a negative request removes nothing.
-                int num = Mathf.Max(0, val);
-                value.storage -= num;
+                int pulled = Mathf.Max(0, capped);
+                value.storage -= pulled;
                 // Entries with no goods and no reservations are dropped, so the map holds only
                 // live products.
                 if (value.isEmpty)
@@ -249,7 +247,7 @@ namespace ProjectAutomata
                     _storage.Remove(definition.AssetId);
                 }
                 this.onPull?.Invoke(definition, amount, puller);
-                return num;
+                return pulled;
             }
             return 0;
         }
@@ -264,9 +262,9 @@ namespace ProjectAutomata
                     value = new StorageData();
                     _storage.Add(reservation.definition.AssetId, value);
                 }
-                int num = Mathf.Min(value.storage, reservation.amount);
-                int num2 = Mathf.Max(0, num);
-                value.storage -= num2;
+                int capped = Mathf.Min(value.storage, reservation.amount);
+                int pulled = Mathf.Max(0, capped);
+                value.storage -= pulled;
                 // The whole reserved amount is cleared from pulls even when fewer goods were
                 // present.
                 value.pulls -= reservation.amount;
@@ -283,7 +281,7 @@ namespace ProjectAutomata
                 reservation.onReleased -= ReleaseReservation;
                 ManagerBehaviour<AdvancedPooledEntityManager<StorageReservationHandle, StorageReservation>>.instance.ReturnEntity(reservation);
                 this.onReservationReleased?.Invoke(reservation);
-                return num2;
+                return pulled;
             }
             return 0;
         }
@@ -302,35 +300,35 @@ namespace ProjectAutomata
                 List<int> list = ListPool<int>.Get();
                 // Empty keys are collected first and removed after, because the dictionary cannot
                 // change during enumeration.
-                foreach (KeyValuePair<int, StorageData> item2 in _storage)
+                foreach (KeyValuePair<int, StorageData> item in _storage)
                 {
-                    if (item2.Value.isEmpty)
+                    if (item.Value.isEmpty)
                     {
-                        list.Add(item2.Key);
+                        list.Add(item.Key);
                     }
                 }
-                foreach (int item3 in list)
+                foreach (int key in list)
                 {
-                    _storage.Remove(item3);
+                    _storage.Remove(key);
                 }
                 ListPool<int>.Return(list);
                 return;
             }
             StorageData safe = _storage.GetSafe(product.AssetId);
             safe.storage = 0;
-            List<StorageReservationHandle> list2 = ListPool<StorageReservationHandle>.Get();
+            List<StorageReservationHandle> pullReservations = ListPool<StorageReservationHandle>.Get();
             foreach (StorageReservationHandle reservation in _reservations)
             {
                 if (reservation.definition == product && reservation.type == StorageReservationType.PULL)
                 {
-                    list2.Add(reservation);
+                    pullReservations.Add(reservation);
                 }
             }
-            for (int i = 0; i < list2.Count; i++)
+            for (int i = 0; i < pullReservations.Count; i++)
             {
-                ManagerBehaviour<AdvancedPooledEntityManager<StorageReservationHandle, StorageReservation>>.instance.ReturnEntity(list2[i]);
+                ManagerBehaviour<AdvancedPooledEntityManager<StorageReservationHandle, StorageReservation>>.instance.ReturnEntity(pullReservations[i]);
             }
-            ListPool<StorageReservationHandle>.Return(list2);
+            ListPool<StorageReservationHandle>.Return(pullReservations);
             if (safe.isEmpty)
             {
                 _storage.Remove(product.AssetId);
@@ -399,13 +397,13 @@ namespace ProjectAutomata
                 return;
             }
             StorageData safe = _storage.GetSafe(reservation.definition.AssetId);
-            int num = safe.data[(int)reservation.type];
-            if (num < reservation.amount)
+            int reserved = safe.data[(int)reservation.type];
+            if (reserved < reservation.amount)
             {
                 Debug.LogError($"Trying to release more than we have reserved in {this}, reservation: {reservation}");
             }
             // Clamped at zero so an over-release cannot drive the counter negative.
-            safe.data[(int)reservation.type] = Mathf.Max(0, num - reservation.amount);
+            safe.data[(int)reservation.type] = Mathf.Max(0, reserved - reservation.amount);
             if (safe.isEmpty)
             {
                 _storage.Remove(reservation.definition.AssetId);
