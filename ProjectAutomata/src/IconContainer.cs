@@ -156,12 +156,12 @@ namespace ProjectAutomata
 					int internalNumRows = 0;
 					for (int x = 0; x < wrapCount; x++)
 					{
-						int i2 = j * wrapCount + x;
-						if (i2 < setIcons.Count)
+						int iconIndex = j * wrapCount + x;
+						if (iconIndex < setIcons.Count)
 						{
 							internalNumRows++;
-							lineLength += setIcons[i2].originalSize.x;
-							lineHeight = Mathf.Max(lineHeight, setIcons[i2].originalSize.y);
+							lineLength += setIcons[iconIndex].originalSize.x;
+							lineHeight = Mathf.Max(lineHeight, setIcons[iconIndex].originalSize.y);
 						}
 					}
 					totalLine = Mathf.Max(totalLine, lineLength);
@@ -175,16 +175,16 @@ namespace ProjectAutomata
 				{
 					for (int y = 0; y < wrapCount; y++)
 					{
-						int i3 = k * wrapCount + y;
-						if (i3 < setIcons.Count)
+						int iconIndex = k * wrapCount + y;
+						if (iconIndex < setIcons.Count)
 						{
 							// Icons with lockOffset still take up their width in the row, but
 							// their tracker offset is left untouched.
-							if (!setIcons[i3].lockOffset)
+							if (!setIcons[iconIndex].lockOffset)
 							{
-								setIcons[i3].trackerOffset = new Vector3(sizePointer.x + setIcons[i3].originalSize.x * 0.5f, sizePointer.y - rowHeights[k] * 0.5f, 0f);
+								setIcons[iconIndex].trackerOffset = new Vector3(sizePointer.x + setIcons[iconIndex].originalSize.x * 0.5f, sizePointer.y - rowHeights[k] * 0.5f, 0f);
 							}
-							sizePointer.x += setIcons[i3].originalSize.x;
+							sizePointer.x += setIcons[iconIndex].originalSize.x;
 						}
 					}
 					sizePointer.y -= rowHeights[k];

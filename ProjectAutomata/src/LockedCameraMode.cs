@@ -174,13 +174,13 @@ namespace ProjectAutomata
 			float startFov = targetCamera.fieldOfView;
 			float timer = transitionTime;
 			// Uses unscaled time so the transition still runs while the game is paused or slowed.
-			// With transitionTime 1 and a frame of 0.25 s, num goes 0.25, 0.5, 0.75, 1.
+			// With transitionTime 1 and a frame of 0.25 s, t goes 0.25, 0.5, 0.75, 1.
 			while (timer > 0f)
 			{
 				timer -= Time.unscaledDeltaTime;
-				float num = 1f - timer / transitionTime;
-				targetCamera.transform.localRotation = Quaternion.Lerp(startRotation, defaultRotation, num);
-				targetCamera.fieldOfView = Mathf.Lerp(startFov, _fov, num);
+				float t = 1f - timer / transitionTime;
+				targetCamera.transform.localRotation = Quaternion.Lerp(startRotation, defaultRotation, t);
+				targetCamera.fieldOfView = Mathf.Lerp(startFov, _fov, t);
 				// Keeps the camera zoom units back along its current forward, so the look-at point
 				// stays fixed while it rotates.
 				targetCamera.transform.position = targetPosition - targetCamera.transform.forward * zoomController.zoom;
@@ -217,14 +217,14 @@ namespace ProjectAutomata
 
 		/// <summary>
 		/// Casts the camera's forward ray onto the water plane. Height 100 above the water looking
-		/// 45 degrees down gives num about 0.707 and a distance of about 141. A camera facing level
-		/// gives num 0 and divides by zero.
+		/// 45 degrees down gives downDot about 0.707 and a distance of about 141. A camera facing level
+		/// gives downDot 0 and divides by zero.
 		/// </summary>
 		private Vector3 GetTargetPosition(Camera targetCamera)
 		{
 			float value = targetCamera.transform.position.y - ManagerBehaviour<ProjectAutomata.World>.instance.water.waterLevel;
-			float num = Vector3.Dot(Vector3.down, targetCamera.transform.forward);
-			return targetCamera.transform.position + targetCamera.transform.forward * (value / num);
+			float downDot = Vector3.Dot(Vector3.down, targetCamera.transform.forward);
+			return targetCamera.transform.position + targetCamera.transform.forward * (value / downDot);
 		}
 
 		/// <summary>
@@ -247,26 +247,26 @@ namespace ProjectAutomata
 				_bottomPlane.Raycast(ray, out _bottomPlaneHitDistances[i]);
 				_topPlane.Raycast(ray, out _topPlaneHitDistances[i]);
 			}
-			float num = float.MaxValue;
-			float num2 = float.MinValue;
+			float nearest = float.MaxValue;
+			float farthest = float.MinValue;
 			for (int j = 0; j < _topPlaneHitDistances.Length; j++)
 			{
-				if (num > _topPlaneHitDistances[j])
+				if (nearest > _topPlaneHitDistances[j])
 				{
-					num = _topPlaneHitDistances[j];
+					nearest = _topPlaneHitDistances[j];
 				}
 			}
 			for (int k = 0; k < _bottomPlaneHitDistances.Length; k++)
 			{
-				if (num2 < _bottomPlaneHitDistances[k])
+				if (farthest < _bottomPlaneHitDistances[k])
 				{
-					num2 = _bottomPlaneHitDistances[k];
+					farthest = _bottomPlaneHitDistances[k];
 				}
 			}
 			// Near is the closest top-plane hit minus padding and far is the farthest bottom-plane
 			// hit plus padding. Both are clamped by _nearClamp and _farClamp.
-			near = Mathf.Clamp(num - _clippingPadding, _nearClamp.x, _nearClamp.y);
-			far = Mathf.Clamp(num2 + _clippingPadding, _farClamp.x, _farClamp.y);
+			near = Mathf.Clamp(nearest - _clippingPadding, _nearClamp.x, _nearClamp.y);
+			far = Mathf.Clamp(farthest + _clippingPadding, _farClamp.x, _farClamp.y);
 		}
 
 		private void Awake()
@@ -361,8 +361,8 @@ namespace ProjectAutomata
 			// controller holds.
 			targetPosition.y = ManagerBehaviour<ProjectAutomata.World>.instance.water.waterLevel;
 			// Shake is applied on this component's own right and up axes, not the camera's.
-			Vector3 vector = base.transform.right * shakeState.x + base.transform.up * shakeState.y;
-			targetCamera.transform.position = targetPosition - targetCamera.transform.forward * zoomController.zoom + vector;
+			Vector3 shakeOffset = base.transform.right * shakeState.x + base.transform.up * shakeState.y;
+			targetCamera.transform.position = targetPosition - targetCamera.transform.forward * zoomController.zoom + shakeOffset;
 		}
 
 		public override SavegameCameraData GetSavegameData(Camera targetCamera)
@@ -410,12 +410,12 @@ namespace ProjectAutomata
 			value.radius = Mathf.Lerp(_hbaoMinRadius, _hbaoMaxRadius, normalizedZoom);
 			// Shadow cutoff as a zoom distance: shadowDistance 0.5 with zoom range 10 to 50 gives
 			// 30; shadows switch off at zoom 30 or more.
-			float num = zoomController.minZoom + GameOptions.shadowDistance * (zoomController.maxZoom - zoomController.minZoom);
+			float shadowZoom = zoomController.minZoom + GameOptions.shadowDistance * (zoomController.maxZoom - zoomController.minZoom);
 			settings.cameraNear = near;
 			settings.cameraFar = far;
 			settings.cameraFov = _fov;
-			settings.shadowsEnabled = zoom < num;
-			settings.shadowDistance = num;
+			settings.shadowsEnabled = zoom < shadowZoom;
+			settings.shadowDistance = shadowZoom;
 			settings.hbaoAoSettings = value;
 		}
 

@@ -61,8 +61,7 @@ namespace ProjectAutomata
 				typeof(RectTransform)
 			}).GetComponent<RectTransform>();
 			component.transform.SetParent(poolTransform);
-			IconContainer result = new IconContainer(iconSpacing, component);
-			return result;
+			return new IconContainer(iconSpacing, component);
 		}
 
 		/// <summary>
@@ -256,12 +255,12 @@ namespace ProjectAutomata
 			ObjectIconManager.IconType item = MapIconType(iconType);
 			// Adds or removes the mapped type without creating a duplicate, then updates the
 			// isVisible flag on every icon.
-			int num = _currentlyVisibleIcons.Contains(item) ? 1 : 0;
-			if (!enable && num != 0)
+			bool wasVisible = _currentlyVisibleIcons.Contains(item);
+			if (!enable && wasVisible)
 			{
 				_currentlyVisibleIcons.Remove(item);
 			}
-			else if (enable && num == 0)
+			else if (enable && !wasVisible)
 			{
 				_currentlyVisibleIcons.Add(item);
 			}
@@ -287,10 +286,10 @@ namespace ProjectAutomata
 		{
 			// The overlay canvas is shown only in the isometric and top-down camera modes. Input
 			// and visibility are not processed while it is hidden.
-			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
-			if (canvas.enabled != flag)
+			bool cameraShowsIcons = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
+			if (canvas.enabled != cameraShowsIcons)
 			{
-				canvas.enabled = flag;
+				canvas.enabled = cameraShowsIcons;
 			}
 			if (!canvas.enabled)
 			{
@@ -304,13 +303,13 @@ namespace ProjectAutomata
 		{
 			foreach (IconContainer iconContainer in containersMap.Values)
 			{
-				bool flag = IsVisible(iconContainer);
-				if (iconContainer.transform.gameObject.activeSelf != flag)
+				bool containerVisible = IsVisible(iconContainer);
+				if (iconContainer.transform.gameObject.activeSelf != containerVisible)
 				{
-					iconContainer.transform.gameObject.SetActive(flag);
+					iconContainer.transform.gameObject.SetActive(containerVisible);
 					// When a container turns active again, its icons skip their fade and show
 					// their final state at once.
-					if (flag)
+					if (containerVisible)
 					{
 						foreach (IconContainer.OverlayIconEntry overlayIconEntry in iconContainer.icons)
 						{
@@ -322,12 +321,12 @@ namespace ProjectAutomata
 				{
 					IconContainer.OverlayIconEntry value = iconContainer.icons[i];
 					OverlayIcon icon = value.icon;
-					bool flag2 = IsVisible(icon);
+					bool iconVisible = IsVisible(icon);
 					bool activeSelf = icon.gameObject.activeSelf;
-					if (flag2 != value.lastIsVisible)
+					if (iconVisible != value.lastIsVisible)
 					{
-						value.lastIsVisible = flag2;
-						if (flag2)
+						value.lastIsVisible = iconVisible;
+						if (iconVisible)
 						{
 							icon.StartFadeIn();
 						}
@@ -342,10 +341,10 @@ namespace ProjectAutomata
 					bool isFading = icon.isFading;
 					// An icon that is fading out stays active until its fade finishes. The fade is
 					// only finished on the frame it is deactivated.
-					flag2 |= isFading;
-					if (activeSelf != flag2)
+					iconVisible |= isFading;
+					if (activeSelf != iconVisible)
 					{
-						icon.gameObject.SetActive(flag2);
+						icon.gameObject.SetActive(iconVisible);
 						if (!isFading && icon.currentFadingType != OverlayIcon.FadingType.None)
 						{
 							icon.FinishFade();

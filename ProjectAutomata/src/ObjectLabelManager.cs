@@ -97,10 +97,10 @@ namespace ProjectAutomata
 					list.Add(objectLabel);
 				}
 			}
-			foreach (ObjectLabelManager.ObjectLabel objectLabel2 in list)
+			foreach (ObjectLabelManager.ObjectLabel objectLabel in list)
 			{
-				UnityEngine.Object.Destroy(objectLabel2.trackObject.gameObject);
-				labels.Remove(objectLabel2);
+				UnityEngine.Object.Destroy(objectLabel.trackObject.gameObject);
+				labels.Remove(objectLabel);
 			}
 			ListPool<ObjectLabelManager.ObjectLabel>.Return(list);
 		}
@@ -134,12 +134,12 @@ namespace ProjectAutomata
 			{
 				// If the current mode is not in the list, IndexOf returns -1, so the cycle
 				// restarts at NONE. After the last mode it wraps back to NONE.
-				int num = Array.IndexOf<ObjectLabelType>(ObjectLabelManager.labelShowModes, showMode) + 1;
-				if (num >= ObjectLabelManager.labelShowModes.Length)
+				int nextModeIndex = Array.IndexOf<ObjectLabelType>(ObjectLabelManager.labelShowModes, showMode) + 1;
+				if (nextModeIndex >= ObjectLabelManager.labelShowModes.Length)
 				{
-					num = 0;
+					nextModeIndex = 0;
 				}
-				showMode = ObjectLabelManager.labelShowModes[num];
+				showMode = ObjectLabelManager.labelShowModes[nextModeIndex];
 				ManagerBehaviourBase<EventDispatcher>._instance.DispatchEvent<ObjectLabelsModeToggledEvent>(default(ObjectLabelsModeToggledEvent));
 			}
 			// Labels whose reference object has been destroyed are collected first and removed
@@ -152,42 +152,42 @@ namespace ProjectAutomata
 					list.Add(objectLabel);
 				}
 			}
-			foreach (ObjectLabelManager.ObjectLabel objectLabel2 in list)
+			foreach (ObjectLabelManager.ObjectLabel objectLabel in list)
 			{
-				if (objectLabel2.trackObject)
+				if (objectLabel.trackObject)
 				{
-					UnityEngine.Object.Destroy(objectLabel2.trackObject.gameObject);
+					UnityEngine.Object.Destroy(objectLabel.trackObject.gameObject);
 				}
-				labels.Remove(objectLabel2);
+				labels.Remove(objectLabel);
 			}
 			ListPool<ObjectLabelManager.ObjectLabel>.Return(list);
 			if (showMode != _lastFrame_showMode)
 			{
 				SimpleTooltip.CloseTooltip();
 				_lastFrame_showMode = showMode;
-				foreach (ObjectLabelManager.ObjectLabel objectLabel3 in labels)
+				foreach (ObjectLabelManager.ObjectLabel objectLabel in labels)
 				{
-					bool active = IsLabelVisible(objectLabel3.labelType);
-					objectLabel3.trackObject.gameObject.SetActive(objectLabel3.alwaysVisible || active);
+					bool active = IsLabelVisible(objectLabel.labelType);
+					objectLabel.trackObject.gameObject.SetActive(objectLabel.alwaysVisible || active);
 				}
 			}
-			bool flag = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
+			bool cameraShowsLabels = ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.LOCKED || ManagerBehaviour<CameraManager>.instance.activeMode.type == CameraModeType.TOPDOWN;
 			GeometryUtility.CalculateFrustumPlanes(Camera.main, this._planes);
-			foreach (ObjectLabelManager.ObjectLabel objectLabel4 in labels)
+			foreach (ObjectLabelManager.ObjectLabel objectLabel in labels)
 			{
 				// The label counts as on screen when a 10-unit box around its object touches the
 				// camera frustum. Text is fetched again only for labels that are shown.
-				bool flag2 = objectLabel4.alwaysVisible || (this.IsLabelVisible(objectLabel4.labelType) && GeometryUtility.TestPlanesAABB(this._planes, new Bounds(objectLabel4.referenceObject.transform.position, Vector3.one * 10f)));
-				flag2 &= flag;
-				if (flag2)
+				bool visible = objectLabel.alwaysVisible || (this.IsLabelVisible(objectLabel.labelType) && GeometryUtility.TestPlanesAABB(this._planes, new Bounds(objectLabel.referenceObject.transform.position, Vector3.one * 10f)));
+				visible &= cameraShowsLabels;
+				if (visible)
 				{
-					string text = objectLabel4.labelTextGetter(objectLabel4.referenceObject);
-					objectLabel4.trackObject.transform.name = text;
-					objectLabel4.text.text = text;
+					string text = objectLabel.labelTextGetter(objectLabel.referenceObject);
+					objectLabel.trackObject.transform.name = text;
+					objectLabel.text.text = text;
 				}
-				if (objectLabel4.trackObject.gameObject.activeSelf != flag2)
+				if (objectLabel.trackObject.gameObject.activeSelf != visible)
 				{
-					objectLabel4.trackObject.gameObject.SetActive(flag2);
+					objectLabel.trackObject.gameObject.SetActive(visible);
 				}
 			}
 		}
