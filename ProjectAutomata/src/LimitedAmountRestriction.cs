@@ -19,8 +19,8 @@ public class LimitedAmountRestriction : BuildingPlacementRestriction
             // The set removes duplicate regions, since many footprint tiles share one region; it
             // is returned to the pool after use.
             HashSet<Region> hashSetFromPool = HashSetPool<Region>.Get();
-            foreach (int num in affectedTiles) {
-                hashSetFromPool.Add(ManagerBehaviour<RegionManager>.instance.GetRegionByTile(num));
+            foreach (int affectedTile in affectedTiles) {
+                hashSetFromPool.Add(ManagerBehaviour<RegionManager>.instance.GetRegionByTile(affectedTile));
             }
             result = this.ValidateRegions(hashSetFromPool, owner, prefab);
             HashSetPool<Region>.Return(hashSetFromPool);
@@ -37,11 +37,11 @@ public class LimitedAmountRestriction : BuildingPlacementRestriction
     private bool ValidateRegions(HashSet<Region> regions, IActor owner, Building prefab)
     {
         foreach (Region region in regions) {
-            int num = 0;
+            int countInRegion = 0;
             foreach (Building building in owner.buildings.Filter(prefab)) {
                 // Counting stops as soon as the region already holds maxAmount copies; a maxAmount
                 // of 0 or less refuses on the first copy found.
-                if ((building.region == region) && (++num >= this.maxAmount)) {
+                if ((building.region == region) && (++countInRegion >= this.maxAmount)) {
                     return false;
                 }
             }

@@ -23,10 +23,10 @@ namespace ProjectAutomata
 
         public bool TerrainAndBuildingsAllowsOverpass(int start, int end, out WormholeType whType)
         {
-            var flag = TerrainAndBuildingsAllowsOverpass(start, end);
+            var allowed = TerrainAndBuildingsAllowsOverpass(start, end);
             // BRIDGE when the span is allowed, otherwise NONE.
-            whType = flag ? WormholeType.BRIDGE : WormholeType.NONE;
-            return flag;
+            whType = allowed ? WormholeType.BRIDGE : WormholeType.NONE;
+            return allowed;
         }
 
         public bool TerrainAndBuildingsAllowsOverpass(int start, int end)

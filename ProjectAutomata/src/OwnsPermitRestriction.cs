@@ -29,23 +29,23 @@ public class OwnsPermitRestriction : BuildingPlacementRestriction
     {
         // With ignoreIfNoPermitsOwned, an owner holding no permits of this type may build in
         // regions where nobody holds the permit.
-        bool flag = this.ignoreIfNoPermitsOwned && !ManagerBehaviour<PermitManager>.instance.HasAnyPermits(owner, this._requiredPermitType);
+        bool ignoreMissingPermit = this.ignoreIfNoPermitsOwned && !ManagerBehaviour<PermitManager>.instance.HasAnyPermits(owner, this._requiredPermitType);
         foreach (Region region in regions) {
             IActor actor = ManagerBehaviour<PermitManager>.instance.GetPermitOwner(region, requiredPermit);
             // A region passes when the owner holds its permit; otherwise it falls to the no-permit
             // allowance below.
-            if ((actor != owner) && !(flag && (actor == null))) {
+            if ((actor != owner) && !(ignoreMissingPermit && (actor == null))) {
                 BuildingCategory buildingCategory = prefab.category as BuildingCategory;
                 // A category that is missing or has no allowance refuses placement in that region
                 // outright.
                 if ((buildingCategory == null) || (buildingCategory.allowedWithoutPermit <= 0)) {
                     return false;
                 }
-                int num = 0;
+                int countInRegion = 0;
                 foreach (Building building in owner.buildings.Filter(prefab)) {
                     // With an allowance of 2, the second copy already in the region makes the new
                     // one fail.
-                    if ((building.region == region) && ((++num >= buildingCategory.allowedWithoutPermit))) {
+                    if ((building.region == region) && ((++countInRegion >= buildingCategory.allowedWithoutPermit))) {
                         // Set so the error text reports the limit rather than the missing permit.
                         this._limitExceeded = true;
                         return false;

@@ -108,15 +108,15 @@ namespace ProjectAutomata
 				Debug.LogError("Validation threads took too long or stalled");
 			}
 			_cachedPathsForValidation.Clear();
-			int num = Mathf.Min(maxPathsPerThread * maxValidationThreads, _cachedPaths.Count - _validationStartIndex);
+			int batchSize = Mathf.Min(maxPathsPerThread * maxValidationThreads, _cachedPaths.Count - _validationStartIndex);
 			// Start index ran past the end, for example after removals; wrap to the beginning and
 			// skip this tick.
-			if (num <= 0)
+			if (batchSize <= 0)
 			{
 				_validationStartIndex = 0;
 				return;
 			}
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < batchSize; j++)
 			{
 				if (_validationStartIndex + j >= _cachedPaths.Count)
 				{
@@ -132,24 +132,24 @@ namespace ProjectAutomata
 			// Thread count is the fewest needed at maxPathsPerThread each, capped at
 			// maxValidationThreads; each thread then gets an even share. Example: 130 paths gives
 			// 3 threads of 44, 44 and 42.
-			int num2 = Mathf.Min(Mathf.CeilToInt((float)_cachedPathsForValidation.Count / (float)maxPathsPerThread), maxValidationThreads);
-			int num3 = Mathf.CeilToInt((float)_cachedPathsForValidation.Count / (float)num2);
+			int threadCount = Mathf.Min(Mathf.CeilToInt((float)_cachedPathsForValidation.Count / (float)maxPathsPerThread), maxValidationThreads);
+			int pathsPerThread = Mathf.CeilToInt((float)_cachedPathsForValidation.Count / (float)threadCount);
 			_validationWaitHandle.Reset();
-			int num4 = 0;
+			int sliceStart = 0;
 			// Set before queuing so a worker that finishes early cannot bring the counter to zero
 			// and signal while others are still being queued.
-			_runningThreadCount = num2;
-			for (int k = 0; k < num2; k++)
+			_runningThreadCount = threadCount;
+			for (int k = 0; k < threadCount; k++)
 			{
-				_threadStates[k].startIndex = num4;
-				_threadStates[k].endIndex = Mathf.Min(num4 + num3, _cachedPathsForValidation.Count);
+				_threadStates[k].startIndex = sliceStart;
+				_threadStates[k].endIndex = Mathf.Min(sliceStart + pathsPerThread, _cachedPathsForValidation.Count);
 				_threadStates[k].threadId = k;
-				num4 = _threadStates[k].endIndex;
+				sliceStart = _threadStates[k].endIndex;
 				if (ThreadPool.QueueUserWorkItem(_validationThreadCallback, _threadStates[k]))
 				{
 					// The start index advances by one slice per queued worker and wraps modulo the
 					// path count, so the next batch continues where this one stopped.
-					_validationStartIndex = (_validationStartIndex + num3) % _cachedPaths.Count;
+					_validationStartIndex = (_validationStartIndex + pathsPerThread) % _cachedPaths.Count;
 				}
 				else
 				{

@@ -119,26 +119,26 @@ public class PollutionUIView : BuildingPanelModuleViewModel<PollutionManagementB
 	{
 		get
 		{
-			float num = 0f;
+			float cleanAmount = 0f;
 			if ((bool)moduleTarget)
 			{
-				num = moduleTarget!.GetCleanAmount();
+				cleanAmount = moduleTarget!.GetCleanAmount();
 			}
 			// Thresholds are checked from highest down, so a value of exactly 0.25 reads as
 			// Medium.
-			if (num > 0.5f)
+			if (cleanAmount > 0.5f)
 			{
 				return cleaningLevelVeryHigh;
 			}
-			if (num > 0.25f)
+			if (cleanAmount > 0.25f)
 			{
 				return cleaningLevelHigh;
 			}
-			if (num > 0.15f)
+			if (cleanAmount > 0.15f)
 			{
 				return cleaningLevelMedium;
 			}
-			if (num > 0f)
+			if (cleanAmount > 0f)
 			{
 				return cleaningLevelLow;
 			}

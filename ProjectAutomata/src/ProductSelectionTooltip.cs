@@ -129,13 +129,13 @@ public class ProductSelectionTooltip : MonoBehaviour
     {
         // A null or unknown category clears the selection and empties the product list.
         selectedCategory = null;
-        foreach (CategoryViewModel allCategory in _allCategories)
+        foreach (CategoryViewModel category in _allCategories)
         {
-            bool flag = allCategory == categoryToSelect;
-            allCategory.isSelected = flag;
-            if (flag)
+            bool selected = category == categoryToSelect;
+            category.isSelected = selected;
+            if (selected)
             {
-                selectedCategory = allCategory;
+                selectedCategory = category;
             }
         }
         UpdateCurrentProducts();
@@ -250,15 +250,14 @@ public class ProductSelectionTooltip : MonoBehaviour
     private bool FilterProduct(ProductDefinition product)
     {
         // Products missing from the cache always pass the filter.
-        if (!_searchTermsCache.TryGetValue(product.AssetId, out var value))
+        if (!_searchTermsCache.TryGetValue(product.AssetId, out var searchTerms))
         {
             return true;
         }
-        string[] array = value;
-        foreach (string value2 in array)
+        foreach (string searchTerm in searchTerms)
         {
             // An empty query passes every product, since every string starts with "".
-            if (value2.StartsWith(_query, StringComparison.OrdinalIgnoreCase))
+            if (searchTerm.StartsWith(_query, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }

@@ -137,43 +137,43 @@ namespace ProjectAutomata
 				}
 			}
 			list = ListPool<Recipe>.Get();
-			foreach (Recipe asset2 in GameData.instance.GetAssetsRO(typeof(Recipe)))
+			foreach (Recipe recipe in GameData.instance.GetAssetsRO(typeof(Recipe)))
 			{
 				// Recipes flagged excludeInRecipeGraph still map to buildings above, but never
 				// appear as producers or consumers of a product.
-				if (!asset2.excludeInRecipeGraph)
+				if (!recipe.excludeInRecipeGraph)
 				{
-					list.Add(asset2);
+					list.Add(recipe);
 				}
 			}
-			foreach (ProductDefinition asset3 in GameData.instance.GetAssetsRO(typeof(ProductDefinition)))
+			foreach (ProductDefinition product in GameData.instance.GetAssetsRO(typeof(ProductDefinition)))
 			{
-				GraphNode graphNode = CreateGraphNode(asset3);
+				GraphNode graphNode = CreateGraphNode(product);
 				foreach (Recipe item in list)
 				{
 					// A recipe that both consumes and yields the same product lands in both usedIn
 					// and originatingFrom.
-					if (item.ingredients.Count(asset3) > 0)
+					if (item.ingredients.Count(product) > 0)
 					{
 						graphNode.usedIn.Add(item);
 					}
-					if (item.result.Count(asset3) > 0)
+					if (item.result.Count(product) > 0)
 					{
 						graphNode.originatingFrom.Add(item);
 					}
 				}
-				foreach (Recipe item2 in graphNode.originatingFrom)
+				foreach (Recipe originRecipe in graphNode.originatingFrom)
 				{
 					// Recipes no building offers have no origins and are skipped.
-					ReadOnlyList<Building> originsOfRecipe = GetOriginsOfRecipe(item2);
+					ReadOnlyList<Building> originsOfRecipe = GetOriginsOfRecipe(originRecipe);
 					if (!originsOfRecipe.notNull)
 					{
 						continue;
 					}
-					foreach (Building item3 in originsOfRecipe)
+					foreach (Building origin in originsOfRecipe)
 					{
 						// A building running two recipes for the same product is added twice.
-						graphNode.originBuildings.Add(item3);
+						graphNode.originBuildings.Add(origin);
 					}
 				}
 			}

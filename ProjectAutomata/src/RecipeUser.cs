@@ -547,9 +547,9 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		}
 		this.openReservations.Clear();
 		productionLines.Clear();
-		foreach (Product item2 in productsToKeep)
+		foreach (Product keptProduct in productsToKeep)
 		{
-			productStorage.Put(item2.definition, item2.amount, null);
+			productStorage.Put(keptProduct.definition, keptProduct.amount, null);
 		}
 		if (logistics != null)
 		{

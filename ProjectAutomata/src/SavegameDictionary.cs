@@ -118,8 +118,8 @@ namespace ProjectAutomata
 		{
 			// The loop runs the saved count even when some entries are skipped, so the loaded
 			// dictionary can hold fewer entries than were saved.
-			int num = reader.ReadInt32();
-			for(int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for(int i = 0; i < count; i++)
 			{
 				if(DeserializeKeyValue(reader, out var kvp))
 				{

@@ -156,8 +156,8 @@ namespace ProjectAutomata
 
 		public virtual void Deserialize(BinaryReader reader)
 		{
-			int num = reader.ReadInt32();
-			for(int i = 0; i < num; i++)
+			int count = reader.ReadInt32();
+			for(int i = 0; i < count; i++)
 			{
 				if(DeserializeElement(reader, out var element))
 				{

@@ -93,18 +93,18 @@ namespace ProjectAutomata.ScenarioEndPanel
         ManagerBehaviour<FullscreenPanelManager>.instance.OpenPanel("ScenarioEnd");
         ScenarioManager instance = ManagerBehaviour<ScenarioManager>.instance;
         this.objectiveCategories.Clear();
-        for (int source = 0; source < instance.ObjectivesCount; ++source)
+        for (int objectiveIndex = 0; objectiveIndex < instance.ObjectivesCount; ++objectiveIndex)
         {
-          ScenarioCategory objectiveCategory = instance.GetObjectiveCategory(source);
-          ScenarioCategoryUIView scenarioCategoryUiView = ((IEnumerable<ScenarioCategoryUIView>) this.objectiveCategories).FirstOrDefault<ScenarioCategoryUIView>((Func<ScenarioCategoryUIView, bool>) (c => (UnityEngine.Object) c.category == (UnityEngine.Object) objectiveCategory));
+          ScenarioCategory objectiveCategory = instance.GetObjectiveCategory(objectiveIndex);
+          ScenarioCategoryUIView scenarioCategoryUiView = this.objectiveCategories.FirstOrDefault(c => c.category == objectiveCategory);
           if (scenarioCategoryUiView == null)
           {
             scenarioCategoryUiView = new ScenarioCategoryUIView() { category = objectiveCategory, name = objectiveCategory.categoryName };
             this.objectiveCategories.Add(scenarioCategoryUiView);
           }
-          bool flag = instance.IsCompleted(source);
-          string str = new GamePeriod(instance.GetCompletionTime(source)).ToString(this.generalLocalizations, ", ");
-          scenarioCategoryUiView.elements.Add(new ScenarioComponentEntryUIView() { completed = flag, constraintProgress = instance.GetConstraintProgress(source), progress = instance.GetProgress(source), status = instance.GetObjectiveStatus(source), constraintStatus = (!flag ? this.localizations.notCompleted : string.Format(this.localizations.doneIn, (object) str)), icon = instance.GetIcon(source), description = instance.GetObjectiveDescription(source) });
+          bool isCompleted = instance.IsCompleted(objectiveIndex);
+          string completionTime = new GamePeriod(instance.GetCompletionTime(objectiveIndex)).ToString(this.generalLocalizations, ", ");
+          scenarioCategoryUiView.elements.Add(new ScenarioComponentEntryUIView() { completed = isCompleted, constraintProgress = instance.GetConstraintProgress(objectiveIndex), progress = instance.GetProgress(objectiveIndex), status = instance.GetObjectiveStatus(objectiveIndex), constraintStatus = (!isCompleted ? this.localizations.notCompleted : string.Format(this.localizations.doneIn, completionTime)), icon = instance.GetIcon(objectiveIndex), description = instance.GetObjectiveDescription(objectiveIndex) });
         }
       }
 
