@@ -277,11 +277,11 @@ namespace ProjectAutomata
 			}
 			if ((bool)destination.building.manualDestinations)
 			{
-				foreach (ManualDestinationSource source2 in destination.building.manualDestinations.sources)
+				foreach (ManualDestinationSource destinationSource in destination.building.manualDestinations.sources)
 				{
-					if (source2.building.prefab == source.building.prefab)
+					if (destinationSource.building.prefab == source.building.prefab)
 					{
-						return source2.logistics;
+						return destinationSource.logistics;
 					}
 				}
 			}
@@ -358,13 +358,13 @@ namespace ProjectAutomata
 		public bool TryGetSlot(ProductDefinition product, BuildingLogistics destination, out ManualDestinationSlot slot)
 		{
 			slot = null;
-			foreach (ManualDestinationSlot slot2 in slots)
+			foreach (ManualDestinationSlot candidate in slots)
 			{
 				// A null product or a null destination acts as a wildcard. HasSlot(null, dest)
 				// therefore means "any slot still targets dest".
-				if ((!(product != null) || !(product != slot2.product)) && (!(destination != null) || !(destination != slot2.destination)))
+				if ((!(product != null) || !(product != candidate.product)) && (!(destination != null) || !(destination != candidate.destination)))
 				{
-					slot = slot2;
+					slot = candidate;
 					return true;
 				}
 			}

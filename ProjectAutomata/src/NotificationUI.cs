@@ -56,12 +56,12 @@ namespace ProjectAutomata
 					return notificationUIEntry;
 				}
 			}
-			NotificationUI.NotificationUIEntry notificationUIEntry2 = new NotificationUI.NotificationUIEntry
+			NotificationUI.NotificationUIEntry newEntry = new NotificationUI.NotificationUIEntry
 			{
 				instance = instance
 			};
-			notifications.Add(notificationUIEntry2);
-			return notificationUIEntry2;
+			notifications.Add(newEntry);
+			return newEntry;
 		}
 
 		public List<NotificationUI.NotificationUIEntry> notifications;

@@ -380,19 +380,18 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		producedThisMonth += producedAmount;
 		foreach (Product product in currentRecipe.result)
 		{
-			RecipeUser.ProductionCompleteDelegate productionCompleteDelegate = this.onProductProduced;
-			productionCompleteDelegate?.Invoke(building, product.definition, product.amount);
+			this.onProductProduced?.Invoke(building, product.definition, product.amount);
 		}
 		if (analysis != null)
 		{
 			analysis.LogAnalysisData(productionAnalysisItemDef, producedAmount);
 		}
-		foreach (Product product2 in currentRecipe.result)
+		foreach (Product product in currentRecipe.result)
 		{
-			producedGoods.Add(product2.definition, product2.amount, ManagerBehaviour<TimeManager>.instance.today);
+			producedGoods.Add(product.definition, product.amount, ManagerBehaviour<TimeManager>.instance.today);
 			if (producedGoodsStat != null && building.GetOwner() == Player.activeActor)
 			{
-				producedGoodsStat.SetValue(product2.amount, true, true);
+				producedGoodsStat.SetValue(product.amount, true, true);
 			}
 		}
 		isProducing = false;
