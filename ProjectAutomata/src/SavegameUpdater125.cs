@@ -8,7 +8,7 @@ using UnityEngine;
 namespace ProjectAutomata
 {
     /// <summary>
-    /// Patch #24565: Updating savegame for
+    /// Updating savegame for
     /// Transport job refactor, new truck depots and new warehouses.
     /// 
     /// - BuildingManager:

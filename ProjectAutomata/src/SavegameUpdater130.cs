@@ -1,7 +1,7 @@
 namespace ProjectAutomata
 {
     /// <summary>
-    /// Patch #27136: Repair old save games created with the bug from 124.
+    /// Repair old save games created with the bug from 124.
     /// Clean up buildings to remove null references to restore objects with faulty references.
     /// </summary>
     [SavegameUpdater(version = 130)]

@@ -1,7 +1,7 @@
 namespace ProjectAutomata
 {
     /// <summary>
-    /// Patch #..: Update BuildingAnalysis component's analysis to match deferred transaction
+    /// Update BuildingAnalysis component's analysis to match deferred transaction
     /// POST_CONSTRUCTION_EVENT_LENGTH change.
     /// </summary>
     [SavegameUpdater(version = 132)]

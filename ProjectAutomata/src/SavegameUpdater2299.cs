@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace ProjectAutomata
 {
     /// <summary>
-    /// Patch #194xx: Introduce <see cref="RepurposingAgent"/> component:
+    /// Introduce <see cref="RepurposingAgent"/> component:
     /// - Add <see cref="RepurposingAgent"/> to <see cref="AiPlayer"/>.
     /// - Add fields to <see cref="RepurposingAgent"/>.
     /// </summary>

@@ -1,7 +1,7 @@
 namespace ProjectAutomata
 {
     /// <summary>
-    /// Patch #19511: Introduce <see cref="MaxAcceptedDictionary"/>.
+    /// Introduce <see cref="MaxAcceptedDictionary"/>.
     /// - Add <see cref="MaxAcceptedDictionary"/> object to <see cref="InfiniteStorage"/> at index 0.
     /// </summary>
     [SavegameUpdater(version = 2301)]
