@@ -588,10 +588,10 @@ namespace ProjectAutomata
 		{
 			// Requests and paths belonging to the old source must be torn down through that
 			// source's transport and network, not the current one's.
-			BuildingTransportManager obj = (oldSource ? oldSource.transport : transport);
+			BuildingTransportManager sourceTransport = (oldSource ? oldSource.transport : transport);
 			NetworkManager network = (oldSource ? oldSource.network : _network);
 			BuildingLogistics destinationForSource = GetDestinationForSource(oldSource, slot.destination);
-			CancelSlotRequests(slot, obj);
+			CancelSlotRequests(slot, sourceTransport);
 			if (TransportError.IsError(slot.validationError))
 			{
 				errors.Remove(slot.validationError);
@@ -601,7 +601,7 @@ namespace ProjectAutomata
 			{
 				if ((bool)destinationForSource && !HasSlot(null, destinationForSource))
 				{
-					obj.RemovePath(destinationForSource, network);
+					sourceTransport.RemovePath(destinationForSource, network);
 				}
 				BuildingLogistics destinationForSlot = GetDestinationForSlot(slot);
 				if ((bool)destinationForSlot)

@@ -12,8 +12,7 @@ namespace ProjectAutomata
 		private void Awake()
 		{
 			// Runs in Awake, so PrefabPool.instance must already exist when this object wakes.
-			GameObject[] array = prefabs;
-			foreach (GameObject prefab in array)
+			foreach (GameObject prefab in prefabs)
 			{
 				PrefabPool.instance.KeepReserve(reserveAmount, prefab);
 			}

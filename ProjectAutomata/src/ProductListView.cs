@@ -36,8 +36,7 @@ public class ProductListView : MonoBehaviour
 	/// </summary>
 	public void SelectCategory(Category cat)
 	{
-		Category[] array = categories;
-		foreach (Category category in array)
+		foreach (Category category in categories)
 		{
 			category.isSelected = false;
 		}

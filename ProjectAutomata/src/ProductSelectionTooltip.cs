@@ -308,20 +308,20 @@ public class ProductSelectionTooltip : MonoBehaviour
             // Each word of the name gets a term, plus the rest of the name from that word on. For
             // "Iron Ore Crate" the terms are "Iron", "Iron Ore Crate", "Ore", "Ore Crate" and
             // "Crate", so a query matches from the start of any word, even across spaces.
-            string[] array = asset.productName.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < array.Length; i++)
+            string[] words = asset.productName.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < words.Length; i++)
             {
-                string text = array[i];
-                list.Add(text);
+                string term = words[i];
+                list.Add(term);
                 // The last word already equals the rest of the name from that word, so it is added
                 // only once.
-                if (i < array.Length - 1)
+                if (i < words.Length - 1)
                 {
-                    for (int j = i + 1; j < array.Length; j++)
+                    for (int j = i + 1; j < words.Length; j++)
                     {
-                        text = text + " " + array[j];
+                        term = term + " " + words[j];
                     }
-                    list.Add(text);
+                    list.Add(term);
                 }
             }
             // One list is reused for every product and copied into an array. It must be cleared
