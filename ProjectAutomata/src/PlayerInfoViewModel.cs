@@ -194,10 +194,9 @@ namespace ProjectAutomata
 			{
 				return;
 			}
-			PlayerOwnedBuildingInfo[] array = this.ownedBuildingInfo;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < this.ownedBuildingInfo.Length; i++)
 			{
-				PlayerOwnedBuildingInfo playerOwnedBuildingInfo = array[i];
+				PlayerOwnedBuildingInfo playerOwnedBuildingInfo = this.ownedBuildingInfo[i];
 				this.ownedBuildingInfoViewModels.Add(new PlayerInfoViewModel.PlayerOwnedBuildingInfoViewModel(this._stats, playerOwnedBuildingInfo.name, playerOwnedBuildingInfo.icon, playerOwnedBuildingInfo.tag));
 			}
 		}

@@ -86,7 +86,7 @@ namespace ProjectAutomata
                     dispatch.product = product.definition;
                     dispatch.estimatedAmount = amount;
                     dispatch.estimatedDays = Mathf.RoundToInt(source.currentRecipe.gameDays);
-                    dispatch.distance = Mathf.RoundToInt((float)Tile.Distance(distributor.transform.position, source.transform.position));
+                    dispatch.distance = Mathf.RoundToInt(Tile.Distance(distributor.transform.position, source.transform.position));
                     // For sources, deliveries go to this distributor; for targets, to the
                     // consuming building.
                     dispatch.destination = contentType == ContentType.SOURCES ? building : source.building;

@@ -360,8 +360,7 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		{
 			return currentRecipe;
 		}
-		Recipe[] array = availableRecipes;
-		foreach (Recipe recipe in array)
+		foreach (Recipe recipe in availableRecipes)
 		{
 			if (techTreeAgent.IsRecipeUnlocked(recipe))
 			{

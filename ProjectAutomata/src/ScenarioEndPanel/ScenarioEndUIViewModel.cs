@@ -121,21 +121,21 @@ namespace ProjectAutomata.ScenarioEndPanel
 
       public void ToTwitter()
       {
-        string str;
+        string url;
         // The message and format come from content; a bad format string falls back to the raw
         // format instead of throwing.
         try
         {
-          str = string.Format(this.twitterUrlFormat, (object) WWW.EscapeURL(string.Format(this.twitterMessage, (object) this.scenarioName, (object) this.gameTime)));
+          url = string.Format(this.twitterUrlFormat, WWW.EscapeURL(string.Format(this.twitterMessage, this.scenarioName, this.gameTime)));
         }
         catch
         {
-          str = this.twitterUrlFormat;
+          url = this.twitterUrlFormat;
         }
         // An empty result means no link is configured, so nothing opens.
-        if (string.IsNullOrEmpty(str))
+        if (string.IsNullOrEmpty(url))
           return;
-        Application.OpenURL(str);
+        Application.OpenURL(url);
       }
 
       public void ToDiscord()
