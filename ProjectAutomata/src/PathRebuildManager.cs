@@ -85,8 +85,8 @@ namespace ProjectAutomata
 			_recalcTimer -= Time.unscaledDeltaTime;
 			// With _waitForTask on, a new task starts only after the current path reports ready;
 			// otherwise tasks run as soon as the timer allows.
-			bool flag = _currentTask == null || !_waitForTask || (_currentTask.path != null && _currentTask.path.isReady);
-			if (_tasks.Count > 0 && flag && _recalcTimer < 0f)
+			bool mayStartTask = _currentTask == null || !_waitForTask || (_currentTask.path != null && _currentTask.path.isReady);
+			if (_tasks.Count > 0 && mayStartTask && _recalcTimer < 0f)
 			{
 				_currentTask = _tasks.Dequeue();
 				(_currentTask.arguments ?? _currentTask.pathfinder.standardArguments).CopyTo(_argumentsCache);

@@ -83,7 +83,7 @@ namespace ProjectAutomata
 			}
 			return System.Threading.Tasks.Task.WhenAll<Tuple<string, SavegameHeader>>(tasks).ContinueWith<List<Tuple<string, SavegameHeader>>>((Task<Tuple<string, SavegameHeader>[]> resultsTask) => (from r in resultsTask.Result
 			where r != null
-			orderby (long)r.obj2.timestamp descending
+			orderby r.obj2.timestamp descending
 			select r).ToList<Tuple<string, SavegameHeader>>());
 		}
 
