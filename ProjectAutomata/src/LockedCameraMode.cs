@@ -193,7 +193,7 @@ namespace ProjectAutomata
 
 		private void UpdateShaking()
 		{
-			for (time += Time.unscaledDeltaTime; time >= 0.02f; time -= 0.02f)
+			for (time += Time.unscaledDeltaTime; time >= updateInterval; time -= updateInterval)
 			{
 				_UpdateShaking();
 			}

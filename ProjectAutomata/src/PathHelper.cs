@@ -8,8 +8,7 @@ namespace ProjectAutomata
 	public static class PathHelper
 	{
 		/// <summary>
-		/// Used nowhere in the code shown; GeneratePositions casts from a literal 1000 units above
-		/// instead.
+		/// Height above each tile from which GeneratePositions casts its downward ray.
 		/// </summary>
 		private const int RAY_OFFSET = 1000;
 
@@ -612,7 +611,7 @@ namespace ProjectAutomata
 		public static List<Vector3> GeneratePositions(List<WaypointTileData> data, List<Vector3> prealloc)
 		{
 			ListPool<Vector3>.GetIfNull(ref prealloc);
-			Vector3 rayOffset = Vector3.up * 1000f;
+			Vector3 rayOffset = Vector3.up * RAY_OFFSET;
 			for (int i = 0; i < data.Count; i++)
 			{
 				WaypointTileData value = data[i];

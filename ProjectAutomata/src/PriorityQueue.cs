@@ -127,7 +127,7 @@ namespace ProjectAutomata
 		}
 
 		public PriorityQueue(IComparer<TPriority> comparer)
-			: this(4, comparer)
+			: this(DefaultCapacity, comparer)
 		{
 		}
 
@@ -137,7 +137,7 @@ namespace ProjectAutomata
 		}
 
 		public PriorityQueue()
-			: this(4, Comparer<TPriority>.Default)
+			: this(DefaultCapacity, Comparer<TPriority>.Default)
 		{
 		}
 
@@ -147,7 +147,7 @@ namespace ProjectAutomata
 			if (_count == _elements.Length)
 			{
 				// Doubles capacity, or starts at 4 when the capacity is zero.
-				int newSize = ((_count > 0) ? (_count << 1) : 4);
+				int newSize = ((_count > 0) ? (_count << 1) : DefaultCapacity);
 				Array.Resize(ref _elements, newSize);
 			}
 			int index = _count++;
