@@ -360,8 +360,7 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		{
 			return currentRecipe;
 		}
-		Recipe[] array = availableRecipes;
-		foreach (Recipe recipe in array)
+		foreach (Recipe recipe in availableRecipes)
 		{
 			if (techTreeAgent.IsRecipeUnlocked(recipe))
 			{
@@ -380,19 +379,18 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		producedThisMonth += producedAmount;
 		foreach (Product product in currentRecipe.result)
 		{
-			RecipeUser.ProductionCompleteDelegate productionCompleteDelegate = this.onProductProduced;
-			productionCompleteDelegate?.Invoke(building, product.definition, product.amount);
+			this.onProductProduced?.Invoke(building, product.definition, product.amount);
 		}
 		if (analysis != null)
 		{
 			analysis.LogAnalysisData(productionAnalysisItemDef, producedAmount);
 		}
-		foreach (Product product2 in currentRecipe.result)
+		foreach (Product product in currentRecipe.result)
 		{
-			producedGoods.Add(product2.definition, product2.amount, ManagerBehaviour<TimeManager>.instance.today);
+			producedGoods.Add(product.definition, product.amount, ManagerBehaviour<TimeManager>.instance.today);
 			if (producedGoodsStat != null && building.GetOwner() == Player.activeActor)
 			{
-				producedGoodsStat.SetValue(product2.amount, true, true);
+				producedGoodsStat.SetValue(product.amount, true, true);
 			}
 		}
 		isProducing = false;
@@ -547,9 +545,9 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		}
 		this.openReservations.Clear();
 		productionLines.Clear();
-		foreach (Product item2 in productsToKeep)
+		foreach (Product keptProduct in productsToKeep)
 		{
-			productStorage.Put(item2.definition, item2.amount, null);
+			productStorage.Put(keptProduct.definition, keptProduct.amount, null);
 		}
 		if (logistics != null)
 		{
