@@ -97,14 +97,14 @@ namespace ProjectAutomata {
 
 		public void EndEvent(WorldEventBase e) {
 			Debug.Log($"Event '{e.data.eventName}' for actor {this.actor} ended.");
-			if (e is StaticWorldEvent e2) {
+			if (e is StaticWorldEvent staticEvent) {
 				// Removes the modifiers before recycling, because recycling the event also
 				// recycles its effects.
-				RemoveEventEffect(e2);
-				_activeStaticEvents.Remove(e2);
+				RemoveEventEffect(staticEvent);
+				_activeStaticEvents.Remove(staticEvent);
 				this.eventEnded?.Invoke(e);
 				// After this the instance belongs to the pool and must not be kept by callers.
-				WorldEventCreator.RecycleEvent(e2);
+				WorldEventCreator.RecycleEvent(staticEvent);
 			} else if (e is DynamicWorldEvent dynamicEvent) {
 				_activeDynamicEvents.Remove(dynamicEvent);
 				this.eventEnded?.Invoke(e);

@@ -22,18 +22,18 @@ namespace ProjectAutomata
           // The clamp keeps a scaled percentage at or above -100, so a reduction can remove a
           // value entirely but never turn it negative; with modifier -60 and multiplier 2 the
           // result is -100, not -120.
-          float num = this.data.modifier * this.modifierMultiplier;
-          if ((double) num < -100.0)
-            num = -100f;
-          return num;
+          float scaledModifier = this.data.modifier * this.modifierMultiplier;
+          if ((double) scaledModifier < -100.0)
+            scaledModifier = -100f;
+          return scaledModifier;
         }
       }
 
       public float modifierMultiplier = 1f;
-      public IList<ProductDefinition> products = (IList<ProductDefinition>) new List<ProductDefinition>(32);
-      public IList<Building> buildings = (IList<Building>) new List<Building>(32);
-      public IList<Vehicle> vehicles = (IList<Vehicle>) new List<Vehicle>(32);
-      public IList<Recipe> recipes = (IList<Recipe>) new List<Recipe>(32);
+      public IList<ProductDefinition> products = new List<ProductDefinition>(INTERNAL_CAPACITY);
+      public IList<Building> buildings = new List<Building>(INTERNAL_CAPACITY);
+      public IList<Vehicle> vehicles = new List<Vehicle>(INTERNAL_CAPACITY);
+      public IList<Recipe> recipes = new List<Recipe>(INTERNAL_CAPACITY);
       public string network;
       public Region region;
       private const int INTERNAL_CAPACITY = 32;
@@ -44,38 +44,38 @@ namespace ProjectAutomata
       /// </summary>
       public void Recycle()
       {
-        this.data = (WorldEventEffectData) null;
+        this.data = null;
         this.products.Clear();
         this.buildings.Clear();
         this.vehicles.Clear();
         this.recipes.Clear();
-        this.network = (string) null;
-        this.region = (Region) null;
+        this.network = null;
+        this.region = null;
       }
 
       public void Log(StringBuilder str)
       {
         // Guid.Empty is logged when no region is set.
-        Guid empty = Guid.Empty;
-        if ((UnityEngine.Object) this.region != (UnityEngine.Object) null)
-          empty = this.region.id;
+        Guid regionId = Guid.Empty;
+        if (this.region != null)
+          regionId = this.region.id;
         // The logged Id is the content hash, so two effects with equal targets and data print the
         // same Id.
-        str.AppendFormat("\tId: {0}", (object) this.GetHashCode()).AppendLine();
-        str.AppendFormat("\tType: {0}", (object) this.data.type).AppendLine();
-        str.AppendFormat("\tModifier: {0}", (object) this.modifier).AppendLine();
-        str.AppendFormat("\tWhere: {0}", (object) empty).AppendLine();
-        foreach (ProductDefinition product in (IEnumerable<ProductDefinition>) this.products)
-          str.AppendFormat("\t\t{0}", (object) product.productName).AppendLine();
-        foreach (Building building in (IEnumerable<Building>) this.buildings)
-          str.AppendFormat("\t\t{0}", (object) building.buildingName).AppendLine();
-        foreach (Vehicle vehicle in (IEnumerable<Vehicle>) this.vehicles)
-          str.AppendFormat("\t\t{0}", (object) vehicle.vehicleName).AppendLine();
-        foreach (Recipe recipe in (IEnumerable<Recipe>) this.recipes)
-          str.AppendFormat("\t\t{0}", (object) recipe.name).AppendLine();
+        str.AppendFormat("\tId: {0}", this.GetHashCode()).AppendLine();
+        str.AppendFormat("\tType: {0}", this.data.type).AppendLine();
+        str.AppendFormat("\tModifier: {0}", this.modifier).AppendLine();
+        str.AppendFormat("\tWhere: {0}", regionId).AppendLine();
+        foreach (ProductDefinition product in this.products)
+          str.AppendFormat("\t\t{0}", product.productName).AppendLine();
+        foreach (Building building in this.buildings)
+          str.AppendFormat("\t\t{0}", building.buildingName).AppendLine();
+        foreach (Vehicle vehicle in this.vehicles)
+          str.AppendFormat("\t\t{0}", vehicle.vehicleName).AppendLine();
+        foreach (Recipe recipe in this.recipes)
+          str.AppendFormat("\t\t{0}", recipe.name).AppendLine();
         if (string.IsNullOrEmpty(this.network))
           return;
-        str.AppendFormat("\t\t{0}", (object) this.network).AppendLine();
+        str.AppendFormat("\t\t{0}", this.network).AppendLine();
       }
 
       /// <summary>
@@ -84,35 +84,34 @@ namespace ProjectAutomata
       /// </summary>
       public override int GetHashCode()
       {
-        int num1 = 0;
+        int hash = 0;
         if (this.buildings.Count > 0 || this.vehicles.Count > 0 || (this.products.Count > 0 || this.recipes.Count > 0))
         {
-          int num2 = 19;
-          foreach (Building building in (IEnumerable<Building>) this.buildings)
-            num2 = num2 * 31 + building.GetHashCode();
-          foreach (Vehicle vehicle in (IEnumerable<Vehicle>) this.vehicles)
-            num2 = num2 * 31 + vehicle.GetHashCode();
-          foreach (ProductDefinition product in (IEnumerable<ProductDefinition>) this.products)
-            num2 = num2 * 31 + product.GetHashCode();
-          foreach (Recipe recipe in (IEnumerable<Recipe>) this.recipes)
-            num2 = num2 * 31 + recipe.GetHashCode();
-          num1 = num2;
+          int targetsHash = 19;
+          foreach (Building building in this.buildings)
+            targetsHash = targetsHash * 31 + building.GetHashCode();
+          foreach (Vehicle vehicle in this.vehicles)
+            targetsHash = targetsHash * 31 + vehicle.GetHashCode();
+          foreach (ProductDefinition product in this.products)
+            targetsHash = targetsHash * 31 + product.GetHashCode();
+          foreach (Recipe recipe in this.recipes)
+            targetsHash = targetsHash * 31 + recipe.GetHashCode();
+          hash = targetsHash;
         }
         if (!string.IsNullOrEmpty(this.network))
         {
           // With no listed targets the network hash is used directly, since XOR with zero would
           // give the same value anyway.
-          if (num1 == 0)
-            num1 = this.network.GetHashCode();
+          if (hash == 0)
+            hash = this.network.GetHashCode();
           else
-            num1 ^= this.network.GetHashCode();
+            hash ^= this.network.GetHashCode();
         }
-        if ((UnityEngine.Object) this.region != (UnityEngine.Object) null)
-          num1 ^= this.region.id.GetHashCode();
+        if (this.region != null)
+          hash ^= this.region.id.GetHashCode();
         // Data is always mixed in, so data must be set before this is called; after Recycle it is
         // null.
-        int num3 = num1 ^ this.data.GetHashCode();
-        return num3;
+        return hash ^ this.data.GetHashCode();
       }
     }
 }

@@ -13,7 +13,7 @@ namespace ProjectAutomata
     /// </summary>
     public class WorldEventFilterCache
     {
-      private readonly Dictionary<WorldEventEffectFilter, List<object>> _filterCache = new Dictionary<WorldEventEffectFilter, List<object>>(1024);
+      private readonly Dictionary<WorldEventEffectFilter, List<object>> _filterCache = new Dictionary<WorldEventEffectFilter, List<object>>(FILTER_CACHE_CAPACITY);
       private const int FILTER_CACHE_CAPACITY = 1024;
 
       public List<object> this[WorldEventEffectFilter filter]
@@ -53,28 +53,28 @@ namespace ProjectAutomata
       private void PopulateFilter(WorldEventEffectData effect, HashSet<object> duplicateCheck)
       {
         List<object> list = new List<object>();
-        WorldEventEffectFilter worldEventEffectFilter = (WorldEventEffectFilter) null;
+        WorldEventEffectFilter worldEventEffectFilter = null;
         switch (effect.type)
         {
           case WorldEventEffectType.ProductPrice:
           case WorldEventEffectType.Demand:
             this.FilterProduct(effect, list, duplicateCheck);
-            worldEventEffectFilter = (WorldEventEffectFilter) effect.productFilter;
+            worldEventEffectFilter = effect.productFilter;
             break;
           case WorldEventEffectType.BuildingEfficiency:
           case WorldEventEffectType.Upkeep:
           case WorldEventEffectType.BuildingCost:
             this.FilterBuilding(effect.buildingFilter, list, duplicateCheck);
-            worldEventEffectFilter = (WorldEventEffectFilter) effect.buildingFilter;
+            worldEventEffectFilter = effect.buildingFilter;
             break;
           case WorldEventEffectType.RecipeProduction:
             this.FilterRecipe(effect, list, duplicateCheck);
-            worldEventEffectFilter = (WorldEventEffectFilter) effect.recipeFilter;
+            worldEventEffectFilter = effect.recipeFilter;
             break;
           case WorldEventEffectType.Pollution:
           case WorldEventEffectType.PollutionRate:
             this.FilterBuilding(effect.buildingFilter, list, duplicateCheck);
-            worldEventEffectFilter = (WorldEventEffectFilter) effect.buildingFilter;
+            worldEventEffectFilter = effect.buildingFilter;
             break;
         }
         if (worldEventEffectFilter != null)
@@ -94,42 +94,42 @@ namespace ProjectAutomata
         {
           foreach (ProductDefinition fromProduct in effect.productFilter.fromProducts)
           {
-            cache.Add((object) fromProduct);
-            duplicateCheck.Add((object) fromProduct);
+            cache.Add(fromProduct);
+            duplicateCheck.Add(fromProduct);
           }
         }
         // Filter-matched products are added to the duplicate set, so the building-recipe step
         // below does not add them a second time.
-        foreach (ProductDefinition assetsRo in GameData.instance.GetAssetsRO(typeof (ProductDefinition)))
+        foreach (ProductDefinition definition in GameData.instance.GetAssetsRO(typeof (ProductDefinition)))
         {
-          if (!duplicateCheck.Contains((object) assetsRo) && effect.productFilter.FilterProduct(assetsRo))
+          if (!duplicateCheck.Contains(definition) && effect.productFilter.FilterProduct(definition))
           {
-            cache.Add((object) assetsRo);
-            duplicateCheck.Add((object) assetsRo);
+            cache.Add(definition);
+            duplicateCheck.Add(definition);
           }
         }
-        List<object> objectList = ListPool<object>.Get();
+        List<object> matchedBuildings = ListPool<object>.Get();
         // The building step shares the duplicate set, so explicit buildings are recorded there
         // too; the set holds products and buildings together.
-        this.FilterBuilding(effect.buildingFilter, objectList, duplicateCheck);
-        foreach (Building building in objectList)
+        this.FilterBuilding(effect.buildingFilter, matchedBuildings, duplicateCheck);
+        foreach (Building building in matchedBuildings)
         {
-          if (!((UnityEngine.Object) building.recipeUser == (UnityEngine.Object) null))
+          if (!(building.recipeUser == null))
           {
             foreach (Recipe availableRecipe in building.recipeUser.availableRecipes)
             {
               foreach (Product product in availableRecipe.result)
               {
-                if (!duplicateCheck.Contains((object) product.definition))
+                if (!duplicateCheck.Contains(product.definition))
                 {
-                  cache.Add((object) product.definition);
-                  duplicateCheck.Add((object) product.definition);
+                  cache.Add(product.definition);
+                  duplicateCheck.Add(product.definition);
                 }
               }
             }
           }
         }
-        ListPool<object>.Return((List<object>) objectList);
+        ListPool<object>.Return(matchedBuildings);
       }
 
       private void FilterRecipe(WorldEventEffectData effect, List<object> cache, HashSet<object> duplicateCheck)
@@ -137,17 +137,17 @@ namespace ProjectAutomata
         // With fromAll every recipe is used and the recipe-by-product search is skipped.
         if (effect.recipeFilter.fromAll)
         {
-          cache.AddRange(Enumerable.Cast<Recipe>((System.Collections.IEnumerable)GameData.instance.GetAssetsRO(typeof (Recipe))));
+          cache.AddRange(Enumerable.Cast<Recipe>(GameData.instance.GetAssetsRO(typeof (Recipe))));
         }
         else
         {
-          cache.AddRange((IEnumerable<object>) effect.recipeFilter.fromRecipes);
-          Utils.AddRange<object>(duplicateCheck, (IEnumerable<object>) effect.recipeFilter.fromRecipes);
+          cache.AddRange(effect.recipeFilter.fromRecipes);
+          Utils.AddRange<object>(duplicateCheck, effect.recipeFilter.fromRecipes);
           List<Recipe> recipeList = ListPool<Recipe>.Get();
           foreach (ProductDefinition resultProduct in effect.recipeFilter.resultProducts)
           {
-            foreach (Recipe recipesWhereProductIsUsed in RecipeDatabase.instance.GetRecipesWhereProductIsUsed(resultProduct))
-              recipeList.Add(recipesWhereProductIsUsed);
+            foreach (Recipe usingRecipe in RecipeDatabase.instance.GetRecipesWhereProductIsUsed(resultProduct))
+              recipeList.Add(usingRecipe);
           }
           List<ProductDefinition> productDefinitionList = ListPool<ProductDefinition>.Get();
           GameData.instance.GetAssets<ProductDefinition>(productDefinitionList);
@@ -157,12 +157,12 @@ namespace ProjectAutomata
             // break; duplicates across sources are removed below.
             if (effect.recipeFilter.resultProductsTags != null)
             {
-              foreach (ProductTag resultProductsTags in effect.recipeFilter.resultProductsTags)
+              foreach (ProductTag resultProductTag in effect.recipeFilter.resultProductsTags)
               {
-                if (((IEnumerable<ProductTag>) productDefinition.tags).Contains<ProductTag>(resultProductsTags))
+                if (productDefinition.tags.Contains(resultProductTag))
                 {
-                  foreach (Recipe recipesWhereProductIsUsed in RecipeDatabase.instance.GetRecipesWhereProductIsUsed(productDefinition))
-                    recipeList.Add(recipesWhereProductIsUsed);
+                  foreach (Recipe usingRecipe in RecipeDatabase.instance.GetRecipesWhereProductIsUsed(productDefinition))
+                    recipeList.Add(usingRecipe);
                   break;
                 }
               }
@@ -170,10 +170,10 @@ namespace ProjectAutomata
           }
           foreach (Recipe recipe in recipeList)
           {
-            if (!duplicateCheck.Contains((object) recipe))
+            if (!duplicateCheck.Contains(recipe))
             {
-              cache.Add((object) recipe);
-              duplicateCheck.Add((object) recipe);
+              cache.Add(recipe);
+              duplicateCheck.Add(recipe);
             }
           }
           ListPool<Recipe>.Return(recipeList);
@@ -191,19 +191,19 @@ namespace ProjectAutomata
         {
           foreach (Building fromBuilding in filter.fromBuildings)
           {
-            cache.Add((object) fromBuilding);
-            duplicateCheck.Add((object) fromBuilding);
+            cache.Add(fromBuilding);
+            duplicateCheck.Add(fromBuilding);
           }
         }
         foreach (Building building in GameData.instance.GetAssets<Building>((List<Building>) null))
         {
-          if (!duplicateCheck.Contains((object) building) && (filter.fromAll || building.HasAnyTag(filter.fromTags)))
-            cache.Add((object) building);
+          if (!duplicateCheck.Contains(building) && (filter.fromAll || building.HasAnyTag(filter.fromTags)))
+            cache.Add(building);
         }
         if (filter.exceptBuildings == null)
           return;
         foreach (Building exceptBuilding in filter.exceptBuildings)
-          cache.Remove((object) exceptBuilding);
+          cache.Remove(exceptBuilding);
       }
 
       public void Clear()
@@ -217,18 +217,18 @@ namespace ProjectAutomata
       /// </summary>
       public static bool NeedsProducts(WorldEventEffectType type)
       {
-        int num;
+        int needsProducts;
         switch (type)
         {
           case WorldEventEffectType.ProductPrice:
           case WorldEventEffectType.Demand:
-            num = 1;
+            needsProducts = 1;
             break;
           default:
-            num = 0;
+            needsProducts = 0;
             break;
         }
-        return num != 0;
+        return needsProducts != 0;
       }
 
       public static bool NeedsRecipes(WorldEventEffectType type)

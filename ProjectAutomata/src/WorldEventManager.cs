@@ -38,8 +38,8 @@ namespace ProjectAutomata
         // merged in so those events also have cached targets.
         for (int difficulty = 0; difficulty < 3; ++difficulty)
         {
-          IEnumerable<StaticWorldEventData> source = Enumerable.Where(Enumerable.Cast<StaticWorldEventData>((System.Collections.IEnumerable)GameData.instance.GetAssetsRO(typeof (StaticWorldEventData))), (Func<StaticWorldEventData, bool>) (x => x.triggerMode == WorldEventTriggerMode.MANUAL));
-          WorldEventCreator.InitializeFilterCache(Enumerable.Union<StaticWorldEventData>((IEnumerable<StaticWorldEventData>) this._staticEvents.eventData, source), (IEnumerable<DynamicWorldEventData>) this._dynamicEvents.eventData, difficulty);
+          IEnumerable<StaticWorldEventData> source = Enumerable.Where(Enumerable.Cast<StaticWorldEventData>(GameData.instance.GetAssetsRO(typeof (StaticWorldEventData))), x => x.triggerMode == WorldEventTriggerMode.MANUAL);
+          WorldEventCreator.InitializeFilterCache(Enumerable.Union<StaticWorldEventData>(this._staticEvents.eventData, source), this._dynamicEvents.eventData, difficulty);
         }
         // The player agent is added first, then one per AI player. This runs once per world-ready;
         // a second call would register the agents again.
@@ -52,7 +52,7 @@ namespace ProjectAutomata
         {
           foreach (IWorldEventAgent worldEventAgent in this._worldEventAgents)
           {
-            Debug.Log((object) string.Format("Re-applying world events for actor {0}.", (object) worldEventAgent.actor));
+            Debug.Log(string.Format("Re-applying world events for actor {0}.", worldEventAgent.actor));
             using (IEnumerator<StaticWorldEvent> enumerator = worldEventAgent.GetActiveStaticEvents().GetEnumerator())
             {
               while (enumerator.MoveNext())
@@ -69,18 +69,18 @@ namespace ProjectAutomata
 
       public void TriggerRandomEvent(GameDate gameDate)
       {
-        Debug.Log((object) "Triggering random event!");
+        Debug.Log("Triggering random event!");
         // A roll blocked by the campaign does not fall back to the other kind of event; that day
         // simply has no event.
         if ((double) UnityEngine.Random.value * 100.0 < (double) this.chanceDailyEventWillBeDynamic)
         {
-          if ((bool) (UnityEngine.Object) CampaignController.instance && ManagerBehaviour<CampaignController>.instance.dynamicEventsRestricted)
-            Debug.Log((object) "Can't trigger dynamic event, restricted by campaign");
+          if (CampaignController.instance && ManagerBehaviour<CampaignController>.instance.dynamicEventsRestricted)
+            Debug.Log("Can't trigger dynamic event, restricted by campaign");
           else
             this.TriggerRandomDynamicEvent(gameDate);
         }
-        else if ((bool) (UnityEngine.Object) CampaignController.instance && ManagerBehaviour<CampaignController>.instance.staticEventsRestricted)
-          Debug.Log((object) "Can't trigger static event, restricted by campaign");
+        else if (CampaignController.instance && ManagerBehaviour<CampaignController>.instance.staticEventsRestricted)
+          Debug.Log("Can't trigger static event, restricted by campaign");
         else
           this.TriggerRandomStaticEvent(gameDate);
       }
@@ -129,13 +129,13 @@ namespace ProjectAutomata
         }
         catch (Exception ex)
         {
-          Debug.LogError((object) "Exception while updating events on day start!");
+          Debug.LogError("Exception while updating events on day start!");
           Debug.LogException(ex);
         }
-        float num = ManagerBehaviour<GameParametersManager>.instance.difficulty.eventChanceModifier * this.GetSpawnChanceModifierForToday();
+        float chanceMultiplier = ManagerBehaviour<GameParametersManager>.instance.difficulty.eventChanceModifier * this.GetSpawnChanceModifierForToday();
         // The chance is a percentage scaled by difficulty and the date modifier: 10 × 1.5 × 0.5
         // gives a 7.5% daily chance.
-        if (UnityEngine.Random.value >= 0.01f * this._dailyEventChance * num)
+        if (UnityEngine.Random.value >= 0.01f * this._dailyEventChance * chanceMultiplier)
           return;
         this.TriggerRandomEvent(currentDate);
       }
@@ -175,7 +175,7 @@ namespace ProjectAutomata
       private void UpdateEvents()
       {
         foreach (IWorldEventAgent worldEventAgent in this._worldEventAgents)
-          worldEventAgent.EndAllWithCondition((Predicate<WorldEventBase>) (e => e.IsEventEnded()));
+          worldEventAgent.EndAllWithCondition(e => e.IsEventEnded());
       }
 
       [ContextMenu("End all")]
@@ -198,7 +198,7 @@ namespace ProjectAutomata
 
       protected override void OnDestroy()
       {
-        if ((bool) (UnityEngine.Object) ManagerBehaviour<TimeManager>.instance)
+        if (ManagerBehaviour<TimeManager>.instance)
         {
           ManagerBehaviour<TimeManager>.instance.onMonthEnd -= new TimeManager.TimeManagerCallback(this.OnMonthEnd);
           ManagerBehaviour<TimeManager>.instance.onDayStart -= new TimeManager.TimeManagerCallback(this.OnDayStart);

@@ -28,16 +28,16 @@ namespace ProjectAutomata
 
       public virtual void InitializeEvents()
       {
-        this._eventData = Enumerable.ToArray<TData>(Enumerable.Cast<TData>((System.Collections.IEnumerable)GameData.instance.GetAssetsRO(typeof (TData))));
+        this._eventData = Enumerable.ToArray<TData>(Enumerable.Cast<TData>(GameData.instance.GetAssetsRO(typeof (TData))));
         for (int index = 1; index <= 12; ++index)
         {
           List<TData> dataList = new List<TData>();
-          this._eventDataByMonth[index] = (IList<TData>) dataList;
+          this._eventDataByMonth[index] = dataList;
           // Month m maps to bit m-1 of the data's month mask: March tests 1 << 2 = 4.
-          int num = 1 << index - 1;
+          int monthBit = 1 << index - 1;
           foreach (TData data in this._eventData)
           {
-            if (data.triggerMode == WorldEventTriggerMode.MANUAL && (num & (int) data.@when) != 0)
+            if (data.triggerMode == WorldEventTriggerMode.MANUAL && (monthBit & (int) data.when) != 0)
               dataList.Add(data);
           }
         }
@@ -47,14 +47,14 @@ namespace ProjectAutomata
       {
         // Random events always target the active player, never an AI actor.
         IWorldEventAgent worldEvents = Player.activeActor.worldEvents;
-        Debug.Log((object) ("Attempting to trigger new event for actor '" + worldEvents.actor.actorName + "'."));
+        Debug.Log("Attempting to trigger new event for actor '" + worldEvents.actor.actorName + "'.");
         TEvent randomEvent = this.GetRandomEvent(gameDate, worldEvents);
-        if ((object) randomEvent == null)
+        if (randomEvent == null)
         {
-          Debug.Log((object) ("No eligible event for actor '" + worldEvents.actor.actorName + "' found."));
+          Debug.Log("No eligible event for actor '" + worldEvents.actor.actorName + "' found.");
           return false;
         }
-        worldEvents.ActivateEvent((WorldEventBase) randomEvent);
+        worldEvents.ActivateEvent(randomEvent);
         return true;
       }
 
@@ -68,9 +68,9 @@ namespace ProjectAutomata
       {
         TData eventDataByName = this.GetEventDataByName(eventName);
         // The cast lets Unity's null check treat destroyed assets as missing.
-        if ((UnityEngine.Object) (object) eventDataByName == (UnityEngine.Object) null)
+        if ((UnityEngine.Object) eventDataByName == null)
         {
-          Debug.LogError((object) ("Can't trigger event '" + eventName + "' - no data found"));
+          Debug.LogError("Can't trigger event '" + eventName + "' - no data found");
           return false;
         }
         return this.TriggerEvent(eventDataByName, agent);
@@ -79,9 +79,9 @@ namespace ProjectAutomata
       public bool TriggerEvent(string eventName, IWorldEventAgent agent, WorldEventCreationParams parameters)
       {
         TData eventDataByName = this.GetEventDataByName(eventName);
-        if ((UnityEngine.Object) (object) eventDataByName == (UnityEngine.Object) null)
+        if ((UnityEngine.Object) eventDataByName == null)
         {
-          Debug.LogError((object) ("Can't trigger event '" + eventName + "' - no data found"));
+          Debug.LogError("Can't trigger event '" + eventName + "' - no data found");
           return false;
         }
         return this.TriggerEvent(eventDataByName, agent, parameters);
@@ -90,7 +90,7 @@ namespace ProjectAutomata
       private TData GetEventDataByName(string eventName)
       {
         // Names match case-insensitively; with duplicates the first in load order wins.
-        return Enumerable.FirstOrDefault<TData>((IEnumerable<TData>) this._eventData, (Func<TData, bool>) (e => string.Equals(((WorldEventDataBase) e).eventName, eventName, StringComparison.OrdinalIgnoreCase)));
+        return Enumerable.FirstOrDefault<TData>(this._eventData, e => string.Equals(e.eventName, eventName, StringComparison.OrdinalIgnoreCase));
       }
     }
 }
