@@ -20,14 +20,14 @@ public class SettlementDistanceRestriction : BuildingPlacementRestriction
         if (!parent) {
             return BuildingValidationResponse.VALID;
         }
-        Tile.GetCoordinates(tile, out int num, out int num2);
-        Tile.GetCoordinates(parent.region.center, out int num3, out int num4);
-        SettlementDistanceRestrictionArguments arguments = new SettlementDistanceRestrictionArguments(num, num2, num3, num4);
+        Tile.GetCoordinates(tile, out int tileX, out int tileY);
+        Tile.GetCoordinates(parent.region.center, out int centerX, out int centerY);
+        SettlementDistanceRestrictionArguments arguments = new SettlementDistanceRestrictionArguments(tileX, tileY, centerX, centerY);
         // The formula result is rounded, so 9.6 becomes 10 and passes a maxDistance of 10.
-        int num5 = Mathf.RoundToInt((float) this.distanceFormula.Evaluate(arguments));
+        int distance = Mathf.RoundToInt((float) this.distanceFormula.Evaluate(arguments));
         // Both bounds are inclusive; the default maxDistance of int.MaxValue leaves no upper
         // limit.
-        if ((num5 < this.minDistance) || (num5 > this.maxDistance)) {
+        if ((distance < this.minDistance) || (distance > this.maxDistance)) {
             return BuildingValidationResponse.CANNOT_PLACE;
         }
         return BuildingValidationResponse.VALID;
@@ -35,7 +35,7 @@ public class SettlementDistanceRestriction : BuildingPlacementRestriction
 
     // Fields
     [FormerlySerializedAs("_maxDistance")]
-    public int maxDistance = 2147483647;
+    public int maxDistance = int.MaxValue;
     [FormerlySerializedAs("_minDistance")]
     public int minDistance;
     [GameDataObjectProperty(typeof(Formula))]

@@ -38,15 +38,15 @@ namespace ProjectAutomata
 			base.Update();
 			// Half the main camera's pixel size: 1920x1080 gives a 960x540 mask. It is remade
 			// whenever the screen size changes.
-			int num = mainCamera.pixelWidth / 2;
-			int num2 = mainCamera.pixelHeight / 2;
-			if (!_transportMask || _transportMask.width != num || _transportMask.height != num2)
+			int maskWidth = mainCamera.pixelWidth / 2;
+			int maskHeight = mainCamera.pixelHeight / 2;
+			if (!_transportMask || _transportMask.width != maskWidth || _transportMask.height != maskHeight)
 			{
-				if ((bool)_transportMask)
+				if (_transportMask)
 				{
 					UnityEngine.Object.DestroyImmediate(_transportMask);
 				}
-				_transportMask = new RenderTexture(num, num2, 8, RenderTextureFormat.ARGB32);
+				_transportMask = new RenderTexture(maskWidth, maskHeight, 8, RenderTextureFormat.ARGB32);
 			}
 			overlayCamera.targetTexture = _transportMask;
 			overlayCamera.allowMSAA = false;

@@ -55,42 +55,42 @@ namespace ProjectAutomata
 			int index = GetIndex(x, y);
 			for (int i = 0; i < adjacentDirs.Length; i++)
 			{
-				int num = x + adjacentDirs[i].x;
-				int num2 = y + adjacentDirs[i].y;
+				int neighbourX = x + adjacentDirs[i].x;
+				int neighbourY = y + adjacentDirs[i].y;
 				// Neighbours that fall off the map are skipped.
-				if (num >= 0 && num < World.Size && num2 >= 0 && num2 < World.Size)
+				if (neighbourX >= 0 && neighbourX < World.Size && neighbourY >= 0 && neighbourY < World.Size)
 				{
-					int index2 = GetIndex(num, num2);
-					int num3 = costFnc(index, index2);
+					int neighbourIndex = GetIndex(neighbourX, neighbourY);
+					int cost = costFnc(index, neighbourIndex);
 					// int.MaxValue from costFnc marks an impassable edge, so no connection is
 					// added.
-					if (num3 < int.MaxValue)
+					if (cost < int.MaxValue)
 					{
-						node.connections.Add(index2);
-						node.costs.Add(num3);
+						node.connections.Add(neighbourIndex);
+						node.costs.Add(cost);
 					}
 				}
 			}
 			if (addConnectionsFnc != null)
 			{
-				List<int> list = ListPool<int>.Get();
+				List<int> extraTargets = ListPool<int>.Get();
 				// Extra links such as non-adjacent targets also go through costFnc and the same
 				// impassable filter.
-				addConnectionsFnc(index, list);
-				if (list.Count > 0)
+				addConnectionsFnc(index, extraTargets);
+				if (extraTargets.Count > 0)
 				{
-					for (int j = 0; j < list.Count; j++)
+					for (int j = 0; j < extraTargets.Count; j++)
 					{
-						int num4 = list[j];
-						int num5 = costFnc(index, num4);
-						if (num5 < int.MaxValue)
+						int target = extraTargets[j];
+						int cost = costFnc(index, target);
+						if (cost < int.MaxValue)
 						{
-							node.connections.Add(num4);
-							node.costs.Add(num5);
+							node.connections.Add(target);
+							node.costs.Add(cost);
 						}
 					}
 				}
-				ListPool<int>.Return(list);
+				ListPool<int>.Return(extraTargets);
 			}
 			node.index = index;
 			node.x = x;
@@ -133,7 +133,7 @@ namespace ProjectAutomata
 		{
 			for (int i = 0; i < World.SizeIndex; i++)
 			{
-				Vector3 vector = Tile.GetPositionTileCenter(i) + new Vector3(0f, World.Height.GetHeightTile(i) * World.Height.levelHeight + 0.1f, 0f);
+				Vector3 start = Tile.GetPositionTileCenter(i) + new Vector3(0f, World.Height.GetHeightTile(i) * World.Height.levelHeight + 0.1f, 0f);
 				PathfinderGraphNode graphNode = GetGraphNode(i);
 				if (graphNode == null)
 				{
@@ -141,13 +141,13 @@ namespace ProjectAutomata
 				}
 				for (int j = 0; j < graphNode.connections.count; j++)
 				{
-					int i2 = graphNode.connections[j];
+					int target = graphNode.connections[j];
 					// Since impassable edges are never stored, graphs built by this class always
 					// draw red.
 					Color color = ((!(graphNode.costs[j] == (float)int.MaxValue)) ? Color.red : Color.blue);
-					Vector3 vector2 = Tile.GetPositionTileCenter(i2) + new Vector3(0f, World.Height.GetHeightTile(i2) * World.Height.levelHeight + 0.1f, 0f);
-					GizmosEx.DebugArrow(vector, vector2 - vector, color, 50f, 0.25f, 20f);
-					Debug.DrawLine(vector, vector2, color, 50f);
+					Vector3 end = Tile.GetPositionTileCenter(target) + new Vector3(0f, World.Height.GetHeightTile(target) * World.Height.levelHeight + 0.1f, 0f);
+					GizmosEx.DebugArrow(start, end - start, color, 50f, 0.25f, 20f);
+					Debug.DrawLine(start, end, color, 50f);
 				}
 			}
 		}
