@@ -132,9 +132,9 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if ((bool)settlement)
+			if (settlement)
 			{
-				return !PermitManager.instance.OwnsPermitForRegion(Player.activeActor, settlement!.region, requiredPermit);
+				return !PermitManager.instance.OwnsPermitForRegion(Player.activeActor, settlement.region, requiredPermit);
 			}
 			return false;
 		}

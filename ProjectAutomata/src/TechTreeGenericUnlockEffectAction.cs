@@ -51,7 +51,7 @@ namespace ProjectAutomata
             if (pooledList.Count <= componentIndex)
             {
                 if (!supressErrors && !ignoreIfComponentIsNotFound)
-                    Debug.LogError((object) $"Tech tree generic unlock effect action cannot find component on action {this}");
+                    Debug.LogError($"Tech tree generic unlock effect action cannot find component on action {this}");
                 ListPool<Component>.Return(pooledList);
                 return;
             }
@@ -82,7 +82,7 @@ namespace ProjectAutomata
                 if (methodInfo == null)
                 {
                     if (!supressErrors)
-                        Debug.LogError((object) $"Tech tree generic unlock effect action cannot find method on action {this}");
+                        Debug.LogError($"Tech tree generic unlock effect action cannot find method on action {this}");
                     return;
                 }
 
@@ -96,7 +96,7 @@ namespace ProjectAutomata
             if (fieldInfo == null && propertyInfo == null)
             {
                 if (!supressErrors)
-                    Debug.LogError((object) $"Tech tree generic unlock effect action cannot find field or property on action {this}");
+                    Debug.LogError($"Tech tree generic unlock effect action cannot find field or property on action {this}");
                 return;
             }
 
@@ -150,7 +150,7 @@ namespace ProjectAutomata
             if (pooledInstanceComponentList.Count <= componentIndex || pooledPrefabComponentList.Count <= componentIndex)
             {
                 if (!supressErrors && !ignoreIfComponentIsNotFound)
-                    Debug.LogError((object) $"Tech tree generic unlock effect action cannot find component on reverting action {this}");
+                    Debug.LogError($"Tech tree generic unlock effect action cannot find component on reverting action {this}");
                 ListPool<Component>.Return(pooledInstanceComponentList);
                 ListPool<Component>.Return(pooledPrefabComponentList);
                 return;
@@ -187,7 +187,7 @@ namespace ProjectAutomata
                 if (methodInfo == null)
                 {
                     if (!supressErrors)
-                        Debug.LogError((object) $"Tech tree generic unlock effect action cannot find method on action {this}");
+                        Debug.LogError($"Tech tree generic unlock effect action cannot find method on action {this}");
                     return;
                 }
 
@@ -199,7 +199,7 @@ namespace ProjectAutomata
             if (fieldInfo == null && propertyInfo == null)
             {
                 if (!supressErrors)
-                    Debug.LogError((object) $"Tech tree generic unlock effect action cannot find field or property on reverting action {this}");
+                    Debug.LogError($"Tech tree generic unlock effect action cannot find field or property on reverting action {this}");
                 return;
             }
 

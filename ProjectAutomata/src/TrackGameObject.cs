@@ -162,13 +162,13 @@ namespace ProjectAutomata
                         if (arrowRect)
                         {
                             // The arrow appears only when clamping moved the label, and turns
-                            // towards the real target; 57.29578 converts radians to degrees.
+                            // towards the real target.
                             var show = !Mathf.Approximately(screenPos.x, finalPos.x) || !Mathf.Approximately(screenPos.y, finalPos.y);
                             arrowRect.gameObject.SetActive(show);
                             if (show)
                             {
                                 var dir = screenPos - finalPos;
-                                arrowRect.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(dir.y, dir.x) * 57.29578F);
+                                arrowRect.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg);
                             }
                         }
                     }

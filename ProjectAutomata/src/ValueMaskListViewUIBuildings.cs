@@ -28,7 +28,7 @@ namespace ProjectAutomata
         {
             // Excludes buildings with no category, modules, and any category in the blacklist. The
             // array must not be null, or IndexOf throws.
-            return (bool)building.category && !building.isModule && System.Array.IndexOf(blacklistedBuildingCategories, building.category) < 0;
+            return building.category && !building.isModule && System.Array.IndexOf(blacklistedBuildingCategories, building.category) < 0;
         }
     }
 }

@@ -80,7 +80,7 @@ public class WholesalerTradeFinder : BuildingBehaviour
 			}
 			foreach (RecipeUser recipeUser in settlement.buildings.recipeUsers)
 			{
-				if ((bool)recipeUser.currentRecipe)
+				if (recipeUser.currentRecipe)
 				{
 					foreach (Product entry in recipeUser.currentRecipe.ingredients)
 					{

@@ -322,7 +322,7 @@ namespace ProjectAutomata
             }
             if (closedEventToCheck.value)
             {
-                SoundManager.instance.PlayOneShot(closedEventToCheck, null, (float)GameOptions.soundUiVolume);
+                SoundManager.instance.PlayOneShot(closedEventToCheck, null, GameOptions.soundUiVolume);
             }
         }
 
