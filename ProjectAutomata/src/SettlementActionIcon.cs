@@ -26,8 +26,8 @@ namespace ProjectAutomata
 				return;
 			}
 			component.Open();
-			BuildingPanelViewModel component2 = component.alreadyExistingUI.GetComponent<BuildingPanelViewModel>();
-			component2.SelectModule(contractsModule);
+			BuildingPanelViewModel panelViewModel = component.alreadyExistingUI.GetComponent<BuildingPanelViewModel>();
+			panelViewModel.SelectModule(contractsModule);
 		}
 	}
 }

@@ -97,9 +97,9 @@ namespace ProjectAutomata
             for (int index = 0; index < _sortedTiers.Count - 1; ++index)
             {
                 SettlementTier settlementTier = _sortedTiers[index];
-                SettlementTier settlementTier2 = _sortedTiers[index + 1];
-                settlementTier.nextTier = settlementTier2;
-                settlementTier2.previousTier = settlementTier;
+                SettlementTier nextSettlementTier = _sortedTiers[index + 1];
+                settlementTier.nextTier = nextSettlementTier;
+                nextSettlementTier.previousTier = settlementTier;
             }
         }
         #endregion IGameDataLoadedListener Implementations

@@ -403,16 +403,16 @@ namespace ProjectAutomata
                     
                     //make new block - convention is that the first tile is the intersection the block was scanned
                     //from and the second is the intersection we intersected in the scan direction
-                    int val = tile;
-                    int val1 = foundIntersection;
-                    int[] chunkIds = new int[] {val, val1};
-                    var block = new SignalBlock(new int[] {val, val1}, layer);
+                    int startIntersection = tile;
+                    int endIntersection = foundIntersection;
+                    int[] chunkIds = new int[] {startIntersection, endIntersection};
+                    var block = new SignalBlock(new int[] {startIntersection, endIntersection}, layer);
                     block.tiles = foundBlock;
                     block.Update();
 
                     //register block in intersections
-                    intersections.GetSafe(val).AddLast(block);
-                    intersections.GetSafe(val1).AddLast(block);
+                    intersections.GetSafe(startIntersection).AddLast(block);
+                    intersections.GetSafe(endIntersection).AddLast(block);
                     
                     blocks.Add(block);
                     //register block in tiles

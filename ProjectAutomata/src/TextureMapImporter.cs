@@ -76,9 +76,9 @@ namespace ProjectAutomata
 
             for(int i = 0; i < SUPPORTED_EXTENSIONS.Length; i++)
             {
-                string text = System.IO.Path.Combine(path, name) + "." + SUPPORTED_EXTENSIONS[i];
-                if(File.Exists(text))
-                    ret[i] = File.ReadAllBytes(text);
+                string filePath = System.IO.Path.Combine(path, name) + "." + SUPPORTED_EXTENSIONS[i];
+                if(File.Exists(filePath))
+                    ret[i] = File.ReadAllBytes(filePath);
             }
 
             return ret;

@@ -27,9 +27,9 @@ namespace ProjectAutomata
 				// list would still receive entries but never be shown.
 				totalBudgetEntry.parent.budgetEntries.Add(totalBudgetEntry);
 			}
-			foreach (TotalBudgetCategoryInfo totalBudgetCategoryInfo2 in this._budgetCategories)
+			foreach (TotalBudgetCategoryInfo totalBudgetCategoryInfo in this._budgetCategories)
 			{
-				totalBudgetCategoryInfo2.budgetEntries.Sort((TotalBudgetEntry e1, TotalBudgetEntry e2) => e1.orderIndex.CompareTo(e2.orderIndex));
+				totalBudgetCategoryInfo.budgetEntries.Sort((TotalBudgetEntry e1, TotalBudgetEntry e2) => e1.orderIndex.CompareTo(e2.orderIndex));
 			}
 		}
 

@@ -52,26 +52,26 @@ namespace ProjectAutomata
 
         public bool CanReserve(out bool canPut, out bool canPull)
         {
-            IProductStorage storage;
-            IProductStorage storage2;
+            IProductStorage pullStorage;
+            IProductStorage putStorage;
             switch (type)
             {
                 // DELIVER_TO pulls from the origin and puts into the destination. PICKUP_FROM is
                 // the reverse.
                 case TransportRequestType.DELIVER_TO:
-                    storage = origin.building.storage;
-                    storage2 = destination.building.storage;
+                    pullStorage = origin.building.storage;
+                    putStorage = destination.building.storage;
                     break;
                 case TransportRequestType.PICKUP_FROM:
-                    storage = destination.building.storage;
-                    storage2 = origin.building.storage;
+                    pullStorage = destination.building.storage;
+                    putStorage = origin.building.storage;
                     break;
                 default:
                     throw new InvalidOperationException(string.Format("Invalid {0} '{1}'.", "TransportRequestType", type));
             }
             // The PUT reservation is made on behalf of the origin owner in both directions.
-            canPut = storage2.CanReserve(product, productAmount, StorageReservationType.PUT, origin.owner);
-            canPull = storage.CanReserve(product, productAmount, StorageReservationType.PULL);
+            canPut = putStorage.CanReserve(product, productAmount, StorageReservationType.PUT, origin.owner);
+            canPull = pullStorage.CanReserve(product, productAmount, StorageReservationType.PULL);
             return canPut && canPull;
         }
 

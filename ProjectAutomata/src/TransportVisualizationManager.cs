@@ -124,10 +124,10 @@ namespace ProjectAutomata
 			// count.
 			foreach (Building building in ManagerBehaviour<BuildingManager>.instance.buildingsList) {
 				if (building.logistics == null) continue;
-				var manager2 = building.GetComponent<ManualDestinationManager>();
-				if (manager2 == null) continue;
+				var slotOwnerManager = building.GetComponent<ManualDestinationManager>();
+				if (slotOwnerManager == null) continue;
 
-				foreach (ManualDestinationSlot slot in manager2.slots) {
+				foreach (ManualDestinationSlot slot in slotOwnerManager.slots) {
 					if (slot != null && slot.destination == this.building.logistics)
 						list.Add(new ManualTransportVizConnection(slot, true));
 				}
