@@ -217,15 +217,15 @@ namespace UI
         /// </summary>
         public override bool Equals(System.Object obj)
         {
-            SerializableFieldPropertyInfo cachedMethod = obj as SerializableFieldPropertyInfo;
-            if (cachedMethod == null)
+            SerializableFieldPropertyInfo cachedFieldProperty = obj as SerializableFieldPropertyInfo;
+            if (cachedFieldProperty == null)
                 return false;
-            if (this == cachedMethod)
+            if (this == cachedFieldProperty)
                 return true;
             return
-                isField == cachedMethod.isField
-                && string.Equals(fqDeclaringTypeName, cachedMethod.fqDeclaringTypeName, StringComparison.Ordinal)
-                && string.Equals(fieldPropertyName, cachedMethod.fieldPropertyName, StringComparison.Ordinal);
+                isField == cachedFieldProperty.isField
+                && string.Equals(fqDeclaringTypeName, cachedFieldProperty.fqDeclaringTypeName, StringComparison.Ordinal)
+                && string.Equals(fieldPropertyName, cachedFieldProperty.fieldPropertyName, StringComparison.Ordinal);
         }
 
         public override string ToString()

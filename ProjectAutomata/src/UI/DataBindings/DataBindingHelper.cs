@@ -51,29 +51,29 @@ namespace UI.DataBindings
         /// </summary>
         public static string ParameterizedFormat(this string str, Dictionary<string, string>[] parameters)
         {
-            var idxs = new List<string>(24);
+            var placeholderNames = new List<string>(24);
             int idx = 0;
             // A '{' without a later '}' makes endIdx -1 and Substring throws.
             for (int cursor = str.IndexOf('{'); cursor > -1; cursor = str.IndexOf('{', cursor + 1))
             {
                 var endIdx = str.IndexOf('}', cursor);
-                idxs.Add(str.Substring(cursor + 1, endIdx - cursor - 1));
+                placeholderNames.Add(str.Substring(cursor + 1, endIdx - cursor - 1));
                 idx++;
             }
 
-            var parameterValues = new object[idxs.Count];
+            var parameterValues = new object[placeholderNames.Count];
             idx = 0;
-            while (idx < idxs.Count)
+            while (idx < placeholderNames.Count)
             {
                 string value = null;
                 // A name found in no dictionary is written out as its original placeholder text.
-                parameterValues[idx] = "{" + idxs[idx] + "}";
-                str = str.Replace("{" + idxs[idx] + "}", "{" + idx + "}");
+                parameterValues[idx] = "{" + placeholderNames[idx] + "}";
+                str = str.Replace("{" + placeholderNames[idx] + "}", "{" + idx + "}");
                 // Dictionaries are searched in order; the first containing the lowercased key
                 // wins.
                 foreach (var pset in parameters)
                 {
-                    var key = idxs[idx].ToLower();
+                    var key = placeholderNames[idx].ToLower();
                     if (pset.TryGetValue(key, out value))
                     {
                         parameterValues[idx] = value;
