@@ -354,8 +354,7 @@ namespace ProjectAutomata {
 
 		[DeserializerMethod(type = typeof(string))]
 		public static object DeserializeString(BinaryReader reader) {
-			var str = reader.ReadString();
-			return str;
+			return reader.ReadString();
 		}
 
 		[SerializerMethod(type = typeof(float))]

@@ -20,8 +20,7 @@ namespace ProjectAutomata
         return currentOwner;
       }
 
-      IActor actor = GetSettlement(x, y);
-      return actor;
+      return GetSettlement(x, y);
     }
   }
 }
