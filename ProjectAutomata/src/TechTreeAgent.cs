@@ -217,15 +217,15 @@ namespace ProjectAutomata
 
         public bool IsUnlocked(TechTreeUnlock unlock)
         {
-            // Unknown unlocks are logged and read as locked, since val defaults to false.
+            // Unknown unlocks are logged and read as locked, since isUnlocked defaults to false.
             if (!unlock || _unlockStates == null)
                 return false;
 
-            bool val;
-            if (!_unlockStates.TryGetValue(unlock, out val))
+            bool isUnlocked;
+            if (!_unlockStates.TryGetValue(unlock, out isUnlocked))
                 Debug.LogErrorFormat("Requested unlock state for unlock '{0}' but this unlock is unknown.", unlock);
                 
-            return val;
+            return isUnlocked;
         }
 
         private void _Unlock(TechTreeUnlock unlock)

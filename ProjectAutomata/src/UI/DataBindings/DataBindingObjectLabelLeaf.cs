@@ -19,7 +19,7 @@ namespace UI.DataBindings {
         /// <summary>
         /// Upper-cased text of the bound value, or "ERROR" when nothing is bound.
         /// </summary>
-        private string str {
+        private string labelText {
             get {
                 if(cachedObject != null) {
                     return cachedObject.ToString().ToUpper();
@@ -44,7 +44,7 @@ namespace UI.DataBindings {
         /// The label prefab depends on the owner, so a change drops the existing label and builds
         /// it again.
         /// </summary>
-        private void BuildingOwnershipChanged(IActorOwned arg1, IActor arg2, IActor arg3) {
+        private void BuildingOwnershipChanged(IActorOwned owned, IActor oldOwner, IActor newOwner) {
             ObjectLabelManager.instance.RemoveObjectLabels(gameObject);
             labelCreated = false;
             _Update();
@@ -80,7 +80,7 @@ namespace UI.DataBindings {
                         label = labelOverridePrefabIfNotPlayer;
                 }
                 
-                ObjectLabelManager.instance.CreateObjectLabel(gameObject, (o => { return str; }), tooltipOffset, labelType, visibilityMaxOrthoSize, alwaysVisible, label);
+                ObjectLabelManager.instance.CreateObjectLabel(gameObject, (o => { return labelText; }), tooltipOffset, labelType, visibilityMaxOrthoSize, alwaysVisible, label);
                 labelCreated = true;
             }
         }
@@ -92,7 +92,7 @@ namespace UI.DataBindings {
             // the text.
             if(!ObjectLabelManager.instance.IsVisible(labelType)) {
                 var shop = GetComponent<Shop>();
-                SimpleTooltip.OpenTooltip(str, transform, tooltipOffset, shop != null);
+                SimpleTooltip.OpenTooltip(labelText, transform, tooltipOffset, shop != null);
                 tooltipOpened = true;
             }
         }
