@@ -13,25 +13,25 @@ namespace ProjectAutomata
 
         public virtual GameObject CreateSignalRepresentation(int tile, Direction facing, SignalState signalState)
         {
-            GameObject obj = null;
+            GameObject prefab = null;
             switch (signalState)
             {
                 case SignalState.NO_PASS:
-                    obj = noPassSignalPrefab;
+                    prefab = noPassSignalPrefab;
                     break;
                 case SignalState.ALL_PASS:
-                    obj = allPassSignalPrefab;
+                    prefab = allPassSignalPrefab;
                     break;
                 case SignalState.ONE_WAY:
-                    obj = oneWayPassSignalPrefab;
+                    prefab = oneWayPassSignalPrefab;
                     break;
                 case SignalState.ONE_WAY_REVERSED:
-                    obj = oneWayPassInvertedSignalPrefab;
+                    prefab = oneWayPassInvertedSignalPrefab;
                     break;
             }
             
-            // An unhandled signal state leaves obj null, and Instantiate then fails.
-            GameObject instance = Instantiate(obj);
+            // An unhandled signal state leaves prefab null, and Instantiate then fails.
+            GameObject instance = Instantiate(prefab);
             Vector3 pos = World.Pos(tile);
             // deltaPositions and rotations are indexed by direction, so each array needs one entry
             // per Direction value.

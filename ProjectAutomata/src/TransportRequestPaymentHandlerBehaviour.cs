@@ -21,9 +21,8 @@ namespace ProjectAutomata
             // The modifier comes from the origin building's owner and region, while difficulty
             // comes from the paying actor.
             float vehicleDispatchCostModifier = origin.building.buildingOwner.modifiers.GetVehicleDispatchCostModifier(vehicle.networkManager, origin.building.region);
-            GameParametersManager instance = ManagerBehaviour<GameParametersManager>.instance;
             
-            return new TransportRequestPaymentFormulaArguments(distance, productAmount, vehicleDispatchCostModifier, instance.GetDifficultyParameters(payingActor ).dispatch);
+            return new TransportRequestPaymentFormulaArguments(distance, productAmount, vehicleDispatchCostModifier, ManagerBehaviour<GameParametersManager>.instance.GetDifficultyParameters(payingActor ).dispatch);
         }
     }
 }

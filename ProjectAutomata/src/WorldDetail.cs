@@ -15,13 +15,13 @@ namespace ProjectAutomata
 
         public static WorldDetail Create(WorldDetail prefab, int x, int y)
         {
-            GameObject gameObject = Instantiate(prefab.gameObject);
-            gameObject.transform.position = World.Pos(x, y);
-            gameObject.transform.rotation = prefab.randomRotation
+            GameObject instance = Instantiate(prefab.gameObject);
+            instance.transform.position = World.Pos(x, y);
+            instance.transform.rotation = prefab.randomRotation
                 ? Quaternion.Euler(new Vector3(0, Random.Range(0, 359), 0))
                 : Quaternion.identity;
-            gameObject.transform.parent = SceneFolders.GetFolder("WorldDetails");
-            return gameObject.GetComponent<WorldDetail>();
+            instance.transform.parent = SceneFolders.GetFolder("WorldDetails");
+            return instance.GetComponent<WorldDetail>();
         }
     }
 }
