@@ -22,9 +22,9 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 		{
 			get
 			{
-				if ((Object)settlement != (Object)null)
+				if (settlement != null)
 				{
-					return (Object)settlement.type == (Object)type;
+					return settlement.type == type;
 				}
 				return false;
 			}
@@ -92,8 +92,7 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			SettlementBase settlementBase = settlement;
-			return settlementBase?.advancement.contracts.Count > 0;
+			return settlement?.advancement.contracts.Count > 0;
 		}
 	}
 
@@ -108,19 +107,19 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 			}
 			// Checked in priority order: waiting for sponsor beats the population cap, which beats
 			// prospering and growing.
-			if (settlementGrowth!.IsWaitingForSponsor())
+			if (settlementGrowth.IsWaitingForSponsor())
 			{
 				return waitingText;
 			}
-			if (settlementGrowth!.populationLimitReached)
+			if (settlementGrowth.populationLimitReached)
 			{
 				return bloatedText;
 			}
-			if (settlementGrowth!.IsProspering())
+			if (settlementGrowth.IsProspering())
 			{
 				return prosperingText;
 			}
-			if (settlementGrowth!.IsGrowing())
+			if (settlementGrowth.IsGrowing())
 			{
 				return growingText;
 			}
@@ -164,9 +163,9 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if ((Object)settlement != (Object)null)
+			if (settlement != null)
 			{
-				return !settlement!.isResettingAndSpawning;
+				return !settlement.isResettingAndSpawning;
 			}
 			return false;
 		}
@@ -210,9 +209,9 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 	public void ResetAndSpawn(int population, SettlementType type)
 	{
 		population = ClampPopulation(population);
-		if ((Object)settlement != (Object)null && (settlement!.population != population || (Object)settlement!.type != (Object)type))
+		if (settlement != null && (settlement.population != population || settlement.type != type))
 		{
-			settlement!.ResetAndSpawn(population, type);
+			settlement.ResetAndSpawn(population, type);
 		}
 	}
 
@@ -222,8 +221,8 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 	/// </summary>
 	private int ClampPopulation(int population)
 	{
-		SettlementTier tier = settlement!.tier;
-		while ((Object)tier.nextTier != (Object)null)
+		SettlementTier tier = settlement.tier;
+		while (tier.nextTier != null)
 		{
 			tier = tier.nextTier;
 		}
@@ -232,9 +231,9 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 
 	private void SetSettlementType(SettlementType type)
 	{
-		if ((Object)settlement != (Object)null)
+		if (settlement != null)
 		{
-			ResetAndSpawn(settlement!.population, type);
+			ResetAndSpawn(settlement.population, type);
 		}
 	}
 
@@ -251,20 +250,20 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 
 	private void OnEnable()
 	{
-		if ((Object)settlement != (Object)null && (Object)settlement!.advancement != (Object)null)
+		if (settlement != null && settlement.advancement != null)
 		{
 			// Subscribes on enable and calls once right away so wanted goods appear before the
 			// first update; OnDisable removes the handler.
-			settlement!.advancement.onAdvancementUpdated += AdvancementUpdated;
-			AdvancementUpdated(settlement!.advancement);
+			settlement.advancement.onAdvancementUpdated += AdvancementUpdated;
+			AdvancementUpdated(settlement.advancement);
 		}
 	}
 
 	private void OnDisable()
 	{
-		if ((Object)settlement != (Object)null && (Object)settlement!.advancement != (Object)null)
+		if (settlement != null && settlement.advancement != null)
 		{
-			settlement!.advancement.onAdvancementUpdated -= AdvancementUpdated;
+			settlement.advancement.onAdvancementUpdated -= AdvancementUpdated;
 		}
 	}
 

@@ -59,7 +59,7 @@ namespace ProjectAutomata {
 
 		public bool IsValidatorForModule(BuildingPanelModule module)
 		{
-			return module==(BuildingPanelModule)this.advancementModule;
+			return module==this.advancementModule;
 		}
 
 		public bool ValidateModule(BuildingPanelModule module)
