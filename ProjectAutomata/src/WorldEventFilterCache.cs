@@ -52,33 +52,33 @@ namespace ProjectAutomata
       /// </summary>
       private void PopulateFilter(WorldEventEffectData effect, HashSet<object> duplicateCheck)
       {
-        List<object> list = new List<object>();
+        List<object> targets = new List<object>();
         WorldEventEffectFilter worldEventEffectFilter = null;
         switch (effect.type)
         {
           case WorldEventEffectType.ProductPrice:
           case WorldEventEffectType.Demand:
-            this.FilterProduct(effect, list, duplicateCheck);
+            this.FilterProduct(effect, targets, duplicateCheck);
             worldEventEffectFilter = effect.productFilter;
             break;
           case WorldEventEffectType.BuildingEfficiency:
           case WorldEventEffectType.Upkeep:
           case WorldEventEffectType.BuildingCost:
-            this.FilterBuilding(effect.buildingFilter, list, duplicateCheck);
+            this.FilterBuilding(effect.buildingFilter, targets, duplicateCheck);
             worldEventEffectFilter = effect.buildingFilter;
             break;
           case WorldEventEffectType.RecipeProduction:
-            this.FilterRecipe(effect, list, duplicateCheck);
+            this.FilterRecipe(effect, targets, duplicateCheck);
             worldEventEffectFilter = effect.recipeFilter;
             break;
           case WorldEventEffectType.Pollution:
           case WorldEventEffectType.PollutionRate:
-            this.FilterBuilding(effect.buildingFilter, list, duplicateCheck);
+            this.FilterBuilding(effect.buildingFilter, targets, duplicateCheck);
             worldEventEffectFilter = effect.buildingFilter;
             break;
         }
         if (worldEventEffectFilter != null)
-          this._filterCache[worldEventEffectFilter] = list;
+          this._filterCache[worldEventEffectFilter] = targets;
         // The duplicate set is per effect; clearing here lets the caller reuse one set across all
         // effects.
         duplicateCheck.Clear();

@@ -38,8 +38,8 @@ namespace ProjectAutomata
         // merged in so those events also have cached targets.
         for (int difficulty = 0; difficulty < 3; ++difficulty)
         {
-          IEnumerable<StaticWorldEventData> source = Enumerable.Where(Enumerable.Cast<StaticWorldEventData>(GameData.instance.GetAssetsRO(typeof (StaticWorldEventData))), x => x.triggerMode == WorldEventTriggerMode.MANUAL);
-          WorldEventCreator.InitializeFilterCache(Enumerable.Union<StaticWorldEventData>(this._staticEvents.eventData, source), this._dynamicEvents.eventData, difficulty);
+          IEnumerable<StaticWorldEventData> manualEventData = Enumerable.Where(Enumerable.Cast<StaticWorldEventData>(GameData.instance.GetAssetsRO(typeof (StaticWorldEventData))), x => x.triggerMode == WorldEventTriggerMode.MANUAL);
+          WorldEventCreator.InitializeFilterCache(Enumerable.Union<StaticWorldEventData>(this._staticEvents.eventData, manualEventData), this._dynamicEvents.eventData, difficulty);
         }
         // The player agent is added first, then one per AI player. This runs once per world-ready;
         // a second call would register the agents again.
