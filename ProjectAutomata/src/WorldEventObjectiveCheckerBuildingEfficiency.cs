@@ -54,18 +54,18 @@ namespace ProjectAutomata
             {
                 var objective = dynamicEvent.GetObjective<BuildingEfficiencyDynamicEventObjective>();
 
-                // The name says otherwise, but this list ends up holding the possible prefabs the
-                // actor already owns. If there are none, any possible prefab is drawn.
-                var notAvailablePrefab = new List<Building>(objective.possiblePrefabs);
+                // Holds the possible prefabs the actor already owns. If there are none, any
+                // possible prefab is drawn.
+                var ownedPrefabs = new List<Building>(objective.possiblePrefabs);
                 foreach (var p in objective.possiblePrefabs)
                 {
                     if (!dynamicEvent.actor.buildings.Contains(p))
-                        notAvailablePrefab.Remove(p);
+                        ownedPrefabs.Remove(p);
                 }
 
                 var data = new EfficiencyData()
                 {
-                    selectedPrefab = notAvailablePrefab.Count > 0 ? Utils.RandomItem(notAvailablePrefab) : Utils.RandomItem(objective.possiblePrefabs),
+                    selectedPrefab = ownedPrefabs.Count > 0 ? Utils.RandomItem(ownedPrefabs) : Utils.RandomItem(objective.possiblePrefabs),
                     objective = objective
                 };
 
