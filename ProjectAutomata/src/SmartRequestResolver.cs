@@ -146,9 +146,9 @@ namespace ProjectAutomata
                     continue;
                 }
 
-                // Endpoint costs are summed here, not averaged as the name says; together with the
+                // Endpoint costs are summed here; together with the
                 // receiver leg this gives the sort key and the solver cost.
-                senderInfo.productTransportCost = TransportCostAverage(senderInfo) + shippingCost;
+                senderInfo.productTransportCost = TransportCostSum(senderInfo) + shippingCost;
                 senderInfo.receiver = bestReceiver;
 
                 _senderInfo.Add(senderInfo);
@@ -511,7 +511,7 @@ namespace ProjectAutomata
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private float TransportCostAverage(SenderInfo info)
+        private float TransportCostSum(SenderInfo info)
         {
             var cost = 0f;
             foreach (var endpoint in info.endpoints)
