@@ -199,7 +199,7 @@ namespace ProjectAutomata
                 Transform child = prefab.transform.GetChild(i);
                 // When the preview's own BuildingVisuals already has a visualization, the prefab's
                 // visualization child is skipped so it is not created a second time.
-                if (!(bool)previewVisualization || !(child.gameObject == prefabVisualization))
+                if (!previewVisualization || !(child.gameObject == prefabVisualization))
                 {
                     nestedPrefabs.Clear();
                     child.GetComponentsInChildren<NestedPrefab>(nestedPrefabs);
@@ -365,7 +365,7 @@ namespace ProjectAutomata
         {
             get
             {
-                return (bool)module;
+                return module;
             }
         }
 
@@ -381,7 +381,7 @@ namespace ProjectAutomata
         {
             get
             {
-                return (bool)moduleOwner;
+                return moduleOwner;
             }
         }
 
@@ -762,7 +762,7 @@ namespace ProjectAutomata
         {
             // Assigned rather than OR-ed, so every other flag starts cleared on a new instance.
             buildingStateFlags = BuildingStateFlags.UserEnabled;
-            if ((bool)topology)
+            if (topology)
             {
                 topology.InitializeCollider();
             }

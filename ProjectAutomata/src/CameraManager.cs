@@ -73,7 +73,7 @@ namespace ProjectAutomata
 			GameObject followedObject = null;
 			// Switching to the already active mode does nothing, so the previous mode is never
 			// deactivated and reactivated.
-			if ((bool)activeMode)
+			if (activeMode)
 			{
 				if (activeMode.type == mode)
 				{
@@ -88,10 +88,10 @@ namespace ProjectAutomata
 				previousType = activeMode.type;
 			}
 			activeMode = GetCameraMode(mode);
-			if ((bool)activeMode)
+			if (activeMode)
 			{
 				activeMode.OnModeActivated(_targetCamera, previousType);
-				if ((bool)followedObject)
+				if (followedObject)
 				{
 					activeMode.Follow(followedObject);
 				}
@@ -159,7 +159,7 @@ namespace ProjectAutomata
 			_hbao.aoSettings = outSettings.hbaoAoSettings;
 			PostProcessProfile postProcessingProfile = activeMode.GetPostProcessingProfile();
 			DepthOfField setting = postProcessingProfile.GetSetting<DepthOfField>();
-			if ((Object)setting != (Object)null)
+			if (setting != null)
 			{
 				setting.aperture.Override(outSettings.depthOfFieldAperture);
 				setting.focusDistance.Override(outSettings.depthOfFieldDistance);
@@ -185,7 +185,7 @@ namespace ProjectAutomata
 			if (postProcessingProfile.HasSettings<Sharpen>())
 			{
 				Sharpen sharpen = postProcessingProfile.GetSetting<Sharpen>();
-				if ((bool)sharpen)
+				if (sharpen)
 				{
 					if (GameOptions.sharpenAmount == SharpenAmount.None)
 					{
@@ -213,7 +213,7 @@ namespace ProjectAutomata
 			float depthOfFieldAperture = 0f;
 			float depthOfFieldDistance = 50f;
 			DepthOfField setting = activeMode.GetPostProcessingProfile().GetSetting<DepthOfField>();
-			if ((Object)setting != (Object)null)
+			if (setting != null)
 			{
 				depthOfFieldAperture = setting.aperture.GetValue<float>();
 				depthOfFieldDistance = setting.focusDistance.GetValue<float>();
@@ -279,7 +279,7 @@ namespace ProjectAutomata
 
 		protected override void OnDestroy()
 		{
-			if ((bool)activeMode)
+			if (activeMode)
 			{
 				activeMode.OnModeDeactivated(_targetCamera);
 			}
@@ -341,7 +341,7 @@ namespace ProjectAutomata
 						highestPopulation = settlement.population;
 					}
 				}
-				if ((bool)mostPopulous)
+				if (mostPopulous)
 				{
 					LookAt(mostPopulous.region.center, LookAtMovementType.IMMEDIATE);
 				}

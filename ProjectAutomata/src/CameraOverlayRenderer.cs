@@ -36,7 +36,7 @@ namespace ProjectAutomata
 			// The material is created in code, so it is destroyed here rather than left to the
 			// scene.
 			Object.DestroyImmediate(_blitMaterial);
-			if ((bool)_tmpOverlayTarget)
+			if (_tmpOverlayTarget)
 			{
 				Object.Destroy(_tmpOverlayTarget);
 			}

@@ -20,7 +20,7 @@ namespace ProjectAutomata
 
 		private void Awake()
 		{
-			if ((bool)instance && instance != this)
+			if (instance && instance != this)
 			{
 				UnityEngine.Object.Destroy(base.gameObject);
 			}

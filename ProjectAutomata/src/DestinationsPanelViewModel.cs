@@ -178,7 +178,7 @@ namespace ProjectAutomata
 		}
 		private void UpdateDestinationSelectionInput()
 		{
-			if (_isInDestinationSelectionMode && Input.GetMouseButtonDown(0) && (bool)BuildingToTargetLine.instance && (bool)BuildingToTargetLine.instance.buildingCurrentlySnappedTo)
+			if (_isInDestinationSelectionMode && Input.GetMouseButtonDown(0) && BuildingToTargetLine.instance && BuildingToTargetLine.instance.buildingCurrentlySnappedTo)
 			{
 				SelectDestination(BuildingToTargetLine.instance.buildingCurrentlySnappedTo);
 			}
@@ -229,7 +229,7 @@ namespace ProjectAutomata
 			{
 				return;
 			}
-			if ((bool)base.building && (bool)base.building.outline)
+			if (base.building && base.building.outline)
 			{
 				base.building.outline.SetObjectHighlightStrength(1);
 				base.building.outline.SetObjectHighlightColorToDefault();
@@ -267,12 +267,12 @@ namespace ProjectAutomata
 				ManagerBehaviour<EventDispatcher>.instance.DispatchEvent(default(RestrictBuildingPanelOpeningEvent));
 				// Highest priority so Escape cancels selection before other handlers.
 				ManagerBehaviour<EscapeControl>.instance.RegisterHandler(EscapeCancelDestinationSelection, int.MaxValue);
-				if ((bool)ChooseDestinationMapOverlay.instance)
+				if (ChooseDestinationMapOverlay.instance)
 				{
 					ChooseDestinationMapOverlay.instance.Show(base.building);
 				}
 			}
-			if ((bool)base.building.outline)
+			if (base.building.outline)
 			{
 				base.building.outline.SetObjectHighlightStrength(_selectionModeBuildingsHighlightStrength);
 				base.building.outline.SetObjectHighlightColor(BuildingToTargetLine.instance.snappedColor);
@@ -283,22 +283,22 @@ namespace ProjectAutomata
 		}
 		private void ShowVisualization()
 		{
-			if ((bool)BuildingToTargetLine.instance)
+			if (BuildingToTargetLine.instance)
 			{
 				BuildingToTargetLine.instance.ShowBetweenBuildingAndMouse(base.building, _buildingsToSnapTo);
 			}
-			if ((bool)ChooseDestinationMapOverlay.instance)
+			if (ChooseDestinationMapOverlay.instance)
 			{
 				ChooseDestinationMapOverlay.instance.Show(base.building, _buildingsToSnapTo);
 			}
 		}
 		private void HideVisualization()
 		{
-			if ((bool)BuildingToTargetLine.instance)
+			if (BuildingToTargetLine.instance)
 			{
 				BuildingToTargetLine.instance.Hide();
 			}
-			if ((bool)ChooseDestinationMapOverlay.instance)
+			if (ChooseDestinationMapOverlay.instance)
 			{
 				ChooseDestinationMapOverlay.instance.Hide();
 			}
@@ -374,7 +374,7 @@ namespace ProjectAutomata
 		private void OnDestroy()
 		{
 			CancelDestinationSelection(0f);
-			if ((bool)ManagerBehaviour<EscapeControl>.instance)
+			if (ManagerBehaviour<EscapeControl>.instance)
 			{
 				ManagerBehaviour<EscapeControl>.instance.UnRegisterHandler(EscapeCancelDestinationSelection);
 			}

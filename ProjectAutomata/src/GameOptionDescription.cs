@@ -29,7 +29,7 @@ namespace ProjectAutomata
 		{
 			// Checked every frame because scrollbar visibility can change after the description is
 			// shown.
-			if ((bool)scaleWarning && _model != null)
+			if (scaleWarning && _model != null)
 			{
 				scaleWarning.SetActive(scrollBar.activeSelf && _model.scaleWarning);
 			}

@@ -163,12 +163,12 @@ namespace ProjectAutomata
 
 		private void OnDestroy()
 		{
-			if ((bool)selectedHeightmapTexture)
+			if (selectedHeightmapTexture)
 			{
 				UnityEngine.Object.Destroy(selectedHeightmapTexture);
 				selectedHeightmapTexture = null;
 			}
-			if ((bool)selectedResourcesTexture)
+			if (selectedResourcesTexture)
 			{
 				UnityEngine.Object.Destroy(selectedResourcesTexture);
 				selectedResourcesTexture = null;

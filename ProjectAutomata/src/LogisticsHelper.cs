@@ -22,7 +22,7 @@ namespace ProjectAutomata
             }
 
             Building component = gameObject.GetComponent<Building>();
-            if ((bool)component)
+            if (component)
             {
                 return component.buildingName;
             }

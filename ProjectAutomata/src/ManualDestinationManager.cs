@@ -92,7 +92,7 @@ namespace ProjectAutomata
 			}
 			IProductStorage originStorage = slot.origin.productStorage;
 			IProductStorage destinationStorage = slot.destination.productStorage;
-			if ((bool)slot.origin && originStorage != null && originStorage.TryGetDefaultMaxAcceptedFrom(slot.product, out var count))
+			if (slot.origin && originStorage != null && originStorage.TryGetDefaultMaxAcceptedFrom(slot.product, out var count))
 			{
 				destinationStorage.SetMaxAccepted(slot.product, count);
 			}
@@ -275,7 +275,7 @@ namespace ProjectAutomata
 			{
 				return destination;
 			}
-			if ((bool)destination.building.manualDestinations)
+			if (destination.building.manualDestinations)
 			{
 				foreach (ManualDestinationSource destinationSource in destination.building.manualDestinations.sources)
 				{
@@ -536,7 +536,7 @@ namespace ProjectAutomata
 				slot.validationError = TransportError.NONE;
 			}
 			// The path to the old destination is removed only when no other slot still targets it.
-			if ((bool)destinationBefore && !HasSlot(null, destinationBefore))
+			if (destinationBefore && !HasSlot(null, destinationBefore))
 			{
 				GetTransportForSlot(slot).RemovePath(destinationBefore, GetNetworkForSlot(slot));
 			}
@@ -550,11 +550,11 @@ namespace ProjectAutomata
 			// slot adds a new blank one, so exactly one empty slot remains.
 			if (infiniteSlots)
 			{
-				if ((bool)destinationBefore && !slot.destination)
+				if (destinationBefore && !slot.destination)
 				{
 					RemoveSlot(slot);
 				}
-				else if (!destinationBefore && (bool)slot.destination)
+				else if (!destinationBefore && slot.destination)
 				{
 					slot.waitTillVehicleFull = GameOptions.autoWaitTillFull;
 					InsertNewSlot();
@@ -566,7 +566,7 @@ namespace ProjectAutomata
 
 		private void OnSlotProductChange(ManualDestinationSlot slot, ProductDefinition productBefore)
 		{
-			if ((bool)slot.destination)
+			if (slot.destination)
 			{
 				if (!slot.destination.Accepts(slot.origin.owner, slot.product))
 				{
@@ -597,14 +597,14 @@ namespace ProjectAutomata
 				errors.Remove(slot.validationError);
 				slot.validationError = TransportError.NONE;
 			}
-			if ((bool)slot.destination)
+			if (slot.destination)
 			{
-				if ((bool)destinationForSource && !HasSlot(null, destinationForSource))
+				if (destinationForSource && !HasSlot(null, destinationForSource))
 				{
 					sourceTransport.RemovePath(destinationForSource, network);
 				}
 				BuildingLogistics destinationForSlot = GetDestinationForSlot(slot);
-				if ((bool)destinationForSlot)
+				if (destinationForSlot)
 				{
 					NetworkManager networkForSlot = GetNetworkForSlot(slot);
 					GetTransportForSlot(slot).AddPath(destinationForSlot, networkForSlot);
@@ -734,10 +734,10 @@ namespace ProjectAutomata
 			}
 			foreach (ManualDestinationSlot slot in slots)
 			{
-				if ((bool)slot.destination)
+				if (slot.destination)
 				{
 					BuildingLogistics destinationForSlot = GetDestinationForSlot(slot);
-					if ((bool)destinationForSlot)
+					if (destinationForSlot)
 					{
 						GetTransportForSlot(slot).RemovePath(destinationForSlot, GetNetworkForSlot(slot));
 					}
@@ -752,10 +752,10 @@ namespace ProjectAutomata
 			{
 				foreach (ManualDestinationSlot slot in slots)
 				{
-					if ((bool)slot.destination)
+					if (slot.destination)
 					{
 						BuildingLogistics destinationForSlot = GetDestinationForSlot(slot);
-						if ((bool)destinationForSlot)
+						if (destinationForSlot)
 						{
 							GetTransportForSlot(slot).AddPath(destinationForSlot, GetNetworkForSlot(slot));
 						}
@@ -832,12 +832,12 @@ namespace ProjectAutomata
 					}
 					manualDestinationSlot.destination = null;
 				}
-				else if ((bool)manualDestinationSlot.source)
+				else if (manualDestinationSlot.source)
 				{
 					// Clears the source when the destroyed building was a source module attached
 					// to this slot's destination.
 					ManualDestinationSource component = building.GetComponent<ManualDestinationSource>();
-					if ((bool)component && (bool)component.building.module.moduleOwner && component.building.module.moduleOwner.logistics == manualDestinationSlot.destination)
+					if (component && component.building.module.moduleOwner && component.building.module.moduleOwner.logistics == manualDestinationSlot.destination)
 					{
 						manualDestinationSlot.source = null;
 					}
@@ -879,7 +879,7 @@ namespace ProjectAutomata
 
 		protected virtual void OnDestroy()
 		{
-			if ((bool)ManagerBehaviour<BuildingManager>.instance)
+			if (ManagerBehaviour<BuildingManager>.instance)
 			{
 				ManagerBehaviour<BuildingManager>.instance.OnBuildingDestroyed -= OnBuildingDestroyed;
 			}

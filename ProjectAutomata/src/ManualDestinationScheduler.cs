@@ -131,7 +131,7 @@ public class ManualDestinationScheduler
             kvp = new KeyValuePair<ProductDefinition, int>(key, reader.ReadInt32());
             // Entries whose product asset is no longer found are reported as failed, so the caller
             // can drop them.
-            return (bool)key;
+            return key;
         }
     }
 }

@@ -49,7 +49,7 @@ public class OpenProductTooltip : MonoBehaviour, IPointerEnterHandler, IEventSys
 		}
 		// The product tooltip closes when the recipe book opens, so it does not cover the book.
 		// invokeOnClick still runs for any left click.
-		if (openRecipeBookOnClick && (bool)product)
+		if (openRecipeBookOnClick && product)
 		{
 			RecipeBookUI.instance.SelectProduct(product);
 			TooltipManager.instance.CloseProductTooltip();
@@ -67,7 +67,7 @@ public class OpenProductTooltip : MonoBehaviour, IPointerEnterHandler, IEventSys
 	/// </summary>
 	private void OnDisable()
 	{
-		if ((bool)TooltipManager.instance && _tooltipVisible)
+		if (TooltipManager.instance && _tooltipVisible)
 		{
 			TooltipManager.instance.CloseProductTooltip();
 		}

@@ -33,7 +33,7 @@ namespace ProjectAutomata
 		{
 			// Registration needs the renderer that Awake finds; on first enable Awake has run
 			// already, and a main camera without one is skipped.
-			if ((bool)_overlayRenderer)
+			if (_overlayRenderer)
 			{
 				_overlayRenderer.AddOverlayCamera(this);
 			}
@@ -41,7 +41,7 @@ namespace ProjectAutomata
 
 		private void OnDisable()
 		{
-			if ((bool)_overlayRenderer)
+			if (_overlayRenderer)
 			{
 				_overlayRenderer.RemoveOverlayCamera(this);
 			}

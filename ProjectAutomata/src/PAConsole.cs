@@ -177,7 +177,7 @@ namespace ProjectAutomata
 
         private void SetConnectivityNetworkBuildModeMultithreadingTrue()
         {
-            if ((bool)BuildModeConnectivityNetwork.instance)
+            if (BuildModeConnectivityNetwork.instance)
             {
                 BuildModeConnectivityNetwork.instance.SetMultithreadedPathfindingActive(true);
             }
@@ -185,7 +185,7 @@ namespace ProjectAutomata
 
         private void SetConnectivityNetworkBuildModeMultithreadingFalse()
         {
-            if ((bool)BuildModeConnectivityNetwork.instance)
+            if (BuildModeConnectivityNetwork.instance)
             {
                 BuildModeConnectivityNetwork.instance.SetMultithreadedPathfindingActive(false);
             }
@@ -198,7 +198,7 @@ namespace ProjectAutomata
 
         private void GoToCampaignStep(int stepIndex)
         {
-            if ((bool)ManagerBehaviour<CampaignController>.instance)
+            if (ManagerBehaviour<CampaignController>.instance)
             {
                 ManagerBehaviour<CampaignController>.instance.CompleteAllStepsTillIndex(stepIndex);
             }
@@ -206,7 +206,7 @@ namespace ProjectAutomata
 
         private void SkipCampaignStep()
         {
-            if ((bool)ManagerBehaviour<CampaignController>.instance)
+            if (ManagerBehaviour<CampaignController>.instance)
             {
                 ManagerBehaviour<CampaignController>.instance.GoToNextCampaignStep();
             }

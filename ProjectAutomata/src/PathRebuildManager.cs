@@ -118,7 +118,7 @@ namespace ProjectAutomata
 		protected override void OnDestroy()
 		{
 			// The dispatcher may already be destroyed during teardown.
-			if ((bool)ManagerBehaviour<EventDispatcher>.instance)
+			if (ManagerBehaviour<EventDispatcher>.instance)
 			{
 				ManagerBehaviour<EventDispatcher>.instance.RemoveReceiver<TileUpdateEvent>(this);
 			}

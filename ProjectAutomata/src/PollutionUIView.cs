@@ -120,7 +120,7 @@ public class PollutionUIView : BuildingPanelModuleViewModel<PollutionManagementB
 		get
 		{
 			float cleanAmount = 0f;
-			if ((bool)moduleTarget)
+			if (moduleTarget)
 			{
 				cleanAmount = moduleTarget!.GetCleanAmount();
 			}
@@ -150,7 +150,7 @@ public class PollutionUIView : BuildingPanelModuleViewModel<PollutionManagementB
 	{
 		get
 		{
-			if ((bool)building)
+			if (building)
 			{
 				return Mathf.FloorToInt(_efficiency.Get(building).efficiency * 100f) + "%";
 			}

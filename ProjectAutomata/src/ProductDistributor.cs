@@ -295,7 +295,7 @@ namespace ProjectAutomata
             // target holds: 2 per batch, 3 modules and 4 stored gives 2.
             int needed = target.currentRecipe.ingredients.Count(product);
             ModuleOwner moduleOwner = target.building.moduleOwner;
-            if ((bool)moduleOwner)
+            if (moduleOwner)
             {
                 needed *= moduleOwner.moduleCount;
             }
@@ -312,7 +312,7 @@ namespace ProjectAutomata
 
         private void Awake()
         {
-            if ((bool)distributionAnalysisItemDef)
+            if (distributionAnalysisItemDef)
             {
                 analysis.InitializeAnalysisItemDefUsage(distributionAnalysisItemDef);
             }
@@ -327,7 +327,7 @@ namespace ProjectAutomata
         {
             // Managers and the discoverer may already be destroyed at teardown, so each is checked
             // before unsubscribing.
-            if ((bool)ManagerBehaviour<TimeManager>.instance)
+            if (ManagerBehaviour<TimeManager>.instance)
             {
                 ManagerBehaviour<TimeManager>.instance.onDayEnd -= UpdateAnalysis;
             }

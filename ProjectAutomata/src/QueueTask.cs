@@ -31,7 +31,7 @@ namespace ProjectAutomata
 		protected override bool UpdateTask()
 		{
 			// Runs while the vehicle belongs to a queue.
-			return (bool)vehicle.queue;
+			return vehicle.queue;
 		}
 
 		public override void LoadedFromSavegame()

@@ -340,7 +340,7 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 			// null-conditional.
 			ManagerBehaviour<AdvancedPooledEntityManager<StorageReservationHandle, StorageReservation>>.instance?.ReturnEntity(openReservation);
 		}
-		if ((bool)productIcon && (bool)ManagerBehaviour<ObjectIconManager>.instance)
+		if (productIcon && ManagerBehaviour<ObjectIconManager>.instance)
 		{
 			ManagerBehaviour<ObjectIconManager>.instance.DestroyIcon(productIcon, productIconPrefab);
 		}
@@ -601,7 +601,7 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 	{
 		// Skipped when the month is one day long or nothing was counted, which avoids dividing by
 		// zero; the counters then keep accumulating.
-		if ((bool)analysis && productionFrames > 0f && gd.CountDays() > 1)
+		if (analysis && productionFrames > 0f && gd.CountDays() > 1)
 		{
 			analysis.LogAnalysisData(efficiencyAnalysisItemDef, 100f * (framesSpentProducing / productionFrames));
 			framesSpentProducing = (productionFrames = 0f);
@@ -619,7 +619,7 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		GameDate startDate = endDate - GamePeriod.year;
 		producedGoods.Remove(startDate, endDate);
 		consumedGoods.Remove(startDate, endDate);
-		if ((bool)analysis)
+		if (analysis)
 		{
 			analysis.Remove(startDate, endDate);
 		}
@@ -627,7 +627,7 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 
 	public virtual void WriteMySettingsTo(object other)
 	{
-		if (other is RecipeUser otherUser && (bool)otherUser)
+		if (other is RecipeUser otherUser && otherUser)
 		{
 			otherUser.currentRecipe = currentRecipe;
 		}

@@ -69,7 +69,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if ((bool)ManagerBehaviour<CampaignController>.instance)
+			if (ManagerBehaviour<CampaignController>.instance)
 			{
 				return ManagerBehaviour<CampaignController>.instance.auctionsRestricted;
 			}
@@ -99,7 +99,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if ((Object)region == (Object)null)
+			if (region == null)
 			{
 				return false;
 			}
@@ -143,7 +143,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 			// Passing null asks for the owner of any permit, not just the full one, when valuing
 			// the region.
 			IActor permitOwner = ManagerBehaviour<PermitManager>.instance.GetPermitOwner(region, null);
-			if (permitOwner != null && (bool)permitOwner.Get<CompanyStats>() && (bool)permitOwner.Get<RegionPurchaseAgent>())
+			if (permitOwner != null && permitOwner.Get<CompanyStats>() && permitOwner.Get<RegionPurchaseAgent>())
 			{
 				return Currency.ToString(permitOwner.Get<CompanyStats>().ComputeRegionValue(region, permitOwner.Get<RegionPurchaseAgent>().assetsValueMultiplier));
 			}
@@ -155,7 +155,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if ((Object)region != (Object)null)
+			if (region != null)
 			{
 				return ManagerBehaviour<PermitManager>.instance.GetPermitCost(region, fullPermit);
 			}
@@ -211,7 +211,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 			{
 				return false;
 			}
-			if ((Object)region == (Object)null)
+			if (region == null)
 			{
 				return false;
 			}
@@ -245,7 +245,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if ((Object)region == (Object)null)
+			if (region == null)
 			{
 				return 0f;
 			}

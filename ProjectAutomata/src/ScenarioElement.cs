@@ -28,6 +28,6 @@ namespace ProjectAutomata
         /// Unlike GetDescription, a missing category gives an empty status here rather than an
         /// exception.
         /// </summary>
-        public virtual string GetStatus() => (bool)category ? category.uiStatusFormat : "";
+        public virtual string GetStatus() => category ? category.uiStatusFormat : "";
     }
 }

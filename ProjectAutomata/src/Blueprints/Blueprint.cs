@@ -69,7 +69,7 @@ namespace Blueprints
 				var buildingData = new BlueprintBuildingData(building, calculator.GetPosition(building));
 				// Module data is added to the building record before the record joins the list, so
 				// every stored building already carries its modules.
-				if ((bool)building.moduleOwner)
+				if (building.moduleOwner)
 					AddBuildingModules(building, buildingData);
 
 				result.buildingsData.Add(buildingData);
@@ -153,13 +153,13 @@ namespace Blueprints
 
 		public BlueprintBuildingData(Building buildingInstance, Vector3 position)
 		{
-			if ((bool)buildingInstance.GetComponent<Factory>())
+			if (buildingInstance.GetComponent<Factory>())
 				buildingType = BlueprintBuildingType.Factory;
-			else if ((bool)buildingInstance.GetComponent<Farm>())
+			else if (buildingInstance.GetComponent<Farm>())
 				buildingType = BlueprintBuildingType.Farm;
-			else if ((bool)buildingInstance.GetComponent<Warehouse>())
+			else if (buildingInstance.GetComponent<Warehouse>())
 				buildingType = BlueprintBuildingType.Warehouse;
-			else if ((bool)buildingInstance.GetComponent<GathererHub>())
+			else if (buildingInstance.GetComponent<GathererHub>())
 				buildingType = BlueprintBuildingType.Gatherer;
 			else
 				buildingType = BlueprintBuildingType.Other;

@@ -165,7 +165,7 @@ namespace Blueprints
 
 			// Uses _realityTiles even for the preview. That list is empty when validation failed.
 			TierModule module = layer.GetModule<TierModule>();
-			if ((bool)module)
+			if (module)
 				module.SetTierPath(_realityTiles, _bridgeData.tier);
 
 			if (isReality)
@@ -201,7 +201,7 @@ namespace Blueprints
 				{
 					ConnectivityVisualizationState visualizationState = _network.previewLayer.GetVisualizationState(tile);
 					GameObject additionalVisualization = _network.previewLayer.viz.GetAdditionalVisualization(tile, visualizationState);
-					if ((bool)additionalVisualization)
+					if (additionalVisualization)
 						_objectsGroup.replaceMaterialHelper.ReplaceMaterial(additionalVisualization, _invalidMaterial);
 				}
 			}
@@ -215,7 +215,7 @@ namespace Blueprints
 
 			ConnectivityVisualizationState visualizationState = networkLayer.GetVisualizationState(tile);
 			GameObject mainVisualization = networkLayer.viz.GetMainVisualization(tile, visualizationState);
-			if ((bool)mainVisualization)
+			if (mainVisualization)
 				_objectsGroup.replaceMaterialHelper.ReplaceMaterial(mainVisualization, _invalidMaterial);
 		}
 

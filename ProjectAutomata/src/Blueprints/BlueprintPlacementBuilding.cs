@@ -80,10 +80,10 @@ namespace Blueprints
 			_modulesToPlace = buildingData.modulesDatas;
 			// Applies tech-tree unlock effects to a temporary ModuleOwner so the player's actual
 			// module cap can be read, then removes the component again.
-			if ((bool)_prefab.moduleOwner)
+			if (_prefab.moduleOwner)
 			{
 				TechTreeUser techTreeUser = _prefab.GetComponent<TechTreeUser>();
-				if ((bool)techTreeUser)
+				if (techTreeUser)
 				{
 					ModuleOwner moduleOwner =
 						gameObjectForTechTreeEffects.GetOrAddComponent<ModuleOwner>();
@@ -108,7 +108,7 @@ namespace Blueprints
 			_prefab = (Building)moduleData.prefabIdentifier.GetPrefab();
 			_isHarvester = _prefab.GetComponent<Harvester>() != null;
 			_isField = _prefab.GetComponent<Field>() != null;
-			if ((bool)moduleOwnerPlacer.prefab.recipeUser)
+			if (moduleOwnerPlacer.prefab.recipeUser)
 				_placementContext.recipe = moduleOwnerPlacer.prefab.recipeUser.initialRecipe;
 
 			Initialize();
@@ -192,7 +192,7 @@ namespace Blueprints
 				}
 			}
 
-			if ((bool)CachedManagerBehaviour<AnalyticsManager>.instance)
+			if (CachedManagerBehaviour<AnalyticsManager>.instance)
 			{
 				CachedManagerBehaviour<AnalyticsManager>.instance.BuidingConstructed(building);
 
