@@ -177,7 +177,7 @@ namespace ProjectAutomata
                     {
                         // Square buildings without connections look the same in every rotation, so
                         // only one is tried; otherwise all four directions are tried.
-                        int rotationCount = prefab.connectionManager.connections.Length != 0 || (!(prefab.topology.width == prefab.topology.height)) ? 4 : 1;
+                        int rotationCount = prefab.connectionManager.connections.Length != 0 || (prefab.topology.width != prefab.topology.height) ? 4 : 1;
 
                         for (int rotationIndex = 0; rotationIndex < rotationCount; rotationIndex++)
                         {

@@ -199,7 +199,7 @@ namespace ProjectAutomata
                 Transform child = prefab.transform.GetChild(i);
                 // When the preview's own BuildingVisuals already has a visualization, the prefab's
                 // visualization child is skipped so it is not created a second time.
-                if (!previewVisualization || !(child.gameObject == prefabVisualization))
+                if (!previewVisualization || child.gameObject != prefabVisualization)
                 {
                     nestedPrefabs.Clear();
                     child.GetComponentsInChildren<NestedPrefab>(nestedPrefabs);
@@ -666,7 +666,7 @@ namespace ProjectAutomata
             foreach (Building building in actor.buildings)
             {
                 BuildingDiscoverer discoverer = building.GetComponent<BuildingDiscoverer>();
-                if (!(discoverer == null) && discoverer.IsWithinRange(tile))
+                if (discoverer != null && discoverer.IsWithinRange(tile))
                 {
                     discoverer.UpdateDiscoverables(this);
                 }
@@ -697,7 +697,7 @@ namespace ProjectAutomata
                 if (!connection.invisible)
                 {
                     ConnectivityNetwork network = ManagerBehaviour<ConnectivityNetworkManager>.instance.GetNetwork(connection.network);
-                    if (!(network == null))
+                    if (network != null)
                     {
                         Tile.GetCoordinates(tile, out var x, out var y);
                         List<int> connectionTiles = connection.GetConnectionTiles(x, y, rotation);

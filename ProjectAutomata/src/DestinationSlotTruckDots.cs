@@ -46,7 +46,7 @@ namespace ProjectAutomata
 			}
 			else
 			{
-				if (!(dispatchViewModel != null) || !(dispatchViewModel.targetBuilding != null) || !(dispatchViewModel.destination != null))
+				if (dispatchViewModel == null || dispatchViewModel.targetBuilding == null || dispatchViewModel.destination == null)
 				{
 					return;
 				}
@@ -68,7 +68,7 @@ namespace ProjectAutomata
 				{
 					foreach (TransportRequestHandle request in requestList)
 					{
-						if (request.status == TransportRequestStatus.STARTED && !(request.product != dispatchViewModel.product))
+						if (request.status == TransportRequestStatus.STARTED && request.product == dispatchViewModel.product)
 						{
 							VehicleDispatchTicketHandle ticket = targetTransportManager.GetDispatchTicketHandleForRequest(request);
 							AddDotsForTicket(ticket, reversedColor);

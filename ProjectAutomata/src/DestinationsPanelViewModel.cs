@@ -199,7 +199,7 @@ namespace ProjectAutomata
 		{
 			foreach (Building buildingToSnapTo in _buildingsToSnapTo)
 			{
-				if (!(buildingToSnapTo == null) && !(buildingToSnapTo.outline == null))
+				if (buildingToSnapTo != null && buildingToSnapTo.outline != null)
 				{
 					if (value)
 					{

@@ -293,7 +293,7 @@ namespace ProjectAutomata {
 			get
 			{
 				// Shows "-" when no GameParametersManager exists, as in the main menu scene.
-				if (!(ManagerBehaviour<GameParametersManager>.instance != null))
+				if (ManagerBehaviour<GameParametersManager>.instance == null)
 				{
 					return "-";
 				}

@@ -362,7 +362,7 @@ namespace ProjectAutomata
 			{
 				// A null product or a null destination acts as a wildcard. HasSlot(null, dest)
 				// therefore means "any slot still targets dest".
-				if ((!(product != null) || !(product != candidate.product)) && (!(destination != null) || !(destination != candidate.destination)))
+				if ((product == null || product == candidate.product) && (destination == null || destination == candidate.destination))
 				{
 					slot = candidate;
 					return true;
@@ -929,7 +929,7 @@ namespace ProjectAutomata
 				for (int j = 0; j < slots.Count; j++)
 				{
 					ManualDestinationSlot manualDestinationSlot = slots[j];
-					if (!(manualDestinationSlot.destination == manualDestinationManager.logistics))
+					if (manualDestinationSlot.destination != manualDestinationManager.logistics)
 					{
 						ManualDestinationSlot slot = manualDestinationManager.AddNewSlot();
 						manualDestinationSlot.WriteMySettingsTo(slot);
@@ -981,7 +981,7 @@ namespace ProjectAutomata
 		{
 			foreach (ManualDestinationSlot slot in slots)
 			{
-				if (slot.hasValidDestinationAndProduct && !(slot.product != product) && !slot.paused)
+				if (slot.hasValidDestinationAndProduct && slot.product == product && !slot.paused)
 				{
 					if (slot.destinationAcceptsInfiniteAmount)
 					{

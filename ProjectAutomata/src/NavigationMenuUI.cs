@@ -77,7 +77,7 @@ namespace ProjectAutomata {
 
 		private bool IsIngame() {
 			// Counts as in game when no MainMenu exists.
-			return !(MainMenu.instance != null) || MainMenu.instance.isIngame;
+			return MainMenu.instance == null || MainMenu.instance.isIngame;
 		}
 
 		private bool IsInTutorial() {

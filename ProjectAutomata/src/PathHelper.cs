@@ -690,7 +690,7 @@ namespace ProjectAutomata
 		/// </summary>
 		public static Plane GetHeightPlane(int tile, bool isWormhole, ConnectivityNetwork network = null)
 		{
-			ConnectivityVisualizationSpecialHeightPlane connectivityVisualizationSpecialHeightPlane = (!isWormhole || !(network != null)) ? null : network.realityLayer.GetSpecialHeightPlane(tile);
+			ConnectivityVisualizationSpecialHeightPlane connectivityVisualizationSpecialHeightPlane = (!isWormhole || network == null) ? null : network.realityLayer.GetSpecialHeightPlane(tile);
 			if (connectivityVisualizationSpecialHeightPlane != null)
 			{
 				Vector3 position = World.PlacePosition(tile, out Quaternion q, connectivityVisualizationSpecialHeightPlane.rotateToSlope);

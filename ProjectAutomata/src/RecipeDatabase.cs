@@ -116,7 +116,7 @@ namespace ProjectAutomata
 				RecipeUser component = asset.GetComponent<RecipeUser>();
 				// Buildings without a RecipeUser produce nothing and are left out of the
 				// catalogue.
-				if (!(component != null))
+				if (component == null)
 				{
 					continue;
 				}

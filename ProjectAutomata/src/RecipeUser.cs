@@ -153,7 +153,7 @@ public class RecipeUser : BuildingBehaviour, ICopyableSettings, IBuildingBuiltCa
 		{
 			// Assigning the same recipe again does nothing, so storage is not cleared and
 			// listeners are not told.
-			if (!(_currentRecipe == value))
+			if (_currentRecipe != value)
 			{
 				Recipe oldRecipe = _currentRecipe;
 				_currentRecipe = value;

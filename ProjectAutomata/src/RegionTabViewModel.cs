@@ -171,7 +171,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if (!(region != null))
+			if (region == null)
 			{
 				return 0;
 			}
@@ -267,7 +267,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if (!(region != null))
+			if (region == null)
 			{
 				return 0;
 			}
@@ -333,7 +333,7 @@ public class RegionTabViewModel : BuildingPanelModuleViewModel
 	/// </summary>
 	public void MakePermitPurchaseOffer()
 	{
-		if (!(region == null))
+		if (region != null)
 		{
 			IActor permitOwner = ManagerBehaviour<PermitManager>.instance.GetPermitOwner(region);
 			AiPlayerRegionPurchaseAgent aiPlayerRegionPurchaseAgent = permitOwner.Get<AiPlayerRegionPurchaseAgent>();

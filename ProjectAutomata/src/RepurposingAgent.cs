@@ -318,7 +318,7 @@ public class RepurposingAgent : ActorComponent
 		foreach (ProductionUnit item in productionChain)
 		{
 			RecipeUser unitProducer = item.producer;
-			if (!(unitProducer != producer))
+			if (unitProducer == producer)
 			{
 				if (item.recipe != recipe)
 				{

@@ -147,7 +147,7 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if (!(settlement == null))
+			if (settlement != null)
 			{
 				return prAndMarketingEventSource?.activeEvent?.GetFormattedDescription(settlement);
 			}
@@ -190,7 +190,7 @@ public class SettlementUiViewModel : BuildingPanelModuleViewModel
 	{
 		get
 		{
-			if (!(settlement == null))
+			if (settlement != null)
 			{
 				return _prAndMarketingEventSource.Get(settlement);
 			}

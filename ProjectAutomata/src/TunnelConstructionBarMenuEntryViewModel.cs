@@ -32,7 +32,7 @@ namespace ProjectAutomata
 			{
 				// A one-way entry with no locked image of its own falls back to its normal image,
 				// and desaturateLockedImage then greys it out.
-				return (this._oneWay != null) ? ((!(this._oneWay.imageLocked != null)) ? this.image : this._oneWay.imageLocked) : base.lockedImage;
+				return (this._oneWay != null) ? ((this._oneWay.imageLocked == null) ? this.image : this._oneWay.imageLocked) : base.lockedImage;
 			}
 		}
 

@@ -114,7 +114,7 @@ namespace ProjectAutomata
         this.FilterBuilding(effect.buildingFilter, matchedBuildings, duplicateCheck);
         foreach (Building building in matchedBuildings)
         {
-          if (!(building.recipeUser == null))
+          if (building.recipeUser != null)
           {
             foreach (Recipe availableRecipe in building.recipeUser.availableRecipes)
             {
