@@ -118,8 +118,8 @@ namespace ProjectAutomata
 		public void OnWorldBecameReady(bool isLoadedFromSavegame)
 		{
 			// Only onAuctionStarted is removed in OnDestroy; onAuctionEnded stays subscribed.
-			ManagerBehaviour<AuctionsManager>.instance.onAuctionStarted += new Action<Auction>(this.AuctionStarted);
-			ManagerBehaviour<AuctionsManager>.instance.onAuctionEnded += new Action<Auction>(this.AuctionEnded);
+			ManagerBehaviour<AuctionsManager>.instance.onAuctionStarted += AuctionStarted;
+			ManagerBehaviour<AuctionsManager>.instance.onAuctionEnded += AuctionEnded;
 			// playerAgent is null until the world is ready, so every property that reads it must
 			// not be evaluated earlier.
 			this.playerAgent = Player.activeActor.Get<AuctionsAgent>();
@@ -152,7 +152,7 @@ namespace ProjectAutomata
 		private void AuctionEnded(Auction auction)
 		{
 			this.currentAuction = null;
-			auction.onBidPlaced -= new Action<Bid>(this.OnBidPlaced);
+			auction.onBidPlaced -= OnBidPlaced;
 			// Destroy is deferred to the end of the frame, so removing children while iterating
 			// the Transform does not skip any.
 			foreach (object obj in this.customAuctionInfo)
@@ -183,7 +183,7 @@ namespace ProjectAutomata
 			// The view model also subscribes to onBidPlaced itself and is dropped without
 			// unsubscribing.
 			this.currentAuction = new AuctionViewModel(auction);
-			auction.onBidPlaced += new Action<Bid>(this.OnBidPlaced);
+			auction.onBidPlaced += OnBidPlaced;
 			// Each auction definition brings its own info prefab; AuctionEnded destroys everything
 			// under customAuctionInfo.
 			UnityEngine.Object.Instantiate<AuctionInfoUI>(auction.definition.customAuctionInfo, this.customAuctionInfo).Initialize(auction);
@@ -197,7 +197,7 @@ namespace ProjectAutomata
 			base.OnDestroy();
 			if (ManagerBehaviour<AuctionsManager>.instance)
 			{
-				ManagerBehaviour<AuctionsManager>.instance.onAuctionStarted -= new Action<Auction>(this.AuctionStarted);
+				ManagerBehaviour<AuctionsManager>.instance.onAuctionStarted -= AuctionStarted;
 			}
 		}
 

@@ -61,7 +61,7 @@ namespace ProjectAutomata
 		{
 			this._auction = auction;
 			this._startBid = this._auction.bidController.CreateBid(Player.activeActor, this._auction.startBid);
-			auction.onBidPlaced += new Action<Bid>(this.OnBidPlaced);
+			auction.onBidPlaced += OnBidPlaced;
 			this.UpdateBids();
 		}
 

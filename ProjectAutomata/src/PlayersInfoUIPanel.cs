@@ -81,7 +81,7 @@ namespace ProjectAutomata
 
 		private void OnEnable()
 		{
-			ManagerBehaviour<EventDispatcher>.instance.AddReceiver<OpenSellCompanyBuildingsRequestEvent>(this, new Action<OpenSellCompanyBuildingsRequestEvent>(this.OpenSellCompanyBuildingsPopup));
+			ManagerBehaviour<EventDispatcher>.instance.AddReceiver<OpenSellCompanyBuildingsRequestEvent>(this, OpenSellCompanyBuildingsPopup);
 		}
 
 		private void OnDisable()
@@ -102,8 +102,8 @@ namespace ProjectAutomata
 		{
 			if (ManagerBehaviour<ActorManager>.instance != null)
 			{
-				ManagerBehaviour<ActorManager>.instance.actorRegistered -= new Action<IActor>(this.OnActorRegistered);
-				ManagerBehaviour<ActorManager>.instance.actorDeregistered -= new Action<IActor>(this.OnActorDeregistered);
+				ManagerBehaviour<ActorManager>.instance.actorRegistered -= OnActorRegistered;
+				ManagerBehaviour<ActorManager>.instance.actorDeregistered -= OnActorDeregistered;
 			}
 		}
 
@@ -116,8 +116,8 @@ namespace ProjectAutomata
 				this.AddActorViewModel(actor);
 			}
 			// Subscribed after the initial fill so no actor is added twice.
-			ManagerBehaviour<ActorManager>.instance.actorRegistered += new Action<IActor>(this.OnActorRegistered);
-			ManagerBehaviour<ActorManager>.instance.actorDeregistered += new Action<IActor>(this.OnActorDeregistered);
+			ManagerBehaviour<ActorManager>.instance.actorRegistered += OnActorRegistered;
+			ManagerBehaviour<ActorManager>.instance.actorDeregistered += OnActorDeregistered;
 		}
 	}
 }

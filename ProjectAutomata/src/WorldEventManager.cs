@@ -63,8 +63,8 @@ namespace ProjectAutomata
             this.effectsReAppliedAfterLoadingSavegame();
         }
         // Subscriptions are removed in OnDestroy; both must stay paired.
-        ManagerBehaviour<TimeManager>.instance.onDayStart += new TimeManager.TimeManagerCallback(this.OnDayStart);
-        ManagerBehaviour<TimeManager>.instance.onMonthEnd += new TimeManager.TimeManagerCallback(this.OnMonthEnd);
+        ManagerBehaviour<TimeManager>.instance.onDayStart += OnDayStart;
+        ManagerBehaviour<TimeManager>.instance.onMonthEnd += OnMonthEnd;
       }
 
       public void TriggerRandomEvent(GameDate gameDate)
@@ -200,8 +200,8 @@ namespace ProjectAutomata
       {
         if (ManagerBehaviour<TimeManager>.instance)
         {
-          ManagerBehaviour<TimeManager>.instance.onMonthEnd -= new TimeManager.TimeManagerCallback(this.OnMonthEnd);
-          ManagerBehaviour<TimeManager>.instance.onDayStart -= new TimeManager.TimeManagerCallback(this.OnDayStart);
+          ManagerBehaviour<TimeManager>.instance.onMonthEnd -= OnMonthEnd;
+          ManagerBehaviour<TimeManager>.instance.onDayStart -= OnDayStart;
         }
         base.OnDestroy();
       }
