@@ -1,6 +1,5 @@
 namespace ProjectAutomata
 {
-	using System;
 	using System.Collections.Generic;
 
 	/// <summary>

@@ -516,7 +516,6 @@ namespace ProjectAutomata
             var cost = 0f;
             foreach (var endpoint in info.endpoints)
             {
-                // This is a sum over endpoints, not a mean.
                 cost += _endpointInfo[endpoint].TransportCost(info.sender);
             }
             return cost;
