@@ -102,8 +102,8 @@ namespace ProjectAutomata
             if (!player.zones.TryGetZonesIfReady(target.building.region, out var zones))
                 throw new System.InvalidOperationException();
 
-            // FindBuildingZone's result is not checked; if it finds no zone, zone stays null and
-            // ValidateRequest then skips the zone check.
+            // FindBuildingZone's result is not checked; if it finds no zone, zone stays null,
+            // ValidateRequest then skips the zone check and the built depot joins no zone.
             zones.FindBuildingZone(target.building, out zone);
             
             var context = new PlacementContext
@@ -118,7 +118,7 @@ namespace ProjectAutomata
             RequestBuilding(truckDepot, context, delegate(BuildingQueueRequestHandledDelegateArgs args)
             {
                 if (args.state == BuildingQueueRequestState.SUCCEEDED)
-                    zone.Add(args.building);
+                    zone?.Add(args.building);
                 callback?.Invoke(args);
             });
         }
