@@ -126,9 +126,9 @@ namespace ProjectAutomata
             if (tilePath.Count > 0)
             {
                 waypointPath.Add(World.Pos(tilePath.First()));
-                // With two or fewer tiles only the first tile is added, and the end tile is left
-                // out.
-                if (tilePath.Count > 2)
+                // A single tile gives a single waypoint; two tiles have no turn between them, only
+                // the end tile.
+                if (tilePath.Count > 1)
                 {
                     for (int index = 1; index < tilePath.Count - 1; index++)
                     {
