@@ -247,8 +247,8 @@ namespace ProjectAutomata {
         public void CancelResearch(TechTreeUnlock unlock) {
             if (activeUnlock == unlock) {
                 _dailyProgress = 0f;
-                // Refunds in full, and to the local player's money rather than this agent's actor.
-                _expenses.RefundCurrentResearchExpenses(1f, Player.activeActor.Get<IMoneyAgent>(), config);
+                // Refunds in full, to this agent's actor, whose money paid the daily costs.
+                _expenses.RefundCurrentResearchExpenses(1f, _agent.actor.money, config);
             }
             _queue.Remove(unlock, true);
             onQueueChangeEvent?.Invoke();
