@@ -90,5 +90,26 @@ namespace ProjectAutomata.Tests
         Engine.Reset();
       }
     }
+
+    [Fact]
+    public void AModsFolderWithoutADescriptionIsSkippedAndTheContentStillLoads()
+    {
+      string notes = DevMods + "/Notes";
+      Directory.CreateDirectory(notes);
+      try
+      {
+        List<string> steps = Start(600);
+
+        Assert.Equal("Ready!", steps[steps.Count - 1]);
+        Assert.False(ModLoader.instance.loadingModsFailed);
+        Assert.Equal(HostAssets.BaseModuleId, GameModuleRepository.instance.currentModule.id);
+        Assert.NotNull(GameData.instance.GetAsset<ProductDefinition>("Wheat"));
+      }
+      finally
+      {
+        Directory.Delete(notes, true);
+        Engine.Reset();
+      }
+    }
   }
 }

@@ -208,7 +208,7 @@ namespace ProjectAutomata {
 			FindMods(modPaths);
 			InitializeDisabledModNames();
 
-			// A missing desc.json or a parse error in any folder stops all loading; only mods
+			// A parse error in any folder stops all loading; folders without desc.json and mods
 			// rejected by validateMod are skipped.
 			if(!PreLoadMods(modPaths))
 				yield break;
@@ -343,7 +343,7 @@ namespace ProjectAutomata {
             {
                 if (!PreLoadMod(modPath, out var result))
                 {
-                    if (result != ModPreLoadingResult.SKIP)
+                    if (result != ModPreLoadingResult.SKIP && result != ModPreLoadingResult.DESCRIPTION_JSON_NOT_FOUND)
                     {
                         return false;
                     }
