@@ -55,6 +55,7 @@ namespace ProjectAutomata
 				int tilesToAssign = ( int )( World.SizeIndex * biome.frequency );
 				int assignedTiles = 0;
 				int panic = 0;
+				int misses = 0;
 				// Spreads patches from random seeds until the biome covers its share of the map or
 				// the panic limit ends it.
 				while ( assignedTiles < tilesToAssign )
@@ -102,6 +103,12 @@ namespace ProjectAutomata
 						{
 							break;
 						}
+					}
+					// Before any suitable tile is found, unsuitable ones count too, so a biome
+					// whose wetness range matches no tile ends as well.
+					else if ( panic == 0 && ++misses >= biomesGenerationPanic )
+					{
+						break;
 					}
 				}
 			}
