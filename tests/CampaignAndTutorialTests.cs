@@ -52,10 +52,17 @@ namespace ProjectAutomata.Tests
     public void ATutorialStartedFromTheMenuRunsItsStepsAndObjectivesToItsEnd()
     {
       HostStartTests.Start(600);
+      // The second town was exported without its config: the import gives it one that applies to its type.
+      HostContent.tutorial.worldData.regions[1].config = null;
+      var warnings = new List<string>();
+      Application.LogCallback log = (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
+      Application.logMessageReceived += log;
       MenuScreens.Click(MainMenu.instance.tutorials[0].name);
       SavegameTests.WaitForGame(null);
+      Application.logMessageReceived -= log;
       try
       {
+        Assert.DoesNotContain(warnings, w => w.Contains("reverting to global"));
         TutorialManager tutorial = TutorialManager.instance;
         Assert.True(tutorial.isTutorialActive);
         Assert.Equal(HostContent.tutorial, tutorial.tutorial);

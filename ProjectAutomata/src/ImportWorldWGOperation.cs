@@ -12,8 +12,8 @@ namespace ProjectAutomata {
         public bool grantAllPermits = false;
 
         /// <summary>
-        /// Nothing in the shown code fills this list. While it stays empty, a region with a
-        /// settlement but no config gets whatever RandomItem returns for an empty list.
+        /// Filled from the game data in Execute; a region with a settlement but no config gets one
+        /// of these that applies to its settlement type.
         /// </summary>
         private List<SettlementConfig> _settlementConfigs = new List<SettlementConfig>();
 
@@ -385,6 +385,7 @@ namespace ProjectAutomata {
         /// that point.
         /// </summary>
         public override WGResult Execute(WGBlackboard blackboard) {
+            GameData.instance.GetAssets(_settlementConfigs);
             _regionsByExportedRegion = new Dictionary<WorldData.ExportedRegion, Region>();
             _settlementsByName = new Dictionary<string, SettlementBase>();
             _buildingsByGuid = new Dictionary<string, Building>();
