@@ -243,6 +243,9 @@ namespace ProjectAutomata.Tests
     public void TheQuickSaveKeySavesTheGameAndTheQuickLoadKeyLoadsItBack()
     {
       StartNewGame("11", new Dictionary<string, string> { { "MapSize", "128" }, { "AiNumber", "0" } });
+      // A mill of the player's: its fleet keeps trucks ready in the pool (its content's initial vehicle amount, 2).
+      PermitManager.instance.GrantAllPermitsToPlayer();
+      PlayedGame.Place("Mill", SettlementManager.instance.settlements.First().region.center);
       PlayedGame.RunDays(2, pause: true);
       List<string> saved = SnapshotToSave();
       PressKey("QuickSave");
@@ -255,6 +258,7 @@ namespace ProjectAutomata.Tests
       WaitForGame(played);
       Assert.True(World.instance.isLoadedFromSavegame);
       Assert.Equal(saved, Snapshot());
+      Assert.Equal(2, Resources.FindObjectsOfTypeAll<Vehicle>().Count(v => v.GetOwner() == Player.humanPlayer && !v.gameObject.activeSelf));
     }
 
     [Fact]

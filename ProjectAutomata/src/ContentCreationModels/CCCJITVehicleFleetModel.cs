@@ -12,8 +12,7 @@ namespace ProjectAutomata.ContentCreationModels
 		/* load data */
 		protected override void _LoadData(JITVehicleFleet component) {
 			
-			// initialVehicleAmount is read from the definition but is not set on the component
-			// here.
+			component.initialAmount = initialVehicleAmount;
 			component.infiniteAmount = infiniteAmount;
 			// The vehicle prefab is resolved by name as a Vehicle asset.
 			component.vehiclePrefab = ContentCreationUtil.ResolveGameDataAsset<Vehicle>(vehiclePrefab);
