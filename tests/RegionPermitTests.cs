@@ -115,6 +115,36 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void AFarmSoldWithItsRegionLeavesTheProductionOverviewsBuildings()
+    {
+      Region region = StartWithASecondRegion();
+      try
+      {
+        Building farm = BuildingManager.instance.GetBuilding(TestPlayer.Place(PlayedGame.Asset<Building>("WheatFarm"), region, 0, ConstructionBarCommandBehaviour.OPEN_FARMS_MENU));
+        BuildBuildingMode.instance.StopMode();
+        TestPlayer.Toolbar("ProductionPanelButton");
+        var buildings = Object.FindObjectOfType<BuildingInfoUIView>();
+        TestPlayer.Run(30);
+        TestPlayer.ClickRow(buildings, TestPlayer.Rows<ProductionUICategory>(buildings).Single(c => c.name == "Farms"));
+        TestPlayer.Run(30);
+        Assert.Contains(TestPlayer.Rows<BuildingAnalysisView>(buildings), r => r.building == farm);
+
+        // The player accepts a competitor's offer for the region: the farm is the competitor's, and off the list.
+        Player.humanPlayer.Get<LocalPlayerPurchaseOfferAgent>().DebugForceRandomOffer();
+        TestPlayer.Run(2);
+        TestPlayer.ClickButton(Window, "AcceptOffer");
+        TestPlayer.Run(30);
+        Assert.Same(AiPlayerManager.instance.aiPlayers[0], farm.buildingOwner);
+        Assert.True(WindowManager.instance.panels.economy.activeSelf);
+        Assert.DoesNotContain(TestPlayer.Rows<BuildingAnalysisView>(buildings), r => r.building == farm);
+      }
+      finally
+      {
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void AnOfferStillOpenAfterAQuickSaveAndLoadIsPaidForItsValueWhenAccepted()
     {
       StartWithASecondRegion();

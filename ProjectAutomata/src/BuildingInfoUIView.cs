@@ -27,8 +27,8 @@ namespace ProjectAutomata
         }
 
         /// <summary>
-        /// Buildings not owned by the active player are watched so they can be added once they come
-        /// to the player; when one leaves the player it is removed and watched again.
+        /// Every building is watched, so it is added once it comes to the active player and removed
+        /// once it leaves the player.
         /// </summary>
         private void OnOwnerChanged(IActorOwned owned, IActor oldOwner, IActor newOwner) 
         {
@@ -38,28 +38,24 @@ namespace ProjectAutomata
                 if (FilterOwner(newOwner) && !FilterOwner(oldOwner))
                 {
                     TryAddBuilding(building);
-                    // After it joins, this building no longer needs the owner-change handler, so
-                    // the handler is removed here.
+                    // TryAddBuilding gave this building a second owner-change handler, so that
+                    // one is removed here.
                     building.onOwnerChanged -= OnOwnerChanged;
                 }
                 else if (FilterOwner(oldOwner) && !FilterOwner(newOwner))
                 {
                     TryRemoveBuilding(building);
-                    building.onOwnerChanged += OnOwnerChanged;
                 }
             }
         }
 
         /// <summary>
-        /// Buildings the player doesn't own get the owner handler first, so a later transfer to the
-        /// player still adds them.
+        /// Every building gets the owner handler first, so a later transfer to or from the player
+        /// still adds or removes it.
         /// </summary>
         protected override void TryAddBuilding(Building building)
         {
-            if (!FilterOwner(building))
-            {
-                building.onOwnerChanged += OnOwnerChanged;
-            }
+            building.onOwnerChanged += OnOwnerChanged;
 
             base.TryAddBuilding(building);
         }
@@ -164,14 +160,10 @@ namespace ProjectAutomata
                 BuildingManager.instance.OnBuildingRegistered -= TryAddBuilding;
                 BuildingManager.instance.OnBuildingDestroyed -= TryRemoveBuilding;
 
-                // Only buildings the player doesn't own still carry the owner handler, so only
-                // those are unsubscribed here.
+                // Every building carries the owner handler, so each is unsubscribed here.
                 foreach (var b in BuildingManager.instance.buildingsList)
                 {
-                    if (!FilterOwner(b))
-                    {
-                        b.onOwnerChanged -= OnOwnerChanged;
-                    }
+                    b.onOwnerChanged -= OnOwnerChanged;
                 }
             }
         }
