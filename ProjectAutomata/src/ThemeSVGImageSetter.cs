@@ -7,15 +7,20 @@ namespace ProjectAutomata
   public class ThemeSVGImageSetter : ThemeSetter<SVGAsset, SVGImage>
   {
     /// <summary>
-    /// Only this getter and OverrideValue are needed, because the theme lookup uses the current
-    /// vectorGraphics as its key.
+    /// The asset is captured here because OverrideValue replaces component.vectorGraphics, which
+    /// therefore cannot serve as the lookup key afterwards.
     /// </summary>
-    protected override SVGAsset originalValue => component.vectorGraphics;
+    private SVGAsset _originalAsset;
+
+    protected void Awake()
+    {
+      _originalAsset = component.vectorGraphics;
+    }
+
+    protected override SVGAsset originalValue => _originalAsset;
 
     protected override void OverrideValue(SVGAsset value)
     {
-      // Overwriting vectorGraphics changes the lookup key, so a later theme change looks up the
-      // replaced asset instead of the original.
       component.vectorGraphics = value;
     }
   }
