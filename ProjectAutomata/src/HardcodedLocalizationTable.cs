@@ -43,10 +43,6 @@ namespace ProjectAutomata {
 		}
 		HashSetPool<string>.Return(uniqueKeySet);
 
-		// LocalizationKey components override generated keys, but the restore loop below still
-		// takes precedence for targets already in the old table.
-		ForceHardcodedKeys();
-		
 		// Just in case we have an "oldTable" that somehow gets localized twice (which shouldn't happen)
 		// Try to find the first instance of the old file with the same localization target.
 		foreach (LocalizationTableEntry newEntry in _table) {
@@ -56,6 +52,9 @@ namespace ProjectAutomata {
 				newEntry.key = oldEntry.key;
 			}
 		}
+
+		// LocalizationKey components override both generated and restored keys.
+		ForceHardcodedKeys();
 	}
 	
 	private void ForceHardcodedKeys() {
