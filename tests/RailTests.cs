@@ -207,6 +207,18 @@ namespace ProjectAutomata.Tests
           Assert.Equal(10, Rail.realityLayer.GetVehiclePathfinderCost(At(west, dx, 0), At(west, dx + 1, 0)));
           Assert.Equal(10, Rail.realityLayer.GetVehiclePathfinderCost(At(west, dx + 1, 0), At(west, dx, 0)));
         }
+
+        // A second line beside the block, between the two spurs, and a link from the middle of the block straight to it:
+        // each end of the link becomes a junction, and each block splits in two there.
+        TestPlayer.Drag(At(west, 3, -1), At(west, 9, -1));
+        Assert.NotNull(signals.GetSignalBlockAt(At(west, 6, -1)));
+        TestPlayer.Drag(At(west, 6, 0), At(west, 6, -1));
+        for (int dy = -1; dy < 1; dy++)
+        {
+          Assert.Null(signals.GetSignalBlockAt(At(west, 6, dy)));
+          Assert.Equal(new[] { At(west, 3, dy), At(west, 6, dy) }, signals.GetSignalBlockAt(At(west, 5, dy)).intersections.OrderBy(t => t));
+          Assert.Equal(new[] { At(west, 6, dy), At(west, 9, dy) }, signals.GetSignalBlockAt(At(west, 7, dy)).intersections.OrderBy(t => t));
+        }
       }
       finally
       {

@@ -373,6 +373,13 @@ namespace ProjectAutomata
             
             if (isIntersection)
             {
+                // A block tile that becomes a junction ends that block; the branches scanned below replace it.
+                if (tileBlockMappings.ContainsKey(tile))
+                {
+                    tileIntersectionMappings.Remove(tile);
+                    DestroyBlock(tileBlockMappings[tile]);
+                }
+
                 Direction[] directions = Tile.GetDirsFromConnectivity(connectivity);
                 
                 int currentX = x;
