@@ -52,8 +52,8 @@ public class DemolishOtherNetworksModule : ConnectivityNetworkLayerModule
         if (restoreDemolishedTiles && _demolishableLayer.At(tile))
         {
             _removedTiles[tile] = _demolishableLayer.GetConnectivity(tile);
-            _demolishableLayer.Remove(tile, true);
         }
+        _demolishableLayer.Remove(tile, true);
     }
 
     public override void OnPostRemove(int tile, byte prevConnectivity)
