@@ -56,14 +56,14 @@ namespace ProjectAutomata
         {
             if (GameOptions.fogQuality == FogQuality.None)
             {
-                Graphics.CopyTexture(src, dest);
+                Graphics.Blit(src, dest);
                 return;
             }
             Texture pollution = PollutionManager.instance.AsTexture();
 
             if (!pollution)
             {
-                Graphics.CopyTexture(src, dest);
+                Graphics.Blit(src, dest);
                 return;
             }
 
