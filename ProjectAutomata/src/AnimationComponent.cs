@@ -63,12 +63,12 @@ namespace ProjectAutomata
 			// A zero duration gives infinite speed, and the clamp ends the animation in one frame.
 			float progress = Mathf.Clamp01(this.normalizedTime + (this.useScaledTime ? Time.deltaTime : Time.unscaledDeltaTime) * this.speed);
 			this.Animate(EasingHelper.Ease(this.easeType, 0f, 1f, progress));
-			// The stop action runs before normalizedTime is set to 1.
+			// normalizedTime is set before the stop action, so a stop handler can Play or Restart.
+			this.normalizedTime = progress;
 			if (progress >= 1f)
 			{
 				this.OnStopInternal();
 			}
-			this.normalizedTime = progress;
 		}
 
 		private void OnStartInternal()
