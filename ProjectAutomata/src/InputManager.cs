@@ -83,9 +83,9 @@ namespace ProjectAutomata
             if (!_initialized) return;
 
             _usedAxis.Clear();
-            // Delta is last position minus current, so moving the pointer right gives a negative
+            // Delta is current position minus last, so moving the pointer right gives a positive
             // x.
-            _pointerDelta = _lastPointerPosition - pointerPosition;
+            _pointerDelta = pointerPosition - _lastPointerPosition;
             _pointerMovedLastFrame = Vector3.Distance(_lastPointerPosition, pointerPosition) > 0;
 
             foreach (var button in _inputButtonList)
