@@ -201,6 +201,28 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void ASavesValueOfATypeThatNoSaveHoldsIsReadAsNullAndTheSavesOwnValuesAroundItLoad()
+    {
+      // The campaign's statistics, as a save holds them, and a value of a type that no save holds (a save from
+      // another user may name any type).
+      var sales = new Dictionary<string, double> { { "Food", 12.5 } };
+      var moves = new HashSet<CameraManipulationType> { CameraManipulationType.Move };
+      var stream = new MemoryStream();
+      var writer = new BinaryWriter(stream);
+      Serializer.Serialize(writer, sales);
+      Serializer.Serialize(writer, new Version(1, 2));
+      Serializer.Serialize(writer, moves);
+      stream.Position = 0;
+      var reader = new BinaryReader(stream);
+      var errors = new LoggedErrors();
+      Assert.Equal(sales, Serializer.Deserialize(reader));
+      Assert.Null(Serializer.Deserialize(reader));
+      Assert.Equal(moves, Serializer.Deserialize(reader));
+      errors.Dispose();
+      Assert.Contains(errors, e => e.Contains("Unexpected type in savegame: System.Version"));
+    }
+
+    [Fact]
     public void TheAutosaveRotatesThroughItsSlotsAndTheMenusContinueLoadsTheLatestSave()
     {
       StartNewGame("7");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 
@@ -21,6 +22,8 @@ namespace ProjectAutomata {
 			serializers = new Dictionary<Type, SerializeAction>();
 			deserializers = new Dictionary<Type, DeserializeAction>();
 			formatter = new BinaryFormatter();
+			// A save may come from another user: the formatter builds only the types that saves hold.
+			formatter.Binder = new SavegameBinder();
 
 			var _serializers = new Dictionary<Type, Tuple<SerializerMethodAttribute, MethodInfo>>();
 			var _deserializers = new Dictionary<Type, Tuple<DeserializerMethodAttribute, MethodInfo>>();
@@ -567,6 +570,42 @@ namespace ProjectAutomata {
 		private static BinaryFormatter formatter;
 
 		private static bool initialized;
+
+		/// <summary>
+		/// Admits the types that saves hand to the formatter: the game's own, primitives, strings and Guids, arrays of
+		/// them, and the framework's generic collections of them with their default comparers. Any other type throws, and
+		/// Deserialize reads that value as null.
+		/// </summary>
+		private sealed class SavegameBinder : SerializationBinder {
+			private static readonly Type[] frameworkTypes = {
+				typeof(string), typeof(Guid), typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(HashSet<>), typeof(LinkedList<>),
+				EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition(),
+				EqualityComparer<object>.Default.GetType().GetGenericTypeDefinition(),
+				EqualityComparer<DayOfWeek>.Default.GetType().GetGenericTypeDefinition()
+			};
+
+			public override Type BindToType(string assemblyName, string typeName) {
+				var type = Type.GetType(typeName + ", " + assemblyName);
+
+				if (type == null || !IsSaved(type)) {
+					throw new SerializationException("Unexpected type in savegame: " + typeName);
+				}
+
+				return type;
+			}
+
+			private static bool IsSaved(Type type) {
+				if (type.IsArray) {
+					return IsSaved(type.GetElementType());
+				}
+
+				if (type.IsGenericType && !type.IsGenericTypeDefinition) {
+					return IsSaved(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsSaved);
+				}
+
+				return type.IsPrimitive || type.Assembly == typeof(Serializer).Assembly || frameworkTypes.Contains(type);
+			}
+		}
 	}
 
 	[Serializable, AttributeUsage(AttributeTargets.Method, Inherited = false)]
