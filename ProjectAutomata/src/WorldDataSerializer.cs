@@ -297,7 +297,7 @@ namespace ProjectAutomata
                 result.resource = ContentCreationUtil.ResolveGameDataAsset<ResourceNode>(resource);
                 result.center = center;
                 result.amount = amount;
-                result.nodeTiles = nodeTiles.Split(',').Select(int.Parse).ToArray();
+                result.nodeTiles = nodeTiles.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
 
                 return result;
             }
