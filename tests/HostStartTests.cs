@@ -92,6 +92,31 @@ namespace ProjectAutomata.Tests
     }
 
     [Fact]
+    public void ASecondModFolderWithTheSameNameStopsTheBootstrapWithAnError()
+    {
+      string copy = DevMods + "/Broken copy";
+      Directory.CreateDirectory(DevMods + "/Broken");
+      Directory.CreateDirectory(copy);
+      File.WriteAllText(DevMods + "/Broken/desc.json", "{\"name\":\"Broken\",\"version\":1,\"dependencies\":[]}");
+      File.Copy(DevMods + "/Broken/desc.json", copy + "/desc.json");
+      try
+      {
+        Start(300);
+
+        Assert.True(ModLoader.instance.loadingModsFailed);
+        var popup = Object.FindObjectOfType<ErrorPopupViewModel>();
+        Assert.True(popup.visible);
+        Assert.Contains("A mod named 'Broken' is already at", popup.error);
+      }
+      finally
+      {
+        Directory.Delete(DevMods + "/Broken", true);
+        Directory.Delete(copy, true);
+        Engine.Reset();
+      }
+    }
+
+    [Fact]
     public void AModsFolderWithoutADescriptionIsSkippedAndTheContentStillLoads()
     {
       string notes = DevMods + "/Notes";

@@ -355,8 +355,7 @@ namespace ProjectAutomata {
 
         /// <summary>
         /// Registers a parsed mod in allMods, _allModsByName and either loadedMods or disabledMods.
-        /// Two folders with the same description name make Dictionary.Add throw, and that exception
-        /// is not caught here.
+        /// A second folder with the same description name is a mod error, like a broken desc.json.
         /// </summary>
         bool PreLoadMod(string path, out ModPreLoadingResult result) {
 			var descriptionPath = System.IO.Path.Combine(path, "desc.json");
@@ -373,6 +372,8 @@ namespace ProjectAutomata {
 			try
 			{
 				description = JsonConvert.DeserializeObject<ModDesc>(File.ReadAllText(descriptionPath));
+				if (_allModsByName.TryGetValue(description.name, out var loaded))
+					throw new ArgumentException($"A mod named '{description.name}' is already at '{loaded.modPath}'");
                 // Any handler returning false makes the mod skipped rather than a failure; with
                 // several subscribers only the last handler's result is used.
                 if (validateMod != null && !validateMod(description))
